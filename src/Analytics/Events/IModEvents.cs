@@ -1,0 +1,7 @@
+namespace Analytics.Events
+{
+    public interface IModEvents
+    {
+        void MapOfTheWeek(string map, string action);
+    }
+}

@@ -1,0 +1,9 @@
+using Fennelia.Networking;
+
+namespace Analytics.Events
+{
+    public interface INetworkEvents
+    {
+        void GameEnded(IGame game);
+    }
+}

@@ -1,0 +1,8 @@
+namespace SongsOfConquest.Client.Adventure
+{
+    public enum EndTurnProviderTypes
+    {
+        Simple,
+        Advanced,
+    }
+}

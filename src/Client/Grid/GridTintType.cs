@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Client.Grid
+{
+	/// <summary>
+	/// Fill tints whole tiles; Edges tints only the outline.
+	/// </summary>
+	public enum GridTintType
+	{
+		Fill,
+		Edges
+	}
+}

@@ -1,0 +1,23 @@
+using Fennelia.Utilities;
+
+namespace SongsOfConquest.Client
+{
+    /// <summary>
+    /// High-level popups. Each one completes asynchronously with the user's answer.
+    /// </summary>
+    public interface ISystemPopups
+    {
+        Async<AsyncResponse> ShowMessage(string message, string confirmButton);
+        Async<AsyncResponse> ShowMessage(string header, string message, string confirmButton);
+        
+        Async<AsyncResponse> AskQuestion(string message, string positiveButton, string negativeButton);
+        Async<AsyncResponse> AskQuestion(string header, string message, string positiveButton, string negativeButton);
+        
+        /// <summary>
+        /// Read the entered text from the response once it completes.
+        /// </summary>
+        Async<AsyncResponse> AskForInput(string message, string confirmButton, string cancelButton);
+        Async<AsyncResponse> AskForInput(string header, string message, string positiveButton, string cancelButton);
+
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace SongsOfConquest.Client.View
+{
+    //Ignore for ObjectRaycaster
+    public class ObjectRaycasterIgnoreBehavior : MonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using SongsOfConquest.Common.Adventure.FightOrFlight;
+
+namespace SongsOfConquest.Common.Adventure.Events.FightOrFlight
+{
+    public class OnHostileOffersToJoinPayload
+    {
+        public int AttackingCommanderId;
+        public int DefendingCommanderId;
+        /// <summary>
+        /// How the hostile commander offers to join the attacker.
+        /// </summary>
+        public HostileJoinType Type;
+    }
+}

@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+{
+    public class OnConstructionCompletedPayload
+    {
+        /// <summary>
+        /// Id of the map entity whose construction finished.
+        /// </summary>
+        public int EntityId;
+    }
+}

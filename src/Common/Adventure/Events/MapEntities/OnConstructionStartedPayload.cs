@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+{
+    public class OnConstructionStartedPayload
+    {
+        /// <summary>
+        /// Id of the map entity whose construction started.
+        /// </summary>
+        public int EntityId;
+    }
+}

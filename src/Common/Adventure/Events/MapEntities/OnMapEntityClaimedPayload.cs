@@ -1,0 +1,18 @@
+using SongsOfConquest.Common.Entities.Adventure;
+
+namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+{
+    public class OnMapEntityClaimedPayload
+    {
+        /// <summary>
+        /// Claim transition, with the previous and new owner and claim state.
+        /// </summary>
+        public int NewTeamId;
+        public int InteractorId;
+        public int PreviousOwnerTeamId;
+        public int MapEntityId;
+        public ClaimMapEntityAction Action;
+        public MapEntityClaimState PreviousState;
+        public MapEntityClaimState NewState;
+    }
+}

@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Common.Adventure.Events
+{
+    public class OnResearchPurchasedPayload
+    {
+        /// <summary>
+        /// Research bought, and the map entity it was bought at.
+        /// </summary>
+        public ResearchState Reseach;
+        public int MapEntityId;
+    }
+}

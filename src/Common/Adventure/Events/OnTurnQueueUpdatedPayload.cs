@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Common.Adventure.Events
+{
+    public class OnTurnQueueUpdatedPayload
+    {
+        /// <summary>
+        /// Round before and after the turn queue change.
+        /// </summary>
+        public AdventureRound OldRound;
+        public AdventureRound NewRound;
+    }
+}

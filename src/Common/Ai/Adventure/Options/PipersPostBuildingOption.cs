@@ -1,0 +1,17 @@
+namespace SongsOfConquest.Common.Ai.Adventure.Options
+{
+    /// <summary>
+    /// Troop building option mapped to SmallRecruitment1. It adds no scoring beyond the troop base
+    /// class.
+    /// </summary>
+    public class PipersPostBuildingOption : AbstractTroopBuildingOption
+    {
+        public PipersPostBuildingOption(Common.Gamestate.ICommonAdventureFacade adventureFacade,
+            Common.Adventure.IConvertTownTable convertTownTable) : base(adventureFacade, convertTownTable) { }
+
+        protected override Common.Adventure.ConvertTownBuildingType BuildingType =>
+            Common.Adventure.ConvertTownBuildingType.SmallRecruitment1;
+
+        protected override bool CanSaveFor => true;
+    }
+}

@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Common.Ai
+{
+	public interface IAiSettings
+	{
+		/// <summary>
+		/// Processing settings can be replaced at runtime through the setter.
+		/// </summary>
+		ProcessingSettings Processing { get; set; }
+	}
+}

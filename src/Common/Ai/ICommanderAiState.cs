@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Ai
+{
+	public interface ICommanderAiState
+	{
+		IAiRoleState Role { get; }
+		List<Vector2Int> MoveToPointReachedPositions { get; }
+		/// <summary>
+		/// Id of the commander picked as a random seek-and-destroy target.
+		/// </summary>
+		int SeekAndDestroyRandomCommanderId { get; set; }
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+using Fennelia.NetworkSerialization;
+
+namespace SongsOfConquest.Common
+{
+    [Serializable]
+    public struct ArtifactReference
+    {
+        /// <summary>
+        /// Slot the artifact is equipped in, and its index inside that slot.
+        /// </summary>
+        public ArtifactTypes type;
+        public InventorySlot equippedInSlot;
+        public int positionIndex;
+    }
+}

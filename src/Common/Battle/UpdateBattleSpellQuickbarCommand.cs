@@ -1,0 +1,68 @@
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using UnityEngine;
+using Zenject;
+
+namespace SongsOfConquest.Common.Battle
+{
+	public class UpdateBattleSpellQuickbarCommand : ICommandContainer
+	{
+		public class Request : ICommandRequest
+		{
+			public int CommanderId;
+			public int[] Quickbar;
+
+			public Request(int commanderId, int[] quickbar)
+			{
+				CommanderId = commanderId;
+				Quickbar = quickbar;
+			}
+		}
+		
+		public class RequestValidator : AbstractCommandRequestValidator<Request>
+		{
+			protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
+			{
+				return Succeed();
+			}
+		}
+
+		public class ResponseBuilder : AbstractCommandResponseBuilder<Request>
+		{
+			protected override void Build(Request request, int clientID)
+			{
+				Add(new Response(request.CommanderId, request.Quickbar), ResponseProcessType.Everyone, clientID);
+			}
+		}
+
+		public class Response : ICommandResponse
+		{
+			public int CommanderId;
+			public int[] Quickbar;
+
+			public Response(int commanderId, int[] quickbar)
+			{
+				CommanderId = commanderId;
+				Quickbar = quickbar;
+			}
+		}
+
+		public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
+		{
+			[Inject] private ICommonBattleFacade _battleFacade;
+
+			protected override void Execute(Response response, ExecutorInfo info)
+			{
+				var commander = _battleFacade.Commanders.Get(response.CommanderId);
+				if (commander != null)
+				{
+					commander.SpellbookQuickbar = response.Quickbar;
+				}
+				else
+				{
+					Debug.LogWarning($"Trying to update quickbar for commander Id: {response.CommanderId} but it's null");
+				}
+			}
+		}
+	}
+}

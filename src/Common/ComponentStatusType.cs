@@ -1,0 +1,13 @@
+using Fennelia.NetworkSerialization;
+
+namespace SongsOfConquest.Common
+{
+    public enum ComponentStatusType
+    {
+        /// <summary>
+        /// Enabled is 0, the default value.
+        /// </summary>
+        Enabled = 0,
+        Disabled,
+    }
+}

@@ -1,0 +1,10 @@
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Gamestate.Facade;
+using Zenject;
+
+namespace SongsOfConquest.Common.Entities.Adventure
+{
+	public class ClientBasedOnFactionComponent : AbstractAdventureMapEntityComponent<BasedOnFactionComponentOverridableData, EmptyMapEntityComponentStaticData, IBasedOnFactionComponent>, IClientMapEntityComponent
+	{
+	}
+}

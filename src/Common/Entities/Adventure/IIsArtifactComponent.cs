@@ -1,0 +1,20 @@
+using System;
+using Fennelia.Debugging.ValueMonitor;
+using Newtonsoft.Json;
+using SongsOfConquest.BattleScripting;
+using SongsOfConquest.Client.Mapping.Adventure;
+using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
+using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities.Adventure;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Entities.Adventure
+{
+    /// <summary>
+    /// Marks an entity that is an artifact.
+    /// </summary>
+    public interface IIsArtifactComponent : IMapEntityComponent, IDisposable
+    {
+        ArtifactTypes Artifact { get; }
+    }
+}

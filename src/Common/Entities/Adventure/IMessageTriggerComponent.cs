@@ -1,0 +1,24 @@
+using System;
+using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Server;
+using SongsOfConquest.Server.Tutorial;
+using SongsOfConquest.UserInterface.Text.Localization;
+using UnityEngine;
+using CommonMapEntityDefinition = SongsOfConquest.Server.CommonMapEntityDefinition;
+
+namespace SongsOfConquest.Common.Entities.Adventure
+{
+    /// <summary>
+    /// A message shown on trigger, optionally focusing the camera on a point.
+    /// </summary>
+    public interface IMessageTriggerComponent : IMapEntityComponent, IDisposable
+    {
+        MessageType MessageType { get; }
+        CameraFocusPointIdentifier CameraFocusPointIdentifier { get; }
+        string Header { get; }
+        string Message { get; }
+        string SoundKey { get; }
+    }
+}

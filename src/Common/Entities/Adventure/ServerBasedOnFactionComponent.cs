@@ -1,0 +1,11 @@
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Gamestate.Adventure;
+using SongsOfConquest.Server.Gamestate.Facade;
+using Zenject;
+
+namespace SongsOfConquest.Common.Entities.Adventure
+{
+	public class ServerBasedOnFactionComponent : AbstractServerBasedOnFactionComponent<BasedOnFactionComponentOverridableData>
+	{
+	}
+}

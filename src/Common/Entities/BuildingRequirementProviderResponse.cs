@@ -1,0 +1,14 @@
+namespace SongsOfConquest.Common.Entities
+{
+    /// <summary>
+    /// Outcome of checking building requirements.
+    /// </summary>
+    public enum BuildingRequirementProviderResponse
+    {
+        Success,
+        CantAfford,
+        MissingResearch,
+        MissingBuilding,
+        LevelToLow,
+    }
+}

@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Common.Events
+{
+    public class OnHostMigratedPayload
+    {
+        /// <summary>
+        /// Client that became the new host.
+        /// </summary>
+        public int NewHostClientId;
+    }
+}

@@ -1,0 +1,187 @@
+using System.Collections.Generic;
+using SongsOfConquest.Common.Bacterias;
+using SongsOfConquest.Common.Levels;
+using SongsOfConquest.Common.Units;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace SongsOfConquest.Common.Gamestate.Commander
+{
+    /// <summary>
+    /// Base commander stats kept in serialized fields and exposed through modifiable wrappers that
+    /// read and write them.
+    /// </summary>
+    [System.Serializable]
+    public class CommanderStats : ICommanderStats, IPurgeModifiableStats
+    {
+        [SerializeField] int _experience;
+
+        [SerializeField] int _defense = 0;
+        [SerializeField] int _offense = 0;
+        /// <summary>
+        /// Starting movement and view radius for a new commander.
+        /// </summary>
+        [SerializeField] float _movement = 5f;
+        [SerializeField] float _viewRadius = 9f;
+
+        [SerializeField] int _xpMultiplier = 0;
+        [SerializeField] int _essenceLeech = 0;
+
+        [SerializeField] float _diplomacyBonus;
+        [SerializeField] int _tutorPercent = 0;
+
+        [SerializeField, HideInInspector] int _command;
+        [SerializeField] int _spellDamagePowerPercent;
+        [SerializeField] int _pillageBonusPercent;
+        [SerializeField] int _woodcutterRadius;
+        [SerializeField] int _townPortalLevel;
+        [SerializeField] EssenceStats _essenceStats = new EssenceStats(false);
+        [SerializeField] List<BacteriaOwnerStatus> _statuses = new List<BacteriaOwnerStatus>();
+
+        public int Experience
+        {
+            get => _experience;
+            set => _experience = value;
+        }
+
+        /// <summary>
+        /// Get-only and set in the constructor, so each wrapper is bound to this instance's fields.
+        /// </summary>
+        public IModifiableStats<int> Defense { get; }
+        public IModifiableStats<int> Offense { get; }
+        public IModifiableStats<float> Movement { get; }
+        public IModifiableStats<float> ViewRadius { get; }
+        public IModifiableStats<int> Command { get; }
+        public IModifiableStats<int> SpellDamagePowerPercent { get; }
+        public IModifiableStats<int> PillageBonusPercent { get; }
+        public IModifiableStats<int> XpMultiplier { get; }
+        public IModifiableStats<int> EssenceLeech { get; }
+        public IModifiableStats<float> DiplomacyBonus { get; }
+        public IModifiableStats<int> TutorPercent { get; }
+        public IModifiableStats<int> WoodcutterRadius { get; }
+        public IModifiableStats<int> TownPortalLevel { get; }
+
+        public IList<BacteriaOwnerStatus> Statuses
+        {
+            get => _statuses;
+            set => _statuses = (List<BacteriaOwnerStatus>)value;
+        }
+
+        [SerializeField] private CustomModifiableStats.SerializableCustomStatsEntry[] _customValues = new CustomModifiableStats.SerializableCustomStatsEntry[0];
+        public IEssenceStats Essences
+        {
+            get => _essenceStats;
+            set => _essenceStats = (EssenceStats)value;
+        }
+
+        public CustomModifiableStats Custom { get; }
+
+
+        /// <summary>
+        /// Each wrapper's getter and setter closes over this object's fields, so changes reach the
+        /// serialized values.
+        /// </summary>
+        public CommanderStats()
+        {
+            // A floor of 0 keeps defense from going negative.
+            Defense = new ModifiableStatsInt(
+                getter: () => _defense, setter: (int x) => { _defense = x; },
+                minValue: () => 0); // Defense should be 0 to avoid negative damage
+
+            // A floor of 0 keeps offense from going negative.
+            Offense = new ModifiableStatsInt(
+                getter: () => _offense, setter: (int x) => { _offense = x; },
+                minValue: () => 0); // Offense should be 0 to avoid negative damage
+
+            Movement = new ModifiableStatsFloat(
+                getter: () => _movement, setter: (float x) => { _movement = x; });
+
+            ViewRadius = new ModifiableStatsFloat(
+                getter: () => _viewRadius, setter: (float x) => { _viewRadius = x; });
+
+            XpMultiplier = new ModifiableStatsInt(
+                getter: () => _xpMultiplier, setter: (int x) => { _xpMultiplier = x; });
+
+            EssenceLeech = new ModifiableStatsInt(
+                getter: () => _essenceLeech, setter: (int x) => { _essenceLeech = x; });
+            
+            DiplomacyBonus = new ModifiableStatsFloat(
+                getter: () => _diplomacyBonus, setter: (float x) => { _diplomacyBonus = x; });
+
+            TutorPercent = new ModifiableStatsInt(
+                getter: () => _tutorPercent, setter: (int x) => { _tutorPercent = x; });
+            // Command is limited to the range 0 through 9.
+            Command = new ModifiableStatsInt(
+                getter: () => _command, setter: (int x) => { _command = x; },
+                minValue: () => 0, maxValue: () => 9);
+            SpellDamagePowerPercent = new ModifiableStatsInt(
+                getter: () => _spellDamagePowerPercent, setter: (int x) => { _spellDamagePowerPercent = x; },
+                minValue: () => 0);
+            PillageBonusPercent = new ModifiableStatsInt(
+                getter: () => _pillageBonusPercent, setter: (int x) => { _pillageBonusPercent = x; },
+                minValue: () => 0);
+            WoodcutterRadius = new ModifiableStatsInt(
+                getter: () => _woodcutterRadius, setter: (int x) => { _woodcutterRadius = x; },
+                minValue: () => 0);
+            
+            TownPortalLevel = new ModifiableStatsInt(
+                getter: () => _townPortalLevel, setter: (int x) => { _townPortalLevel = x; },
+                minValue: () => 0);
+            
+            Custom = new CustomModifiableStats(
+                () => _customValues, x => _customValues = x);
+        }
+
+        /// <summary>
+        /// Every wrapper has to be listed here; a stat missing from this list would keep its
+        /// modifiers after a purge.
+        /// </summary>
+        public void PurgeModifiableStats()
+        {
+            Defense.PurgeModifiableStats();
+            Offense.PurgeModifiableStats();
+            Movement.PurgeModifiableStats();
+            ViewRadius.PurgeModifiableStats();
+            Command.PurgeModifiableStats();
+            SpellDamagePowerPercent.PurgeModifiableStats();
+            PillageBonusPercent.PurgeModifiableStats();
+            Essences.PurgeModifiableStats();
+            XpMultiplier.PurgeModifiableStats();
+            EssenceLeech.PurgeModifiableStats();
+            WoodcutterRadius.PurgeModifiableStats();
+            TownPortalLevel.PurgeModifiableStats();
+            DiplomacyBonus.PurgeModifiableStats();
+            TutorPercent.PurgeModifiableStats();
+            Custom.PurgeModifiableStats();
+        }
+
+        /// <summary>
+        /// Copies base values only, so modifiers on the other stats do not carry over.
+        /// </summary>
+        public void CopyFrom(ICommanderStats other)
+        {
+            _experience = other.Experience;
+
+            _defense = other.Defense.OriginalValue;
+            _offense = other.Offense.OriginalValue;
+            _movement = other.Movement.OriginalValue;
+            _viewRadius = other.ViewRadius.OriginalValue;
+            _command = other.Command.OriginalValue;
+            // Woodcutter radius and town portal level are not copied; they keep the values they
+            // already have.
+            _spellDamagePowerPercent = other.SpellDamagePowerPercent.OriginalValue;
+            _pillageBonusPercent = other.PillageBonusPercent.OriginalValue;
+            _xpMultiplier = other.XpMultiplier.OriginalValue;
+            _essenceLeech = other.EssenceLeech.OriginalValue;
+            _diplomacyBonus = other.DiplomacyBonus.OriginalValue;
+            _tutorPercent = other.TutorPercent.OriginalValue;
+            _essenceStats.CopyFrom(other.Essences);
+            // Clears before adding so the copy holds only the other object's statuses; the status
+            // objects themselves are shared.
+            _statuses.Clear();
+            _statuses.AddRange(other.Statuses);
+
+            Custom.CopyFrom(other.Custom);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using SongsOfConquest.Common.Bacterias;
+using System.Collections.Generic;
+
+namespace SongsOfConquest.Common.Gamestate
+{
+    /// <summary>
+    /// Represents an entity/data object that can hold and alter bacteria data
+    /// </summary>
+    public interface IBacteriaOwner
+    {
+        List<Bacteria> Bacterias { get; }
+
+        List<BacteriaModifier> BacteriaModifiers { get; }
+    }
+
+    public static class BacteriaOwnerExtensions
+    {
+        /// <summary>
+        /// Uses an index loop over the live list, so modifiers added to the owner while applying
+        /// are also applied in the same pass.
+        /// </summary>
+        public static void ApplyAllModifiers(this IBacteriaOwner owner)
+        {
+            for (var i = 0; i < owner.BacteriaModifiers.Count; i++)
+            {
+                owner.BacteriaModifiers[i].Apply(owner);
+            }
+        }
+    }
+}

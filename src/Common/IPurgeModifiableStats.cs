@@ -1,0 +1,10 @@
+namespace SongsOfConquest.Common
+{
+	/// <summary>
+	/// Clears modifiers applied to stats.
+	/// </summary>
+	public interface IPurgeModifiableStats
+	{
+		void PurgeModifiableStats();
+	}
+}

@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Common.Lobby
+{
+	/// <summary>
+	/// New lobby versus one loading a saved game.
+	/// </summary>
+	public enum LobbyStateType
+	{
+		New,
+		Loading
+	}
+}

@@ -1,0 +1,15 @@
+using Fennelia.Cartography;
+using SongsOfConquest.Common.Entities;
+
+#nullable enable
+
+namespace SongsOfConquest.Common.Map.Cache
+{
+    /// <summary>
+    /// Entity cache for battle maps, which also acts as a per-position float cache.
+    /// </summary>
+    public interface IBattleMapEntityCache : IMapEntityMapCache, IResetableCache, IMapPositionCacheItem<float>
+    {
+        void AddMapEntity(IMapEntity mapEntity);
+    }
+}

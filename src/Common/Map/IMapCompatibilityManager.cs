@@ -1,0 +1,12 @@
+namespace SongsOfConquest.Common.Map
+{
+	using VParam = SongsOfConquest.Common.Gamestate.Vision.VisionParameters;
+
+	/// <summary>
+	/// Brings a map's data into the current format; isSaveGame marks data from a saved game.
+	/// </summary>
+	public interface IMapCompatibilityManager
+	{
+		void EnsureCompatibility(MapFormat map, bool isSaveGame = false);
+	}
+}

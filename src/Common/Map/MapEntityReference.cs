@@ -1,0 +1,17 @@
+using System;
+using SongsOfConquest.Common.Entities.Entity.Defs;
+
+#nullable enable
+
+namespace SongsOfConquest.Common.Map
+{
+    [Serializable]
+    public struct MapEntityReference
+    {
+        /// <summary>
+        /// Name value that stands for no referenced entity.
+        /// </summary>
+        public const string NoReference = "NoReference";
+        public string name;
+    }
+}

@@ -1,0 +1,12 @@
+#nullable enable
+
+namespace SongsOfConquest.Common.Penalties
+{
+    /// <summary>
+    /// Where hostiles created by a penalty appear.
+    /// </summary>
+    public enum RuntimePenaltyHostileSpawnLocation
+    {
+        AroundWielders = 0,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using SongsOfConquest.Common.Utilities.Extensions;
+
+namespace SongsOfConquest.Common
+{
+	/// <summary>
+	/// NewRound reports whether ending the turn began a new round.
+	/// </summary>
+	[Serializable]
+	public struct QueryEndTurnResult
+	{
+		public bool Success;
+		public bool NewRound;
+	}
+}

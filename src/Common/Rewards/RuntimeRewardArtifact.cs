@@ -1,0 +1,14 @@
+using System;
+using SongsOfConquest.Data;
+
+namespace SongsOfConquest.Common.Rewards
+{
+    /// <summary>
+    /// Payload holding a fixed artifact reward.
+    /// </summary>
+    [Serializable]
+    public class RuntimeRewardArtifact
+    {
+        public ArtifactTypes Artifact;
+    }
+}

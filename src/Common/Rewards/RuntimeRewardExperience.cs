@@ -1,0 +1,15 @@
+using System;
+using SongsOfConquest.Data;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Rewards
+{
+    /// <summary>
+    /// Payload holding a fixed experience reward.
+    /// </summary>
+    [Serializable]
+    public class RuntimeRewardExperience
+    {
+        public int Experience;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using SongsOfConquest.Data;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Rewards
+{
+    [Serializable]
+    public class RuntimeRewardSkill
+    {
+        public SkillTypes Skill;
+        public int Level;
+    }
+}

@@ -1,0 +1,11 @@
+namespace SongsOfConquest.Common.Spells
+{
+    /// <summary>
+    /// The spell value that scaling changes.
+    /// </summary>
+    public enum SpellScalingTarget
+    {
+        Duration,
+        TargetAmount
+    }
+}

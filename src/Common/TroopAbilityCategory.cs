@@ -1,0 +1,14 @@
+namespace SongsOfConquest.Common
+{
+    /// <summary>
+    /// Decides which ability fields are used, such as bacteria or summon data.
+    /// </summary>
+    public enum TroopAbilityCategory
+    {
+        Default,
+        Song,
+        Bacteria,
+        SummonMapEntity,
+        SummonTroop
+    }
+}

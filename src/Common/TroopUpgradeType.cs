@@ -1,0 +1,14 @@
+namespace SongsOfConquest.Common
+{
+	/// <summary>
+	/// Vanilla is 0, so a default value means a troop that is not upgraded.
+	/// </summary>
+	public enum TroopUpgradeType
+	{
+		Vanilla = 0,
+
+		Upgraded,
+
+		SuperUpgraded
+	}
+}

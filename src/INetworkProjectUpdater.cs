@@ -1,0 +1,10 @@
+namespace SongsOfConquest
+{
+    public interface INetworkProjectUpdater
+    {
+        /// <summary>
+        /// Takes the timeout length in seconds.
+        /// </summary>
+        void SimulateClientTimeout(float seconds);
+    }
+}

@@ -1,0 +1,13 @@
+namespace SongsOfConquest.Server.Adventure.Map
+{
+    /// <summary>
+    /// The sources a map can be loaded from.
+    /// </summary>
+    public enum MapProviderType
+    {
+        Internal,
+        Local,
+        Random,
+        LocalDownloaded
+    }
+}
