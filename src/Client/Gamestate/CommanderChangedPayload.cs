@@ -1,6 +1,5 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Troops;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Gamestate

@@ -10,7 +10,6 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Entities.Commands;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Client.Entities;
 

@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Troop;
-using SongsOfConquest.Common.Utilities.Networking;
 
 namespace SongsOfConquest.Common.Adventure {
     public static class ArtifactStateExtensions {

@@ -1,11 +1,9 @@
 using System.Linq;
-using SongsOfConquest.Common.Utilities.Networking;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Team;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Zenject;

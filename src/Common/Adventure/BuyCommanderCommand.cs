@@ -6,9 +6,8 @@ using Zenject;
 using ICommandRequest = Fennelia.Networking.ICommandRequest;
 using ICommandResponse = Fennelia.Networking.ICommandResponse;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Economy.Cost;
+using static SongsOfConquest.Common.Economy.Cost;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.UI;
 
 namespace SongsOfConquest.Common.Adventure
 {

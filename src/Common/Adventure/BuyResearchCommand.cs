@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Fennelia.Networking;
-using SongsOfConquest.Common.Economy.Cost;
+using static SongsOfConquest.Common.Economy.Cost;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Common.Gamestate;

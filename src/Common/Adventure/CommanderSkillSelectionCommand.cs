@@ -6,7 +6,6 @@ using Zenject;
 using ICommandRequest = Fennelia.Networking.ICommandRequest;
 using ICommandResponse = Fennelia.Networking.ICommandResponse;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Protocols;
 using SongsOfConquest.Common.Skills;
 
 namespace SongsOfConquest.Common.Adventure

@@ -1,6 +1,5 @@
 using System.Linq;
 using SongsOfConquest.Common.Game;
-using SongsOfConquest.Common.Utilities.Networking;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Artifacts;

@@ -2,7 +2,6 @@ using Fennelia.GameConfig;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Client;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Fennelia.GameConfig;
 using SongsOfConquest.Common.Penalties;
 using SongsOfConquest.Common.Rewards;
 using SongsOfConquest.Common.Utilities;
-using SongsOfConquest.Common.Utilities.Text;
 using System.Collections.Generic;
 
 namespace SongsOfConquest.Common.Adventure

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using Fennelia.SongsOfConquest.UtilitiesLayer.Common.Extensions;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Gamestate.Facade;

@@ -1,6 +1,5 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using Fennelia.Networking.Commands.Standard;
 using SongsOfConquest;
 using SongsOfConquest.Common.Commands;
 using SongsOfConquest.Common.Entities.Adventure;

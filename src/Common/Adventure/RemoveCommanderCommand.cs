@@ -5,7 +5,7 @@ using System.Linq;
 using SongsOfConquest.Common.Adventure.Bacterias;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using Zenject;

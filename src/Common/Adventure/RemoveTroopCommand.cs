@@ -1,7 +1,6 @@
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Adventure.Bacterias;
-using SongsOfConquest.Common.Competitive.Gamestate;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Zenject;

@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure.Commands;
-using SongsOfConquest.Common.Adventure.Notifications;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;

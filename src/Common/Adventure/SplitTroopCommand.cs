@@ -1,6 +1,5 @@
 using System.Linq;
 using Fennelia.Networking;
-using Fennelia.SongsOfConquest.UtilitiesLayer.Common.Extensions;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using Zenject;

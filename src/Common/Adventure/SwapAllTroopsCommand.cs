@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using Fennelia.SongsOfConquest.GameLogicLayer.Common.Troop;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;

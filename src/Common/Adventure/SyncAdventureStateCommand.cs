@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Analytics.Events;
-using Calviren.Platform;
 using Fennelia.Networking;
 using Fennelia.Utilities;
 using SongsOfConquest;
@@ -9,7 +8,7 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Commands;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Extensions;
+using static SongsOfConquest.Common.Extensions;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.SocialPlatforms;

@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Graph;
 using Zenject;
 
 namespace SongsOfConquest.Common.Adventure

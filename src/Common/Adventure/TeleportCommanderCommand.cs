@@ -1,11 +1,9 @@
-using Fennelia.Commanders;
 using SongsOfConquest.Common.Entities.Adventure;
 
 using Fennelia.Cartography;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Pathfinding;
-using Fennelia.SongsOfConquest.GameLogicLayer.Runtime;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common.Entities;

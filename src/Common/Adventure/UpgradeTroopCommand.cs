@@ -8,7 +8,6 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Server.Entities.Goals;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Map;
 using Fennelia.Networking;

@@ -1,12 +1,10 @@
 using Cysharp.Threading.Tasks;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using Fennelia.Networking.Native.Server;
 using Fennelia.Utilities;
 using Fennelia.Utilities.Extensions;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.SubStates;
 using SongsOfConquest.Common.Map;
 using Zenject;
 

@@ -20,6 +20,8 @@ namespace SongsOfConquest.Common.Battle
         BattleTroopPlacementDefinition[] AttackerTroopPlacements { get; }
         BattleTroopPlacementDefinition[] DefenderTroopPlacements { get; }
         MapFormat Map { get; }
+        ClaimMapEntityAction[] ClaimActions { get; }
+        PostBattleAction[] AttackerPostBattleActions { get; }
     }
 
     /// <summary>

@@ -5,8 +5,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Quest;
-using SongsOfConquest.Common.Quest.Targets;
 using Zenject;
 
 namespace SongsOfConquest.Common.Economy

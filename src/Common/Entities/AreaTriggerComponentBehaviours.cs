@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities.Criteria;
 using SongsOfConquest.Common.Map;

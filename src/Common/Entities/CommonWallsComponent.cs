@@ -18,6 +18,8 @@ namespace SongsOfConquest.Common.Entities {
     Action<int, int> OnLevelSet { get; set; }
 
     void Initialize();
+
+    IEnumerable<CommonWallsComponent.WallEntityDefinition> GetWallEntities();
   }
 
   /// <summary>

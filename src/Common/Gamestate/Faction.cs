@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Attributes;
 using System;
 using UnityEngine;
 

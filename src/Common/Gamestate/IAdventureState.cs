@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Bootstrap.Content;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Objectives.Story;

@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Data.Definition.Adventure;
 using SongsOfConquest.Common.Gamestate.Unit;
 
 namespace SongsOfConquest.Common.Gamestate 

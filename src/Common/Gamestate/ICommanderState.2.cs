@@ -3,9 +3,7 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Data.Definition.Adventure;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Game.Adventure;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Map;
@@ -13,20 +11,11 @@ using SongsOfConquest.Common.Triggers;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Common.Grid;
-using SongsOfConquest.Common.Collectables;
-using Fennelia.Utilities.Models.ModelInstance.EffectModifications;
-using SongsOfConquest.Common.Report;
 using SongsOfConquest.Common.Spells;
-using SongsOfConquest.Common.Bootstrap.Content;
-using SongsOfConquest.Common.Mechanisms;
 using SongsOfConquest.Common.Entities.Battle;
 using SongsOfConquest.Common.Gamestate.Unit;
-using SongsOfConquest.Common.Utilities.ModManagement;
 using Fennelia.AtmosphereNS;
-using Fennelia.Utilities.Models.ModelInstance;
 using SongsOfConquest.Common.Utilities;
-using SongsOfConquest.Infrastructure.Utils.Interface;
 
 namespace SongsOfConquest.Common.Gamestate
 {

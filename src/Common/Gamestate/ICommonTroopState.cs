@@ -1,6 +1,5 @@
 using System;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Bootstrap.Content;
 
 namespace SongsOfConquest.Common.Gamestate
 {

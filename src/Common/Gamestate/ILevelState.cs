@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SongsOfConquest.Common.Bootstrap.Content;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Map;
 

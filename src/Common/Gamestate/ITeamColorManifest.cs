@@ -1,4 +1,3 @@
-using Fennelia.Utilities.Editor;
 
 namespace SongsOfConquest.Common.Gamestate
 {

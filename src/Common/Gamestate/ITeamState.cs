@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Fennelia.Utilities.Editor;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Bootstrap.Content;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Lobby;
 

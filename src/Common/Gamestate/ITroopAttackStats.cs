@@ -1,6 +1,4 @@
 using Fennelia.Utilities;
-using SongsOfConquest.Common.Bootstrap.Content;
-using SongsOfConquest.Common.Utilities.ModManagement;
 
 namespace SongsOfConquest.Common.Gamestate
 {

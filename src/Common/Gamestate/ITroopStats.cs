@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Bootstrap.Content;
 
 namespace SongsOfConquest.Common.Gamestate
 {

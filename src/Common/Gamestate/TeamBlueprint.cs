@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Common.Bootstrap.Content;
 using SongsOfConquest.Common.Lobby;
 
 namespace SongsOfConquest.Common.Gamestate

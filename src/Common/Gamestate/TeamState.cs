@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate.Unit;
-using SongsOfConquest.Common.Gamestate.Unit.Wield;
 using SongsOfConquest.Common.Lobby;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate.Unit;
-using SongsOfConquest.Common.Gamestate.Unit.Wield;
-using SongsOfConquest.Common.Infrastructure.Utils;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Fennelia.Utilities;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Infrastructure;
 using Fennelia.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;

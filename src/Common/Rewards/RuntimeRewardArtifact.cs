@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Data;
 
 namespace SongsOfConquest.Common.Rewards
 {

@@ -1,6 +1,5 @@
 using System;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Data;
 
 namespace SongsOfConquest.Common.Rewards
 {

@@ -2,7 +2,6 @@ using System;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Data;
 using UnityEngine;
 using UnityEngine.Serialization;
 

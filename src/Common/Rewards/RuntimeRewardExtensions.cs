@@ -8,7 +8,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Functional;
 
 namespace SongsOfConquest.Common.Rewards {
   /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Data;
 using Fennelia.Utilities;
 using UnityEngine;
 

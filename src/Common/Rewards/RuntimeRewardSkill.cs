@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Data;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Rewards

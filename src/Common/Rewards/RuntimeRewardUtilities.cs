@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CommanderUtilsDef;
 using Fennelia.Networking;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure;

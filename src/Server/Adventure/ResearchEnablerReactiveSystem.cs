@@ -10,8 +10,6 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Common.Behaviours.AI;
-using SongsOfConquest.Common.Behaviours.AI.Brain;
 using Fennelia.MapGenerator.UVX;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Entities;

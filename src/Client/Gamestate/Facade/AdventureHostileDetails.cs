@@ -7,7 +7,6 @@ using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.Menu.Tooltip;
-using Fennelia.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement;
 
 namespace SongsOfConquest.Client.Gamestate.Facade

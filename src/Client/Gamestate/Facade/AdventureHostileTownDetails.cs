@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Fennelia.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common;

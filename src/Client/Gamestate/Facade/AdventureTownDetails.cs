@@ -9,7 +9,6 @@ using SongsOfConquest.Common.Localization;
 
 using SongsOfConquest.Client.InputManagement;
 
-using Fennelia.Client.InputManagement;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Client.InputManagement;
 
-using Fennelia.Client.InputManagement;
 
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;

@@ -1,7 +1,6 @@
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Grid;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
 

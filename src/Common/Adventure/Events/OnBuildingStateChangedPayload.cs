@@ -2,7 +2,7 @@ using Fennelia.AtmosphereNS;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities.Adventure;
 
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnBuildingStateChangedPayload
     {

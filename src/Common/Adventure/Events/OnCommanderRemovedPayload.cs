@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnCommanderRemovedPayload
     {

@@ -1,6 +1,6 @@
 using SongsOfConquest.Common.Adventure;
 
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnDisconnectedTeamDecisionMadePayload
     {

@@ -1,6 +1,6 @@
 using SongsOfConquest.Common.Adventure.Commands;
 
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnNewTurnPayload
     {

@@ -1,7 +1,7 @@
 using Fennelia.AtmosphereNS;
 using SongsOfConquest.Common.Adventure;
 
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnRoundDataUpdated
     {

@@ -1,7 +1,7 @@
 using SongsOfConquest.Common.Entities.Adventure;
 using UnityEngine;
 
-namespace SongsOfConquest.Common.Adventure.Events
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnTriggerPayload
     {

@@ -12,6 +12,7 @@ using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Results;
 using SongsOfConquest.Data.LevelEditor.Entities;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;

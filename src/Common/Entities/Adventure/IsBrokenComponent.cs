@@ -1,4 +1,5 @@
 using System;
+using Fennelia.Utilities;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -174,7 +174,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         var teamId = _adventureFacade.MapEntities.GetOwningTeamId(request.MapEntityId);
 
         // Queued first so the level change is sent before the moves, removals and creations below.
-        Add(new Response(teamId, request.MapEntityId, nextLevel), Commands.ResponseProcessType.MASTER_FIRST);
+        Add(new Response(teamId, request.MapEntityId, nextLevel), Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
 
         // Uses the full box, wall ring included, so commanders standing on future wall tiles are
         // moved too.

@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
           MapEntityId = request.MapEntityId,
           Name = request.Name
-        }, Commands.ResponseProcessType.MASTER_FIRST);
+        }, Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
       }
     }
 

@@ -44,11 +44,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
         if (request.TeamId >= 0)
         {
           var client = _facade.Teams.GetClientForTeam(request.TeamId);
-          Add(response, Commands.ResponseProcessType.FOR_OTHERS_ONLY, client);
+          Add(response, Fennelia.Networking.Commands.ResponseProcessType.FOR_OTHERS_ONLY, client);
           return;
         }
         
-        Add(response, Commands.ResponseProcessType.FOR_ALL);
+        Add(response, Fennelia.Networking.Commands.ResponseProcessType.FOR_ALL);
       }
     }
 

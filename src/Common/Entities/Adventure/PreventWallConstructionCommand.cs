@@ -43,7 +43,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
           MapEntityId = request.MapEntityId,
           PreventWallConstruction = request.PreventWallConstruction
-        }, Commands.ResponseProcessType.MASTER_FIRST);
+        }, Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
       }
     }
 

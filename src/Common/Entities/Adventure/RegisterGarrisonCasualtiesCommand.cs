@@ -111,7 +111,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
           // If we lost some troops in the garrison, we need to reduce the structure of the garrison entity
           if (casualtiesToSendInResponse.Count > 0)
           {
-            Add(new Response(garrisonEntity.Id, casualtiesToSendInResponse), Commands.ResponseProcessType.MASTER_FIRST);
+            Add(new Response(garrisonEntity.Id, casualtiesToSendInResponse), Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
           }
 
           // This indicates that we destroyed an entire garrison, and so should pillage

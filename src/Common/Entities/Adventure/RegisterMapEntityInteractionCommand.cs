@@ -34,7 +34,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
       protected override void Build(Request request, int clientID)
       {
-        Add(new Response(request.InteractorId, request.MapEntityId), Commands.ResponseProcessType.MASTER_FIRST);
+        Add(new Response(request.InteractorId, request.MapEntityId), Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
       }
     }
 

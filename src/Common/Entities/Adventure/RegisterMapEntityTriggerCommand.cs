@@ -37,7 +37,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
       protected override void Build(Request request, int clientID)
       {
-        Add(new Response(request.InteractorId, request.MapEntityId, request.Identifier), Commands.ResponseProcessType.MASTER_FIRST);
+        Add(new Response(request.InteractorId, request.MapEntityId, request.Identifier), Fennelia.Networking.Commands.ResponseProcessType.MASTER_FIRST);
       }
     }
 

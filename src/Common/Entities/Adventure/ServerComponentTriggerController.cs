@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.AtmosphereNS;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Sound;
 using SongsOfConquest.Common.Adventure;

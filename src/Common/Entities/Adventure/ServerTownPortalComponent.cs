@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Fennelia.GameConfig;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai;

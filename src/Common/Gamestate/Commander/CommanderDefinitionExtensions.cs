@@ -1,7 +1,6 @@
 using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Localizations;
 using System.Linq;
 
 namespace SongsOfConquest.Common.Gamestate.Commander

@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Artworks;
-using SongsOfConquest.Common.Attacks;
-using SongsOfConquest.Common.Base;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Levels;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Common.Statuses;
-using SongsOfConquest.Common.Units;
 using Fennelia.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Levels;
-using SongsOfConquest.Common.Units;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Client.Factions;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Extensions;
-using SongsOfConquest.Common.Gamestate.Assets;
-using SongsOfConquest.Common.Gamestate.Template;
-using SongsOfConquest.Client.Services.Arc.Data;
+using static SongsOfConquest.Common.Extensions;
 using SongsOfConquest.Common.Gamestate.Unit;
-using SongsOfConquest.Common.History;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Gamestate.Facade

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.GameConfig;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Adventure.Random;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Map.Cache;
-using SongsOfConquest.Data;
-using SongsOfConquest.Skills;
 using UnityEngine;
 using Zenject;
 

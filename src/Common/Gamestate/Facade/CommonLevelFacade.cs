@@ -9,7 +9,6 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Adventure.Map.Provider;
-using SongsOfConquest.Server.GameLogic.MapEntities;
 using Unity.Mathematics;
 using UnityEngine;
 using static UnityEngine.Mathf;

@@ -2,16 +2,12 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Fennelia.Networking;
-using SongsOfConquest.UI;
-using SongsOfConquest.UI.Employables;
 using Fennelia.Utilities.Criteria;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using UnityEngine;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.Facade.Battle;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Level;
-using SongsOfConquest.Common.Injection.InstallerStates.Factory;
 using SongsOfConquest.Common.Economy;
 
 namespace SongsOfConquest.Common.Gamestate.Facade

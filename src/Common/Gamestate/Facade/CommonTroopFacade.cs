@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.Services.Arc.Data;
-using SongsOfConquest.Common.AsyncFunctions.Services;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.Factions;
-using SongsOfConquest.Common.Gamestate.Assets;
 using SongsOfConquest.Common.Gamestate.Unit;
 using UnityEngine;
 

@@ -3,18 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Analytics;
 using Fennelia.Networking;
-using Fennelia.Networking.Games.Multiplayer;
 using Fennelia.UtilityAI.DevTools;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate.Commander;
-using SongsOfConquest.Common.Gamestate.Team;
 using SongsOfConquest.Common.Gamestate.Troop;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Common.Utilities;
-using SongsOfConquest.Common.Utilities.Networking;
 using SongsOfConquest.Client.Settings;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using _2_GameDataLayer.Map.Cache;
 using Bitwave.Platform.Unity;
 using Fennelia.Cartography;
 using Fennelia.Pathfinding;
-using PathfindingDef;
 using SongsOfConquest.Common.Gamestate;
 using Unity.Mathematics;
 using UnityEngine;

@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Server.Adventure.Map
+namespace SongsOfConquest.Server.Adventure.Map.Provider
 {
     /// <summary>
     /// Members without explicit values count up from 0: Adventure is 0, Battle 1, Campaign 2. The

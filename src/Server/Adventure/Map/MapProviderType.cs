@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Server.Adventure.Map
+namespace SongsOfConquest.Server.Adventure.Map.Provider
 {
     /// <summary>
     /// The sources a map can be loaded from.
@@ -8,6 +8,7 @@ namespace SongsOfConquest.Server.Adventure.Map
         Internal,
         Local,
         Random,
-        LocalDownloaded
+        LocalDownloaded,
+        Official
     }
 }

@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Server.Adventure.Map
+namespace SongsOfConquest.Server.Adventure.Map.Provider
 {
     /// <summary>
     /// Categories used to filter maps.

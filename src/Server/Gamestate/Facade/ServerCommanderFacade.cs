@@ -9,7 +9,6 @@ using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Combat;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;

@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Common.Adventure.Commands.Multiplayer
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnSyncAdventureStateCompletePayload
     {

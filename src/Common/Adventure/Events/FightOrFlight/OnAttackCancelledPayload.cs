@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Common.Adventure.Events.FightOrFlight
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnAttackCancelledPayload
     {

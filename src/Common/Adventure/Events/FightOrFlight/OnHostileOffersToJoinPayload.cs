@@ -1,7 +1,7 @@
 using UnityEngine;
 using SongsOfConquest.Common.Adventure.FightOrFlight;
 
-namespace SongsOfConquest.Common.Adventure.Events.FightOrFlight
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnHostileOffersToJoinPayload
     {

@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnConstructionStartedPayload
     {

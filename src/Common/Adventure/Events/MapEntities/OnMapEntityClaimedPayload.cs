@@ -1,6 +1,6 @@
 using SongsOfConquest.Common.Entities.Adventure;
 
-namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnMapEntityClaimedPayload
     {

@@ -1,6 +1,5 @@
-using SongsOfConquest.Entities;
 
-namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnMapEntityConvertCompletedPayload
     {

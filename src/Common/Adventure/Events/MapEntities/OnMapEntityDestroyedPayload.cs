@@ -1,8 +1,7 @@
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Entities;
 
-namespace SongsOfConquest.Common.Adventure.Events.MapEntities
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnMapEntityDestroyedPayload
     {

@@ -1,4 +1,4 @@
-namespace SongsOfConquest.Common.Adventure.Events.TeamLost
+namespace SongsOfConquest.Common.Gamestate.Facade
 {
     public class OnTeamLostPayload
     {

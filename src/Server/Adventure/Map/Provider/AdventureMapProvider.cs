@@ -8,7 +8,7 @@ using Fennelia.Utilities;
 using SongsOfConquest.Adventure.Map;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Mods;
 using UnityEngine.Pool;
 

@@ -1,7 +1,7 @@
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using UnityEngine;
 
 namespace SongsOfConquest.Server.Adventure.Map.Provider

@@ -4,7 +4,7 @@ using Bitwave.Platform;
 using Cysharp.Threading.Tasks;
 using SongsOfConquest.Common.Adventure.Map;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 
 namespace SongsOfConquest.Server.Adventure.Map.Provider
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.World.Province;
 
 namespace SongsOfConquest.Server.Adventure.Map.Provider
 {

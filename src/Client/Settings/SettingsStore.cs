@@ -1,0 +1,106 @@
+using System;
+
+namespace SongsOfConquest.Client.Settings
+{
+    /// <summary>
+    /// Reads and writes settings in the engine's PlayerPrefs under a key prefix. Every write is
+    /// saved at once and reported through the change callback.
+    /// </summary>
+    public class SettingsStore
+    {
+        private readonly string _prefix;
+        private readonly Action _onChanged;
+
+        public SettingsStore(string prefix, Action onChanged)
+        {
+            _prefix = prefix;
+            _onChanged = onChanged;
+        }
+
+        public SettingsStore CreateChild(string name)
+        {
+            return new SettingsStore(_prefix + name + ".", _onChanged);
+        }
+
+        public bool GetBool(string name, bool defaultValue)
+        {
+            return UnityEngine.PlayerPrefs.GetInt(_prefix + name, defaultValue ? 1 : 0) != 0;
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            SetInt(name, value ? 1 : 0);
+        }
+
+        public int GetInt(string name, int defaultValue)
+        {
+            return UnityEngine.PlayerPrefs.GetInt(_prefix + name, defaultValue);
+        }
+
+        public void SetInt(string name, int value)
+        {
+            var key = _prefix + name;
+            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetInt(key, value) == value)
+            {
+                return;
+            }
+
+            UnityEngine.PlayerPrefs.SetInt(key, value);
+            Saved();
+        }
+
+        public float GetFloat(string name, float defaultValue)
+        {
+            return UnityEngine.PlayerPrefs.GetFloat(_prefix + name, defaultValue);
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            var key = _prefix + name;
+            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetFloat(key, value) == value)
+            {
+                return;
+            }
+
+            UnityEngine.PlayerPrefs.SetFloat(key, value);
+            Saved();
+        }
+
+        public string GetString(string name, string defaultValue)
+        {
+            return UnityEngine.PlayerPrefs.GetString(_prefix + name, defaultValue);
+        }
+
+        public void SetString(string name, string value)
+        {
+            var key = _prefix + name;
+            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetString(key, value) == value)
+            {
+                return;
+            }
+
+            UnityEngine.PlayerPrefs.SetString(key, value ?? string.Empty);
+            Saved();
+        }
+
+        public void DeleteKey(string name)
+        {
+            var key = _prefix + name;
+            if (!UnityEngine.PlayerPrefs.HasKey(key))
+            {
+                return;
+            }
+
+            UnityEngine.PlayerPrefs.DeleteKey(key);
+            Saved();
+        }
+
+        public bool HasKey(string name) => UnityEngine.PlayerPrefs.HasKey(_prefix + name);
+
+        private void Saved()
+        {
+            UnityEngine.PlayerPrefs.Save();
+            _onChanged?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+namespace SongsOfConquest.Client.UI
+{
+    /// <summary>
+    /// The named text colours of the UI; FontManifest gives the colour of each.
+    /// </summary>
+    public enum FontColor
+    {
+        Default = 0,
+        AA_Red = 1,
+        Aquamarine = 2,
+        BLACK = 3,
+        BLUE = 4,
+        Body = 5,
+        BrightGreen = 6,
+        CadetBlue = 7,
+        Committed = 8,
+        DarkBrown = 9,
+        DarkGray = 10,
+        def = 11,
+        DisabledText = 12,
+        ErrorRed = 13,
+        Gold16 = 14,
+        Grey = 15,
+        GreyText = 16,
+        HaloYellow = 17,
+        HighlighRed = 18,
+        IconDarkBlight = 19,
+        IconEndOfTurnPurple = 20,
+        IconGreen = 21,
+        IconLightTomato = 22,
+        IconRed = 23,
+        Main = 24,
+        MenuLightYellow = 25,
+        Negative = 26,
+        Neutral = 27,
+        NormalText = 28,
+        Orange = 29,
+        Positive = 30,
+        Prefab = 31,
+        promptMuted = 32,
+        Red = 33,
+        subHeader = 34,
+        TextDefault = 35,
+        TextMagenta = 36,
+        TextWhite = 37,
+        Untradable = 38,
+        Warning = 39,
+        WarningSecondary = 40,
+        WHITE = 41,
+        White = 42,
+        White2 = 43,
+    }
+}

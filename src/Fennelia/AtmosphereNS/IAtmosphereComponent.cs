@@ -1,0 +1,16 @@
+using Unity.Mathematics;
+
+namespace Fennelia.AtmosphereNS
+{
+    /// <summary>
+    /// A place on the map with its own weather: full strength within Radius, fading out over
+    /// BlendDistance beyond it.
+    /// </summary>
+    public interface IAtmosphereComponent
+    {
+        float3 Position { get; }
+        float Radius { get; }
+        float BlendDistance { get; }
+        AtmosphereCondition Condition { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fennelia.Cartography.Grid
+{
+    public interface ICartographyGridRenderer : IDisposable
+    {
+        void Render();
+    }
+}

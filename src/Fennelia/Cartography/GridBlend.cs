@@ -1,0 +1,11 @@
+namespace Fennelia.Cartography
+{
+    /// <summary>
+    /// How a grid overlay tile mixes with the terrain under it.
+    /// </summary>
+    public enum GridBlend
+    {
+        Alpha = 0,
+        Additive = 1
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Fennelia.Cartography.Sky
+{
+    /// <summary>
+    /// The sky colours a ground type gives the scene above it.
+    /// </summary>
+    public interface ISkyColor
+    {
+        Color Top { get; }
+        Color Horizon { get; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+namespace Fennelia.Cartography.Sky
+{
+    /// <summary>
+    /// Keeps the current sky colours and blends them towards a target; nothing is drawn.
+    /// </summary>
+    public class SkyRenderer : ISkyRenderer
+    {
+        private readonly SkySettings _settings;
+
+        public SkyRenderer(SkySettings settings)
+        {
+            _settings = settings ?? new SkySettings();
+            Top = _settings.DefaultTop;
+            Horizon = _settings.DefaultHorizon;
+        }
+
+        public Color Top { get; private set; }
+        public Color Horizon { get; private set; }
+
+        public void Blend(ISkyColor target, float deltaTime)
+        {
+            var targetTop = target?.Top ?? _settings.DefaultTop;
+            var targetHorizon = target?.Horizon ?? _settings.DefaultHorizon;
+            var t = Math.Max(0f, Math.Min(1f, _settings.BlendSpeed * deltaTime));
+            Top = Color.Lerp(Top, targetTop, t);
+            Horizon = Color.Lerp(Horizon, targetHorizon, t);
+        }
+    }
+}

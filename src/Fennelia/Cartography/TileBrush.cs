@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+namespace Fennelia.Cartography
+{
+    /// <summary>
+    /// Serialized description of a terrain brush drawn on single tiles. It only holds its
+    /// settings; nothing is drawn.
+    /// </summary>
+    [Serializable]
+    public class TileBrush
+    {
+        public string name;
+        public Material material;
+        [Range(0f, 1f)] public float density = 1f;
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+namespace Fennelia.Cartography
+{
+    /// <summary>
+    /// Serialized description of a terrain brush drawn once over the whole world. It only holds its
+    /// settings; nothing is drawn.
+    /// </summary>
+    [Serializable]
+    public class WorldBrush
+    {
+        public string name;
+        public Material material;
+        [Range(0f, 1f)] public float density = 1f;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Fennelia.MapGenerator
+{
+    [Serializable]
+    public struct RoadTile
+    {
+        public RoadType type;
+    }
+}

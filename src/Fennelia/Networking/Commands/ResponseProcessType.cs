@@ -1,0 +1,95 @@
+using System;
+
+namespace Fennelia.Networking.Commands
+{
+    /// <summary>
+    /// Says on which peers a built response is executed. The server is authoritative: a response
+    /// runs on the server first (ExecuteOnServer) and is then sent to the clients (SendToClients)
+    /// in the order the builder added it. When a list of clients is given with the response, only
+    /// those clients receive it; with FOR_OTHERS_ONLY the listed clients are left out instead.
+    /// A null list, or one holding the server's id -1, means every
+    /// connected client. The master (hosting) client always receives its
+    /// copy before the other clients.
+    ///
+    /// The command files name the same behaviour in many ways (Broadcast, ToAll, Everyone, ...);
+    /// all of those stand for "server, then every addressed client". Executors that must only act
+    /// on one side check <see cref="ExecutorInfo"/>.
+    /// </summary>
+    [Flags]
+    public enum ResponseProcessType
+    {
+        /// <summary>Executed by the server's processor only; no client receives it.</summary>
+        ExecuteOnServer = 1,
+
+        /// <summary>Sent to the addressed clients only; the server does not execute it.</summary>
+        SendToClients = 2,
+
+        /// <summary>The given client list names the clients to leave out.</summary>
+        ExcludeListedClients = 4,
+
+        /// <summary>Executed on every peer; the given clients, if any, are left out.</summary>
+        FOR_OTHERS_ONLY = ExecuteOnServer | SendToClients | ExcludeListedClients,
+
+        AfterAll = ExecuteOnServer | SendToClients,
+        AfterNetworkSynchronized = ExecuteOnServer | SendToClients,
+        All = ExecuteOnServer | SendToClients,
+        AllClientsAddToHistory = ExecuteOnServer | SendToClients,
+        AllPlayers = ExecuteOnServer | SendToClients,
+        Always = ExecuteOnServer | SendToClients,
+        BeforeExecute = ExecuteOnServer | SendToClients,
+        Both = ExecuteOnServer | SendToClients,
+        BothInWaiting = ExecuteOnServer | SendToClients,
+        Broadcast = ExecuteOnServer | SendToClients,
+        BroadcastToClients = ExecuteOnServer | SendToClients,
+        Client = ExecuteOnServer | SendToClients,
+        ClientAndServer = ExecuteOnServer | SendToClients,
+        ClientCosmetic = ExecuteOnServer | SendToClients,
+        ClientSideRequest = ExecuteOnServer | SendToClients,
+        ClientsOnly = ExecuteOnServer | SendToClients,
+        Everyone = ExecuteOnServer | SendToClients,
+        EXECUTE = ExecuteOnServer | SendToClients,
+        ExecuteAndForwardToClients = ExecuteOnServer | SendToClients,
+        ExecuteOnAll = ExecuteOnServer | SendToClients,
+        FOR_ALL = ExecuteOnServer | SendToClients,
+        ForceExecuteAsServer = ExecuteOnServer | SendToClients,
+        ForwardToClients = ExecuteOnServer | SendToClients,
+        Gameplay = ExecuteOnServer | SendToClients,
+        GameState = ExecuteOnServer | SendToClients,
+        Global = ExecuteOnServer | SendToClients,
+        Immediate = ExecuteOnServer | SendToClients,
+        LimitOne = ExecuteOnServer | SendToClients,
+        ListenServerAndLocalClient = ExecuteOnServer | SendToClients,
+        Local = ExecuteOnServer | SendToClients,
+        LocalAndRemote = ExecuteOnServer | SendToClients,
+        Localize = ExecuteOnServer | SendToClients,
+        LocalOnly = ExecuteOnServer | SendToClients,
+        MainStateQueue = ExecuteOnServer | SendToClients,
+        MASTER_FIRST = ExecuteOnServer | SendToClients,
+        Mergeable = ExecuteOnServer | SendToClients,
+        NonHost = ExecuteOnServer | SendToClients,
+        Normal = ExecuteOnServer | SendToClients,
+        OnServerAndAllClients = ExecuteOnServer | SendToClients,
+        PerClient = ExecuteOnServer | SendToClients,
+        ProcessByClientsAndServer = ExecuteOnServer | SendToClients,
+        ProcessOnlyByDedicatedServerAndClients = ExecuteOnServer | SendToClients,
+        RunNow = ExecuteOnServer | SendToClients,
+        Self = ExecuteOnServer | SendToClients,
+        SendAfterNetworkSynchronized = ExecuteOnServer | SendToClients,
+        SEQUENTIALLY = ExecuteOnServer | SendToClients,
+        SERVER_AND_CLIENT = ExecuteOnServer | SendToClients,
+        ServerAndClient = ExecuteOnServer | SendToClients,
+        ServerAuthority = ExecuteOnServer | SendToClients,
+        ServerHostAndClients = ExecuteOnServer | SendToClients,
+        ServerOnly = ExecuteOnServer | SendToClients,
+        Simulate = ExecuteOnServer | SendToClients,
+        SpecialTiming = ExecuteOnServer | SendToClients,
+        SYNCHRONOUSLY = ExecuteOnServer | SendToClients,
+        SyncLocal = ExecuteOnServer | SendToClients,
+        ToAll = ExecuteOnServer | SendToClients,
+        ToAllClients = ExecuteOnServer | SendToClients,
+        ToClientTeam = ExecuteOnServer | SendToClients,
+        ToOneClient = ExecuteOnServer | SendToClients,
+        Unicast = ExecuteOnServer | SendToClients,
+        WaitForClientResponse = ExecuteOnServer | SendToClients,
+    }
+}

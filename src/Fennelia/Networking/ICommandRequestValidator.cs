@@ -1,0 +1,14 @@
+using System;
+
+namespace Fennelia.Networking
+{
+    /// <summary>
+    /// Untyped view of a request validator, used by the command processors.
+    /// </summary>
+    public interface ICommandRequestValidator
+    {
+        Type RequestType { get; }
+
+        ValidationResult Validate(ICommandRequest request, int clientID, ValidationInfo info);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fennelia.Networking
+{
+    /// <summary>
+    /// The players of the game as the server sees them.
+    /// </summary>
+    public interface IServerPlayerManager : IPlayerManager
+    {
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using Fennelia.Networking.Commands;
+
+namespace Fennelia.Networking
+{
+    /// <summary>
+    /// The local game's server connection. When a client leaves, its teams are freed before
+    /// onClientDisconnected is raised. Raw messages have no receiver in a local game; they are
+    /// noted in the game's activity log.
+    /// </summary>
+    public class LocalNetworkServer : INetworkServer, IDisposable
+    {
+        private readonly LocalCommandChannel _channel;
+        private readonly NetworkTeamRegistry _teams;
+        private readonly LocalGame _game;
+
+        public bool ShouldCompressMessages => false;
+
+        public Action<int> onClientDisconnected { get; set; }
+
+        public LocalNetworkServer(LocalCommandChannel channel, NetworkTeamRegistry teams, LocalGame game)
+        {
+            _channel = channel;
+            _teams = teams;
+            _game = game;
+            _channel.OnClientDisconnected += HandleClientDisconnected;
+        }
+
+        public void SendAll(NetworkMessage message)
+        {
+            _game.AddActivity($"Message {message.Type} ({message.Data.Length} bytes) to {_channel.ClientIds.Count} client(s)");
+        }
+
+        public void Dispose()
+        {
+            _channel.OnClientDisconnected -= HandleClientDisconnected;
+        }
+
+        private void HandleClientDisconnected(int clientId)
+        {
+            _teams.ReleaseClient(clientId);
+            onClientDisconnected?.Invoke(clientId);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Fennelia.Networking.Commands;
+using Fennelia.Networking.Photon;
+using Zenject;
+
+namespace Fennelia.Networking
+{
+    /// <summary>
+    /// Binds what the server and client sides of a local game share, in their common parent
+    /// container: the command channel, the team slots, the players, the game (IGame) and the
+    /// network manager (ILavaNetManager, INetworkManager). Install ServerNetworkingInstaller in
+    /// the server's child container and ClientNetworkingInstaller in the client's.
+    /// </summary>
+    public class NetworkingInstaller : Installer<NetworkingInstaller>
+    {
+        public override void InstallBindings()
+        {
+            Container.Bind<LocalCommandChannel>().AsSingle();
+            Container.Bind<NetworkTeamRegistry>().AsSingle();
+            Container.BindInterfacesAndSelfTo<NetworkPlayerRegistry>().AsSingle();
+            Container.BindInterfacesAndSelfTo<LocalGame>().AsSingle();
+            Container.BindInterfacesAndSelfTo<PhotonNetworkManager>().AsSingle();
+        }
+    }
+}

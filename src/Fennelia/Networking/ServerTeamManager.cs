@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using Fennelia.Networking.Commands;
+using Zenject;
+
+namespace Fennelia.Networking
+{
+    /// <summary>
+    /// The server's team manager over the game's shared team slots.
+    /// </summary>
+    public class ServerTeamManager : IServerTeamManager
+    {
+        private readonly NetworkTeamRegistry _registry;
+        private readonly LocalCommandChannel _channel;
+
+        public ServerTeamManager(NetworkTeamRegistry registry, [InjectOptional] LocalCommandChannel channel)
+        {
+            _registry = registry;
+            _channel = channel ?? LocalCommandChannel.Default;
+        }
+
+        public Action OnChanged
+        {
+            get => _registry.OnChanged;
+            set => _registry.OnChanged = value;
+        }
+
+        public ITeam[] All => _registry.All;
+
+        public ITeam Get(int teamId)
+        {
+            return _registry.Get(teamId);
+        }
+
+        public bool IsPlayerInTeam(int clientId, int teamId)
+        {
+            return _registry.Get(teamId)?.ControlledByClient(clientId) == true;
+        }
+
+        public void ForceJoin(int clientId, int teamId)
+        {
+            _registry.Change(teamId, team => team.Client = clientId);
+        }
+
+        public void ForceLeave(int clientId, int teamId)
+        {
+            NetworkTeam team = _registry.Get(teamId);
+            if (team == null || !team.ControlledByClient(clientId))
+            {
+                return;
+            }
+
+            _registry.Change(teamId, t => t.Client = NetworkTeam.NoClient);
+        }
+
+        public void ClearTeam(int teamId)
+        {
+            _registry.Change(teamId, team =>
+            {
+                team.Client = NetworkTeam.NoClient;
+                team.IsComputerControlled = false;
+            });
+        }
+
+        public void SetComputerControlled(int teamId, bool isComputerControlled)
+        {
+            _registry.Change(teamId, team => team.IsComputerControlled = isComputerControlled);
+        }
+
+        public void SetName(int teamId, string name)
+        {
+            _registry.Change(teamId, team => team.Name = name);
+        }
+
+        public void SetColor(int teamId, int color)
+        {
+            _registry.Change(teamId, team => team.Color = color);
+        }
+
+        public bool IsMasterClient(int clientId)
+        {
+            return clientId >= 0 && _channel.MasterClientId == clientId;
+        }
+
+        public void RemoveAllEmpty()
+        {
+            _registry.RemoveWhere(team => !team.HasClient && !team.IsComputerControlled);
+        }
+    }
+}

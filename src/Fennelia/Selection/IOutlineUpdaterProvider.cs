@@ -1,0 +1,10 @@
+namespace Fennelia.Selection
+{
+    /// <summary>
+    /// Supplies the outline look used for a context.
+    /// </summary>
+    public interface IOutlineUpdaterProvider
+    {
+        float OutlineThickness { get; }
+    }
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+
+namespace Fennelia.Utilities
+{
+    /// <summary>
+    /// A one-shot completion handle. Callbacks registered with Wait or Then run once, when
+    /// Complete is called, or at once if the handle is already complete.
+    /// </summary>
+    public class Async
+    {
+        private readonly object _lock = new object();
+        private List<Action> _callbacks;
+        private volatile bool _isCompleted;
+
+        public bool IsCompleted => _isCompleted;
+
+        public static Async MakePrecompleted()
+        {
+            var async = new Async();
+            async.Complete();
+            return async;
+        }
+
+        public static Async<T> MakePrecompleted<T>(T result)
+        {
+            return Async<T>.MakePrecompleted(result);
+        }
+
+        /// <summary>Completes when the given task finishes; a failure is logged and still completes the handle.</summary>
+        public static Async FromUniTask(UniTask task)
+        {
+            var async = new Async();
+            var awaiter = task.GetAwaiter();
+            if (awaiter.IsCompleted)
+            {
+                FinishFromAwaiter(async, awaiter);
+                return async;
+            }
+
+            awaiter.OnCompleted(() => FinishFromAwaiter(async, awaiter));
+            return async;
+        }
+
+        public static Async FromUniTask(Func<UniTask> taskFactory)
+        {
+            return FromUniTask(taskFactory());
+        }
+
+        public static Async<T> FromUniTask<T>(UniTask<T> task)
+        {
+            var async = new Async<T>();
+            var awaiter = task.GetAwaiter();
+            if (awaiter.IsCompleted)
+            {
+                FinishFromAwaiter(async, awaiter);
+                return async;
+            }
+
+            awaiter.OnCompleted(() => FinishFromAwaiter(async, awaiter));
+            return async;
+        }
+
+        public static Async<T> FromUniTask<T>(Func<UniTask<T>> taskFactory)
+        {
+            return FromUniTask(taskFactory());
+        }
+
+        private static void FinishFromAwaiter(Async async, UniTask.Awaiter awaiter)
+        {
+            try
+            {
+                awaiter.GetResult();
+            }
+            catch (Exception exception)
+            {
+                UnityEngine.Debug.LogError(exception);
+            }
+
+            async.Complete();
+        }
+
+        private static void FinishFromAwaiter<T>(Async<T> async, UniTask<T>.Awaiter awaiter)
+        {
+            T result = default;
+            try
+            {
+                result = awaiter.GetResult();
+            }
+            catch (Exception exception)
+            {
+                UnityEngine.Debug.LogError(exception);
+            }
+
+            async.Complete(result);
+        }
+
+        public void Complete()
+        {
+            List<Action> callbacks;
+            lock (_lock)
+            {
+                if (_isCompleted)
+                {
+                    return;
+                }
+
+                OnCompleted();
+                _isCompleted = true;
+                callbacks = _callbacks;
+                _callbacks = null;
+            }
+
+            if (callbacks == null)
+            {
+                return;
+            }
+
+            // Callbacks registered while these run are invoked at once by Wait.
+            for (int i = 0; i < callbacks.Count; i++)
+            {
+                callbacks[i]();
+            }
+        }
+
+        /// <summary>Hook for derived handles that must store their result before callbacks run.</summary>
+        protected virtual void OnCompleted()
+        {
+        }
+
+        public void Wait(Action callback)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+
+            lock (_lock)
+            {
+                if (!_isCompleted)
+                {
+                    if (_callbacks == null)
+                    {
+                        _callbacks = new List<Action>();
+                    }
+
+                    _callbacks.Add(callback);
+                    return;
+                }
+            }
+
+            callback();
+        }
+
+        /// <summary>Runs the callback after completion and returns a handle that completes once it has run.</summary>
+        public Async Then(Action callback)
+        {
+            var next = new Async();
+            Wait(() =>
+            {
+                callback?.Invoke();
+                next.Complete();
+            });
+            return next;
+        }
+
+        public UniTask ToUniTask(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        {
+            if (_isCompleted)
+            {
+                return UniTask.CompletedTask;
+            }
+
+            var source = new UniTaskCompletionSource();
+            CancellationTokenRegistration registration = default;
+            if (cancellationToken.CanBeCanceled)
+            {
+                registration = cancellationToken.Register(() => source.TrySetCanceled());
+            }
+
+            Wait(() =>
+            {
+                registration.Dispose();
+                source.TrySetResult();
+            });
+            return source.Task;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+
+namespace Fennelia.Utilities
+{
+    /// <summary>
+    /// A one-shot completion handle carrying a result. Result is default until completion.
+    /// </summary>
+    public class Async<T> : Async
+    {
+        private T _result;
+        private T _pendingResult;
+        private readonly object _resultLock = new object();
+
+        public T Result => _result;
+
+        public static new Async<T> MakePrecompleted()
+        {
+            var async = new Async<T>();
+            async.Complete(default(T));
+            return async;
+        }
+
+        public static Async<T> MakePrecompleted(T result)
+        {
+            var async = new Async<T>();
+            async.Complete(result);
+            return async;
+        }
+
+        public void Complete(T result)
+        {
+            lock (_resultLock)
+            {
+                if (IsCompleted)
+                {
+                    return;
+                }
+
+                _pendingResult = result;
+                Complete();
+            }
+        }
+
+        protected override void OnCompleted()
+        {
+            _result = _pendingResult;
+            _pendingResult = default;
+        }
+
+        public void Wait(Action<T> callback)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+
+            Wait(() => callback(_result));
+        }
+
+        public Async Then(Action<T> callback)
+        {
+            var next = new Async();
+            Wait(() =>
+            {
+                callback?.Invoke(_result);
+                next.Complete();
+            });
+            return next;
+        }
+
+        public new UniTask<T> ToUniTask(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        {
+            if (IsCompleted)
+            {
+                return UniTask.FromResult(_result);
+            }
+
+            var source = new UniTaskCompletionSource<T>();
+            CancellationTokenRegistration registration = default;
+            if (cancellationToken.CanBeCanceled)
+            {
+                registration = cancellationToken.Register(() => source.TrySetCanceled());
+            }
+
+            Wait(() =>
+            {
+                registration.Dispose();
+                source.TrySetResult(_result);
+            });
+            return source.Task;
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+
+namespace Fennelia.Utilities
+{
+    /// <summary>
+    /// A finite state machine keyed by T. ChangeState leaves the current state (its exit runs)
+    /// and enters the new one (its enter runs) at once; Update runs the current state's update.
+    /// Without re-entry, changing to the state already current does nothing.
+    /// </summary>
+    public class StateMachine<T>
+    {
+        private class DelegateState : IState
+        {
+            public Action OnEnter { get; set; }
+            public Action OnUpdate { get; set; }
+            public Action OnExit { get; set; }
+        }
+
+        private readonly Dictionary<T, IState> _states = new Dictionary<T, IState>();
+        private readonly string _name;
+        private readonly bool _doReentry;
+        private IState _currentState;
+        private bool _hasState;
+
+        public StateMachine(string name, bool doReentry = true)
+        {
+            _name = name;
+            _doReentry = doReentry;
+        }
+
+        public T CurrentStateType { get; private set; }
+
+        public IState CurrentStateObject => _currentState;
+
+        public TransitionState CurrentTransitionState { get; private set; } = TransitionState.Initializing;
+
+        public void RegisterState(T stateType, Action onEnter = null, Action onUpdate = null, Action onExit = null)
+        {
+            RegisterState(stateType, new DelegateState { OnEnter = onEnter, OnUpdate = onUpdate, OnExit = onExit });
+        }
+
+        public void RegisterState(T stateType, IState state)
+        {
+            if (state == null)
+            {
+                throw new ArgumentNullException(nameof(state));
+            }
+
+            _states[stateType] = state;
+        }
+
+        public IState GetStateObject(T stateType)
+        {
+            _states.TryGetValue(stateType, out var state);
+            return state;
+        }
+
+        public void ChangeState(T stateType)
+        {
+            if (!_states.TryGetValue(stateType, out var next))
+            {
+                throw new InvalidOperationException($"State machine {_name} has no state {stateType} registered");
+            }
+
+            if (_hasState && !_doReentry && EqualityComparer<T>.Default.Equals(CurrentStateType, stateType))
+            {
+                return;
+            }
+
+            var previous = _currentState;
+            if (_hasState)
+            {
+                previous.OnExit?.Invoke();
+            }
+
+            _currentState = next;
+            _hasState = true;
+            CurrentStateType = stateType;
+            CurrentTransitionState = TransitionState.Initializing;
+            next.OnEnter?.Invoke();
+        }
+
+        public void Update()
+        {
+            if (!_hasState)
+            {
+                return;
+            }
+
+            var state = _currentState;
+            CurrentTransitionState = TransitionState.Updating;
+            state.OnUpdate?.Invoke();
+        }
+
+        public override string ToString() => $"{_name}: {CurrentStateType} ({CurrentTransitionState})";
+    }
+}

@@ -1,0 +1,12 @@
+namespace Fennelia.UtilityAI.Blackboard
+{
+    /// <summary>
+    /// Something that reads or writes the blackboard; Configure hands it the blackboard.
+    /// </summary>
+    public interface IKnowledgeSource
+    {
+        bool IsEnabled { get; }
+
+        void Configure(IBlackboard blackboard);
+    }
+}

@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+
+namespace Fennelia.UtilityAI.Consideration
+{
+    /// <summary>
+    /// Combines the calculated considerations of an option. Indifferent considerations take no
+    /// part in any of these.
+    /// </summary>
+    public static class ConsiderationScoring
+    {
+        /// <summary>
+        /// The product of the scores, each compensated for the number of non-indifferent
+        /// considerations, times the product of their multipliers. With no such consideration the
+        /// result is 0. For example scores 0.5 and 0.8 with multipliers 1 and 2 give
+        /// 0.625 * 0.88 * 2 = 1.1.
+        /// </summary>
+        public static float CompensatedProduct(IReadOnlyList<IAiConsideration> considerations)
+        {
+            var count = 0;
+            foreach (var consideration in considerations)
+            {
+                if (!consideration.IsIndifferent)
+                {
+                    count++;
+                }
+            }
+
+            if (count == 0)
+            {
+                return 0f;
+            }
+
+            var score = 1f;
+            var multiplier = 1f;
+            foreach (var consideration in considerations)
+            {
+                if (consideration.IsIndifferent)
+                {
+                    continue;
+                }
+
+                score *= new AiUtilityScore(consideration.BaseScore).Compensate(count);
+                multiplier *= consideration.Multiplier;
+            }
+
+            return score * multiplier;
+        }
+
+        /// <summary>
+        /// The highest suggested rank; 0 when every consideration is indifferent.
+        /// </summary>
+        public static int HighestRank(IReadOnlyList<IAiConsideration> considerations)
+        {
+            var found = false;
+            var rank = 0;
+            foreach (var consideration in considerations)
+            {
+                if (consideration.IsIndifferent)
+                {
+                    continue;
+                }
+
+                if (!found || consideration.SuggestedRank > rank)
+                {
+                    rank = consideration.SuggestedRank;
+                    found = true;
+                }
+            }
+
+            return rank;
+        }
+
+        public static bool AnyPrioritized(IReadOnlyList<IAiConsideration> considerations)
+        {
+            foreach (var consideration in considerations)
+            {
+                if (!consideration.IsIndifferent && consideration.IsPrioritized)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SongsOfConquest
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>Seed value of GetRandom meaning "not seeded".</summary>
+        public const int Unseeded = -1;
+
+        /// <summary>Runs the action on each element in order.</summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>An element chosen with the engine's random generator; throws when there is none.</summary>
+        public static T Random<T>(this IEnumerable<T> source)
+        {
+            var list = AsList(source);
+            if (list.Count == 0)
+            {
+                throw new InvalidOperationException("Cannot pick a random element from an empty sequence");
+            }
+
+            return list[UnityEngine.Random.Range(0, list.Count)];
+        }
+
+        /// <summary>An element chosen from the seed: the same seed over the same sequence picks the same element. Throws when there is none.</summary>
+        public static T Random<T>(this IEnumerable<T> source, uint seed)
+        {
+            var list = AsList(source);
+            if (list.Count == 0)
+            {
+                throw new InvalidOperationException("Cannot pick a random element from an empty sequence");
+            }
+
+            return list[new System.Random(unchecked((int)seed)).Next(list.Count)];
+        }
+
+        /// <summary>
+        /// Picks an element, seeded unless the seed is Unseeded (-1); returns false, with the
+        /// default value, when the sequence is empty.
+        /// </summary>
+        public static bool GetRandom<T>(this IEnumerable<T> source, out T item, int seed = Unseeded)
+        {
+            var list = AsList(source);
+            if (list.Count == 0)
+            {
+                item = default;
+                return false;
+            }
+
+            int index = seed == Unseeded
+                ? UnityEngine.Random.Range(0, list.Count)
+                : new System.Random(seed).Next(list.Count);
+            item = list[index];
+            return true;
+        }
+
+        /// <summary>The positions of every element equal to the value (by the type's default equality).</summary>
+        public static IEnumerable<int> FindAllIndicesOf<T>(this T[] array, T value)
+        {
+            var comparer = EqualityComparer<T>.Default;
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (comparer.Equals(array[i], value))
+                {
+                    yield return i;
+                }
+            }
+        }
+
+        private static IReadOnlyList<T> AsList<T>(IEnumerable<T> source)
+        {
+            return source as IReadOnlyList<T> ?? source.ToList();
+        }
+    }
+}

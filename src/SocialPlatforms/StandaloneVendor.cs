@@ -1,0 +1,10 @@
+namespace SongsOfConquest.SocialPlatforms
+{
+    /// <summary>The store a desktop build was bought from; None for a build without a store.</summary>
+    public enum StandaloneVendor
+    {
+        None = 0,
+        Steam = 1,
+        Epic = 2,
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the platform layer's file access mode of a storage path.
+namespace Bitwave.Platform
+{
+    public enum FileAccess
+    {
+        Read,
+        Write,
+        ReadWrite,
+    }
+}

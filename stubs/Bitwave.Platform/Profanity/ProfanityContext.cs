@@ -1,0 +1,8 @@
+// Stand-in for the platform layer's kinds of text checked for profanity.
+namespace Bitwave.Platform
+{
+    public enum ProfanityContext
+    {
+        INGAME,
+    }
+}

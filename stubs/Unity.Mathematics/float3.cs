@@ -1,0 +1,76 @@
+// Stand-in for the game engine's Unity.Mathematics float3: a 3-component float vector with componentwise math.
+using System;
+using UnityEngine;
+
+namespace Unity.Mathematics
+{
+    [Serializable]
+    public struct float3 : IEquatable<float3>
+    {
+        public float x;
+        public float y;
+        public float z;
+
+        public static readonly float3 zero;
+
+        public float3(float x, float y, float z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+
+        public float3(float3 v)
+        {
+            x = v.x;
+            y = v.y;
+            z = v.z;
+        }
+
+        public float2 xz => new float2(x, z);
+        public float2 xy => new float2(x, y);
+
+        public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static float3 operator +(float3 a, float b) => new float3(a.x + b, a.y + b, a.z + b);
+        public static float3 operator +(float a, float3 b) => new float3(a + b.x, a + b.y, a + b.z);
+        public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static float3 operator -(float3 a, float b) => new float3(a.x - b, a.y - b, a.z - b);
+        public static float3 operator -(float a, float3 b) => new float3(a - b.x, a - b.y, a - b.z);
+        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
+        public static float3 operator *(float a, float3 b) => new float3(a * b.x, a * b.y, a * b.z);
+        public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
+        public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
+        public static float3 operator /(float a, float3 b) => new float3(a / b.x, a / b.y, a / b.z);
+        public static float3 operator %(float3 a, float3 b) => new float3(a.x % b.x, a.y % b.y, a.z % b.z);
+        public static float3 operator %(float3 a, float b) => new float3(a.x % b, a.y % b, a.z % b);
+        public static float3 operator %(float a, float3 b) => new float3(a % b.x, a % b.y, a % b.z);
+        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
+
+        public static bool3 operator ==(float3 a, float3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
+        public static bool3 operator ==(float3 a, float b) => new bool3(a.x == b, a.y == b, a.z == b);
+        public static bool3 operator !=(float3 a, float3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
+        public static bool3 operator !=(float3 a, float b) => new bool3(a.x != b, a.y != b, a.z != b);
+        public static bool3 operator <(float3 a, float3 b) => new bool3(a.x < b.x, a.y < b.y, a.z < b.z);
+        public static bool3 operator <(float3 a, float b) => new bool3(a.x < b, a.y < b, a.z < b);
+        public static bool3 operator <=(float3 a, float3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
+        public static bool3 operator <=(float3 a, float b) => new bool3(a.x <= b, a.y <= b, a.z <= b);
+        public static bool3 operator >(float3 a, float3 b) => new bool3(a.x > b.x, a.y > b.y, a.z > b.z);
+        public static bool3 operator >(float3 a, float b) => new bool3(a.x > b, a.y > b, a.z > b);
+        public static bool3 operator >=(float3 a, float3 b) => new bool3(a.x >= b.x, a.y >= b.y, a.z >= b.z);
+        public static bool3 operator >=(float3 a, float b) => new bool3(a.x >= b, a.y >= b, a.z >= b);
+
+        public static implicit operator float3(int3 v) => new float3(v.x, v.y, v.z);
+        public static implicit operator float3(float v) => new float3(v, v, v);
+        public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
+        public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
+
+        public bool Equals(float3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
+
+        public override bool Equals(object obj) => obj is float3 other && Equals(other);
+
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
+
+        public override string ToString() => $"float3({x}, {y}, {z})";
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the game engine's UnityEngine API: keeps code from being stripped.
+using System;
+
+namespace UnityEngine.Scripting {
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
+    public class PreserveAttribute : Attribute {
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the game engine's UnityEngine API: inspector spacing.
+using System;
+
+namespace UnityEngine {
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
+    public class SpaceAttribute : PropertyAttribute {
+        public readonly float height;
+
+        public SpaceAttribute() {
+            height = 8f;
+        }
+
+        public SpaceAttribute(float height) {
+            this.height = height;
+        }
+    }
+}

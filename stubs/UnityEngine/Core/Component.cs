@@ -1,0 +1,109 @@
+// Stand-in for the game engine's UnityEngine API: a part attached to a GameObject.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Internal;
+
+namespace UnityEngine {
+    public class Component : Object {
+        internal GameObject _gameObject;
+
+        public GameObject gameObject => _gameObject;
+
+        public Transform transform => (object)_gameObject != null ? _gameObject.transform : null;
+
+        public string tag {
+            get => _gameObject.tag;
+            set => _gameObject.tag = value;
+        }
+
+        internal override string GetObjectName() => (object)_gameObject != null ? _gameObject.name : base.GetObjectName();
+
+        internal override void SetObjectName(string value) {
+            if ((object)_gameObject != null) {
+                _gameObject.name = value;
+            } else {
+                base.SetObjectName(value);
+            }
+        }
+
+        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
+
+        public T GetComponent<T>() => _gameObject.GetComponent<T>();
+
+        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
+
+        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
+
+        public bool TryGetComponent(Type type, out Component component) => _gameObject.TryGetComponent(type, out component);
+
+        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
+
+        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
+
+        public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
+
+        public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
+
+        public Component GetComponentInChildren(Type type) => _gameObject.GetComponentInChildren(type, false);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive) => _gameObject.GetComponentInChildren(type, includeInactive);
+
+        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
+
+        public void GetComponentsInChildren<T>(List<T> results) => _gameObject.GetComponentsInChildren(false, results);
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => _gameObject.GetComponentsInChildren(includeInactive, result);
+
+        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>(false);
+
+        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
+
+        public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>(false);
+
+        public T[] GetComponentsInParent<T>(bool includeInactive) => _gameObject.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
+
+        public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, null, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
+
+        public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
+
+        public void BroadcastMessage(string methodName, object parameter) => _gameObject.BroadcastMessage(methodName, parameter);
+
+        internal virtual void OnAttached() {
+        }
+
+        // Runs when the owning hierarchy becomes active or inactive (or the component is added/removed).
+        internal virtual void OnActivationChanged(bool active) {
+        }
+
+        internal override void DestroyNow() {
+            if (_destroyed) {
+                return;
+            }
+            if (this is Transform) {
+                Debug.LogError("Destroying the Transform of a GameObject is not allowed; destroy the GameObject instead.");
+                return;
+            }
+            if ((object)_gameObject != null && _gameObject.activeInHierarchy) {
+                OnActivationChanged(false);
+            }
+            OnBeforeDestroy();
+            if ((object)_gameObject != null) {
+                _gameObject.RemoveComponentInternal(this);
+            }
+            base.DestroyNow();
+        }
+
+        internal virtual void OnBeforeDestroy() {
+        }
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for the game engine's UnityEngine API: logging to the console.
+using System;
+
+namespace UnityEngine {
+    public static class Debug {
+        public static bool isDebugBuild => true;
+
+        public static ILogger unityLogger { get; } = new ConsoleLogger();
+
+        public static void Log(object message) => Write("Log", message, null);
+        public static void Log(object message, Object context) => Write("Log", message, context);
+        public static void LogWarning(object message) => Write("Warning", message, null);
+        public static void LogWarning(object message, Object context) => Write("Warning", message, context);
+        public static void LogError(object message) => Write("Error", message, null);
+        public static void LogError(object message, Object context) => Write("Error", message, context);
+        public static void LogException(Exception exception) => Write("Exception", exception, null);
+        public static void LogException(Exception exception, Object context) => Write("Exception", exception, context);
+        public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args), null);
+        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args), null);
+        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args), null);
+
+        public static void Assert(bool condition) {
+            if (!condition) {
+                Write("Assert", "Assertion failed", null);
+            }
+        }
+
+        public static void Assert(bool condition, object message) {
+            if (!condition) {
+                Write("Assert", message, null);
+            }
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end) {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir) {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) {
+        }
+
+        private static void Write(string level, object message, Object context) {
+            string text = message == null ? "Null" : message.ToString();
+            string line = context != null ? "[" + level + "] " + text + " (" + context.name + ")" : "[" + level + "] " + text;
+            if (level == "Log") {
+                Console.Out.WriteLine(line);
+            } else {
+                Console.Error.WriteLine(line);
+            }
+            LogType type = level == "Log" ? LogType.Log : level == "Warning" ? LogType.Warning : level == "Error" ? LogType.Error : level == "Assert" ? LogType.Assert : LogType.Exception;
+            Application.RaiseLog(text, type);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the game engine's UnityEngine API: access to a destroyed object.
+using System;
+
+namespace UnityEngine {
+    public class MissingReferenceException : Exception {
+        public MissingReferenceException() {
+        }
+
+        public MissingReferenceException(string message) : base(message) {
+        }
+
+        public MissingReferenceException(string message, Exception innerException) : base(message, innerException) {
+        }
+    }
+}

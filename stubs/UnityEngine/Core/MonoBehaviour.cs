@@ -1,0 +1,123 @@
+// Stand-in for the game engine's UnityEngine API: scripted behaviour with coroutines and delayed calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+using UnityEngine.Internal;
+
+namespace UnityEngine {
+    public class MonoBehaviour : Behaviour {
+        internal bool _startCalled;
+        internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
+        private CancellationTokenSource _destroyCancellation;
+
+        public MonoBehaviour() {
+            EngineLoop.Register(this);
+        }
+
+        public bool useGUILayout { get; set; } = true;
+
+        public CancellationToken destroyCancellationToken {
+            get {
+                if (_destroyCancellation == null) {
+                    _destroyCancellation = new CancellationTokenSource();
+                    if (_destroyed) {
+                        _destroyCancellation.Cancel();
+                    }
+                }
+                return _destroyCancellation.Token;
+            }
+        }
+
+        public Coroutine StartCoroutine(IEnumerator routine) {
+            if (routine == null) {
+                throw new NullReferenceException("routine is null");
+            }
+            if (!isActiveAndEnabled) {
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+                return null;
+            }
+            var coroutine = new Coroutine(this, routine);
+            _coroutines.Add(coroutine);
+            coroutine.Step();
+            return coroutine;
+        }
+
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+
+        public Coroutine StartCoroutine(string methodName, object value) {
+            object result = MessageDispatcher.Call(this, methodName, value, true);
+            return result is IEnumerator routine ? StartCoroutine(routine) : null;
+        }
+
+        public void StopCoroutine(Coroutine routine) {
+            if (routine == null) {
+                return;
+            }
+            routine.Stop();
+            _coroutines.Remove(routine);
+        }
+
+        public void StopCoroutine(IEnumerator routine) {
+            for (int i = _coroutines.Count - 1; i >= 0; i--) {
+                if (_coroutines[i].Routine == routine) {
+                    _coroutines[i].Stop();
+                    _coroutines.RemoveAt(i);
+                }
+            }
+        }
+
+        public void StopAllCoroutines() {
+            foreach (Coroutine c in _coroutines.ToArray()) {
+                c.Stop();
+            }
+            _coroutines.Clear();
+        }
+
+        public void Invoke(string methodName, float time) {
+            EngineLoop.ScheduleInvoke(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate) {
+            EngineLoop.ScheduleInvoke(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke() {
+            EngineLoop.CancelInvokes(this, null);
+        }
+
+        public void CancelInvoke(string methodName) {
+            EngineLoop.CancelInvokes(this, methodName);
+        }
+
+        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+
+        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+
+        public static void print(object message) {
+            Debug.Log(message);
+        }
+
+        internal override void OnBehaviourDisabled() {
+            // Coroutines stop when the object is deactivated, not when only the component is disabled.
+            if ((object)gameObject == null || !gameObject.activeInHierarchy || _destroyPending) {
+                StopAllCoroutines();
+            }
+        }
+
+        internal override void OnActivationChanged(bool active) {
+            base.OnActivationChanged(active);
+            if (!active) {
+                StopAllCoroutines();
+            }
+        }
+
+        internal override void OnBeforeDestroy() {
+            StopAllCoroutines();
+            EngineLoop.CancelInvokes(this, null);
+            base.OnBeforeDestroy();
+            _destroyCancellation?.Cancel();
+            EngineLoop.Unregister(this);
+        }
+    }
+}

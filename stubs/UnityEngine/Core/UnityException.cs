@@ -1,0 +1,15 @@
+// Stand-in for the game engine's UnityEngine API: engine error.
+using System;
+
+namespace UnityEngine {
+    public class UnityException : Exception {
+        public UnityException() {
+        }
+
+        public UnityException(string message) : base(message) {
+        }
+
+        public UnityException(string message, Exception innerException) : base(message, innerException) {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the game engine's UnityEngine API: navigation event data.
+namespace UnityEngine.EventSystems {
+    public class AxisEventData : BaseEventData {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) {
+        }
+
+        public Vector2 moveVector { get; set; }
+
+        public MoveDirection moveDir { get; set; }
+    }
+}

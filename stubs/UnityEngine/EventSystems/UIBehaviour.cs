@@ -1,0 +1,8 @@
+// Stand-in for the game engine's UnityEngine API: base of UI components.
+namespace UnityEngine.EventSystems {
+    public abstract class UIBehaviour : MonoBehaviour {
+        public virtual bool IsActive() => isActiveAndEnabled;
+
+        public bool IsDestroyed() => this == null;
+    }
+}

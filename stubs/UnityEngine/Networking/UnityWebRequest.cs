@@ -1,0 +1,108 @@
+// Stand-in for the game engine's UnityEngine API: web requests. There is no network here: every request
+// completes at once with a connection error.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine.Networking {
+    public class UnityWebRequest : IDisposable {
+        public enum Result {
+            InProgress = 0,
+            Success = 1,
+            ConnectionError = 2,
+            ProtocolError = 3,
+            DataProcessingError = 4
+        }
+
+        private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
+
+        public UnityWebRequest(string url, string method) {
+            this.url = url;
+            this.method = method;
+        }
+
+        public string url { get; set; }
+
+        public string method { get; set; }
+
+        public int timeout { get; set; }
+
+        public Result result { get; private set; } = Result.InProgress;
+
+        public string error { get; private set; }
+
+        public long responseCode { get; private set; }
+
+        public bool isDone { get; private set; }
+
+        public UploadHandler uploadHandler { get; set; }
+
+        public DownloadHandler downloadHandler { get; set; }
+
+        public static UnityWebRequest Get(string uri) =>
+            new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
+
+        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
+
+        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
+            new UnityWebRequest(uri, "PUT") { uploadHandler = new UploadHandlerRaw(bodyData), downloadHandler = new DownloadHandlerBuffer() };
+
+        public void SetRequestHeader(string name, string value) {
+            _headers[name] = value;
+        }
+
+        public string GetRequestHeader(string name) => _headers.TryGetValue(name, out string v) ? v : null;
+
+        public UnityWebRequestAsyncOperation SendWebRequest() {
+            var op = new UnityWebRequestAsyncOperation(this);
+            result = Result.ConnectionError;
+            error = "Cannot connect to destination host";
+            isDone = true;
+            op.Finish();
+            return op;
+        }
+
+        public void Abort() {
+        }
+
+        public void Dispose() {
+        }
+    }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation {
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) {
+            webRequest = request;
+        }
+
+        public UnityWebRequest webRequest { get; }
+
+        internal void Finish() => Complete();
+    }
+
+    public abstract class UploadHandler : IDisposable {
+        public byte[] data { get; protected set; }
+
+        public string contentType { get; set; }
+
+        public void Dispose() {
+        }
+    }
+
+    public sealed class UploadHandlerRaw : UploadHandler {
+        public UploadHandlerRaw(byte[] data) {
+            this.data = data ?? new byte[0];
+        }
+    }
+
+    public abstract class DownloadHandler : IDisposable {
+        public byte[] data { get; protected set; } = new byte[0];
+
+        public string text => Encoding.UTF8.GetString(data);
+
+        public void Dispose() {
+        }
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler {
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the game engine's UnityEngine API: scene render settings (held values).
+namespace UnityEngine {
+    public static class RenderSettings {
+        public static bool fog { get; set; }
+
+        public static float fogStartDistance { get; set; }
+
+        public static float fogEndDistance { get; set; } = 300f;
+
+        public static float fogDensity { get; set; } = 0.01f;
+
+        public static Color fogColor { get; set; } = Color.gray;
+
+        public static Color ambientLight { get; set; } = Color.gray;
+    }
+}

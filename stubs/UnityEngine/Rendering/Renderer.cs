@@ -1,0 +1,110 @@
+// Stand-in for the game engine's UnityEngine API: base of renderers; holds materials and sorting, draws nothing.
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine {
+    public class Renderer : Component {
+        private bool _enabled = true;
+        private Material[] _sharedMaterials = Array.Empty<Material>();
+        private bool _ownsMaterials;
+        private MaterialPropertyBlock _propertyBlock;
+
+        public bool enabled {
+            get => _enabled;
+            set => _enabled = value;
+        }
+
+        public bool isVisible => _enabled && (object)gameObject != null && gameObject.activeInHierarchy;
+
+        public int sortingOrder { get; set; }
+
+        public int sortingLayerID { get; set; }
+
+        public string sortingLayerName { get; set; } = "Default";
+
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+
+        public bool receiveShadows { get; set; } = true;
+
+        public virtual Bounds bounds {
+            get {
+                Transform t = transform;
+                Bounds local = LocalBounds;
+                Vector3 scale = t.lossyScale;
+                Vector3 size = Vector3.Scale(local.size, new Vector3(Math.Abs(scale.x), Math.Abs(scale.y), Math.Abs(scale.z)));
+                return new Bounds(t.TransformPoint(local.center), size);
+            }
+        }
+
+        internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
+
+        public Material sharedMaterial {
+            get => _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null;
+            set {
+                _sharedMaterials = new[] { value };
+                _ownsMaterials = false;
+            }
+        }
+
+        public Material[] sharedMaterials {
+            get => (Material[])_sharedMaterials.Clone();
+            set {
+                _sharedMaterials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
+                _ownsMaterials = false;
+            }
+        }
+
+        // Like the engine, reading 'material' gives this renderer its own copy.
+        public Material material {
+            get {
+                EnsureOwnMaterials();
+                return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null;
+            }
+            set {
+                _sharedMaterials = new[] { value };
+                _ownsMaterials = true;
+            }
+        }
+
+        public Material[] materials {
+            get {
+                EnsureOwnMaterials();
+                return (Material[])_sharedMaterials.Clone();
+            }
+            set {
+                _sharedMaterials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
+                _ownsMaterials = true;
+            }
+        }
+
+        private void EnsureOwnMaterials() {
+            if (_ownsMaterials) {
+                return;
+            }
+            for (int i = 0; i < _sharedMaterials.Length; i++) {
+                if ((object)_sharedMaterials[i] != null) {
+                    _sharedMaterials[i] = new Material(_sharedMaterials[i]);
+                }
+            }
+            _ownsMaterials = true;
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties) {
+            if (properties == null) {
+                _propertyBlock = null;
+                return;
+            }
+            _propertyBlock ??= new MaterialPropertyBlock();
+            _propertyBlock.CopyFrom(properties);
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock dest) {
+            dest.Clear();
+            if (_propertyBlock != null) {
+                dest.CopyFrom(_propertyBlock);
+            }
+        }
+
+        public bool HasPropertyBlock() => _propertyBlock != null && !_propertyBlock.isEmpty;
+    }
+}

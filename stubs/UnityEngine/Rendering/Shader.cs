@@ -1,0 +1,38 @@
+// Stand-in for the game engine's UnityEngine API: shader handle and global shader properties.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+    public sealed class Shader : Object {
+        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
+        private static readonly Dictionary<int, float> _globalFloats = new Dictionary<int, float>();
+        private static readonly Dictionary<int, Vector4> _globalVectors = new Dictionary<int, Vector4>();
+
+        public static int PropertyToID(string name) {
+            lock (_ids) {
+                if (!_ids.TryGetValue(name, out int id)) {
+                    id = _ids.Count + 1;
+                    _ids[name] = id;
+                }
+                return id;
+            }
+        }
+
+        public static Shader Find(string name) => new Shader { name = name };
+
+        public static void SetGlobalFloat(int nameID, float value) {
+            _globalFloats[nameID] = value;
+        }
+
+        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
+
+        public static float GetGlobalFloat(int nameID) => _globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
+
+        public static void SetGlobalVector(int nameID, Vector4 value) {
+            _globalVectors[nameID] = value;
+        }
+
+        public static void SetGlobalColor(int nameID, Color value) {
+            _globalVectors[nameID] = value;
+        }
+    }
+}

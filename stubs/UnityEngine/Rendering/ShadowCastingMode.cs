@@ -1,0 +1,9 @@
+// Stand-in for the game engine's UnityEngine API: renderer shadow modes.
+namespace UnityEngine.Rendering {
+    public enum ShadowCastingMode {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3
+    }
+}

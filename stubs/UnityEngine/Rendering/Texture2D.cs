@@ -1,0 +1,149 @@
+// Stand-in for the game engine's UnityEngine API: a 2D texture keeping its pixels in memory (bottom row first).
+using System;
+using UnityEngine.Internal;
+
+namespace UnityEngine {
+    public class Texture2D : Texture, ICloneableEngineObject {
+        private Color32[] _pixels;
+        private int _width;
+        private int _height;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
+            _width = Math.Max(1, width);
+            _height = Math.Max(1, height);
+            format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(_width, _height), 2)) : 1;
+            _pixels = new Color32[_width * _height];
+        }
+
+        public override int width {
+            get => _width;
+            set { }
+        }
+
+        public override int height {
+            get => _height;
+            set { }
+        }
+
+        public TextureFormat format { get; private set; }
+
+        public bool isReadable => true;
+
+        public Color GetPixel(int x, int y) {
+            x = Math.Clamp(x, 0, _width - 1);
+            y = Math.Clamp(y, 0, _height - 1);
+            return _pixels[y * _width + x];
+        }
+
+        public Color GetPixelBilinear(float u, float v) =>
+            GetPixel((int)Math.Floor(u * _width), (int)Math.Floor(v * _height));
+
+        public void SetPixel(int x, int y, Color color) {
+            if (x < 0 || y < 0 || x >= _width || y >= _height) {
+                return;
+            }
+            _pixels[y * _width + x] = color;
+        }
+
+        public Color[] GetPixels() {
+            var result = new Color[_pixels.Length];
+            for (int i = 0; i < result.Length; i++) {
+                result[i] = _pixels[i];
+            }
+            return result;
+        }
+
+        public void SetPixels(Color[] colors) {
+            for (int i = 0; i < colors.Length && i < _pixels.Length; i++) {
+                _pixels[i] = colors[i];
+            }
+        }
+
+        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
+
+        public void SetPixels32(Color32[] colors) {
+            Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
+        }
+
+        public void Apply() {
+        }
+
+        public void Apply(bool updateMipmaps) {
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
+        }
+
+        public bool Reinitialize(int width, int height) {
+            _width = Math.Max(1, width);
+            _height = Math.Max(1, height);
+            _pixels = new Color32[_width * _height];
+            return true;
+        }
+
+        public byte[] EncodeToPNG() => PngCodec.Encode(_pixels, _width, _height);
+
+        // There is no JPEG codec here: the bytes are a lossless PNG image, which LoadImage reads back.
+        public byte[] EncodeToJPG() => PngCodec.Encode(_pixels, _width, _height);
+
+        public byte[] EncodeToJPG(int quality) => EncodeToJPG();
+
+        public bool LoadImage(byte[] data) => LoadImage(data, false);
+
+        public bool LoadImage(byte[] data, bool markNonReadable) {
+            if (!PngCodec.TryDecode(data, out Color32[] pixels, out int w, out int h)) {
+                return false;
+            }
+            _width = w;
+            _height = h;
+            _pixels = pixels;
+            return true;
+        }
+
+        // Raw data is read as 4 bytes per pixel (RGBA order, or ARGB for ARGB32), or 1 byte for single-channel formats.
+        public void LoadRawTextureData(byte[] data) {
+            int count = _width * _height;
+            if (format == TextureFormat.Alpha8 || format == TextureFormat.R8) {
+                for (int i = 0; i < count && i < data.Length; i++) {
+                    _pixels[i] = format == TextureFormat.Alpha8 ? new Color32(0, 0, 0, data[i]) : new Color32(data[i], 0, 0, 255);
+                }
+                return;
+            }
+            for (int i = 0; i < count && i * 4 + 3 < data.Length; i++) {
+                int o = i * 4;
+                _pixels[i] = format == TextureFormat.ARGB32
+                    ? new Color32(data[o + 1], data[o + 2], data[o + 3], data[o])
+                    : new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
+            }
+        }
+
+        public byte[] GetRawTextureData() {
+            var data = new byte[_pixels.Length * 4];
+            for (int i = 0; i < _pixels.Length; i++) {
+                Color32 c = _pixels[i];
+                int o = i * 4;
+                data[o] = c.r;
+                data[o + 1] = c.g;
+                data[o + 2] = c.b;
+                data[o + 3] = c.a;
+            }
+            return data;
+        }
+
+        Object ICloneableEngineObject.CloneEngineObject() {
+            var copy = new Texture2D(_width, _height, format, mipmapCount > 1);
+            Array.Copy(_pixels, copy._pixels, _pixels.Length);
+            copy.filterMode = filterMode;
+            copy.wrapMode = wrapMode;
+            copy.anisoLevel = anisoLevel;
+            return copy;
+        }
+    }
+}

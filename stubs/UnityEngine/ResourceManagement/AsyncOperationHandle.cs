@@ -1,0 +1,44 @@
+// Stand-in for the game engine's addressable-asset API: handle of an asset load. Loads finish at once.
+using System;
+using System.Threading.Tasks;
+
+namespace UnityEngine.ResourceManagement.AsyncOperations {
+    public enum AsyncOperationStatus {
+        None = 0,
+        Succeeded = 1,
+        Failed = 2
+    }
+
+    public struct AsyncOperationHandle<TObject> {
+        private readonly TObject _result;
+        private readonly AsyncOperationStatus _status;
+        private readonly Exception _exception;
+
+        internal AsyncOperationHandle(TObject result, AsyncOperationStatus status, Exception exception) {
+            _result = result;
+            _status = status;
+            _exception = exception;
+        }
+
+        public TObject Result => _result;
+
+        public AsyncOperationStatus Status => _status;
+
+        public bool IsDone => _status != AsyncOperationStatus.None;
+
+        public float PercentComplete => IsDone ? 1f : 0f;
+
+        public Exception OperationException => _exception;
+
+        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(_result);
+
+        public bool IsValid() => _status != AsyncOperationStatus.None;
+
+        public event Action<AsyncOperationHandle<TObject>> Completed {
+            add => value?.Invoke(this);
+            remove { }
+        }
+
+        public TObject WaitForCompletion() => _result;
+    }
+}

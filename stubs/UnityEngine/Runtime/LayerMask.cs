@@ -1,0 +1,45 @@
+// Stand-in for the game engine's UnityEngine API: layer bit masks and the layer name table.
+using System;
+
+namespace UnityEngine {
+    [Serializable]
+    public struct LayerMask {
+        private static readonly string[] _names = {
+            "Default", "TransparentFX", "Ignore Raycast", string.Empty, "Water", "UI", string.Empty, string.Empty,
+            "Decals", "Lightmap", "LightmapGround"
+        };
+
+        [SerializeField] private int m_Mask;
+
+        public int value {
+            get => m_Mask;
+            set => m_Mask = value;
+        }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static int NameToLayer(string layerName) {
+            for (int i = 0; i < _names.Length; i++) {
+                if (!string.IsNullOrEmpty(_names[i]) && _names[i] == layerName) {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < _names.Length ? _names[layer] : string.Empty;
+
+        public static int GetMask(params string[] layerNames) {
+            int mask = 0;
+            foreach (string n in layerNames) {
+                int layer = NameToLayer(n);
+                if (layer >= 0) {
+                    mask |= 1 << layer;
+                }
+            }
+            return mask;
+        }
+    }
+}

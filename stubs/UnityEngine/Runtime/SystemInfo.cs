@@ -1,0 +1,36 @@
+// Stand-in for the game engine's UnityEngine API: hardware information from the running machine.
+using System;
+
+namespace UnityEngine {
+    public static class SystemInfo {
+        public static string graphicsDeviceName => "None";
+
+        public static int graphicsMemorySize => 0;
+
+        public static string processorType => Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+
+        public static int processorCount => Environment.ProcessorCount;
+
+        public static int processorFrequency => 0;
+
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+
+        public static string operatingSystem => Environment.OSVersion.ToString();
+
+        public static string deviceModel => "PC";
+
+        public static string deviceUniqueIdentifier => Environment.MachineName;
+
+        public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
+
+        public static float batteryLevel => -1f;
+    }
+
+    public enum BatteryStatus {
+        Unknown = 0,
+        Charging = 1,
+        Discharging = 2,
+        NotCharging = 3,
+        Full = 4
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the game engine's UnityEngine API: scene loading modes.
+namespace UnityEngine.SceneManagement {
+    public enum LoadSceneMode {
+        Single = 0,
+        Additive = 1
+    }
+
+    public enum UnloadSceneOptions {
+        None = 0,
+        UnloadAllEmbeddedSceneObjects = 1
+    }
+
+    public struct LoadSceneParameters {
+        public LoadSceneMode loadSceneMode;
+
+        public LoadSceneParameters(LoadSceneMode mode) {
+            loadSceneMode = mode;
+        }
+    }
+}

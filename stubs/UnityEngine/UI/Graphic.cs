@@ -1,0 +1,61 @@
+// Stand-in for the game engine's UnityEngine API: base of UI visuals; holds colour and material, draws nothing.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI {
+    public abstract class Graphic : UIBehaviour {
+        [SerializeField] private Color m_Color = Color.white;
+        [SerializeField] private Material m_Material;
+        [SerializeField] private bool m_RaycastTarget = true;
+        private float _alphaMultiplier = 1f;
+
+        public virtual Color color {
+            get => m_Color;
+            set => m_Color = value;
+        }
+
+        public virtual Material material {
+            get => m_Material;
+            set => m_Material = value;
+        }
+
+        public virtual Material materialForRendering => m_Material;
+
+        public virtual bool raycastTarget {
+            get => m_RaycastTarget;
+            set => m_RaycastTarget = value;
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+
+        public Canvas canvas => GetComponentInParent<Canvas>();
+
+        public virtual Texture mainTexture => null;
+
+        // Fades complete at once: the resulting alpha is kept as a multiplier on the colour.
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) {
+            _alphaMultiplier = alpha;
+        }
+
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
+            Color c = m_Color;
+            m_Color = new Color(targetColor.r, targetColor.g, targetColor.b, useAlpha ? targetColor.a : c.a);
+        }
+
+        internal float CrossFadeAlphaValue => _alphaMultiplier;
+
+        public virtual void SetAllDirty() {
+        }
+
+        public virtual void SetLayoutDirty() {
+        }
+
+        public virtual void SetVerticesDirty() {
+        }
+
+        public virtual void SetMaterialDirty() {
+        }
+
+        public virtual void SetNativeSize() {
+        }
+    }
+}

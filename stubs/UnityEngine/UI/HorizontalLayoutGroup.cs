@@ -1,0 +1,12 @@
+// Stand-in for the game engine's UnityEngine API: lays children out in a row.
+namespace UnityEngine.UI {
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup {
+        public override void CalculateLayoutInputHorizontal() => CalcAlongAxis(0, false);
+
+        public override void CalculateLayoutInputVertical() => CalcAlongAxis(1, false);
+
+        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, false);
+
+        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, false);
+    }
+}
