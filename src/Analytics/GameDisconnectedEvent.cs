@@ -1,5 +1,4 @@
 using System;
-using Fennelia.GameConfig.Utilitites;
 namespace Analytics {
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Fennelia.GameConfig.Utilitites;
 using Fennelia.Networking;
 using SongsOfConquest;
 using SongsOfConquest.Common.Ai.Adventure.Calculator;

@@ -43,6 +43,11 @@ namespace Analytics
         Advanced = 4,
         Professional = 5,
         Elite = 6,
+
+        /// <summary>
+        /// Reported for another human team whose experience this client does not know.
+        /// </summary>
+        PracticePlayer = 7,
     }
 
     public enum GameOverReason

@@ -12,6 +12,9 @@ namespace SongsOfConquest.Client
         
         Async<AsyncResponse> AskQuestion(string message, string positiveButton, string negativeButton);
         Async<AsyncResponse> AskQuestion(string header, string message, string positiveButton, string negativeButton);
+
+        /// <summary>A question whose answer input is taken at the given input layer.</summary>
+        Async<AsyncResponse> AskQuestion(string message, string positiveButton, string negativeButton, InputManagement.InputLevel inputLevel);
         
         /// <summary>
         /// Read the entered text from the response once it completes.

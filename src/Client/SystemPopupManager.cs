@@ -82,7 +82,13 @@ namespace SongsOfConquest.Client
     public Async<AsyncResponse> AskQuestion(string message, string confirmButton, string cancelButton) =>
       AskQuestion(string.Empty, message, confirmButton, cancelButton);
     
-    public Async<AsyncResponse> AskQuestion(string header, string message, string confirmButton, string cancelButton)
+    public Async<AsyncResponse> AskQuestion(string message, string confirmButton, string cancelButton, InputManagement.InputLevel inputLevel) =>
+      AskQuestion(string.Empty, message, confirmButton, cancelButton, inputLevel);
+
+    public Async<AsyncResponse> AskQuestion(string header, string message, string confirmButton, string cancelButton) =>
+      AskQuestion(header, message, confirmButton, cancelButton, InputManagement.InputLevel.Popup);
+
+    private Async<AsyncResponse> AskQuestion(string header, string message, string confirmButton, string cancelButton, InputManagement.InputLevel inputLevel)
     {
       if (IsAlreadyShowingPopup(out var response)) 
         return response;
@@ -96,8 +102,8 @@ namespace SongsOfConquest.Client
       if(!String.IsNullOrEmpty(message))
         _popup.SetMessage(message);
       
-      _inputManager.AddInputCallback(InputManagement.InputLevel.Popup, InputActions.UI.Cancel, HandleCancel);
-      _inputManager.AddInputCallback(InputManagement.InputLevel.Popup, InputActions.UI.Confirm, HandleConfirm);
+      _inputManager.AddInputCallback(inputLevel, InputActions.UI.Cancel, HandleCancel);
+      _inputManager.AddInputCallback(inputLevel, InputActions.UI.Confirm, HandleConfirm);
       
       _popup.SetConfirmButton(confirmButton);
       _popup.SetCancelButton(cancelButton);

@@ -9,7 +9,6 @@ using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Battle.BattleState;
 using SongsOfConquest.Common.Campaign;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;

@@ -1,5 +1,4 @@
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.SocialPlatforms;
 

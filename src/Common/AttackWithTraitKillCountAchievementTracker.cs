@@ -1,6 +1,5 @@
 using System.Linq;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Gamestate;

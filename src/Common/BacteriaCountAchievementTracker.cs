@@ -1,10 +1,8 @@
 using System.Linq;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Bacterias;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Common {

@@ -6,6 +6,7 @@ using SongsOfConquest.Common.Spells;
 using System;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Gamestate;
 using BattleFacade=SongsOfConquest.Common.Battle.Facade;
 
 namespace SongsOfConquest.Common {

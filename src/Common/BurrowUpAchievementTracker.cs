@@ -1,8 +1,6 @@
 using System.Linq;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Common {

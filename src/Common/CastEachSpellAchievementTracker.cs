@@ -1,9 +1,7 @@
 using System.Linq;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 using Debug = UnityEngine.Debug;
 
@@ -27,7 +25,7 @@ public class CastEachSpellAchievementTracker : AbstractAchievementTracker {
     // Progress is set from the combined stats on each successful cast, not incremented, so
     // recasting a spell already cast does not raise it.
     if (response is CastBattleSpellCommand.Response castResponse && castResponse.CastResponse.Success) {
-      var spellStats = _playerStats.ReadonlyStats.GetCombinedSpellStats();
+      var spellStats = _playerStats.ReadonlyStats.GetCombinedSpellStats(includeOnline: true, includeOffline: true, includeCampaigns: true);
       SetProgress(spellStats.Count(s => s.TimesCast > 0));
     } 
   }

@@ -263,6 +263,15 @@ namespace SongsOfConquest.Common
             public int MinValue;
             public int MaxValue;
         }
+
+        /// <summary>
+        /// Same as the main constructor, but the stored value reads as at least minBaseValue (when
+        /// given) before any modifier applies.
+        /// </summary>
+        public ModifiableStatsInt(Func<int> getOriginalValue, Action<int> setOriginalValue, Func<int> getMinValue, Func<int> minBaseValue)
+            : this(minBaseValue == null ? getOriginalValue : () => Math.Max(getOriginalValue(), minBaseValue()), setOriginalValue, getMinValue)
+        {
+        }
     }
 
     /// <summary>
@@ -320,20 +329,20 @@ namespace SongsOfConquest.Common
     /// Integer range stat. The same percent applies to both ends, and each end is truncated
     /// separately.
     /// </summary>
-    public struct ModifiableStatsMinMax : IModifiableStats<Utilities.MinMax>, IPurgeModifiableStats
+    public struct ModifiableStatsMinMax : IModifiableStats<Fennelia.Utilities.MinMax>, IPurgeModifiableStats
     {
-        public Utilities.MinMax OriginalValue => _getOriginalValue();
-        public Utilities.MinMax ValueModifier { readonly get; set; }
+        public Fennelia.Utilities.MinMax OriginalValue => _getOriginalValue();
+        public Fennelia.Utilities.MinMax ValueModifier { readonly get; set; }
         public float PercentModifier { readonly get; set; }
 
-        private Func<Utilities.MinMax> _getOriginalValue;
-        private Action<Utilities.MinMax> _setOriginalValue;
+        private Func<Fennelia.Utilities.MinMax> _getOriginalValue;
+        private Action<Fennelia.Utilities.MinMax> _setOriginalValue;
         private Func<int> _getAbsoluteMinValue;
         private bool _lockedMin;
 
         public ModifiableStatsMinMax(
-            Func<Utilities.MinMax> getOriginalValue,
-            Action<Utilities.MinMax> setOriginalValue,
+            Func<Fennelia.Utilities.MinMax> getOriginalValue,
+            Action<Fennelia.Utilities.MinMax> setOriginalValue,
             Func<int> getAbsoluteMinValue = null,
             bool lockedMin = false
         )
@@ -343,16 +352,16 @@ namespace SongsOfConquest.Common
             _getAbsoluteMinValue = getAbsoluteMinValue;
             _lockedMin = lockedMin;
 
-            ValueModifier = new Utilities.MinMax();
+            ValueModifier = new Fennelia.Utilities.MinMax();
             PercentModifier = 0;
         }
 
-        public void Overwrite(Utilities.MinMax value)
+        public void Overwrite(Fennelia.Utilities.MinMax value)
         {
             _setOriginalValue(value);
         }
 
-        public Utilities.MinMax GetValue()
+        public Fennelia.Utilities.MinMax GetValue()
         {
             // A locked minimum ignores both the flat and percent modifiers.
             var minValue = _lockedMin ? OriginalValue.min : (int)((OriginalValue.min + ValueModifier.min) * (1 + PercentModifier));
@@ -361,13 +370,13 @@ namespace SongsOfConquest.Common
             // The absolute minimum raises both ends. With a floor of 1 and a range of (-2, 0), the
             // result is (1, 1).
             return _getAbsoluteMinValue != null
-            ? new Utilities.MinMax(Mathf.Max(_getAbsoluteMinValue(), minValue), Mathf.Max(_getAbsoluteMinValue(), maxValue))
-            : new Utilities.MinMax(minValue, maxValue);
+            ? new Fennelia.Utilities.MinMax(Mathf.Max(_getAbsoluteMinValue(), minValue), Mathf.Max(_getAbsoluteMinValue(), maxValue))
+            : new Fennelia.Utilities.MinMax(minValue, maxValue);
         }
 
         public void PurgeModifiableStats()
         {
-            ValueModifier = new Utilities.MinMax();
+            ValueModifier = new Fennelia.Utilities.MinMax();
             PercentModifier = 0;
         }
 

@@ -1,8 +1,6 @@
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Common {

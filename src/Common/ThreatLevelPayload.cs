@@ -53,5 +53,11 @@ namespace SongsOfConquest.Common
             // differently.
             return HashCode.Combine((int) threatLevel, threatValue);
         }
+
+        /// <summary>
+        /// Whether the attacker is expected to win the battle outright: its army is worth at least
+        /// about as much as the defender's, which is the case up to the Risky level.
+        /// </summary>
+        public bool wouldResultInInstantBattleVictory => threatLevel <= ThreatLevel.Risky;
     }
 }

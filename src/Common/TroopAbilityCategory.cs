@@ -9,6 +9,12 @@ namespace SongsOfConquest.Common
         Song,
         Bacteria,
         SummonMapEntity,
-        SummonTroop
+        SummonTroop,
+        MultiTarget,
+        Targeted,
+        NonTargeted,
+        MultiStageTargeted,
+        AoE,
+        Directional
     }
 }

@@ -111,6 +111,17 @@ namespace SongsOfConquest.Common
 		public bool IsNone => FactionIndex == 100;
 
 		public static readonly TroopReference Empty = new TroopReference(-1, -1, 0, TroopUpgradeType.Vanilla);
+
+		/// <summary>
+		/// A troop of the given size, not upgraded.
+		/// </summary>
+		public TroopReference(int factionIndex, int unitIndex, int size)
+		{
+			FactionIndex = factionIndex;
+			UnitIndex = unitIndex;
+			Size = size;
+			UpgradeType = TroopUpgradeType.Vanilla;
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

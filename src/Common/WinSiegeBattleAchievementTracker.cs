@@ -1,8 +1,6 @@
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Battle.BattleNarration;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Common {
@@ -36,7 +34,7 @@ public class WinSiegeBattleAchievementTracker : AbstractAchievementTracker {
       if (battleMap.Metadata.Type == Server.Adventure.Map.Provider.LevelType.BattleTownSiege_Walls
           && battleStats.WasSiegeBattle
           && !battleStats.WasQuickBattle
-          && battleStats.BattleMode == Server.Adventure.Battle.Config.BattleMode.Standard) {
+          && battleStats.BattleMode == BattleMode.Adventure) {
         // check for attacker / defender roles and victories, complete if the local player won.
         if (_winAsAttacker
             && battleStats.Attacker.Outcome == BattleOutcome.Victory

@@ -142,5 +142,8 @@ namespace SongsOfConquest
         WaterMagician = 133,
         XBallista = 134,
         TowerAllParry = 135,
+        BecomeSpellcasterOn1 = 136,
+        BecomeSpellcasterOn2 = 137,
+        BecomeSpellcasterOn3Plus = 138,
     }
 }

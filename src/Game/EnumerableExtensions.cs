@@ -79,5 +79,57 @@ namespace SongsOfConquest
         {
             return source as IReadOnlyList<T> ?? source.ToList();
         }
+
+        /// <summary>
+        /// An element drawn with a chance proportional to its weight, from the seed: the same seed
+        /// over the same sequence picks the same element. Elements weighing zero or less are never
+        /// drawn; when none weighs more than zero the first element is returned. Throws when there
+        /// is none.
+        /// </summary>
+        public static T RandomElementByWeight<T>(this IEnumerable<T> source, Func<T, float> weightSelector, int seed)
+        {
+            var list = AsList(source);
+            if (list.Count == 0)
+            {
+                throw new InvalidOperationException("Cannot pick a random element from an empty sequence");
+            }
+
+            float total = 0f;
+            int lastWeighted = -1;
+            for (int i = 0; i < list.Count; i++)
+            {
+                float weight = weightSelector(list[i]);
+                if (weight > 0f)
+                {
+                    total += weight;
+                    lastWeighted = i;
+                }
+            }
+
+            if (lastWeighted < 0)
+            {
+                return list[0];
+            }
+
+            float roll = (float)(new System.Random(seed).NextDouble() * total);
+            for (int i = 0; i < list.Count; i++)
+            {
+                float weight = weightSelector(list[i]);
+                if (weight <= 0f)
+                {
+                    continue;
+                }
+
+                if (roll < weight)
+                {
+                    return list[i];
+                }
+
+                roll -= weight;
+            }
+
+            // Float rounding can leave the roll just past the sum; the last weighted element takes it.
+            return list[lastWeighted];
+        }
     }
 }

@@ -48,5 +48,13 @@ namespace SongsOfConquest
                 return _specificFactions[_random.Next(_specificFactions.Length)];
             }
         }
+
+        /// <summary>
+        /// The faction a faction index stands for; the inverse of GetFactionIndex.
+        /// </summary>
+        public static FactionTypes GetFactionTypeFromIndex(this int factionIndex)
+        {
+            return (FactionTypes)factionIndex;
+        }
     }
 }

@@ -48,5 +48,8 @@ namespace SongsOfConquest
         {
             return (int)Math.Round(Math.Clamp(channel, 0f, 1f) * 255f);
         }
+
+        /// <summary>The warm stone grey of secondary figures, e.g. list counts.</summary>
+        public static string WarmStone(this string text) => text.Color(new Color(0.78f, 0.72f, 0.62f, 1f));
     }
 }

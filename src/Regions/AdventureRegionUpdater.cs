@@ -215,13 +215,13 @@ namespace SongsOfConquest.Regions {
 
     private void HandleCommanderInternalStateChanged(ICommanderState commander) {
       switch (commander.InternalState) {
-        case Common.Gamestate.Commander.CommanderInternalState.Active: {
+        case Common.Gamestate.Commander.CommanderInternalState.Default: {
           RefreshCommanderRegion(commander);
           break;
         }
 
-        case Common.Gamestate.Commander.CommanderInternalState.Invisible:
-        case Common.Gamestate.Commander.CommanderInternalState.Escaping: {
+        case Common.Gamestate.Commander.CommanderInternalState.Hidden:
+        case Common.Gamestate.Commander.CommanderInternalState.Dead: {
           RemoveFromRegions(commander);
           break;
         }

@@ -4,9 +4,10 @@ using System.Threading.Tasks;
 
 namespace Cysharp.Threading.Tasks
 {
+    /// <summary>Code awaiting the task resumes inline on the thread that completes it.</summary>
     public class UniTaskCompletionSource
     {
-        private readonly TaskCompletionSource<bool> _source = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly TaskCompletionSource<bool> _source = new TaskCompletionSource<bool>();
 
         public UniTask Task => new UniTask(_source.Task);
 

@@ -4,9 +4,10 @@ using System.Threading.Tasks;
 
 namespace Cysharp.Threading.Tasks
 {
+    /// <summary>Code awaiting the task resumes inline on the thread that completes it.</summary>
     public class UniTaskCompletionSource<T>
     {
-        private readonly TaskCompletionSource<T> _source = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly TaskCompletionSource<T> _source = new TaskCompletionSource<T>();
 
         public UniTask<T> Task => new UniTask<T>(_source.Task);
 

@@ -25,7 +25,7 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is bool2 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => (x ? 1 : 0) | (y ? 2 : 0);
 
         public override string ToString() => $"bool2({x}, {y})";
     }

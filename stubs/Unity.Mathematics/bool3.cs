@@ -27,7 +27,7 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is bool3 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override int GetHashCode() => (x ? 1 : 0) | (y ? 2 : 0) | (z ? 4 : 0);
 
         public override string ToString() => $"bool3({x}, {y}, {z})";
     }

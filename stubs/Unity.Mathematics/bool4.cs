@@ -29,7 +29,7 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is bool4 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override int GetHashCode() => (x ? 1 : 0) | (y ? 2 : 0) | (z ? 4 : 0) | (w ? 8 : 0);
 
         public override string ToString() => $"bool4({x}, {y}, {z}, {w})";
     }

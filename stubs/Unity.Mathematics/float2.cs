@@ -66,7 +66,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is float2 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x.GetHashCode() * 73856093 ^ y.GetHashCode() * 19349663);
 
         public override string ToString() => $"float2({x}, {y})";
     }

@@ -20,15 +20,7 @@ namespace Unity.Mathematics
             this.z = z;
         }
 
-        public float3(float3 v)
-        {
-            x = v.x;
-            y = v.y;
-            z = v.z;
-        }
-
         public float2 xz => new float2(x, z);
-        public float2 xy => new float2(x, y);
 
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator +(float3 a, float b) => new float3(a.x + b, a.y + b, a.z + b);
@@ -69,7 +61,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is float3 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x.GetHashCode() * 73856093 ^ y.GetHashCode() * 19349663 ^ z.GetHashCode() * 83492791);
 
         public override string ToString() => $"float3({x}, {y}, {z})";
     }

@@ -21,14 +21,6 @@ namespace Unity.Mathematics
             this.w = w;
         }
 
-        public float4(float4 v)
-        {
-            x = v.x;
-            y = v.y;
-            z = v.z;
-            w = v.w;
-        }
-
         public float3 xyz => new float3(x, y, z);
         public float3 yzw => new float3(y, z, w);
         public float2 zw => new float2(z, w);
@@ -70,7 +62,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is float4 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x.GetHashCode() * 73856093 ^ y.GetHashCode() * 19349663 ^ z.GetHashCode() * 83492791 ^ w.GetHashCode() * 50331653);
 
         public override string ToString() => $"float4({x}, {y}, {z}, {w})";
     }

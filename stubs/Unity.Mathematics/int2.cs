@@ -60,7 +60,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is int2 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663);
 
         public override string ToString() => $"int2({x}, {y})";
     }

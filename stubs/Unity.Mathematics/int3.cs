@@ -19,13 +19,6 @@ namespace Unity.Mathematics
             this.z = z;
         }
 
-        public int3(int3 v)
-        {
-            x = v.x;
-            y = v.y;
-            z = v.z;
-        }
-
         public static int3 operator +(int3 a, int3 b) => new int3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static int3 operator +(int3 a, int b) => new int3(a.x + b, a.y + b, a.z + b);
         public static int3 operator +(int a, int3 b) => new int3(a + b.x, a + b.y, a + b.z);
@@ -63,7 +56,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is int3 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663 ^ z * 83492791);
 
         public override string ToString() => $"int3({x}, {y}, {z})";
     }

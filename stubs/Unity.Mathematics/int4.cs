@@ -21,14 +21,6 @@ namespace Unity.Mathematics
             this.w = w;
         }
 
-        public int4(int4 v)
-        {
-            x = v.x;
-            y = v.y;
-            z = v.z;
-            w = v.w;
-        }
-
         public static int4 operator +(int4 a, int4 b) => new int4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static int4 operator +(int4 a, int b) => new int4(a.x + b, a.y + b, a.z + b, a.w + b);
         public static int4 operator +(int a, int4 b) => new int4(a + b.x, a + b.y, a + b.z, a + b.w);
@@ -66,7 +58,8 @@ namespace Unity.Mathematics
 
         public override bool Equals(object obj) => obj is int4 other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        // Same value in every run, so hashed collections keep a stable order.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663 ^ z * 83492791 ^ w * 50331653);
 
         public override string ToString() => $"int4({x}, {y}, {z}, {w})";
     }

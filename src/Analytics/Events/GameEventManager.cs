@@ -2,14 +2,12 @@ using Analytics.Events;
 using Fennelia.Analytics;
 using Fennelia.GameConfig;
 using Fennelia.Networking;
-using Fennelia.Networking.GameState.Commands;
 using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Combat;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -230,7 +228,7 @@ public class GameEventManager : IGameEvents
     {
         IClientAdventureFacade adventureFacade = game.client.Context.GetInstance<IClientAdventureFacade>();
         // No report is sent for an undefined phase.
-        if (gamePhase == GamePhase.Undefined) 
+        if (gamePhase == GamePhase.None) 
         {
             return;
         }

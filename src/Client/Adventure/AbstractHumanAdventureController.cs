@@ -17,23 +17,13 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Trade;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Battle;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Client.Adventure.Cinematic;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement.Screen;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Battle.Participant;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Battle.Phases;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Battle.Phases.Outcome;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Serialization;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Trade.Commands.Payloads;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Utilities;
-using SongsOfConquest.Client.MiniGames.PaperSoldiers.Battle.Participant.Commands;
-using SongsOfConquest.Client.Alerts;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Adventure
 {
@@ -165,7 +155,7 @@ namespace SongsOfConquest.Client.Adventure
             _stateMachine.RegisterState(State.CommanderTradeTroops, HandleCommanderTradeTroopsEnter);
             _stateMachine.RegisterState(State.CommanderAttack, HandleCommanderAttackEnter);
             _stateMachine.RegisterState(State.WaitForCommanderToFinish, HandleWaitForCommanderToFinishEnter, HandleWaitForCommanderToFinishUpdate, HandleWaitForCommanderToFinishExit);
-            _stateMachine.RegisterState(State.MenuSystemOpen, HandleMenuSystemOpenEnter, exit: HandleMenuSystemOpenExit);
+            _stateMachine.RegisterState(State.MenuSystemOpen, HandleMenuSystemOpenEnter, onExit: HandleMenuSystemOpenExit);
             _stateMachine.RegisterState(State.WaitingForTurn, HandleWaitingForTurnEnter);
         }
 
@@ -377,7 +367,8 @@ namespace SongsOfConquest.Client.Adventure
 
         protected void PlayClickOnGroundSpecialEffect(Vector2Int tilePos)
         {
-            Vector3 worldPos = _converter.PointToWorld(tilePos.ToInt2()).UpdateHeight(_facade.Level.GetEntityHeight(tilePos));
+            Vector3 worldPos = _converter.PointToWorld(tilePos.ToInt2()).ToVector3();
+            worldPos.y = _facade.Level.GetEntityHeight(tilePos);
             
             PlayClickOnGroundSpecialEffect(tilePos, worldPos);
         }
@@ -1225,5 +1216,10 @@ namespace SongsOfConquest.Client.Adventure
         }
 
         protected abstract void OnTick();
+
+        /// <summary>
+        /// The map tile the input currently points at, as reported by the concrete controller.
+        /// </summary>
+        public abstract Vector2 Point { get; }
     }
 }

@@ -1,4 +1,4 @@
-using AbstractCameraController = SongsOfConquest.Client.Adventure.AbstractCameraController;
+using AbstractCameraController = SongsOfConquest.Client.AbstractCameraController;
 using System;
 using System.Linq;
 using Cinemachine;
@@ -10,8 +10,6 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.Map;
-using SongsOfConquest.Client.Map.Cartogram;
-using SongsOfConquest.Client.Map.IntegrationPoint.Trigger;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.UI;
@@ -26,6 +24,7 @@ using SongsOfConquest.Utilities;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Client.Logging.EventPayloads;
 
 namespace SongsOfConquest.Client.Adventure
 {
@@ -234,13 +233,13 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // HUD, stored-commander and game-logic selections of these sites always move with
                 // the flag set to true.
-                MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()), true);
+                MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()), true, Vector3.zero);
             }
             else if (selectionSource == SelectionSource.Hotkey)
             {
                 if (mapEntity != null)
                 {
-                    MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()));
+                    MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()), false, Vector3.zero);
                 }
             }
         }
@@ -255,7 +254,7 @@ namespace SongsOfConquest.Client.Adventure
             var source = payload.SelectionSource;
             // Selections made by clicking in the world, or with no stated source, do not move the
             // camera.
-            if (source == SelectionSource.World || source == SelectionSource.Unspecified)
+            if (source == SelectionSource.World || source == SelectionSource.None)
             {
                 return;
             }
@@ -299,7 +298,7 @@ namespace SongsOfConquest.Client.Adventure
             }
             else if (_selectionHandler.SelectedMapEntity != null)
             {
-                MoveToPosition(_converter.PointToWorld(_selectionHandler.SelectedMapEntity.Position.ToInt2()));
+                MoveToPosition(_converter.PointToWorld(_selectionHandler.SelectedMapEntity.Position.ToInt2()), false, Vector3.zero);
             }
         }
 
@@ -334,11 +333,11 @@ namespace SongsOfConquest.Client.Adventure
             var isOnDestinationInputMode = _inputManager.CurrentInputMode == InputMode.Destination;
             if (isOnDestinationInputMode && commander.Destination.HasDestination)
             {
-                MoveToPosition(_converter.PointToWorld(commander.Destination.Destination.ToInt2()), forceDisableSmallMovement);
+                MoveToPosition(_converter.PointToWorld(commander.Destination.Destination.ToInt2()), forceDisableSmallMovement, Vector3.zero);
             }
             else
             {
-                MoveToPosition(_converter.PointToWorld(commander.Position.ToInt2()), forceDisableSmallMovement || !isOnDestinationInputMode);
+                MoveToPosition(_converter.PointToWorld(commander.Position.ToInt2()), forceDisableSmallMovement || !isOnDestinationInputMode, Vector3.zero);
             }
         }
         

@@ -178,7 +178,7 @@ namespace SongsOfConquest.Client.Adventure
                     {
                         var cursorType = teamInteractionState == TeamInteractionState.SimTurnCannotBattle
                             ? CursorType.CannotAttack
-                            : CursorType.Battle;
+                            : CursorType.MeleeAttack;
                         _cursorManager.SetCursor(cursorType);
                         return;
                     }

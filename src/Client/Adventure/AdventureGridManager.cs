@@ -256,7 +256,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // The active style is used only while the cursor is inside the range, which is why
                 // CheckCursorInRange redraws when that flag flips.
-                _grid.Set(int2.zero, result.ToArray(), _isCursorInRange ? GridType.AreaOfEffectAndCenter : GridType.AreaOfEffectInactive);
+                _grid.Set(int2.zero, result.ToArray(), _isCursorInRange ? GridType.HighlightedMovementRange : GridType.InactiveRange);
             }
         }
 
@@ -481,7 +481,7 @@ namespace SongsOfConquest.Client.Adventure
             var teamDetailLevelOnSelectedCommander = _selectionHandler.SelectedCommander != null 
                                                      && _facade.Teams.IsInPartnership(_selectionHandler.SelectedCommander.TeamId, localPlayer)
                                                      && _facade.CalculateScoutingDetailLevel(position.ToVector2Int(), _facade.Teams.Get(localPlayer)).level 
-                                                     >= DetailLevel.Level2;
+                                                     >= SongsOfConquest.Client.Gamestate.Facade.ScoutingDetailLevel.Close;
 
             // Index 0 is used as the overlay centre, so this assumes the zone has at least one
             // point.

@@ -1,12 +1,14 @@
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Common.Constants;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Utilities;
 using Fennelia.Sound;
 using Fennelia.Utilities;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common;
 
 namespace SongsOfConquest.Client.Adventure
 {

@@ -8,7 +8,6 @@ using SongsOfConquest.Client.Grid;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Enums;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using Zenject;

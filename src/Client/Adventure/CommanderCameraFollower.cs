@@ -18,6 +18,7 @@ using UnityEngine;
 using Zenject;
 using ITime = Fennelia.Utilities.ITime;
 using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Adventure
 {

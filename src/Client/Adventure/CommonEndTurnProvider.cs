@@ -5,6 +5,7 @@ using SongsOfConquest.Client.Settings;
 using System;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Client.Adventure
 {

@@ -10,5 +10,6 @@ namespace SongsOfConquest.Client.Adventure
         NotYourTurn,
         NoPath,
         Unexplored,
+        SimTurnsLocked,
     }
 }

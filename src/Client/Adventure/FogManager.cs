@@ -492,7 +492,7 @@ namespace SongsOfConquest.Client.Adventure
 
             // If the map entity no longer has a view, we still need to reveal the fog around it,
             // since none of its existing FogActors and FogAffectables exist anymore.
-            if (payload.Action == MapEntityClaimedAction.Destroy)
+            if (payload.Action == ClaimMapEntityAction.Raze)
             {
                 IMapEntity mapEntity = _adventureFacade.MapEntities.Get(payload.MapEntityId);
 

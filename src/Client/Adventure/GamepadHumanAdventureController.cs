@@ -4,25 +4,13 @@ using Fennelia.Pathfinding;
 using Fennelia.Utilities;
 using Fennelia.Utilities.Extensions;
 using SongsOfConquest.Client.Adventure.Map;
-using SongsOfConquest.Client.Buildables;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement.CustomBindingProcessors;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.View;
-using SongsOfConquest.Commands.Entities;
-using SongsOfConquest.Commands.Gamestate;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.CommanderNS;
-using SongsOfConquest.Common.Entities.CommanderNS.Extensions;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Gamestate.TownNS;
-using SongsOfConquest.Common.Gamestate.Trades;
-using SongsOfConquest.DataEntry;
-using SongsOfConquest.Game.DataEntry.Override;
-using SongsOfConquest.Resources;
-using SongsOfConquest.Unity.Adventure.Map;
-using SongsOfConquest.Unity.Entities.Public;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -45,6 +33,7 @@ namespace SongsOfConquest.Client.Adventure
 		private readonly IClientSettings _clientSettings;
 
 		private Vector2Int _currentHoverTile;
+		public override Vector2 Point => _currentHoverTile;
 
 		private struct PathOnHold
 		{
@@ -122,7 +111,7 @@ namespace SongsOfConquest.Client.Adventure
 				if(_facade.Level.TryGetShortestPathToPoints(_facade.Teams.LocalTeamInControl?.Id ?? -1, _selectionHandler.SelectedCommander.Position, connectedTiles, out var bestValidTile, out _))
 				{
 					shouldForceSelectTile = true;
-					_currentDestinationTile = bestValidTile.Value;
+					_currentDestinationTile = bestValidTile;
 				}
 			}
 
@@ -134,7 +123,7 @@ namespace SongsOfConquest.Client.Adventure
 			}
 			
 			_gridManager.SetCurrentTile(_currentDestinationTile, false);
-			_cursorManager.SetCurrentTile(_currentDestinationTile, shouldForceSelectTile);
+			_cursorManager.SetCurrentTile(_currentDestinationTile, _currentHoverTile, shouldForceSelectTile);
 			_highlightManager.SetCurrentTile(_currentHoverTile, false, shouldForceSelectTile);
 
 			if (CanUseScreenInput && _showTooltips &&
@@ -286,7 +275,7 @@ namespace SongsOfConquest.Client.Adventure
 					return;
 				}
 
-				if (_selectionHandler.SelectedCommander.InternalState != InternalState.Alive)
+				if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
 				{
 					return;
 				}
@@ -309,7 +298,7 @@ namespace SongsOfConquest.Client.Adventure
 				{
 					_reason = MovementReason.Interact;
 					_cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
-					_newState = validElevationDifference ? State.InteractWithMapEntity : State.MoveToInteractWithMapEntity;
+					_newState = validElevationDifference ? State.CommanderInteractMapEntity : State.CommanderMoveToPoint;
 				}
 				else
 				{
@@ -374,7 +363,7 @@ namespace SongsOfConquest.Client.Adventure
 
 			if (_stateMachine.CurrentStateType == State.SelectedCommander)
 			{
-				if (_selectionHandler.SelectedCommander.InternalState != InternalState.Alive)
+				if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
 				{
 					return;
 				}
@@ -397,7 +386,7 @@ namespace SongsOfConquest.Client.Adventure
 				{
 					_reason = MovementReason.Interact;
 					_cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
-					_newState = validElevationDifference ? State.InteractWithMapEntity : State.MoveToInteractWithMapEntity;
+					_newState = validElevationDifference ? State.CommanderInteractMapEntity : State.CommanderMoveToPoint;
 				}
 				else
 				{
@@ -455,7 +444,7 @@ namespace SongsOfConquest.Client.Adventure
 				return;
 			}
 			
-			if (_selectionHandler.SelectedCommander.InternalState != InternalState.Alive)
+			if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
 			{
 				return;
 			}

@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Entities.Adventure;
-using SongsOfConquest.Client.Extensions;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.Settings;
@@ -130,7 +129,7 @@ namespace SongsOfConquest.Client.Adventure
                         _selectionHandler.SelectedCommander.Position,
                         interactionPoints,
                         out var selectedInteractionPoint,
-                        out _
+                        out var _
                     ))
                 {
                     destinationReachable = true;
@@ -152,7 +151,7 @@ namespace SongsOfConquest.Client.Adventure
                 FogMode = fog
             };
 
-            _gridManager.SetCurrentTile(Controller.CurrentDestinationTile);
+            _gridManager.SetCurrentTile(Controller.CurrentDestinationTile, false);
             _cursorManager.SetCurrentTile(Controller.CurrentDestinationTile, tilePos, destinationReachable);
             _highlightManager.SetCurrentTile(tilePos, false, destinationReachable);
 
@@ -304,7 +303,7 @@ namespace SongsOfConquest.Client.Adventure
             // holding. The release decides whether to commit or to wait for a confirm.
             if (commander.Destination.HasDestination && commander.Destination.Destination == Controller.CurrentDestinationTile)
                 return; // See HandleSouthButtonUp below.
-            if (_selectionHandler.SelectedCommander.InternalState != CommanderState.InternalState.Ready)
+            if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
                 return;
 
             Vector2Int interactDest = Controller.CurrentDestinationTile;
@@ -325,7 +324,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 Controller.Reason = HumanAdventureController.MovementReason.Interact;
                 _cameraController.MoveToIncludePosition(_converter.PointToWorld(Controller.InteractDestination.ToInt2()).ToVector3(), false);
-                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.LocalCommanderInteractMapEntity : HumanAdventureController.State.LocalCommanderApproachInteractMapEntity;
+                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.CommanderInteractMapEntity : HumanAdventureController.State.CommanderMoveToPoint;
             }
             else
             {
@@ -372,7 +371,7 @@ namespace SongsOfConquest.Client.Adventure
 
             if (Controller.StateMachine.CurrentStateType != HumanAdventureController.State.SelectedCommander)
                 return;
-            if (_selectionHandler.SelectedCommander.InternalState != CommanderState.InternalState.Ready)
+            if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
                 return;
 
             Vector2Int interactDest = Controller.CurrentDestinationTile;
@@ -391,7 +390,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 Controller.Reason = HumanAdventureController.MovementReason.Interact;
                 _cameraController.MoveToIncludePosition(_converter.PointToWorld(Controller.InteractDestination.ToInt2()).ToVector3(), false);
-                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.LocalCommanderInteractMapEntity : HumanAdventureController.State.LocalCommanderApproachInteractMapEntity;
+                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.CommanderInteractMapEntity : HumanAdventureController.State.CommanderMoveToPoint;
             }
             else
             {
@@ -462,7 +461,7 @@ namespace SongsOfConquest.Client.Adventure
         {
             if (Controller.StateMachine.CurrentStateType != HumanAdventureController.State.SelectedCommander)
                 return;
-            if (_selectionHandler.SelectedCommander.InternalState != CommanderState.InternalState.Ready)
+            if (_selectionHandler.SelectedCommander.InternalState != SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
                 return;
 
             // Needs a commander or an entity on the destination tile; otherwise only the ground

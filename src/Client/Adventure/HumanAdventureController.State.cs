@@ -4,7 +4,6 @@ using Fennelia.Sound;
 using Fennelia.Utilities;
 using Fennelia.Networking;
 using Fennelia.UtilityAI;
-using Role;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;

@@ -13,7 +13,6 @@ using Fennelia.UtilityAI;
 using Fennelia.Grid;
 using Fennelia.Grid.GridShape;
 using Fennelia.Grid.Pathfinding;
-using Role;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
@@ -28,10 +27,11 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.RoleData;
 using static Unity.Mathematics.math;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Adventure
 {

@@ -96,7 +96,7 @@ namespace SongsOfConquest.Client.Adventure
                     // becomes the destination; if none is reachable, the first connected tile
                     // stays and isPathable stays false.
                     if (_facade.Level.TryGetShortestPathToPoints(_facade.Teams.LocalTeamInControl?.Id ?? -1,
-                            _selectionHandler.SelectedCommander.Position, list, out Vector2Int destination))
+                            _selectionHandler.SelectedCommander.Position, list, out Vector2Int destination, out _))
                     {
                         isPathable = true;
                         Controller.CurrentDestinationTile = destination;
@@ -215,7 +215,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // Only a commander with no pending internal action accepts a new order.
                 if (_selectionHandler.SelectedCommander.InternalState !=
-                    HumanAdventureController.InternalCommanderState.Nothing)
+                    SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
                     return;
 
                 Vector2Int tileNotDestination = Controller.CurrentDestinationTile;
@@ -248,8 +248,8 @@ namespace SongsOfConquest.Client.Adventure
                     // direct walk to the interaction point or the high-elevation approach state.
                     Controller.NewState =
                         neighbourDifference
-                            ? HumanAdventureController.State.CommanderMovingToMapEntityInteractablePoint
-                            : HumanAdventureController.State.MoveTooHighElevationCommanderNearMapEntity;
+                            ? HumanAdventureController.State.CommanderInteractMapEntity
+                            : HumanAdventureController.State.CommanderMoveToPoint;
                 }
                 else
                 {

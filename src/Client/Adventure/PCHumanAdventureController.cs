@@ -1,6 +1,5 @@
 using UnityEngine;
 using Fennelia.Pathfinding;
-using SongsOfConquest.Application.Client;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Entities;
 
@@ -15,6 +14,7 @@ namespace SongsOfConquest.Client.Adventure
         [Zenject.Inject] private readonly View.IObjectRaycaster _objectRaycaster;
 
         private Vector2Int _currentHoverTile;
+        public override Vector2 Point => _currentHoverTile;
 
         [Zenject.Inject]
         public PCHumanAdventureController()
@@ -76,10 +76,10 @@ namespace SongsOfConquest.Client.Adventure
                 // Picks whichever connected tile has the shortest path from the commander, so
                 // clicking a multi-tile object targets its nearest reachable tile.
                 if (_facade.Level.TryGetShortestPathToPoints(_facade.Teams.LocalTeamInControl?.Id ?? -1, _selectionHandler.SelectedCommander.Position,
-                        tileNeighbours, out Vector2Int? newDestination, out _))
+                        tileNeighbours, out Vector2Int newDestination, out _))
                 {
                     destinationIsPath = true;
-                    _currentDestinationTile = newDestination.Value;
+                    _currentDestinationTile = newDestination;
                 }
             }
 
@@ -91,7 +91,7 @@ namespace SongsOfConquest.Client.Adventure
             // Grid and cursor get the resolved destination, while the highlight gets the raw
             // hovered tile.
             _gridManager.SetCurrentTile(_currentDestinationTile, isOverUi);
-            _cursorManager.SetCurrentTile(_currentDestinationTile, destinationIsPath);
+            _cursorManager.SetCurrentTile(_currentDestinationTile, _currentHoverTile, destinationIsPath);
             _highlightManager.SetCurrentTile(_currentHoverTile, isOverUi, destinationIsPath);
         }
 
@@ -190,7 +190,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // Commander already in some other internal mode; the release is ignored.
                 if (_selectionHandler.SelectedCommander.InternalState !=
-                    CommanderState.InternalStateOption.NothingSelected)
+                    SongsOfConquest.Common.Gamestate.Commander.CommanderInternalState.Default)
                 {
                     return;
                 }
@@ -214,8 +214,8 @@ namespace SongsOfConquest.Client.Adventure
                     _reason = MovementReason.Interact;
                     _cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
                     _newState = isNeighbour
-                        ? State.CommanderInteractWithSpecialTileNeighbour
-                        : State.CommanderInteractWithMapEntityOnNonNeighbourTile;
+                        ? State.CommanderInteractMapEntity
+                        : State.CommanderMoveToPoint;
                 }
                 else
                 {

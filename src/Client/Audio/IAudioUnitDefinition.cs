@@ -21,5 +21,9 @@ namespace SongsOfConquest.Client.Audio
 		public BodySoundType BodyType { get; }
 		public AttackSoundType RangedWeapon { get; }
 		public AttackSoundType MeleeWeapon { get; }
+		/// <summary>
+		/// Played when the unit gets its turn without coming from idle.
+		/// </summary>
+		public string Ready { get; }
 	}
 }

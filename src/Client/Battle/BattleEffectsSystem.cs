@@ -19,6 +19,7 @@ using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Battle
 {
@@ -100,9 +101,9 @@ namespace SongsOfConquest.Client.Battle
             _battleFacade.Commands.OnSurrender += HandleSurrender;
             // These references are only read by IsFakeCommander, which is reached only from
             // essence events raised after Initialize has run.
-            _mrFake = new CommanderReference(NeutralCommanderTypes.MrFake);
-            _mrGhost = new CommanderReference(NeutralCommanderTypes.MrGhost);
-            _mrBuilding = new CommanderReference(NeutralCommanderTypes.MrBuilding);
+            _mrFake = new CommanderReference(NeutralCommanderTypes.FakeCommander);
+            _mrGhost = new CommanderReference(NeutralCommanderTypes.NeutralGhosts);
+            _mrBuilding = new CommanderReference(NeutralCommanderTypes.BuildingTiles);
         }
         
         /// <summary>
@@ -139,7 +140,7 @@ namespace SongsOfConquest.Client.Battle
     /// Clears the looping effect 211 that HandleMoved places, so its hints never outlive the turn
     /// they were shown in.
     /// </summary>
-    private void HandleNewTurn(OnNewTurnPayload payload)
+    private void HandleNewTurn(SongsOfConquest.Common.Battle.Facade.OnNewTurnPayload payload)
     {
       _effectsManager.RemoveLoopingEffect(211);
       var aliveState = _battleFacade.Troops.Get(payload.NewTroopId);

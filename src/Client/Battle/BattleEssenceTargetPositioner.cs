@@ -1,6 +1,7 @@
 using SongsOfConquest.Client.Battle.View;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Battle;
 
 namespace SongsOfConquest.Client.Battle
 {

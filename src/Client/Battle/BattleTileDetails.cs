@@ -1,7 +1,6 @@
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Location;
 using SongsOfConquest.Common.Localization;
 using UnityEngine;
 

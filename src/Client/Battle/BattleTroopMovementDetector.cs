@@ -1,9 +1,5 @@
 using System;
 using SongsOfConquest.Client.Adventure.Commander;
-using SongsOfConquest.Client.Map.Cache;
-using SongsOfConquest.Client.Map.Elements;
-using SongsOfConquest.Client.Map.GameMap;
-using SongsOfConquest.Client.Player.Detections;
 using UnityEngine;
 using Zenject;
 

@@ -45,7 +45,7 @@ namespace SongsOfConquest.Client.Battle
         public IAudioUnitDefinition AudioDefinition => _audioUnitDefinition;
         public IVisualUnitDefinition VisualDefinition => _visualUnitDefinition;
         public bool IsEnabled => _battleTroop != null && _spriteAnimator != null;
-        public bool IsAiControlled => _battleFacade.Teams.Get(_battleTroop.TeamId).AiMode != BattleTeamAiMode.Controlled;
+        public bool IsAiControlled => _battleFacade.Teams.Get(_battleTroop.TeamId).AiMode != SongsOfConquest.Common.Ai.AiMode.Off;
         public IBattleTroopState TroopState => _battleTroop;
         public int LastAttackerTroopId => _lastAttackerTroopId;
         public bool LastDamageResultIsForMapEntity => _lastDamageIsForMapEntity;

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.AI;
 using SongsOfConquest.Common.Battle;
 using Fennelia.Utilities;
 using Zenject;
-using SongsOfConquest.Common.Units;
-using SongsOfConquest.Client.Battle.Events;
-using SongsOfConquest.Common.Battle.Events;
 
 namespace SongsOfConquest.Client.Battle
 {
@@ -174,7 +170,7 @@ namespace SongsOfConquest.Client.Battle
         {
             // Lets the current state tidy up before Idle is requested, since the queued change may
             // not run until later.
-            _stateMachine.CurrentStateObject.HandlePreExit();
+            ((IBattleTroopViewState)_stateMachine.CurrentStateObject).HandlePreExit();
             PushStateToQueue( BattleTroopViewStateType.Idle );
         }
 
@@ -256,7 +252,7 @@ namespace SongsOfConquest.Client.Battle
             _view.SetLastDamageResult(didAttackMapEntity, result);
 
             BattleTroopViewStateType type = result.Type == DamageType.Ranged
-                ? BattleTroopViewStateType.UsingRangedAbility : BattleTroopViewStateType.Attacking;
+                ? BattleTroopViewStateType.RangedAttack : BattleTroopViewStateType.MeleeAttack;
 
             Async waiter = this.AddActiveWaiter(type);
             PushStateToQueue(type);

@@ -11,6 +11,7 @@ namespace SongsOfConquest.Client.Battle
 		RangedAttack,
 		Hit,
 		Dead,
-		UsingAbility
+		UsingAbility,
+		Ready
 	}
 }

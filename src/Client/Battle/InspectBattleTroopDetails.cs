@@ -1,10 +1,8 @@
-using SongsOfConquest.Common.Battle.Api.Impl;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Client.InputManagement;
-using SongsOfConquest.Common.Player;
 
 namespace SongsOfConquest.Client.Battle
 {

@@ -2,10 +2,8 @@ namespace SongsOfConquest.Client.Battle
 {
     using Fennelia.Cartography;
     using Fennelia.Utilities;
-    using SongsOfConquest.Battle;
     using SongsOfConquest.Common;
     using SongsOfConquest.Common.Battle;
-    using SongsOfConquest.Client.Battle.Level;
     using SongsOfConquest.Client.Entities;
     using SongsOfConquest.Client.View.Audio;
     using SongsOfConquest.Client.View.Effects;

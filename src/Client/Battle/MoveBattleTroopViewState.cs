@@ -6,8 +6,6 @@ namespace SongsOfConquest.Client.Battle
     using Fennelia.Cartography;
     using Fennelia.Sound;
     using Fennelia.Utilities;
-    using SongsOfConquest.Battle;
-    using SongsOfConquest.Client.Battle.Level;
     using SongsOfConquest.Client.View.Animation;
     using SongsOfConquest.Client.View.Effects;
     using SongsOfConquest.Common;
@@ -96,7 +94,7 @@ namespace SongsOfConquest.Client.Battle
                 _view.VisualDefinition.MoveScale, _view.VisualDefinition.MoveScaleDuration);
 
             _doMove = true;
-            if (_view.HasAnimation(@"Move") && _view.GetMoveType() == BattleMoveType.NormalCheck)
+            if (_view.HasAnimation(@"Move") && _view.GetMoveType() == BattleTroopView.TroopMoveType.Walk)
             {
                 _view.PlayAnimation(@"Move");
             }
@@ -126,7 +124,7 @@ namespace SongsOfConquest.Client.Battle
 
                 // Only the NormalCheck move type turns to follow the path; other move types keep
                 // their current left or right facing.
-                var direction = _view.GetMoveType() == BattleMoveType.NormalCheck ? _spline.GetDirection(_splineProgression).ToVector3() :
+                var direction = _view.GetMoveType() == BattleTroopView.TroopMoveType.Walk ? _spline.GetDirection(_splineProgression).ToVector3() :
                     _view.IsLookingRight ? Vector3.right : Vector3.left;
                 _view.SetWorldPosition(pt, direction);
 

@@ -3,7 +3,6 @@ namespace SongsOfConquest.Client.Battle
     using System;
     using System.Collections.Generic;
     using Fennelia.Utilities;
-    using SongsOfConquest.Battle;
     using SongsOfConquest.Client.Entities;
     using SongsOfConquest.Client.View.Effects;
     using SongsOfConquest.Common.Battle;

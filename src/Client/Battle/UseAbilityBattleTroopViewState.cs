@@ -5,9 +5,6 @@ namespace SongsOfConquest.Client.Battle
     using System.Linq;
     using Fennelia.Cartography;
     using Fennelia.Utilities;
-    using SongsOfConquest.Battle;
-    using SongsOfConquest.Client.Battle.Level;
-    using SongsOfConquest.Client.Battle.Specials;
     using SongsOfConquest.Client.View;
     using SongsOfConquest.Client.View.Animation;
     using SongsOfConquest.Client.View.Effects;

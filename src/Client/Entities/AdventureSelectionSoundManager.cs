@@ -33,7 +33,7 @@ namespace SongsOfConquest.Client.Entities
         private bool IsValidSelectionSourceForAudio(SelectionSource source)
         {
             return source == SelectionSource.World || source == SelectionSource.Hotkey ||
-                   source == SelectionSource.UI || source == SelectionSource.GameLogic;
+                   source == SelectionSource.CommanderHUD || source == SelectionSource.TownListHUD || source == SelectionSource.GameLogic;
         }
 
         [Inject]

@@ -3,6 +3,7 @@ using Fennelia.Sound;
 using SongsOfConquest.Common.Entities;
 
 using Zenject;
+using SongsOfConquest.Common.Map;
 
 namespace SongsOfConquest.Client.Entities
 {

@@ -12,6 +12,7 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Client.Entities;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Gamestate
 {

@@ -35,6 +35,10 @@ namespace SongsOfConquest.Client.Grid
 		MeleeAttackRange,
 		AbilityTarget,
 		AbilityInvalidTarget,
-		InactiveRange
+		InactiveRange,
+		/// <summary>
+		/// No overlay: a point of this type draws nothing.
+		/// </summary>
+		None
 	}
 }

@@ -5,7 +5,7 @@ using Fennelia.Networking.Commands;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Lobby.Commands;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Zenject;
 

@@ -20,6 +20,8 @@ namespace SongsOfConquest.Client.UI
         public Action OnDoubleClicked { get; set; }
         public Action<IUIButton> OnDoubleClickedSelf { get; set; }
         public Action OnRightClicked { get; set; }
+        /// <summary>Left clicks while interactable, with the screen position clicked.</summary>
+        public Action<Vector2> OnClickedInside { get; set; }
         
         public Action<IUIButton> OnHoverEnter { get; set; }
         public Action<IUIButton> OnDown { get; set; }
@@ -352,6 +354,7 @@ namespace SongsOfConquest.Client.UI
                     OnClickedSelf?.Invoke(this);
                     OnClickedWithEvent?.Invoke(eventData);
                 }
+                OnClickedInside?.Invoke(eventData.position);
                 // The timestamp updates even after a double click, so a third quick click counts
                 // as another double click.
                 _lastClickTime = Time.time;

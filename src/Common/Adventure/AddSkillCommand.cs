@@ -56,7 +56,7 @@ public class AddSkillCommand : global::Fennelia.Networking.ICommandContainer {
 			} else {
 				global::SongsOfConquest.Common.Skills.SkillVariant newSkillVariant = _skillLookup.GetDefinition(request.Skill).Variant;
 				int count = commander.Skills.Count((s) => (_skillLookup.GetDefinition(s).Variant == newSkillVariant));
-				int countLimit = (newSkillVariant == global::SongsOfConquest.Common.Skills.SkillVariant.Class) ? global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant : 2;
+				int countLimit = (newSkillVariant == global::SongsOfConquest.Common.Skills.SkillVariant.Power) ? global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant : 2;
 				if (count >= countLimit) {
 					return Fail(global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant);
 				}
@@ -115,7 +115,7 @@ public class AddSkillCommand : global::Fennelia.Networking.ICommandContainer {
 				commander.Skills.Add(response.Skill);
 			}
 			commander.UnspentSkillPoints = response.UnspentSkillPoints;
-			_adventureFacade.Teams.Get(commander.TeamId).Statistics.GetRoundData(_adventureFacade.Teams.CurrentRound).WielderSkillGains.Add(new global::SongsOfConquest.Common.Adventure.WielderSkillGain(commander.Reference, commander.Level, commander.BirthNumber, response.Skill));
+			_adventureFacade.Teams.Get(commander.TeamId).Statistics.GetRoundData(_adventureFacade.Teams.CurrentRound).WielderSkillGains.Add(new global::SongsOfConquest.Common.WielderSkillGain(commander.Reference, commander.Level, commander.BirthNumber, response.Skill));
 		}
 	}
 }

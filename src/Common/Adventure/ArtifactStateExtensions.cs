@@ -11,7 +11,7 @@ namespace SongsOfConquest.Common.Adventure {
         /// Returns formation moves that pack a wielder's troops into the lowest free indexes when
         /// unequipping this artifact lowers command enough to need it.
         /// </summary>
-        public static IEnumerable<ICommandRequest> ResortFormationIndexes(int artifactId, ICommonAdventureFacade adventureFacade,
+        public static IEnumerable<ICommandRequest> ResortFormationIndexes(this int artifactId, ICommonAdventureFacade adventureFacade,
             IBacteriaLookup bacteriaLookup) {
             var state = adventureFacade.Artifacts.Get(artifactId);
             if(state == null)

@@ -94,8 +94,8 @@ namespace SongsOfConquest.Common.Adventure
                         }
 
                         map = _levelSerializer.LoadRandomTypeAt(_clientSettings.Debug.ContentProfile, hasWall
-                                ? LevelType.SmallTownWalled
-                                : LevelType.SmallTown, entity.Position,
+                                ? LevelType.BattleTownSiege_Walls
+                                : LevelType.BattleTownSiege, entity.Position,
                             _facade.InstanceRandomSeed);
                         break;
                     }
@@ -105,8 +105,8 @@ namespace SongsOfConquest.Common.Adventure
                         // "large", ignoring case.
                         bool isLarge = ((AdventureMapEntities)entity.BlueprintId).ToString().Contains("large", StringComparison.InvariantCultureIgnoreCase);
                         map = _levelSerializer.LoadRandomTypeAt(_clientSettings.Debug.ContentProfile, isLarge
-                            ? LevelType.MediumFortPillars
-                            : LevelType.SmallTower, entity.Position,
+                            ? LevelType.BattleLargeSettlementSiege
+                            : LevelType.BattleSmallSettlementSiege, entity.Position,
                             _facade.InstanceRandomSeed);
                         break;
                     }
@@ -137,7 +137,7 @@ namespace SongsOfConquest.Common.Adventure
                     }
                     
                     // The walkover still reports whether the chosen map was a siege.
-                    Add(FinalizeBattleUtility.GetMapEntityWalkoverResult(_facade, request.MapEntityId, request.CommanderId, _facade.MapEntities.GetOwningTeamId(entity.Id), entity.Position, map.Metadata.Type.IsSiege()));
+                    Add(FinalizeBattleUtility.GetMapEntityWalkoverResult(_facade, request.MapEntityId, request.CommanderId, _facade.MapEntities.GetOwningTeamId(entity.Id), entity.Position, map.Metadata.Type.IsSiege(), false));
                     CheckAndTrigger(entity, attackingCommander, CommanderTriggerType.PostBattle, TriggerExecutedCommand.TriggerSource.EntityPostBattleTrigger);
                     CheckAndTrigger(entity,attackingCommander, CommanderTriggerType.PostDeath, TriggerExecutedCommand.TriggerSource.EntityPostDeathTrigger);
                 }
@@ -223,7 +223,7 @@ namespace SongsOfConquest.Common.Adventure
                              .Where(x=>x.State == CommanderTriggerState.Enabled && x.Type == type ))
                 {
                     // Triggers the attacker can't fire are skipped, and the rest still run.
-                    ITriggerCommandResult result = _triggerController.CanTriggerCommander(attackingCommander, commanderTrigger);
+                    CanTriggerCommanderResult result = _triggerController.CanTriggerCommander(attackingCommander, commanderTrigger);
 
                     if (!result.Success)
                     {

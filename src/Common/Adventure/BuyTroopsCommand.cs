@@ -74,7 +74,7 @@ namespace SongsOfConquest.Common.Adventure
                 // also allows the free modes below.
                 if (skipServerChecks)
                 {
-                    info.isServerCreatedRequest = true;
+                    info = new ValidationInfo(true, info.isValidatingOnServer);
                 }
                 
                 if (GetIsFree(request.Mode) && !info.isServerCreatedRequest)

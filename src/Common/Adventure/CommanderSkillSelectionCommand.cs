@@ -47,7 +47,7 @@ namespace SongsOfConquest.Common.Adventure
             { 
                 var commander = _adventureFacade.Commanders.Get(request.CommanderId);
                 var skillOptions = _skillLookup.GetChoosableSkills(_adventureFacade.Teams, commander, _adventureFacade.InstanceRandomSeed);
-                if (_adventureFacade.Teams.Get(commander.TeamId).AiMode != AiModes.None)
+                if (_adventureFacade.Teams.Get(commander.TeamId).AiMode != Ai.AiMode.Off)
                 {
                     Add(new Response(request.CommanderId, skillOptions));
                     return;

@@ -15,7 +15,6 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Server.Gamestate;
-using ICommandInterface = SongsOfConquest.Common.Protocols.ICommandInterface;
 
 namespace SongsOfConquest.Common.Adventure
 {

@@ -82,8 +82,8 @@ namespace SongsOfConquest.Common.Adventure
                 // checked and its troops have just been moved out.
                 Add(
                     new RemoveCommanderCommand.Request(request.JoiningCommanderId,
-                        shouldIgnoreAll: true,
-                        shouldIgnoreValidation: true));
+                        isKilled: false,
+                        dropArtifacts: false));
             }
         }
     }

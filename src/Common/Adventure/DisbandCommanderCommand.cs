@@ -30,7 +30,7 @@ namespace SongsOfConquest.Common.Adventure
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
                 ICommanderState commanderState = _adventureFacade.Commanders.Get(request.CommanderId);
-                if (commanderState == null || commanderState.InternalState == Commander.CommanderInternalState.Dead)
+                if (commanderState == null || commanderState.InternalState == Gamestate.Commander.CommanderInternalState.Dead)
                 {
                     return Fail();
                 }
@@ -60,7 +60,7 @@ namespace SongsOfConquest.Common.Adventure
                     bool didFindDropPlot = DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(
                         commanderState.Position,
                         plotsToDrop,
-                        _adventureFacade.Level.GetMap().GetElevation(commanderState.Position),
+                        _adventureFacade.Level.GetElevation(commanderState.Position),
                         out var dropPositon,  100, _adventureFacade, commanderState.TeamId
                     );
                     if(didFindDropPlot)
@@ -81,7 +81,7 @@ namespace SongsOfConquest.Common.Adventure
                     bool didFindDropPlot = DropArtifactOnGroundCommand.TryGetArtifactSpawnPoint(
                         commanderState.Position,
                         plotsToDrop,
-                        _adventureFacade.Level.GetMap().GetElevation(commanderState.Position),
+                        _adventureFacade.Level.GetElevation(commanderState.Position),
                         out var dropPositon, 100, _adventureFacade, commanderState.TeamId
                     );
 

@@ -167,7 +167,7 @@ namespace SongsOfConquest.Common.Adventure
             {
                 foreach (AdventureTurnTeamData turnTeamData in response.OldTurn.Teams)
                 {
-                    foreach (ICommanderState commanderState in _adventureFacade.Commanders.GetForTeam(turnTeamData.TeamId, allowDead: true, returnCopy: false))
+                    foreach (ICommanderState commanderState in _adventureFacade.Commanders.GetForTeam(turnTeamData.TeamId, includeDead: true, includeEmpty: true))
                     {
                         if (!commanderState.IsAlive)
                         {

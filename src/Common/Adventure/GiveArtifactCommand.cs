@@ -80,7 +80,7 @@ namespace SongsOfConquest.Common.Adventure
 					return Fail();
 				// This is a dry run of the transfer in the validator. The builder calls TryGive
 				// again and relies on it succeeding after this check.
-				if (_inventory.TryGive(request.NewOwnerId, request.ArtifactId, request.TargetSlot, request.PositionIndex).response != ArtifactInventoryResult.Type.Ok)
+				if (_inventory.TryGive(request.NewOwnerId, request.ArtifactId, request.TargetSlot, request.PositionIndex).response != ArtifactInventoryResponse.Success)
 					return Fail();
 
 				var unEquipResult = artifact.CanUnequip(_bacteriaLookup, oldOwner, _adventureFacade.Troops.GetForCommander(oldOwner.Id));

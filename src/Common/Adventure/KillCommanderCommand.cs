@@ -46,7 +46,7 @@ namespace SongsOfConquest.Common.Adventure
             protected override void Build(Request request, int clientID)
             {
                 Add(new Response(request.CommanderId), ResponseProcessType.ClientCosmetic);
-                Add(new ChangeCommanderInternalStateCommand.Response(request.CommanderId, Commander.CommanderInternalState.Dead, _adventureFacade.Commanders.Get(request.CommanderId).InternalState), ResponseProcessType.ClientCosmetic);
+                Add(new ChangeCommanderInternalStateCommand.Response(request.CommanderId, Gamestate.Commander.CommanderInternalState.Dead, _adventureFacade.Commanders.Get(request.CommanderId).InternalState), ResponseProcessType.ClientCosmetic);
             }
         }
 

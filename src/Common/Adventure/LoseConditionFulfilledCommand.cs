@@ -6,6 +6,7 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using Zenject;
+using System.Linq;
 
 namespace SongsOfConquest.Common.Adventure 
 {
@@ -58,7 +59,7 @@ namespace SongsOfConquest.Common.Adventure
                 // owned.
                 Add(new Response(request.TeamId, request.Condition, request.LoseConditionText, _adventureFacade.Level.GetMap().Metadata.CustomLoseText), ResponseProcessType.Client);
                 
-                IMapEntity[] ownedEntities = _adventureFacade.MapEntities.GetAllOwnedEntities(request.TeamId);
+                IMapEntity[] ownedEntities = _adventureFacade.MapEntities.GetAllOwnedEntities(request.TeamId).ToArray();
                 
                 foreach (IMapEntity ownedEntity in ownedEntities)
                 {

@@ -93,15 +93,15 @@ namespace SongsOfConquest.Common.Adventure
                         if (!_adventureFacade.Level.IsValidMoveDestination(commander.TeamId, vector2Int))
                             continue;
 
-                        PathNode[] path = _adventureFacade.Level.PointsInPath(commander.TeamId, commander.Position, vector2Int);
+                        PathNode[] candidatePath = _adventureFacade.Level.PointsInPath(commander.TeamId, commander.Position, vector2Int);
 
-                        if (path.IsFullyTraversable() == false)
+                        if (candidatePath.IsFullyTraversable() == false)
                             continue;
 
                         // Score is the travel cost to the candidate plus the cost from it to the
                         // required point; lower is better.
                         float scoreToPoint = 0;
-                        if (_adventureFacade.Level.TryGetLastValidEndPoint(path, commander.TeamId, out PathNode result))
+                        if (_adventureFacade.Level.TryGetLastValidEndPoint(candidatePath, commander.TeamId, out PathNode result))
                             scoreToPoint = result.travelCost;
 
                         PathNode[] pathToRequired = _adventureFacade.Level.PointsInPath(commander.TeamId, vector2Int,

@@ -145,7 +145,7 @@ namespace SongsOfConquest.Common.Adventure
                     Add(new AddResourceCommand.Request(commander.TeamId,
                         ResourceType.Gold,
                         goldGained,
-                        origin: ResourceOrigin.PickUp));                    
+                        resourceOrigin: ResourceOrigin.PickUp));                    
                 }
 
                 // If they pillage, we all become hostile to each other.
@@ -154,15 +154,15 @@ namespace SongsOfConquest.Common.Adventure
                     // Both directions are cleared, so the pact is broken on each side with its own
                     // reason.
                     Add(new SetNonAggressionPactStatusCommand.Request(
-                        sourceTeamId: commander.TeamId,
-                        targetTeamId: owningTeamId,
-                        hasPact: false,
+                        fromTeamId: commander.TeamId,
+                        toTeamId: owningTeamId,
+                        newStatus: false,
                         reason: SetNonAggressionPactStatusCommand.Reason.DidPillage));
                     
                     Add(new SetNonAggressionPactStatusCommand.Request(
-                        sourceTeamId: owningTeamId,
-                        targetTeamId: commander.TeamId,
-                        hasPact: false,
+                        fromTeamId: owningTeamId,
+                        toTeamId: commander.TeamId,
+                        newStatus: false,
                         reason: SetNonAggressionPactStatusCommand.Reason.WasPillaged));
                 }
             }

@@ -119,7 +119,7 @@ namespace SongsOfConquest.Common.Adventure
                     Add(new AddResourceCommand.Request(commanderState.TeamId,
                         ResourceType.Gold,
                         goldGained,
-                        origin: ResourceOrigin.PickUp));                    
+                        resourceOrigin: ResourceOrigin.PickUp));                    
                 }
                 
                 // The new state is the inverse of the current one, read before the executor

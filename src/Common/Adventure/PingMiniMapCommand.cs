@@ -4,6 +4,7 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
+using Fennelia.Networking.Commands;
 
 namespace SongsOfConquest.Common.Adventure
 {
@@ -97,7 +98,7 @@ namespace SongsOfConquest.Common.Adventure
                 {
                     TeamId = request.TeamId,
                     Point = request.Point
-                },response_process_to:clientIds);
+                }, ResponseProcessType.PerClient, clientIds);
             }
         }
 

@@ -71,8 +71,8 @@ namespace SongsOfConquest.Common.Adventure
                         continue;
                     }
                     IArtifactState junk = _adventureFacade.Artifacts.Get(change.artifactId);
-                    ICollection<ITroopState> troopsForCommander = _adventureFacade.Troops.GetForCommander(commander.Id);
-                    ArtifactStateExtensions.CanUnequipResult status = junk.CanUnequip(_bacteriaLookup, commander, troopsForCommander);
+                    IEnumerable<ITroopState> troopsForCommander = _adventureFacade.Troops.GetForCommander(commander.Id);
+                    CanUnequipResult status = junk.CanUnequip(_bacteriaLookup, commander, troopsForCommander);
                     if (!status.CanUnequip)
                     {
                         // Returns the failure reason code declared above, so the client can tell a

@@ -39,7 +39,7 @@ public class SetNonAggressionPactStatusCommand : global::Fennelia.Networking.ICo
 		[global::Zenject.InjectAttribute()]
 		private global::SongsOfConquest.Common.Gamestate.ICommonAdventureFacade _adventureFacade;
 		protected override global::Fennelia.Networking.ValidationResult Validate(global::SongsOfConquest.Common.Adventure.SetNonAggressionPactStatusCommand.Request request, int clientID, global::Fennelia.Networking.ValidationInfo info) {
-			if (_adventureFacade.Teams.CurrentTurnStyle != global::SongsOfConquest.Common.Adventure.TurnStyle.AdaptiveSimultaneous) {
+			if (_adventureFacade.Teams.CurrentTurnStyle != global::SongsOfConquest.Common.TurnStyle.AdaptiveSimultaneous) {
 				return Fail();
 			}
 			global::SongsOfConquest.Common.Gamestate.ITeamState fromTeam = _adventureFacade.Teams.Get(request.FromTeamId);
@@ -76,7 +76,7 @@ public class SetNonAggressionPactStatusCommand : global::Fennelia.Networking.ICo
 				_adventureFacade.Teams.GetNonAggressionPactStatus(request.FromTeamId, request.ToTeamId, out bool currentFromStatus, out bool currentToStatus);
 				if (currentFromStatus && currentToStatus) {
 					int index = _adventureFacade.Teams.GetRoundData().CurrentTurnIndex;
-					global::System.Collections.Generic.List<global::SongsOfConquest.Common.Adventure.AdventureTurn> turnQueue = _adventureFacade.Teams.GetRoundData().TurnQueue;
+					global::System.Collections.Generic.List<global::SongsOfConquest.Common.AdventureTurn> turnQueue = _adventureFacade.Teams.GetRoundData().TurnQueue;
 					for (int i = index; i < turnQueue.Count; i++) {
 						if (turnQueue[i].Teams.Any((attd) => {
 							return (attd.TeamId == request.FromTeamId);
@@ -84,7 +84,7 @@ public class SetNonAggressionPactStatusCommand : global::Fennelia.Networking.ICo
 							if (turnQueue[i].Teams.Any((attd) => {
 								return (attd.TeamId == request.ToTeamId);
 							})) {
-								base.Add(new global::SongsOfConquest.Common.Adventure.UpdateAndResortTurnStyleCommand.Request(global::SongsOfConquest.Common.Adventure.TurnStyle.AdaptiveSimultaneous));
+								base.Add(new global::SongsOfConquest.Common.Adventure.UpdateAndResortTurnStyleCommand.Request(global::SongsOfConquest.Common.TurnStyle.AdaptiveSimultaneous));
 								return;
 							}
 						}

@@ -3,6 +3,7 @@ using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate;
 using Zenject;
+using Fennelia.Networking.Commands;
 
 
 

@@ -1,3 +1,4 @@
+using Bitwave.Platform;
 using System.Collections.Generic;
 using Analytics.Events;
 using Fennelia.Networking;

@@ -110,7 +110,7 @@ namespace SongsOfConquest.Common.Adventure
 
                     // Only Add is accepted here; any other change type throws, because this sync
                     // builds modifiers from an empty list.
-                    if (change.ChangeType == ModifierChangeSet.ChangeType.Add)
+                    if (change.ChangeType == BacteriaModifierChangeType.Apply)
                     {
                         //Add to the end
                         bacteriaOwner.BacteriaModifiers.Add(change.Modifier);

@@ -14,6 +14,8 @@ using SongsOfConquest.Server.Gamestate.Facade;
 using UnityEngine;
 using Zenject;
 using Unity.Mathematics;
+using SongsOfConquest.Common.Events;
+using SongsOfConquest.Server;
 
 namespace SongsOfConquest.Common.Adventure
 {

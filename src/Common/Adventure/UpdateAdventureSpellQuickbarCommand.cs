@@ -2,6 +2,7 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Common.Adventure
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SongsOfConquest.Common.Ai.Battle;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Battle;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities.Battle;
 using UnityEngine.Serialization;

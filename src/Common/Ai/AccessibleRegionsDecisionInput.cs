@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
-using SongsOfConquest.Common.Regions;
 using SongsOfConquest.Regions;
 using Zenject;
 

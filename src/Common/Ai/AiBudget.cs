@@ -5,7 +5,6 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Interactions;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Ai

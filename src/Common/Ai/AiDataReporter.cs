@@ -4,7 +4,7 @@ using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SongsOfConquest.Common.Bacterias;

@@ -176,7 +176,7 @@ namespace SongsOfConquest.Common.Ai
             // bad value can't stop difficulty setup.
             if (!Enum.TryParse(rawValue, true, out AiDifficulty difficulty))
             {
-                Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(AiDifficulty)} enum. Setting value to {AiDifficulty.Fair}");
+                UnityEngine.Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(AiDifficulty)} enum. Setting value to {AiDifficulty.Fair}");
                 difficulty = AiDifficulty.Fair;
             }
 
@@ -195,7 +195,7 @@ namespace SongsOfConquest.Common.Ai
             var rawValue = GetConfigValueForDifficulty(AiDifficultySettingFeature.canBuildWalls, difficulty, CanBuildWallsType.always.ToString().ToLower());
             if (!Enum.TryParse(rawValue, true, out CanBuildWallsType wallRestriction))
             {
-                Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(CanBuildWallsType)} enum. Setting value to {CanBuildWallsType.always}");
+                UnityEngine.Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(CanBuildWallsType)} enum. Setting value to {CanBuildWallsType.always}");
                 wallRestriction = CanBuildWallsType.always;
             }
 
@@ -216,7 +216,7 @@ namespace SongsOfConquest.Common.Ai
             var rawValue = GetConfigValueForDifficulty(AiDifficultySettingFeature.buyWielderRestriction, difficulty, BuyWielderRestrictionType.unrestricted.ToString().ToLower());
             if (!Enum.TryParse(rawValue, true, out BuyWielderRestrictionType buyWielderRestriction))
             {
-                Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(BuyWielderRestrictionType)} enum. Setting value to {BuyWielderRestrictionType.unrestricted}");
+                UnityEngine.Debug.LogError($"Failed to parse config value:{rawValue} to {nameof(BuyWielderRestrictionType)} enum. Setting value to {BuyWielderRestrictionType.unrestricted}");
                 buyWielderRestriction = BuyWielderRestrictionType.unrestricted;
             }
 

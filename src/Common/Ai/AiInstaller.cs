@@ -68,7 +68,7 @@ namespace SongsOfConquest.Common.Ai
         private void InstallFactories()
         {
             // consideration factories
-            Container.BindFactoryCustomInterface<Consideration, GenericAiFactory<Consideration, IAiConsideration>,
+            Container.BindFactoryCustomInterface<Adventure.Consideration, GenericAiFactory<Adventure.Consideration, IAiConsideration>,
                 IGenericFactory<IAiConsideration>>();
             
             // action factories
@@ -369,7 +369,13 @@ namespace SongsOfConquest.Common.Ai
                                         c.ObjectType == typeof(AdjacentExplorableRegions) ||
                                         c.ObjectType == typeof(NearestSafeRegionPathDecisionInput) ||
                                         c.ObjectType == typeof(CommanderThreatValueDecisionInput) ||
-                                        c.ObjectType == typeof(CommanderArmyValueDecisionInput))
+                                        c.ObjectType == typeof(CommanderArmyValueDecisionInput) ||
+                                        c.ObjectType == typeof(EconomyDecisionInput) ||
+                                        c.ObjectType == typeof(BuildingDecisionInput) ||
+                                        c.ObjectType == typeof(PreferenceDecisionInput) ||
+                                        c.ObjectType == typeof(MapEntityRecruitableTroopsDecisionInput) ||
+                                        c.ObjectType == typeof(CommanderThreatDecisionInput) ||
+                                        c.ObjectType == typeof(MapEntityDefenseDecisionInput))
                 .NonLazy();
             
             //actual input sources
@@ -418,6 +424,18 @@ namespace SongsOfConquest.Common.Ai
             Container.BindInterfacesAndSelfTo<ScriptedRecruitmentDecisionInput>()
                 .AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<ModifyThreatPerceptionDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<EconomyDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<BuildingDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<PreferenceDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<MapEntityRecruitableTroopsDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<CommanderThreatDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<MapEntityDefenseDecisionInput>()
                 .AsSingle().NonLazy();
         }
 

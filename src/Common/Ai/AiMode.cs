@@ -7,6 +7,10 @@ namespace SongsOfConquest.Common.Ai
 		/// </summary>
 		Off = 0,
 		On = 10,
+		/// <summary>
+		/// The AI plays the team but leaves its commanders' moods alone.
+		/// </summary>
+		Passive = 20,
 		AutoBattle = 30,
 	}
 }

@@ -9,7 +9,7 @@ namespace SongsOfConquest.Common.Ai
     /// <summary>
     /// Holds runtime AI data entries. Lookups go by owning team and exact runtime type.
     /// </summary>
-    public class AiDataRegistry : IAiDataRegistry
+    public class AiDataRegistry
     {
         private List<IAiScriptedData> _entries = new List<IAiScriptedData>();
         

@@ -4,7 +4,6 @@ using System.Linq;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Calculator;
 using Fennelia.Utilities;
-using SongsOfConquest.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -67,9 +67,58 @@ namespace SongsOfConquest.Common.Ai
 
         public ProcessingSettings Processing { get; set; } = new ProcessingSettings();
 
+        public Adventure.AdventureAiSettings Adventure { get; set; } = CreateDefaultAdventureSettings();
+
         [Zenject.Inject]
         public AiSettings()
         {
+        }
+
+        /// <summary>
+        /// The adventure tuning used when no custom settings are given. The mood list is read by
+        /// slot: slot 0 for a lone commander, slots 1-2 for two commanders, slots 3 on for three
+        /// or more; commanders past the list get the fallback mood. The wanted army value follows
+        /// the strongest army quickly upwards and slowly downwards.
+        /// </summary>
+        private static Adventure.AdventureAiSettings CreateDefaultAdventureSettings()
+        {
+            return new Adventure.AdventureAiSettings
+            {
+                Commander = new Adventure.AdventureAiSettings.CommanderSettings
+                {
+                    Recruitment = new Adventure.AdventureAiSettings.CommanderSettings.ArmyRecruitment
+                    {
+                        NeutralArmyValueMultiplier = 1f,
+                        PlayerArmyValueMultiplier = 1f,
+                        ArmyValueGainSpeed = 0.1f,
+                        ArmyValueLoseSpeed = 0.05f,
+                        RecruitmentBehaviorAmount = 1f,
+                        RecruitmentBehaviorThreshold = 0.5f,
+                        RecruitmentBehaviorCooldown = 1f,
+                    },
+                    Moods = new[]
+                    {
+                        Mood(1f, 1f, 0.5f, 1f),
+                        Mood(0.5f, 1.5f, 0.5f, 1f),
+                        Mood(1.5f, 0.5f, 1f, 1f),
+                        Mood(0.5f, 1.5f, 0.5f, 1f),
+                        Mood(1.5f, 0.5f, 0.5f, 1f),
+                        Mood(0.5f, 0.5f, 1.5f, 1f),
+                    },
+                    FallbackMood = Mood(1.5f, 0.5f, 0.5f, 0.5f),
+                },
+            };
+        }
+
+        private static Adventure.AdventureAiSettings.CommanderSettings.CommanderMood Mood(float gather, float offend, float defend, float recruit)
+        {
+            return new Adventure.AdventureAiSettings.CommanderSettings.CommanderMood
+            {
+                Gather = gather,
+                Offend = offend,
+                Defend = defend,
+                Recruit = recruit,
+            };
         }
     }
 }

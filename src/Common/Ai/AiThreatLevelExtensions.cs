@@ -1,8 +1,6 @@
 using System;
 using SongsOfConquest.Common.Gamestate;
 using Fennelia.Utilities;
-using SongsOfConquest.Common.Recruiting;
-using SongsOfConquest.Common.Troop;
 using SongsOfConquest.Common.Utilities;
 
 namespace SongsOfConquest.Common.Ai

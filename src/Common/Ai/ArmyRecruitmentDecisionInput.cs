@@ -43,19 +43,19 @@ namespace SongsOfConquest.Common.Ai
 				{
 						if (key.purchaseFromType == TroopParentType.Garrison || key.parentType == TroopParentType.Garrison)
 						{
-								Debug.LogError($"Garrison type parents not supported in {nameof(ArmyRecruitmentDecisionInput)}");
+								UnityEngine.Debug.LogError($"Garrison type parents not supported in {nameof(ArmyRecruitmentDecisionInput)}");
 								return EmptyData;
 						}
 
 						if (key.purchaseFromType == TroopParentType.Commander && key.parentType == TroopParentType.MapEntity)
 						{
-								Debug.LogError($"Non-supported parameter combination. Giving parent cannot be {TroopParentType.Commander} when receiver is {TroopParentType.MapEntity} in {nameof(ArmyRecruitmentDecisionInput)}");
+								UnityEngine.Debug.LogError($"Non-supported parameter combination. Giving parent cannot be {TroopParentType.Commander} when receiver is {TroopParentType.MapEntity} in {nameof(ArmyRecruitmentDecisionInput)}");
 								return EmptyData;
 						}
 
 						if (key.purchaseFromType == TroopParentType.MapEntity && key.parentType == TroopParentType.MapEntity && key.purchaseFromId != key.parentId)
 						{
-								Debug.LogError($"Non-supported parameter combination. When both parents are {TroopParentType.MapEntity}, the parent id has to be the same since the AI does not support recruiting between different map entities {nameof(ArmyRecruitmentDecisionInput)}");
+								UnityEngine.Debug.LogError($"Non-supported parameter combination. When both parents are {TroopParentType.MapEntity}, the parent id has to be the same since the AI does not support recruiting between different map entities {nameof(ArmyRecruitmentDecisionInput)}");
 								return EmptyData;
 						}
 						
@@ -196,7 +196,7 @@ namespace SongsOfConquest.Common.Ai
 				{
 						if (!buyFromEntity.TryGetComponent<IRecruitmentPoolComponent>(out var recruitmentPoolComponent))
 						{
-								Debug.Log($"Map entity with Id: {buyFromEntity.Id} does not have a recruitment pool. Unable to determine cost");
+								UnityEngine.Debug.Log($"Map entity with Id: {buyFromEntity.Id} does not have a recruitment pool. Unable to determine cost");
 								return null;
 						}
 						
@@ -259,7 +259,7 @@ namespace SongsOfConquest.Common.Ai
 				{
 						if (entity == null)
 						{
-								Debug.Log("Could not fetch entity previously selected");
+								UnityEngine.Debug.Log("Could not fetch entity previously selected");
 								return false;
 						}
 
@@ -1063,7 +1063,7 @@ namespace SongsOfConquest.Common.Ai
 												var amountLeftToBuy = reference.Size - totalRelevantAmount;
 												if (amountLeftToBuy < 0)
 												{
-														Debug.LogError($"AI Thinks it can buy more than available of troop {reference}");
+														UnityEngine.Debug.LogError($"AI Thinks it can buy more than available of troop {reference}");
 												}
 												if (amountLeftToBuy == 0)
 												{
@@ -1074,7 +1074,7 @@ namespace SongsOfConquest.Common.Ai
 												var toBuy = math.min(stackSizeLeftInTroopState, math.min(affordableAmount, amountLeftToBuy));
 												if (toBuy < 0)
 												{
-														Debug.LogError($"AI Thinks it should buy a negative amount of troop {reference}");
+														UnityEngine.Debug.LogError($"AI Thinks it should buy a negative amount of troop {reference}");
 												}
 												
 												if (toBuy == 0)
@@ -1140,7 +1140,7 @@ namespace SongsOfConquest.Common.Ai
 												var amountLeftToGet = transferableTroop.Stats.Size - totalRelevantAmount;
 												if (amountLeftToGet < 0)
 												{
-														Debug.LogError($"AI Thinks it can transfer more than available of troop {transferableTroop}");
+														UnityEngine.Debug.LogError($"AI Thinks it can transfer more than available of troop {transferableTroop}");
 												}
 												if (amountLeftToGet == 0)
 												{
@@ -1150,7 +1150,7 @@ namespace SongsOfConquest.Common.Ai
 												var toTransfer = Mathf.Min(stackSizeLeftInTroopState, amountLeftToGet);
 												if (toTransfer < 0)
 												{
-														Debug.LogError($"AI Thinks it should transfer a negative amount of troop {transferableTroop}");
+														UnityEngine.Debug.LogError($"AI Thinks it should transfer a negative amount of troop {transferableTroop}");
 												}
 
 												if (toTransfer == 0)
@@ -1343,12 +1343,12 @@ namespace SongsOfConquest.Common.Ai
 								// structural checks below.
 								if (FoundNewArmy && !AnyFieldsPopulated())
 								{
-										Debug.LogError($"Found new army but no fields are populated");
+										UnityEngine.Debug.LogError($"Found new army but no fields are populated");
 								}
 								
 								if (!FoundNewArmy && AnyFieldsPopulated())
 								{
-										Debug.LogError($"Did not find new army but some fields are populated");
+										UnityEngine.Debug.LogError($"Did not find new army but some fields are populated");
 								}
 
 								var troopsInCurrentArmy = input.AdventureFacade.Troops.GetForCommander(receivingCommander.Id);
@@ -1367,25 +1367,25 @@ namespace SongsOfConquest.Common.Ai
 								// Fails when the proposal would shrink the army.
 								if (SelectedArmy.Count() < troopsInCurrentArmy.Count())
 								{
-										Debug.LogError($"New army is smaller than already existing");
+										UnityEngine.Debug.LogError($"New army is smaller than already existing");
 										return false;
 								}
 
 								if (TroopsToSwap.TroopToSwapOut.Any(t => t.ParentId != receivingCommander.Id))
 								{
-										Debug.LogError($"Some swap out troops is from the wrong parent");
+										UnityEngine.Debug.LogError($"Some swap out troops is from the wrong parent");
 										return false;
 								}
 								
 								if (TroopsToSwap.TroopToSwapIn.Any(t => t.ParentId != givingParentId))
 								{
-										Debug.LogError($"Some swap in troops is from the wrong parent");
+										UnityEngine.Debug.LogError($"Some swap in troops is from the wrong parent");
 										return false;
 								}
 
 								if (TroopsToSwap.TroopToSwapIn.Count() != TroopsToSwap.TroopToSwapOut.Count())
 								{
-										Debug.LogError($"Troops to swap count mismatch");
+										UnityEngine.Debug.LogError($"Troops to swap count mismatch");
 										return false;
 								}
 								
@@ -1393,7 +1393,7 @@ namespace SongsOfConquest.Common.Ai
 								{
 										if (!TroopsToTopUpThroughPurchase.All(t => SelectedArmy.Any(s => s.Reference.Equals(t))))
 										{
-												Debug.LogError($"Top up through purchase contains troop not part of army");
+												UnityEngine.Debug.LogError($"Top up through purchase contains troop not part of army");
 												return false;
 										}
 								}
@@ -1402,13 +1402,13 @@ namespace SongsOfConquest.Common.Ai
 								{
 										if (TroopsToTopUpThroughTransfer.Any(t => t.FromTroop.ParentId != givingParentId))
 										{
-												Debug.LogError($"Some troops set for top up through transfer comes from the wrong parent");
+												UnityEngine.Debug.LogError($"Some troops set for top up through transfer comes from the wrong parent");
 												return false;
 										}
 										
 										if (!TroopsToTopUpThroughTransfer.All(t => SelectedArmy.Any(s => s.Reference.Equals(t.DestinationTroop.Reference))))
 										{
-												Debug.LogError($"Top up through transfer contains troop not part of army");
+												UnityEngine.Debug.LogError($"Top up through transfer contains troop not part of army");
 												return false;
 										}
 								}
@@ -1426,7 +1426,7 @@ namespace SongsOfConquest.Common.Ai
 								// once, as swapped in, bought or moved into an empty slot.
 								if (count != TroopsToSwap.TroopToSwapIn.Count() + TroopsToBuy.Count() + TroopsToMove.Count())
 								{
-										Debug.LogError($"New troops does not match what will be swapped in, bought or moved");
+										UnityEngine.Debug.LogError($"New troops does not match what will be swapped in, bought or moved");
 										return false;
 								}
 								

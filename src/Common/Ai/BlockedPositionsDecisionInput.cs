@@ -3,7 +3,6 @@ using System.Linq;
 using Fennelia.Utilities;
 using UnityEngine;
 using Zenject;
-using static SongsOfConquest.LinqExtensions;
 
 namespace SongsOfConquest.Common.Ai
 {

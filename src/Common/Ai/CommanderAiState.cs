@@ -26,5 +26,10 @@ namespace SongsOfConquest.Common.Ai
 
         [SerializeField]
         private int _seekAndDestroyRandomCommanderId = -1;
+
+        public IAiMoodState Mood => _mood;
+
+        [SerializeField]
+        private AiMoodState _mood = new AiMoodState();
     }
 }

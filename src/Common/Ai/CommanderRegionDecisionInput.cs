@@ -77,14 +77,14 @@ namespace SongsOfConquest.Common.Ai
                     }
                     else
                     {
-                        Debug.LogWarning($"Undefined situation. Failed to restore dirty region even if it was signalled otherwise. Fallback to remove selected region data for {LocalizedName(commander)}");
+                        UnityEngine.Debug.LogWarning($"Undefined situation. Failed to restore dirty region even if it was signalled otherwise. Fallback to remove selected region data for {LocalizedName(commander)}");
                         // we need to return something reasonable, if we failed to restore the selected region - assume there is no dirty region
                         Blackboard.RemoveObject(selectedRegionObject);
                     }
                 }
                 else
                 {
-                    Debug.LogWarning($"Failed to restore dirty region. Fallback to remove selected region data for {LocalizedName(commander)}");
+                    UnityEngine.Debug.LogWarning($"Failed to restore dirty region. Fallback to remove selected region data for {LocalizedName(commander)}");
                     // we need to return something reasonable, if we failed to restore the selected region - assume there is no dirty region
                     Blackboard.RemoveObject(selectedRegionObject);
                 }
@@ -95,7 +95,7 @@ namespace SongsOfConquest.Common.Ai
             IRegion<AdventureRegionData> currentRegion = _aiTerrain.GetRegion(commander);
             if (currentRegion == null)
             {
-                Debug.LogError($"Commander {LocalizedName(commander)} (Id:{commander.Id}) could not find a region for it's position {commander.Position}. " +
+                UnityEngine.Debug.LogError($"Commander {LocalizedName(commander)} (Id:{commander.Id}) could not find a region for it's position {commander.Position}. " +
                     $"This will result in undefined behavior for the AI");
             }
 

@@ -111,7 +111,7 @@ namespace SongsOfConquest.Common.Ai
             // An empty result is only logged, so callers must handle a null return.
             if (found == null)
             {
-                Debug.LogWarning("GenericAutoPool found no available instance of T");
+                UnityEngine.Debug.LogWarning("GenericAutoPool found no available instance of T");
             }
 
             return found;

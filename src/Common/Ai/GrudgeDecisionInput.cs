@@ -1,4 +1,3 @@
-using AiGrudge;
 using System.Linq;
 using Fennelia.Utilities;
 using System.Collections.Generic;

@@ -11,5 +11,9 @@ namespace SongsOfConquest.Common.Ai
 		/// Id of the commander picked as a random seek-and-destroy target.
 		/// </summary>
 		int SeekAndDestroyRandomCommanderId { get; set; }
+		/// <summary>
+		/// The commander's current mood and the mood it is moving toward.
+		/// </summary>
+		IAiMoodState Mood { get; }
 	}
 }

@@ -32,7 +32,7 @@ namespace SongsOfConquest.Common.Ai
             if (region == null)
             {
                 foundRegion = false;
-                Debug.LogWarning($"Region could not be found for {mapEntity.NameKey} at {mapEntity.Position}. Consideration usage needs looking over.");
+                UnityEngine.Debug.LogWarning($"Region could not be found for {mapEntity.NameKey} at {mapEntity.Position}. Consideration usage needs looking over.");
             }
 
             return new Data(foundRegion, region);

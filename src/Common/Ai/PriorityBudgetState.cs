@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Ai
@@ -56,6 +57,39 @@ namespace SongsOfConquest.Common.Ai
         public void Remove(uint budgetEntryId)
         {
             Entries.RemoveAll(e => e.Id == budgetEntryId);
+        }
+
+        /// <summary>
+        /// Beside the prioritised entries, the team's resources are split into budget areas
+        /// (building, army, misc) that the budget evaluator fills and withdraws from.
+        /// </summary>
+        [SerializeField] private AiBudget _areaBudget = new AiBudget();
+
+        /// <summary>
+        /// The resources set aside for the area; throws if the area was cleared and not added
+        /// back.
+        /// </summary>
+        public ITeamResourcesState Get(AiBudget.BudgetArea area)
+        {
+            return _areaBudget.Get(area);
+        }
+
+        public void Clear(AiBudget.BudgetArea area)
+        {
+            _areaBudget.Clear(area);
+        }
+
+        /// <summary>
+        /// Adds the entry's resources to its area.
+        /// </summary>
+        public void Add(AiBudget.Entry entry)
+        {
+            _areaBudget.Add(entry);
+        }
+
+        public static implicit operator AiBudget(PriorityBudgetState state)
+        {
+            return state._areaBudget;
         }
     }
 }

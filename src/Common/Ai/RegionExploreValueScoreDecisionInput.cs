@@ -106,7 +106,7 @@ namespace SongsOfConquest.Common.Ai
                         {
                             if (actions.Count() > 1)
                             {
-                                Debug.LogWarning("Got multiple AI actions from map entity, need to figure out which one to use");
+                                UnityEngine.Debug.LogWarning("Got multiple AI actions from map entity, need to figure out which one to use");
                             }
                            
                             var valueScore = ValueScore(commander, entity);

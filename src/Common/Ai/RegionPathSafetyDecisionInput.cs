@@ -49,12 +49,12 @@ namespace SongsOfConquest.Common.Ai
             // region's tile count.
             if (start.Id != end.Id)
             {
-                var path = _nearestSafeRegionPath.Get(commander, start, end).Path;
+                var path = _nearestSafeRegionPath.Get(commander, start, end, end.Tiles.First()).Path;
                 // With no path the route is reported dangerous and the cost is int.MaxValue, so
                 // adding to that cost would overflow.
                 if (!path.Any())
                 {
-                    Debug.LogWarning($"No path between region (Id: {start.Id}, Room: {start.Room.Id}) -> (Id: {end.Id}, Room: {end.Room.Id}) ");
+                    UnityEngine.Debug.LogWarning($"No path between region (Id: {start.Id}, Room: {start.Room.Id}) -> (Id: {end.Id}, Room: {end.Room.Id}) ");
                     result = true;
                     travelCost = int.MaxValue;
                 }

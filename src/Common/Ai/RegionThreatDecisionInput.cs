@@ -52,7 +52,7 @@ namespace SongsOfConquest.Common.Ai
                     largestThreat = threat;
                     // Suicide is treated as the top level, and once it is found the remaining
                     // armies are not checked.
-                    if (largestThreat.threatLevel == ThreatLevel.Suicide)
+                    if (largestThreat.threatLevel == ThreatLevel.Futile)
                     {
                         break;
                     }

@@ -1,7 +1,6 @@
 using System;
 using SongsOfConquest.Common.Localization;
 using Fennelia.Utilities;
-using Fennelia.Utilities.Interface;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Bacterias
@@ -72,7 +71,7 @@ namespace SongsOfConquest.Common.Bacterias
         {
         }
 
-        public BacteriaDuration(BacteriaDurationType type, int duration)
+        public BacteriaDuration(BacteriaDurationType type, int duration = 0)
         {
             Type = type;
             Duration = duration;

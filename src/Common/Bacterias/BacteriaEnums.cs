@@ -130,6 +130,10 @@ namespace SongsOfConquest.Common.Bacterias
     {
         Value,
         Percentage,
+        /// <summary>
+        /// Another name for Value: the amount is added as it is.
+        /// </summary>
+        Additive = Value,
     }
 
     [Serializable]

@@ -9,7 +9,7 @@ namespace SongsOfConquest.Common.Bacterias
     {
         public List<BacteriaModifierData> ModifierData = new List<BacteriaModifierData>();
         public IncomeDefinition Income = null;
-        public GenericBacteriaCustomEffectData CustomEffectData = null;
+        public GenericBacteriaCustomEffectData CustomEffectData = default;
         public BacteriaAuraSettings AuraSettings = null;
         public bool AddsBacteriaOnUse = false;
         public SerializableBacteriaDef AddedBacteriaOnUse;

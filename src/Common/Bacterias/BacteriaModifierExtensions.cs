@@ -127,7 +127,7 @@ namespace SongsOfConquest.Common.Bacterias
         }
         
         
-        public static string GetLocalizedFilters(IEnumerable<BacteriaPropagationFilter> propagationFilter, ILocalizationHandler lh, IFactionLookup factionLookup, BacteriaModifierType modifierType)
+        public static string GetLocalizedFilters(this IEnumerable<BacteriaPropagationFilter> propagationFilter, ILocalizationHandler lh, IFactionLookup factionLookup, BacteriaModifierType modifierType)
         {
             System.Func<string> getKeyForModifierType = () =>
             {
@@ -206,6 +206,16 @@ namespace SongsOfConquest.Common.Bacterias
             // Removes "Troop" anywhere in the name. For example, TroopMeleeAttackResistance gives
             // "Modifiers/MeleeAttackResistance".
             return "Modifiers/" + type.ToString().Replace("Troop", string.Empty);
+        }
+
+        /// <summary>
+        /// A modifier amount as shown in tooltips: signed ("+3", "-2"), with a percent sign when
+        /// the modifier is percentage based.
+        /// </summary>
+        public static string GetFormattedNumber(this int number, bool isPercentage)
+        {
+            string formatted = number > 0 ? "+" + number : number.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return isPercentage ? formatted + "%" : formatted;
         }
     }
 }

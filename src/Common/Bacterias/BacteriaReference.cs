@@ -2,8 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Spells;
-using SongsOfConquest.Common.Data.Serialization;
-using SongsOfConquest.Common.Gamestate.Models;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -16,7 +14,7 @@ namespace SongsOfConquest.Common.Bacterias
         public BacteriaPropagationFilterType FilterType = BacteriaPropagationFilterType.OnlyEnemies;
 
         [LevelEditorShowIf(nameof(FilterType), BacteriaPropagationFilterType.OnlyTroopOfType)]
-        public TroopReference Troop = new TroopReference(TroopUpgradeType.Upgraded);
+        public TroopReference Troop = new TroopReference(0, 0, TroopUpgradeType.Upgraded);
         [LevelEditorShowIf(nameof(FilterType), BacteriaPropagationFilterType.OnlyWithStatus)]
         public BacteriaOwnerStatus Status;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Common.Targeting;
 using Fennelia.Networking;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Entities.Battle;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Common.Targeting;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Entities;
 using Fennelia.Networking;

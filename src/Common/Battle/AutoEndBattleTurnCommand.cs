@@ -1,5 +1,4 @@
 using Fennelia.Networking;
-using SongsOfConquest.Common.Targeting;
 using System.Linq;
 using SongsOfConquest.Common.Battle.States;
 using UnityEngine;
@@ -93,7 +92,7 @@ namespace SongsOfConquest.Common.Battle
 
             private bool IsBattleOver()
             {
-                return BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All) != BattleOutcome.BattleInProgress;
+                return BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All) != BattleOutcome.Inconclusive;
             }
         }
         

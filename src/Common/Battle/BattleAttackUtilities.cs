@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Fennelia.Entities;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Entities;
@@ -179,7 +178,7 @@ namespace SongsOfConquest.Common.Battle
         /// </summary>
         public static DamageBattleTroopCommand.Request CreateSplashDamage(IBattleTroopState attacker, IBattleTroopState target, DamageType initialDamageType, ICommonBattleFacade battleFacade)
         {
-            var damageResult = battleFacade.Troops.CalculateDamage(attacker, target, initialDamageType, isSplash: true);
+            var damageResult = battleFacade.Troops.CalculateDamage(attacker, target, initialDamageType);
 
             return new DamageBattleTroopCommand.Request(target.Id, damageResult.Damage, initialDamageType, attacker.Id, true);
         }
@@ -195,7 +194,7 @@ namespace SongsOfConquest.Common.Battle
                 return false;
             }
 
-            var damageResult = battleFacade.Troops.CalculateDamage(attacker, target, initialAttackType, isSplash: true);
+            var damageResult = battleFacade.Troops.CalculateDamage(attacker, target, initialAttackType);
 
             damageRequest = new DamageBattleMapEntityCommand.Request(target.Id, damageResult.Damage, attacker.Id, initialAttackType, true);
             return true;

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using SongsOfConquest.Common.Map;
 using Fennelia.Utilities;
+using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Common.Battle
 {
@@ -59,7 +60,7 @@ namespace SongsOfConquest.Common.Battle
             return result;
         }
 
-        public static bool GetIsWithinRange(IBattleTroopState attacker, Vector2Int defenderPosition, DamageType type, IMapLookup mapLookup)
+        public static bool GetIsWithinRange(this IBattleTroopState attacker, Vector2Int defenderPosition, DamageType type, IMapLookup mapLookup)
         {
             return GetIsWithinRange(attacker, attacker.Position, defenderPosition, type, mapLookup);
         }

@@ -37,7 +37,13 @@ namespace SongsOfConquest.Common.Battle
         Bacteria,
         MapEntity,
         ExplosiveBarrel,
-        ExplosiveBarrelViaSpell
+        ExplosiveBarrelViaSpell,
+
+        /// <summary>
+        /// Other names for Invalid: no attack is possible.
+        /// </summary>
+        Undefined = Invalid,
+        NoDamage = Invalid,
     }
 
     [Serializable]
@@ -54,6 +60,11 @@ namespace SongsOfConquest.Common.Battle
         Victory,
         Defeat,
         Draw,
-        Walkover
+        Walkover,
+
+        /// <summary>
+        /// Another name for Inconclusive: the battle has no outcome yet.
+        /// </summary>
+        Unknown = Inconclusive,
     }
 }

@@ -5,7 +5,6 @@ using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Battle;
 using SongsOfConquest.Common.Map.Cache;
-using SongsOfConquest.Common.Map.Data;
 using UnityEngine;
 using Zenject;
 

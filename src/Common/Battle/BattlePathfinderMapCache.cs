@@ -264,7 +264,7 @@ namespace SongsOfConquest.Common.Battle
                         mapNode.Elevation = _cacheManager.GetElevation(position);
                         // Negative elevation or an infinite travel cost marks a tile impassable
                         // for the whole battle.
-                        mapNode.Blocked = mapNode.Elevation < 0 || float.IsInfinity(_cacheManager.GetStaticCache().TravelCost.GetValue(position));
+                        mapNode.Blocked = mapNode.Elevation < 0 || float.IsInfinity(_cacheManager.GetStaticCache(_battleFacade.Teams.AttackingTeam.Id).TravelCost.GetValue(position));
                     }
                 }
             }

@@ -98,10 +98,10 @@ namespace SongsOfConquest.Common.Battle
 				// Elapsed adventure time, e.g. 930 seconds now minus 900 at battle start gives 30.
 				statistics.BattleLengthInSeconds = _adventureFacade.SecondsPassed - statistics.SecondsPassedAtStartOfBattle;
 				
-				statistics.Attacker.Outcome = BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All);
+				((BattleTeamStatistics)statistics.Attacker).Outcome = BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All);
 				// Arguments are swapped against the line above so each side's outcome is seen from
 				// its own commander.
-				statistics.Defender.Outcome = BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Defender, _battleFacade.Commanders.Attacker, _battleFacade.Troops.All);
+				((BattleTeamStatistics)statistics.Defender).Outcome = BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Defender, _battleFacade.Commanders.Attacker, _battleFacade.Troops.All);
 
 				// When the attacker's outcome is Victory this picks the defender, which is the
 				// reverse of the rule in BattleGameOverCommand and FinalizeBattleCommand; the
@@ -126,7 +126,7 @@ namespace SongsOfConquest.Common.Battle
 				var defendingEntityId = _adventureFacade.GetDefendedEntity(victoriousCommander.Id)?.Id ?? -1;
 				
 				var postBattleActions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, defendingEntityId, defeatedCommander,
-					out var lootHasBeenConvertedToArtifact);
+					out var lootHasBeenConvertedToArtifact, false);
 
 				var loot = FinalizeBattleUtility.CalculateBattleLoot(_adventureFacade, victoriousCommander);
 

@@ -90,15 +90,14 @@ namespace SongsOfConquest.Common.Battle
                 if (defender != null && defender.GetCanBeAttacked())
                 {
                     DamageResult damageResult = _battleFacade.Troops.CalculateDamage(attacker, defender, DamageType.Ranged,
-                        isBombardment: true,
-                        canBeTangentialDamaged: false,
-                        canMove: false,
-                        canAction: false, damageMultiplier: DamageMultiplier);
+                        forceIsWithinRange: true,
+                        forceShotBlocked: false,
+                        extraMultiplier: DamageMultiplier);
 
                     
                     Add(new DamageBattleTroopCommand.Request(defender.Id,
                         damageResult.Damage,
-                        DamageType.Ranged, attackerId: attacker.Id, isBombardment: true));
+                        DamageType.Ranged, attackingTroopId: attacker.Id));
                     
                     return;
                 }
@@ -108,15 +107,13 @@ namespace SongsOfConquest.Common.Battle
                 if (mapEntity != null)
                 {
                     DamageResult damageResult = _battleFacade.Troops.CalculateDamage(attacker, mapEntity, DamageType.Ranged,
-                        isBombardment: true,
-                        canBeTangentialDamaged: false,
-                        canMove: false,
-                        canAction: false, damageMultiplier: DamageMultiplier);
+                        forceIsWithinRange: true,
+                        forceShotBlocked: false,
+                        extraMultiplier: DamageMultiplier);
                     
                     // Damage to structures is applied silently.
                     Add(new DamageBattleMapEntityCommand.Request(mapEntity.Id, damageResult.Damage, attacker.Id, 
-                        DamageType.Ranged, 
-                        silent: true));
+                        DamageType.Ranged));
                 }
             }
         }

@@ -101,7 +101,7 @@ namespace SongsOfConquest.Common.Battle
                     
                     // Each chunk goes out as its own response, so trigger requests added above sit
                     // between the moves they interrupt.
-                    AddBattleResponse(new Response(actor.Id, chunk.ToArray()), reliable: true, history: true);
+                    AddBattleResponse(new Response(actor.Id, chunk.ToArray()));
                     // Keeps the last point of the chunk as the next start. Example: path of 5
                     // points with a trigger at index 2 gives a chunk of 3, removing 2 and leaving
                     // 3 points that begin at the trigger.

@@ -63,7 +63,7 @@ namespace SongsOfConquest.Common.Battle
                     {
                         TroopId = request.TroopId,
                         TargetPosition = request.TargetPosition,
-                    }, reliable: true, history: true);
+                    });
                 
                 // While underground the troop cannot be damaged, is unaffected by magic and
                 // ignores zones of control; all three are removed again when it surfaces.

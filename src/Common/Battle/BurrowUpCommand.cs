@@ -69,7 +69,7 @@ namespace SongsOfConquest.Common.Battle
                             TroopId = request.TroopId,
                             BurrowSuccess = true,
                             Target = troop.BurrowTarget.Value
-                        }, reliable: true, history: true);
+                        });
                     
                     Add(new UpdateBattlePositionBacteriasCommand.Request(request.TroopId));
 
@@ -83,7 +83,7 @@ namespace SongsOfConquest.Common.Battle
                             TroopId = request.TroopId,
                             BurrowSuccess = false,
                             Target = troop.BurrowTarget.Value
-                        }, reliable: true, history: true);
+                        });
 
                     // When the target is blocked, the troop surfaces in place and triggers fire at
                     // its current position.

@@ -85,14 +85,14 @@ namespace SongsOfConquest.Common.Battle
                         ApplyRequests(requireToSendRequestsToServer);
                         AddBattleResponse(
                         new CastBattleSpellCommand.Response(spellCastResponse, request.Spell,
-                            _battleFacade.Commanders.Current.Id), applyToClient: true, applyToServer: true);
+                            _battleFacade.Commanders.Current.Id));
                         break;
                     // For every other effect the cast response, with its payment and counters, is
                     // queued first and the follow-up requests come after it.
                     default:
                         AddBattleResponse(
                             new CastBattleSpellCommand.Response(spellCastResponse, request.Spell,
-                                _battleFacade.Commanders.Current.Id), applyToClient: true, applyToServer: true);
+                                _battleFacade.Commanders.Current.Id));
                         ApplyRequests(requireToSendRequestsToServer);
 
                         break;

@@ -5,7 +5,6 @@ using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Server.Battle;
 using UnityEngine;
 using Zenject;
-using SongsOfConquest.Common.Encyclopedia;
 using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Common.Battle

@@ -91,7 +91,7 @@ namespace SongsOfConquest.Common.Battle
                 if (BattleCalculator.GetBattleOutcome(
                         _battleFacade.Commanders.Attacker,
                         _battleFacade.Commanders.Defender,
-                        _battleFacade.Troops.All) != BattleOutcome.Undecided)
+                        _battleFacade.Troops.All) != BattleOutcome.Inconclusive)
                 {
                     Add(new BattleGameOverCommand.Request());
                     return;

@@ -77,7 +77,7 @@ namespace SongsOfConquest.Common.Battle
                     IBattleTroopState victim = possibleVictims.Random();
 
                     DamageResult result = _battleFacade.Troops.CalculateDamage(attacker, victim, DamageType.Ranged,
-                        forceRangedType: true, forceNotFlanked: false, defenderStance: false, isAbility: false, DamageMultiplier);
+                        extraMultiplier: DamageMultiplier);
 
                     victims.Add(victim);
                     results.Add(result);
@@ -90,7 +90,7 @@ namespace SongsOfConquest.Common.Battle
                     {
                         AttackerId = request.AttackerId,
                         DamageResults = results
-                    }, reliable: true, history: true);
+                    });
 
                 for (var i = 0; i < numberOfProjectiles; i++)
                 {

@@ -190,7 +190,7 @@ namespace SongsOfConquest.Common.Battle
 					}
 				}
 				
-				Add(new UpdateRoundDataCommand.Request(teamUpdateRoundData));
+				Add(new UpdateRoundDataCommand.Request(teamUpdateRoundData, false));
 				// The pact is broken in both directions, with a different reason for each side.
 				Add(new SetNonAggressionPactStatusCommand.Request(_battleFacade.Teams.AttackingTeam.Id, _battleFacade.Teams.DefendingTeam.Id, false, SetNonAggressionPactStatusCommand.Reason.DidAttack));
 				Add(new SetNonAggressionPactStatusCommand.Request(_battleFacade.Teams.DefendingTeam.Id, _battleFacade.Teams.AttackingTeam.Id, false, SetNonAggressionPactStatusCommand.Reason.WasAttacked));

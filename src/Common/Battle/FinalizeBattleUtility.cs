@@ -89,14 +89,14 @@ namespace SongsOfConquest.Common.Battle
 
             var commander = adventureFacade.Commanders.Get(winningCommanderId);
             
-            stats.Attacker.Outcome = BattleOutcome.Victory;
-            stats.Attacker.TeamId = commander.TeamId;
+            ((BattleTeamStatistics)stats.Attacker).Outcome = BattleOutcome.Victory;
+            ((BattleTeamStatistics)stats.Attacker).TeamId = commander.TeamId;
             stats.Attacker.Commander.Id = commander.Id;
             
-            stats.Defender.Outcome = BattleOutcome.Walkover;
+            ((BattleTeamStatistics)stats.Defender).Outcome = BattleOutcome.Walkover;
             // A losingTeamId of -1 stands for an unowned entity, so the neutral team is recorded
             // as the defender.
-            stats.Defender.TeamId = losingTeamId != -1 ? losingTeamId : adventureFacade.Teams.GetNeutralTeam().Id;
+            ((BattleTeamStatistics)stats.Defender).TeamId = losingTeamId != -1 ? losingTeamId : adventureFacade.Teams.GetNeutralTeam().Id;
             
             List<ClaimMapEntityAction> postBattleActions = GetPostBattleActions(adventureFacade, mapEntityId, commander, out bool mapEntityWasReclaimed, true);
 

@@ -34,8 +34,8 @@ namespace SongsOfConquest.Common.Battle
         /// <summary>
         /// Takes a team id instead of a troop, for paths that have no troop to move.
         /// </summary>
-        PathNode[] PointsInPath(int teamId, Vector2Int from, Vector2Int to, BattlePathType pathType, BattlePathfinderContext context = null);
-        PathNode[] PointsInPath(IBattleTroopState troop, Vector2Int from, Vector2Int to, BattlePathType pathType, BattlePathfinderContext context = null);
+        PathNode[] PointsInPath(int teamId, Vector2Int from, Vector2Int to, BattlePathType pathType = BattlePathType.Default, BattlePathfinderContext context = null);
+        PathNode[] PointsInPath(IBattleTroopState troop, Vector2Int from, Vector2Int to, BattlePathType pathType = BattlePathType.Default, BattlePathfinderContext context = null);
         PathNode[] PointsWithinReach(IBattleTroopState troop, Vector2Int point, int reach, BattlePathType pathType, BattlePathfinderContext context = null);
     }
 }

@@ -13,7 +13,11 @@ namespace SongsOfConquest.Common.Battle
         Invulnerable,
         CantBeRetaliatedOn,
         MagicImmunity,
-        IgnoresZoneOfControl
+        IgnoresZoneOfControl,
+        /// <summary>
+        /// Given by the unicity song; a troop holds one per song.
+        /// </summary>
+        IsUnique
     }
 
     /// <summary>

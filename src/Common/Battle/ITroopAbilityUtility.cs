@@ -25,6 +25,6 @@ namespace SongsOfConquest.Common.Battle
         ITroopAbilityDefinition GetAbilityDefinition(int troopId);
         ITroopAbilityDefinition GetAbilityDefinition(TroopAbilityType abilityType);
 
-        TroopAbilityDetails GetDetails(TroopAbilityType abilityType, string hotKey);
+        TroopAbilityDetails GetDetails(TroopAbilityType abilityType, string hotKey = null);
     }
 }

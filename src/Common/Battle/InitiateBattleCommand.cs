@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ActionExtensions;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Settings;
@@ -21,6 +20,7 @@ using SongsOfConquest.Server.Gamestate;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Ai;
 
 namespace SongsOfConquest.Common.Battle
 {
@@ -65,8 +65,8 @@ namespace SongsOfConquest.Common.Battle
 			/// </summary>
 			public Request(IServerAdventureFacade adventureFacade, int attackingCommanderId, int defendingCommanderId, bool isQuickBattle, bool isReplay, MapFormat map, BattleTroopPlacementDefinition[] attackingPlacements, BattleTroopPlacementDefinition[] defendingPlacements, PostBattleAction[] attackerPostBattleActions)
 			{
-				AttackingCommander = adventureFacade.Commanders.Get(attackingCommanderId);
-				AttackingTeam = adventureFacade.Teams.Get(AttackingCommander.TeamId);
+				AttackingCommander = (CommanderState)adventureFacade.Commanders.Get(attackingCommanderId);
+				AttackingTeam = (TeamState)adventureFacade.Teams.Get(AttackingCommander.TeamId);
 				AttackingTroops = adventureFacade.GetAllBattlingTroopsForCommander(attackingCommanderId).Cast<TroopState>().ToArray();
 				AttackingArtifacts = adventureFacade.Artifacts.GetForOwner(attackingCommanderId).Cast<ArtifactState>().ToArray();
 				AttackingResearch = adventureFacade.Research.GetAllForTeam(AttackingCommander.TeamId).Cast<ResearchState>().ToArray();
@@ -76,8 +76,8 @@ namespace SongsOfConquest.Common.Battle
 				AttackingPlacements = attackingPlacements;
 				AttackerPostBattleActions = attackerPostBattleActions;
 
-				DefendingCommander = adventureFacade.Commanders.Get(defendingCommanderId);
-				DefendingTeam = adventureFacade.Teams.Get(DefendingCommander.TeamId);
+				DefendingCommander = (CommanderState)adventureFacade.Commanders.Get(defendingCommanderId);
+				DefendingTeam = (TeamState)adventureFacade.Teams.Get(DefendingCommander.TeamId);
 				DefendingTroops = adventureFacade.GetAllBattlingTroopsForCommander(defendingCommanderId).Cast<TroopState>().ToArray();
 				DefendingArtifacts = adventureFacade.Artifacts.GetForOwner(defendingCommanderId).Cast<ArtifactState>().ToArray();
 				DefendingResearch = adventureFacade.Research.GetAllForTeam(DefendingCommander.TeamId).Cast<ResearchState>().ToArray();
@@ -307,7 +307,7 @@ namespace SongsOfConquest.Common.Battle
 
 				// Index 0 after this sort is the first troop to act, and it is the only troop that
 				// gets essence below. An empty troop list would break that lookup.
-				_battleFacade.Queue.SortOnInitiative(_battleFacade, _bacteriaLookup);
+				_battleFacade.Queue.SortOnInitiative(_battleFacade, _bacteriaLookup, _battleFacade.Queue.CurrentRound, _battleFacade.Queue.LastEndTurnRound);
 
 				foreach(ICommanderState commander in _battleFacade.Commanders.All)
 				{
@@ -315,7 +315,7 @@ namespace SongsOfConquest.Common.Battle
 
 					// The cheat wallet fill applies only to teams without AI, adding 99 of every
 					// essence type.
-					if(_battleFacade.Teams.Get(commander.TeamId).AiMode == AIMode.None && _clientSettings.Cheats.FillEssenceWallet)
+					if(_battleFacade.Teams.Get(commander.TeamId).AiMode == AiMode.Off && _clientSettings.Cheats.FillEssenceWallet)
 					{
 						foreach(EssenceType essenceType in Enum.GetValues(typeof(EssenceType)))
 						{

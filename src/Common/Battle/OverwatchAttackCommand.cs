@@ -68,8 +68,7 @@ namespace SongsOfConquest.Common.Battle
                 // attack and not a normal one.
                 damageResult.AttackTrigger = AttackTrigger.Overwatch;
 
-                AddBattleResponse(new PerformBattleTroopAttackCommand.Response(request.AttackerTroopId, damageResult),
-                    reliable: true, history: true);
+                AddBattleResponse(new PerformBattleTroopAttackCommand.Response(request.AttackerTroopId, damageResult));
 
                 // Applies the damage already calculated above, so what is shown and what is dealt
                 // stay identical.

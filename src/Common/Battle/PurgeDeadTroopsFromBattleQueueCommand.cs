@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Battle
                 // The purge works on a copy, so the live queue changes only through the update
                 // command.
                 List<QueuedTroop> queue = BattleQueueUtilities.PurgeDeadTroopsFromQueue(_battleFacade, _battleFacade.Queue.Copy());
-                Add(new UpdateBattleQueueCommand.Request(queue, _battleFacade.Queue.CurrentRound, execute: false));
+                Add(new UpdateBattleQueueCommand.Request(queue, _battleFacade.Queue.CurrentRound));
             }
         }
     }

@@ -45,7 +45,7 @@ namespace SongsOfConquest.Common.Battle
                 var updatedQueue = BattleQueueUtilities.RecreateQueueWithoutCurrentTroop(_battleFacade, request.ExcludeFromRemovals, _bacteriaLookup, request.CurrentRound, request.LastEndTurnRound);
 
                 // The rebuilt queue is sent for the request's round, not the queue's own round.
-                Add(new UpdateBattleQueueCommand.Request(updatedQueue, request.CurrentRound, execute: false));
+                Add(new UpdateBattleQueueCommand.Request(updatedQueue, request.CurrentRound));
             }
         }
     }

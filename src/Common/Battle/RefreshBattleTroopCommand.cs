@@ -72,7 +72,7 @@ namespace SongsOfConquest.Common.Battle
         public class ResponseBuilder : AbstractBattleCommandResponseBuilder<Request>
         {
             [Inject] private IServerBattleFacade _battleFacade;
-            [Inject] private Bacterias.IBacteriaLookup _bacteriaLookup;
+            [Inject] private Common.Bacterias.IBacteriaLookup _bacteriaLookup;
 
             protected override void BuildResponse(Request request, int clientID)
             {

@@ -69,7 +69,7 @@ namespace SongsOfConquest.Common.Battle
                 // attack.
                 damageResult.AttackTrigger = AttackTrigger.Spearwall;
                 
-                AddBattleResponse(new PerformBattleTroopAttackCommand.Response(request.AttackerTroopId,  damageResult), reliable: true, history: true);
+                AddBattleResponse(new PerformBattleTroopAttackCommand.Response(request.AttackerTroopId,  damageResult));
                 // Uses the damage result calculated above instead of calculating again, so the
                 // sent result and the applied damage match.
                 Add(new CalculatedDamageBattleTroopCommand.Request(damageResult, request.AttackerTroopId));

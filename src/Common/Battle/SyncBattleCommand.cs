@@ -194,7 +194,7 @@ namespace SongsOfConquest.Common.Battle
                 for (int i = 0; i < changes.Length; i++)
                 {
                     var change = changes[i];
-                    if (change.ChangeType == ModifierChangeSet.ChangeType.Add)
+                    if (change.ChangeType == BacteriaModifierChangeType.Apply)
                         bacteriaOwner.BacteriaModifiers.Add(change.Modifier);
                     else
                         throw new InvalidOperationException("Bacteria Modifiers should only be applied at this stage! Something has been coded wrong.");

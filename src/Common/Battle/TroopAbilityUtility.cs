@@ -116,7 +116,7 @@ namespace SongsOfConquest.Common.Battle
                             }
                         case TroopAbilityType.ReadyVolley:
                             {
-                                return troop.GetCanAttackRanged(allowWhenPartnered: false);
+                                return troop.GetCanAttackRanged();
                             }
 
                         case TroopAbilityType.EssenceDrain:
@@ -254,7 +254,7 @@ namespace SongsOfConquest.Common.Battle
         /// <summary>
         /// Bacteria are described at level one, whatever the caster's real level.
         /// </summary>
-        public TroopAbilityDetails GetDetails(TroopAbilityType abilityType, string hotKey)
+        public TroopAbilityDetails GetDetails(TroopAbilityType abilityType, string hotKey = null)
         {
             ITroopAbilityDefinition ability = GetAbilityDefinition(abilityType);
 
@@ -265,7 +265,7 @@ namespace SongsOfConquest.Common.Battle
                 Description = new DescriptionDetails { DescriptionKey = ability.DescriptionKey },
                 MovementCost = ability.MovementCost,
                 Bacterias = ability.Bacterias
-                    .Select(x => _bacteriaLookup.GetDetails(x.BacteriaType,x.DurationType,x.DurationLength, new Bacterias.BacteriaCasterInformation { ScalingLevel = Bacterias.BacteriaLevel.One }))
+                    .Select(x => _bacteriaLookup.GetDetails(x.BacteriaType,x.DurationType,x.DurationLength, new Common.Bacterias.BacteriaCasterInformation { ScalingLevel = 1 }))
                     .ToList(),
                 Category = ability.Category
             };

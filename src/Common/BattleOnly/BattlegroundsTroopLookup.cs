@@ -1,11 +1,8 @@
 using Newtonsoft.Json.Linq;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Common.Ability;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.Economy.Factions;
 using SongsOfConquest.Common.Gamestate.Unit;
-using SongsOfConquest.Server.Gamestate.Factions;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.BattleOnly

@@ -91,7 +91,7 @@ namespace SongsOfConquest.Common.Debugging
 		}
 
 
-		[Preserve]
+		[UnityEngine.Scripting.Preserve]
 		public LeakTracker(IDebugValueMonitor debugValueMonitor, ISceneLoader sceneLoader)
 		{
 			_debugValueMonitor = debugValueMonitor;

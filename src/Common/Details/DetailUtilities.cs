@@ -397,5 +397,13 @@ namespace SongsOfConquest.Common.Details
             }
             return list;
         }
+
+        /// <summary>
+        /// One entry's text for a single bacteria, with no other durations to tell apart.
+        /// </summary>
+        public static string GetBacteriaDescription(this IDetails current, ILocalizationHandler loc)
+        {
+            return GetBacteriaDescription(current, loc, false);
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Economy
                             trooppIncome.Reference.FactionIndex,
                             trooppIncome.Reference.UnitIndex,
                             trooppIncome.Reference.Size,
-                            trooppIncome.Reference.UpgradeType
+                            trooppIncome.Reference.UpgradeType, -1
                         ),
                         RequiredResearch = trooppIncome.RequiredResearch
                     });

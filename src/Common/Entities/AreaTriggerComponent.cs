@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using SongsOfConquest.Common.Entities.Adventure;
+using Fennelia.Utilities.Criteria;
 
 namespace SongsOfConquest.Common.Entities
 {

@@ -5,6 +5,7 @@ using Fennelia.Utilities.Criteria;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
+using SongsOfConquest.Common.Entities.Adventure;
 
 namespace SongsOfConquest.Common.Entities
 {

@@ -23,11 +23,11 @@ namespace SongsOfConquest.Common.Entities
         /// <summary>
         /// Offset replaces the offset weather; every other affects value is sent as an overlay.
         /// </summary>
-        public void Trigger(ICommonAdventureFacade adventureFacade, TriggeredCommandsContainer commandsContainer)
+        public void Trigger(ICommonAdventureFacade adventureFacade, Adventure.TriggeredCommandsContainer commandsContainer)
         {
-            commandsContainer.QueueRequest(new ChangeWeatherCommand.Request
+            commandsContainer.QueueRequest(new Adventure.ChangeWeatherCommand.Request
             {
-                Type = affects == AtmosphereTriggerDataAffect.Offset ? ChangeWeatherCommand.ChangeWeatherType.Offset : ChangeWeatherCommand.ChangeWeatherType.Overlay,
+                Type = affects == AtmosphereTriggerDataAffect.Offset ? Adventure.ChangeWeatherCommand.ChangeWeatherType.Offset : Adventure.ChangeWeatherCommand.ChangeWeatherType.Overlay,
                 Condition = GetCondition(adventureFacade)
             });
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Fennelia.Utilities.Criteria;
+using SongsOfConquest.Common.Entities.Adventure;
 
 namespace SongsOfConquest.Common.Entities
 {

@@ -85,7 +85,7 @@ namespace SongsOfConquest.Common.Entities
             // build queue, then cost. When everything is met, the click prompt is shown instead.
             if (DrawRequirementWarnings)
             {
-                const InputType noInput = InputType.NoInput;
+                InputType noInput = InputType.NoInput;
                 if (!researchMet)
                 {    // always show warning for research
                     drawer.AddLabelWithImage(

@@ -48,6 +48,9 @@ namespace SongsOfConquest.Common.Entities
 		Uncategorized = 99,
 		Unlisted = 100, // used to show in editor but not in actual game (gateways, transfer region)
 		Developer = 128,
+		Ship = 129,
+		Sinkhole = 130,
+		Fairy = 131,
 	}
 
 	/// <summary>

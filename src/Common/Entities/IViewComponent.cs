@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Utilities;
-using SongsOfConquest.Server.Utilities;
 using SongsOfConquest.Utilities;
 using Fennelia.Utilities;
 using Fennelia.Utilities.Criteria;

@@ -1,8 +1,6 @@
 namespace SongsOfConquest.Common.Entities {
 	using System;
 	using System.Collections.Generic;
-	using Common.Economies;
-	using Common.Husk;
 	using UnityEngine;
 
 	public class LocationComponent : AbstractMapEntityComponentBlueprint {

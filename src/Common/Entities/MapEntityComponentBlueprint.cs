@@ -2,9 +2,7 @@ namespace SongsOfConquest.Common.Entities {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using Common.Economies;
 	using Common.GameActions;
-	using Common.Husk;
 	using UnityEngine;
 	using Zenject;
 

@@ -7,7 +7,7 @@ namespace SongsOfConquest.Common.Entities
         /// </summary>
         public static bool IsSuccess(this MapEntityValidationResult.ResultType type)
         {
-            return type == MapEntityValidationResult.ResultType.Interact ||
+            return type == MapEntityValidationResult.ResultType.InteractAndProceed ||
                    type == MapEntityValidationResult.ResultType.InteractAndStop;
         }
     }

@@ -9,6 +9,7 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Entities.Adventure;
 
 namespace SongsOfConquest.Common.Entities
 {

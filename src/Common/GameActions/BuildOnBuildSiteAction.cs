@@ -51,13 +51,13 @@ namespace SongsOfConquest.Common.GameActions {
 			// Only these validation codes map to specific reasons; any other failure shows as a
 			// generic Fail.
 			switch (result.errorCode) {
-				case (byte)AdventureValidation.NotEnoughResources:
+				case BuildOnBuildSiteCommand.CantAfford:
 					reason = GameActionReason.CantAfford;
 					break;
-				case (byte)AdventureValidation.ResearchRequired:
+				case BuildOnBuildSiteCommand.ResearchRequirementsNotMet:
 					reason = GameActionReason.MissingResearch;
 					break;
-				case (byte)AdventureValidation.DisabledByMap:
+				case BuildOnBuildSiteCommand.BannedBuilding:
 					reason = GameActionReason.DisabledByMap;
 					break;
 				default:

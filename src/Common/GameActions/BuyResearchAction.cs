@@ -42,10 +42,10 @@ namespace SongsOfConquest.Common.GameActions {
 				return true;
 			}
 			switch (result.errorCode) {
-				case (byte)AdventureValidation.NotEnoughResources:
+				case Adventure.BuyResearchCommand.CantAfford:
 					reason = GameActionReason.CantAfford;
 					break;
-				case (byte)AdventureValidation.ResearchRequired:
+				case Adventure.BuyResearchCommand.MissingResearch:
 					reason = GameActionReason.MissingResearch;
 					break;
 				default:

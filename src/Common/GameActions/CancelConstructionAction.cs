@@ -3,6 +3,7 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Entities;
 
 namespace SongsOfConquest.Common.GameActions {
 	/// <summary>

@@ -300,7 +300,7 @@ namespace SongsOfConquest.Common.GameActions
                     var team = facade.Teams.Get(commander.TeamId);
                     // Teams under any mode other than the default get no actions; a missing team
                     // does not block them.
-                    if (team != null && team.AiMode != Common.Gamestate.AiMode.Default)
+                    if (team != null && team.AiMode != Common.Ai.AiMode.Off)
                     {
                         continue;
                     }
@@ -369,7 +369,7 @@ namespace SongsOfConquest.Common.GameActions
 
                 // Same control-mode rule as for leaders, using the entity's owning team.
                 var team = adventureFacade.Teams.Get(adventureFacade.MapEntities.GetOwningTeamId(mapEntity.Id));
-                if (team != null && team.AiMode != Common.Gamestate.AiMode.Default)
+                if (team != null && team.AiMode != Common.Ai.AiMode.Off)
                 {
                     continue;
                 }

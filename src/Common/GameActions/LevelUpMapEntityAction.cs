@@ -37,13 +37,13 @@ namespace SongsOfConquest.Common.GameActions
 
             switch (result.errorCode)
             {
-                case MapEntityValidationErrorCodes.CantAfford:
+                case LevelUpMapEntityCommand.CantAfford:
                     reason = GameActionReason.CantAfford;
                     break;
-                case MapEntityValidationErrorCodes.MissingResearch:
+                case LevelUpMapEntityCommand.MissingResearch:
                     reason = GameActionReason.MissingResearch;
                     break;
-                case MapEntityValidationErrorCodes.Hidden:
+                case LevelUpMapEntityCommand.LevelIsBanned:
                     reason = GameActionReason.Hidden;
                     break;
                 default:

@@ -40,13 +40,13 @@ namespace SongsOfConquest.Common.GameActions
 
             switch (result.errorCode)
             {
-                case MapEntityValidationErrorCodes.CantAfford:
+                case LevelUpMapEntityWallsCommand.CantAfford:
                     reason = GameActionReason.CantAfford;
                     break;
-                case MapEntityValidationErrorCodes.MissingResearch:
+                case LevelUpMapEntityWallsCommand.MissingResearch:
                     reason = GameActionReason.MissingResearch;
                     break;
-                case MapEntityValidationErrorCodes.DisabledByMap:
+                case LevelUpMapEntityWallsCommand.PreventWallConstruction:
                     reason = GameActionReason.DisabledByMap;
                     break;
                 default:

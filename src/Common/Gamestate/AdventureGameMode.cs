@@ -11,5 +11,10 @@ namespace SongsOfConquest.Common.Gamestate
         SkirmishHotseat = 4,
         Battlegrounds = 16,
         Menu = 32,
+
+        /// <summary>
+        /// A battlegrounds session started for debugging.
+        /// </summary>
+        Debug = 64,
     }
 }

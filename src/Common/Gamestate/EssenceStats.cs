@@ -97,7 +97,7 @@ namespace SongsOfConquest.Common.Gamestate
         /// Returns only the essences whose current value is nonzero, in enum order. An all-zero
         /// stat set gives an empty list.
         /// </summary>
-        public List<(EssenceType, int)> GetAllEssences()
+        public List<(EssenceType essenceType, int amount)> GetAllEssences()
         {
             List<(EssenceType, int)> result = new List<(EssenceType, int)>();
             if (_allEssenceTypes == null)

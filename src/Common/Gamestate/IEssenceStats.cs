@@ -47,7 +47,7 @@ namespace SongsOfConquest.Common.Gamestate {
         /// <summary>
         /// Pairs each essence type with its value.
         /// </summary>
-        List<(EssenceType, int)> GetAllEssences();
+        List<(EssenceType essenceType, int amount)> GetAllEssences();
         
         /// <summary>
         /// Determines whether this instance of IEssenceStats is intended for troops or not

@@ -3,7 +3,7 @@ using System.Linq;
 using Fennelia.Networking;
 using SongsOfConquest.Client.Lobby;
 using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Fennelia.Utilities;
 

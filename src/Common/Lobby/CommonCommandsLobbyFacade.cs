@@ -1,6 +1,6 @@
 using System;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Fennelia.Networking;
 using SongsOfConquest.Common.Lobby.Commands;

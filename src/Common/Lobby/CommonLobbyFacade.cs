@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Fennelia.Utilities;
 
@@ -100,12 +100,12 @@ namespace SongsOfConquest.Common.Lobby
             foreach (var lobbyState in AllTeams)
             {
                 var networkTeam = GetNetworkTeam(lobbyState.Id);
-                var teamColor = networkTeam.Color.GetTeamColorFromIndex();
+                var teamColor = TeamColorExtensions.GetTeamColorFromIndex(networkTeam.Color);
 
                 // A colour held by an earlier team is already removed, so a duplicate gets -1 and
                 // that team is given a free colour instead.
                 int colorIndex = newTeamColors.IndexOf(teamColor);
-                if (teamColor != TeamColor.N_A && colorIndex != -1)
+                if (teamColor != TeamColor.Default && colorIndex != -1)
                 {
                     resultList[lobbyState.Id] = networkTeam.Color;
                     newTeamColors.RemoveAt(colorIndex);
@@ -139,7 +139,7 @@ namespace SongsOfConquest.Common.Lobby
             // All colours except N_A; stored as an array so each GetAllTeamColors call copies it
             // fresh.
             _allAvailableTeamColors = 
-                ((TeamColor[])Enum.GetValues(typeof(TeamColor))).Where(x => x != TeamColor.N_A).ToArray();
+                ((TeamColor[])Enum.GetValues(typeof(TeamColor))).Where(x => x != TeamColor.Default).ToArray();
         }
 
         public ILobbyTeamState GetTeamState(int teamId)

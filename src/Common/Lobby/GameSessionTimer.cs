@@ -24,14 +24,14 @@ namespace SongsOfConquest.Common.Lobby
         public int GetSecondsPassed()
         {
             // Whole seconds only; both readings are truncated before subtracting.
-            return (int)Time.realtimeSinceStartup - _secondsAtLoad + _adventureState.StoredSeconds;
+            return (int)Time.realtimeSinceStartup - _secondsAtLoad + _adventureState.PlaytimeInSeconds;
         }
         
         public void StoreSecondsPassed()
         {
             // Storing folds the current run into the state; creating a new timer afterwards
             // restarts the live count from zero.
-            _adventureState.StoredSeconds = GetSecondsPassed();
+            _adventureState.PlaytimeInSeconds = GetSecondsPassed();
         }
     }
 }

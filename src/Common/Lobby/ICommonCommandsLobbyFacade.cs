@@ -6,13 +6,9 @@ namespace SongsOfConquest.Common.Lobby
 	using Fennelia.Networking;
 	using Fennelia.Utilities;
 	using SongsOfConquest.Common.Ai;
-	using SongsOfConquest.Common.Unit;
-	using SongsOfConquest.Common.Lobby.Is;
-	using SongsOfConquest.Common.Lobby.Provision;
 	using SongsOfConquest.Common.Map;
-	using SongsOfConquest.Common.Map.MapFormat;
+	using static SongsOfConquest.Common.Map.MapFormat;
 	using SongsOfConquest.Server.Adventure.Map.Provider;
-	using SongsOfConquest.Utils;
 
 	/// <summary>
 	/// Lobby commands arranged in pairs: each Can method validates and its partner carries out the

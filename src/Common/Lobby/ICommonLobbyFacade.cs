@@ -3,13 +3,11 @@ namespace SongsOfConquest.Common.Lobby
 {
 	using System.Collections.Generic;
 	using Fennelia.Networking;
-	using Fennelia.UnityCloud;
 	using Newtonsoft.Json;
 	using SongsOfConquest.Common.Entities;
 	using SongsOfConquest.Common.Gamestate.Global;
-	using SongsOfConquest.Common.Map.MapFormat;
+	using static SongsOfConquest.Common.Map.MapFormat;
 	using SongsOfConquest.Server.Adventure.Map.Provider;
-	using SongsOfConquest.Server.Adventure.Network.Packets;
 	using SongsOfConquest.Common.Map;
 	using CommanderStats = SongsOfConquest.Common.Gamestate.Commander.CommanderStats;
 

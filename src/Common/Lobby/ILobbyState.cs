@@ -3,7 +3,7 @@ namespace SongsOfConquest.Common.Lobby
 	using System.Collections.Generic;
 	using Fennelia.Networking;
 	using SongsOfConquest.Common.Ai;
-	using SongsOfConquest.Common.Map.MapFormat;
+	using static SongsOfConquest.Common.Map.MapFormat;
 	using SongsOfConquest.Server.Adventure.Map.Provider;
 	using SongsOfConquest.Common.Map;
 	using SongsOfConquest.Common.Gamestate.Global;

@@ -5,7 +5,7 @@ namespace SongsOfConquest.Common.Lobby {
 	using UnityEngine;
 	using SongsOfConquest.Common.Ai;
 	using SongsOfConquest.Common.Economy;
-	using SongsOfConquest.Common.Map.MapFormat;
+	using static SongsOfConquest.Common.Map.MapFormat;
 	using SongsOfConquest.Server.Adventure.Map.Provider;
 
 	[Serializable]

@@ -287,8 +287,8 @@ namespace SongsOfConquest.Common.Lobby
                     }
 
                     ForcedTeamColor forcedColor = lobbyState.CurrentMap.ForcedTeamColors.FirstOrDefault(x => x.Team == networkTeam.TeamID);
-                    TeamColor color = forcedColor?.Color ?? TeamColor.None;
-                    if (color != TeamColor.None)
+                    TeamColor color = forcedColor?.Color ?? TeamColor.Default;
+                    if (color != TeamColor.Default)
                     {
                         teamManager.SetColor(networkTeam.TeamID, color.GetTeamColorIndex());
                     }
@@ -349,7 +349,7 @@ namespace SongsOfConquest.Common.Lobby
 
                     teamState.StoredName = name;
                     // Only teams with a map-forced color keep it; the rest may be recolored below.
-                    teamState.IsColorForced = color != TeamColor.None;
+                    teamState.IsColorForced = color != TeamColor.Default;
                 }
                 else
                 {

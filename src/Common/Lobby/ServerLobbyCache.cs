@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Gamestate.Global;
-using SongsOfConquest.Server.Cache;
 
 namespace SongsOfConquest.Common.Lobby
 {

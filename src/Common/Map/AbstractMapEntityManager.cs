@@ -6,11 +6,9 @@ namespace SongsOfConquest.Common.Map
   using System.Collections.Generic;
   using Adventure;
   using Battle;
-  using Client.Common;
   using Entities;
   using Entities.Adventure;
   using Entities.Battle;
-  using Extensions;
   using Fennelia.Utilities.Extensions;
   using Zenject;
 

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SongsOfConquest;
-using SongsOfConquest.Networking;
 using SongsOfConquest.Server.Adventure;
-using SongsOfConquest.Server.Adventure.Map.Maps;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Map

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SongsOfConquest.Common.Map.MapFormat;
 
 namespace SongsOfConquest.Common.Map
 {

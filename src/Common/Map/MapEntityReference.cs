@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Common.Entities.Entity.Defs;
 
 #nullable enable
 

@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Map.Facade;
 using Fennelia.Pathfinding;
 using Unity.Mathematics;
 

@@ -8,5 +8,10 @@ namespace SongsOfConquest.Common.Penalties
     public enum RuntimePenaltyHostileSpawnLocation
     {
         AroundWielders = 0,
+
+        /// <summary>
+        /// Somewhere between the penalised team and its target.
+        /// </summary>
+        RandomBetweenVictimAndTarget = 1,
     }
 }

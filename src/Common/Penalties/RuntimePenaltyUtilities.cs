@@ -23,7 +23,7 @@ namespace SongsOfConquest.Common.Penalties
         /// The same seed is passed to every entry so the extracted values can be reproduced from
         /// the seed.
         /// </summary>
-        public static List<RuntimePenaltyDataContainer> GetPenaltyData(RuntimePenalty penalty, int randomSeed)
+        public static List<RuntimePenaltyDataContainer> GetPenaltyData(this RuntimePenalty penalty, int randomSeed)
         {
             return penalty.PenaltyDataList.Select(t => t.ExtractPenaltyData(randomSeed)).ToList();
         }
@@ -32,7 +32,7 @@ namespace SongsOfConquest.Common.Penalties
         /// Returns the requests in order without sending them. Recipient may be a team or a
         /// commander; resource, building and pool penalties always act on the recipient's team.
         /// </summary>
-        public static List<ICommandRequest> GetRequestForPenalty(RuntimePenaltyDataContainer penaltyContainer,
+        public static List<ICommandRequest> GetRequestForPenalty(this RuntimePenaltyDataContainer penaltyContainer,
             IBacteriaOwner penaltyRecipient, IJsonSerializer jsonSerializer, ICommonAdventureFacade adventureFacade, IArmyFactory armyFactory)
         {
             List<ICommandRequest> requestsToSend = new List<ICommandRequest>();
@@ -151,12 +151,12 @@ namespace SongsOfConquest.Common.Penalties
 
             switch (penaltyData.SpawnLocation)
             {
-                case HostilePenaltySpawnLocation.Recipient: {
+                case RuntimePenaltyHostileSpawnLocation.AroundWielders: {
                     List<ICommanderState> commandersOfRecipientTeam = GetCommandersForPenaltyRecipient(penaltyRecipient, adventureFacade);
                     requests.AddRange(CreateHostilesAroundCommander(penaltyData, commandersOfRecipientTeam, adventureFacade));
                     break;
                 }
-                case HostilePenaltySpawnLocation.RandomBetweenVictimAndTarget: {
+                case RuntimePenaltyHostileSpawnLocation.RandomBetweenVictimAndTarget: {
                     throw new InvalidOperationException($"{penaltyData.SpawnLocation} is unsupported when spawning hostiles. Programming needed!");
                 }
                 default: {
@@ -177,12 +177,12 @@ namespace SongsOfConquest.Common.Penalties
 
             switch (penaltyData.SpawnLocation)
             {
-                case HostilePenaltySpawnLocation.Recipient: {
+                case RuntimePenaltyHostileSpawnLocation.AroundWielders: {
                     List<ICommanderState> commandersOfRecipientTeam = GetCommandersForPenaltyRecipient(penaltyRecipient, adventureFacade);
                     requests.AddRange(CreateRandomHostilesAroundCommander(penaltyData, commandersOfRecipientTeam, adventureFacade, armyFactory));
                     break;
                 }
-                case HostilePenaltySpawnLocation.RandomBetweenVictimAndTarget: {
+                case RuntimePenaltyHostileSpawnLocation.RandomBetweenVictimAndTarget: {
                     throw new InvalidOperationException($"{penaltyData.SpawnLocation} is unsupported when spawning hostiles. Programming needed!");
                 }
                 default: {

@@ -16,6 +16,7 @@ using SongsOfConquest.Common.Objectives.Story;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Server.Map;
 using UnityEngine;
+using SongsOfConquest.Common.Army;
 using Debug = UnityEngine.Debug;
 
 namespace SongsOfConquest.Common.Rewards {
@@ -23,7 +24,7 @@ namespace SongsOfConquest.Common.Rewards {
   /// Turns reward definitions into concrete reward data and into game command requests.
   /// </summary>
   public static class RuntimeRewardUtilities {
-    public static List<RuntimeRewardDataContainer> GetRewardData(RuntimeReward reward, int randomSeed, int interactingTeam = -1, Ai.IAiAdventureDifficultySettings aiAdventureDifficultySettings = null) {
+    public static List<RuntimeRewardDataContainer> GetRewardData(this RuntimeReward reward, int randomSeed, int interactingTeam = -1, Ai.IAiAdventureDifficultySettings aiAdventureDifficultySettings = null) {
       // Passes the same seed to every entry, so the result is reproducible for a given seed.
       return reward.RewardDataList.Select(r => r.ExtractReward(randomSeed, interactingTeam, aiAdventureDifficultySettings)).ToList();
     }
@@ -195,7 +196,7 @@ namespace SongsOfConquest.Common.Rewards {
       if (source == RewardSource.Trigger || source == RewardSource.RandomEvent) {
         list.Add(new OfferTroopsToJoinCommand.Request() {
           commanderId = commander.Id,
-          joinType = FightOrFlight.HostileJoinType.Reward,
+          joinType = Adventure.FightOrFlight.HostileJoinType.Reward,
           troopsToOffer = troops
         });
       }
@@ -211,7 +212,7 @@ namespace SongsOfConquest.Common.Rewards {
             var troopReference = troopReferenceAndDesiredSize.troopReference;
             var sizeForNewTroop = troopReferenceAndDesiredSize.desiredSize;
             // Each new stack takes the next free formation index from the commander's troops.
-            list.Add(new AddTroopCommand.Request(commander, troopReference.FactionIndex, troopReference.UnitIndex, sizeForNewTroop, troopReference.UpgradeType, commanderTroops.GetAvailableFormationIndex()));
+            list.Add(new AddTroopCommand.Request(commander, troopReference.FactionIndex, troopReference.UnitIndex, sizeForNewTroop, troopReference.UpgradeType, BattleMapUtility.GetAvailableFormationIndex(commanderTroops)));
           }
 
           foreach (var troopAndDesiredSize in lookup.TroopsWithRoom) {

@@ -12,7 +12,10 @@ namespace SongsOfConquest.Common.Skills
         public SkillTypes Skill;
         public int Level;
 
-        public SkillReference(SkillTypes skill, int level)
+        /// <summary>
+        /// Without a level the reference is to a newly gained skill, at level 1.
+        /// </summary>
+        public SkillReference(SkillTypes skill, int level = 1)
         {
             Skill = skill;
             Level = level;

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using SongsOfConquest.Utilities;
 using UnityEngine;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.ContentManagement;
-using SongsOfConquest.Common.Gamestate.Player;
-using SongsOfConquest.Common.Analytics;
 
 namespace SongsOfConquest.Common.Spells
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Factories.Provider;
 
 #nullable enable
 

@@ -8,5 +8,8 @@ namespace SongsOfConquest.Common.Spells
         AddBacteria = 0,
         Teleport = 1,
         Summon = 2,
+        CreateTroopBattleSpecialEffect = 3,
+        WizardWarDance = 4,
+        CavalrySpecialist = 5,
     }
 }

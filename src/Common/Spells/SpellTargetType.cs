@@ -26,5 +26,9 @@ namespace SongsOfConquest.Common.Spells
         TilesInCircle = 14,
         Troop = 15,
         EveryTile = 16,
+        Tile = 17,
+        SelfTroop = 18,
+        Settlement = 19,
+        TilesInAlly = 20,
     }
 }

@@ -1,6 +1,5 @@
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Factions;
 using SongsOfConquest.Common.Spells;
 using UnityEngine.Analytics;
 

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using SongsOfConquest.Common.Battle.Triggers;
-using SongsOfConquest.Data;
-using SongsOfConquest.Data.Triggers;
 
 #nullable enable
 

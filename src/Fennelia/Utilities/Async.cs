@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Cysharp.Threading.Tasks;
+using UnityEngine.AddressableAssets;
 
 namespace Fennelia.Utilities
 {
@@ -66,6 +67,43 @@ namespace Fennelia.Utilities
         public static Async<T> FromUniTask<T>(Func<UniTask<T>> taskFactory)
         {
             return FromUniTask(taskFactory());
+        }
+
+        /// <summary>
+        /// Loads the referenced asset and completes with a shared handle to it, or with null when
+        /// it cannot be loaded (logged as an error unless a missing asset is allowed).
+        /// </summary>
+        public static Async<IRefCountedAsset<T>> LoadAssetReference<T>(AssetReference reference, bool allowMissing)
+        {
+            var async = new Async<IRefCountedAsset<T>>();
+            if (reference == null || !reference.RuntimeKeyIsValid())
+            {
+                if (!allowMissing)
+                {
+                    UnityEngine.Debug.LogError($"Cannot load asset of type {typeof(T).Name}: the reference is empty");
+                }
+
+                async.Complete(null);
+                return async;
+            }
+
+            var handle = reference.LoadAssetAsync<T>();
+            handle.Completed += completed =>
+            {
+                if (completed.Result == null)
+                {
+                    if (!allowMissing)
+                    {
+                        UnityEngine.Debug.LogError($"Cannot load asset {reference} of type {typeof(T).Name}: {completed.OperationException?.Message}");
+                    }
+
+                    async.Complete(null);
+                    return;
+                }
+
+                async.Complete(new RefCountedAsset<T>(completed.Result, reference.ReleaseAsset));
+            };
+            return async;
         }
 
         private static void FinishFromAwaiter(Async async, UniTask.Awaiter awaiter)

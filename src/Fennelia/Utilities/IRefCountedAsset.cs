@@ -4,5 +4,11 @@ namespace Fennelia.Utilities
     public interface IRefCountedAsset<out T>
     {
         T Asset { get; }
+
+        /// <summary>Adds a user; each must Release when done.</summary>
+        void Retain();
+
+        /// <summary>Removes a user; the asset is unloaded when none is left.</summary>
+        void Release();
     }
 }

@@ -6,7 +6,8 @@ namespace Fennelia.Utilities
     /// <summary>
     /// A finite state machine keyed by T. ChangeState leaves the current state (its exit runs)
     /// and enters the new one (its enter runs) at once; Update runs the current state's update.
-    /// Without re-entry, changing to the state already current does nothing.
+    /// Without re-entry, changing to the state already current does nothing. Updated before any
+    /// change, it first enters the state registered for default(T).
     /// </summary>
     public class StateMachine<T>
     {
@@ -85,7 +86,14 @@ namespace Fennelia.Utilities
         {
             if (!_hasState)
             {
-                return;
+                // A machine updated before any change starts in the state of the default key
+                // (CurrentStateType's initial value), when one is registered for it.
+                if (!_states.ContainsKey(CurrentStateType))
+                {
+                    return;
+                }
+
+                ChangeState(CurrentStateType);
             }
 
             var state = _currentState;

@@ -1,9 +1,11 @@
 using Analytics;
+using Bitwave.Platform;
 using Fennelia.Debugging;
 using Fennelia.GameConfig;
 using Fennelia.SocialPlatforms;
 using Fennelia.Sound;
 using SongsOfConquest;
+using SongsOfConquest.Common;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.SocialPlatforms;
 using Zenject;
@@ -12,9 +14,10 @@ namespace Fennelia.Utilities
 {
     /// <summary>
     /// Binds the program-wide services: main-loop tasks and time, serialization and compression,
-    /// data loading, preferences, log and debug values, game config, client settings, sound, the local offline
-    /// platform user with locally recorded achievements, and the telemetry behind analytics.
-    /// Install it once in the project (root) container; a service already bound is left as is.
+    /// data loading, local files, preferences, log and debug values, game config, client
+    /// settings, sound, the local offline platform user with locally recorded achievements, and
+    /// the telemetry behind analytics. Install it once in the project (root) container; a
+    /// service already bound is left as is.
     /// </summary>
     public class UtilitiesInstaller : Installer<UtilitiesInstaller>
     {
@@ -31,6 +34,13 @@ namespace Fennelia.Utilities
             BindSingle<ICompressionUtility, CompressionUtility>();
             BindSingle<IDataLoader, ResourcesDataLoader>();
             BindSingle<IPlayerPrefs, UnityPlayerPrefs>();
+            if (!Container.HasBinding<IFileSystemManager>())
+            {
+                // The user's files live under the engine's persistent data folder.
+                Container.Bind<IFileSystemManager>().FromInstance(new LocalFileSystemManager()).AsSingle();
+            }
+
+            BindSingle<ILocalFileSerializer, LocalFileSerializer>();
             BindSingle<ILog, UnityLog>();
             BindSingle<IDebugValueMonitor, DebugValueMonitor>();
 

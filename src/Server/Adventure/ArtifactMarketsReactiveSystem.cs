@@ -13,6 +13,7 @@ using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;
 using UnityEngine;
+using SongsOfConquest.Common.Entities;
 
 
 namespace SongsOfConquest.Server.Adventure

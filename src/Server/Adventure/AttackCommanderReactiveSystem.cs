@@ -204,7 +204,7 @@ namespace SongsOfConquest.Server.Adventure
         private void HandleBattleInitiatedEnter()
         {
             var attackerTeam = _adventureFacade.Teams.Get(_adventureFacade.Commanders.Get(_attackerSetup.CommanderId).TeamId);
-            if (attackerTeam.AiMode != AiMode.None)
+            if (attackerTeam.AiMode != Common.Ai.AiMode.Off)
             {
                 var attackerTroops = _adventureFacade.GetAllBattlingTroopsForCommander(_attackerSetup.CommanderId);
 
@@ -215,7 +215,7 @@ namespace SongsOfConquest.Server.Adventure
             }
 
             var defenderTeam = _adventureFacade.Teams.Get(_adventureFacade.Commanders.Get(_defenderSetup.CommanderId).TeamId);
-            if (defenderTeam.AiMode != AiMode.None)
+            if (defenderTeam.AiMode != Common.Ai.AiMode.Off)
             {
                 var defenderTroops = _adventureFacade.GetAllBattlingTroopsForCommander(_defenderSetup.CommanderId);
 

@@ -8,6 +8,7 @@ using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.ServerSystem;
 using System.Collections.Generic;
 using System.Linq;
+using SongsOfConquest.Common;
 
 namespace SongsOfConquest.Server.Adventure
 {

@@ -13,7 +13,6 @@ using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.ServerSystem;
 using System;
 using System.Linq;
-using AdventureTownRoleModifyBacteriaId = SongsOfConquest.Common.Adventure.Bacterias.AdventureTownRoleModifyBacteriaId;
 
 namespace SongsOfConquest.Server.Adventure
 {
@@ -87,9 +86,9 @@ namespace SongsOfConquest.Server.Adventure
 
             _commandProcessor.ProcessServerRequest(new AddAdventureBacteriaCommand.Request
             (
-                facadeId: teamState.Id,
-                facadeIdType: teamState.GetType(),
-                bacteriaTypeID: bacteriaToGet.BacteriaType,
+                stateId: teamState.Id,
+                stateType: teamState.GetType(),
+                bacteriaType: bacteriaToGet.BacteriaType,
                 duration: new BacteriaDuration(bacteriaToGet.DurationType, bacteriaToGet.DurationLength),
                 new BacteriaCasterInformation()
                 {

@@ -73,7 +73,7 @@ namespace SongsOfConquest.Server.Adventure
                 foreach (ITeamState teamToRollFor in teamsToRollFor)
                 {
                     if (teamToRollFor == null) continue;
-                    if (teamToRollFor.AiMode != TeamAIMode.Player)
+                    if (teamToRollFor.AiMode != Common.Ai.AiMode.Off)
                         continue; // only humans can get random events
                     if (teamToRollFor.GetIsNeutral())
                     {

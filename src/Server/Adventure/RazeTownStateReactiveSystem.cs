@@ -39,7 +39,7 @@ namespace SongsOfConquest.Server.Adventure
             if (r is EndAdventureTurnCommand.Response response)
             {
                 var teams = response.NewTurn.Teams;
-                for(int i = 0; i < teams.Length; ++i)
+                for(int i = 0; i < teams.Count; ++i)
                 {
                     var team = teams[i];
                     // Only living teams that are not neutral advance razing. Neutral teams' towns

@@ -136,7 +136,7 @@ namespace SongsOfConquest.Server.Adventure
                             compressionResult.CompressedBytes.Count,
                             compressionResult.CompressedBytes[index - 1], 
                             levelName,
-                            true),
+                            true, null),
                         ResponseProcessType.PerClient,
                         clients);
                 }

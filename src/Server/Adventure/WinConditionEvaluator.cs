@@ -115,7 +115,7 @@ namespace SongsOfConquest.Server.Adventure
             if (_adventureFacade.Teams.Get(claimResponse.NewTeamId).GetIsNeutral()) return;
             
             IMapEntity[] teamBeacons = _adventureFacade.MapEntities.GetAllPartnershipOwnedEntitiesOfType(
-                claimResponse.NewTeamId, (ushort)MapEntityType.Beacon).ToArray();
+                claimResponse.NewTeamId, (ushort)AdventureMapEntities.Beacon).ToArray();
             if (teamBeacons.Length >= BeaconsNeededForVictory(_adventureFacade, _gameConfig))
             {
                 // they win!
@@ -135,7 +135,7 @@ namespace SongsOfConquest.Server.Adventure
             foreach (IPartnershipState teamData in adventureFacade.Teams.GetAllPartnerships())
             {
                 IMapEntity[] teamBeacons = adventureFacade.MapEntities.GetAllPartnershipOwnedEntitiesOfType(
-                    teamData, (ushort)MapEntityType.Beacon).ToArray();
+                    teamData, (ushort)AdventureMapEntities.Beacon).ToArray();
                 if (teamBeacons.Length >= neededForVictory)
                 {
                     // An existing stamp is kept so that holding beacons across rounds does not
@@ -159,7 +159,7 @@ namespace SongsOfConquest.Server.Adventure
             
             // Rounded up, so the share is never undershot: 7 beacons at 0.5 need 4. With no
             // beacons on the map this is 0, and every partnership meets it.
-            return Mathf.CeilToInt(adventureFacade.MapEntities.GetAllOfType((ushort)MapEntityType.Beacon).Count() * percentage);
+            return Mathf.CeilToInt(adventureFacade.MapEntities.GetAllOfType((ushort)AdventureMapEntities.Beacon).Count() * percentage);
         }
     }
 }

@@ -3,12 +3,10 @@ using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Spells;
-using SongsOfConquest.Common.Troops;
 using SongsOfConquest.Server.Battle;
 using UnityEngine;
 using System.Linq;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.Events;
 using SongsOfConquest.Server.Map;
 
 namespace SongsOfConquest.Server.Bacterias

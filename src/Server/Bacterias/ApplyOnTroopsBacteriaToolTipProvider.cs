@@ -63,7 +63,7 @@ namespace SongsOfConquest.Server.Bacterias
                     // Each passed-on effect is described with its own duration type and length
                     // from the settings.
                     effectDescription += DetailUtilities.GetBacteriaDescription(bacteriaLookup.GetDetails(
-                        bacteriaRef.BacteriaType, bacteriaRef.DurationType, bacteriaRef.DurationLength), lh, true);
+                        bacteriaRef.BacteriaType, bacteriaRef.DurationType, bacteriaRef.DurationLength, casterInformation), lh, true);
 
                     if (index < _settings.Bacterias.Count - 1)
                     {

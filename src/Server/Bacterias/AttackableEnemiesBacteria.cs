@@ -62,9 +62,11 @@ namespace SongsOfConquest.Server.Bacterias
             var numBacteriasExisting = bacteriaToAdd.Count();
             // Example: 3 targets and 1 existing copy adds 2, which leaves numBacteriasExisting at
             // 3 and numToRemove at 0.
+            var caster = _battleFacade.Commanders.Get(BattleTroop.CommanderId);
             for (; count > numBacteriasExisting; numBacteriasExisting++)
             {
-                BacteriaSystemChangeSet.AddBacteria(BattleTroop.Id, typeof(IBattleTroopState), _settings.BacteriaToAddPerTarget, new BacteriaDuration(BacteriaDurationType.EntireBattle, 0));
+                BacteriaSystemChangeSet.AddBacteria(BattleTroop.Id, typeof(IBattleTroopState), _settings.BacteriaToAddPerTarget, new BacteriaDuration(BacteriaDurationType.EntireBattle, 0),
+                    new BacteriaCasterInformation { ScalingLevel = caster.Level, SpellDamagePowerPercent = caster.Stats.SpellDamagePowerPercent.GetValue() });
             }
             // Example: 1 target and 4 existing copies adds none, so numToRemove is 3.
             var numToRemove = numBacteriasExisting - count;

@@ -6,7 +6,6 @@ using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Details.Extensions;
 using SongsOfConquest.Common.Utilities;
 
 namespace SongsOfConquest.Server.Bacterias

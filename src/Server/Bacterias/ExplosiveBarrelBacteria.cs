@@ -1,6 +1,5 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Bridges.Bacteria;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Battle;
 using SongsOfConquest.Server.Battle;

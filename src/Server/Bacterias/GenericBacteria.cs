@@ -1,6 +1,4 @@
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Bridges.Bacteria;
-using SongsOfConquest.Common.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 using SongsOfConquest.Common.Bacterias;
@@ -73,7 +71,7 @@ namespace SongsOfConquest.Server.Bacterias
 
                 // Any propagation other than OnTarget counts as global, which makes the global
                 // pass run for this effect.
-                if (data.Propagation != BacteriaModifierPropagation.OnTarget)
+                if (data.Propagation != BacteriaPropagation.Inheritance)
                 {
                     _containsGlobals = true;
                 }
@@ -105,7 +103,7 @@ namespace SongsOfConquest.Server.Bacterias
                     BacteriaModifier modifier = _createdModifiers[i];
                     // Only non-OnTarget modifiers here; OnTarget ones go through
                     // ApplyInheritanceModifiers, so each modifier is applied by exactly one pass.
-                    if (modifier.Propagation != BacteriaModifierPropagation.OnTarget)
+                    if (modifier.Propagation != BacteriaPropagation.Inheritance)
                     {
                         Node.PropagateApplyModifier(modifier);
                         _appliedModifiers.Add(modifier);
@@ -126,7 +124,7 @@ namespace SongsOfConquest.Server.Bacterias
                 for (int i = 0; i < _createdModifiers.Count; i++)
                 {
                     BacteriaModifier modifier = _createdModifiers[i];
-                    if (modifier.Propagation == BacteriaModifierPropagation.OnTarget)
+                    if (modifier.Propagation == BacteriaPropagation.Inheritance)
                     {
                         Node.PropagateApplyModifier(modifier);
                         _appliedModifiers.Add(modifier);

@@ -1,10 +1,8 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Bridges.Bacteria;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Battle;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Extensions;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Common.Gamestate;

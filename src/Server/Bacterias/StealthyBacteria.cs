@@ -4,7 +4,6 @@ using System.Linq;
 
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Battle.Loot;
 using SongsOfConquest.Server.Battle;
 using SongsOfConquest.Common.Gamestate;
 using Fennelia.Grid;

@@ -5,7 +5,6 @@ using UnityEngine;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Client.Sound;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Common.Details;

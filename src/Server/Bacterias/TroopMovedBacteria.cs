@@ -136,10 +136,12 @@ namespace SongsOfConquest.Server.Bacterias
 			// adds 3 copies. A path with one node adds none, and an empty path would give -1 and
 			// skip the loop.
 			var passes = _settings.AddForEveryStep ? path.Length - 1 : 1;
+			var caster = _battleFacade.Commanders.Get(BattleTroop.CommanderId);
 			for (var i = 0; i < passes; i++)
 			{
 				BacteriaSystemChangeSet.AddBacteria(BattleTroop.Id, typeof(IBattleTroopState), _settings.BacteriaToAddWhenMoving,
-				                                    new BacteriaDuration(_settings.DurationOfBacteriaToAdd.Type, _settings.DurationOfBacteriaToAdd.Duration));
+				                                    new BacteriaDuration(_settings.DurationOfBacteriaToAdd.Type, _settings.DurationOfBacteriaToAdd.Duration),
+				                                    new BacteriaCasterInformation { ScalingLevel = caster.Level, SpellDamagePowerPercent = caster.Stats.SpellDamagePowerPercent.GetValue() });
 			}
 		}
 	}

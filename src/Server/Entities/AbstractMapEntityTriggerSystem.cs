@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.DataTypes;
-using SongsOfConquest.DataTypes.Server.Entities;
-using SongsOfConquest.UtilitiesLayer.Runtime.Client.Data.Gamestate.Trigger;
 using UnityEngine;
+using Fennelia.Networking;
 
 namespace SongsOfConquest.Server.Entities
 {
@@ -53,7 +51,7 @@ namespace SongsOfConquest.Server.Entities
             return false;
         }
 
-        public void TryTrigger(int interactorId, Vector2Int position, Vector2Int _)
+        public void TryTrigger(int interactorId, Vector2Int position, Vector2Int _, IAbstractCommandResponseBuilder responseBuilder)
         {
             _triggerResults.Clear();
 
@@ -88,18 +86,18 @@ namespace SongsOfConquest.Server.Entities
             foreach (TriggerResult triggerResult in _triggerResults.OrderBy(x => x.distance))
             {
                 TriggerResult validationResult = triggerResult;
-                if (validationResult.result.Result == MapEntityValidationResult.ResultType.Success ||
-                    validationResult.result.Result == MapEntityValidationResult.ResultType.SuccessAndStop)
+                if (validationResult.result.Result == MapEntityValidationResult.ResultType.InteractAndProceed ||
+                    validationResult.result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
                 {
                     if (validationResult.mapEntity.GetComponent(validationResult.result.ComponentType) is
                         IServerMapEntityComponent entityComponent)
                     {
-                        entityComponent.HandleTriggerResult(interactorId);
+                        entityComponent.HandleTriggerResult(interactorId, responseBuilder);
                     }
 
                     // Only SuccessAndStop continues to further results; a plain Success ends
                     // processing after it is handled, and failures are skipped.
-                    if (validationResult.result.Result != MapEntityValidationResult.ResultType.SuccessAndStop)
+                    if (validationResult.result.Result != MapEntityValidationResult.ResultType.InteractAndStop)
                     {
                         break;
                     }

@@ -5,16 +5,11 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Gamestate.Facade;
 using Fennelia;
 using UnityEngine.Assertions;
-using SongsOfConquest.Common.GameplayLayer.Gamestate.Facade;
 using SongsOfConquest.Common.Entities.Battle;
-using SongsOfConquest.Common.Gamestate.Commands;
 using SongsOfConquest.Server.Gamestate;
-using SongsOfConquest.Common.Gamestate.Models;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Spells.Handlers;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Messaging;
 using SongsOfConquest.Server.Gamestate.Facade;
 
 namespace SongsOfConquest.Server.Entities
@@ -148,7 +143,7 @@ namespace SongsOfConquest.Server.Entities
             // they were collected.
             foreach (var result in results.OrderBy(x => x.distance))
             {
-                if (result.result.Result == MapEntityValidationResult.ResultType.Interact
+                if (result.result.Result == MapEntityValidationResult.ResultType.InteractAndProceed
                     || result.result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
                 {
                     (result.mapEntity.GetComponent(result.result.ComponentType) as IServerMapEntityComponent)?.HandleTriggerResult(interactorId, responseBuilder);

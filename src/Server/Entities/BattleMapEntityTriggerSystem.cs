@@ -2,9 +2,6 @@ using System.Linq;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.DataTypes;
-using SongsOfConquest.DataTypes.Server.Entities;
-using SongsOfConquest.UtilitiesLayer.Runtime.Client.Data.Gamestate.Trigger;
 using UnityEngine;
 
 namespace SongsOfConquest.Server.Entities

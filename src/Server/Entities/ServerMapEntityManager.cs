@@ -6,8 +6,6 @@ using SongsOfConquest.Common.Entities;
 using Fennelia.MapGenerator;
 using Fennelia.Cartography;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Entities.Components;
-using SongsOfConquest.Common.Entities.MapEntity;
 using SongsOfConquest.Common.Entities.Battle;
 using SongsOfConquest.Common.Bacterias;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Lobby;

@@ -3,7 +3,6 @@ using SongsOfConquest.Common.Statistics;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
-using ILevelFacade = SongsOfConquest.Server.Gamestate.ILevelFacade;
 using Zenject;
 using SongsOfConquest.Common.Battle;
 using System.Linq;

@@ -27,10 +27,6 @@ namespace UnityEngine {
 
         public Keyframe this[int index] => m_Keys[index];
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
             if (timeStart == timeEnd) {
                 return new AnimationCurve(new Keyframe(timeStart, valueStart));
@@ -41,9 +37,6 @@ namespace UnityEngine {
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         public int AddKey(Keyframe key) {
             for (int i = 0; i < m_Keys.Count; i++) {
@@ -69,19 +62,6 @@ namespace UnityEngine {
                 }
             }
             return index;
-        }
-
-        public void RemoveKey(int index) {
-            m_Keys.RemoveAt(index);
-        }
-
-        public int MoveKey(int index, Keyframe key) {
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void ClearKeys() {
-            m_Keys.Clear();
         }
 
         private void SmoothTangents(int index) {
@@ -116,7 +96,6 @@ namespace UnityEngine {
             }
             Keyframe first = m_Keys[0];
             Keyframe last = m_Keys[count - 1];
-            time = Wrap(time, first.time, last.time);
             if (time <= first.time) {
                 return first.value;
             }
@@ -144,22 +123,6 @@ namespace UnityEngine {
             float h01 = -2f * t3 + 3f * t2;
             float h11 = t3 - t2;
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
-        }
-
-        private float Wrap(float time, float start, float end) {
-            float span = end - start;
-            if (span <= 0f) {
-                return time;
-            }
-            WrapMode mode = time < start ? preWrapMode : time > end ? postWrapMode : WrapMode.Clamp;
-            switch (mode) {
-                case WrapMode.Loop:
-                    return start + Mathf.Repeat(time - start, span);
-                case WrapMode.PingPong:
-                    return start + Mathf.PingPong(time - start, span);
-                default:
-                    return time;
-            }
         }
     }
 }

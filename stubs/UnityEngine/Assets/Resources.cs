@@ -12,10 +12,6 @@ namespace UnityEngine {
             _registry[Normalize(path)] = asset;
         }
 
-        public static void Unregister(string path) {
-            _registry.Remove(Normalize(path));
-        }
-
         private static string Normalize(string path) => path.Replace('\\', '/').Trim('/');
 
         public static Object Load(string path) => Load(path, typeof(Object));
@@ -51,15 +47,6 @@ namespace UnityEngine {
                 }
             }
             return result.ToArray();
-        }
-
-        public static AsyncOperation UnloadUnusedAssets() {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
-        public static void UnloadAsset(Object assetToUnload) {
         }
 
         private static string FindFile(string key) {

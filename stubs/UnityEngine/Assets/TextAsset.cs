@@ -20,8 +20,6 @@ namespace UnityEngine {
 
         public byte[] bytes => (byte[])_bytes.Clone();
 
-        public long dataSize => _bytes.Length;
-
         public override string ToString() => text;
     }
 }

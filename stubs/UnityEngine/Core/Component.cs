@@ -26,8 +26,6 @@ namespace UnityEngine {
             }
         }
 
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
-
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
@@ -73,10 +71,6 @@ namespace UnityEngine {
         public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, null, options);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
-
-        public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
-
-        public void BroadcastMessage(string methodName, object parameter) => _gameObject.BroadcastMessage(methodName, parameter);
 
         internal virtual void OnAttached() {
         }

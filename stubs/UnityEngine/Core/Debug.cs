@@ -5,8 +5,6 @@ namespace UnityEngine {
     public static class Debug {
         public static bool isDebugBuild => true;
 
-        public static ILogger unityLogger { get; } = new ConsoleLogger();
-
         public static void Log(object message) => Write("Log", message, null);
         public static void Log(object message, Object context) => Write("Log", message, context);
         public static void LogWarning(object message) => Write("Warning", message, null);
@@ -16,8 +14,6 @@ namespace UnityEngine {
         public static void LogException(Exception exception) => Write("Exception", exception, null);
         public static void LogException(Exception exception, Object context) => Write("Exception", exception, context);
         public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args), null);
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args), null);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args), null);
 
         public static void Assert(bool condition) {
             if (!condition) {
@@ -40,15 +36,6 @@ namespace UnityEngine {
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) {
-        }
-
         private static void Write(string level, object message, Object context) {
             string text = message == null ? "Null" : message.ToString();
             string line = context != null ? "[" + level + "] " + text + " (" + context.name + ")" : "[" + level + "] " + text;
@@ -57,8 +44,6 @@ namespace UnityEngine {
             } else {
                 Console.Error.WriteLine(line);
             }
-            LogType type = level == "Log" ? LogType.Log : level == "Warning" ? LogType.Warning : level == "Error" ? LogType.Error : level == "Assert" ? LogType.Assert : LogType.Exception;
-            Application.RaiseLog(text, type);
         }
     }
 }

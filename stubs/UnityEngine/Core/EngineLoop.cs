@@ -68,6 +68,7 @@ namespace UnityEngine {
                     MessageDispatcher.Send(b, "LateUpdate");
                 }
             }
+            Canvas.RaiseWillRenderCanvases();
             FlushDestroys();
         }
 

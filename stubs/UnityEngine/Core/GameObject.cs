@@ -71,8 +71,6 @@ namespace UnityEngine {
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public string tag {
             get => _tag;
             set => _tag = value ?? "Untagged";
@@ -81,8 +79,6 @@ namespace UnityEngine {
         public Scene scene => SceneManager.GetSceneByHandle(_sceneHandle);
 
         internal IReadOnlyList<Component> Components => _components;
-
-        public bool CompareTag(string tag) => _tag == tag;
 
         public void SetActive(bool value) {
             if (_activeSelf == value) {
@@ -327,14 +323,6 @@ namespace UnityEngine {
             }
         }
 
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null);
-
-        public void BroadcastMessage(string methodName, object parameter) {
-            foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>(false)) {
-                MessageDispatcher.TrySend(mb, methodName, parameter);
-            }
-        }
-
         public static GameObject Find(string name) {
             foreach (GameObject go in ObjectRegistry.GameObjects) {
                 if (go.activeInHierarchy && go.name == name) {
@@ -342,27 +330,6 @@ namespace UnityEngine {
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) {
-            foreach (GameObject go in ObjectRegistry.GameObjects) {
-                if (go.activeInHierarchy && go._tag == tag) {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            var result = new List<GameObject>();
-            foreach (GameObject go in ObjectRegistry.GameObjects) {
-                if (go.activeInHierarchy && go._tag == tag) {
-                    result.Add(go);
-                }
-            }
-            return result.ToArray();
         }
 
         internal override void DestroyNow() {

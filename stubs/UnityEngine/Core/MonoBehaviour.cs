@@ -9,24 +9,9 @@ namespace UnityEngine {
     public class MonoBehaviour : Behaviour {
         internal bool _startCalled;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        private CancellationTokenSource _destroyCancellation;
 
         public MonoBehaviour() {
             EngineLoop.Register(this);
-        }
-
-        public bool useGUILayout { get; set; } = true;
-
-        public CancellationToken destroyCancellationToken {
-            get {
-                if (_destroyCancellation == null) {
-                    _destroyCancellation = new CancellationTokenSource();
-                    if (_destroyed) {
-                        _destroyCancellation.Cancel();
-                    }
-                }
-                return _destroyCancellation.Token;
-            }
         }
 
         public Coroutine StartCoroutine(IEnumerator routine) {
@@ -78,24 +63,12 @@ namespace UnityEngine {
             EngineLoop.ScheduleInvoke(this, methodName, time, -1f);
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) {
-            EngineLoop.ScheduleInvoke(this, methodName, time, repeatRate);
-        }
-
         public void CancelInvoke() {
             EngineLoop.CancelInvokes(this, null);
         }
 
         public void CancelInvoke(string methodName) {
             EngineLoop.CancelInvokes(this, methodName);
-        }
-
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
-        public static void print(object message) {
-            Debug.Log(message);
         }
 
         internal override void OnBehaviourDisabled() {
@@ -116,7 +89,6 @@ namespace UnityEngine {
             StopAllCoroutines();
             EngineLoop.CancelInvokes(this, null);
             base.OnBeforeDestroy();
-            _destroyCancellation?.Cancel();
             EngineLoop.Unregister(this);
         }
     }

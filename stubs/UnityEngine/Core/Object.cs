@@ -22,8 +22,6 @@ namespace UnityEngine {
             set => SetObjectName(value);
         }
 
-        public HideFlags hideFlags { get; set; }
-
         internal virtual string GetObjectName() => _name;
 
         internal virtual void SetObjectName(string value) {
@@ -103,17 +101,6 @@ namespace UnityEngine {
             EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) {
-            DestroyImmediate(obj, false);
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) {
-            if ((object)obj == null || obj._destroyed) {
-                return;
-            }
-            obj.DestroyNow();
-        }
-
         internal virtual void DestroyNow() {
             _destroyed = true;
         }
@@ -126,22 +113,6 @@ namespace UnityEngine {
             if ((object)go != null) {
                 SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go.transform.root.gameObject);
             }
-        }
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object {
-            foreach (Object o in ObjectRegistry.EnumerateSceneObjects(typeof(T), includeInactive)) {
-                return (T)o;
-            }
-            return null;
-        }
-
-        public static Object FindObjectOfType(Type type) {
-            foreach (Object o in ObjectRegistry.EnumerateSceneObjects(type, false)) {
-                return o;
-            }
-            return null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);

@@ -16,19 +16,9 @@ namespace UnityEngine {
 
         public static float smoothDeltaTime { get; internal set; }
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedTime => time;
-
         public static int frameCount { get; internal set; }
 
-        public static float timeSinceLevelLoad => time;
-
         public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
-
-        public static double realtimeSinceStartupAsDouble => _clock.Elapsed.TotalSeconds;
-
-        public static double timeAsDouble => time;
 
         public static float timeScale {
             get => _timeScale;

@@ -59,11 +59,6 @@ namespace UnityEngine {
             }
         }
 
-        public Vector3 localEulerAngles {
-            get => _localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position {
             get => (object)_parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
             set => localPosition = (object)_parent == null ? value : _parent.InverseTransformPoint(value);
@@ -103,8 +98,6 @@ namespace UnityEngine {
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-
         private void MarkChanged() {
             hasChanged = true;
             OnTransformChanged();
@@ -137,7 +130,7 @@ namespace UnityEngine {
             _parent = p;
             if ((object)p != null) {
                 p._children.Add(this);
-                gameObject._sceneHandle = p.gameObject._sceneHandle;
+                SetSceneRecursive(p.gameObject._sceneHandle);
             }
             if (worldPositionStays) {
                 position = worldPos;
@@ -156,6 +149,13 @@ namespace UnityEngine {
             bool isActive = gameObject.activeInHierarchy;
             if (wasActive != isActive) {
                 gameObject.PropagateActivation(isActive);
+            }
+        }
+
+        private void SetSceneRecursive(int handle) {
+            gameObject._sceneHandle = handle;
+            foreach (Transform child in _children) {
+                child.SetSceneRecursive(handle);
             }
         }
 
@@ -193,17 +193,6 @@ namespace UnityEngine {
             _destroyed = true;
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) {
-            _localPosition = localPosition;
-            _localRotation = localRotation;
-            MarkChanged();
-        }
-
         public Transform GetChild(int index) {
             if (index < 0 || index >= _children.Count) {
                 throw new UnityException("Transform child out of bounds");
@@ -223,19 +212,9 @@ namespace UnityEngine {
             siblings.Insert(index, this);
         }
 
-        public void SetAsFirstSibling() {
-            SetSiblingIndex(0);
-        }
-
         public void SetAsLastSibling() {
             if ((object)_parent != null) {
                 SetSiblingIndex(_parent._children.Count - 1);
-            }
-        }
-
-        public void DetachChildren() {
-            foreach (Transform child in _children.ToArray()) {
-                child.SetParent(null, true);
             }
         }
 
@@ -287,30 +266,7 @@ namespace UnityEngine {
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
         public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
-
-        public Vector3 InverseTransformVector(Vector3 vector) {
-            Vector3 local = Quaternion.Inverse(rotation) * vector;
-            Vector3 s = lossyScale;
-            return new Vector3(
-                s.x != 0f ? local.x / s.x : 0f,
-                s.y != 0f ? local.y / s.y : 0f,
-                s.z != 0f ? local.z / s.z : 0f);
-        }
-
-        public void Translate(Vector3 translation) {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo) {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Translate(float x, float y, float z) {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
 
         public void Rotate(Vector3 eulers) {
             Rotate(eulers, Space.Self);
@@ -349,25 +305,6 @@ namespace UnityEngine {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp) {
-            LookAt(target.position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition) {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 0f) {
-                rotation = Quaternion.LookRotation(dir, worldUp);
-            }
         }
 
         public IEnumerator GetEnumerator() => new ChildEnumerator(this);

@@ -22,15 +22,7 @@ namespace UnityEngine.EventSystems {
 
         public GameObject currentSelectedGameObject => _selected != null ? _selected : null;
 
-        public GameObject firstSelectedGameObject { get; set; }
-
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public int pixelDragThreshold { get; set; } = 10;
-
         public bool alreadySelecting => _selecting;
-
-        public bool isFocused => true;
 
         internal override void OnBehaviourEnabled() {
             _systems.Add(this);

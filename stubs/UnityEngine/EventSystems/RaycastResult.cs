@@ -5,20 +5,5 @@ namespace UnityEngine.EventSystems {
 
         public float distance;
         public int index;
-        public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-
-        public bool isValid => gameObject != null;
-
-        public void Clear() {
-            gameObject = null;
-            distance = 0f;
-            index = 0;
-            depth = 0;
-        }
     }
 }

@@ -2,7 +2,5 @@
 namespace UnityEngine.EventSystems {
     public abstract class UIBehaviour : MonoBehaviour {
         public virtual bool IsActive() => isActiveAndEnabled;
-
-        public bool IsDestroyed() => this == null;
     }
 }

@@ -6,17 +6,5 @@ namespace UnityEngine.InputSystem {
         public static Keyboard current { get; set; } = new Keyboard();
 
         public KeyControl leftAltKey { get; } = new KeyControl();
-
-        public KeyControl rightAltKey { get; } = new KeyControl();
-
-        public KeyControl leftShiftKey { get; } = new KeyControl();
-
-        public KeyControl leftCtrlKey { get; } = new KeyControl();
-
-        public KeyControl escapeKey { get; } = new KeyControl();
-
-        public KeyControl enterKey { get; } = new KeyControl();
-
-        public KeyControl spaceKey { get; } = new KeyControl();
     }
 }

@@ -7,14 +7,6 @@ namespace UnityEngine.InputSystem {
 
         public Vector2Control position { get; } = new Vector2Control();
 
-        public Vector2Control delta { get; } = new Vector2Control();
-
         public Vector2Control scroll { get; } = new Vector2Control();
-
-        public ButtonControl leftButton { get; } = new ButtonControl();
-
-        public ButtonControl rightButton { get; } = new ButtonControl();
-
-        public ButtonControl middleButton { get; } = new ButtonControl();
     }
 }

@@ -57,7 +57,6 @@ namespace UnityEngine.Internal {
             created.Add(clone);
             clone.layer = source.layer;
             clone.tag = source.tag;
-            clone.isStatic = source.isStatic;
             map[source] = clone;
             Transform srcT = source.transform;
             Transform dstT = clone.transform;
@@ -100,6 +99,10 @@ namespace UnityEngine.Internal {
                         f.SetValue(target, Activator.CreateInstance(value.GetType()));
                     } else if (value is Delegate) {
                         continue;
+                    } else if (value is MaterialPropertyBlock block) {
+                        var copy = new MaterialPropertyBlock();
+                        copy.CopyFrom(block);
+                        f.SetValue(target, copy);
                     } else {
                         f.SetValue(target, CopyValue(value, map, 1));
                     }

@@ -65,16 +65,6 @@ namespace UnityEngine {
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
         }
 
-        public bool Intersects(Bounds bounds) {
-            Vector3 mn = min;
-            Vector3 mx = max;
-            Vector3 omn = bounds.min;
-            Vector3 omx = bounds.max;
-            return mn.x <= omx.x && mx.x >= omn.x && mn.y <= omx.y && mx.y >= omn.y && mn.z <= omx.z && mx.z >= omn.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
         public bool IntersectRay(Ray ray, out float distance) {

@@ -13,8 +13,6 @@ namespace UnityEngine {
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
         public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
@@ -73,11 +71,8 @@ namespace UnityEngine {
             return m;
         }
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Exp(float power) => (float)Math.Exp(power);
         public static float Log(float f, float p) => (float)Math.Log(f, p);
         public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -89,24 +84,6 @@ namespace UnityEngine {
         public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float LerpAngle(float a, float b, float t) {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) {
-                delta -= 360f;
-            }
-            return a + delta * Clamp01(t);
-        }
-        public static float MoveTowards(float current, float target, float maxDelta) {
-            if (Abs(target - current) <= maxDelta) {
-                return target;
-            }
-            return current + Sign(target - current) * maxDelta;
-        }
-        public static float SmoothStep(float from, float to, float t) {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
         public static bool Approximately(float a, float b) =>
             Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
@@ -114,6 +91,9 @@ namespace UnityEngine {
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
+            if (deltaTime <= 0f) {
+                return current;
+            }
             smoothTime = Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float x = omega * deltaTime;
@@ -133,30 +113,9 @@ namespace UnityEngine {
             return output;
         }
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length) {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
+
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        public static float DeltaAngle(float current, float target) {
-            float delta = Repeat(target - current, 360f);
-            if (delta > 180f) {
-                delta -= 360f;
-            }
-            return delta;
-        }
-        public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-        public static int NextPowerOfTwo(int value) {
-            int v = 1;
-            while (v < value) {
-                v <<= 1;
-            }
-            return v;
-        }
-        public static float PerlinNoise(float x, float y) => Internal.Perlin.Noise(x, y);
         public static float GammaToLinearSpace(float value) =>
             value <= 0.04045f ? value / 12.92f : Pow((value + 0.055f) / 1.055f, 2.4f);
-        public static float LinearToGammaSpace(float value) =>
-            value <= 0.0031308f ? value * 12.92f : 1.055f * Pow(value, 1f / 2.4f) - 0.055f;
     }
 }

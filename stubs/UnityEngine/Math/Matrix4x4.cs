@@ -93,12 +93,6 @@ namespace UnityEngine {
             return m;
         }
 
-        public static Matrix4x4 Translate(Vector3 vector) => TRS(vector, Quaternion.identity, Vector3.one);
-
-        public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
-
-        public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
-
         public Vector3 MultiplyPoint(Vector3 p) {
             float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
             float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
@@ -114,29 +108,9 @@ namespace UnityEngine {
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
 
-        public Vector3 MultiplyVector(Vector3 v) =>
-            new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
-
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 
         public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-        public Matrix4x4 transpose {
-            get {
-                var r = new Matrix4x4();
-                for (int row = 0; row < 4; row++) {
-                    for (int col = 0; col < 4; col++) {
-                        r[row, col] = this[col, row];
-                    }
-                }
-                return r;
-            }
-        }
 
         public Matrix4x4 inverse {
             get {

@@ -50,20 +50,25 @@ namespace UnityEngine {
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         private static Vector3 ToEuler(Quaternion q) {
-            // Inverse of Euler() above: R = Ry * Rx * Rz.
-            float sinX = 2f * (q.w * q.x - q.y * q.z);
-            sinX = Mathf.Clamp(sinX, -1f, 1f);
-            float ex;
+            // Inverse of Euler() above: R = Ry * Rx * Rz, read from the rotation matrix elements.
+            q = Normalize(q);
+            float m02 = 2f * (q.x * q.z + q.w * q.y);
+            float m22 = 1f - 2f * (q.x * q.x + q.y * q.y);
+            float m10 = 2f * (q.x * q.y + q.w * q.z);
+            float m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
+            float m12 = 2f * (q.y * q.z - q.w * q.x);
+            float cosX = (float)Math.Sqrt(m10 * m10 + m11 * m11);
+            float ex = (float)Math.Atan2(-m12, cosX);
             float ey;
             float ez;
-            if (Math.Abs(sinX) > 0.9999f) {
-                ex = (float)Math.Asin(sinX);
-                ey = (float)Math.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z));
-                ez = 0f;
+            if (cosX > 1E-06f) {
+                ey = (float)Math.Atan2(m02, m22);
+                ez = (float)Math.Atan2(m10, m11);
             } else {
-                ex = (float)Math.Asin(sinX);
-                ey = (float)Math.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y));
-                ez = (float)Math.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z));
+                float m00 = 1f - 2f * (q.y * q.y + q.z * q.z);
+                float m20 = 2f * (q.x * q.z - q.w * q.y);
+                ey = (float)Math.Atan2(-m20, m00);
+                ez = 0f;
             }
             return new Vector3(WrapDegrees(ex * Mathf.Rad2Deg), WrapDegrees(ey * Mathf.Rad2Deg), WrapDegrees(ez * Mathf.Rad2Deg));
         }
@@ -147,38 +152,12 @@ namespace UnityEngine {
             return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t) {
-            float dot = Dot(a, b);
-            if (dot < 0f) {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                dot = -dot;
-            }
-            if (dot > 0.9995f) {
-                return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-            }
-            float theta = (float)Math.Acos(dot);
-            float sinTheta = (float)Math.Sin(theta);
-            float wa = (float)Math.Sin((1f - t) * theta) / sinTheta;
-            float wb = (float)Math.Sin(t * theta) / sinTheta;
-            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-        }
-
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
             t = Mathf.Clamp01(t);
             if (Dot(a, b) < 0f) {
                 b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             }
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-            float angle = Angle(from, to);
-            if (angle == 0f) {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) =>

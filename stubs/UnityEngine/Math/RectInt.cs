@@ -89,22 +89,11 @@ namespace UnityEngine {
         public Vector2Int max => new Vector2Int(xMax, yMax);
         public Vector2 center => new Vector2(x + m_Width / 2f, y + m_Height / 2f);
 
-        public PositionEnumerator allPositionsWithin => new PositionEnumerator(min, max);
-
         public bool Contains(Vector2Int position) =>
             position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
 
         public bool Overlaps(RectInt other) =>
             other.xMin < xMax && other.xMax > xMin && other.yMin < yMax && other.yMax > yMin;
-
-        public void ClampToBounds(RectInt bounds) {
-            position = new Vector2Int(
-                Math.Max(Math.Min(bounds.xMax, position.x), bounds.xMin),
-                Math.Max(Math.Min(bounds.yMax, position.y), bounds.yMin));
-            size = new Vector2Int(
-                Math.Min(bounds.xMax - position.x, size.x),
-                Math.Min(bounds.yMax - position.y, size.y));
-        }
 
         public static bool operator ==(RectInt lhs, RectInt rhs) => lhs.Equals(rhs);
         public static bool operator !=(RectInt lhs, RectInt rhs) => !lhs.Equals(rhs);
@@ -118,12 +107,6 @@ namespace UnityEngine {
             private readonly Vector2Int _min;
             private readonly Vector2Int _max;
             private Vector2Int _current;
-
-            public PositionEnumerator(Vector2Int min, Vector2Int max) {
-                _min = min;
-                _max = max;
-                _current = new Vector2Int(min.x - 1, min.y);
-            }
 
             public Vector2Int Current => _current;
             object IEnumerator.Current => _current;

@@ -78,7 +78,6 @@ namespace UnityEngine {
         public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
         public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-        public static explicit operator Vector3Int(Vector2Int v) => new Vector3Int(v.x, v.y, 0);
 
         public bool Equals(Vector2Int other) => m_X == other.m_X && m_Y == other.m_Y;
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);

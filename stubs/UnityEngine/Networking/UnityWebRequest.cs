@@ -25,22 +25,15 @@ namespace UnityEngine.Networking {
 
         public string method { get; set; }
 
-        public int timeout { get; set; }
-
         public Result result { get; private set; } = Result.InProgress;
 
         public string error { get; private set; }
-
-        public long responseCode { get; private set; }
 
         public bool isDone { get; private set; }
 
         public UploadHandler uploadHandler { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
-
-        public static UnityWebRequest Get(string uri) =>
-            new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
         public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
 
@@ -51,8 +44,6 @@ namespace UnityEngine.Networking {
             _headers[name] = value;
         }
 
-        public string GetRequestHeader(string name) => _headers.TryGetValue(name, out string v) ? v : null;
-
         public UnityWebRequestAsyncOperation SendWebRequest() {
             var op = new UnityWebRequestAsyncOperation(this);
             result = Result.ConnectionError;
@@ -62,47 +53,7 @@ namespace UnityEngine.Networking {
             return op;
         }
 
-        public void Abort() {
-        }
-
         public void Dispose() {
         }
-    }
-
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) {
-            webRequest = request;
-        }
-
-        public UnityWebRequest webRequest { get; }
-
-        internal void Finish() => Complete();
-    }
-
-    public abstract class UploadHandler : IDisposable {
-        public byte[] data { get; protected set; }
-
-        public string contentType { get; set; }
-
-        public void Dispose() {
-        }
-    }
-
-    public sealed class UploadHandlerRaw : UploadHandler {
-        public UploadHandlerRaw(byte[] data) {
-            this.data = data ?? new byte[0];
-        }
-    }
-
-    public abstract class DownloadHandler : IDisposable {
-        public byte[] data { get; protected set; } = new byte[0];
-
-        public string text => Encoding.UTF8.GetString(data);
-
-        public void Dispose() {
-        }
-    }
-
-    public sealed class DownloadHandlerBuffer : DownloadHandler {
     }
 }

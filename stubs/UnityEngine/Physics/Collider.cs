@@ -3,8 +3,6 @@ namespace UnityEngine {
     public class Collider : Component {
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
@@ -24,7 +22,5 @@ namespace UnityEngine {
             hitInfo = default;
             return false;
         }
-
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
 }

@@ -3,8 +3,6 @@ namespace UnityEngine {
     public sealed class MeshCollider : Collider {
         public Mesh sharedMesh { get; set; }
 
-        public bool convex { get; set; }
-
         public override Bounds bounds {
             get {
                 if ((object)sharedMesh == null) {
@@ -28,7 +26,7 @@ namespace UnityEngine {
                 return false;
             }
             Vector3 localOrigin = transform.InverseTransformPoint(ray.origin);
-            Vector3 localDir = transform.InverseTransformVector(ray.direction);
+            Vector3 localDir = transform.InverseTransformPoint(ray.origin + ray.direction) - localOrigin;
             if (!sharedMesh.RaycastLocal(localOrigin, localDir, out float t, out Vector3 localPoint)) {
                 return false;
             }

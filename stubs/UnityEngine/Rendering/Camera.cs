@@ -16,14 +16,6 @@ namespace UnityEngine {
 
         public float orthographicSize { get; set; } = 5f;
 
-        public float depth { get; set; }
-
-        public int cullingMask { get; set; } = -1;
-
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-
         public RenderTexture targetTexture { get; set; }
 
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -42,19 +34,13 @@ namespace UnityEngine {
         public static Camera main {
             get {
                 foreach (Camera c in _all) {
-                    if (c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera")) {
+                    if (c.isActiveAndEnabled && c.gameObject.tag == "MainCamera") {
                         return c;
                     }
                 }
                 return null;
             }
         }
-
-        public static Camera current => main;
-
-        public static Camera[] allCameras => _all.FindAll(c => c.isActiveAndEnabled).ToArray();
-
-        public static int allCamerasCount => allCameras.Length;
 
         internal override void OnAttached() {
             _all.Add(this);
@@ -130,9 +116,6 @@ namespace UnityEngine {
         public Vector3 ScreenToViewportPoint(Vector3 position) =>
             new Vector3(position.x / Math.Max(1, pixelWidth), position.y / Math.Max(1, pixelHeight), position.z);
 
-        public Vector3 ViewportToScreenPoint(Vector3 position) =>
-            new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-
         public Ray ViewportPointToRay(Vector3 position) {
             if (orthographic) {
                 Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -143,16 +126,5 @@ namespace UnityEngine {
         }
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-
-        public void Render() {
-        }
-    }
-
-    public enum CameraClearFlags {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
     }
 }

@@ -22,8 +22,6 @@ namespace UnityEngine {
 
         public Shader shader { get; set; }
 
-        public int renderQueue { get; set; } = 2000;
-
         public Texture mainTexture {
             get => GetTexture(MainTex);
             set => SetTexture(MainTex, value);
@@ -33,10 +31,6 @@ namespace UnityEngine {
             get => GetColor(ColorId);
             set => SetColor(ColorId, value);
         }
-
-        public bool HasProperty(int nameID) => _properties.ContainsKey(nameID);
-
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public void SetFloat(int nameID, float value) => _properties[nameID] = value;
 
@@ -60,14 +54,6 @@ namespace UnityEngine {
 
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
-        public void SetVector(int nameID, Vector4 value) => _properties[nameID] = value;
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-
-        public Vector4 GetVector(int nameID) => _properties.TryGetValue(nameID, out object v) && v is Vector4 c ? c : Vector4.zero;
-
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-
         public void SetTexture(int nameID, Texture value) => _properties[nameID] = value;
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
@@ -75,12 +61,6 @@ namespace UnityEngine {
         public Texture GetTexture(int nameID) => _properties.TryGetValue(nameID, out object v) ? v as Texture : null;
 
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-
-        public void EnableKeyword(string keyword) => _properties[Shader.PropertyToID("keyword:" + keyword)] = true;
-
-        public void DisableKeyword(string keyword) => _properties.Remove(Shader.PropertyToID("keyword:" + keyword));
-
-        public bool IsKeywordEnabled(string keyword) => _properties.ContainsKey(Shader.PropertyToID("keyword:" + keyword));
 
         Object ICloneableEngineObject.CloneEngineObject() => new Material(this);
     }

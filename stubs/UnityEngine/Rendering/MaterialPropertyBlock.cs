@@ -21,14 +21,6 @@ namespace UnityEngine {
 
         public Color GetColor(int nameID) => _values.TryGetValue(nameID, out object v) && v is Color c ? c : default;
 
-        public void SetVector(int nameID, Vector4 value) => _values[nameID] = value;
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-
-        public void SetTexture(int nameID, Texture value) => _values[nameID] = value;
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-
         internal void CopyFrom(MaterialPropertyBlock other) {
             _values.Clear();
             foreach (KeyValuePair<int, object> pair in other._values) {

@@ -34,11 +34,6 @@ namespace UnityEngine {
             set => _vertices = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>();
         }
 
-        public Vector3[] normals {
-            get => (Vector3[])_normals.Clone();
-            set => _normals = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>();
-        }
-
         public Color[] colors {
             get => (Color[])_colors.Clone();
             set => _colors = value != null ? (Color[])value.Clone() : Array.Empty<Color>();
@@ -47,11 +42,6 @@ namespace UnityEngine {
         public Vector2[] uv {
             get => GetUvChannel(0);
             set => _uvs[0] = value != null ? (Vector2[])value.Clone() : Array.Empty<Vector2>();
-        }
-
-        public Vector2[] uv2 {
-            get => GetUvChannel(1);
-            set => _uvs[1] = value != null ? (Vector2[])value.Clone() : Array.Empty<Vector2>();
         }
 
         public int[] triangles {
@@ -98,19 +88,12 @@ namespace UnityEngine {
 
         public void SetUVs(int channel, Vector2[] uvs) => _uvs[channel] = (Vector2[])uvs.Clone();
 
-        public void GetUVs(int channel, List<Vector2> uvs) {
-            uvs.Clear();
-            uvs.AddRange(GetUvChannel(channel));
-        }
-
         public void SetTriangles(int[] triangles, int submesh) {
             subMeshCount = Math.Max(subMeshCount, submesh + 1);
             _subMeshes[submesh] = (int[])triangles.Clone();
         }
 
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
-
-        public int[] GetTriangles(int submesh) => (int[])_subMeshes[submesh].Clone();
 
         public void RecalculateBounds() {
             if (_vertices.Length == 0) {

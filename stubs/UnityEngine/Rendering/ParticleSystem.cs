@@ -1,6 +1,7 @@
 // Stand-in for the game engine's UnityEngine API: particle system holding play state and emitter shape; emits nothing.
 namespace UnityEngine {
     public sealed class ParticleSystem : Component {
+        [System.Serializable]
         internal sealed class ShapeState {
             public ParticleSystemShapeType ShapeType = ParticleSystemShapeType.Cone;
             public Vector3 Position;
@@ -12,8 +13,6 @@ namespace UnityEngine {
         private readonly ShapeState _shape = new ShapeState();
 
         public bool isPlaying { get; private set; }
-
-        public bool isStopped => !isPlaying;
 
         public ShapeModule shape => new ShapeModule(_shape);
 
@@ -41,9 +40,6 @@ namespace UnityEngine {
                     child.isPlaying = false;
                 }
             }
-        }
-
-        public void Clear() {
         }
 
         // A handle: setting values writes through to the particle system.

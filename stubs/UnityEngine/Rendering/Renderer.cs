@@ -18,13 +18,7 @@ namespace UnityEngine {
 
         public int sortingOrder { get; set; }
 
-        public int sortingLayerID { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-
-        public bool receiveShadows { get; set; } = true;
 
         public virtual Bounds bounds {
             get {
@@ -38,22 +32,6 @@ namespace UnityEngine {
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
 
-        public Material sharedMaterial {
-            get => _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null;
-            set {
-                _sharedMaterials = new[] { value };
-                _ownsMaterials = false;
-            }
-        }
-
-        public Material[] sharedMaterials {
-            get => (Material[])_sharedMaterials.Clone();
-            set {
-                _sharedMaterials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
-                _ownsMaterials = false;
-            }
-        }
-
         // Like the engine, reading 'material' gives this renderer its own copy.
         public Material material {
             get {
@@ -62,17 +40,6 @@ namespace UnityEngine {
             }
             set {
                 _sharedMaterials = new[] { value };
-                _ownsMaterials = true;
-            }
-        }
-
-        public Material[] materials {
-            get {
-                EnsureOwnMaterials();
-                return (Material[])_sharedMaterials.Clone();
-            }
-            set {
-                _sharedMaterials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
                 _ownsMaterials = true;
             }
         }
@@ -97,14 +64,5 @@ namespace UnityEngine {
             _propertyBlock ??= new MaterialPropertyBlock();
             _propertyBlock.CopyFrom(properties);
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest) {
-            dest.Clear();
-            if (_propertyBlock != null) {
-                dest.CopyFrom(_propertyBlock);
-            }
-        }
-
-        public bool HasPropertyBlock() => _propertyBlock != null && !_propertyBlock.isEmpty;
     }
 }

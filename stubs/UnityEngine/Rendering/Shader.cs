@@ -24,15 +24,5 @@ namespace UnityEngine {
         }
 
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
-
-        public static float GetGlobalFloat(int nameID) => _globalFloats.TryGetValue(nameID, out float v) ? v : 0f;
-
-        public static void SetGlobalVector(int nameID, Vector4 value) {
-            _globalVectors[nameID] = value;
-        }
-
-        public static void SetGlobalColor(int nameID, Color value) {
-            _globalVectors[nameID] = value;
-        }
     }
 }

@@ -11,13 +11,9 @@ namespace UnityEngine {
 
         public Rect rect { get; private set; }
 
-        public Rect textureRect => rect;
-
         public Vector2 pivot { get; private set; }
 
         public float pixelsPerUnit { get; private set; } = 100f;
-
-        public Vector4 border { get; private set; }
 
         public Bounds bounds {
             get {

@@ -42,28 +42,11 @@ namespace UnityEngine {
             return _pixels[y * _width + x];
         }
 
-        public Color GetPixelBilinear(float u, float v) =>
-            GetPixel((int)Math.Floor(u * _width), (int)Math.Floor(v * _height));
-
         public void SetPixel(int x, int y, Color color) {
             if (x < 0 || y < 0 || x >= _width || y >= _height) {
                 return;
             }
             _pixels[y * _width + x] = color;
-        }
-
-        public Color[] GetPixels() {
-            var result = new Color[_pixels.Length];
-            for (int i = 0; i < result.Length; i++) {
-                result[i] = _pixels[i];
-            }
-            return result;
-        }
-
-        public void SetPixels(Color[] colors) {
-            for (int i = 0; i < colors.Length && i < _pixels.Length; i++) {
-                _pixels[i] = colors[i];
-            }
         }
 
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
@@ -79,13 +62,6 @@ namespace UnityEngine {
         }
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
-        }
-
-        public bool Reinitialize(int width, int height) {
-            _width = Math.Max(1, width);
-            _height = Math.Max(1, height);
-            _pixels = new Color32[_width * _height];
-            return true;
         }
 
         public byte[] EncodeToPNG() => PngCodec.Encode(_pixels, _width, _height);
@@ -122,19 +98,6 @@ namespace UnityEngine {
                     ? new Color32(data[o + 1], data[o + 2], data[o + 3], data[o])
                     : new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
             }
-        }
-
-        public byte[] GetRawTextureData() {
-            var data = new byte[_pixels.Length * 4];
-            for (int i = 0; i < _pixels.Length; i++) {
-                Color32 c = _pixels[i];
-                int o = i * 4;
-                data[o] = c.r;
-                data[o + 1] = c.g;
-                data[o + 2] = c.b;
-                data[o + 3] = c.a;
-            }
-            return data;
         }
 
         Object ICloneableEngineObject.CloneEngineObject() {

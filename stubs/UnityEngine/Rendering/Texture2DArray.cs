@@ -35,8 +35,6 @@ namespace UnityEngine {
 
         public TextureFormat format { get; }
 
-        public Color32[] GetPixels32(int arrayElement) => (Color32[])_slices[arrayElement].Clone();
-
         public void SetPixels32(Color32[] colors, int arrayElement) {
             Array.Copy(colors, _slices[arrayElement], Math.Min(colors.Length, _slices[arrayElement].Length));
         }

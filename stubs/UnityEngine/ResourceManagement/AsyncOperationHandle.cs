@@ -26,8 +26,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 
         public bool IsDone => _status != AsyncOperationStatus.None;
 
-        public float PercentComplete => IsDone ? 1f : 0f;
-
         public Exception OperationException => _exception;
 
         public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(_result);
@@ -38,7 +36,5 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
             add => value?.Invoke(this);
             remove { }
         }
-
-        public TObject WaitForCompletion() => _result;
     }
 }

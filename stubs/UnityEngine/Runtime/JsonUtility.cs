@@ -58,11 +58,22 @@ namespace UnityEngine {
             }
         }
 
+        private const string TypeProperty = "$type";
+
         private static void WriteObject(Utf8JsonWriter writer, object obj, int depth) {
+            WriteObject(writer, obj, depth, false);
+        }
+
+        // Objects whose concrete type can't be known from the declared type carry a "$type" entry.
+        private static void WriteObject(Utf8JsonWriter writer, object obj, int depth, bool writeType) {
             if (obj is ISerializationCallbackReceiver receiver) {
                 receiver.OnBeforeSerialize();
             }
             writer.WriteStartObject();
+            if (writeType) {
+                Type t = obj.GetType();
+                writer.WriteString(TypeProperty, t.FullName + ", " + t.Assembly.GetName().Name);
+            }
             foreach (FieldInfo f in SerializationRules.GetSerializedFields(obj.GetType())) {
                 writer.WritePropertyName(f.Name);
                 WriteValue(writer, f.GetValue(obj), f.FieldType, depth + 1);
@@ -82,7 +93,7 @@ namespace UnityEngine {
                 } else if (type.IsArray || IsList(type)) {
                     writer.WriteStartArray();
                     writer.WriteEndArray();
-                } else if (depth <= MaxDepth && SerializationRules.IsSerializableType(type) && !type.IsAbstract) {
+                } else if (depth <= MaxDepth && SerializationRules.IsSerializableType(type) && !type.IsAbstract && !type.IsInterface) {
                     WriteObject(writer, ObjectCloner.CreateInstance(type), depth);
                 } else {
                     writer.WriteNullValue();
@@ -139,7 +150,7 @@ namespace UnityEngine {
                 writer.WriteNullValue();
                 return;
             }
-            WriteObject(writer, value, depth);
+            WriteObject(writer, value, depth, !type.IsValueType && type != declared);
         }
 
         private static bool IsList(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
@@ -196,8 +207,27 @@ namespace UnityEngine {
                     return true;
                 }
                 if (typeof(Object).IsAssignableFrom(type)) {
-                    // References to engine objects cannot be resolved from JSON; keep what was there.
+                    // {"instanceID": n} references cannot be resolved here, so the current value stays.
+                    // A string is loaded as a Resources path; an inline object fills a new ScriptableObject.
                     value = existing;
+                    if (e.ValueKind == JsonValueKind.Null) {
+                        value = null;
+                    } else if (e.ValueKind == JsonValueKind.String) {
+                        value = Resources.Load(e.GetString(), type);
+                    } else if (e.ValueKind == JsonValueKind.Object && !e.TryGetProperty("instanceID", out _) && typeof(ScriptableObject).IsAssignableFrom(type)) {
+                        Type assetType = type;
+                        if (e.TryGetProperty(TypeProperty, out JsonElement soType) && soType.ValueKind == JsonValueKind.String) {
+                            Type namedAsset = Type.GetType(soType.GetString(), false);
+                            if (namedAsset != null && type.IsAssignableFrom(namedAsset)) {
+                                assetType = namedAsset;
+                            }
+                        }
+                        if (!assetType.IsAbstract) {
+                            ScriptableObject so = existing is ScriptableObject current && current.GetType() == assetType ? current : ScriptableObject.CreateInstance(assetType);
+                            ReadFields(e, so, depth);
+                            value = so;
+                        }
+                    }
                     return true;
                 }
                 if (type.IsArray || IsList(type)) {
@@ -225,10 +255,24 @@ namespace UnityEngine {
                     }
                     return true;
                 }
+                if (e.ValueKind == JsonValueKind.Null && !type.IsValueType) {
+                    value = null;
+                    return true;
+                }
                 if (e.ValueKind != JsonValueKind.Object || depth > MaxDepth) {
                     return false;
                 }
-                object target = existing ?? ObjectCloner.CreateInstance(type);
+                Type concrete = type;
+                if (e.TryGetProperty(TypeProperty, out JsonElement typeName) && typeName.ValueKind == JsonValueKind.String) {
+                    Type named = Type.GetType(typeName.GetString(), false);
+                    if (named != null && type.IsAssignableFrom(named)) {
+                        concrete = named;
+                    }
+                }
+                if (concrete.IsAbstract || concrete.IsInterface) {
+                    return false;
+                }
+                object target = existing != null && existing.GetType() == concrete ? existing : ObjectCloner.CreateInstance(concrete);
                 ReadFields(e, target, depth);
                 value = target;
                 return true;

@@ -28,18 +28,5 @@ namespace UnityEngine {
             }
             return -1;
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < _names.Length ? _names[layer] : string.Empty;
-
-        public static int GetMask(params string[] layerNames) {
-            int mask = 0;
-            foreach (string n in layerNames) {
-                int layer = NameToLayer(n);
-                if (layer >= 0) {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

@@ -67,12 +67,6 @@ namespace UnityEngine {
             }
         }
 
-        public static void DeleteAll() {
-            lock (_lock) {
-                Values.Clear();
-            }
-        }
-
         public static void Save() {
             lock (_lock) {
                 try {

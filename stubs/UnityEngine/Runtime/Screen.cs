@@ -5,15 +5,13 @@ namespace UnityEngine {
 
         public static int height { get; set; } = 1080;
 
-        public static float dpi => 96f;
-
         public static bool fullScreen { get; set; }
+
+        public static Resolution[] resolutions => new[] { currentResolution };
 
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
 
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
-
-        public static Resolution[] resolutions => new[] { currentResolution };
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) {
             Screen.width = width;

@@ -15,15 +15,7 @@ namespace UnityEngine {
 
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
 
-        public static string operatingSystem => Environment.OSVersion.ToString();
-
-        public static string deviceModel => "PC";
-
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
-
-        public static float batteryLevel => -1f;
     }
 
     public enum BatteryStatus {

@@ -15,15 +15,9 @@ namespace UnityEngine.SceneManagement {
 
         public string name => SceneManager.GetInfo(_handle)?.Name;
 
-        public string path => SceneManager.GetInfo(_handle)?.Path;
-
-        public int buildIndex => SceneManager.GetInfo(_handle)?.BuildIndex ?? -1;
-
         public bool isLoaded => SceneManager.GetInfo(_handle)?.IsLoaded ?? false;
 
         public bool IsValid() => SceneManager.GetInfo(_handle) != null;
-
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects() {
             var result = new List<GameObject>();

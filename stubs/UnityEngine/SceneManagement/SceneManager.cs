@@ -19,8 +19,6 @@ namespace UnityEngine.SceneManagement {
         private static int _nextHandle;
         private static SceneInfo _active;
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() {
@@ -65,8 +63,6 @@ namespace UnityEngine.SceneManagement {
 
         public static int sceneCount => _scenes.Count;
 
-        public static int sceneCountInBuildSettings => _scenes.Count;
-
         public static Scene GetActiveScene() => new Scene(_active.Handle);
 
         public static bool SetActiveScene(Scene scene) {
@@ -91,17 +87,6 @@ namespace UnityEngine.SceneManagement {
             return new Scene(0);
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex) {
-            foreach (SceneInfo info in _scenes) {
-                if (info.BuildIndex == buildIndex) {
-                    return new Scene(info.Handle);
-                }
-            }
-            return new Scene(0);
-        }
-
-        public static Scene CreateScene(string sceneName) => new Scene(CreateInfo(sceneName, -1).Handle);
-
         public static void MoveGameObjectToScene(GameObject go, Scene scene) {
             if ((object)go.transform.parent != null) {
                 Debug.LogError("Gameobject is not a root in a scene");
@@ -110,27 +95,10 @@ namespace UnityEngine.SceneManagement {
             SetSceneRecursive(go, scene.handle);
         }
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadInternal(sceneName, -1, mode);
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadInternal("Scene" + sceneBuildIndex, sceneBuildIndex, mode);
-
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
             LoadInternal(sceneName, -1, mode);
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) {
-            LoadInternal("Scene" + sceneBuildIndex, sceneBuildIndex, mode);
             var op = new AsyncOperation();
             op.Complete();
             return op;
@@ -158,7 +126,6 @@ namespace UnityEngine.SceneManagement {
                 _active = info;
                 activeSceneChanged?.Invoke(previous, scene);
             }
-            sceneLoaded?.Invoke(scene, mode);
         }
 
         private static void Unload(SceneInfo info) {
@@ -171,7 +138,6 @@ namespace UnityEngine.SceneManagement {
             }
             info.IsLoaded = false;
             _scenes.Remove(info);
-            sceneUnloaded?.Invoke(scene);
             if (_active == info) {
                 _active = _scenes.Count > 0 ? _scenes[0] : null;
             }

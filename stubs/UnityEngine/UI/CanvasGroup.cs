@@ -10,8 +10,6 @@ namespace UnityEngine {
 
         public bool interactable { get; set; } = true;
 
-        public bool blocksRaycasts { get; set; } = true;
-
         public bool ignoreParentGroups { get; set; }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.UI {
             set => m_Material = value;
         }
 
-        public virtual Material materialForRendering => m_Material;
-
         public virtual bool raycastTarget {
             get => m_RaycastTarget;
             set => m_RaycastTarget = value;
@@ -36,24 +34,7 @@ namespace UnityEngine.UI {
             _alphaMultiplier = alpha;
         }
 
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
-            Color c = m_Color;
-            m_Color = new Color(targetColor.r, targetColor.g, targetColor.b, useAlpha ? targetColor.a : c.a);
-        }
-
         internal float CrossFadeAlphaValue => _alphaMultiplier;
-
-        public virtual void SetAllDirty() {
-        }
-
-        public virtual void SetLayoutDirty() {
-        }
-
-        public virtual void SetVerticesDirty() {
-        }
-
-        public virtual void SetMaterialDirty() {
-        }
 
         public virtual void SetNativeSize() {
         }

@@ -9,8 +9,6 @@ namespace UnityEngine.UI {
         [SerializeField] protected bool m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true;
         [SerializeField] protected bool m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ChildScaleWidth;
-        [SerializeField] protected bool m_ChildScaleHeight;
         [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing {
@@ -36,21 +34,6 @@ namespace UnityEngine.UI {
         public bool childControlHeight {
             get => m_ChildControlHeight;
             set => m_ChildControlHeight = value;
-        }
-
-        public bool childScaleWidth {
-            get => m_ChildScaleWidth;
-            set => m_ChildScaleWidth = value;
-        }
-
-        public bool childScaleHeight {
-            get => m_ChildScaleHeight;
-            set => m_ChildScaleHeight = value;
-        }
-
-        public bool reverseArrangement {
-            get => m_ReverseArrangement;
-            set => m_ReverseArrangement = value;
         }
 
         private void GetChildSizes(RectTransform child, int axis, bool controlSize, out float min, out float preferred, out float flexible) {

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI {
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         private readonly Vector2[] _min = new Vector2[1];
         private Vector2 _totalMin;
@@ -15,11 +14,6 @@ namespace UnityEngine.UI {
         public RectOffset padding {
             get => m_Padding;
             set => m_Padding = value;
-        }
-
-        public TextAnchor childAlignment {
-            get => m_ChildAlignment;
-            set => m_ChildAlignment = value;
         }
 
         protected RectTransform rectTransform => transform as RectTransform;
@@ -69,17 +63,9 @@ namespace UnityEngine.UI {
 
         protected float GetTotalPreferredSize(int axis) => axis == 0 ? _totalPreferred.x : _totalPreferred.y;
 
-        protected float GetAlignmentOnAxis(int axis) {
-            int a = (int)m_ChildAlignment;
-            return axis == 0 ? (a % 3) * 0.5f : (a / 3) * 0.5f;
-        }
-
         protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding) {
-            float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
-            float availableSpace = rectTransform.rect.size[axis];
-            float surplus = availableSpace - requiredSpace;
-            float alignment = GetAlignmentOnAxis(axis);
-            return (axis == 0 ? padding.left : padding.top) + surplus * alignment;
+            // Children are aligned to the upper left, so surplus space stays at the end.
+            return axis == 0 ? padding.left : padding.top;
         }
 
         // Places a child along an axis, measured from the top-left of this rect.

@@ -4,13 +4,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler {
-        public enum Transition {
-            None = 0,
-            ColorTint = 1,
-            SpriteSwap = 2,
-            Animation = 3
-        }
-
         protected enum SelectionState {
             Normal = 0,
             Highlighted = 1,
@@ -25,21 +18,18 @@ namespace UnityEngine.UI {
         private static readonly List<Selectable> _selectables = new List<Selectable>();
 
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
-        [SerializeField] private Transition m_Transition = Transition.ColorTint;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private SpriteState m_SpriteState;
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
 
         private bool _isPointerInside;
         private bool _isPointerDown;
         private bool _hasSelection;
 
-        public static Selectable[] allSelectablesArray => _selectables.ToArray();
-
-        public static int allSelectableCount => _selectables.Count;
-
         public NavigationOverride overrideOnNavigate { get; set; }
+
+        // Automatic navigation only moves between selectables of the same group.
+        public int navigationGroup { get; set; }
 
         // When set, the visual state is forced to this SelectionState value (e.g. 2 = pressed).
         public int? forceSelectionState { get; set; }
@@ -47,11 +37,6 @@ namespace UnityEngine.UI {
         public Navigation navigation {
             get => m_Navigation;
             set => m_Navigation = value;
-        }
-
-        public Transition transition {
-            get => m_Transition;
-            set => m_Transition = value;
         }
 
         public ColorBlock colors {
@@ -62,16 +47,6 @@ namespace UnityEngine.UI {
         public SpriteState spriteState {
             get => m_SpriteState;
             set => m_SpriteState = value;
-        }
-
-        public Graphic targetGraphic {
-            get => m_TargetGraphic;
-            set => m_TargetGraphic = value;
-        }
-
-        public Image image {
-            get => m_TargetGraphic as Image;
-            set => m_TargetGraphic = value;
         }
 
         public bool interactable {
@@ -170,7 +145,7 @@ namespace UnityEngine.UI {
             float best = float.NegativeInfinity;
             Selectable result = null;
             foreach (Selectable s in _selectables) {
-                if (s == this || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None) {
+                if (s == this || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None || s.navigationGroup != navigationGroup) {
                     continue;
                 }
                 Vector3 vec = s.transform.position - origin;

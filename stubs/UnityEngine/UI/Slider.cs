@@ -4,13 +4,6 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI {
     public class Slider : Selectable {
-        public enum Direction {
-            LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
-        }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float> {
         }
@@ -20,12 +13,6 @@ namespace UnityEngine.UI {
         [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public RectTransform fillRect { get; set; }
-
-        public RectTransform handleRect { get; set; }
-
-        public Direction direction { get; set; }
 
         public SliderEvent onValueChanged {
             get => m_OnValueChanged;
@@ -59,11 +46,6 @@ namespace UnityEngine.UI {
         public virtual float value {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
-        }
-
-        public float normalizedValue {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
         }
 
         public virtual void SetValueWithoutNotify(float input) {

@@ -7,11 +7,5 @@ namespace UnityEngine.UI {
             get => m_Text;
             set => m_Text = value ?? string.Empty;
         }
-
-        public int fontSize { get; set; } = 14;
-
-        public bool supportRichText { get; set; } = true;
-
-        public TextAnchor alignment { get; set; }
     }
 }

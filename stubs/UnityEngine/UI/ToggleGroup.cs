@@ -36,24 +36,5 @@ namespace UnityEngine.UI {
         }
 
         public bool AnyTogglesOn() => _toggles.Exists(t => t.isOn);
-
-        public IEnumerable<Toggle> ActiveToggles() => _toggles.FindAll(t => t.isOn);
-
-        public void SetAllTogglesOff() {
-            SetAllTogglesOff(true);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback) {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in _toggles.ToArray()) {
-                if (sendCallback) {
-                    t.isOn = false;
-                } else {
-                    t.SetIsOnWithoutNotify(false);
-                }
-            }
-            allowSwitchOff = old;
-        }
     }
 }

@@ -28,12 +28,6 @@ namespace Zenject
             return this;
         }
 
-        public ConcreteBinder ToSelf()
-        {
-            Info.ToTypes.Clear();
-            return this;
-        }
-
         public ConcreteBinder WithId(object identifier)
         {
             Info.Identifier = identifier;

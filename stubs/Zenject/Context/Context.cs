@@ -1,6 +1,7 @@
 // Stand-in for the DI container's context base: a component that owns a container and the installers to run on it.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Zenject
@@ -13,7 +14,9 @@ namespace Zenject
         [SerializeField]
         private List<ScriptableObjectInstaller> _scriptableObjectInstallers = new List<ScriptableObjectInstaller>();
 
-        private readonly HashSet<object> _injected = new HashSet<object>();
+        // Objects already injected by some context; a later context (e.g. a second scene context in the same
+        // scene) leaves them alone instead of injecting them again from its own container.
+        private static readonly ConditionalWeakTable<object, Context> InjectedBy = new ConditionalWeakTable<object, Context>();
 
         public abstract DiContainer Container { get; }
 
@@ -58,10 +61,12 @@ namespace Zenject
 
         private void InjectOnce(object target)
         {
-            if (_injected.Add(target))
+            if (InjectedBy.TryGetValue(target, out _))
             {
-                Container.Inject(target);
+                return;
             }
+            InjectedBy.Add(target, this);
+            Container.Inject(target);
         }
 
         internal static LifecycleKernel FindKernel(DiContainer container)

@@ -63,7 +63,12 @@ namespace Zenject
 
             foreach (var root in gameObject.scene.GetRootGameObjects())
             {
-                InjectHierarchy(root);
+                // Another scene context's objects belong to that context.
+                var owner = root.GetComponentInChildren<SceneContext>(true);
+                if (owner == null || owner == this)
+                {
+                    InjectHierarchy(root);
+                }
             }
             _container.ResolveRoots();
             _kernel.Initialize();

@@ -117,6 +117,14 @@ namespace Zenject
             return instance;
         }
 
+        /// <summary>The types whose constructors are running on this thread, outermost first.</summary>
+        internal static string DescribeConstructionChain()
+        {
+            return _constructionStack == null || _constructionStack.Count == 0
+                ? string.Empty
+                : string.Join(" -> ", _constructionStack.Select(TypeNames.Pretty));
+        }
+
         private ConstructorInfo ChooseConstructor(TypeInjectInfo typeInfo, List<TypeValuePair> args)
         {
             if (typeInfo.InjectConstructor != null)

@@ -38,19 +38,9 @@ namespace Zenject
             return Resolve(new InjectContext(this, contractType, null, true));
         }
 
-        public TContract TryResolveId<TContract>(object identifier) where TContract : class
-        {
-            return (TContract)Resolve(new InjectContext(this, typeof(TContract), identifier, true));
-        }
-
         public List<TContract> ResolveAll<TContract>()
         {
             return ResolveAll(new InjectContext(this, typeof(TContract), null, true)).Cast<TContract>().ToList();
-        }
-
-        public List<TContract> ResolveIdAll<TContract>(object identifier)
-        {
-            return ResolveAll(new InjectContext(this, typeof(TContract), identifier, true)).Cast<TContract>().ToList();
         }
 
         public IList ResolveAll(Type contractType)

@@ -13,8 +13,12 @@ namespace Zenject
 
         public GameObject InstantiatePrefab(Object prefab, Transform parentTransform)
         {
-            var gameObject = UnityBridge.InstantiatePrefab(prefab, parentTransform);
+            var gameObject = UnityBridge.InstantiatePrefab(prefab, parentTransform, out var activate);
             InjectGameObject(gameObject);
+            if (activate)
+            {
+                gameObject.SetActive(true);
+            }
             return gameObject;
         }
 

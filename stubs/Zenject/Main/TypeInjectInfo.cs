@@ -65,7 +65,7 @@ namespace Zenject
                 foreach (var property in t.GetProperties(DeclaredInstance))
                 {
                     var attr = property.GetCustomAttribute<InjectAttributeBase>(true);
-                    if (attr == null)
+                    if (attr == null || IsOverriddenLater(chain, t, property.GetMethod ?? property.SetMethod))
                     {
                         continue;
                     }
@@ -74,7 +74,7 @@ namespace Zenject
 
                 foreach (var method in t.GetMethods(DeclaredInstance))
                 {
-                    if (method.IsDefined(typeof(InjectAttributeBase), true))
+                    if (method.IsDefined(typeof(InjectAttributeBase), true) && !IsOverriddenLater(chain, t, method))
                     {
                         info.Methods.Add(new KeyValuePair<MethodInfo, InjectableInfo[]>(method, GetParameters(method)));
                     }
@@ -82,6 +82,27 @@ namespace Zenject
             }
 
             return info;
+        }
+
+        /// <summary>True when a type after declaringType in the chain overrides the virtual method (so it is handled there, once).</summary>
+        private static bool IsOverriddenLater(List<Type> chain, Type declaringType, MethodInfo method)
+        {
+            if (method == null || !method.IsVirtual)
+            {
+                return false;
+            }
+            var baseDefinition = method.GetBaseDefinition();
+            for (var i = chain.IndexOf(declaringType) + 1; i < chain.Count; i++)
+            {
+                foreach (var other in chain[i].GetMethods(DeclaredInstance))
+                {
+                    if (other.Name == method.Name && other.GetBaseDefinition() == baseDefinition)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         private static Action<object, object> MakePropertySetter(Type declaringType, PropertyInfo property)

@@ -29,7 +29,11 @@ namespace Zenject
             return gameObject.AddComponent(type);
         }
 
-        public static GameObject InstantiatePrefab(object prefab, object parent)
+        /// <summary>
+        /// Copies the prefab while it is switched off, so the copy's Awake/OnEnable run only when the
+        /// caller activates it after injection (activate tells whether the prefab was on).
+        /// </summary>
+        public static GameObject InstantiatePrefab(object prefab, object parent, out bool activate)
         {
             if (prefab == null)
             {
@@ -40,8 +44,23 @@ namespace Zenject
             {
                 throw new ZenjectException($"Prefab '{prefab}' is not a GameObject");
             }
-            var parentTransform = parent as Transform;
-            return parentTransform != null ? Object.Instantiate(source, parentTransform) : Object.Instantiate(source);
+            activate = source.activeSelf;
+            if (activate)
+            {
+                source.SetActive(false);
+            }
+            try
+            {
+                var parentTransform = parent as Transform;
+                return parentTransform != null ? Object.Instantiate(source, parentTransform) : Object.Instantiate(source);
+            }
+            finally
+            {
+                if (activate)
+                {
+                    source.SetActive(true);
+                }
+            }
         }
 
         /// <summary>

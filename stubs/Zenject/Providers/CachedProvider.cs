@@ -32,8 +32,11 @@ namespace Zenject
 
             if (_isCreating)
             {
-                throw new ZenjectException(
-                    $"Circular dependency detected while creating '{TypeNames.Pretty(_creator.GetInstanceType(context))}'");
+                var type = TypeNames.Pretty(_creator.GetInstanceType(context));
+                var chain = DiContainer.DescribeConstructionChain();
+                throw new ZenjectException(chain.Length == 0
+                    ? $"Circular dependency detected while creating '{type}'"
+                    : $"Circular dependency detected while creating '{type}': {chain} -> {type}");
             }
 
             _isCreating = true;

@@ -32,7 +32,7 @@ namespace Zenject
 
         public void GetAllInstancesWithInjectSplit(InjectContext context, List<TypeValuePair> args, ref Action injectAction, List<object> buffer)
         {
-            var gameObject = UnityBridge.InstantiatePrefab(_prefab, _parent);
+            var gameObject = UnityBridge.InstantiatePrefab(_prefab, _parent, out var activate);
             var component = gameObject.GetComponentInChildren(_componentType, true);
             if (component == null)
             {
@@ -61,6 +61,10 @@ namespace Zenject
                     {
                         _container.Inject(behaviour);
                     }
+                }
+                if (activate)
+                {
+                    gameObject.SetActive(true);
                 }
                 _onInstantiated?.Invoke(context, component);
             };

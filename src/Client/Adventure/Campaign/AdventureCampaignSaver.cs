@@ -93,7 +93,7 @@ namespace SongsOfConquest.Client.Adventure.Campaign
             // The local teams are taken when the save is requested, before the asynchronous state
             // lookup finishes. Dead, neutral and AI-driven teams are left out.
             var localTeamIds = _adventureFacade.Teams.All.Where(x => x.IsAlive && !x.GetIsNeutral() && x.AiMode == AiMode.Off).Select(x => x.Id).ToArray();
-            _campaignStateHandler.Get(startInfo.Campaign.CampaignIdentifier, createIfNotFound: true)
+            _campaignStateHandler.Get(startInfo.Campaign.CampaignIdentifier, createIfNotExist: true)
                 .Wait(campaignState =>
                 {
                     if(campaignState == null)
@@ -160,7 +160,7 @@ namespace SongsOfConquest.Client.Adventure.Campaign
                     // The campaign state is persisted before the autosave, so the autosave is made
                     // after the level has been marked complete.
                     _campaignStateHandler.Save(campaignState);
-                    _gameSaver.AutoSaveOnCampaignWin(token: default);
+                    _gameSaver.AutoSaveOnCampaignWin(cancellationToken: default);
                 });
         }
 

@@ -7,7 +7,6 @@ using Fennelia.Sound;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Gamestate.Facade;
-using SongsOfConquest.Client.Gamestate.Gameboard;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Client.View.VisualDefinitions;
@@ -369,7 +368,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
                 // troops; an empty commander out of sight keeps its view so its body stays until
                 // the player looks again. With no fog actor the left operand is false and the cast
                 // on the right runs on null.
-                if (commanderViewFogActor != null && commanderViewFogActor.Status == Visibility.Visible || 
+                if (commanderViewFogActor != null && commanderViewFogActor.Status == FogAffectableStatus.Visible || 
                     !((CommanderViewFogActor)commanderViewFogActor).Commander.GetIsEmpty())
                 {
                     shouldDestroyImmediately = true;
@@ -431,7 +430,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
             // the initial load; every other case completes at once and skips straight to removal.
             if (!_isLoading && HasView(commanderId) &&
                 _fogActors.TryGetValue(commanderId, out IFogActor actor) &&
-                actor.Status == Visibility.Visible)
+                actor.Status == FogAffectableStatus.Visible)
             {
                 CommanderViewMonoContainer monoContainer = GetView(commanderId);
 

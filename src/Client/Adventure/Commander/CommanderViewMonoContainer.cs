@@ -1,7 +1,6 @@
 using Fennelia.Utilities;
 using SongsOfConquest.Client.MapEntities;
 using SongsOfConquest.Client.UI;
-using Client.Settings;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Utilities;

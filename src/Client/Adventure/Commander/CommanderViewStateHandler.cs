@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Zenject;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Adventure.Commander {
 	/// <summary>
@@ -55,9 +56,9 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 		}
 
 		public void Tick() {
-			// Applies at most one queued state per tick, and only when the machine is back in the
-			// Initializing transition state.
-			if (_stateQueue.Count > 0 && _stateMachine.CurrentTransitionState == TransitionState.Initializing) {
+			// Applies at most one queued state per tick, and only once the current state has had its
+			// first update (Updating), that is when no transition is still running.
+			if (_stateQueue.Count > 0 && _stateMachine.CurrentTransitionState == TransitionState.Updating) {
 				ChangeState(_stateQueue.Dequeue(), true);
 			}
 
@@ -77,9 +78,9 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 		}
 
 		void ChangeState(CommanderViewStateType newState, bool disregardQueueSize) {
-			// Because of operator precedence this reads (queue empty OR forced) AND Initializing.
+			// Because of operator precedence this reads (queue empty OR forced) AND Updating.
 			// A non-forced change while others are queued is enqueued so that order is kept.
-			if (_stateQueue.Count == 0 | disregardQueueSize && _stateMachine.CurrentTransitionState == TransitionState.Initializing) {
+			if (_stateQueue.Count == 0 | disregardQueueSize && _stateMachine.CurrentTransitionState == TransitionState.Updating) {
 				_previousState = _stateMachine.CurrentStateType;
 				_controller.SetLatestViewState(newState);
 				_stateMachine.ChangeState(newState);

@@ -89,7 +89,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 			_movementAsync = new Async();
 			// The command waiter is blocked only for simultaneous turns, a single team, or the
 			// local team's own commander. Otherwise other commands are not held back by this walk.
-			if (_adventureFacade.Teams.CurrentTurnStyle == SongsOfConquest.Common.Gamestate.TurnStyle.AllAtOnce ||
+			if (_adventureFacade.Teams.CurrentTurnStyle == SongsOfConquest.Common.TurnStyle.AdaptiveSimultaneous ||
 			    _adventureFacade.Teams.CurrentTeams.Count() <= 1 ||
 			    _adventureFacade.Teams.LocalTeamInControlId == _lookup.CommanderState.TeamId
 				)
@@ -107,7 +107,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 			// commander snaps straight to the goal and returns to idle.
 			if (!_adventureFacade.Teams.IsCurrentLocal && path.All(x => _fogRenderer.GetFog(x.point.x, x.point.y) != 255))
 			{
-				_controller.SetTilePosition(_goalPoint, force: true);
+				_controller.SetTilePosition(_goalPoint, updateDirection: true);
 				_stateHandler.RevertToIdle();
 				return;
 			}
@@ -198,7 +198,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 			// idle.
 			if (time >= 1)
 			{
-				_controller.SetTilePosition(_goalPoint);
+				_controller.SetTilePosition(_goalPoint, updateDirection: true);
 				_stateHandler.RevertToIdle();
 				return;
 			}
@@ -221,7 +221,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 			if(_lookup.TilePosition != _goalPoint)
 			{
 				// Force it if we're finishing prematurely due to something else
-				_controller.SetTilePosition(_goalPoint, force: true);
+				_controller.SetTilePosition(_goalPoint, updateDirection: true);
 			}
 			_controller.PostSoundEvent("MoveStop", _lookup.WorldTransform.MonoTransform.gameObject);
 			movementAsync?.Complete();

@@ -7,6 +7,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Client.Adventure.Debugging
 {

@@ -1,6 +1,4 @@
 using System;
-using Fennelia.Networking.Connection;
-using Fennelia.Networking.Notifications;
 using Fennelia.Sound;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.UI;

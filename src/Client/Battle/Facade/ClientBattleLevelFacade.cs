@@ -5,10 +5,8 @@ using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.KingdomMap.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
-using SongsOfConquest.Common.Map.Facade;
 using UnityEngine;
 using Zenject;
 

@@ -16,5 +16,11 @@ namespace SongsOfConquest.Client.Battle.Facade
 		/// </summary>
 		string GetGroundSoundKey(Vector2Int point);
 		string GetGroundSpecialEffectKey(Vector2Int point);
+		/// <summary>
+		/// Raised after ReplaceMap unless the replacement was silent.
+		/// </summary>
+		System.Action OnMapReplaced { get; set; }
+		void ReplaceMap(MapFormat map, bool silent);
+		byte GetWater(Vector2Int position);
 	}
 }

@@ -5,8 +5,6 @@ using DG.Tweening;
 using Fennelia.Cartography.Regions;
 using Fennelia.Pathfinding;
 using Fennelia.Utilities;
-using SongsOfConquest.Bacterias;
-using SongsOfConquest.Battle;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Battle;
@@ -167,7 +165,7 @@ namespace SongsOfConquest.Client.Battle.View
                 var killMaxPreview = _battleFacade.Troops.GetAttackPreview(attackingTroop, targetTroop,
                     DamageType.Melee,
                     deadlyMax, targetTroop.Stats.Size, true,
-                    damageMultiplier: damageMultiplier);
+                    extraMultiplier: damageMultiplier);
                 // With no survivors the attacker deals nothing, so the preview is zeroed rather
                 // than computed for a size of 0.
                 if (deadlyMax == 0)
@@ -178,7 +176,7 @@ namespace SongsOfConquest.Client.Battle.View
 				var killMinPreview = _battleFacade.Troops.GetAttackPreview(attackingTroop, targetTroop,
 					DamageType.Melee,
 					deadlyMin, targetTroop.Stats.Size, true,
-					damageMultiplier: damageMultiplier);
+					extraMultiplier: damageMultiplier);
                 if (deadlyMin == 0)
                 {
                     killMinPreview.KillRange = default;
@@ -204,7 +202,7 @@ namespace SongsOfConquest.Client.Battle.View
                     attackPreview = _battleFacade.Troops.GetAttackPreview(attackingTroop, targetTroop,
                         DamageType.Ranged,
                         forceIsWithinRange, forceIsWithinDeadlyRange,
-                        damageMultiplier: damageMultiplier);
+                        extraMultiplier: damageMultiplier);
                 }
                 else
                 {
@@ -214,7 +212,7 @@ namespace SongsOfConquest.Client.Battle.View
 
             // Undefined means no attack is possible here; this falls through to the out-of-range
             // note or to hiding.
-            if (attackPreview.DamageType != DamageType.Undefined)
+            if (attackPreview.DamageType != DamageType.Invalid)
             {
                 _damageText.Text = attackPreview.DamageRange.min.ToString();
                 if (attackPreview.DamageRange.min != attackPreview.DamageRange.max)

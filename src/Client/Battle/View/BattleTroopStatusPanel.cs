@@ -765,7 +765,7 @@ namespace SongsOfConquest.Client.Battle.View
         {
             int troopIndexInOrder = _battleFacade.Troops.Current.Id;
 
-            return _battleFacade.Teams.Current.AiMode == BattleAiMode.None
+            return _battleFacade.Teams.Current.AiMode == SongsOfConquest.Common.Ai.AiMode.Off
                    && _battleFacade.Teams.IsCurrentLocal
                    && _troopState.Id == troopIndexInOrder
                    && _viewLookup.LatestViewState == BattleTroopViewStateType.Idle;

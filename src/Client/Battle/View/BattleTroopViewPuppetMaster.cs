@@ -7,7 +7,6 @@ using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Abilities;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;

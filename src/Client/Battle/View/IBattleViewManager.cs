@@ -1,5 +1,4 @@
 using Fennelia.Selection;
-using Fennelia.Sound.PrefabSwitching;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.Battle.View

@@ -12,6 +12,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using UnityEngine;
+using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Client.Entities.Adventure
 {
@@ -298,7 +299,7 @@ namespace SongsOfConquest.Client.Entities.Adventure
 
             // Under fog the player cannot watch the removal, so the view is destroyed now;
             // otherwise it stays as last seen until the fog actor calls DestroyView.
-            if (HasView(entityId) && fogActor != null && fogActor.Status == FogState.Fog)
+            if (HasView(entityId) && fogActor != null && fogActor.Status == FogAffectableStatus.FullFog)
             {
                 destroyIfNoFogActor = true;
             }

@@ -17,6 +17,7 @@ using SongsOfConquest.Common.Rewards;
 using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Entities;
 
 namespace SongsOfConquest.Client.Entities.Adventure
 {

@@ -238,7 +238,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                 CommanderDetails = _wielderLookup.GetDetails(commander.Reference, false),
                 Bacterias = commander.Bacterias,
                 Troops = troops
-                    .Select(troop => FactionLookup.GetTroopDetails(troop))
+                    .Select(troop => FactionLookup.GetTroopDetails(troop, -1))
                     .ToList(),
                 ModifierTraces = showAllModifiers
                     ? _adventureState.GetModifierTraces(commander, _localizationHandler, FactionLookup) 
@@ -310,7 +310,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                 Bacterias = commander.Bacterias,
                 Skills = commander.Skills,
                 Troops = troops
-                    .Select(troop => FactionLookup.GetTroopDetails(troop.Reference))
+                    .Select(troop => FactionLookup.GetTroopDetails(troop.Reference, -1))
                     .ToList(),
                 Artifacts = artifacts
                     .Select((artifact => _artifactLookup.GetDetails(artifact, new BacteriaCasterInformation()

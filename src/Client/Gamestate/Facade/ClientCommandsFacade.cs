@@ -15,6 +15,8 @@ using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Skills;
 using Zenject;
+using SongsOfConquest.Common.Events;
+using SongsOfConquest.Client.Logging.EventPayloads;
 
 namespace SongsOfConquest.Client.Gamestate.Facade
 {
@@ -47,6 +49,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
         public Action<ArtifactMarketUpdatedPayoad> OnArtifactMarketUpdated { get; set; }
         public Action<ClientDisconnectedPayload> OnClientDisconnected { get; set; }
         public Action<ForceInteractMapEntityCommand.Response> OnForceInteractWithMapEntity { get; set; }
+        public Action OnTurnStyleUpdated { get; set; }
 
 
         private IClientCommandProcessor _commandProcessor;
@@ -198,6 +201,14 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                 case AddSkillCommand.Response res:
                     var c = CommanderFromId(res.CommanderId);
                     OnCommanderSkillAdded.SafeInvoke(c, res.Skill);
+                    break;
+                case UpdateAndResortTurnStyleCommand.Response res:
+                    // A resort that keeps the style only reorders the queue; that is reported as a
+                    // turn queue update, not here.
+                    if (res.OldRoundData.TurnStyle != res.NewRoundData.TurnStyle)
+                    {
+                        OnTurnStyleUpdated.SafeInvoke();
+                    }
                     break;
                 case ShowBattleCommand.Response res:
                     OnBattleShown.SafeInvoke(res.AttackingCommanderId, res.DefendingCommanderId);

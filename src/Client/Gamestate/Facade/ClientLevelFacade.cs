@@ -147,6 +147,11 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 
             return null;
         }
-            
+
+        public float GetEntityHeight(Vector2Int point)
+        {
+            // The tile centre at the tile's own elevation gives the ground the entity stands on.
+            return _converter.PointToWorld(point.ToInt2()).y;
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
             // A troop owned by anything other than a commander leaves commander null, and the
             // caster information falls back to level 1 and zero spell damage.
             var commander = _adventureState.Commanders.FirstOrDefault(x =>
-                troop.ParentType == AdventureEntityType.Commander && x.Id == troop.ParentId);
+                troop.ParentType == TroopParentType.Commander && x.Id == troop.ParentId);
             
             // Modifier traces are built only when this debug preference is 1; otherwise an empty
             // list is passed, so drawers get an empty list rather than null.

@@ -7,6 +7,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Skills;
+using SongsOfConquest.Client.Logging.EventPayloads;
 
 namespace SongsOfConquest.Client.Gamestate.Facade
 {
@@ -38,6 +39,10 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 		/// </summary>
 		Action<int, int> OnBattleShown { get; set; }
 		Action<int, int> OnBattleHidden { get; set; }
+		/// <summary>
+		/// Raised when the turn style of the round changes.
+		/// </summary>
+		Action OnTurnStyleUpdated { get; set; }
 		Action<HostileFledPayload> OnHostileFled { get; set; }
 		Action<int> OnMapEntityLevelUp { get; set; }
 		Action<int> OnMapEntityLevelUpWalls { get; set; }

@@ -22,5 +22,9 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 		/// True when the commander can both reach the entity and interact with it.
 		/// </summary>
 		bool CanMoveToAndInteract(int mapEntityId, int commanderStateId);
+		/// <summary>
+		/// World height at which an entity standing on the tile is placed.
+		/// </summary>
+		float GetEntityHeight(Vector2Int point);
 	}
 }

@@ -5,6 +5,10 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 	/// </summary>
 	public enum ScoutingDetailLevel
 	{
+		/// <summary>
+		/// No scouting detail at all; below every real level.
+		/// </summary>
+		None = -1,
 		VeryFar,
 		Far,
 		Close,

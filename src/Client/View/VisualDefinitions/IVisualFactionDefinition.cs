@@ -15,5 +15,10 @@ namespace SongsOfConquest.Client.View.VisualDefinitions
         GameObject BannerPrefab { get; }
         GameObject SiegeBannerPrefab { get; }
         FramesSprites WielderFrames { get; }
+        /// <summary>
+        /// Sound banks the faction needs loaded while it is on the adventure map, and in battle.
+        /// </summary>
+        Fennelia.Sound.SoundBankType[] AdventureSoundBanks { get; }
+        Fennelia.Sound.SoundBankType[] BattleSoundBanks { get; }
     }
 }

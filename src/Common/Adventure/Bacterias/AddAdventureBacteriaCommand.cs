@@ -18,7 +18,7 @@ namespace SongsOfConquest.Common.Adventure.Bacterias
 			/// Wraps a single addition as a one-entry batch; ParentID is -1 when there is no
 			/// parent.
 			/// </summary>
-			public Request(int stateId, Type stateType, BacteriaTypes bacteriaType, BacteriaDuration duration, BacteriaCasterInformation casterInformation, BacteriaReference parent = null)
+			public Request(int stateId, Type stateType, BacteriaTypes bacteriaType, BacteriaDuration duration, BacteriaCasterInformation casterInformation = default, BacteriaReference parent = null)
 			{
 				Entries = new AddBacteriaCommandEntry[]
 				{

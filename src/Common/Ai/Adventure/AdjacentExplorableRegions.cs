@@ -184,7 +184,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             if (region.IsDisposed)
             {
-                Debug.LogError($"Tried to floodfill through a disposed region with ID: {region.Id}.");
+                UnityEngine.Debug.LogError($"Tried to floodfill through a disposed region with ID: {region.Id}.");
                 return SelectRegionResult.StopExpand;
             }
             
@@ -196,7 +196,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 var door = region.Door;
                 if (!_adventureFacade.IsMainRegionDoor(door, region))
                 {
-                    Debug.LogError($"Could not determine what door makes the region a region door. Assuming it will not be able to pass through");
+                    UnityEngine.Debug.LogError($"Could not determine what door makes the region a region door. Assuming it will not be able to pass through");
                     return SelectRegionResult.StopExpand;
                 }
 

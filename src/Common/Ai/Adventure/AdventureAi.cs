@@ -9,11 +9,9 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Analytics;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Definitions;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Units;
 using SongsOfConquest.Server.Adventure;
 using UnityEngine;
 using Zenject;
@@ -146,7 +144,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             return _location == BindingLocation.Server
                 && _isActive
                 && CurrentTeam != null
-                && CurrentTeam.AiMode != AiMode.None
+                && CurrentTeam.AiMode != AiMode.Off
                 && !_isMakingDecision
                 && !_isGameOver;
         }

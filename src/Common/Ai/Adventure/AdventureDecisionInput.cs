@@ -61,6 +61,24 @@ namespace SongsOfConquest.Common.Ai.Adventure
         [Inject] public CommanderReviveDecisionInput CommanderRevive { get; private set; }
         [Inject] public CommanderSpecializationDecisionInput CommanderSpecialization { get; private set; }
         [Inject] public PredicamentsDecisionInput Predicaments { get; private set; }
+        [Inject] public EconomyDecisionInput Economy { get; private set; }
+        [Inject] public BuildingDecisionInput Buildings { get; private set; }
+        [Inject] public PreferenceDecisionInput Preference { get; private set; }
+        [Inject] public MapEntityRecruitableTroopsDecisionInput MapEntityRecruitableTroops { get; private set; }
+        [Inject] public CommanderThreatDecisionInput CommanderThreat { get; private set; }
+
+        /// <summary>
+        /// The defence the commander would meet at the map entity: inside, its own troops, guards
+        /// and walls together with its defending commander; outside, the strongest enemy standing
+        /// on its interaction points.
+        /// </summary>
+        public DefenseData CheckDefense(IMapEntity mapEntity, ICommanderState commander)
+        {
+            var threat = MapEntityThreatLevel.Get(commander, mapEntity);
+            return new DefenseData(
+                new DefenseData.Entry(threat.Inside.IsGuarded, threat.Inside.Threat, threat.Inside.Guardians),
+                new DefenseData.Entry(threat.Outside.IsGuarded, threat.Outside.Threat, threat.Outside.Guardians));
+        }
         
         public bool IsEnabled { get; } = true;
         public IBlackboard Blackboard { get; private set; }

@@ -141,5 +141,31 @@ namespace SongsOfConquest.Common.Ai.Adventure {
     public static PredicamentsDecisionInput.Data Get(this PredicamentsDecisionInput input, ITeamState team) {
       return input.Get(team.Id);
     }
+
+    public static EconomyDecisionInput.Data Get(this EconomyDecisionInput input, ITeamState team) {
+      return input.Get(team.Id);
+    }
+
+    public static PreferenceDecisionInput.Data Get(this PreferenceDecisionInput input, ITeamState team) {
+      return input.Get(team.Id);
+    }
+
+    public static MapEntityRecruitableTroopsDecisionInput.Data Get(this MapEntityRecruitableTroopsDecisionInput input, IMapEntity mapEntity) {
+      return input.Get(mapEntity.Id);
+    }
+
+    /// <summary>
+    /// Ordered as the commander judging the threat, then the commander judged.
+    /// </summary>
+    public static CommanderThreatDecisionInput.Data Get(this CommanderThreatDecisionInput input, ICommanderState commander, ICommanderState otherCommander) {
+      return input.Get((commander.Id, otherCommander.Id));
+    }
+
+    /// <summary>
+    /// The first key element is read back as a commander id, so the commander's id goes there.
+    /// </summary>
+    public static MapEntityDefenseDecisionInput.Data Get(this MapEntityDefenseDecisionInput input, ICommanderState commander, IMapEntity mapEntity) {
+      return input.Get((commander.Id, mapEntity.Id));
+    }
   }
 }

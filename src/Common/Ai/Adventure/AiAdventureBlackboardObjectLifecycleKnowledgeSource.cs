@@ -185,7 +185,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                         }
                         else
                         {
-                            Debug.LogWarning($"Failed to restore serialized selected region for commander with ID:{selectedRegionData.CommanderId}. " +
+                            UnityEngine.Debug.LogWarning($"Failed to restore serialized selected region for commander with ID:{selectedRegionData.CommanderId}. " +
                                 $"Reason: {selectedRegionData.Reason} in region that previously had ID: {selectedRegionData.RegionId}");
                         }
                         break;

@@ -61,7 +61,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
             if (!SanityCheck(team))
             {
-                Debug.LogError("Budget sanity check failed in HandleCommanderRevived");
+                UnityEngine.Debug.LogError("Budget sanity check failed in HandleCommanderRevived");
             }
         }
 
@@ -228,7 +228,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
             if (!SanityCheck(team))
             {
-                Debug.LogError("Budget sanity check failed in RegisterIncome");
+                UnityEngine.Debug.LogError("Budget sanity check failed in RegisterIncome");
             }
         }
 
@@ -297,7 +297,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             if (area == AiBudget.BudgetArea.All)
             {
                 var sum = 0;
-                foreach (var entry in team.Ai.Budget.Entries.OrderByDescending(e => e.Resources.GetResource(resource).Amount))
+                foreach (var entry in ((AiBudget)team.Ai.Budget).Entries.OrderByDescending(e => e.Resources.GetResource(resource).Amount))
                 {
                     var amountWithdrawable = Mathf.Min(entry.Resources.GetResource(resource).Amount, amount - sum);
                     sum += amountWithdrawable;
@@ -313,7 +313,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 // holdings had already drifted apart.
                 if (sum != amount)
                 {
-                    Debug.LogError($"{nameof(RegisterPurchase)} had {amount} {resource} to register, but only managed to register {sum}");
+                    UnityEngine.Debug.LogError($"{nameof(RegisterPurchase)} had {amount} {resource} to register, but only managed to register {sum}");
                 }
             }
             else
@@ -323,7 +323,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
             if (!SanityCheck(team))
             {
-                Debug.LogError("Budget sanity check failed in RegisterPurchase");
+                UnityEngine.Debug.LogError("Budget sanity check failed in RegisterPurchase");
             }
         }
 
@@ -368,7 +368,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             // the mismatch.
             if (!SanityCheck(team, rebalanceOnFailure: false)) // Faulty sanity will cause infinite loop here
             {
-                Debug.LogError("Budget sanity check failed in RebalanceAll");
+                UnityEngine.Debug.LogError("Budget sanity check failed in RebalanceAll");
             }
         }
 
@@ -512,7 +512,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
             // Army's share grows and Building's shrinks as the phase advances. Each phase's shares
             // add up to 1.
-            switch (_gamePhase.Get(team).GamePhase)
+            switch (_gamePhase.Get(team.Id).GamePhase)
             {
                 case AiGamePhase.Early:
                     return area switch
@@ -586,7 +586,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 var actual = team.Resources.GetResource(budgetValue.Key).Amount;
                 if (actual != budgetValue.Value)
                 {
-                    Debug.LogError($"Team ID:{team.Id} - {budgetValue.Key} summed budget at {budgetValue.Value} but actual amount is {actual}. Will reset the budget as a fallback");
+                    UnityEngine.Debug.LogError($"Team ID:{team.Id} - {budgetValue.Key} summed budget at {budgetValue.Value} but actual amount is {actual}. Will reset the budget as a fallback");
                     sane = false;
                 }
             }

@@ -11,7 +11,6 @@ using UnityEngine;
 using Unity.Mathematics;
 using SongsOfConquest.Regions;
 using System.Linq;
-using SongsOfConquest.Common.Gamestate.BattleGrid;
 
 namespace SongsOfConquest.Common.Ai.Adventure
 {

@@ -7,7 +7,7 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Calculator;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.Economy.Cost;
+using static SongsOfConquest.Common.Economy.Cost;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;

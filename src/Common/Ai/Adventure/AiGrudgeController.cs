@@ -45,7 +45,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             if (team == null || teamToGrudge == null)
             {
-                Debug.LogWarning($"{nameof(AiGrudgeController)} got invalid team " +
+                UnityEngine.Debug.LogWarning($"{nameof(AiGrudgeController)} got invalid team " +
                                  $"when validating grudge {team} and {teamToGrudge}");
                 return false;
             }

@@ -8,7 +8,6 @@ using Fennelia.UtilityAI.Blackboard;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Ai.Adventure.Options;
-using SongsOfConquest.Common.Ai.Generator;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -165,7 +164,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             else
             {
-                Debug.LogError($"Could not determine CurrentRegion for Commander {commander.Id} which will cause undefined behavior. This will need to be investigated");
+                UnityEngine.Debug.LogError($"Could not determine CurrentRegion for Commander {commander.Id} which will cause undefined behavior. This will need to be investigated");
             }
             
 
@@ -1048,7 +1047,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             else 
             {
-                Debug.LogError($"Could not get ai version of a map entity for entity({entity.Id}):{entity.NameKey} at position: {entity.Position}");
+                UnityEngine.Debug.LogError($"Could not get ai version of a map entity for entity({entity.Id}):{entity.NameKey} at position: {entity.Position}");
             }
 
         }

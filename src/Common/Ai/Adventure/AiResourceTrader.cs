@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Adventure.CommandManagementVarious;
-using SongsOfConquest.Common.Adventure.Decisions;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -105,7 +103,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 // so a false result can follow a partial purchase.
                 if (spentGold == 0)
                 {
-                    Debug.Log("Could not buy resource needed!");
+                    UnityEngine.Debug.Log("Could not buy resource needed!");
                     return false;
                 }
             }
@@ -154,7 +152,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             // to trade at.
             if (conversionRateLevel == 0)
             {
-                Debug.LogWarning(
+                UnityEngine.Debug.LogWarning(
                     $"AI team (Id: {team.Id}) tried to balance resources but has no marketplaces");
                 return;
             }

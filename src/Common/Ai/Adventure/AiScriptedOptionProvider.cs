@@ -161,7 +161,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             else if (targetCommander == null)
             {
-                Debug.LogError(
+                UnityEngine.Debug.LogError(
                     $"Could not find target commander when configuring scripted seek and destroy behaviour for commander with id {commander.Id}");
             }
 
@@ -240,7 +240,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             // Several entries for one commander are tolerated, but only the first is used.
             if (data.Count() > 1)
             {
-                Debug.LogWarning($"More than one {nameof(SeekAndDestroyData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
+                UnityEngine.Debug.LogWarning($"More than one {nameof(SeekAndDestroyData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
             }
             return data.FirstOrDefault();
         }
@@ -250,7 +250,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             var data = _dataRegistry.GetForTeam<MoveToPointData>(commander.TeamId).Where((d) => d.CommanderId == commander.Id);
             if (data.Count() > 1)
             {
-                Debug.LogWarning($"More than one {nameof(MoveToPointData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
+                UnityEngine.Debug.LogWarning($"More than one {nameof(MoveToPointData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
             }
             return data.FirstOrDefault();
         }

@@ -23,6 +23,15 @@ namespace SongsOfConquest.Common.Ai.Adventure
         [Inject] private ICommonAdventureFacade _adventureFacade;
 
         /// <summary>
+        /// The commander the entry gives the seek-and-destroy behaviour to; the entry keeps only
+        /// its id.
+        /// </summary>
+        private ICommanderState OwningCommander(SeekAndDestroyData data)
+        {
+            return _adventureFacade.Commanders.Get(data.CommanderId);
+        }
+
+        /// <summary>
         /// Deactivation is checked before activation, so if both triggers fired the behaviour stays
         /// off. With no activation trigger set, the behaviour is active and the interactor id is
         /// -1.
@@ -62,7 +71,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
                 // Nothing is offered while the owning commander has no reachable neighbouring
                 // tile.
-                if (activated && _adventureFacade.Level.HasReachableNeighbour(data.OwningCommander))
+                if (activated && _adventureFacade.Level.HasReachableNeighbour(OwningCommander(data)))
                 {
                     ICommanderState target = null;
                     // When targeting the triggering commander, the id comes from the activation
@@ -77,7 +86,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                         // a partnered commander with the same reference is never targeted.
                         target = _adventureFacade.Commanders.All.FirstOrDefault(
                             c => !_adventureFacade.Teams.IsInPartnership(
-                                c.TeamId, data.OwningCommander.TeamId)
+                                c.TeamId, OwningCommander(data).TeamId)
                                 && c.Reference.Equals(data.Behavior.TargetCommanderToKill));
                     }
 
@@ -92,8 +101,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
                             var actions = _adventureFacade.MapEntities.Get<SongsOfConquest.Common.Entities.IAIMapEntity>(building.Id).GetInteractionActions(commander.Id);
                             // Only an interaction of exactly this action type is used; subclasses
                             // do not match.
-                            var actionObj = actions.FirstOrDefault((i) => i.Item1.GetType() == typeof(SongsOfConquest.Common.Ai.Adventure.Action.CommanderInteractAction));
-                            IAiAction action = actionObj.Item1;
+                            var actionObj = actions.FirstOrDefault((i) => i.GetType() == typeof(SongsOfConquest.Common.Ai.Adventure.Action.CommanderInteractAction));
+                            IAiAction action = actionObj;
 
 
                             // If the building offers no such interaction, no option is produced
@@ -101,14 +110,14 @@ namespace SongsOfConquest.Common.Ai.Adventure
                             if (action != null)
                             {
                                 ScriptedCommanderMoveAndConquerMapEntityOption moveAndConquerOption = _aiPool.Option.Take<ScriptedCommanderMoveAndConquerMapEntityOption>();
-                                moveAndConquerOption.Reinitialize(data.OwningCommander, building, action);
+                                moveAndConquerOption.Reinitialize(OwningCommander(data), building, action);
                                 option = moveAndConquerOption;
                             }
                         }
                         else
                         {
                             ScriptedCommanderMoveAndAttackOption moveAndAttackOption = _aiPool.Option.Take<ScriptedCommanderMoveAndAttackOption>();
-                            moveAndAttackOption.Reinitialize(data.OwningCommander, target);
+                            moveAndAttackOption.Reinitialize(OwningCommander(data), target);
                             option = moveAndAttackOption;
                         }
                     }
@@ -121,12 +130,12 @@ namespace SongsOfConquest.Common.Ai.Adventure
         private SeekAndDestroyData GetData(ICommanderState commander)
         {
             IEnumerable<SeekAndDestroyData> seekAndDestroyDatas
-                = _dataRegistry.GetForTeam<SeekAndDestroyData>(commander.TeamId).Where(d => d.OwningCommander.Id == commander.Id);
+                = _dataRegistry.GetForTeam<SeekAndDestroyData>(commander.TeamId).Where(d => d.CommanderId == commander.Id);
             
             // Several entries for one commander are tolerated but only the first is used.
             if (seekAndDestroyDatas.Count() > 1)
             {
-                Debug.LogWarning($"More than one {nameof(SeekAndDestroyData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
+                UnityEngine.Debug.LogWarning($"More than one {nameof(SeekAndDestroyData)} configurations found for commander ({commander.Id}). Will use first but it might be configured improperly. Only one is supported");
             }
             return seekAndDestroyDatas.FirstOrDefault();
         }

@@ -62,7 +62,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
             // must handle it.
             IRegion<AdventureRegionData> region = _regionManager.Data.GetRegion(position);
             if (region == null) {
-                Debug.LogError($"{nameof(GetRegion)} could not find a region with position {position}");
+                UnityEngine.Debug.LogError($"{nameof(GetRegion)} could not find a region with position {position}");
             }
 
             return region;
@@ -106,7 +106,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                 return resultRegion;
             }
 
-            Debug.LogError(region == null
+            UnityEngine.Debug.LogError(region == null
                 ? $"{nameof(RestoreRegionFromPosition)} could not restore unknown region from position {position}"
                 : $"{nameof(RestoreRegionFromPosition)} could not restore region (ID: {region.Id}) from position {position}");
             return null;
@@ -251,7 +251,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                     if (!_adventureFacade.IsMainRegionDoor(door, region)) {
                         // An unclear door is treated as blocked so the search does not go through
                         // a passage it cannot check.
-                        Debug.LogError("Could not determine what door makes the region a region door. Assuming it will not be able to pass through");
+                        UnityEngine.Debug.LogError("Could not determine what door makes the region a region door. Assuming it will not be able to pass through");
                         return SelectRegionResult.StopExpand;
                     }
 
@@ -372,7 +372,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                             }
                         }
                     } else {
-                        Debug.LogError($"Found a door/entity (Id:{portalDoor.Hash}) registered as a portal but it had no teleport component");
+                        UnityEngine.Debug.LogError($"Found a door/entity (Id:{portalDoor.Hash}) registered as a portal but it had no teleport component");
                     }
                 }
             }
@@ -420,14 +420,14 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                 return _decisionInput.CommanderThreatLevel.Get(commander, doorHostile).Threat;
             }
 
-            Debug.LogWarning("Found door that's not a hostile/commander, which is assumed by AI");
+            UnityEngine.Debug.LogWarning("Found door that's not a hostile/commander, which is assumed by AI");
             return ThreatLevelPayload.none;
         }
 
         public ICommanderState GetDoorHostile(uint doorHash) {
             ICommanderState hostile = _adventureFacade.Commanders.Get((int)doorHash);
             if (hostile == null) {
-                Debug.LogError("Found hostile door that's not a hostile.");
+                UnityEngine.Debug.LogError("Found hostile door that's not a hostile.");
             }
 
             return hostile;
@@ -436,7 +436,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
         public IMapEntity GetDoorEntity(uint doorHash) {
             IMapEntity door = _adventureFacade.MapEntities.Get((int)doorHash);
             if (door == null) {
-                Debug.LogError("Found entity-based door that's not an entity.");
+                UnityEngine.Debug.LogError("Found entity-based door that's not an entity.");
             }
 
             return door;
@@ -705,7 +705,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
         /// </summary>
         public bool TryGetNearestConnectionPosition(IEnumerable<RegionPathNode<AdventureRegionData>> path, ICommanderState commander, out Vector2Int nearest) {
             if (!path.Any(n => n.Connection.IsValid())) {
-                Debug.LogWarning("Could not find any connections from region pathfinder result, will use workaround");
+                UnityEngine.Debug.LogWarning("Could not find any connections from region pathfinder result, will use workaround");
                 // Without any valid connection the last region's first tile is used, and false is
                 // returned; an empty path throws here.
                 nearest = path.Last().Region.Tiles[0];
@@ -760,7 +760,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                             }
 
                             default:
-                                Debug.LogError($"Commander (Id: {commander.Id}) tried to create check nearest position of {nameof(RegionConnectionReference)} {node.Connection.EntranceType} which has no implementation");
+                                UnityEngine.Debug.LogError($"Commander (Id: {commander.Id}) tried to create check nearest position of {nameof(RegionConnectionReference)} {node.Connection.EntranceType} which has no implementation");
                                 shouldStopLoop = true;
                                 break;
                         }
@@ -769,7 +769,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                     }
                         
                     default:
-                        Debug.LogError($"Commander (Id: {commander.Id}) tried to create check nearest position of {nameof(RegionConnectionReference)} {node.Connection.EntranceType} which has no implementation");
+                        UnityEngine.Debug.LogError($"Commander (Id: {commander.Id}) tried to create check nearest position of {nameof(RegionConnectionReference)} {node.Connection.EntranceType} which has no implementation");
                         shouldStopLoop = true;
                         break;
                 }

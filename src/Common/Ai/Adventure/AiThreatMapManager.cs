@@ -311,7 +311,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             var enemyAtPosition = _adventureFacade.Commanders.GetAtPoint(commander.TeamId, to);
             // Only neutral commanders at GrayMatch or higher block the tile; weaker neutrals and
             // other teams' commanders do not stop the flood.
-            if (enemyAtPosition?.TeamId == _neutralTeamId && _adventureFacade.Commanders.GetThreatLevel(enemyAtPosition.Id, commander.Id).threatLevel >= ThreatLevel.GrayMatch)
+            if (enemyAtPosition?.TeamId == _neutralTeamId && _adventureFacade.Commanders.GetThreatLevel(enemyAtPosition.Id, commander.Id).threatLevel >= ThreatLevel.Worthy)
             {
                 // we can't squish around these
                 return false;

@@ -120,7 +120,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 }
                 else
                 {
-                    Debug.LogError($"Found more than one {nameof(EndGameBlackboardObject)} for team: {teamId}. This is undefined behavior and should be investigated.");
+                    UnityEngine.Debug.LogError($"Found more than one {nameof(EndGameBlackboardObject)} for team: {teamId}. This is undefined behavior and should be investigated.");
                     break;
                 }
             }
@@ -149,7 +149,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 }
                 else
                 {
-                    Debug.LogError($"Found more than one {nameof(SelectedRegionBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
+                    UnityEngine.Debug.LogError($"Found more than one {nameof(SelectedRegionBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
                     break;
                 }
             }
@@ -174,7 +174,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 }
                 else
                 {
-                    Debug.LogError($"Found more than one {nameof(CommanderRecruitArmyBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
+                    UnityEngine.Debug.LogError($"Found more than one {nameof(CommanderRecruitArmyBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
                     break;
                 }
             }
@@ -202,7 +202,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 }
                 else
                 {
-                    Debug.LogError($"Found more than one {nameof(MuleBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
+                    UnityEngine.Debug.LogError($"Found more than one {nameof(MuleBlackboardObject)} for wielder: {commander.Id}. This is undefined behavior and should be investigated.");
                     break;
                 }
             }

@@ -6,7 +6,6 @@ using Fennelia.GameConfig;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Blackboard;
 using Fennelia.Utilities;
-using SongsOfConquest.Cartography;
 using SongsOfConquest.Common.Ai.Adventure.Options;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -19,6 +18,11 @@ namespace SongsOfConquest.Common.Ai.Adventure
 {
     public abstract class CommanderRegionReasoningOption : PoolableAdventureOption, IReinitializable<ICommanderState, IRegion<AdventureRegionData>>
     {
+        /// <summary>
+        /// The rank of the region needs; the default rank of a calculation.
+        /// </summary>
+        protected const int IMPORTANCE_NED = UtilityCalculation.DefaultRank;
+
         [Inject] private IGameConfig _gameConfig;
         [Inject] private AdventureDecisionInput _decisionInput;
 
@@ -38,7 +42,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             // A zero position is logged as an error, but execution still continues with it.
             if (HighValuePosition == Vector2Int.zero)
             {
-                Debug.LogError("HighValuePosition is zero which is unhandled. There should always be a position selected together with a region");
+                UnityEngine.Debug.LogError("HighValuePosition is zero which is unhandled. There should always be a position selected together with a region");
             }
 
             BeforeExecute();
@@ -115,7 +119,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             {
                 if (Region.IsDisposed)
                 {
-                    Debug.LogWarning(
+                    UnityEngine.Debug.LogWarning(
                         $"Trying to reason around a disposed Region {PrettyDebug(Region)}. Option will not be eligible for selection. Need to be investigated.");
                     return UtilityCalculation.ThrowAway;
                 }

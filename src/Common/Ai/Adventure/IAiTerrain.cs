@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using SongsOfConquest.Regions;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Pathfinding;
 using SongsOfConquest.Common.Entities;
 
 namespace SongsOfConquest.Common.Ai.Adventure

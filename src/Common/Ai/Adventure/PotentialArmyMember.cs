@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Model.Troop;
 using SongsOfConquest.Regions;
 
 namespace SongsOfConquest.Common.Ai.Adventure {

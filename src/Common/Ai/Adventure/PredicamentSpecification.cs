@@ -118,7 +118,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             switch (operation)
             {
-                case Predicament.ComparisonOperator.IsLessThan:
+                case Predicament.ComparisonOperator.IsLowerThan:
                     return lhs < rhs;
                 case Predicament.ComparisonOperator.IsGreaterThan:
                     return lhs > rhs;

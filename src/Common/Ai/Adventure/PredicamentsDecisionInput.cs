@@ -4,7 +4,6 @@ using System.Linq;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Data.Team;
 using SongsOfConquest.Regions;
 using Fennelia.Utilities;
 using Zenject;

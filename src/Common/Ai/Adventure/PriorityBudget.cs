@@ -1,5 +1,4 @@
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Adventure.CommandManagementVarious;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;

@@ -68,7 +68,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             else
             {
-                Debug.LogWarning("Tried to add recruitment data with empty cost (free), but a priority budget was " +
+                UnityEngine.Debug.LogWarning("Tried to add recruitment data with empty cost (free), but a priority budget was " +
                                  "also provided. Will fallback to not setting a budget since there is no cost");
                 AddRecruitment(commander, atMapEntity);
             }
@@ -101,7 +101,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                     // Duplicates are logged, and the last match is the one cleared.
                     if (recruitment != null)
                     {
-                        Debug.LogError("Found multiple objects with the same budget ID");
+                        UnityEngine.Debug.LogError("Found multiple objects with the same budget ID");
                     }
                     recruitment = o;
                 }
@@ -113,7 +113,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             else
             {
-                Debug.LogError($"{nameof(PriorityBudgetLifecycle)} could not find budget entry with id " +
+                UnityEngine.Debug.LogError($"{nameof(PriorityBudgetLifecycle)} could not find budget entry with id " +
                                $"{budgetEntryId} to clear");
             }
         }
@@ -157,7 +157,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 if (entryFound) continue;
 
                 idsToRemove.Add(entry.Id);
-                Debug.LogError($"Found no corresponding blackboard object keeping track of " +
+                UnityEngine.Debug.LogError($"Found no corresponding blackboard object keeping track of " +
                                $"budget entry with Id: {entry.Id}. This entry will be removed");
             }
 

@@ -1,6 +1,5 @@
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Regions;
 using SongsOfConquest.Regions;
 using UnityEngine;
 

@@ -4,10 +4,8 @@ using System.Linq;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Blackboard;
 using SongsOfConquest.Common.Ai.Battle;
-using SongsOfConquest.Common.Ai.Strategic;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Troops.Spells;
 using SongsOfConquest.Server.Battle;
 using UnityEngine;
 using Zenject;
@@ -67,6 +65,22 @@ public partial class AiBattleBlackboardObjectLifecycleKnowledgeSource : Abstract
     /// </summary>
     private void HandleThinkStart() {
         RemoveInvalidLongTermTargetObjects();
+    }
+
+    /// <summary>
+    /// Drops each long-term target choice whose attacking troop or target troop is gone or dead,
+    /// so no decision builds on a fight that can no longer happen.
+    /// </summary>
+    private void RemoveInvalidLongTermTargetObjects() {
+        Blackboard.GetObjects<SelectedTargetBlackboardObject>()
+            .Where(o => !IsTroopAlive(o.AttackingTroopId) || !IsTroopAlive(o.TargetTroopId))
+            .ToList()
+            .ForEach(o => Blackboard.RemoveObject(o));
+    }
+
+    private bool IsTroopAlive(int troopId) {
+        var troop = _battleFacade.Troops.Get(troopId);
+        return troop != null && troop.GetIsAlive();
     }
 
     private void HandleSetupDone() {

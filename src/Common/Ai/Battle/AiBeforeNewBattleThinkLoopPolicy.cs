@@ -13,7 +13,7 @@ namespace SongsOfConquest.Common.Ai.Battle
     {
         [Inject(Id = "ai_commander_reasoner")] private IAiReasonerEvents _commanderReasonerEvents;
         [Inject(Id = "ai_battle_troop_reasoner")] private IAiReasonerEvents _troopReasonerEvents;
-        public Action InvalidateAll { get; set; }
+        public System.Action InvalidateAll { get; set; }
 
         /// <summary>
         /// Runs as a Zenject inject method once both reasoner event sources are injected.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.UtilityAI;
+using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate;
 using Fennelia.UtilityAI.Blackboard;
 using SongsOfConquest.Common.Ai.Battle.Options;

@@ -3,12 +3,10 @@ using Fennelia.Utilities;
 using Fennelia.UtilityAI.Settings;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Settings.GameSettings;
 using UnityEngine;
 using Zenject;
 using SongsOfConquest.Common.Ai.Battle.Action;
 using SongsOfConquest.Common.Ai.Battle.Options;
-using SongsOfConquest.Common.Ai.Decisions;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Pooling;
 

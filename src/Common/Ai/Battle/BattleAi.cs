@@ -1,5 +1,4 @@
 using System;
-using Fennelia.Debugging.ValueMonitor;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
@@ -122,7 +121,7 @@ namespace SongsOfConquest.Common.Ai.Battle
             // with no think already running.
             return _location == BindingLocation.Server &&
                 _isActive &&
-                _currentTeam.AiMode != AiMode.None &&
+                _currentTeam.AiMode != AiMode.Off &&
                 !_isMakingDecision;
         }
 

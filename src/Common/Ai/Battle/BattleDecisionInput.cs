@@ -7,7 +7,6 @@ using Fennelia.Grid;
 using Fennelia.Pathfinding;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Blackboard;
-using Fennelia.Utilities.Unity;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Bacterias;
@@ -450,12 +449,12 @@ namespace SongsOfConquest.Common.Ai.Battle
 
             if (bacterias.Count == 0)
             {
-                Debug.LogWarning($"No bacterias found on tier {spellDefinition.GetHighestAvailableTier(commander).Tier} of spell {spellDefinition.NameKey}, can't return custom effect value");
+                UnityEngine.Debug.LogWarning($"No bacterias found on tier {spellDefinition.GetHighestAvailableTier(commander).Tier} of spell {spellDefinition.NameKey}, can't return custom effect value");
                 return 1;
             }
             if (bacterias.Count > 1)
             {
-                Debug.LogWarning($"Multiple bacterias found on tier {spellDefinition.GetHighestAvailableTier(commander).Tier} of spell {spellDefinition.NameKey}, can't return single custom effect value");
+                UnityEngine.Debug.LogWarning($"Multiple bacterias found on tier {spellDefinition.GetHighestAvailableTier(commander).Tier} of spell {spellDefinition.NameKey}, can't return single custom effect value");
                 return 1;
             }
             return BacteriaLookup.GetInformation(bacterias[0].BacteriaType).CustomEffectData.CustomEffectValue;

@@ -3,7 +3,6 @@ using System.Collections;
 using Cysharp.Threading.Tasks;
 using Fennelia.UtilityAI.Consideration;
 using Fennelia.UtilityAI.Core;
-using Fennelia.Utilities.Debugging;
 using Zenject;
 using Fennelia.UtilityAI;
 

@@ -3,7 +3,6 @@ using Fennelia.Cartography;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Blackboard;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Battle.MotionPlanner;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Fennelia.UtilityAI.Blackboard;
-using SongsOfConquest.Common.Ai.Battle.Instructions;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Ai.Battle {

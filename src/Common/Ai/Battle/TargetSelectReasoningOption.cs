@@ -2,14 +2,11 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using Fennelia.UtilityAI.Blackboard;
-using SongsOfConquest.Common.Settings.GameSettings;
 using Fennelia.UtilityAI.Settings;
 using System.Linq;
 using UnityEngine;
 using Zenject;
-using SongsOfConquest.Common.Ai.Battle.Defines;
 using SongsOfConquest.Common.Ai.Battle.Options;
-using SongsOfConquest.Common.Ai.Decisions;
 using Fennelia.UtilityAI;
 
 namespace SongsOfConquest.Common.Ai.Battle

@@ -14,5 +14,12 @@ namespace SongsOfConquest.Common.Ai.Options
         public void Reset()
         {
         }
+
+        /// <summary>
+        /// The base option holds nothing to release.
+        /// </summary>
+        public virtual void Dispose()
+        {
+        }
     }
 }

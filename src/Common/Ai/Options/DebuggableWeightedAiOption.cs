@@ -1,6 +1,5 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai.Debug;
-using SongsOfConquest.Common.AssetLookups;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Skills;

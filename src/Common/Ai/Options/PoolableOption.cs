@@ -23,6 +23,14 @@ namespace SongsOfConquest.Common.Ai.Options
         }
 
         /// <summary>
+        /// The base option holds nothing to release; options that hold actions or other pooled
+        /// parts release them here.
+        /// </summary>
+        public virtual void Dispose()
+        {
+        }
+
+        /// <summary>
         /// Only a consideration actually taken is added to Considerations; a null from the pool is
         /// passed back and nothing is added.
         /// </summary>

@@ -114,7 +114,7 @@ namespace SongsOfConquest.Common.Battle.Bacterias
             {
                 // The change sets are passed through as they are. Their owners are looked up again
                 // when the response runs.
-                AddBattleResponse(new Response(request.ChangeSets, request.CurrentRound, request.LastEndTurnRound), applyToClient: true, applyToServer: true);
+                AddBattleResponse(new Response(request.ChangeSets, request.CurrentRound, request.LastEndTurnRound));
             }
         }
 
@@ -210,7 +210,7 @@ namespace SongsOfConquest.Common.Battle.Bacterias
                         case BacteriaModifierChangeType.Remove:
                             // Remove drops every modifier with this UniqueId. If none match,
                             // nothing changes.
-                            bacteriaOwner.BacteriaModifiers.RemoveAll(x=>x.UniqueId == change.Modifier.UniqueId);
+                            ((List<BacteriaModifier>)bacteriaOwner.BacteriaModifiers).RemoveAll(x=>x.UniqueId == change.Modifier.UniqueId);
                             break;
                         default:
                             // Any other change type throws partway through, so the changes before

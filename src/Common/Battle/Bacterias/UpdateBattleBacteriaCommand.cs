@@ -66,11 +66,7 @@ namespace SongsOfConquest.Common.Battle.Bacterias
                     new Response(
                         request.StateId, 
                         request.BacteriaReference,
-                            request.StateTypeName),
-
-                    forDispatch: true,
-                    isSequential: true
-                    );
+                            request.StateTypeName));
             }
         }
 

@@ -61,8 +61,8 @@ namespace SongsOfConquest.Common.Battle.Debugging
         private void StartWithState(IBattleState state)
         {
             // Client and server get the same state instance.
-            _clientBattleFacade.ReplaceState(state);
-            _serverBattleFacade.ReplaceState(state);
+            _clientBattleFacade.ReplaceState(state, false);
+            _serverBattleFacade.ReplaceState(state, false);
 
             _menuSystem.SceneLoader.Load(SceneType.Battle,
                     new SceneLoaderOptions
@@ -118,7 +118,7 @@ namespace SongsOfConquest.Common.Battle.Debugging
 
         public void Stop()
         {
-            _menuSystem.AbandonGame(_game, _networkLocation == NetworkLocation.Online ? MainMenuSceneType.Online : MainMenuSceneType.Root);
+            _menuSystem.AbandonGame(_game, _networkLocation == NetworkLocation.Online ? MainMenuSceneType.OnlineGameList : MainMenuSceneType.MainMenu);
         }
     }
 }

@@ -7,6 +7,7 @@ using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Server.Battle;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Battle.States;
 
 namespace SongsOfConquest.Common.Battle.Debugging
 {

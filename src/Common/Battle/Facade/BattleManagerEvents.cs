@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Fennelia.SongsOfConquest.BattleLayer.ValueObject;
 
 namespace SongsOfConquest.Common.Battle.Facade
 {

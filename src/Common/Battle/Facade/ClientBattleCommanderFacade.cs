@@ -7,6 +7,7 @@ using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Common.Statistics;
 using UnityEngine;
+using SongsOfConquest.Common.Details;
 
 namespace SongsOfConquest.Common.Battle.Facade
 {
@@ -69,7 +70,7 @@ namespace SongsOfConquest.Common.Battle.Facade
 
             BattleCommanderDetails returnObject = new()
             {
-                CommanderDetails = _wielderLookup.GetDetails(commander.Reference, showRestrictions: false), 
+                CommanderDetails = _wielderLookup.GetDetails(commander.Reference), 
                 CurrentStats     = commander.Stats,
                 Bacterias        = commander.Bacterias,
                 Skills           = commander.Skills.Where(s => _skillLookup.GetDefinition(s).Variant != SkillVariant.Power).ToList(),

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Fennelia.Networking.Commands.Requests;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Battle;
@@ -23,7 +22,7 @@ namespace SongsOfConquest.Common.Battle.Facade
         
         public override MapEntityValidationResult CanInteract(int interactorId)
         {
-            // Everyone gives InteractAndStop, while the team checks give Success or Failure. A
+            // Everyone gives InteractAndStop, while the team checks give InteractAndStop or IgnoreAndStop. A
             // missing troop, or an entity with no claimable component, makes EnemiesOnly and
             // FriendsOnly fail.
             var result = StaticData.WhoCanAttack switch
@@ -36,16 +35,16 @@ namespace SongsOfConquest.Common.Battle.Facade
                                                                           out var enemyComponent) &&
                                                                       enemyComponent.ClaimedTeamId !=
                                                                       enemyInteractor.TeamId
-                    ? MapEntityValidationResult.ResultType.Success
-                    : MapEntityValidationResult.ResultType.Failure,
+                    ? MapEntityValidationResult.ResultType.InteractAndStop
+                    : MapEntityValidationResult.ResultType.IgnoreAndStop,
                 BattleAttackableComponent.WhoCanAttack.FriendsOnly => _battleFacade.Troops.Get(interactorId) is var friendInteractor &&
                                                                       Entity.TryGetComponent<
                                                                           IBattleClaimableComponent>(
                                                                           out var friendComponent) &&
                                                                       friendComponent.ClaimedTeamId ==
                                                                       friendInteractor.TeamId
-                    ? MapEntityValidationResult.ResultType.Success
-                    : MapEntityValidationResult.ResultType.Failure,
+                    ? MapEntityValidationResult.ResultType.InteractAndStop
+                    : MapEntityValidationResult.ResultType.IgnoreAndStop,
                 _ => throw new ArgumentOutOfRangeException(
                     $"No code to handle case {StaticData.WhoCanAttack} in BattleAttackableComponent. " +
                     $"Grab your nearest programmer!")

@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Battle.State;
 using SongsOfConquest.Common.Gamestate;
 using System;
 using System.Collections.Generic;

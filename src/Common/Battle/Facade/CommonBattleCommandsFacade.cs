@@ -6,7 +6,6 @@ using SongsOfConquest.Common.Ai.Adventure.Commands;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Bacterias;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Battle.Feature.Interactions;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Battle;
@@ -19,6 +18,7 @@ using Fennelia.Networking.Commands;
 using Fennelia.Pathfinding;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Events;
 
 using AiMode = SongsOfConquest.Common.Ai.Adventure.Commands.SetAiModeCommand.Realm;
 
@@ -524,7 +524,7 @@ namespace SongsOfConquest.Common.Battle.Facade
                         var bacteriaRef = owner?.Bacterias.FirstOrDefault(x => x.Id == changedModifier.Modifier.BacteriaReferenceId);
                         //Can sometimes be null
                         if (bacteriaRef != null && 
-                            changeGroup.Key == BacteriaModifierChangeType.Added)
+                            changeGroup.Key == BacteriaModifierChangeType.Apply)
                         {
                             OnBacteriaModifierApplied?.Invoke(change.TargetId, bacteriaRef);
                         }

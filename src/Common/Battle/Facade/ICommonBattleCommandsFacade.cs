@@ -5,6 +5,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Spells;
 using UnityEngine;
+using SongsOfConquest.Common.Events;
 
 namespace SongsOfConquest.Common.Battle.Facade
 {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Unity.Mathematics;
 using UnityEngine;
+using SongsOfConquest.Server.Adventure.Map.Provider;
 
 namespace SongsOfConquest.Common.Battle.Facade
 {
@@ -85,5 +86,22 @@ namespace SongsOfConquest.Common.Battle.Facade
         /// </summary>
         Action OnPathfinderCacheReady { get; set; }
 
+        /// <summary>
+        /// The battle map being played.
+        /// </summary>
+        MapFormat GetMap();
+
+        /// <summary>
+        /// Map size in tiles, as the map manager holds it.
+        /// </summary>
+        int Width { get; }
+        int Height { get; }
+
+        byte GetDecoration(Vector2Int position);
+
+        /// <summary>
+        /// The kind of battle map, e.g. whether it is a siege.
+        /// </summary>
+        LevelType MapType { get; }
     }
 }

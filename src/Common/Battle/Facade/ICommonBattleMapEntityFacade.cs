@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Battle.Facade
 		/// Yields each bacteria effect of a dangerous aura that covers the given point, as
 		/// reference, type and information.
 		/// </summary>
-		IEnumerable<(BacteriaReference, BacteriaTypes, BacteriaInformation)> GetDangerousAuraMapEntityEffects(Vector2Int point);
+		IEnumerable<(BacteriaReference reference, BacteriaTypes bacteriaTypes, BacteriaInformation information)> GetDangerousAuraMapEntityEffects(Vector2Int point);
 
 		IMapEntity[] GetAllWithinCategory(MapEntityCategory category);
 

@@ -1,4 +1,3 @@
-using Fennelia.SongsOfConquest.EntityDataLayer.Impl;
 
 namespace SongsOfConquest.Common.Battle.Facade
 {

@@ -2,8 +2,6 @@ using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.Sound;
-using SongsOfConquest.Common.View.Armies;
 using SongsOfConquest.Server.Bacterias;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Ai.Adventure.Calculator;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Player;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -4,10 +4,8 @@ using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
-using SongsOfConquest.Common.Audio;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Server.Entities.Adventure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +26,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 		{
 			// A failing store action still reports InvalidHovering rather than a hard invalid
 			// result, so the cursor can show the building as not usable.
-			var resultType = GenerateStoreCommanderAction(interactorId).CanExecute ? MapEntityValidationResult.ResultType.Valid : MapEntityValidationResult.ResultType.InvalidHovering;
+			var resultType = GenerateStoreCommanderAction(interactorId).CanExecute ? MapEntityValidationResult.ResultType.InteractAndProceed : MapEntityValidationResult.ResultType.IgnoreAndProceed;
 
 			return new MapEntityValidationResult
 			{

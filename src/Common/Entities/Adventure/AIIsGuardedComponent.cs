@@ -3,9 +3,7 @@ using System.Linq;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure.Action;
-using SongsOfConquest.Common.Ai.Adventure.Utility;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Server.Adventure.Sim.Map;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -54,7 +54,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 					{
 						if (OverridableData.CurrentlySpawnedMapEntityId < 0)
 						{
-							if (OverridableData.StartingTeam.Team != Team.None)
+							if (OverridableData.StartingTeam.Team != StartingTeamType.Unclaimed)
 							{
 								ITeamState teamState = _adventureFacade.Teams.Get(OverridableData.StartingTeam.Team);
 								if (teamState != null)

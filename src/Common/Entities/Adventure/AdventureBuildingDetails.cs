@@ -115,7 +115,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                             font: FontType.PragmataPro_small,
                             HorizontalAlignment.left,
                             VerticalAlignment.top,
-                            fontColor: FontColor.subHeader);
+                            color: FontColor.subHeader);
                     }
 
                     drawer.AddSpace(DetailsEmptySpace.DetailsSpaceSize.GiantProfile);

@@ -82,11 +82,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
          // -1 stands for "no neutral team", so neutral-start towns on such a map get team id -1.
          var neutralTeamStateId = adventureFacade.Teams.GetNeutralTeam()?.Id ?? -1;
-         var teamId = StartingTeam.Team == Team.Neutral ? neutralTeamStateId : adventureFacade.Teams.GetTeamStateId(StartingTeam);
+         var teamId = StartingTeam.Team == StartingTeamType.Unclaimed ? neutralTeamStateId : adventureFacade.Teams.GetTeamStateId(StartingTeam);
 
          // A non-neutral starting team that resolves to the neutral team or a negative id has no
          // player, so the town is dropped when RemoveIfNoPlayer is set.
-         if (StartingTeam.Team != Team.Neutral && RemoveIfNoPlayer)
+         if (StartingTeam.Team != StartingTeamType.Unclaimed && RemoveIfNoPlayer)
          {
             if (teamId == neutralTeamStateId || teamId < 0)
             {

@@ -12,7 +12,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     /// </summary>
     public class AiMagicGateKeyComponent : CommonMagicGateKeyComponent, IAIMapEntityComponent
     {
-        [Inject] private Ai.IAiPool _aiPool;
+        [Inject] private Common.Ai.IAiPool _aiPool;
         public IEnumerable<Fennelia.UtilityAI.IAiAction> GetInteractionActions(int interactorId)
         {
             // The pool can run dry; returning no actions then means the AI simply skips this key

@@ -155,13 +155,13 @@ namespace SongsOfConquest.Common.Entities.Adventure
     /// </summary>
     public class AIArtifactPickupComponent : CommonArtifactPickupComponent, IAIMapEntityComponent
     {
-        [Inject] private Ai.IAiPool _aiPool = default;
+        [Inject] private Common.Ai.IAiPool _aiPool = default;
 
         public System.Collections.Generic.IEnumerable<Fennelia.UtilityAI.IAiAction> GetInteractionActions(int interactorId)
         {
             var commanderState = AdventureFacade.Commanders.Get(interactorId);
             var mapEntity = AdventureFacade.MapEntities.Get(Entity.Id);
-            var action = _aiPool.Action.Take<Ai.Adventure.Action.CommanderInteractAction>();
+            var action = _aiPool.Action.Take<Common.Ai.Adventure.Action.CommanderInteractAction>();
             action.Reinitialize(commanderState, mapEntity, new EmptyMapEntityResult(), CommonComponentType );
             return new[]{action};
         }

@@ -1,5 +1,4 @@
 #nullable enable
-using Fennelia.Client.InputManagement;
 using Fennelia.Networking;
 using ModestTree;
 using SongsOfConquest.Client;

@@ -119,7 +119,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 result = IsInteractorOnOwningTeam(interactorId) ? 
                     MapEntityValidationResult.ResultType.InteractAndStop 
-                    : MapEntityValidationResult.ResultType.EvaluateAndProceed;
+                    : MapEntityValidationResult.ResultType.IgnoreAndProceed;
 
                 if (result == MapEntityValidationResult.ResultType.InteractAndStop &&
                     AdventureFacade.Teams.IsBattlefieldOccupied())

@@ -4,8 +4,6 @@ using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Adventure;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.VisionTools;
-using SongsOfConquest.LogicLayer;
 using UnityEngine;
 using Zenject;
 
@@ -54,8 +52,8 @@ namespace SongsOfConquest.Common.Entities.Adventure {
 
 			return new MapEntityValidationResult {
 				Result = isMyTeam && isClaimed
-					? MapEntityValidationResult.ResultType.Interact
-					: MapEntityValidationResult.ResultType.Inhibit,
+					? MapEntityValidationResult.ResultType.InteractAndProceed
+					: MapEntityValidationResult.ResultType.IgnoreAndProceed,
 				ComponentType = GetType()
 			};
 		}

@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Common.Utility;
 using Fennelia.Utilities;
 using UnityEngine;
 

@@ -5,8 +5,6 @@ using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Adventure;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.VisionTools;
-using SongsOfConquest.LogicLayer;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure {

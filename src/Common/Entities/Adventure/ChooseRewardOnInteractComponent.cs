@@ -1,11 +1,10 @@
 using System;
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Cards;
-using SongsOfConquest.Common.Dto;
 using SongsOfConquest.Common.Models;
 using SongsOfConquest.Common.Penalties;
 using SongsOfConquest.Common.Rewards;
 using UnityEngine;
+using SongsOfConquest.Client.Entities.Adventure;
 using Random = System.Random;
 
 namespace SongsOfConquest.Common.Entities.Adventure

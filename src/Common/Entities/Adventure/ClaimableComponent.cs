@@ -4,7 +4,6 @@ using System.Linq;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.LevelEditor;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
-using SongsOfConquest.Common.LevelEditor;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Cartography.Definitions;
 
 namespace SongsOfConquest.Common.Entities.Adventure 
 {

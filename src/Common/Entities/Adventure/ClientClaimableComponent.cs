@@ -31,8 +31,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
             return new MapEntityValidationResult()
             {
                 Result = teamId == OverridableData.ClaimedTeamId
-                    ? MapEntityValidationResult.ResultType.Proceed
-                    : MapEntityValidationResult.ResultType.Cancel,
+                    ? MapEntityValidationResult.ResultType.InteractAndProceed
+                    : MapEntityValidationResult.ResultType.IgnoreAndStop,
                 ComponentType = GetType(),
             };
         }

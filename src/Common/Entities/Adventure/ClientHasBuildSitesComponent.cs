@@ -1,12 +1,6 @@
-using SongsOfConquest.Common.Gamestate.Adventure;
 using SongsOfConquest.Client.Gamestate;
-using SongsOfConquest.Client.Gamestate.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Debugging;
-using SongsOfConquest.UI.Popups;
-using SongsOfConquest.Resource;
-using SongsOfConquest.UI.MapUi;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

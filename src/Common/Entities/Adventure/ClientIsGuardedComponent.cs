@@ -7,8 +7,6 @@ using SongsOfConquest.Client.Menu.Popup;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Server.Adventure.Battle.AutoBattle;
-using SongsOfConquest.Server.Adventure.Sim.Map;
 using UnityEngine;
 using Zenject;
 

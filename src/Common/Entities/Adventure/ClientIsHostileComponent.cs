@@ -2,12 +2,9 @@ using Fennelia.Networking.Commands;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Client.Menu.Popup;
-using SongsOfConquest.Client.World;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Server.Adventure.Battle.AutoBattle;
-using SongsOfConquest.Server.Adventure.Sim.Map;
 using UnityEngine;
 using Zenject;
 

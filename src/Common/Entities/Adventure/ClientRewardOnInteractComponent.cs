@@ -4,7 +4,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using Fennelia.Networking;
 using Fennelia.Utilities;
-using SongsOfConquest.Client.Adventure.Entity;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common.Ai;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Player;
 using SongsOfConquest.Common.Rewards;
 using UnityEngine;
 using Zenject;

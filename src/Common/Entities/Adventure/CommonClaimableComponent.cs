@@ -5,7 +5,6 @@ using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Server;
-using SongsOfConquest.Server.Providers.Commander;
 using UnityEngine;
 
 // ReSharper disable once CheckNamespace

@@ -4,7 +4,6 @@ using SongsOfConquest.Server;
 using SongsOfConquest.Server.Entities;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
-using SongsOfConquest.Server.MapEntities;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

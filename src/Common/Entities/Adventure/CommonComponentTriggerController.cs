@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Gamestate;
 using Zenject;
+using SongsOfConquest.Common.Ai;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {
@@ -16,7 +17,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
             var commander = _facade.Commanders.Get(commanderId);
             // A missing commander counts as human, so AI-only filtering never applies to it.
-            var isAi = commander != null && _facade.Teams.Get(commander.TeamId).AiMode != AiMode.Human;
+            var isAi = commander != null && _facade.Teams.Get(commander.TeamId).AiMode != AiMode.Off;
             // If all triggers are marked to not be triggered by ai we simply cut it out completely.
             if (SkipAllTriggers(isAi, triggerData))
             {
@@ -39,7 +40,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             // Unlike CanTriggerMapEntity, a null commander is not handled beyond this line; the Id
             // access below would throw.
             var isAi = interactingCommander != null &&
-                       _facade.Teams.Get(interactingCommander.TeamId).AiMode != AiMode.Human;
+                       _facade.Teams.Get(interactingCommander.TeamId).AiMode != AiMode.Off;
             // AI-excluded triggers make the commander trigger fail outright rather than being
             // ignored.
             if (SkipAllTriggers(isAi, triggerData.TriggerData))
@@ -58,7 +59,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             var successful = false;
             // Only the two interact results count as success; IgnoreAndProceed and any other
             // result mean failure.
-            if (result.Result == MapEntityValidationResult.ResultType.Interact ||
+            if (result.Result == MapEntityValidationResult.ResultType.InteractAndProceed ||
                 result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
             {
                 successful = true;

@@ -1,18 +1,11 @@
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Server.Gamestate;
-using SongsOfConquest.Common.IGR.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using Fennelia.Networking;
-using SongsOfConquest.Debugging;
-using SongsOfConquest.Resource;
 using Fennelia.Utilities;
 using UnityEngine;
-using SongsOfConquest.Protocols;
-using SongsOfConquest.Common.Gamestate.State;
-using SongsOfConquest.Common.Gamestate.State.Commands;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Results;
 using SongsOfConquest.LevelEditor;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.GameConfig;
-using SongsOfConquest.Common.Battles;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
@@ -10,21 +9,16 @@ using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.State.Providers;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Results;
-using SongsOfConquest.Data.LevelEditor.Entities;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate.State;
-using SongsOfConquest.Common.Gamestate.State.Commands;
-using SongsOfConquest.Debugging;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using SongsOfConquest.LevelEditor;
-using SongsOfConquest.Common.Gamestate.State.Data;
 using Zenject;
+using SongsOfConquest.Common.Events;
 
 #nullable enable
 

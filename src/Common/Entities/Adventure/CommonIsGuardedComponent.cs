@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Common.Ai.Adventure.Utility;
 using SongsOfConquest.Common.Army;
 using SongsOfConquest.Common.Gamestate;
 using Zenject;

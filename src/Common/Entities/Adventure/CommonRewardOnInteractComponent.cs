@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Rewards;
-using SongsOfConquest.Common.Rewards.AdventureMap;
 using SongsOfConquest.Common.Economy;
 using Zenject;
 

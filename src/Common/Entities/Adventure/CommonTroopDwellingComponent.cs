@@ -4,8 +4,6 @@ using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Rewards;
-using SongsOfConquest.Common.Rewards.AdventureMap;
-using SongsOfConquest.Common.Development;
 using Fennelia.GameConfig;
 using Unity.Mathematics;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.MapEntities.Overridable;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Bacterias.Triggers;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;

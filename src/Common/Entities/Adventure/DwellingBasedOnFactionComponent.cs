@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Server.Gamestate.Adventure;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

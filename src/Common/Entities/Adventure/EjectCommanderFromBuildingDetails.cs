@@ -3,6 +3,7 @@ using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using Fennelia.Networking;
+using SongsOfConquest.Common.Adventure;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {
@@ -21,7 +22,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             drawer.AddText(loc.GetText("GameActions/Adventure/EjectCommander"), FontType.PragmataPro_small, HorizontalAlignment.left, VerticalAlignment.top, FontColor.subHeader);
             // An extra line explains the failure only for the CurrentlyConverting error code.
             // Other failures show just the title.
-            if (!ValidationResult.success && ValidationResult.errorCode == (int)CommanderChangeValidationError.CurrentlyConverting)
+            if (!ValidationResult.success && ValidationResult.errorCode == EjectCommanderFromBuildingCommand.IsConverting)
             {
                 drawer.AddText(loc.GetText("GameActions/Adventure/EjectCommander/IsConverting"), FontType.PragmataPro_small, HorizontalAlignment.left, VerticalAlignment.top, FontColor.subHeader);
             }

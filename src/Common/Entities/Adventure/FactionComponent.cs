@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.AssetResolving;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Gamestate;

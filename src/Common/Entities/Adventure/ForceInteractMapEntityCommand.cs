@@ -3,8 +3,8 @@ using Fennelia.Networking.Commands;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Turns;
 using Zenject;
+using SongsOfConquest.Common.Ai;
 
 
 namespace SongsOfConquest.Common.Entities.Adventure 

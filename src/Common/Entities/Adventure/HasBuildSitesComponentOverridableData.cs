@@ -1,7 +1,6 @@
 using SongsOfConquest.LevelEditor;
 using Fennelia.Utilities;
 using System.Collections.Generic;
-using SongsOfConquest.Debugging;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using UnityEngine;

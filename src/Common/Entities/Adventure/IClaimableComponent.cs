@@ -1,6 +1,5 @@
 using System;
 using Fennelia.Networking;
-using LinqX;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Server;
 using SongsOfConquest.Client;

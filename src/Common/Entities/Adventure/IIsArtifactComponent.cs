@@ -1,9 +1,6 @@
 using System;
 using Fennelia.Debugging.ValueMonitor;
 using Newtonsoft.Json;
-using SongsOfConquest.BattleScripting;
-using SongsOfConquest.Client.Mapping.Adventure;
-using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities.Adventure;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System;
-using SongsOfConquest.BattleScripting;
-using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
 using SongsOfConquest.Common.Bacterias;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.BattleScripting;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.LevelEditor;
 

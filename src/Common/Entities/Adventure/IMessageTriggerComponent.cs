@@ -3,10 +3,7 @@ using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server;
-using SongsOfConquest.Server.Tutorial;
-using SongsOfConquest.UserInterface.Text.Localization;
 using UnityEngine;
-using CommonMapEntityDefinition = SongsOfConquest.Server.CommonMapEntityDefinition;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

@@ -1,7 +1,5 @@
 using System;
-using SongsOfConquest.BattleScripting;
 using SongsOfConquest.Client;
-using SongsOfConquest.Client.Mapping.Adventure.AdventureMapEntities;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities;
 using UnityEngine;

@@ -1,10 +1,6 @@
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.IGR.Adventure;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Debugging;
-using SongsOfConquest.Resource;
-using Fennelia.Networking.Utilities;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;

@@ -1,27 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.LevelEditor;
-using SongsOfConquest.Data.Builds;
 using Fennelia.GameConfig;
 using UnityEngine;
 using Fennelia.Utilities;
-using SongsOfConquest.UI.GameStateHandlers;
-using SongsOfConquest.UI.Popups;
-using SongsOfConquest.Locator;
-using SongsOfConquest.Audio;
-using SongsOfConquest.Common.PointsPerLevel;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.State.Data;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Data.LevelEditor.Entities;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.State.Commands;
-using SongsOfConquest.Common.Gamestate.State;
-using SongsOfConquest.Debugging;
 using SongsOfConquest.Common.Gamestate.State.Providers;
-using SongsOfConquest.UI.Adventure;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

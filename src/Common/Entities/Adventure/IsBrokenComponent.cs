@@ -169,7 +169,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
         }
 
-        public void HandleTriggerResult(int interactorId, Networking.IAbstractCommandResponseBuilder responseBuilder)
+        public void HandleTriggerResult(int interactorId, Fennelia.Networking.IAbstractCommandResponseBuilder responseBuilder)
         {
         }
     }

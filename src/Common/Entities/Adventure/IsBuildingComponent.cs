@@ -212,7 +212,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 string buildingName = _menuSystemManager.Main.Localization.GetText(Entity.NameKey);
                 
                 _menuSystemManager.AdventureMenusystem.ShowWorldNotification(Entity.Id, interactorId,
-                    buildingName, _menuSystemManager.Main.Localization.GetText("MapEntities/IsBuilding/InteractWithGarrison", new object[]{ new MAP_ENTITY_IS_BUILDING_INTERACT_WITH_GARRISON_PARAMETERS(garrisonName, buildingName) }));
+                    buildingName, _menuSystemManager.Main.Localization.GetText("MapEntities/IsBuilding/InteractWithGarrison", garrisonName, buildingName), null);
             }
             
             base.Interact(interactorId, interactionPoint);
@@ -222,7 +222,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public class ServerIsBuildingComponent : CommonIsBuildingComponent, IServerMapEntityComponent
     {
         [Inject]
-        private Networking.Commands.IServerCommandProcessor _commandProcessor;
+        private Fennelia.Networking.Commands.IServerCommandProcessor _commandProcessor;
         
         public void HandleInteractResult(int interactorId, IMapEntityResult result)
         {
@@ -235,7 +235,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             }
         }
         
-        public void HandleTriggerResult(int interactorId, Networking.IAbstractCommandResponseBuilder responseBuilder)
+        public void HandleTriggerResult(int interactorId, Fennelia.Networking.IAbstractCommandResponseBuilder responseBuilder)
         {
         }
     }

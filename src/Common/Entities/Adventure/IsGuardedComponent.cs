@@ -1,6 +1,5 @@
 using System;
 using Fennelia.Utilities;
-using SongsOfConquest.Common.Client.Ui;
 using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;

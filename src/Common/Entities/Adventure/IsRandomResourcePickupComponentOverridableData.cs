@@ -1,7 +1,6 @@
 using Fennelia.Networking;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Adventure.Map;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using System;

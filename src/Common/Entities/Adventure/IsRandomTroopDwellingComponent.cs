@@ -6,7 +6,6 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.VisionTools;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 

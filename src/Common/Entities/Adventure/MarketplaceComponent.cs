@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Entities.Adventure.Info;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;

@@ -3,6 +3,7 @@ using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Ai;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {
@@ -95,7 +96,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 var team = _facade.Teams.Get(commander.TeamId);
                 // Any AI mode counts, so AI-controlled teams never get the message.
-                if (team.AiMode != AiMode.None) aiMode = true;
+                if (team.AiMode != AiMode.Off) aiMode = true;
             }
 
             if (aiMode || distance > OverridableData.Distance)

@@ -107,7 +107,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             narration = definition.TryGetCommanderText(narration, _localizationHandler);
 
             _menuSystemManager.AdventureMenusystem.ShowPickupAndWinSequence(name, narration,
-                StaticData.SoundKey, interactorId, cameraFocusPointType: CameraFocusPointType.Close).Wait(
+                StaticData.SoundKey, interactorId, targetDistance: CameraFocusPointType.Close).Wait(
                 () => { SendInteractionResult(interactorId, interactionPoint); });
             // The base call runs right away, not after the sequence finishes.
             base.Interact(interactorId, interactionPoint);
@@ -131,7 +131,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     /// </summary>
     public class AIPickupAndWinComponent : CommonPickupAndWinComponent, IAIMapEntityComponent
     {
-        [Inject] private Ai.IAiPool _aiPool;
+        [Inject] private Common.Ai.IAiPool _aiPool;
         public IEnumerable<IAiAction> GetInteractionActions(int interactorId)
         {
             var action = _aiPool.Action.Take<CommanderInteractAction>();

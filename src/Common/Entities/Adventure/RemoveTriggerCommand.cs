@@ -9,16 +9,13 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Adventure;
 using Zenject;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Data.Navigation;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Gamestate;
 using SongsOfConquest.Common.Gamestate.Messaging;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Common.Triggers;
-using SongsOfConquest.Map;
 using SongsOfConquest.Server.Gamestate;
-using static SongsOfConquest.Common.Entities.Adventure.TriggerExecutedCommand;
+using static SongsOfConquest.Common.TriggerExecutedCommand;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

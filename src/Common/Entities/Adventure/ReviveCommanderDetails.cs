@@ -42,7 +42,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             drawer.AddImageDivider();
 
             drawer.AddTextWithBackground("Commanders/Tooltip/Level".Localize(loc),
-                CurrentStats.Experience.GetLevelFromExperience().ToString());
+                CommanderLevelUtility.GetLevelFromExperience(CurrentStats.Experience).ToString());
             drawer.AddTextWithBackground("Commanders/Tooltip/Offense".Localize(loc),
                 CurrentStats.Offense.GetValue().ToString());
             drawer.AddTextWithBackground("Commanders/Tooltip/Defense".Localize(loc),

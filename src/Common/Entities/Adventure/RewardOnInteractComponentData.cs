@@ -1,6 +1,5 @@
 using System;
 using SongsOfConquest.Common.Rewards;
-using SongsOfConquest.Common.Development;
 using Fennelia.Utilities;
 
 namespace SongsOfConquest.Common.Entities.Adventure

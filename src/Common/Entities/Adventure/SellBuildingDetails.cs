@@ -3,7 +3,6 @@ using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.MapGenerationParams;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure

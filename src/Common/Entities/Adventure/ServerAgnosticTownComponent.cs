@@ -1,6 +1,5 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Enums;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Server.Gamestate;
 

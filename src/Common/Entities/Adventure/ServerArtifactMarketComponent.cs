@@ -43,7 +43,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                _clientSettings.Debug.ContentProfile,
                _gameConfig,
                this,
-               initializingMarket: true);
+               initialStocking: true);
 
             (var availableArtifacts, var remainingPowerLevels) = artifactRestock;
             var artifactsList = new System.Collections.Generic.List<int>();

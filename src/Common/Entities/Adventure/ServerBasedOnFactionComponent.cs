@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Server.Gamestate.Adventure;
 using SongsOfConquest.Server.Gamestate.Facade;
 using Zenject;
 

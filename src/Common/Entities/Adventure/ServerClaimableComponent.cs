@@ -4,7 +4,6 @@ using Fennelia.Networking.Commands;
 using Newtonsoft.Json.Linq;
 using SongsOfConquest.Server;
 using SongsOfConquest.Server.Entities;
-using SongsOfConquest.Server.MapEntities;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure
@@ -30,7 +29,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 // Any mode other than Ignore or Break throws.
                 switch (OverridableData.NoChangeClaimMode)
                 {
-                    case NoChangeClaimMode.Ignore:
+                    case NoChangeClaimMode.Nothing:
                         // Do nothing
                         break;
                     case NoChangeClaimMode.Break:

@@ -158,7 +158,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
       var entityData = new TriggerEntityData { MapEntityId = mapEntity.Id };
       var interactorData = new InteractorData { InteractorId = interactorId, InteractorTeamId = interactorTeamId };
       
-      var isAiTeam = _facade.Teams.Get(interactorTeamId).AiMode != SetAiModePayload.AiMode.Off;
+      var isAiTeam = _facade.Teams.Get(interactorTeamId).AiMode != AiMode.Off;
       // Trigger data is filtered by whether the interacting team runs under AI control, before
       // anything is executed or stored.
       var filteredTriggerData = FilterTriggerData(isAiTeam, triggerData);
@@ -253,7 +253,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
       // share one interactor, one seed and one set of clients.
       var commandTriggerDatas = triggerCommander.Triggers.Where(x => x.Type == commanderTriggerType);
       var clients = new []{ _facade.Teams.GetClientForTeam(interactingCommander.TeamId) };
-      var isAiTeam = _facade.Teams.Get(interactingCommander.TeamId).AiMode != SetAiModePayload.AiMode.Off;
+      var isAiTeam = _facade.Teams.Get(interactingCommander.TeamId).AiMode != AiMode.Off;
 
       foreach (var commanderTriggerData in commandTriggerDatas)
       {

@@ -1,11 +1,8 @@
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Debugging;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking.Commands;
-using Fennelia.Networking.Utilities;
 using Fennelia.Networking;
-using Fennelia.Networking.UnityCloud;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.State.Providers;
 

@@ -1,8 +1,6 @@
 using SongsOfConquest.Server.Gamestate;
-using Fennelia.Networking.Utilities;
 using Fennelia.Networking.Commands;
 using Fennelia.Networking;
-using Fennelia.Networking.UnityCloud;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;

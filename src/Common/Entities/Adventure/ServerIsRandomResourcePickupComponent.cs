@@ -1,6 +1,5 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Gamestate.Adventure.Map;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;

@@ -1,11 +1,7 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.AssetResolving;
-using SongsOfConquest.Common.Effects;
-using SongsOfConquest.Common.Effects.SideEffectors.AnimateObject;
 using SongsOfConquest.Common.Gamestate.Foundry;
-using SongsOfConquest.Common.Gamestate.Networking.Commands;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure

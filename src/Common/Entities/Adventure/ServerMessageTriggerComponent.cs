@@ -40,7 +40,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                     new ClaimMapEntityCommand.Request(interactorId, cameraFocusTarget.Id, ClaimMapEntityAction.UtilityClaim));
             }
 
-            responseBuilder.Add(new RegisterMapEntityTriggerCommand.Request(interactorId, Entity.Id, result: null));
+            responseBuilder.Add(new RegisterMapEntityTriggerCommand.Request(interactorId, Entity.Id, identifier: null));
             // Uses -1 as the team id when the commander cannot be found.
             int interactingTeamId = _adventureFacade.Commanders.Get(interactorId)?.TeamId ?? -1;
             // Sent only to the triggering team's client and not to the host.

@@ -2,8 +2,6 @@ using System;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.EventFeed;
-using SongsOfConquest.Common.Multiplayer.Common;
 using UnityEngine;
 using Zenject;
 

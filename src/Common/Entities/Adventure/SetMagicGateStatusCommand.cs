@@ -40,10 +40,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 switch (request.status)
                 {
                     case MagicGateStatus.Locked:
-                        status = LocationComponentStatus.Visible;
+                        status = LocationComponentStatus.BlocksAll;
                         break;
                     default:
-                        status = LocationComponentStatus.Hidden;
+                        status = LocationComponentStatus.BlocksNone;
                         break;
                 }
 

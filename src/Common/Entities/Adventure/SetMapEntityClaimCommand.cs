@@ -1,19 +1,15 @@
 using System;
 using System.Linq;
-using Fennelia.Collections.Collections;
 using Fennelia.GameConfig;
 using Fennelia.Grid.CubeGrid;
 using Fennelia.MapGenerator;
 using Fennelia.Networking;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Adventure.Quest;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.DataProviders;
 using SongsOfConquest.Server.Adventure;
 using SongsOfConquest.Server.Gamestate;
-using SongsOfConquest.Server.Grid;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure
@@ -346,7 +342,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 
                 var teamId = _adventureFacade.MapEntities.GetOwningTeamId(response.EntityId);
                 
-                _adventureFacade.Teams.Get(teamId).Statistics.GetRoundData(_adventureFacade.Teams.CurrentRound).BuildingPurchases.Add(new BuildingPurchase(teamId, response.EntityBeingConstructed));
+                _adventureFacade.Teams.Get(teamId).Statistics.GetRoundData(_adventureFacade.Teams.CurrentRound).BuildingPurchases.Add(new BuildingPurchase(teamId, response.EntityBeingConstructed, 1));
                 
                 var buildSite = _adventureFacade.MapEntities.Get(response.EntityId).GetComponent<IIsBuildSiteComponent>();
 

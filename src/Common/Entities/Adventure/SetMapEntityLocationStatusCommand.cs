@@ -7,13 +7,10 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Adventure;
 using Zenject;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Data.Navigation;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Gamestate;
 using SongsOfConquest.Common.Gamestate.Messaging;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
-using SongsOfConquest.Map;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Map;
 

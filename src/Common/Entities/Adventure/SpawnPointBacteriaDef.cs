@@ -1,6 +1,5 @@
 using System;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Effects;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -1,6 +1,7 @@
 using System;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {
@@ -60,7 +61,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 }
                 case SpecialEffectTriggerMode.AtNearestStoryActor:
                 {
-                    var storyActor = facade.GetNearestStoryActor(triggerContainer.interactorData.InteractorId);
+                    var storyActor = facade.GetNearestStoryActor(triggerContainer.interactorData.InteractorId, false);
                     if (storyActor != null)
                     {
                         PlaySpecialEffect(storyActor.Position);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using Fennelia.Timing;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
@@ -97,11 +96,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 new MapEntityFormatComponentFieldChangeSet(
                     nameof(Target),
                     default(TeleportReference),
-                    isAutomated: false),
+                    isOverridden: false),
                 new MapEntityFormatComponentFieldChangeSet(
                     nameof(Location),
                     Vector2Int.zero,
-                    isAutomated: false),
+                    isOverridden: false),
             };
             changeSet = Array.Empty<MapEntityFormatComponentFieldChangeSet>();
         }
@@ -202,8 +201,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 }
             }
 
-            // The cast and Everyone fallback cover a missing StaticData.
-            var source = (TeleportSource) (StaticData?.Source ?? TeleportSource.Everyone);
+            // The cast and Unknown fallback cover a missing StaticData.
+            var source = (TeleportSource) (StaticData?.Source ?? TeleportSource.Unknown);
 
             // Provider targets, such as other town portal buildings, come first and are added
             // alongside the teleporter's own targets.

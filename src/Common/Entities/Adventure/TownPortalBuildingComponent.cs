@@ -7,8 +7,6 @@ using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Commanders;
-using SongsOfConquest.Common.Commanders.Actions;
-using SongsOfConquest.Common.Commanders.Skills;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using Zenject;

@@ -39,13 +39,13 @@ namespace SongsOfConquest.Common.Entities.Adventure
 				var claimable = mapEntity.GetComponent<IClaimableComponent>();
 				// Reuses the claim response with owner -1 and the Unclaim action, recording the
 				// previous owner so clients can update it.
-				Add(new ClaimMapEntityCommand.Response(clientTeamId: neutralTeam,
-														ownerTeamId: -1,
-														oldOwnerTeamId: _facade.MapEntities.GetOwningTeamId(mapEntity.Id),
+				Add(new ClaimMapEntityCommand.Response(newTeamId: -1,
+														interactorId: -1,
+														previousOwnerTeamId: _facade.MapEntities.GetOwningTeamId(mapEntity.Id),
 														mapEntityId: request.MapEntityId,
 														action: ClaimMapEntityAction.Unclaim,
-														visibilityStatus: claimable.Status,
-														state: MapEntityClaimState.Claimed),
+														previousState: claimable.Status,
+														newState: MapEntityClaimState.Claimed),
 					ResponseProcessType.Broadcast);
 			}
 		}

@@ -4,7 +4,6 @@ using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate.Unit;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.MapGenerationParams;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Entities.Adventure

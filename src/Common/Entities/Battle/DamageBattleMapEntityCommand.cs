@@ -103,9 +103,9 @@ namespace SongsOfConquest.Common.Entities.Battle
                 var healthComponent = _facade.MapEntities.Get(request.MapEntityId).GetComponent<IHealthComponent>();
                 // A health buff of 1 means map entities get no buff multiplier on their health.
                 var result = BattleCalculator.GenerateDamageResult(
-                    healthLeft: healthComponent.HealthLeft,
+                    health: healthComponent.HealthLeft,
                     maxHealth: healthComponent.MaxHealth.GetValue(),
-                    healthBuff: 1,
+                    size: 1,
                     damage: request.Damage);
 
                 result.StateId = request.MapEntityId;

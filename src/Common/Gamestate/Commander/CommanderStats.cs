@@ -84,48 +84,48 @@ namespace SongsOfConquest.Common.Gamestate.Commander
         {
             // A floor of 0 keeps defense from going negative.
             Defense = new ModifiableStatsInt(
-                getter: () => _defense, setter: (int x) => { _defense = x; },
-                minValue: () => 0); // Defense should be 0 to avoid negative damage
+                getOriginalValue: () => _defense, setOriginalValue: (int x) => { _defense = x; },
+                getMinValue: () => 0); // Defense should be 0 to avoid negative damage
 
             // A floor of 0 keeps offense from going negative.
             Offense = new ModifiableStatsInt(
-                getter: () => _offense, setter: (int x) => { _offense = x; },
-                minValue: () => 0); // Offense should be 0 to avoid negative damage
+                getOriginalValue: () => _offense, setOriginalValue: (int x) => { _offense = x; },
+                getMinValue: () => 0); // Offense should be 0 to avoid negative damage
 
             Movement = new ModifiableStatsFloat(
-                getter: () => _movement, setter: (float x) => { _movement = x; });
+                getOriginalValue: () => _movement, setOriginalValue: (float x) => { _movement = x; });
 
             ViewRadius = new ModifiableStatsFloat(
-                getter: () => _viewRadius, setter: (float x) => { _viewRadius = x; });
+                getOriginalValue: () => _viewRadius, setOriginalValue: (float x) => { _viewRadius = x; });
 
             XpMultiplier = new ModifiableStatsInt(
-                getter: () => _xpMultiplier, setter: (int x) => { _xpMultiplier = x; });
+                getOriginalValue: () => _xpMultiplier, setOriginalValue: (int x) => { _xpMultiplier = x; });
 
             EssenceLeech = new ModifiableStatsInt(
-                getter: () => _essenceLeech, setter: (int x) => { _essenceLeech = x; });
+                getOriginalValue: () => _essenceLeech, setOriginalValue: (int x) => { _essenceLeech = x; });
             
             DiplomacyBonus = new ModifiableStatsFloat(
-                getter: () => _diplomacyBonus, setter: (float x) => { _diplomacyBonus = x; });
+                getOriginalValue: () => _diplomacyBonus, setOriginalValue: (float x) => { _diplomacyBonus = x; });
 
             TutorPercent = new ModifiableStatsInt(
-                getter: () => _tutorPercent, setter: (int x) => { _tutorPercent = x; });
+                getOriginalValue: () => _tutorPercent, setOriginalValue: (int x) => { _tutorPercent = x; });
             // Command is limited to the range 0 through 9.
             Command = new ModifiableStatsInt(
-                getter: () => _command, setter: (int x) => { _command = x; },
-                minValue: () => 0, maxValue: () => 9);
+                getOriginalValue: () => _command, setOriginalValue: (int x) => { _command = x; },
+                getMinValue: () => 0, getMaxValue: () => 9);
             SpellDamagePowerPercent = new ModifiableStatsInt(
-                getter: () => _spellDamagePowerPercent, setter: (int x) => { _spellDamagePowerPercent = x; },
-                minValue: () => 0);
+                getOriginalValue: () => _spellDamagePowerPercent, setOriginalValue: (int x) => { _spellDamagePowerPercent = x; },
+                getMinValue: () => 0);
             PillageBonusPercent = new ModifiableStatsInt(
-                getter: () => _pillageBonusPercent, setter: (int x) => { _pillageBonusPercent = x; },
-                minValue: () => 0);
+                getOriginalValue: () => _pillageBonusPercent, setOriginalValue: (int x) => { _pillageBonusPercent = x; },
+                getMinValue: () => 0);
             WoodcutterRadius = new ModifiableStatsInt(
-                getter: () => _woodcutterRadius, setter: (int x) => { _woodcutterRadius = x; },
-                minValue: () => 0);
+                getOriginalValue: () => _woodcutterRadius, setOriginalValue: (int x) => { _woodcutterRadius = x; },
+                getMinValue: () => 0);
             
             TownPortalLevel = new ModifiableStatsInt(
-                getter: () => _townPortalLevel, setter: (int x) => { _townPortalLevel = x; },
-                minValue: () => 0);
+                getOriginalValue: () => _townPortalLevel, setOriginalValue: (int x) => { _townPortalLevel = x; },
+                getMinValue: () => 0);
             
             Custom = new CustomModifiableStats(
                 () => _customValues, x => _customValues = x);

@@ -87,7 +87,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return null;
         }
 
-        public static ShallowTroopInventory GetShallowTroopInventory(this ICommonAdventureFacade facade, int parentId, TroopParentType parentType, TroopReference[] troopReferences)
+        public static ShallowTroopInventory GetShallowTroopInventory(this ICommonAdventureFacade facade, int parentId, TroopParentType parentType, params TroopReference[] troopReferences)
         {
             IEnumerable<ITroopState> currentTroops = null;
             int availableSlots = 0;
@@ -407,18 +407,51 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             var commanderPosition = facade.Commanders.Get(commanderId).Position;
             // Straight-line distance is used here, not the map's own Distance. Returns null when
             // no actor qualifies.
-            return facade.MapEntities.GetAllOfType(MapEntityKind.StoryActor)
+            return facade.MapEntities.GetAllEntitiesWithComponent<IStoryActorComponent>()
                 .Where(x => !mustBeVisible || x.GetComponent<IStoryActorComponent>().GetIsVisible())
                 .OrderBy(x => Vector2Int.Distance(commanderPosition, x.Position))
                 .FirstOrDefault();
         }
+
+        /// <summary>
+        /// Highest army value among the living commanders of the neutral teams; 0 without any.
+        /// </summary>
+        public static int GetStrongestNeutralArmyValue(this ICommonAdventureFacade facade)
+        {
+            return GetStrongestArmyValue(facade, facade.Teams.All.Where(team => team.GetIsNeutral()));
+        }
+
+        /// <summary>
+        /// Highest army value among the living commanders of the player teams that are neither the
+        /// given team nor its partners; 0 without any.
+        /// </summary>
+        public static int GetStrongestEnemyPlayerArmyValue(this ICommonAdventureFacade facade, int teamId)
+        {
+            var partners = facade.Teams.GetPartnershipByTeamId(teamId)?.TeamsInPartnership ?? Array.Empty<int>();
+            return GetStrongestArmyValue(facade, facade.Teams.All.Where(team =>
+                team.IsAlive && !team.GetIsNeutral() && team.Id != teamId && !partners.Contains(team.Id)));
+        }
+
+        private static int GetStrongestArmyValue(ICommonAdventureFacade facade, IEnumerable<ITeamState> teams)
+        {
+            var strongest = 0;
+            foreach (var team in teams)
+            {
+                foreach (var commander in facade.Commanders.GetForTeam(team.Id))
+                {
+                    strongest = Math.Max(strongest, facade.Commanders.GetArmyValue(commander.Id));
+                }
+            }
+
+            return strongest;
+        }
     }
-    
+
     public class ShallowTroopInventory
     {
         public bool HasRoom { get; set; }
         public int NumAvailableSlots { get; set; }
-        public IList<(ITroopState state, int count)> TroopsWithRoom { get; set; }
-        public IList<(TroopReference reference, int size)> EmptySlotsToFill { get; set; }
+        public IList<(ITroopState troopState, int desiredSize)> TroopsWithRoom { get; set; }
+        public IList<(TroopReference troopReference, int desiredSize)> EmptySlotsToFill { get; set; }
     }
 }

@@ -16,6 +16,8 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Common.Events;
+using SongsOfConquest.Common.Events.Battle;
 using ArtifactTypes = SongsOfConquest.ArtifactTypes;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
@@ -634,7 +636,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 // Only realms that include interpretation notify the interface. A change to any
                 // other realm alone raises nothing here.
                 if ((aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Both ||
-                     aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Interpretation))
+                     aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Adventure))
                 {
                     OnAiModeChanged.SafeInvoke(new OnAiModeChangedPayload(){TeamId = aiModeChanged.TeamId});
                 }
@@ -1362,6 +1364,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 MapEntityId = mapEntityId,
                 IsBroken = isBroken,
             });
+        }
+
+        public void SetTeamAiPreferences(int teamId, Ai.AiSelectorState.Entry[] preferences, Ai.Adventure.Calculator.AiGamePhase phase)
+        {
+            // Forced, so the newly picked preferences replace the ones stored for the earlier phase.
+            ProcessRequest(new Adventure.Commands.AiSetTeamPreferencesCommand.Request(teamId, preferences, phase, true));
         }
     }
 }

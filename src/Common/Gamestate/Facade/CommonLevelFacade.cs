@@ -747,7 +747,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             return true;
         }
         
-        public int NumRoundsToReach(PathNode[] path, int teamId, float movementPerRound, bool useFlooredTravelCost)
+        public int NumRoundsToReach(PathNode[] path, int teamId, float movementPerRound, bool useFlooredTravelCost = false)
         {
             int numRounds = int.MaxValue;
                 
@@ -847,6 +847,20 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public void Dispose()
         {
             _changeSubscriber?.Dispose();
+        }
+
+        public IEnumerable<ICommanderState> GetEnemyCommandersInExploredTiles(int teamId)
+        {
+            // Enemies are the living commanders of every team outside the asking team's
+            // partnership, neutral hostiles included; commanders stored in buildings are not on a
+            // tile.
+            var partners = _teamFacade.GetPartnershipByTeamId(teamId)?.TeamsInPartnership ?? new[] { teamId };
+            return _adventureState.Commanders.Where(commander =>
+                commander.IsAlive
+                && commander.TeamId != teamId
+                && !partners.Contains(commander.TeamId)
+                && !commander.IsStoredInBuilding()
+                && GetIsPointExplored(teamId, commander.Position));
         }
     }
 }

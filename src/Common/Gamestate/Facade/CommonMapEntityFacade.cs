@@ -640,7 +640,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             details.Bacterias = entity.Bacterias;
             details.Id = entity.Id;
             bool showExtensiveBacteriaLogs = UnityEngine.PlayerPrefs.GetInt(Client.Settings.ClientDebugSettings.ShowExtensiveBacteriaDetailsKey, 0) == 1;
-            details.ModifierTraces = showExtensiveBacteriaLogs ? entity.Bacterias.GetModifierTraces(_adventureState,  _adventureState.GetBacteriaOwner(entity.Id, typeof(IMapEntityState)), _localizationHandler, _factionLookup) : new List<string>();
+            details.ModifierTraces = showExtensiveBacteriaLogs ? _adventureState.GetModifierTraces(_adventureState.GetBacteriaOwner(entity.Id, typeof(IMapEntityState)), _localizationHandler, _factionLookup) : new List<string>();
             return details;
         }
         
@@ -729,7 +729,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
                     if (pointsWithTown.Contains(commander.Position))
                     {
-                        float threatValue = _threatLevelUtility.GetThreatValue(commander, _adventureState.Troops.Where(x => x.ParentType == StackParentType.Commander && x.ParentId == commander.Id));
+                        float threatValue = _threatLevelUtility.GetThreatValue(commander, _adventureState.Troops.Where(x => x.ParentType == TroopParentType.Commander && x.ParentId == commander.Id));
                         // Strictly greater, so a commander with a threat value of 0 is never
                         // picked and ties keep the first one found. With no candidate the result
                         // is null.
@@ -1152,6 +1152,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             }
 
             return _waypointLocationsCached;
+        }
+
+        public bool TryGetWaypoint(string identifier, out Vector2Int point)
+        {
+            point = default;
+            return identifier != null && GetAllWaypointIdentifiersAndLocations().TryGetValue(identifier, out point);
         }
 
         public IEnumerable<IMapEntity> GetTownsByReference(TownReference reference)

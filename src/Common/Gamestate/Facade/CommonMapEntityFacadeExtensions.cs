@@ -9,7 +9,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 	using SongsOfConquest.Common.Localization;
 	using SongsOfConquest.Common.Debugging;
 
-	using DebugMenu = SongsOfConquest.Common.Debugging.DebugMenu;
 
 
 	using UnityEngine;

@@ -9,6 +9,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Level;
 using SongsOfConquest.Common.Economy;
+using SongsOfConquest.LevelEditor;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
 {
@@ -178,7 +179,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 					else
 					{
 						// No one is in battle, player is free to do things, including ending their turn
-						result = TeamInteractionState.CanInteract;
+						result = TeamInteractionState.FullyInteractive;
 					}
 				}
 			}
@@ -186,15 +187,15 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 			{
 				// All players that are able to act are done, we're on to the next turn
 				// Now we're just waiting for AI to do all of its stuff
-				if (currentTurn.Teams.Any(x => x.IsAlive && Get(x.TeamId).AiMode != AiMode.OFF))
+				if (currentTurn.Teams.Any(x => x.IsAlive && Get(x.TeamId).AiMode != Ai.AiMode.Off))
 				{
 					// AI is still doing something
-					result = TeamInteractionState.MapNoInputOverlay;
+					result = TeamInteractionState.AITurn;
 				}
 				else
 				{
 					// No AI, it's empty turn, waiting for next one to start
-					result = TeamInteractionState.MapNoInput;
+					result = TeamInteractionState.NotYourTurn;
 				}
 			}
 

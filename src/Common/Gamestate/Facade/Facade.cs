@@ -14,6 +14,8 @@ using Unity.Mathematics;
 using SongsOfConquest.Common.Skills;
 using Fennelia.Pathfinding.Internal;
 using Fennelia.Pathfinding;
+using SongsOfConquest.Common.Events;
+using SongsOfConquest.Common.Events.Battle;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
 {
@@ -299,7 +301,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         /// The tuple holds the interactor id and the interaction point id, not the point's
         /// coordinates.
         /// </summary>
-        Action<(int interactorId, int interactionPointId)> OnInteractionResult { get; set; }
+        Action<(int interactorId, int mapEntityId)> OnInteractionResult { get; set; }
         Action<OnAttackCancelledPayload> OnAttackCancelled { get; set; }
         Action<OnHostileOffersToJoinPayload> OnHostileOffersToJoin { get; set; }
         Action<DisbandJoiningHostileCommanderPayload> OnDisbandJoiningHostileCommander { get; set; }
@@ -346,13 +348,18 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         Action<int> OnIncomeChanged { get; set; }
 
         Action<MagicGateNotificationCommand.Response> OnMagicGateStatusChanged { get; set; }
+
+        /// <summary>
+        /// Stores the AI preferences picked for a team in the given game phase.
+        /// </summary>
+        void SetTeamAiPreferences(int teamId, Ai.AiSelectorState.Entry[] preferences, Ai.Adventure.Calculator.AiGamePhase phase);
     }
 
     /// <summary>
     /// Level facade on top of IMapManager, covering travel costs, exploration, spawn search and
     /// pathfinding.
     /// </summary>
-    public interface ICommonLevelFacade : IMapManager {
+    public interface ICommonLevelFacade : IMapManager, IMapProvider {
         Action OnPathfinderCacheReady { get; set; }
         string GetFileName();
         LevelStartInfo StartInfo { get; }
@@ -407,8 +414,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         /// <summary>
         /// useFlooredTravelCost chooses whether travel cost is rounded down when counting rounds.
         /// </summary>
-        int NumRoundsToReach(PathNode[] path, int teamId, float movementPerRound, bool useFlooredTravelCost);
+        int NumRoundsToReach(PathNode[] path, int teamId, float movementPerRound, bool useFlooredTravelCost = false);
         bool GetIsPointExplored(int teamId, Vector2Int point);
+        /// <summary>
+        /// Commanders outside the team's partnership standing on tiles the team has explored.
+        /// </summary>
+        IEnumerable<ICommanderState> GetEnemyCommandersInExploredTiles(int teamId);
         bool IsPointWithinMapForTravel(Vector2Int point);
         /// <summary>
         /// cacheType defaults to None.

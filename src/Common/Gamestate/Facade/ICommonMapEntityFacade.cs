@@ -123,6 +123,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 		/// Returns a mutable dictionary, while teleport identifiers come back read-only.
 		/// </summary>
 		Dictionary<string, Vector2Int> GetAllWaypointIdentifiersAndLocations();
+		/// <summary>
+		/// Position of the waypoint with the given identifier; false when no waypoint has it.
+		/// </summary>
+		bool TryGetWaypoint(string identifier, out Vector2Int point);
 
 		IEnumerable<IMapEntity> GetTownsByReference(TownReference reference);
 		IEnumerable<IMapEntity> GetTownsAndSettlementsByReference(TownOrSettlementReference reference);

@@ -21,6 +21,10 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 		/// </summary>
 		SimTurnCannotBattle,
 		FullyInteractive,
+		/// <summary>
+		/// Simultaneous turn in which the team may not act at all.
+		/// </summary>
+		SimTurnLocked,
 	}
 	/// <summary>
 	/// Contract for team state, turn order, income, bans, partnerships and addon ownership.
@@ -91,7 +95,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 		bool HasRegisteredIncome(int teamId, int incomeUniqueId);
 		IncomeRegistryEntry[] GetAllIncomeEntries(int teamId);
 
-		(bool, int) CommanderLevelLimit(int teamId);
+		(bool isLimited, int maxLevel) CommanderLevelLimit(int teamId);
 		int GetCommanderCountLimit(int teamId);
 		int GetCommanderReviveLimit(int teamId);
 

@@ -148,7 +148,7 @@ namespace SongsOfConquest.Common.Gamestate.Faction
         /// </summary>
         public int GetRandomFactionIndex()
         {
-            return Fennelia.Utilities.Random.Range(1, FactionCount);
+            return UnityEngine.Random.Range(1, FactionCount);
         }
 
         public IFactionDefinition GetFaction(int factionIndex)
@@ -325,7 +325,7 @@ namespace SongsOfConquest.Common.Gamestate.Faction
         {
             // References are built without an upgrade type, so purchasability is judged on the
             // default upgrade.
-            return Enumerable.Range(0, GetUnitCount(factionIndex)).Select(unitIndex => new TroopReference(factionIndex, unitIndex)).Where(x =>
+            return Enumerable.Range(0, GetUnitCount(factionIndex)).Select(unitIndex => new TroopReference(factionIndex, unitIndex, TroopUpgradeType.Vanilla)).Where(x =>
             {
                 var unit = GetUnit(x);
                 return unit.Usage.IsPurchasable() && _clientSettings.Debug.ContentProfile.IsIncludedInProfile(unit.ContentProfile);

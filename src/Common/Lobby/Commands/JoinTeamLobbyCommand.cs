@@ -4,7 +4,7 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 	using Fennelia.Networking;
 	using Fennelia.Networking.Commands;
 	using SongsOfConquest.Common.Ai;
-	using SongsOfConquest.Common.Map.MapFormat;
+	using static SongsOfConquest.Common.Map.MapFormat;
 	using SongsOfConquest.Client.UI;
 
 	public class JoinTeamLobbyCommand : ICommandContainer {
@@ -31,7 +31,7 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 			[Inject] private ICommonLobbyFacade _facade;
 
 			protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info) {
-				if (_facade.HandshakeState != LobbyHandshakeState.Off) {
+				if (_facade.HandshakeState != LobbyHandshakeState.None) {
 					return Fail(LobbyIsHandshaking);
 				}
 				var teamState = _facade.GetTeamState(request.TeamId);
@@ -62,8 +62,8 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 
 			protected override void Build(Request request, int clientID) {
 				var teamState = _facade.GetTeamState(request.TeamId);
-				var nickname = (_facade.StateType == LobbyStateType.Lobby) ? request.Nickname : teamState.StoredName;
-				if (_facade.StateType == LobbyStateType.Lobby) {
+				var nickname = (_facade.StateType == LobbyStateType.New) ? request.Nickname : teamState.StoredName;
+				if (_facade.StateType == LobbyStateType.New) {
 					var forcedName = _facade.CurrentMap.ForcedNames.FirstOrDefault(x => x.Team == request.TeamId);
 					if (forcedName != null) {
 						nickname = forcedName.Name;

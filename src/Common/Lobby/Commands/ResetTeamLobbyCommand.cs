@@ -3,7 +3,7 @@ using System.Linq;
 using Fennelia.Networking;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Common.Utilities;
 using UnityEngine;
 using Zenject;
@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Lobby.Commands
                 if (forcedTeamColor != null)
                 {
                     SetColor(info, networkTeam, forcedTeamColor.Color.GetTeamColorIndex());
-                    state.IsColorForced = forcedTeamColor.Color != TeamColor.Automatic;
+                    state.IsColorForced = forcedTeamColor.Color != TeamColor.Default;
                 }
 
                 // Set forced partnerships

@@ -3,7 +3,7 @@ using System.IO;
 using Fennelia.Networking;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Zenject;
 
@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Lobby.Commands
             /// </summary>
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
-                if (_lobbyFacade.HandshakeState != LobbyHandshakeState.Ready)
+                if (_lobbyFacade.HandshakeState != LobbyHandshakeState.None)
                 {
                     return Fail();
                 }

@@ -1,6 +1,6 @@
 using Fennelia.Networking;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Map.MapFormat;
+using static SongsOfConquest.Common.Map.MapFormat;
 using SongsOfConquest.Common.Map;
 using Zenject;
 

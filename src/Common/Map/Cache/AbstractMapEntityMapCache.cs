@@ -131,6 +131,12 @@ namespace SongsOfConquest.Common.Map.Cache
         }
 
         /// <summary>
+        /// Writes the entity's blocking and interaction points; each map kind decides which
+        /// entities it holds.
+        /// </summary>
+        public abstract void AddMapEntity(IMapEntity mapEntity);
+
+        /// <summary>
         /// Scans the whole map twice, so cost grows with map area, not entity size.
         /// </summary>
         public void RemoveMapEntity(int mapEntityId)
@@ -170,9 +176,9 @@ namespace SongsOfConquest.Common.Map.Cache
         
             // None and BlocksNone carry no per-team rule; any other status puts the tile into
             // _specialPositions.
-            var hasSpecialBlocking = locationComponent.GetStatus() != LocationComponentStatus.None && locationComponent.GetStatus() != LocationComponentStatus.BlocksNone;
+            var hasSpecialBlocking = locationComponent.GetStatus() != LocationComponentStatus.BlocksAll && locationComponent.GetStatus() != LocationComponentStatus.BlocksNone;
                     
-            bool destroysAfterInteraction = (mapEntity.Category == MapEntityCategory.MapObject || mapEntity.Category == MapEntityCategory.Artifact) && mapEntity.DestroysAfterInteraction();
+            bool destroysAfterInteraction = (mapEntity.Category == MapEntityCategory.Pickup || mapEntity.Category == MapEntityCategory.Artifact) && mapEntity.DestroysAfterInteraction();
         
             foreach (var point in locationComponent.CalculatedBlockingPoints)
             {
@@ -197,9 +203,9 @@ namespace SongsOfConquest.Common.Map.Cache
     
         protected void AddMapEntityBlockingPoints(IMapEntityState mapEntityState, LocationComponentOverridableData locationData)
         {
-            var hasSpecialBlocking = locationData.Status != LocationComponentStatus.None && locationData.Status != LocationComponentStatus.BlocksNone;
+            var hasSpecialBlocking = locationData.Status != LocationComponentStatus.BlocksAll && locationData.Status != LocationComponentStatus.BlocksNone;
             bool destroysAfterInteraction = false;
-            if (mapEntityState.Category == MapEntityCategory.MapObject || mapEntityState.Category == MapEntityCategory.Artifact)
+            if (mapEntityState.Category == MapEntityCategory.Pickup || mapEntityState.Category == MapEntityCategory.Artifact)
             {
                 if (_mapEntityProvider != null)
                 {
@@ -222,7 +228,7 @@ namespace SongsOfConquest.Common.Map.Cache
 
                 // Only a blocking category with no location status writes Infinity; other statuses
                 // leave the cost to GetForTeam.
-                if (mapEntityState.Category.IsBlocking() && locationData.Status == LocationComponentStatus.None)
+                if (mapEntityState.Category.IsBlocking() && locationData.Status == LocationComponentStatus.BlocksAll)
                 {
                     SetValue(point, Mathf.Infinity);
                 }

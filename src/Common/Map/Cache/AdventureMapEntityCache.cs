@@ -8,7 +8,6 @@ using Object = System.Object;
 using SongsOfConquest.Common.Entities;
 using Bitwave.Platform;
 using SongsOfConquest.Common;
-using _2_GameDataLayer.Definitions;
 using VectorExtensions = Bitwave.Platform.Unity.VectorExtensions;
 using Fennelia.Networking;
 
@@ -72,7 +71,7 @@ namespace SongsOfConquest.Common.Map.Cache
             }
         }
 
-        public void AddMapEntity( IMapEntity mapEntity )
+        public override void AddMapEntity( IMapEntity mapEntity )
         {
             if ( mapEntity.Category == MapEntityCategory.Utility || mapEntity.Category == MapEntityCategory.AI
                                                                  || !mapEntity.IsEnabled )

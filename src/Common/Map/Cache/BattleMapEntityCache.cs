@@ -62,7 +62,7 @@ namespace SongsOfConquest.Common.Map.Cache
             }
         }
 
-        public void AddMapEntity( IMapEntity mapEntity )
+        public override void AddMapEntity( IMapEntity mapEntity )
         {
             if ( mapEntity.Category == MapEntityCategory.Utility || mapEntity.Category == MapEntityCategory.AI || !mapEntity.IsEnabled )
                 return;

@@ -15,6 +15,7 @@ namespace SongsOfConquest.Common.Map.Cache
         /// The value can differ by team, so the team must be passed.
         /// </summary>
         float GetForTeam(Vector2Int position, int teamId);
+        void AddMapEntity(SongsOfConquest.Common.Entities.IMapEntity mapEntity);
         void RemoveMapEntity(int mapEntityId);
         bool IsInteractionPoint(Vector2Int point);
         int GetIdAt(Vector2Int point);

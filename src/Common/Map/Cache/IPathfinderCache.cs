@@ -28,13 +28,13 @@ namespace SongsOfConquest.Common.Map.Cache
         /// </summary>
         void MarkCacheToRebuild();
         PathfinderCache GetCache(PathfinderCacheType type);
-        (bool, IEnumerable<PathNode>) TryGetCachedPointsWithinReach(Vector2Int point, float reach, PathfinderCacheType cacheType);
+        (bool isCached, IEnumerable<PathNode> points) TryGetCachedPointsWithinReach(Vector2Int point, float reach, PathfinderCacheType cacheType);
         /// <summary>
         /// Results are keyed by origin, reach and cache type; stored results go stale if costs
         /// change without a rebuild.
         /// </summary>
         void StoreCachedPointsWithinReach(Vector2Int origin, float reach, PathfinderCacheType cacheType, IEnumerable<PathNode> points);
-        (bool, IEnumerable<PathNode>) TryGetCachedPointsInPath(Vector2Int start, Vector2Int destination, PathfinderCacheType cacheType);
+        (bool isCached, IEnumerable<PathNode> points) TryGetCachedPointsInPath(Vector2Int start, Vector2Int destination, PathfinderCacheType cacheType);
         void StoreCachedPointsInPath(Vector2Int start, Vector2Int destination, PathfinderCacheType cacheType, IEnumerable<PathNode> points);
     }
 }

@@ -42,7 +42,7 @@ namespace SongsOfConquest.Common.Trackers.Adventure
 				{
 					// Progress is recomputed from the stored stats, including mods, skirmish and
 					// campaign, so repeated wins with one commander never add to it.
-					var playerStats = _playerStats.ReadonlyStats.GetCombinedCommanderStats(includeMods: true, includeSkirmish: true, includeCampaign: true);
+					var playerStats = _playerStats.ReadonlyStats.GetCombinedCommanderStats(includeOnline: true, includeOffline: true, includeCampaigns: true);
 					// Two base commanders with wins and one modded commander with wins give
 					// progress 2.
 					SetProgress(playerStats.Count(cs => cs.Victories > 0 && _wielderLookup.BaseGameSkirmishCommanders.Contains(cs.Commander)));

@@ -232,7 +232,7 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			else if (r is Common.Adventure.ChangeTroopFormationCommand.Response changeTroopFormationResponse
 				&& changeTroopFormationResponse.ParentId != changeTroopFormationResponse.PreviousParentId)
 			{
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
 				{
 					TroopId = changeTroopFormationResponse.TroopId
 				});
@@ -240,11 +240,11 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			}
 			else if (r is Common.Adventure.SwapTroopsCommand.Response swapTroopsResponse)
 			{
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
 				{
 					TroopId = swapTroopsResponse.TroopId1
 				});
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
 				{
 					TroopId = swapTroopsResponse.TroopId2
 				});
@@ -254,14 +254,14 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			{
 				foreach (var troop in _adventureFacade.Troops.GetForCommander(swapAllTroopsResponse.Commander1Id))
 				{
-					SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
+					SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
 					{
 						TroopId = troop.Id
 					});
 				}
 				foreach (var troop in _adventureFacade.Troops.GetForCommander(swapAllTroopsResponse.Commander2Id))
 				{
-					SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
+					SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
 					{
 						TroopId = troop.Id
 					});

@@ -38,14 +38,14 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			return null;
 		}
 
-		protected override ICommandRequest CreateRemoveBacteriaCommand(IEnumerable<(int id, Type type, BacteriaReference br)> entries)
+		protected override ICommandRequest CreateRemoveBacteriaCommand(IEnumerable<(int, Type, BacteriaReference)> entries)
 		{
 			return new RemoveAdventureBacteriaCommand.Request(entries.Select(
 			e => new RemoveAdventureBacteriaCommand.Mapping
 			{
-				StateId = e.id,
-				StateTypeName = e.type.AssemblyQualifiedName,
-				BacteriaReference = e.br
+				StateId = e.Item1,
+				StateTypeName = e.Item2.AssemblyQualifiedName,
+				BacteriaReference = e.Item3
 			}).ToList());
 		}
 	}

@@ -20,6 +20,13 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         BattleSmallSettlementSiege = 11,
         BattleLargeSettlementSiege = 14,
         BattleCampaign = 12,
+
+        /// <summary>
+        /// Sieges of a border fortification, without and with walls.
+        /// </summary>
+        BorderSiege = 15,
+        BorderSiege_Walls = 16,
+
         Battle_Plains = 50,
         Battle_Woods = 51,
         Battle_Hills = 52,

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fennelia.UtilityAI;
 using Fennelia.Utilities;
+using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Ai.Adventure.Options;
 using SongsOfConquest.Common.Entities;
@@ -43,7 +44,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
                         // Only an exact CommanderInteractAction type matches, not a subclass. A
                         // town whose actions include no such type gets a warning instead of an
                         // option.
-                        var interactAction = interactActions.FirstOrDefault(i => i.Item1.GetType() == typeof(CommanderInteractAction)).Item1;
+                        var interactAction = interactActions.FirstOrDefault(i => i.GetType() == typeof(CommanderInteractAction));
                         if (interactAction != null)
                         {
                             var option = _aiPool.Option.Take<CommanderMoveAndReclaimTownOption>();

@@ -1,7 +1,6 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Calculators;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -74,7 +73,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
         private void CheckAIDwellingIncrease(int teamId) {
             var selectedTeam = _adventureFacade.Teams.Get(teamId);
             var aiBacteria = selectedTeam.Bacterias.FirstOrDefault(x => x.BacteriaType == BacteriaTypes.DywellingHapnessIncrease);
-            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Easy) {
+            if (selectedTeam.AiMode != AiMode.Off && selectedTeam.AiDifficulty != AiDifficulty.Simple) {
                 if (aiBacteria == null) {
                     _commandProcessor.ProcessServerRequest(new AddAdventureBacteriaCommand.Request(teamId, selectedTeam.GetType(), BacteriaTypes.DywellingHapnessIncrease, new BacteriaDuration(BacteriaDurationType.Permanent)));
                 }
@@ -91,7 +90,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
         private void CheckAIExperience(int teamId) {
             var selectedTeam = _adventureFacade.Teams.Get(teamId);
             var aiBacteria = selectedTeam.Bacterias.FirstOrDefault(x => x.BacteriaType == BacteriaTypes.FasterProgress);
-            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Easy) {
+            if (selectedTeam.AiMode != AiMode.Off && selectedTeam.AiDifficulty != AiDifficulty.Simple) {
                 if (aiBacteria == null) {
                     _commandProcessor.ProcessServerRequest(new AddAdventureBacteriaCommand.Request(teamId, selectedTeam.GetType(), BacteriaTypes.FasterProgress, new BacteriaDuration(BacteriaDurationType.Permanent)));
                 }
@@ -109,7 +108,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
         private void GiveSupplementaryIncome(int teamId)
         {
             var team = _adventureFacade.Teams.Get(teamId);
-            if (team.AiMode == AiMode.None) {
+            if (team.AiMode == AiMode.Off) {
                 return;
             }
 

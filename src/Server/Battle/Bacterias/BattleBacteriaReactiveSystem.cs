@@ -10,7 +10,6 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Server.Bacterias;
 using System;
 using UnityEngine.Pool;
-using SongsOfConquest.Common.Collections;
 
 namespace SongsOfConquest.Server.Battle.Bacterias
 {
@@ -149,13 +148,13 @@ namespace SongsOfConquest.Server.Battle.Bacterias
                     var endingTroop = _battleFacade.Troops.Get(response.StackThatEndedTurnId);
                     var newTroop = _battleFacade.Troops.Get(response.NewTurnTroopId);
 
-                    var newEventType = response.EndedBecauseOfWait ? BacteriaBattleEventType.BattleTroopEndedBecauseOfWait : BacteriaBattleEventType.BattleTroopEndedTurn;
+                    var newEventType = response.EndedBecauseOfWait ? BacteriaBattleEventType.BattleTurnWaited : BacteriaBattleEventType.BattleTurnEnded;
 
                     SendEvent(newEventType, endingTroop);
 
                     // Whether the starting turn counts as "after waiting" is read from the queue,
                     // not from the response.
-                    var startNewEventType = BattleQueueUtilities.DidTroopWait(_battleFacade, newTroop.Id) ? BacteriaBattleEventType.BattleTroopStartedTurnBecauseOfWait : BacteriaBattleEventType.BattleTroopStartedTurn;
+                    var startNewEventType = BattleQueueUtilities.DidTroopWait(_battleFacade, newTroop.Id) ? BacteriaBattleEventType.BattleTurnWaitStarted : BacteriaBattleEventType.BattleTurnStarted;
 
                     SendEvent(startNewEventType, newTroop);
 

@@ -9,7 +9,6 @@ using SongsOfConquest.Common.Battle.Bacterias;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common;
 using SongsOfConquest.Server.Bacterias;
-using Fennelia.Debugging.ValueMonitor;
 using Bitwave.Platform.ModIO.Interface;
 using ModManagement;
 

@@ -8,6 +8,7 @@ using SongsOfConquest.Server.Bacterias;
 using UnityEngine;
 using Fennelia.Utilities;
 using SongsOfConquest.Common;
+using SongsOfConquest.Server.ServerSystem;
 
 namespace SongsOfConquest.Server.Battle.Bacterias
 {

@@ -4,7 +4,6 @@ using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle.Bacterias;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Collections.Pseudorandom;
 using Fennelia.Collections;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Gamestate;

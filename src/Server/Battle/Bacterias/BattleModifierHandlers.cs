@@ -7,13 +7,10 @@ using Fennelia.UtilityAI;
 using SongsOfConquest.Server.Bacterias;
 using SongsOfConquest.Common.Bacterias;
 using System;
-using SongsOfConquest.Common.Collections;
 using UnityEngine.Pool;
-using SongsOfConquest.Common.Collections.Pseudorandom;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle.Bacterias;
-using SongsOfConquest.Server.Battle.AI.BattleQueue;
 using SongsOfConquest.Common.Battle.Facade;
 
 namespace SongsOfConquest.Server.Battle.Bacterias

@@ -1,5 +1,3 @@
-using Fennelia.Bacterias;
-using Fennelia.Net.Chat;
 using System;
 
 using SongsOfConquest.Common.Battle;

@@ -4,6 +4,7 @@ using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Gamestate.Commander;
 using System;
 using UnityEngine;
+using SongsOfConquest.Common.Gamestate;
 
 namespace SongsOfConquest.Server.Battle.Facade
 {

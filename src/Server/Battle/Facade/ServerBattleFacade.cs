@@ -1,4 +1,3 @@
-using Fennelia.Net.Chat;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;

@@ -4,7 +4,6 @@ using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Map;
 using Fennelia.Cartography;
 using UnityEngine;
-using SongsOfConquest.Common.Activity;
 using Fennelia.Pathfinding;
 using SongsOfConquest.Common.Map.Cache;
 

@@ -8,6 +8,7 @@ using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Entities;
+using SongsOfConquest.Common;
 
 namespace SongsOfConquest.Server.Battle.Facade
 {

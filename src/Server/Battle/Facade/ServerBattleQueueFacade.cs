@@ -1,6 +1,5 @@
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Activity;
 using System;
 using SongsOfConquest.Common.Bacterias;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Statistic;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Common.Spells;
 using UnityEngine;

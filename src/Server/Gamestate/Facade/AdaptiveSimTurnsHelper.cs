@@ -276,7 +276,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
 
             _teleporterData.Clear();
             // Find teleporter cells
-            List<IMapEntity> cachedTeleporters = _adventureFacade.MapEntities.GetAllEntitiesWithComponent<ITeleportComponent>();
+            List<IMapEntity> cachedTeleporters = _adventureFacade.MapEntities.GetAllEntitiesWithComponent<ITeleportComponent>().ToList();
             foreach (IMapEntity teleporter in cachedTeleporters)
             {
                 // A teleporter counts only when this team can interact with it and it has targets

@@ -9,7 +9,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
     /// <summary>
     /// Server-side level access, including spawn points and exploration for each team.
     /// </summary>
-    public interface IServerLevelFacade : ICommonLevelFacade, IMapManager
+    public interface IServerLevelFacade : ICommonLevelFacade, IMapManager, IMapChangeSubscriber
     {
         MapFormat GetMapFormat();
         List<MapExploration> GetTeamExplorationStates();

@@ -20,5 +20,9 @@ namespace SongsOfConquest.Server.Gamestate.Facade
         /// Tells whether the given client is the master client.
         /// </summary>
         bool IsMasterClient(int clientId);
+        /// <summary>
+        /// Ids of the clients playing the team; empty when no client plays it.
+        /// </summary>
+        IEnumerable<int> GetClientsInTeam(int teamId);
     }
 }

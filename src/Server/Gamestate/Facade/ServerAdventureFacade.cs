@@ -199,7 +199,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
 
             // The loaded map goes to the level facade last, after the state, config and entities
             // are in place.
-            Level.ReplaceMap(_adventureState.LevelState.Map);
+            Level.ReplaceMap(_adventureState.LevelState.Map, false);
         }
 
         public int GenerateUniqueId()

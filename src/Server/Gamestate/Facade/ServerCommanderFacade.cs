@@ -180,7 +180,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
                 _adventureState.Commanders.GetNextBirthNumber(spawnPoint.TeamId),
                 skills,
                 spawnPoint.Data.Skills.ToArray(),
-                bacteriaReferences: spawnPoint.Data.Bacterias.ToArray());
+                additionalBacterias: spawnPoint.Data.Bacterias.ToArray());
 
             
             commander.WasCreatedFromRandomReference = isRandom;
@@ -330,7 +330,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
             
             // Carried-over bacteria get fresh ids through CreateBacterias, so copied references
             // never share ids with existing ones.
-            commander.Bacterias.AddRange(CreateBacterias(bacteria));
+            foreach (var created in CreateBacterias(bacteria)) commander.Bacterias.Add(created);
 
             // Runs last, after difficulty modifiers, so the cheat overwrites their stats and the
             // troop sizes before troop states are built.

@@ -92,7 +92,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
 		/// </summary>
 		public IEnumerable<CommanderSpawnPoint> GetSpawnPoints(CommanderSpawnPointType spawnPointType)
 		{
-            return _mapEntityFacade.GetAllOfType(AdventureEntityTypes.CommanderSpawnPoint)
+            return _mapEntityFacade.GetAllEntitiesWithComponent<ICommanderSpawnpointComponent>()
 	            .Where(entity => IsSpawnPoint(entity) && entity.GetComponent<ICommanderSpawnpointComponent>().Type == spawnPointType)
 	            .Select(CreateCommanderSpawnPoint);
         }
@@ -100,7 +100,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
         public IEnumerable<CommanderSpawnPoint> GetAllSpawnPoints()
         {
             // Unlike GetSpawnPoints, this materialises the result as an array.
-            return _mapEntityFacade.GetAllOfType(AdventureEntityTypes.CommanderSpawnPoint)
+            return _mapEntityFacade.GetAllEntitiesWithComponent<ICommanderSpawnpointComponent>()
                 .Where(IsSpawnPoint)
                 .Select(CreateCommanderSpawnPoint)
                 .ToArray();

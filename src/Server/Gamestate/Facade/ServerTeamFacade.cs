@@ -69,5 +69,12 @@ namespace SongsOfConquest.Server.Gamestate.Facade
             return _serverTeamManager.IsMasterClient(clientId);
         }
         #endregion
+
+        public IEnumerable<int> GetClientsInTeam(int teamId)
+        {
+            // A network team is played by at most one client.
+            int clientId = GetClientForTeam(teamId);
+            return clientId >= 0 ? new[] { clientId } : Array.Empty<int>();
+        }
     }
 }

@@ -10,6 +10,8 @@ using SongsOfConquest.Common.Map.Cache;
 using UnityEngine;
 using Unity.Mathematics;
 using Zenject;
+using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest;
 
 namespace _2_GameDataLayer.Map.Cache
 {
@@ -147,7 +149,7 @@ namespace _2_GameDataLayer.Map.Cache
 		{
 			// Only commanders in the Normal internal state, with one of the four usages listed,
 			// ever get entries.
-			if (commander.InternalState != CommanderInternalState.Normal)
+			if (commander.InternalState != CommanderInternalState.Default)
 			{
 				return;
 			}

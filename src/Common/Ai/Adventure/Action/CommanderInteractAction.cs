@@ -80,7 +80,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
                 }
             }
 
-            Debug.LogError($"{nameof(CommanderInteractAction)} was executed but there's no valid interaction point");
+            UnityEngine.Debug.LogError($"{nameof(CommanderInteractAction)} was executed but there's no valid interaction point");
             return Async.MakePrecompleted();
         }
 

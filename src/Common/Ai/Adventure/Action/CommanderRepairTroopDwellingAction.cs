@@ -59,7 +59,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
             }
             else
             {
-                Debug.LogError($"{GetType()} was executed but there's no valid interaction point");
+                UnityEngine.Debug.LogError($"{GetType()} was executed but there's no valid interaction point");
             }
             return Async.MakePrecompleted();
         }

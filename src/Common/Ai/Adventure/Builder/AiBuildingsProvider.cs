@@ -293,7 +293,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
                 // blueprint does not stop the other types from being offered.
                 if (buildingComponent == null)
                 {
-                    Debug.LogError("Could not find building component for " + buildingBlueprint.NameKey);
+                    UnityEngine.Debug.LogError("Could not find building component for " + buildingBlueprint.NameKey);
                     continue;
                 }
                 if (buildingComponent.Size != buildSiteComponent.Size)
@@ -306,7 +306,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
                 // logged and skipped.
                 if (buildingOption == null)
                 {
-                    Debug.LogError("Could not create option for building " + buildingBlueprint.NameKey);
+                    UnityEngine.Debug.LogError("Could not create option for building " + buildingBlueprint.NameKey);
                     continue;
                 }
 
@@ -356,7 +356,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
                         case FactionTypes.Rana:
                             return CreateRanaBuildingOption(team, buildingType);
                         default:
-                            Debug.LogError(string.Format(
+                            UnityEngine.Debug.LogError(string.Format(
                                 "Failed to create AI building options for faction:{0}. AI will probably not work for this faction, or significantly worse than other factions.",
                                 factionType));
 
@@ -375,7 +375,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
             // values matching faction indices.
             if (team.FactionIndex != (int) FactionTypes.Arleon)
             {
-                Debug.LogError("Trying to create Arleon building option for another faction!");
+                UnityEngine.Debug.LogError("Trying to create Arleon building option for another faction!");
                 return null;
             }
 
@@ -402,7 +402,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
         {
             if (team.FactionIndex != (int) FactionTypes.Loth)
             {
-                Debug.LogError("Trying to create Loth building option for another faction!");
+                UnityEngine.Debug.LogError("Trying to create Loth building option for another faction!");
                 return null;
             }
 
@@ -429,7 +429,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
         {
             if (team.FactionIndex != (int) FactionTypes.Barya)
             {
-                Debug.LogError("Trying to create Barya building option for another faction!");
+                UnityEngine.Debug.LogError("Trying to create Barya building option for another faction!");
                 return null;
             }
 
@@ -456,7 +456,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
         {
             if (team.FactionIndex != (int) FactionTypes.Rana)
             {
-                Debug.LogError("Trying to create Rana building option for another faction!");
+                UnityEngine.Debug.LogError("Trying to create Rana building option for another faction!");
                 return null;
             }
 

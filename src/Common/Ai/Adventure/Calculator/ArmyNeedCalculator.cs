@@ -47,7 +47,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
             // before its clamp and reads as 1.
             if (numTroops > maxNumTroops)
             {
-                Debug.LogWarning($"Trying to calculate the army value for {numTroops} troops but commander (Id: {_commander.Id}) only has {maxNumTroops} slots available");
+                UnityEngine.Debug.LogWarning($"Trying to calculate the army value for {numTroops} troops but commander (Id: {_commander.Id}) only has {maxNumTroops} slots available");
             }
         }
 
@@ -68,7 +68,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
             }
             else
             {
-                Debug.Log($"Got empty troop collection when trying to calculate army score for Commander with id: {_commander.Id}. Will default to 0.0");
+                UnityEngine.Debug.Log($"Got empty troop collection when trying to calculate army score for Commander with id: {_commander.Id}. Will default to 0.0");
                 NeedScore = 0f;
             }
         }
@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
             {
                 if (!_troops.Any())
                 {
-                    Debug.LogWarning("Can not calculate composition value because there are no troops, default to 0");
+                    UnityEngine.Debug.LogWarning("Can not calculate composition value because there are no troops, default to 0");
                     return 0f;
                 }
                 

@@ -64,19 +64,19 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
                 {
                     switch(_threatLevel.threatLevel)
                     {
-                        case ThreatLevel.VeryEasy:
+                        case ThreatLevel.Insignificant: case ThreatLevel.Simple:
                             score = AiUtilityScore.Always;
                             break;
-                        case ThreatLevel.Easy:
+                        case ThreatLevel.Fair:
                             score = AiUtilityScore.VeryOften;
                             break;
-                        case ThreatLevel.Medium:
+                        case ThreatLevel.Risky:
                         case ThreatLevel.Worthy:
                             score = AiUtilityScore.Often;
                             break;
                         case ThreatLevel.Challenging:
                         
-                        case ThreatLevel.Dangerous:
+                        case ThreatLevel.Overwhelming:
                             score = IsNeutral() ? AiUtilityScore.Discard : AiUtilityScore.Sometimes;
                             multiplier = IsNeutral() ? 0f : 1f;
                             break;

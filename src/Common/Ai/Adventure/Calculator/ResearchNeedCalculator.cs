@@ -10,7 +10,6 @@ using SongsOfConquest.Server.Bacterias;
 using SongsOfConquest.Server.Bacterias.Utilities;
 using UnityEngine;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Common.Troops;
 using SongsOfConquest.Common.Gamestate.Facade;
 using Zenject;
 

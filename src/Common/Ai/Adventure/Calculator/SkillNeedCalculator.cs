@@ -69,7 +69,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 			// nor producer.
 			if (_commander.Ai.Role.SelectedRole == AiRole.None)
 			{
-				Debug.LogError($"Trying to select a skill for a commander (Id: {_commander.Id}) that has not gotten a role");
+				UnityEngine.Debug.LogError($"Trying to select a skill for a commander (Id: {_commander.Id}) that has not gotten a role");
 			}
 			
 			NeedScore = GetSkillScore(_commander, _skill);
@@ -275,7 +275,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 			{
 				return minMax;
 			}
-			Debug.Log($"Could not find defined command min max for level {commander.Level}. Defaulting to highest defined");
+			UnityEngine.Debug.Log($"Could not find defined command min max for level {commander.Level}. Defaulting to highest defined");
 			// Any level missing from the table, including levels above 12 or below 1, uses the
 			// level-12 range. Removing key 12 would make this line throw.
 			return DefaultCommandMinMaxes[12];
@@ -518,7 +518,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 
 		private AiUtilityScore NotImplementedAndLog(ICommanderState commander, SkillReference skill)
 		{
-			Debug.Log($"Missing AI implementation for scoring {skill.Skill}");
+			UnityEngine.Debug.Log($"Missing AI implementation for scoring {skill.Skill}");
 			return NotImplemented(commander, skill);
 		}
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Ai.Adventure.Triggers;
 using SongsOfConquest.Common.Gamestate;
 using Zenject;
 

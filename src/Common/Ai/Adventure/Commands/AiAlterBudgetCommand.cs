@@ -53,7 +53,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                 var resources = team.Ai.Budget.Get(request.Area).GetResource(request.Resource);
                 if (request.AlterType == AlterType.Withdraw && resources.Amount < request.Amount)
                 {
-                    Debug.LogError($"AI tried to exceed {request.Area} budget which is not allowed. Tried to withdraw {request.Amount} {request.Resource} but only had {resources.Amount}. Expect resource/budgeting side effects from this point on");
+                    UnityEngine.Debug.LogError($"AI tried to exceed {request.Area} budget which is not allowed. Tried to withdraw {request.Amount} {request.Resource} but only had {resources.Amount}. Expect resource/budgeting side effects from this point on");
                     return Fail(NotEnoughResources);
                 }
 

@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                 var commander = _adventureFacade.Commanders.Get(request.CommanderId);
                 if (commander.Ai == null)
                 {
-                    Debug.LogError($"Tried to modulate AI state of wielder {request.CommanderId} but there is no state to modulate");
+                    UnityEngine.Debug.LogError($"Tried to modulate AI state of wielder {request.CommanderId} but there is no state to modulate");
                     return Fail(NoAiStateToModulate);
                 }
                 

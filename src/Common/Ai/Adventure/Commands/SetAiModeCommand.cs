@@ -52,7 +52,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                     }
 
                     // A team already under AI control cannot be handed another AutoBattle request.
-                    if (_facade.Teams.Get(request.TeamId).AiMode != AiMode.None)
+                    if (_facade.Teams.Get(request.TeamId).AiMode != AiMode.Off)
                     {
                         return Fail();//cannot have multiple moves simultaneously
                     }

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.AdventureMapEntities;
-using SongsOfConquest.AdventureMapEntities.Modules;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Builder;
-using SongsOfConquest.Common.Ai.Adventure.Outcomes;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Economy;
@@ -51,7 +48,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 {
                     // Buildings that are not adventure map entities cannot be mapped to a building
                     // type, so they are skipped.
-                    if (!entity.TryGetAdventureMapEntity(out AdventureMapEntity mapEntity))
+                    if (!entity.TryGetAdventureMapEntity(out AdventureMapEntities mapEntity))
                         continue;
 
                     if (BuildingOptionUtility.IsTroopBuildingType(_convertTownTable.GetBuildingType(mapEntity)))

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using SongsOfConquest.AdventureMapEntities;
-using SongsOfConquest.AdventureMapEntities.Modules;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Ai.Adventure.Outcomes;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -74,7 +71,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
                 foreach (RuntimeRewardData rewardData in rewardOnInteractComponent.Reward.RewardDataList)
                 {
-                    if (rewardData.RewardType != RewardType.Resource
+                    if (rewardData.RewardType != RuntimeRewardType.Resource
                         || rewardData.ResourceReward.Type != resourceType)
                     {
                         continue;

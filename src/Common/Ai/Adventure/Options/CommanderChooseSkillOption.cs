@@ -33,6 +33,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         
         public void Reinitialize(ICommanderState commander, SkillReference skill)
         {
+            _presetScore = null;
             _commander = commander;
             _skill = skill;
             // The base is reset here because this class's own Reset is empty.
@@ -42,6 +43,44 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             _skillNeed.Reinitialize(_commander, _skill);
         }
         
+        /// <summary>
+        /// Score given by the level-up provider: the skill need with the bonus for the skill's
+        /// level. Null when the option was set up without one.
+        /// </summary>
+        private AiUtilityScore? _presetScore;
+
+        /// <summary>
+        /// Position of the skill in the list of skills offered to the commander.
+        /// </summary>
+        private int _skillIndex;
+
+        /// <summary>
+        /// Sets up the option for one of the skills offered at a level-up, with the score the
+        /// provider worked out for it.
+        /// </summary>
+        public void Reinitialize(int commanderId, SkillReference skill, AiUtilityScore score, int skillIndex)
+        {
+            Reinitialize(_adventureFacade.Commanders.Get(commanderId), skill);
+            _presetScore = score;
+            _skillIndex = skillIndex;
+        }
+
+        /// <summary>
+        /// The preset score when one was given, else the score of the considerations.
+        /// </summary>
+        public override float Score => _presetScore ?? base.Score;
+
+        /// <summary>
+        /// Builds and calculates the considerations at once, without waiting between frames.
+        /// </summary>
+        public void Recalculate()
+        {
+            var steps = Fennelia.UtilityAI.Core.Coroutines.Flatten(EvaluateConsiderations());
+            while (steps.MoveNext())
+            {
+            }
+        }
+
         protected override void InitConsiderations()
         {
             Consider("Score", (_) =>

@@ -176,8 +176,8 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         /// </summary>
         private float ThreatScore(ThreatLevelPayload threat) => threat.threatLevel switch
         {
-            ThreatLevel.VeryWeak => AiUtilityScore.Always,
-            ThreatLevel.Weak     => AiUtilityScore.Always,
+            ThreatLevel.Insignificant => AiUtilityScore.Always,
+            ThreatLevel.Simple     => AiUtilityScore.Always,
             ThreatLevel.Fair     => AiUtilityScore.Often,
             _                    => AiUtilityScore.Default,
         };

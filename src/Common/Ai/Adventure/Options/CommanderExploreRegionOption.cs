@@ -7,19 +7,11 @@ using UnityEngine;
 using Fennelia.UtilityAI.Blackboard;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai.Adventure.Considerations;
-using SongsOfConquest.Common.Diplomacy;
 using Fennelia.Cartography;
 using System.Linq;
-using SongsOfConquest.Common.Ai.Adventure.Helpers;
-using SongsOfConquest.Common.Diplomacy.Relations.Local;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Extensions;
+using static SongsOfConquest.Common.Extensions;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Logic.Ai.Adventure.Options;
-using SongsOfConquest.Logic.Ai.Utilities;
-using SongsOfConquest.Logic.Diplomacy;
-using SongsOfConquest.Logic.Diplomacy.Communication;
-using SongsOfConquest.Logic.Gamestate;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options
 {

@@ -292,9 +292,9 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options {
 			var threat = _adventureFacade.Commanders.GetThreatLevel(_defendingCommander.Id, Commander.Id);
 			switch (threat.threatLevel) {
 				case ThreatLevel.Fair:
-				case ThreatLevel.Arduous:
-				case ThreatLevel.Dire:
-				case ThreatLevel.Terrible:
+				case ThreatLevel.Challenging:
+				case ThreatLevel.Overwhelming:
+				case ThreatLevel.Deadly:
 					var teamState = _adventureFacade.Teams.Get(_defendingCommander.TeamId);
 					UnityEngine.Debug.Log(
 						$"AI Commander ({PrettyDebug(Commander)}) attacked {(teamState.GetIsNeutral() ? "a neutral hostile" : "an enemy commander")} ({PrettyDebug(_defendingCommander)}) with threat level: {threat.threatLevel}");

@@ -1,6 +1,5 @@
 using Fennelia.Utilities;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Ai.Adventure.Options;
 using SongsOfConquest.Client;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Ai.Debug;
@@ -9,7 +8,6 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Common.Regions;
 using SongsOfConquest.Regions;
 using UnityEngine;
 using Zenject;

@@ -201,8 +201,8 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 drawer.AddText(
                     "Move towards and upgrade",
                     SongsOfConquest.Client.UI.FontType.Medium,
-                    SongsOfConquest.Client.HorizontalAlignment.Center,
-                    SongsOfConquest.Client.VerticalAlignment.Middle,
+                    HorizontalAlignment.Center,
+                    VerticalAlignment.Middle,
                     SongsOfConquest.Client.UI.FontColor.White2);
 
                 drawer.AddEntry(null, "Next to", _withMapEntityOption.IsStandingNextTo.ToString());

@@ -2,11 +2,9 @@ using SongsOfConquest.Common.Ai.Adventure.Considerations;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Logic.Ai.Adventure.Options;
 using UnityEngine;
 using Fennelia.UtilityAI.Blackboard;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Common.Diplomacy;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options
 {

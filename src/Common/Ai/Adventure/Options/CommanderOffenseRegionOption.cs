@@ -1,17 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.AiService;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Regions;
-using SongsOfConquest.UtilityAi.Selector;
 using UnityEngine;
 using Zenject;
 using SongsOfConquest.Common.Ai.Adventure.Calculator;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.Entities.Ai;
-using SongsOfConquest.Common.Pathfinding;
 using Fennelia.UtilityAI;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options
@@ -409,7 +405,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         private float ThreatScore(AdventureDecisionInput decisionInput, 
                                   IMapEntity entity, bool canAssault)
         {
-            var threat = decisionInput.MapEntityThreatLevel.Get(Commander, entity, ignoreOwnScore: true);
+            var threat = decisionInput.MapEntityThreatLevel.Get(Commander, entity, true);
 
             var threatInside = threat.Inside.Threat.Equals(ThreatLevelPayload.none);
             var threatOutside = threat.Outside.Threat.Equals(ThreatLevelPayload.none);

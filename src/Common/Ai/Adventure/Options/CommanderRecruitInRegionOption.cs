@@ -1,14 +1,11 @@
-using SongsOfConquest.AiService;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Pathfinding;
-using SongsOfConquest.UtilityAi.Selector;
 
 using Zenject;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.EventSystem;
 using Fennelia.UtilityAI;
+using SongsOfConquest.Common.Economy;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using Fennelia.Utilities;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Ai.Adventure.Options;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Economy;
@@ -11,7 +10,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using Zenject;
-using static SongsOfConquest.Common.Ai.Adventure.AiBudget.BudgetArea;
+using static SongsOfConquest.Common.Ai.AiBudget.BudgetArea;
 using static Fennelia.UtilityAI.AiUtilityScoreExtensionMethods;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options

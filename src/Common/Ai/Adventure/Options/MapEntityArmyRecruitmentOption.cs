@@ -8,7 +8,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Map.Regions;
 using UnityEngine;
 using Zenject;
 

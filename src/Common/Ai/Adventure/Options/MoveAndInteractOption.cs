@@ -444,7 +444,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 				}
 				else
 				{
-					Debug.LogWarning(
+					UnityEngine.Debug.LogWarning(
 						$"Could not find path from region {PrettyDebug(commanderData.CurrentRegion)} to region {PrettyDebug(regionToAimAt)} for commander {PrettyDebug(Commander)}. Will use fallback position which might cause undefined issues");
 					targetPos = FallbackTargetPosition(input);
 				}
@@ -467,7 +467,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 				// A large negative gain together with false makes this option score as not getting
 				// closer.
 				distanceGain = -10000;
-				Debug.LogError("Could not determine which points to check current distance towards");
+				UnityEngine.Debug.LogError("Could not determine which points to check current distance towards");
 				return false;
 			}
 
@@ -492,7 +492,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 			else if (!wasFound)
 			{
 				currentDistance = int.MaxValue;
-				Debug.LogWarning($"Could not determine a current path from:{Commander.Position} to:{currentTargetPos}");
+				UnityEngine.Debug.LogWarning($"Could not determine a current path from:{Commander.Position} to:{currentTargetPos}");
 			}
 
 			float futureDistance = float.PositiveInfinity;
@@ -514,14 +514,14 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 				if (futureTargetPos == null)
 				{
 					distanceGain = -10000;
-					Debug.LogError("Could not determine which points to check future distance towards");
+					UnityEngine.Debug.LogError("Could not determine which points to check future distance towards");
 					return false;
 				}
 
 				if (!FindPath(input, Commander.Position, futureTargetPos, PathfinderCacheType.Regular, out PathNode[] pathFromCurrent))
 				{
 					distanceGain = -10000;
-					Debug.LogError("Could not find path from current position to option target position");
+					UnityEngine.Debug.LogError("Could not find path from current position to option target position");
 					return false;
 				}
 
@@ -550,7 +550,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 				if (!wasFound)
 				{
 					futureDistance = 0;
-					Debug.LogWarning($"Could not determine a current path from:{futureTargetPos} to:{currentTargetPos}");
+					UnityEngine.Debug.LogWarning($"Could not determine a current path from:{futureTargetPos} to:{currentTargetPos}");
 				}
 			}
 

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using SongsOfConquest.Common.Ai.Options;
 using Fennelia.UtilityAI;
 using Fennelia.Utilities;
-using SongsOfConquest.Common.Gamestate.Map.Positions;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options
 {

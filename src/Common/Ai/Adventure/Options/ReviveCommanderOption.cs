@@ -1,20 +1,16 @@
 using System.Linq;
-using Common.Serialization;
 using JetBrains.Annotations;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Ai.Debug;
-using SongsOfConquest.Common.Ai.Indices;
-using SongsOfConquest.Common.Debug;
-using SongsOfConquest.Common.Debug.Details;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Termination;
 using SongsOfConquest.Common.UI;
 using SongsOfConquest.Regions;
 using Zenject;
 using UnityEngine;
 using Fennelia.UtilityAI;
+using SongsOfConquest.Common.Economy;
 
 namespace SongsOfConquest.Common.Ai.Adventure.Options {
     /// <summary>

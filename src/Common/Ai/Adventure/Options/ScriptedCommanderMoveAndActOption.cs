@@ -3,9 +3,7 @@ using JetBrains.Annotations;
 using Fennelia.Utilities;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Common.Ai.Adventure.Action;
-using SongsOfConquest.Common.Ai.Consideration;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Map.Positions;
 using UnityEngine;
 using Zenject;
 

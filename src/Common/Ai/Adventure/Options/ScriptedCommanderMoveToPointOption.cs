@@ -3,11 +3,10 @@ using JetBrains.Annotations;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using Fennelia.UtilityAI;
-using SongsOfConquest.Common.Ai.Adventure.Consideration;
+using static SongsOfConquest.Common.Ai.Adventure.Consideration;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Map.Positions;
 using UnityEngine;
 using Zenject;
 

@@ -5,7 +5,6 @@ using Fennelia.UtilityAI;
 using ModestTree;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Battle.Queue;
 using SongsOfConquest.Common.Map;
 using Fennelia.Cartography;
 using Fennelia.Pathfinding;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Battlefield;
-using SongsOfConquest.Common.Bonfire.AI;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Spells;

@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Battle.Battlefield.Bacteria;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Bacterias;

@@ -3,7 +3,6 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Spells;
-using SongsOfConquest.Common.Troops;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Fennelia.GameConfig.Conditions;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Spells;

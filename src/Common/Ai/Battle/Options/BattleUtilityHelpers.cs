@@ -2,7 +2,7 @@ using System.Linq;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using UnityEngine;
-using Fennelia.Utilities.Curves;
+using static Fennelia.Utilities.Curves;
 using Fennelia.UtilityAI;
 
 namespace SongsOfConquest.Common.Ai.Battle.Options

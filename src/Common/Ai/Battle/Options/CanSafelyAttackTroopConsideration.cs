@@ -113,7 +113,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 if (context.ActingTroop.Stats.Size < 1)
                 {
-                    Debug.LogError($"Troop size was less than one when trying to calculate units-left-after-attack-ratio " +
+                    UnityEngine.Debug.LogError($"Troop size was less than one when trying to calculate units-left-after-attack-ratio " +
                                    $"for unit Id: {context.ActingTroop.Id}, this is undefined and probably wrong");
                     return UtilityCalculation.Indifferent;
                 }

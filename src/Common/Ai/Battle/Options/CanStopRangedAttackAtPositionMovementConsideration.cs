@@ -1,6 +1,5 @@
 namespace SongsOfConquest.Common.Ai.Battle.Options
 {
-    using SongsOfConquest.Ai;
     using SongsOfConquest.Common.Bacterias;
     using SongsOfConquest.Common.Battle;
     using Unity.Mathematics;

@@ -1,7 +1,6 @@
 namespace SongsOfConquest.Common.Ai.Battle.Options
 {
     using Fennelia.Pathfinding;
-    using SongsOfConquest.Ai;
     using SongsOfConquest.Common.Battle;
     using UnityEngine;
     using System;

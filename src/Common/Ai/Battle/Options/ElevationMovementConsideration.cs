@@ -2,7 +2,6 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 {
     using System.Linq;
     using Fennelia.Pathfinding;
-    using SongsOfConquest.Ai;
     using SongsOfConquest.Common.Battle;
     using SongsOfConquest.Common.Battle.Facade;
     using UnityEngine;

@@ -18,7 +18,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 
                 if (numberAliveTroops < 1)
                 {
-                    Debug.LogError($"Number of troops alive was less than 1 when calculating selected troops ratio. This is undefined and probably wrong");
+                    UnityEngine.Debug.LogError($"Number of troops alive was less than 1 when calculating selected troops ratio. This is undefined and probably wrong");
                     return UtilityCalculation.Indifferent;
                 }
                 

@@ -60,7 +60,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 if (potentialTargetSize < 1)
                 {
-                    Debug.LogError($"Potential target size was less than 1 when calculating precise damage output. This is undefined and probably wrong");
+                    UnityEngine.Debug.LogError($"Potential target size was less than 1 when calculating precise damage output. This is undefined and probably wrong");
                     return UtilityCalculation.Indifferent;
                 }
                 

@@ -8,6 +8,6 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
     /// </summary>
     public interface ICommonLevelLoader
     {
-        Async<(bool, MapFormat)> TryLoadLevel(string levelToLoad);
+        Async<(bool Exists, MapFormat Map)> TryLoadLevel(string levelToLoad);
     }
 }

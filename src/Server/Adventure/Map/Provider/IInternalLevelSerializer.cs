@@ -23,7 +23,7 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         /// The params overloads pick one map from the given types or names.
         /// </summary>
         MapFormat LoadRandomBattleMap(ContentProfileType contentProfileType, params LevelType[] levelTypes);
-        MapFormat LoadRandomBattleMap(params (LevelType type, string name)[] maps);
+        MapFormat LoadRandomBattleMap(params (LevelType levelType, string mapName)[] maps);
         /// <summary>
         /// The same seed and position pick the same random map.
         /// </summary>

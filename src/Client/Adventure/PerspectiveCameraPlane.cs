@@ -1,0 +1,15 @@
+namespace SongsOfConquest.Client.Adventure
+{
+    /// <summary>
+    /// Index of each plane in the array GeometryUtility.CalculateFrustumPlanes fills, in its order.
+    /// </summary>
+    public enum PerspectiveCameraPlane
+    {
+        Left = 0,
+        Right = 1,
+        Bottom = 2,
+        Top = 3,
+        Near = 4,
+        Far = 5,
+    }
+}

@@ -1,0 +1,12 @@
+namespace SongsOfConquest.Client.InputManagement
+{
+    /// <summary>The family of the connected gamepad.</summary>
+    public enum GamepadType
+    {
+        None,
+        Generic,
+        Xbox,
+        PlayStation,
+        JoyCon,
+    }
+}

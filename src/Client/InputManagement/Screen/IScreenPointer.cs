@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+
+namespace SongsOfConquest.Client.InputManagement.Screen
+{
+    /// <summary>
+    /// One pointer button on the screen (primary, secondary or tertiary): where the pointer is,
+    /// whether the button is down, held or dragging, and events for its press, click, hold and
+    /// release.
+    /// </summary>
+    public interface IScreenPointer
+    {
+        Vector2 Position { get; }
+        Vector2 Delta { get; }
+        bool IsActive { get; }
+        bool BecameActiveThisFrame { get; }
+        bool IsHolding { get; }
+        bool IsPanning { get; }
+        bool IsOverUI { get; }
+        bool IsOverGameWindow { get; }
+        bool WasActivatedOverUI { get; }
+
+        event Action OnStart;
+        event Action OnClick;
+        event Action OnHold;
+        event Action OnEnd;
+    }
+}

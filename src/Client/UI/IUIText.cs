@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SongsOfConquest.Client.UI
+{
+    /// <summary>A UI element that shows a text.</summary>
+    public interface IUIText
+    {
+        string Text { get; set; }
+        Color TextColor { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SongsOfConquest.Common.Ai.Adventure.Considerations
+{
+    /// <summary>
+    /// Sort keys for listing options in the AI debugger; options are ordered by rising value, and
+    /// Extreme places an option after all others.
+    /// </summary>
+    public enum AiSortingFactors
+    {
+        Default = 0,
+        Extreme = 1000,
+    }
+}

@@ -1,0 +1,32 @@
+using System.Linq;
+using Fennelia.Cartography;
+using SongsOfConquest.Common.Battle;
+using Unity.Mathematics;
+using UnityEngine;
+
+namespace SongsOfConquest.Common.Ai.Battle.Options
+{
+    /// <summary>
+    /// Checks the battle AI makes about a troop standing on a given hex.
+    /// </summary>
+    public static class BattleMovementOptionExtensions
+    {
+        /// <summary>
+        /// Whether the troop could shoot if it stood at the position: it must be able to make a
+        /// ranged attack now, and no living enemy may stand on a hex next to the position, since
+        /// an enemy in contact keeps a troop from shooting.
+        /// </summary>
+        public static bool CouldPerformRangedAttackIfAtPosition(this IBattleTroopState troop, ICartographyConverter converter,
+            ICommonBattleFacade battleFacade, Vector2Int position)
+        {
+            if (!troop.GetCanAttackRanged())
+            {
+                return false;
+            }
+
+            var neighbours = converter.NeighbouringPoints(position.ToInt2());
+            return !battleFacade.Troops.GetAllEnemiesOf(troop.TeamId)
+                .Any(enemy => enemy.GetIsAlive() && neighbours.Any(point => point.Equals(enemy.Position.ToInt2())));
+        }
+    }
+}

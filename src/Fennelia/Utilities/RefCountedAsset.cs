@@ -1,0 +1,48 @@
+using System;
+
+namespace Fennelia.Utilities
+{
+    /// <summary>
+    /// A loaded asset with a user count that starts at one; when Release brings it to zero the
+    /// unload action runs once and the asset is no longer available.
+    /// </summary>
+    public class RefCountedAsset<T> : IRefCountedAsset<T>
+    {
+        private readonly Action _unload;
+        private T _asset;
+        private int _users = 1;
+
+        public RefCountedAsset(T asset, Action unload)
+        {
+            _asset = asset;
+            _unload = unload;
+        }
+
+        public T Asset => _asset;
+
+        public void Retain()
+        {
+            if (_users <= 0)
+            {
+                throw new InvalidOperationException("The asset has already been released");
+            }
+
+            _users++;
+        }
+
+        public void Release()
+        {
+            if (_users <= 0)
+            {
+                return;
+            }
+
+            _users--;
+            if (_users == 0)
+            {
+                _asset = default;
+                _unload?.Invoke();
+            }
+        }
+    }
+}

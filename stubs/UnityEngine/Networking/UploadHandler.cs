@@ -1,0 +1,20 @@
+// Stand-in for the game engine's UnityEngine API: request body holders.
+using System;
+using System.Text;
+
+namespace UnityEngine.Networking {
+    public abstract class UploadHandler : IDisposable {
+        public byte[] data { get; protected set; }
+
+        public string contentType { get; set; }
+
+        public void Dispose() {
+        }
+    }
+
+    public sealed class UploadHandlerRaw : UploadHandler {
+        public UploadHandlerRaw(byte[] data) {
+            this.data = data ?? new byte[0];
+        }
+    }
+}
