@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using SongsOfConquest.Common;
 
 namespace SongsOfConquest
 {
@@ -54,7 +55,7 @@ namespace SongsOfConquest
             this.changes = Array.Empty<Entry>();
         }
         
-        public ArtifactInventoryResult(ArtifactInventoryResponse response, Entry[] changes)
+        public ArtifactInventoryResult(ArtifactInventoryResponse response, params Entry[] changes)
         {
             this.response = response;
             // The array is stored as passed; a null array would make ToString throw.

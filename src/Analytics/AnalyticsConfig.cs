@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SongsOfConquest;
 using Newtonsoft.Json;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Economy;

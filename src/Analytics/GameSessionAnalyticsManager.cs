@@ -290,9 +290,9 @@ namespace Analytics {
 				ChangeFaction(localTeamInControl.FactionIndex);
 				ChangeTeam(localTeamInControl.Id);
 
-				var gamePhase = localTeamInControl.CalculateGamePhase();
+				var (_, gamePhase) = localTeamInControl.CalculateGamePhase();
 				// Only the second item of the calculation result is reported.
-				ChangeGamePhase(gamePhase.Item2);
+				ChangeGamePhase(gamePhase);
 			}
 
 			ChangeRound(adventureFacade.Teams.CurrentRound);

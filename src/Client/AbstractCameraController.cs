@@ -255,6 +255,12 @@ namespace SongsOfConquest.Client
             return _converter.PointToWorld(_converter.WorldSize - new int2(1, 1));
         }
 
+        /// <summary>Glides to the position, with no offset, allowing small movements, not forced.</summary>
+        public void MoveToPosition(Vector3 position)
+        {
+            MoveToPosition(position, false, Vector3.zero);
+        }
+
         public void MoveToPosition(Vector3 position, bool disableSmallMovements, Vector3 offset, bool forced = false)
         {
             if (!_clientSettings.Debug.EnableMoveToPosition) return;

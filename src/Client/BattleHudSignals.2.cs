@@ -42,6 +42,10 @@ namespace SongsOfConquest.Client
         Queue,
         OptionButtons,
         Spellbook,
-        PauseMenu
+        PauseMenu,
+        /// <summary>
+        /// The selected troop's ability button.
+        /// </summary>
+        Abilities
     }
 }

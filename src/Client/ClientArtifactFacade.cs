@@ -1,7 +1,6 @@
 using Fennelia.GameConfig;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Artifacts;
-using SongsOfConquest.Common.Dependencies;
 
 namespace SongsOfConquest.Client
 {

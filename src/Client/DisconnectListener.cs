@@ -111,7 +111,7 @@ namespace SongsOfConquest.Client
                 // handshaking, so other players are not left blocked waiting for it.
                 if (lobbyFacade.HandshakeState == LobbyHandshakeState.Handshaking && player.id == lobbyFacade.HandshakingClient) {
                     _log.Info(string.Format("[DisconnectListener] Client {0} disconnected during handshake. Resetting the handshake state for other players.", player.id), LogCategory.Local);
-                    _game.client.Commands.SendRequest(new SetHandshakeStateLobbyCommand.Request(LobbyHandshakeState.None));
+                    _game.client.Commands.SendRequest(new SetHandshakeStateLobbyCommand.Request(LobbyHandshakeState.None, -1));
                 }
             }
         }
@@ -194,10 +194,10 @@ namespace SongsOfConquest.Client
                 return;
             }
 
-            _menuSystemManager.Main?.AskQuestion(Title:_localizationHandler.GetText("Adventure/ReconnectMenu/Title"),
-                                                 Description:_localizationHandler.GetText("Adventure/ReconnectMenu/Description"),
-                                                 Option1:_localizationHandler.GetText("Adventure/ReconnectMenu/Reconnect"),
-                                                 Option2:_localizationHandler.GetText("Adventure/ReconnectMenu/Leave"))
+            _menuSystemManager.Main?.AskQuestion(_localizationHandler.GetText("Adventure/ReconnectMenu/Title"),
+                                                 _localizationHandler.GetText("Adventure/ReconnectMenu/Description"),
+                                                 _localizationHandler.GetText("Adventure/ReconnectMenu/Reconnect"),
+                                                 _localizationHandler.GetText("Adventure/ReconnectMenu/Leave"))
                                          .Wait(response => {
                                               // A failed question response is treated as choosing
                                               // Leave and abandons the game.
@@ -228,13 +228,13 @@ namespace SongsOfConquest.Client
                 DisconnectWithPopup(cause);
                 return;
             }
-            _menuSystemManager.AdventureMenusystem?.ShowCustomMessageMenu(Header: _localizationHandler.GetText("Adventure/ReconnectMenu/Title"),
-                                                                          Description: _localizationHandler.GetText("Adventure/ReconnectMenu/Description"),
-                                                                          ButtonText: _localizationHandler.GetText("Adventure/ReconnectMenu/Leave"),
-                                                                          ButtonText2: _localizationHandler.GetText("Adventure/ReconnectMenu/Reconnect"),
-                                                                          OnClose: () => {
+            _menuSystemManager.AdventureMenusystem?.ShowCustomMessageMenu(_localizationHandler.GetText("Adventure/ReconnectMenu/Title"),
+                                                                          _localizationHandler.GetText("Adventure/ReconnectMenu/Description"),
+                                                                          _localizationHandler.GetText("Adventure/ReconnectMenu/Leave"),
+                                                                          _localizationHandler.GetText("Adventure/ReconnectMenu/Reconnect"),
+                                                                          () => {
                                                                               _menuSystemManager.Main.AbandonGame(_game, MainMenuSceneType.MainMenu);
-                                                                          }, OnClose2: () =>
+                                                                          }, () =>
                                                                           {
                                                                               _menuSystemManager.Main?.ShowBlockingMessage(this, _localizationHandler.GetText("Common/ReconnectPopup/Header"), _localizationHandler.GetText("Common/ReconnectPopup/Message"));
                                                                               Reconnect(cause, reconnectAttempt).Wait(success => {
@@ -269,7 +269,7 @@ namespace SongsOfConquest.Client
 
                     // Free teams are human teams with no client attached; AI teams are never
                     // taken.
-                    var freeTeams = adventureFacade.Teams.All.Where(x => x.AiMode == AITeamMode.None && !adventureFacade.Teams.HasClient(x.Id)).ToArray();
+                    var freeTeams = adventureFacade.Teams.All.Where(x => x.AiMode == SongsOfConquest.Common.Ai.AiMode.Off && !adventureFacade.Teams.HasClient(x.Id)).ToArray();
 
                     // Prefers the team whose id equals the client id, otherwise any free team.
                     ITeamState teamToJoin = freeTeams.FirstOrDefault(x => x.Id == _game.client.ClientID) ?? freeTeams.FirstOrDefault();
@@ -303,7 +303,7 @@ namespace SongsOfConquest.Client
                             var battleState = _game.client.Context.GetInstance<IClientBattleFacade>();
                             // A host never resumes straight into a battle, and neither does a
                             // quick battle.
-                            _menuSystemManager.Main?.SyncAdventureState(true, !wasHost && battleState.IsBattleActive && !battleState.IsQuickBattle, _game, NetworkLocation.Online,
+                            _menuSystemManager.Main?.SyncAdventureState(true, !wasHost && battleState.IsBattleActive && !battleState.IsQuickBattle, _game, SongsOfConquest.Common.NetworkLocation.Online,
                                                                             adventureFacade.MapSettings);
                         } else {
                             _log.Error(string.Format("[Reconnect Attempt{0}]: Failed to reconnect to game: {1} - when trying to connect to the network team", reconnectAttempt, cause), LogCategory.Local);
@@ -328,9 +328,9 @@ namespace SongsOfConquest.Client
         private void DisconnectWithPopup(string cause)
         {
             _menuSystemManager.Main?.ShowMessage(
-                Title: _localizationHandler.GetText("Common/SelfDisconnect/Title"),
-                Description: _localizationHandler.GetText("Common/SelfDisconnect/Description", cause),
-                ConfirmText: _localizationHandler.GetText("Common/Confirm"))
+                _localizationHandler.GetText("Common/SelfDisconnect/Title"),
+                _localizationHandler.GetText("Common/SelfDisconnect/Description", cause),
+                _localizationHandler.GetText("Common/Confirm"))
                 .Wait(result => {
                     _menuSystemManager.Main.AbandonGame(_game, MainMenuSceneType.MainMenu);
                 });

@@ -22,5 +22,10 @@ namespace SongsOfConquest.Client
         Async<AsyncResponse> AskForInput(string message, string confirmButton, string cancelButton);
         Async<AsyncResponse> AskForInput(string header, string message, string positiveButton, string cancelButton);
 
+        /// <summary>
+        /// A question answered at the given input layer; left unanswered for timeoutSeconds, it
+        /// completes as declined.
+        /// </summary>
+        Async<AsyncResponse> AskQuestion(string header, string message, string positiveButton, string negativeButton, float timeoutSeconds, InputManagement.InputLevel inputLevel);
     }
 }

@@ -179,7 +179,7 @@ namespace SongsOfConquest.Client
 
                     // Candidate teams are AI-controlled teams with no client assigned, which is
                     // where a dropped player's team is expected to sit after the drop.
-                    var aiTeam = adventureFacade.Teams.All.Where(x => x.AiMode == AiTypes.AI && !adventureFacade.Teams.HasClient(x.Id)).ToArray();
+                    var aiTeam = adventureFacade.Teams.All.Where(x => x.AiMode == SongsOfConquest.Common.Ai.AiMode.On && !adventureFacade.Teams.HasClient(x.Id)).ToArray();
 
                     // Prefers the AI team whose id matches this client id and otherwise falls back
                     // to the first free AI team.

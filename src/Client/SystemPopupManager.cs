@@ -179,5 +179,25 @@ namespace SongsOfConquest.Client
       _popup.OnConfirmButtonClicked = null;
       _popup.OnCancelButtonClicked = null;
     }
+
+    [Zenject.Inject] private IAsyncTaskProcessor _taskProcessor = null;
+    [Zenject.Inject] private ITime _time = null;
+
+    public Async<AsyncResponse> AskQuestion(string header, string message, string confirmButton, string cancelButton, float timeoutSeconds, InputManagement.InputLevel inputLevel)
+    {
+      var question = AskQuestion(header, message, confirmButton, cancelButton, inputLevel);
+      // A popup already in use answers at once; otherwise the question is declined when the time
+      // runs out, unless it was answered (or replaced by a later popup) before that.
+      if (!question.IsCompleted)
+      {
+        _taskProcessor.Delay(timeoutSeconds, _time).Wait(() =>
+        {
+          if (_async == question && !question.IsCompleted)
+            HandleCancel();
+        });
+      }
+
+      return question;
+    }
   }
 }

@@ -123,7 +123,7 @@ namespace SongsOfConquest.Common {
 			}
 		}
 
-		private void HandleBattleFinalized(GamestateFacade.OnBattleFinalizedPayload payload) {
+		private void HandleBattleFinalized(SongsOfConquest.Common.Events.Battle.OnBattleFinalizedPayload payload) {
 			// Commanders are looked up before the domain check; the tracking check skips null or
 			// empty commanders.
 			ICommanderState winner = _adventureFacade.Commanders.Get(payload.WinningCommanderId);
@@ -182,7 +182,7 @@ namespace SongsOfConquest.Common {
 			}
 		}
 
-		private void HandleCommanderGainedXP(SongsOfConquest.Client.Gamestate.Facade.CommanderGainedXpPayload payload) {
+		private void HandleCommanderGainedXP(SongsOfConquest.Client.Logging.EventPayloads.CommanderGainedXpPayload payload) {
 			// Only gains that reach a new level are counted, along with the level after the gain.
 			if (payload.LevelsGained > 0 && ShouldTrackStatsForCommander(payload.Commander) && TryGetCurrentDomain(out var stats)) {
 				stats.ReportCommanderLevelUp(payload.Commander.Reference, payload.Commander.GetLevel());

@@ -1,6 +1,5 @@
 using System;
 using Fennelia.Networking;
-using Fennelia.NetworkSerialization;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate.Troop;
 using SongsOfConquest.Common.Utilities;

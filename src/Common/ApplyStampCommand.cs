@@ -46,7 +46,7 @@ namespace SongsOfConquest.Common
 					var list = (from x in mapEntity.GetComponent<IStampComponent>().GetValueUpdates()
 						where x.isBlocking
 						select x.position.ToVector2Int()).ToList();
-					Add(new MoveCommandersFromPointsCommand.Request(request.TeamId, list, mapEntity.Position, removeEffects: false));
+					Add(new MoveCommandersFromPointsCommand.Request(request.TeamId, list, mapEntity.Position));
 				}
 				Add(new Response
 				{

@@ -1,5 +1,4 @@
 using System;
-using Fennelia.NetworkSerialization;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate.Troop;
 using SongsOfConquest.Common.Utilities;

@@ -1,5 +1,4 @@
 using System;
-using Fennelia.NetworkSerialization;
 
 namespace SongsOfConquest.Common
 {

@@ -17,7 +17,11 @@ namespace SongsOfConquest.Common
         AnyTrinket = 9,
         Trinket1 = 10,
         Trinket2 = 11,
-        Trinket3 = 12
+        Trinket3 = 12,
+        /// <summary>
+        /// No slot set: the same value as None.
+        /// </summary>
+        Undefined = None
     }
 
     

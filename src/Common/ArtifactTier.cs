@@ -1,5 +1,4 @@
 using System;
-using Fennelia.NetworkSerialization;
 using SongsOfConquest.Common.Utilities;
 
 namespace SongsOfConquest.Common

@@ -15,7 +15,7 @@ public class BacteriaCountAchievementTracker : AbstractAchievementTracker {
   readonly int _bacteriaCount;
   readonly BacteriaTypes[] _bacteriaTypes;
 
-  public BacteriaCountAchievementTracker(IClientBattleFacade battleFacade, IAchievementManager achievementManager, AchievementName achievementName, int count, BacteriaTypes[] bacteriaTypes) : base(achievementManager, achievementName) {
+  public BacteriaCountAchievementTracker(IClientBattleFacade battleFacade, IAchievementManager achievementManager, AchievementName achievementName, int count, params BacteriaTypes[] bacteriaTypes) : base(achievementManager, achievementName) {
     _battleFacade = battleFacade;
     _bacteriaCount = count;
     _bacteriaTypes = bacteriaTypes;

@@ -1,6 +1,5 @@
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Daytime;
 using SongsOfConquest.SocialPlatforms;
 
 namespace SongsOfConquest.Common {

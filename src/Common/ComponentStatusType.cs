@@ -1,4 +1,3 @@
-using Fennelia.NetworkSerialization;
 
 namespace SongsOfConquest.Common
 {

@@ -1,5 +1,4 @@
 using Fennelia.GameConfig;
-using SongsOfConquest.Artifacts;
 using UnityEngine;
 
 namespace SongsOfConquest.Common

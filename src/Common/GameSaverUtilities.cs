@@ -6,8 +6,6 @@ using Bitwave.Platform;
 using Bitwave.Platform.ModIO.Interface;
 using Cysharp.Threading.Tasks;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Players;
-using SongsOfConquest.ModElements;
 using UnityEngine.Pool;
 
 namespace SongsOfConquest.Common

@@ -1,4 +1,3 @@
-using Fennelia.NetworkSerialization;
 using Fennelia.Utilities;
 
 namespace SongsOfConquest.Common

@@ -1,7 +1,6 @@
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Artifacts;
 
 namespace SongsOfConquest.Common
 {

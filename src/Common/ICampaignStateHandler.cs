@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using Fennelia.NetworkSerialization;
 using Fennelia.Utilities;
 using System.Threading;
 

@@ -1,9 +1,7 @@
 using Fennelia.Networking;
-using Fennelia.NetworkSerialization;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Common.GameActions;
-using SongsOfConquest.Common.Gamestate.Animation;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Common.Utilities;

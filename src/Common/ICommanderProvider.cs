@@ -1,4 +1,3 @@
-using Fennelia.NetworkSerialization;
 using SongsOfConquest.Common.Gamestate;
 using System.Collections.Generic;
 

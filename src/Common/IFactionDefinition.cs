@@ -36,5 +36,10 @@ namespace SongsOfConquest.Common
         /// Whether the faction can be fully played.
         /// </summary>
         bool FullyPlayable { get; }
+
+        /// <summary>
+        /// The plans the AI picks from when it plays this faction.
+        /// </summary>
+        SongsOfConquest.Common.Ai.Adventure.IAiScheme AiScheme { get; }
     }
 }

@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Manifests;
 
 namespace SongsOfConquest.Common
 {

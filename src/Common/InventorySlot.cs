@@ -15,6 +15,10 @@ namespace SongsOfConquest.Common
         Feet = 8,
         Trinket1 = 10,
         Trinket2 = 11,
-        Trinket3 = 12
+        Trinket3 = 12,
+        /// <summary>
+        /// Not equipped: the same value as None, which unequipping writes.
+        /// </summary>
+        Stash = None
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Faction;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
 

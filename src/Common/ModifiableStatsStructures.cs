@@ -374,6 +374,16 @@ namespace SongsOfConquest.Common
             : new Fennelia.Utilities.MinMax(minValue, maxValue);
         }
 
+        /// <summary>
+        /// The range with its modifiers but without the absolute minimum raising its ends.
+        /// </summary>
+        public Fennelia.Utilities.MinMax GetUnrestrictedValue()
+        {
+            var minValue = _lockedMin ? OriginalValue.min : (int)((OriginalValue.min + ValueModifier.min) * (1 + PercentModifier));
+            var maxValue = (int)((OriginalValue.max + ValueModifier.max) * (1 + PercentModifier));
+            return new Fennelia.Utilities.MinMax(minValue, maxValue);
+        }
+
         public void PurgeModifiableStats()
         {
             ValueModifier = new Fennelia.Utilities.MinMax();

@@ -1,5 +1,4 @@
 using System;
-using SongsOfConquest.Common.Utilities.Extensions;
 
 namespace SongsOfConquest.Common
 {

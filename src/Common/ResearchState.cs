@@ -5,9 +5,7 @@ using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Research;
-using SongsOfConquest.Graphs;
 using UnityEngine;
-using Reference = SongsOfConquest.ResearchConfiguration.Reference;
 
 namespace SongsOfConquest.Common
 {

@@ -19,7 +19,7 @@ namespace SongsOfConquest.Common
 		private int _currentCount;
 
 		public SpellKillsAchievementTracker(IClientBattleFacade battleFacade, IAchievementManager achievementManager,
-			AchievementName achievementName, int killCount, BacteriaTypes[] bacteriaTypes)
+			AchievementName achievementName, int killCount, params BacteriaTypes[] bacteriaTypes)
 			: base(achievementManager, achievementName)
 		{
 			this._battleFacade = battleFacade;

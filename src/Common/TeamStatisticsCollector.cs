@@ -5,7 +5,6 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Analytics;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Commanders;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
@@ -15,7 +14,7 @@ using Fennelia.Networking;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
-using IGameEvents = SongsOfConquest.Analytics.Events.IGameEvents;
+using IGameEvents = Analytics.Events.IGameEvents;
 
 namespace SongsOfConquest.Common
 {

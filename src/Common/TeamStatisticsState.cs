@@ -4,7 +4,6 @@ using System.Linq;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.WeatherSystem;
 using UnityEngine;
 
 namespace SongsOfConquest.Common

@@ -1,6 +1,5 @@
 using System;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Ai.ThreatLevels;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Utilities;

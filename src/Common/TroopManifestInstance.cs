@@ -2,6 +2,7 @@ using System;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.View.Animation;
 using SongsOfConquest.Client.View.VisualDefinitions;
+using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Unit;
 using UnityEngine;
 using Zenject;

@@ -4,11 +4,7 @@ using Fennelia.Analytics;
 using Fennelia.GameConfig;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Common.Gamestate.Commander;
-using SongsOfConquest.Common.Gamestate.Wielder;
-using SongsOfConquest.Common.General.Serialization;
 using SongsOfConquest.Common.Localization;
-using SongsOfConquest.Data;
-using SongsOfConquest.Gamestate;
 using UnityEngine;
 using Zenject;
 

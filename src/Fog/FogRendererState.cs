@@ -1,4 +1,3 @@
-using SongsOfConquest.Client.Utility;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

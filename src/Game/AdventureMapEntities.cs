@@ -150,5 +150,7 @@ namespace SongsOfConquest
         Wood = 142,
         XpGift = 143,
         YellowGateKey = 144,
+        ArtifactPickup = 145,
+        ArtifactCollection = 146,
     }
 }

@@ -51,5 +51,8 @@ namespace SongsOfConquest
 
         /// <summary>The warm stone grey of secondary figures, e.g. list counts.</summary>
         public static string WarmStone(this string text) => text.Color(new Color(0.78f, 0.72f, 0.62f, 1f));
+
+        /// <summary>A colour given as hex digits without '#', RRGGBB or RRGGBBAA.</summary>
+        public static string Color(this string text, string hexColor) => $"<color=#{hexColor}>{text}</color>";
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using Unity.Mathematics;

@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.World;
 using Zenject;
 
 namespace SongsOfConquest.Regions

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Fennelia.Cartography;
 using System;
-using SongsOfConquest.Commanders;
 
 namespace SongsOfConquest.Regions
 {

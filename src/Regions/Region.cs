@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Drawing;
 using Fennelia.Cartography;
-using SongsOfConquest.Regions.Base;
 using Unity.Mathematics;
 using UnityEngine;
 using static Drawing.Draw;

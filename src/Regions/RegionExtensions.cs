@@ -1,7 +1,6 @@
 using System.Linq;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Regions;
-using SongsOfConquest.Common.World;
 
 namespace SongsOfConquest.Regions
 {

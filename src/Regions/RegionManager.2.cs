@@ -6,9 +6,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using Unity.Collections;
-using Debug = Fennelia.Debugging.Debug;
 using SongsOfConquest.Utilities;
-using SongsOfConquest.Common.Map.Regions;
 
 #nullable enable
 namespace SongsOfConquest.Regions

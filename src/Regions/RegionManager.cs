@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using SongsOfConquest.Common.GameMap;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.KeyModels.Region;
 
@@ -594,7 +593,7 @@ namespace SongsOfConquest.Regions {
                 // Adjacent regions are only expected to stay the same or grow. A shrink is logged
                 // and the region is left out of edge and room updates.
                 if (newRegion == null || newRegion.Tiles.Length < adjacentRegion.Tiles.Length) {
-                    Debug.LogError($"Could not update region (Id: {adjacentRegion.Id}), or updated region has fewer tiles than before");
+                    UnityEngine.Debug.LogError($"Could not update region (Id: {adjacentRegion.Id}), or updated region has fewer tiles than before");
                 }
                 else {
                     reassignedRegions.Add(newRegion);
@@ -767,7 +766,7 @@ namespace SongsOfConquest.Regions {
         /// </summary>
         private IRegion<T> RecreateRegion(int requestedId, Vector2Int[] tiles, List<int> assignedPositions) {
             if (_regionData.CalculateNextRegionId(requestedId) != requestedId) {
-                Debug.LogError($"Invalid region id ({requestedId}) when trying to recreate region.");
+                UnityEngine.Debug.LogError($"Invalid region id ({requestedId}) when trying to recreate region.");
                 return null;
             }
 
@@ -825,7 +824,7 @@ namespace SongsOfConquest.Regions {
                     }
                 }
 
-                HashSet<Door> doors       = _mapCache.GetDoors(tilesToAssign, out DoorType doorType);
+                HashSet<Door> doors       = _mapCache.GetDoors(tilesToAssign, out Door doorType);
                 T             regionData  = new T();
 
                 region = _regionData?.CreateAndRegister(min, max, tilesToAssign, regionData, baseRegions, doors, doorType, requestedId);
@@ -882,7 +881,7 @@ namespace SongsOfConquest.Regions {
                     }
                 }
 
-                HashSet<Door> doors       = _mapCache.GetDoors(tilesToAssign, out DoorType doorType);
+                HashSet<Door> doors       = _mapCache.GetDoors(tilesToAssign, out Door doorType);
                 T             regionData  = new T();
                 
                 var newRegion = _regionData.CreateAndRegister(min, max, tilesToAssign, regionData, baseRegions, doors, doorType, nextRegionId);
@@ -1351,7 +1350,7 @@ namespace SongsOfConquest.Regions {
                             edgePositionsRight.Add(tile);
                         }
                         else {
-                            Debug.LogError($"Invalid tile neighbour ({neighbour.x}, {neighbour.y}) for tile ({tile.x}, {tile.y})");
+                            UnityEngine.Debug.LogError($"Invalid tile neighbour ({neighbour.x}, {neighbour.y}) for tile ({tile.x}, {tile.y})");
                         }
                     }
                 }
@@ -1393,7 +1392,7 @@ namespace SongsOfConquest.Regions {
                             if (tileCounter == 0) {
                                 topRegion = _regionData.GetRegion(neighbor);
                                 if (topRegion == null) {
-                                    Debug.LogError($"Couldn't find region for neighbour tile");
+                                    UnityEngine.Debug.LogError($"Couldn't find region for neighbour tile");
                                     abortLoop = true;
                                 }
                             }
@@ -1456,7 +1455,7 @@ namespace SongsOfConquest.Regions {
                             if (tileCounter == 0) {
                                 bottomRegion = _regionData.GetRegion(neighbor);
                                 if (bottomRegion == null) {
-                                    Debug.LogError($"Couldn't find region for neighbour tile");
+                                    UnityEngine.Debug.LogError($"Couldn't find region for neighbour tile");
                                     abortLoop = true;
                                 }
                             }
@@ -1523,7 +1522,7 @@ namespace SongsOfConquest.Regions {
                             if (tileCounter == 0) {
                                 leftRegion = _regionData.GetRegion(neighbor);
                                 if (leftRegion == null) {
-                                    Debug.LogError($"Couldn't find region for neighbour tile");
+                                    UnityEngine.Debug.LogError($"Couldn't find region for neighbour tile");
                                     abortLoop = true;
                                 }
                             }
@@ -1586,7 +1585,7 @@ namespace SongsOfConquest.Regions {
                             if (tileCounter == 0) {
                                 rightRegion = _regionData.GetRegion(neighbor);
                                 if (rightRegion == null) {
-                                    Debug.LogError($"Couldn't find region for neighbour tile");
+                                    UnityEngine.Debug.LogError($"Couldn't find region for neighbour tile");
                                     abortLoop = true;
                                 }
                             }

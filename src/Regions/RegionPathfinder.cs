@@ -4,12 +4,9 @@ using System.Linq;
 using Priority_Queue;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
-using SongsOfConquest.Common.Debug;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Factory;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Pools;
 using UnityEngine;
 using Zenject;
 
@@ -181,7 +178,7 @@ namespace SongsOfConquest.Regions
 
 			if (from.Id == to.Id)
 			{
-				Debug.LogError($"Trying to region pathfind to the same region:{from.Id}");
+				UnityEngine.Debug.LogError($"Trying to region pathfind to the same region:{from.Id}");
 				return Enumerable.Empty<RegionPathNode<T>>();
 			}
 
@@ -383,7 +380,7 @@ namespace SongsOfConquest.Regions
 					if (_aiTerrain == null)
 					{
 						// aiTerrain is optional, therefore it might be null. If there's no aiTerrain there's also no edge/door data to adjust position
-						Debug.LogWarning($"Lacking data to fine tune edges/doors between regions {current.Region.Id} and {previousNode.Region.Id}. Can result in suboptimal path");
+						UnityEngine.Debug.LogWarning($"Lacking data to fine tune edges/doors between regions {current.Region.Id} and {previousNode.Region.Id}. Can result in suboptimal path");
 					}
 					else if (!previousNode.Region.IsDoorRegion)
 					{
@@ -605,7 +602,7 @@ namespace SongsOfConquest.Regions
 			// A door not listed on the region is logged and gives no virtual neighbours.
 			if (!region.Doors.Contains(door))
 			{
-				Debug.LogError($"Door {door.Hash} is not listed as connected to region {region.Id}");
+				UnityEngine.Debug.LogError($"Door {door.Hash} is not listed as connected to region {region.Id}");
 				return;
 			}
 
@@ -619,7 +616,7 @@ namespace SongsOfConquest.Regions
 
 			if(!entity.TryGetComponent<ITeleportComponent>(out var teleportComponent))
 			{
-				Debug.LogError($"Found a door/entity (Id:{door.Hash}) registered as a portal but it had no teleport component");
+				UnityEngine.Debug.LogError($"Found a door/entity (Id:{door.Hash}) registered as a portal but it had no teleport component");
 				return;
 			}
 

@@ -1,14 +1,12 @@
 using Cinemachine;
 using Cinemachine.PostFX;
 using Fennelia.Cartography;
-using Fennelia.Extensions;
 using Fennelia.Sound;
 using SongsOfConquest.Client;
 using SongsOfConquest.Client.ConfigAndSettings;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Client.Settings;
-using SongsOfConquest.TMP;
 using System;
 using Unity.Mathematics;
 using UnityEngine;

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Fennelia.MapGenerator;
 using Newtonsoft.Json.Linq;
-using SongsOfConquest.ClientLogic.Runtime.Adventure.AdventureMapEntity;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.GameLogic.Runtime.AdventureMap;
 using Unity.Mathematics;
 
 // ReSharper disable ForCanBeConvertedToForeach

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SongsOfConquest.Common;
 using Fennelia.Analytics;
 using UnityEngine;
 

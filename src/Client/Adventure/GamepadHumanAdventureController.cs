@@ -5,7 +5,6 @@ using Fennelia.Utilities;
 using Fennelia.Utilities.Extensions;
 using SongsOfConquest.Client.Adventure.Map;
 using SongsOfConquest.Client.InputManagement;
-using SongsOfConquest.Client.InputManagement.CustomBindingProcessors;
 using SongsOfConquest.Client.Settings;
 using SongsOfConquest.Client.View;
 using SongsOfConquest.Common.Entities;

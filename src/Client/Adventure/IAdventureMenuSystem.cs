@@ -71,7 +71,7 @@ namespace SongsOfConquest.Client.Adventure
         /// </summary>
         void ShowRewardWorldNotification(int commanderId, params ArtifactTypes[] artifact);
         void ShowClaimedWorldNotification(Common.Gamestate.Facade.OnMapEntityClaimedPayload claimPayload);
-        void ShowPillageWorldNotification(Common.Gamestate.Facade.OnBuildingPillagedPayload pillagedPayload, string soundKey = null);
+        void ShowPillageWorldNotification(Common.Events.OnBuildingPillagedPayload pillagedPayload, string soundKey = null);
         /// <summary>
         /// Both text arguments default to empty.
         /// </summary>

@@ -49,6 +49,11 @@ namespace SongsOfConquest.Client.Battle
 		/// </summary>
 		Vector2Int HexPosition { get; }
 		ITransform WorldTransform { get; }
+		Vector3 WorldPosition { get; }
+		/// <summary>
+		/// Team whose colours effects played on this troop take; set before applying an effect.
+		/// </summary>
+		int EffectTeamId { get; set; }
 		ITransform ContainerTransform { get; }
 		List<Vector2Int> LastMovementPath { get; }
 		/// <summary>

@@ -5,7 +5,6 @@ namespace SongsOfConquest.Client.Battle
     using SongsOfConquest.Common;
     using SongsOfConquest.Common.Battle;
     using SongsOfConquest.Client.Entities;
-    using SongsOfConquest.Client.View.Audio;
     using SongsOfConquest.Client.View.Effects;
     using UnityEngine;
     using DG.Tweening;

@@ -25,5 +25,10 @@ namespace SongsOfConquest.Client.Entities
 		Bounds ColliderBounds { get; }
 		GameObject gameObject { get; }
 		MapEntityFogReporter FogReporter { get; }
+		/// <summary>
+		/// Where the view sits in the world, and the transform that places it.
+		/// </summary>
+		Vector3 WorldPosition { get; }
+		SongsOfConquest.Client.UI.ITransform WorldTransform { get; }
 	}
 }

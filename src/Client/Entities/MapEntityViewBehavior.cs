@@ -8,6 +8,7 @@ using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common.Entities;
 using UnityEngine;
 using Zenject;
+using SongsOfConquest.Client.Battle;
 
 namespace SongsOfConquest.Client.Entities {
     /// <summary>

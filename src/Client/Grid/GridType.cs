@@ -39,6 +39,10 @@ namespace SongsOfConquest.Client.Grid
 		/// <summary>
 		/// No overlay: a point of this type draws nothing.
 		/// </summary>
-		None
+		None,
+		/// <summary>
+		/// The plain square grid over the terrain.
+		/// </summary>
+		Rectangle
 	}
 }

@@ -177,7 +177,7 @@ namespace SongsOfConquest.Client.InputManagement
 
             var actions = new HashSet<ActionReference>(_callbacks.Select(r => r.Callback.Action));
             actions.UnionWith(_heldBefore);
-            actions.UnionWith(KnownActions());
+            actions.UnionWith(_knownActions);
             _heldNow.Clear();
             _valuesNow.Clear();
             foreach (var action in actions)
@@ -214,6 +214,8 @@ namespace SongsOfConquest.Client.InputManagement
                     ValueOf(_valuesBefore, action));
             }
         }
+
+        private static readonly ActionReference[] _knownActions = KnownActions().ToArray();
 
         private static IEnumerable<ActionReference> KnownActions()
         {

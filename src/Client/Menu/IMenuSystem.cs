@@ -65,7 +65,7 @@ namespace SongsOfConquest.Client.Menu
         /// Brings menus in line with the adventure state; isForceResync asks for a resync even when
         /// already in step.
         /// </summary>
-        public void SyncAdventureState(bool isForceResync, bool isInBattle, IGame game, NetworkLocation networkLocation, MapSettings mapSettings, FactionTypes mainFaction);
+        public void SyncAdventureState(bool isForceResync, bool isInBattle, IGame game, NetworkLocation networkLocation, MapSettings mapSettings, FactionTypes mainFaction = FactionTypes.None);
         public void SyncBattleState(bool isForceResync, IGame game, NetworkLocation networkLocation, GameMode gameMode);
 
         public void HidePause();

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SongsOfConquest.Client.GameProperties;
 using SongsOfConquest.Client.Menu.Tooltip;
 using UnityEngine;
 using Zenject;

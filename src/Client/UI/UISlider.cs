@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using Fennelia.Sound;
 using Fennelia.Utilities;
-using SongsOfConquest.Client.CameraManagement;
 using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.InputManagement.Screen;
 using SongsOfConquest.Client.Menu;

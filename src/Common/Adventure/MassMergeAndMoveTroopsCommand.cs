@@ -85,7 +85,7 @@ namespace SongsOfConquest.Common.Adventure
                 };
                 
                 if(request.SortByCost) {
-                    sourceTroopStates.Sort(_facade.Troops.CompareByCost);
+                    Array.Sort(sourceTroopStates, _facade.Troops.CompareByCost);
                     sourceTroopStates = sourceTroopStates.Reverse().ToArray();
                 }
                 

@@ -34,9 +34,10 @@ namespace SongsOfConquest.Common.Ai
     }
 
     [UsedImplicitly]
-    public class BlockedMovementData : IAiScriptedData
+    public class BlockedMovementData : IAiScriptedData, IAiRegistryData
     {
         public ITeamState Team { get; }
+        public int TeamId => Team.Id;
         public HashSet<Vector2Int> BlockedPositions;
         
         public BlockedMovementData(ITeamState team, HashSet<Vector2Int> blockedPositions)

@@ -1,6 +1,7 @@
 using System;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate.Facade;
 using Zenject;
 

@@ -28,7 +28,7 @@ namespace SongsOfConquest.Common.Ai
 
             // A missing region is logged and cached as FoundRegion false with a null Region, so
             // callers should check the flag before using the region.
-            IRegion<AdventureRegionData> region = _regionManager.GetRegion(mapEntity);
+            IRegion<AdventureRegionData> region = _regionManager.GetRegion(mapEntity, -1);
             if (region == null)
             {
                 foundRegion = false;

@@ -143,7 +143,7 @@ namespace SongsOfConquest.Common.Ai
                     null, 
                     meleeTroops,
                     garrisonMelee,
-                    rangedModifier: rangedModifier);
+                    troopModifier: rangedModifier);
                 var threatValue = meleeThreatValue + rangedThreatValue;
                 // Perception is only scaled for non-neutral defenders, because neutral holders are
                 // not scored as another team's army.

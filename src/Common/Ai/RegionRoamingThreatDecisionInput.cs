@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SongsOfConquest.Common.Ai.Adventure;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Regions;

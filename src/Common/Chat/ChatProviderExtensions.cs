@@ -15,7 +15,7 @@ namespace SongsOfConquest.Common.Chat
 
             for (int i = 0; i < provider.ChatContainers.Count; i++)
             {
-                if (provider.ChatContainers[i].teamId == teamId)
+                if (provider.ChatContainers[i].TeamId == teamId)
                 {
                     return provider.ChatContainers[i];
                 }

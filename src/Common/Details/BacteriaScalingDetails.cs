@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Factions;
 using SongsOfConquest.Common.Localization;
 using UnityEngine;
 
@@ -19,7 +18,7 @@ namespace SongsOfConquest.Common.Details {
         
         public void Draw(IDetailsDrawer drawer, ILocalizationHandler loc) {
             var text = GetDescription(loc);
-            drawer.AddText(text, FontType.NormalText, SongsOfConquest.Client.HorizontalAlignment.Left, SongsOfConquest.Client.VerticalAlignment.Top, FontColor.DarkBrown);
+            drawer.AddText(text, FontType.NormalText, SongsOfConquest.Common.Details.HorizontalAlignment.Left, SongsOfConquest.Common.Details.VerticalAlignment.Top, FontColor.DarkBrown);
         }
         
         public string GetDescription(ILocalizationHandler loc) {
@@ -47,7 +46,7 @@ namespace SongsOfConquest.Common.Details {
                     return loc.GetText($"Bacterias/ScalingDetails/LevelIntervalFormat/{ScalingData.ScalingEffect}/{ScalingData.CustomEffectTarget}", ScalingData.LevelInterval);
                 case BacteriaScalingEffect.AddToCustomValue:
                     return loc.GetText($"Bacterias/ScalingDetails/LevelIntervalFormat/{ScalingData.ScalingEffect}/{ScalingData.CustomEffectTarget}",
-                        new q<int, int>(ScalingData.LevelInterval, ScalingData.AddToCustomValue));
+                        ScalingData.LevelInterval, ScalingData.AddToCustomValue);
                 default:
                     return string.Empty;
             }

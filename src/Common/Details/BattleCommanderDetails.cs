@@ -7,7 +7,6 @@ using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Levels;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Skills;
-using SongsOfConquest.Common.Units;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Details

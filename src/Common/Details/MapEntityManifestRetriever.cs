@@ -93,7 +93,7 @@ namespace SongsOfConquest.Common.Details
 				WallsDetails = new List<AdventureMapEntityLevelDetails>()
 			};
 
-			RequirementsDetails requirementDetails = null;
+			BuildingRequirementsDetails requirementDetails = null;
 			if (entity.HasComponentBlueprint<IsBuildingComponent>())
 			{
 				var buildingComponent = entity.GetComponentBlueprint<IsBuildingComponent>();

@@ -7,8 +7,8 @@ using SongsOfConquest.Common;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Localization;
 using UnityEngine;
-using HorizontalAlignment = SongsOfConquest.Client.HorizontalAlignment;
-using VerticalAlignment = SongsOfConquest.Client.VerticalAlignment;
+using HorizontalAlignment = SongsOfConquest.Common.Details.HorizontalAlignment;
+using VerticalAlignment = SongsOfConquest.Common.Details.VerticalAlignment;
 
 namespace SongsOfConquest.Common.Details {
     /// <summary>

@@ -284,5 +284,14 @@ namespace SongsOfConquest.Common.Entities
 
             return Enumerable.Empty<TroopReference>();
         }
+
+        /// <summary>
+        /// The recruitment pool the entity sells troops from, whichever kind of pool it is; null
+        /// when it sells none.
+        /// </summary>
+        public static IRecruitmentPoolComponent GetRecruitmentPoolType(this IMapEntity entity)
+        {
+            return entity.TryGetComponent<IRecruitmentPoolComponent>(out var recruitmentPool) ? recruitmentPool : null;
+        }
     }
 }

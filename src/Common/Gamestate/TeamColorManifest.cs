@@ -35,6 +35,8 @@ namespace SongsOfConquest.Common.Gamestate
 
             Container.Bind<ITeamColorManifest>().To<Manifest>()
                 .AsSingle();
+            // The manifest asks which add-ons are owned.
+            AddonInstaller.Install(Container);
         }
 
         private ColorCollection SampleColor(int team)

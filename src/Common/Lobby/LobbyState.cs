@@ -243,6 +243,11 @@ namespace SongsOfConquest.Common.Lobby {
 
     [Serializable]
 	public class LobbyPlayerSettings {
+		/// <summary>
+		/// Faction index meaning "no faction picked, random at start"; computer teams begin with it.
+		/// </summary>
+		public const int FactionIndexRandom = (int)FactionTypes.NEUTRAL_FACTION_INDEX;
+
 		//marketplace
 		public bool StartWithMarketplace;
 

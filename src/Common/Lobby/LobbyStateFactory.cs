@@ -18,6 +18,7 @@ using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.Pool;
 
 namespace SongsOfConquest.Common.Lobby
 {
@@ -227,7 +228,7 @@ namespace SongsOfConquest.Common.Lobby
                     mapProviderData = providers[ 0 ];
                 }
 
-                UniTask<MapFormat> getLevel = _mapProvider.GetLevel(mapProviderData.Value, null, default, forceSave: true);
+                UniTask<MapFormat> getLevel = _mapProvider.GetLevel(mapProviderData.Value, null, default, ensureCompability: true);
                 while (getLevel.GetAwaiter().IsCompleted == false)
                 {
                     yield return null;

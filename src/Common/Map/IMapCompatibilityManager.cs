@@ -1,7 +1,5 @@
 namespace SongsOfConquest.Common.Map
 {
-	using VParam = SongsOfConquest.Common.Gamestate.Vision.VisionParameters;
-
 	/// <summary>
 	/// Brings a map's data into the current format; isSaveGame marks data from a saved game.
 	/// </summary>

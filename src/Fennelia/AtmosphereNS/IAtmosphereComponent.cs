@@ -6,7 +6,7 @@ namespace Fennelia.AtmosphereNS
     /// A place on the map with its own weather: full strength within Radius, fading out over
     /// BlendDistance beyond it.
     /// </summary>
-    public interface IAtmosphereComponent
+    public interface IAtmosphereComponent : SongsOfConquest.Common.Entities.IMapEntityComponent
     {
         float3 Position { get; }
         float Radius { get; }

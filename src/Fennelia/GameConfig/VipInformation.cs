@@ -8,5 +8,7 @@ namespace Fennelia.GameConfig
     {
         public string name;
         public string description;
+        /// <summary>Labels shown with the user's details; empty when the config lists none.</summary>
+        public string[] tags = Array.Empty<string>();
     }
 }

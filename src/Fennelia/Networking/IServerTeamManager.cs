@@ -25,5 +25,8 @@ namespace Fennelia.Networking
 
         /// <summary>Removes every slot that has neither a client nor computer control.</summary>
         void RemoveAllEmpty();
+
+        /// <summary>Removes the slot of this team, whoever plays it.</summary>
+        void Remove(int teamId);
     }
 }

@@ -86,5 +86,10 @@ namespace Fennelia.Networking
         {
             _registry.RemoveWhere(team => !team.HasClient && !team.IsComputerControlled);
         }
+
+        public void Remove(int teamId)
+        {
+            _registry.RemoveWhere(team => team.TeamID == teamId);
+        }
     }
 }

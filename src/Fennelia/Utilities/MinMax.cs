@@ -15,7 +15,7 @@ namespace Fennelia.Utilities
             this.max = max;
         }
 
-        public float average => (min + max) * 0.5f;
+        public int average => (min + max) / 2;
 
         /// <summary>A uniformly chosen value between min and max, both included.</summary>
         public int GetRandomValue()

@@ -80,6 +80,9 @@ namespace Fennelia.Utilities
             CurrentStateType = stateType;
             CurrentTransitionState = TransitionState.Initializing;
             next.OnEnter?.Invoke();
+            // Entering has finished: the new state now runs, and a change asked for from here on is
+            // no longer one made in the middle of a transition.
+            CurrentTransitionState = TransitionState.Updating;
         }
 
         public void Update()

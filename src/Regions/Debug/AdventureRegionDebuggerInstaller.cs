@@ -1,10 +1,7 @@
 using Fennelia.Networking;
-using Fennelia.Networking.Client;
-using Fennelia.Networking.Server;
 using Newtonsoft.Json;
 using SongsOfConquest.Client;
 using SongsOfConquest.Common.Events;
-using SongsOfConquest.Common.Gamestate.Transformers;
 using SongsOfConquest.Server;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,15 +1,9 @@
 using Fennelia.Collections;
 using Fennelia.Networking;
-using Fennelia.Networking.Client;
-using Fennelia.Networking.Server;
 using Newtonsoft.Json;
-using SongsOfConquest.Battle;
 using SongsOfConquest.Client;
-using SongsOfConquest.Common.Battle.EventPayloads;
 using SongsOfConquest.Common.Events;
-using SongsOfConquest.Common.Gamestate.Transformers;
 using SongsOfConquest.Server;
-using SongsOfConquest.Server.MapGenerators.Battle;
 using UnityEngine;
 using Zenject;
 

@@ -56,8 +56,8 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 		}
 
 		public void Tick() {
-			// Applies at most one queued state per tick, and only once the current state has had its
-			// first update (Updating), that is when no transition is still running.
+			// Applies at most one queued state per tick, and only once the current state has finished
+			// entering (Updating), that is when no transition is still running.
 			if (_stateQueue.Count > 0 && _stateMachine.CurrentTransitionState == TransitionState.Updating) {
 				ChangeState(_stateQueue.Dequeue(), true);
 			}

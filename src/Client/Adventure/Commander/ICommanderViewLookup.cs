@@ -36,5 +36,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 		Vector2Int TilePosition { get; }
 		CommanderUsageType Usage { get; }
 		Bounds ColliderBounds { get; }
+		Vector3 WorldPosition { get; }
+		SongsOfConquest.Client.UI.ITransform WorldTransform { get; }
 	}
 }

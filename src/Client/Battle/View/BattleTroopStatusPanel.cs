@@ -582,7 +582,8 @@ namespace SongsOfConquest.Client.Battle.View
 
                     notification.Show(_troopAbilityIcon.transform.position,
                         _currentAbility.Icon,
-                        _localizationHandler.GetText(_currentAbility.NameKey));
+                        _localizationHandler.GetText(_currentAbility.NameKey),
+                        false);
                     _troopAbilityIcon.GetImage().DOFade(0f, 0.2f).SetEase(Ease.InCubic);
                 }
             }

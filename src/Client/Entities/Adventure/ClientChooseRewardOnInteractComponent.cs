@@ -10,7 +10,6 @@ using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Factions;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Penalties;
 using SongsOfConquest.Common.Rewards;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Fennelia.Utilities;
-using SongsOfConquest.Client.Loading.Menu.Loading;
 using SongsOfConquest.Common.Utilities;
 using Fennelia.Sound;
 using SongsOfConquest.Client.InputManagement;

@@ -1006,7 +1006,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             return null;
         }
 
-        public (IMapEntity entity, float recruitmentScore) GetBestRecruitmentLocationInRegion(IRegion<AdventureRegionData> region, ICommanderState commander)
+        public (IMapEntity recruitmentEntity, float score) GetBestRecruitmentLocationInRegion(IRegion<AdventureRegionData> region, ICommanderState commander)
         {
             IMapEntity bestEntity = null;
             // Starting at zero means locations with a zero or negative score are never chosen, and
@@ -1049,13 +1049,12 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             switch (entity.Category)
             {
-                case MapEntityCategory.Resource:
+                case MapEntityCategory.Pickup:
                 case MapEntityCategory.Artifact:
-                case MapEntityCategory.Treasure:
                 case MapEntityCategory.Building:
-                case MapEntityCategory.Shrine:
-                case MapEntityCategory.Dwelling:
-                case MapEntityCategory.Mine:
+                case MapEntityCategory.Utility:
+                case MapEntityCategory.TroopDwelling:
+                case MapEntityCategory.ResourceGenerator:
                 case MapEntityCategory.Experience:
                     return true;
             }
@@ -1245,7 +1244,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         public bool IsBetterAtFighting(ICommanderState commander, ICommanderState commanderToCheckIsBetter)
         {
             // A higher fight score counts as better.
-            return commander.GetFightScore() < commanderToCheckIsBetter.GetFightScore();
+            return AiCommanderExtensions.GetFightScore(commander) < AiCommanderExtensions.GetFightScore(commanderToCheckIsBetter);
         }
 
         public bool IsRegionBusy(ICommanderState commander, IRegion<AdventureRegionData> region, SelectReason selectReason)

@@ -391,7 +391,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             // and once to sum the costs.
             var armyRecruits = Blackboard.GetObjects<CommanderRecruitArmyBlackboardObject>()
                 .Where(bo => _adventureFacade.Commanders.Get(bo.CommanderId)?.TeamId == team.Id)
-                .Select(r => r.ExpectedCost);
+                .SelectMany(r => team.Ai.Budget.Entries.Where(e => r.HasBudgetEntry && e.Id == r.BudgetEntryId).Select(e => e.Cost));
 
             var any = false;
             foreach (var cost in armyRecruits)

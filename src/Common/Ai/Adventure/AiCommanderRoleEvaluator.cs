@@ -3,6 +3,7 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Adventure.Commands;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Events;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Gamestate.Facade;
@@ -96,7 +97,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             // Only a default setup triggers evaluation; other setup reasons are left to the sync
             // handler.
-            if (reason == SetupReason.Default)
+            if (reason == SetupReason.NewGame)
             {
                 foreach (var team in _adventureFacade.Teams.All)
                 {

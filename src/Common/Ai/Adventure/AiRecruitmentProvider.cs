@@ -49,7 +49,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 return commanderStates.Select((deadCommander) =>
                 {
                     var reviveOption = _aiPool.Option.Take<Options.ReviveCommanderOption>();
-                    reviveOption.Reinitialize(deadCommander, entity);
+                    reviveOption.Reinitialize(team, deadCommander, entity);
                     return reviveOption as IAiOption<IDecisionInput>;
                 });
             }).ToList();

@@ -168,7 +168,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             const int goldSpendingStep = 1000;
             foreach (var resourceType in Enum.GetValues(typeof(ResourceType)).Cast<ResourceType>())
             {
-                if (resourceType == ResourceType.Gold || resourceType == ResourceType.None) continue;
+                if (resourceType == ResourceType.Gold || !Enum.IsDefined(typeof(ResourceType), resourceType)) continue;
 
                 int amountToSell = GetSellableAmount(team, resourceType);
                 if (amountToSell > 0)

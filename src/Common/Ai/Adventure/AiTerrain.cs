@@ -173,7 +173,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                         || !mapEntity.TryGetComponent(out IWallsComponent wallsComponent)
                         || wallsComponent.Level <= 1) { continue; }
 
-                    HashSet<Vector2Int> positionsWithinWalls = LevelUpMapEntityWallsCommand.AllPointsWithinTownWithWalls(mapEntity);
+                    HashSet<Vector2Int> positionsWithinWalls = new HashSet<Vector2Int>(LevelUpMapEntityWallsCommand.AllPointsWithinTownWithWalls(mapEntity));
                     // A commander standing inside such walls is not added through its region; it
                     // is reached through the town's gates.
                     if (!positionsWithinWalls.Contains(enemyCommander.Position)) { continue; }
@@ -722,7 +722,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                 switch (node.Connection.EntranceType) {
                     case EntranceType.FromEdge: {
                         if (!IsValidNearestConnectionEdge(commander, node.Connection.Edge)) { break; }
-                        IEnumerable<Vector2Int> points = node.Connection.Edge.Hash.ExtractEdgeData().Positions;
+                        IEnumerable<Vector2Int> points = RegionUtilities.ExtractEdgeData(node.Connection.Edge.Hash).Positions;
                         nearest = points.OrderBy(p => { return Vector2Int.Distance(commander.Position, p); }).First();
                         foundConnectionPosition = true;
                         // The first usable edge does not stop the loop; a second one does, and the
@@ -786,7 +786,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
         /// Usable only if the edge has tiles and the commander stands on none of them.
         /// </summary>
         private bool IsValidNearestConnectionEdge(ICommanderState commander, Edge edge) {
-            IEnumerable<Vector2Int> points = edge.Hash.ExtractEdgeData().Positions;
+            IEnumerable<Vector2Int> points = RegionUtilities.ExtractEdgeData(edge.Hash).Positions;
             bool invalidEdge = points.Any();
             foreach (Vector2Int point in points) {
                 if (!IsValidNearestConnectionPosition(commander, point)) {

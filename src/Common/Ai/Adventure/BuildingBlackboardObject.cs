@@ -75,7 +75,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         /// </summary>
         public void AddNeed(ResourceType resourceType, int need)
         {
-            if (resourceType == ResourceType.None)
+            if (!Enum.IsDefined(typeof(ResourceType), resourceType))
             {
                 return;
             }

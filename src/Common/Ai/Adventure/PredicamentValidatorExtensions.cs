@@ -20,7 +20,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
           // When the start check is on, an entry also needs a build plan for this conversion type
           // that is marked suitable as first.
-          isSuitable = e.Preference.BuildPlans.Any(bp => bp.ApplicableFor == convertType && bp.IsSuitableAsFirst);
+          isSuitable = e.Preference.BuildPlans.Any(bp => (int)bp.ApplicableFor == (int)convertType && bp.IsSuitableAsFirst);
         }
 
         // An entry with no priority conditions never ranks as prioritized.

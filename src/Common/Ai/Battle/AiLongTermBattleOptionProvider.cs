@@ -238,8 +238,7 @@ namespace SongsOfConquest.Common.Ai.Battle
 							troop,
 							DamageType.Melee,
 							enemy.Stats.Size,
-							troop.Stats.Size,
-							includeAttackChance: true);
+							troop.Stats.Size);
 						// Reachable if the troop would survive the worst-case retaliation: size 10
 						// against a max kill of 10 is not enough, a max kill of 9 is.
 						if(troop.Stats.Size - attackPreview.KillRange.max > 0)

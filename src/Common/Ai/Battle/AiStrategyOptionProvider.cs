@@ -218,7 +218,7 @@ namespace SongsOfConquest.Common.Ai.Battle {
         }
 
         bool IsSupporter(IBattleTroopState troop) {
-            AbilityDefinition troopAbility = _troopAbilityUtility.GetAbilityDefinition(troop.Id);
+            ITroopAbilityDefinition troopAbility = _troopAbilityUtility.GetAbilityDefinition(troop.Id);
             TroopAbilityType abilityType = (TroopAbilityType) troopAbility.Id;
             if (!abilityType.IsSupport()) {
                 return false;

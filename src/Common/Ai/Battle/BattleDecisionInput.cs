@@ -699,7 +699,7 @@ namespace SongsOfConquest.Common.Ai.Battle
                 {
                     if (ZoneOfControlTriggerSystem.ExertsZoneOfControl(troop, enemy, path[i], BattleFacade.Level))
                     {
-                        AttackPreview attackPreview = BattleFacade.Troops.GetAttackPreview(enemy, troop, DamageType.Melee, forcePreRetaliation:true);
+                        AttackPreview attackPreview = BattleFacade.Troops.GetAttackPreview(enemy, troop, DamageType.Melee);
                         damage += attackPreview.DamageRange.average;
                     }
                 }

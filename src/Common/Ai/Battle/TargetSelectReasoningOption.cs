@@ -113,7 +113,7 @@ namespace SongsOfConquest.Common.Ai.Battle
 
             // Extra considerations come from the editable provider after the two built-in ones,
             // using the same acting and target troops as context.
-            var context = new BattleOptionContext(_actingTroop, _targetTroop);
+            var context = new BattleOptionContext(_actingTroop, _targetTroop, null, null);
             _editableConsiderationProvider.Populate(this, AiPool, context);
         }
 

@@ -54,7 +54,7 @@ namespace SongsOfConquest.Common.Battle.Bacterias
 
             public string GetDebugInfo()
             {
-                return String.Join(" - ", Entries);
+                return String.Join<AddBacteriaCommandEntry>(" - ", Entries);
             }
         }
 

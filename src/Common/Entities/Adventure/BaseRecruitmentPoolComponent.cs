@@ -1,7 +1,6 @@
 using Fennelia.Networking.Commands;
 using Fennelia.UtilityAI;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Client.Menu.Adventure;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Client.Menu.Adventure;
 using SongsOfConquest.Common.Economy;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Fennelia.Networking.Commands;
-using SongsOfConquest.Common.Models;
 using SongsOfConquest.Common.Penalties;
 using SongsOfConquest.Common.Rewards;
 using UnityEngine;

@@ -6,7 +6,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Map;
 using Fennelia.Networking;

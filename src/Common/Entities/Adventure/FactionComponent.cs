@@ -1,7 +1,6 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Foundry;
 using System;
 using UnityEngine;
 

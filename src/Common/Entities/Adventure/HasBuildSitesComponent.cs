@@ -5,7 +5,6 @@ using Fennelia.GameConfig;
 using Fennelia.Utilities;
 using System.Linq;
 using UnityEngine;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;

@@ -1,5 +1,4 @@
 using System;
-using Fennelia.Debugging.ValueMonitor;
 using Newtonsoft.Json;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities.Adventure;

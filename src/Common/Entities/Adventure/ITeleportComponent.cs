@@ -25,6 +25,13 @@ namespace SongsOfConquest.Common.Entities.Adventure
         /// Raised with the position reached when the teleporter is used.
         /// </summary>
         public Action<Vector2Int> OnTeleporterUsed { get; set; }
+
+        /// <summary>
+        /// The first tile this teleporter leads to, whoever asks: the first named target found on
+        /// the map, or the first set location. Ownership rules and spawn point corrections are not
+        /// applied. False when it leads nowhere.
+        /// </summary>
+        bool TryGetTargetPosition(out Vector2Int position);
     }
 
     /// <summary>

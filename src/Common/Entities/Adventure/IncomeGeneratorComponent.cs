@@ -6,7 +6,6 @@ using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;
 using System;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 using UnityEngine.Serialization;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -9,7 +9,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

@@ -7,7 +7,6 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 using UnityEngine.Serialization;
 
 namespace SongsOfConquest.Common.Entities.Adventure

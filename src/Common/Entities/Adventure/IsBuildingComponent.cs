@@ -5,7 +5,6 @@ using Fennelia.UtilityAI;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure.Action;
-using SongsOfConquest.Common.IndirectConsequences;
 using SongsOfConquest.Common.Economy;
 using UnityEngine;
 using Zenject;

@@ -8,7 +8,6 @@ using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu;
-using SongsOfConquest.Client.Menu.Adventure;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;

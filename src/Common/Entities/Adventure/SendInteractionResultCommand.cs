@@ -8,7 +8,6 @@ using SongsOfConquest.Common.Adventure;
 using Zenject;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Messaging;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Gamestate;

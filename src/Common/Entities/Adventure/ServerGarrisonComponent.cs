@@ -4,7 +4,6 @@ using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking.Commands;
 using Fennelia.Networking;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 
 namespace SongsOfConquest.Common.Entities.Adventure
 {

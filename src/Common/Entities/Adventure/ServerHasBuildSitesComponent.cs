@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Gamestate.State.Providers;
 
 using UnityEngine;
 using SongsOfConquest.LevelEditor;

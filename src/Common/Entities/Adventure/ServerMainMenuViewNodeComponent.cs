@@ -1,7 +1,6 @@
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Ai;
-using SongsOfConquest.Common.Gamestate.Foundry;
 using Zenject;
 
 namespace SongsOfConquest.Common.Entities.Adventure

@@ -256,6 +256,44 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
         public void SetProvider(ITeleportComponentProvider provider) => _provider = provider;
 
+        public bool TryGetTargetPosition(out Vector2Int position)
+        {
+            position = Vector2Int.zero;
+            if (OverridableData is null)
+            {
+                return false;
+            }
+
+            switch (TeleportType)
+            {
+                case TeleportComponentType.Target:
+                    var teleportLookup = _adventureFacade.MapEntities.GetAllTeleportIdentifiersAndLocations();
+                    for (int i = 0; OverridableData.Targets != null && i < OverridableData.Targets.Count; i++)
+                    {
+                        if (OverridableData.Targets[i].name != null &&
+                            teleportLookup.TryGetValue(OverridableData.Targets[i].name, out position))
+                        {
+                            return true;
+                        }
+                    }
+                    break;
+                case TeleportComponentType.Location:
+                    for (int i = 0; OverridableData.Locations != null && i < OverridableData.Locations.Count; i++)
+                    {
+                        // (0,0) means "no position", as in TryGetTargets.
+                        if (OverridableData.Locations[i] != Vector2Int.zero)
+                        {
+                            position = OverridableData.Locations[i];
+                            return true;
+                        }
+                    }
+                    break;
+            }
+
+            position = Vector2Int.zero;
+            return false;
+        }
+
         public Action<Vector2Int> OnTeleporterUsed { get; set; }
 
         public override MapEntityValidationResult CanInteract(int interactorId)

@@ -6,7 +6,6 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Commanders;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using Zenject;

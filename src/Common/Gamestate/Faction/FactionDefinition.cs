@@ -220,5 +220,13 @@ namespace SongsOfConquest.Common.Gamestate.Faction
 			public UnitDefinition Upgraded;
 			public UnitDefinition SuperUpgraded;
 		}
+
+		[SerializeField]
+		private SongsOfConquest.Common.Ai.Adventure.AiScheme _aiScheme = new SongsOfConquest.Common.Ai.Adventure.AiScheme();
+
+		/// <summary>
+		/// The plans the AI picks from when it plays this faction.
+		/// </summary>
+		public SongsOfConquest.Common.Ai.Adventure.IAiScheme AiScheme => _aiScheme ??= new SongsOfConquest.Common.Ai.Adventure.AiScheme();
 	}
 }

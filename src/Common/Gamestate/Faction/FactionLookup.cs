@@ -12,7 +12,6 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Unit;
 using SongsOfConquest.Common.Research;
-using SongsOfConquest.Common.Tools;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Gamestate.Faction

@@ -8,8 +8,6 @@ namespace SongsOfConquest.Common.Map.Cache
     /// </summary>
     public interface IMapPositionCacheItem<T>
     {
-        int Width { get; }
-        int Height { get; }
         bool IsDirty { get; set; }
         T GetValue(Vector2Int point);
         void SetValue(Vector2Int point, T value);
@@ -17,6 +15,5 @@ namespace SongsOfConquest.Common.Map.Cache
         /// Resizes the grid; a real size change drops every stored value.
         /// </summary>
         void SetMapSize(Vector2Int size);
-        void Clear();
     }
 }

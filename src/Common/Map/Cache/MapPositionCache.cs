@@ -17,9 +17,6 @@ namespace SongsOfConquest.Common.Map.Cache
 
         public IMapPositionCacheItem<float> TravelCost => _travelCost;
 
-        public int Width => _travelCost.Width;
-        public int Height => _travelCost.Height;
-
         public virtual void SetMapSize(Vector2Int size)
         {
             _travelCost.SetMapSize(size);

@@ -127,7 +127,7 @@ namespace SongsOfConquest.Common.Objectives.WinConditions
         private void HandleMapEntityClaimed(OnMapEntityClaimedPayload payload)
         {
             // Only claims of beacons affect objectives; any other claimed entity is ignored.
-            if (_adventureFacade.MapEntities.Get(payload.MapEntityId).BlueprintId != (ushort)AdventureEntityId.Beacon_0)
+            if (_adventureFacade.MapEntities.Get(payload.MapEntityId).BlueprintId != (ushort)AdventureMapEntities.Beacon)
             {
                 return;
             }
@@ -218,9 +218,9 @@ namespace SongsOfConquest.Common.Objectives.WinConditions
         private void UpdateBeacons(WinConditionObjective teamObjective)
         {
             // The target is rounded up. For example, 7 beacons at 0.5 gives 4.
-            var maxBeacons = Mathf.CeilToInt(_adventureFacade.MapEntities.GetAllOfType((ushort)AdventureEntityId.Beacon_0).Count() * _gameConfig.GetBeaconsClaimPercentage());
+            var maxBeacons = Mathf.CeilToInt(_adventureFacade.MapEntities.GetAllOfType((ushort)AdventureMapEntities.Beacon).Count() * _gameConfig.GetBeaconsClaimPercentage());
             // Counts beacons owned by the whole partnership, so allied teams share progress.
-            var beaconsClaimed = _adventureFacade.MapEntities.GetAllPartnershipOwnedEntitiesOfType(teamObjective.teamId, (ushort)AdventureEntityId.Beacon_0).Count();
+            var beaconsClaimed = _adventureFacade.MapEntities.GetAllPartnershipOwnedEntitiesOfType(teamObjective.teamId, (ushort)AdventureMapEntities.Beacon).Count();
             teamObjective.objective.maxValue = maxBeacons;
             teamObjective.objective.currentValue = beaconsClaimed;
         }

@@ -8,6 +8,7 @@ using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Server.ServerSystem;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using System;
 using System.Linq;

@@ -4,7 +4,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
     using Gamestate;
     using Fennelia.Utilities; //  For Async type
     using UnityEngine;          //  For Debug logging
-    using Adventure;
+    using SongsOfConquest.Common.Adventure;
 
     /// <summary>
     /// Pooled attack of one commander on another that always chooses to fight rather than flee.

@@ -4,7 +4,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
     using Gamestate;
     using Fennelia.Utilities; //  For Async type
     using UnityEngine;          //  For Debug logging
-    using Adventure;
+    using SongsOfConquest.Common.Adventure;
 
     /// <summary>
     /// Pooled action that engages a hostile commander with the AcceptJoin handling, so the hostile

@@ -6,7 +6,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
     using Gamestate;
     using Fennelia.Networking.Commands;   //  For ICommandProcessor
     using Fennelia.Utilities; //  For Async type
-    using Adventure;
+    using SongsOfConquest.Common.Adventure;
 
     /// <summary>
     /// Marks the AI team ready to end the round.

@@ -278,7 +278,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
             // matches the site size.
             foreach (var buildingType in _buildingTypes)
             {
-                if (buildingType == ConvertTownBuildingType.Invalid ||
+                if ((int)buildingType < 0 ||
                     (buildingType >= ConvertTownBuildingType.Town && buildingType <= ConvertTownBuildingType.LargeSettlement))
                 {
                     continue;

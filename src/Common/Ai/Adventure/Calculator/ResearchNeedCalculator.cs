@@ -206,7 +206,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
         {
             // Any custom effect other than None scores a flat 0.2, regardless of which effect it
             // is.
-            if(customEffect.CustomEffect == CustomBacteriaEffectTypes.None)
+            if(customEffect.CustomEffect == GenericBacteriaCustomEffect.None)
             {
                 return 0;
             }

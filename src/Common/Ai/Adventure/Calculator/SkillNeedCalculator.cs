@@ -172,7 +172,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 
 		private AiUtilityScore EssenceScore(ICommanderState commander, EssenceType type)
 		{
-			commander.CalculatePrimaryAndSecondaryEssenceTypes(out _, out var primaryTypes, out var secondaryTypes);
+			AiCommanderExtensions.CalculatePrimaryAndSecondaryEssenceTypes(commander, out _, out var primaryTypes, out var secondaryTypes);
 
 			if (primaryTypes.Contains(type))
 			{
@@ -214,7 +214,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 		{
 			if (IsMagician(commander))
 			{
-				commander.CalculatePrimaryAndSecondaryEssenceTypes(out _, out var primaryTypes, out var secondaryTypes);
+				AiCommanderExtensions.CalculatePrimaryAndSecondaryEssenceTypes(commander, out _, out var primaryTypes, out var secondaryTypes);
 
 				// Any essence other than Order, whether primary or secondary, raises Channeling
 				// from VeryRarely to Rarely. An Order-only magician, or one with no essences,
@@ -638,7 +638,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 				return true;
 			}
 
-			commander.CalculatePrimaryAndSecondaryEssenceTypes(out var possibleEssences, out _, out _);
+			AiCommanderExtensions.CalculatePrimaryAndSecondaryEssenceTypes(commander, out var possibleEssences, out _, out _);
 			// A commander counts as a magician with a magic specialization, or with at least two
 			// essence entries of value 1 or more.
 			if (possibleEssences.Count(kvp => kvp.Value >= 1) >= 2)

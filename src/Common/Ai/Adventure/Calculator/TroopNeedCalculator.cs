@@ -113,7 +113,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
                 // Starts at 0.5; each matching primary essence adds 0.3 and each matching
                 // secondary 0.15.
                 var score = 0.5f;
-                _commander.CalculatePrimaryAndSecondaryEssenceTypes(out _, out var primaryE, out var secondaryE);
+                AiCommanderExtensions.CalculatePrimaryAndSecondaryEssenceTypes(_commander, out _, out var primaryE, out var secondaryE);
                 
                 foreach (var type in primaryE)
                 {

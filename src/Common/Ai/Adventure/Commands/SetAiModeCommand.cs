@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                 
                 // The turn order is resorted only when the adventure mode actually changes and
                 // teams do not all move at once.
-                if (_adventureFacade.Teams.CurrentTurnStyle != TurnStyle.AllAtOnce && team.AiMode != request.Mode)
+                if (_adventureFacade.Teams.CurrentTurnStyle != TurnStyle.AdaptiveSimultaneous && team.AiMode != request.Mode)
                 {
                     if (request.SettingRealm == Realm.Adventure || request.SettingRealm == Realm.Both)
                     {

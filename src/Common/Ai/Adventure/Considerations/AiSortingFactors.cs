@@ -6,7 +6,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Considerations
     /// </summary>
     public enum AiSortingFactors
     {
-        Default = 0,
         Extreme = 1000,
     }
 }

@@ -12,6 +12,7 @@ using SongsOfConquest.Common.Ai.Hud;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Entities.Adventure.Ai;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Common.Adventure;

@@ -174,7 +174,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 {
                     var specializations = 0;
 
-                    BacteriaReference[] bacterias = input.CommanderSpecialization.GetTroopSpecializations(_teamBuildingContext.MainCommander, troopIncome.Reference);
+                    BacteriaReference[] bacterias = input.CommanderSpecialization.GetTroopSpecializations(_teamBuildingContext.MainCommander, troopIncome.Reference).ToArray();
 
                     foreach (BacteriaReference bacteria in bacterias)
                     {
@@ -216,7 +216,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 if (_teamBuildingContext.MainCommander == null)
                     return UtilityCalculation.Indifferent;
 
-                _teamBuildingContext.MainCommander.CalculatePrimaryAndSecondaryEssenceTypes(
+                AiCommanderExtensions.CalculatePrimaryAndSecondaryEssenceTypes(_teamBuildingContext.MainCommander,
                     out Dictionary<EssenceType, int> teamCounts,
                     out List<EssenceType> secondaryTypes,
                     out List<EssenceType> sanctuaryDefenders);
@@ -301,7 +301,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     Cost troopCost = input.Faction.GetBaseTroopCost(troop.Reference, 1);
                     foreach (Cost.CostEntry costEntry in troopCost.CostEntries)
                     {
-                        if (costEntry.Type == ResourceType.None)
+                        if (!System.Enum.IsDefined(typeof(ResourceType), costEntry.Type))
                             continue;
 
                         // Stock left after paying this building's cost; a negative turn surplus is

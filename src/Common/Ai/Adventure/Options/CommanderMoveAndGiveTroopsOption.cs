@@ -3,6 +3,7 @@ using Fennelia.UtilityAI.Blackboard;
 using SongsOfConquest.Common.Ai.Adventure.Action;
 using SongsOfConquest.Common.Ai.Debug;
 using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Unit;

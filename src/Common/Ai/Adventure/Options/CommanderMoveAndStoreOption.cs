@@ -72,7 +72,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 			// there is no region and null is returned.
 			if (MoveAction.Position != null)
 			{
-				return _aiTerrain.GetRegion(MoveAction.Position.Value, filterId: -1);
+				return _aiTerrain.GetRegion(MoveAction.Position.Value, desiredRoomId: -1);
 			}
 			
 			UnityEngine.Debug.LogWarning($"Could not find which region {Name} has its target in");

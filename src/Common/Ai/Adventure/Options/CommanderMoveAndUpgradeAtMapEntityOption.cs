@@ -102,7 +102,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             // Taken even when no troop fits the budget; CanExecute then relies on this action's
             // own check.
             _upgradeAction = AiPool.Action.Take<AiUpgradeTroopsAction>();
-            _upgradeAction.Reinitialize(_mapEntity, troopsToUpgrade);
+            _upgradeAction.Reinitialize(_adventureFacade.Teams.Get(Commander.TeamId), _mapEntity, troopsToUpgrade);
         }
 
         public override Async Execute()
@@ -177,7 +177,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         protected override Regions.IRegion<Regions.AdventureRegionData> GetOptionRegion()
         {
-            return _aiTerrain.GetRegion(_mapEntity, -1);
+            return _aiTerrain.GetRegion(_mapEntity);
         }
 
         public override byte Icon => (byte)UiTexture.MapEntityIconTowerWatchtower;

@@ -200,7 +200,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                         break;
                     
                     case ConvertTownBuildingType.Town:
-                    case ConvertTownBuildingType.SmallFort1:
+                    case ConvertTownBuildingType.TownWallGarrison:
                     case ConvertTownBuildingType.SmallTower1:
                         // Town-level and defensive buildings weigh half the gold need.
                         scoreToUse = economyInput.IncomeNeed[ResourceType.Gold] / 2;
@@ -230,12 +230,12 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 
                 switch (_convertTownTable.GetBuildingType(mapEntity))
                 {
-                    case ConvertTownBuildingType.SmallInfantryTrainingGround1:
-                    case ConvertTownBuildingType.MediumInfantryTrainingGround1:
-                    case ConvertTownBuildingType.LargeInfantryTrainingGround1:
-                    case ConvertTownBuildingType.SmallArcheryTrainingGround1:
-                    case ConvertTownBuildingType.MediumArcheryTrainingGround1:
-                    case ConvertTownBuildingType.LargeArcheryTrainingGround1:
+                    case ConvertTownBuildingType.SmallRecruitment1:
+                    case ConvertTownBuildingType.SmallRecruitment2:
+                    case ConvertTownBuildingType.MediumRecruitment1:
+                    case ConvertTownBuildingType.MediumRecruitment2:
+                    case ConvertTownBuildingType.MediumRecruitment3:
+                    case ConvertTownBuildingType.LargeRecruitment1:
                         var recruitableTroopsData = input.MapEntityRecruitableTroops.Get(_townOrSettlement);
                         // A town producing troops worth 5000 gold or more gets the lowest score;
                         // less production raises the score.

@@ -7,6 +7,7 @@ using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Entities.Adventure.Ai;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Ai.Debug;
 using UnityEngine;
@@ -217,12 +218,12 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 var productionValue = input.MapEntityRecruitableTroops.Get(_townOrSettlement);
                 switch (candidateBuildingType)
                 {
-                    case ConvertTownBuildingType.SmallBarracks1:
-                    case ConvertTownBuildingType.SmallBarracks2:
-                    case ConvertTownBuildingType.SmallBarracks3:
-                    case ConvertTownBuildingType.SmallCastle1:
-                    case ConvertTownBuildingType.SmallCastle2:
-                    case ConvertTownBuildingType.SmallCastle3:
+                    case ConvertTownBuildingType.SmallRecruitment1:
+                    case ConvertTownBuildingType.SmallRecruitment2:
+                    case ConvertTownBuildingType.MediumRecruitment1:
+                    case ConvertTownBuildingType.MediumRecruitment2:
+                    case ConvertTownBuildingType.MediumRecruitment3:
+                    case ConvertTownBuildingType.LargeRecruitment1:
                         if (townBuildingType == ConvertTownBuildingType.SmallSettlement)
                         {
                             // Barracks and castles score lower as production grows. Settlements
@@ -268,8 +269,8 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 switch (candidateBuildingType)
                 {
                     case ConvertTownBuildingType.SmallTower1:
-                    case ConvertTownBuildingType.MediumThinkTank1:
-                    case ConvertTownBuildingType.BigThinkTank1:
+                    case ConvertTownBuildingType.LargeResearch1:
+                    case ConvertTownBuildingType.LargeResearch2:
                         rtn.Score = (float)AiUtilityScore.Rarely;
                         break;
                     default:

@@ -191,7 +191,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                     return UtilityCalculation.Indifferent;
 
                 var numberOfTilesThatCanBePushed = input
-                    .CalcTilesToPush(_targetTroop, maxRunOffCollisionCount: 3).Count();
+                    .CalcTilesToPush(_targetTroop, maxTilesToPush: 3).Count();
 
                 if (numberOfTilesThatCanBePushed == 0)
                     return UtilityCalculation.Indifferent;
@@ -205,7 +205,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             // Both providers get the same context, built with the move destination, so their
             // considerations score the attack as made from that tile.
             var moveContext = new BattleOptionContext(actingTroop: _actingTroop,
-                                                      targetTroop: _targetTroop,
+                                                      targetTroop: _targetTroop, targetMapEntity: null,
                                                       moveToPosition: _moveAction.TargetPosition);
 
             _moveConsiderationProvider.Populate(this, AiPool, moveContext);

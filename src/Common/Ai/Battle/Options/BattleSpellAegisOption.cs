@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SongsOfConquest.Common.Battle;
-using SongsOfConquest.Common.Battle.Battlefield;
+using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Spells;
 using Unity.Mathematics;

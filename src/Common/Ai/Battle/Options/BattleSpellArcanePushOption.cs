@@ -245,7 +245,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             }
 
             var neededDamageType = isRangedAttack ? DamageType.Ranged : DamageType.Melee;
-            var preview = BattleFacade.Troops.GetAttackPreview(attackingTroop, defendingTroop, neededDamageType, attackerSize, defenderSize, ignoreRetaliate: true);
+            var preview = BattleFacade.Troops.GetAttackPreview(attackingTroop, defendingTroop, neededDamageType, attackerSize, defenderSize);
             // The maximum kill is used, so this is an optimistic prediction of a kill.
             defenderSize -= preview.KillRange.max;
 

@@ -52,8 +52,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 }
                 else
                 {
-                    if (!BattleFacade.Level.AllEnemiesWithinMeleeReach(troop, allowBetterOption: true, movementAugmentation: 0).Any()
-                        && (!isRanged || !BattleFacade.Level.AllEnemiesWithinRangedReach(troop, allowBetterOption: true, movementAugmentation: 0).Any()))
+                    if (!BattleFacade.Level.AllEnemiesWithinMeleeReach(troop, fakeFreshTurn: true, bonusMovement: 0).Any()
+                        && (!isRanged || !BattleFacade.Level.AllEnemiesWithinRangedReach(troop, fakeFreshTurn: true, bonusMovement: 0).Any()))
                     {
                         continue;
                     }

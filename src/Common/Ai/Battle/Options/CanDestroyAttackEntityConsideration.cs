@@ -22,7 +22,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 // against 60 health gives 0.5, and 90 damage against 60 health gives 1.
                 float nonRetaliatedRatioToDestroy = Mathf.Clamp01(
                     (float)input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop, context.TargetMapEntity, damageType, 
-                    alreadyMoved: true, canRetaliate: targetCanRetaliate, willMove: troopWillMove).DamageRange.average / (float)context.TargetMapEntity.GetComponent<IHealthComponent>().HealthLeft);
+                    forceHasMoved: true).DamageRange.average / (float)context.TargetMapEntity.GetComponent<IHealthComponent>().HealthLeft);
 
                 return Evaluate(nonRetaliatedRatioToDestroy, aiPool, input.Defines.Considerations.AttackEntity.CanDestroyScore);
             });

@@ -171,7 +171,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 // The summed points are normalised against 8 and capped at 1.
                 var points = Mathf.Clamp01(protectSum / MaxPoints);
 
-                var evalScore = input.Defines.Considerations.Movement.CanProtectRangedTroopsScore;
+                float evalScore = input.Defines.Considerations.Movement.CanProtectRangedTroopsScore;
                 var perc = 1f;
                 // Each of aggressor, non-Protector, and Charger or Striker takes a quarter off. A
                 // Charger aggressor ends at 0.25.

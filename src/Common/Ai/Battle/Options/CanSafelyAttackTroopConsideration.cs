@@ -36,8 +36,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                         {
                             var movePositionActingAttackPreview = input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop,
                                                                                                              context.TargetTroop,
-                                                                                                             DamageType.Melee,
-                                                                                                             useSizeAtStartOfTurn: true);
+                                                                                                             DamageType.Melee);
 
                             // Without first strike, our hit lands first and shrinks the target
                             // before it strikes back.
@@ -51,8 +50,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                             var numUnitsLeft = input.BattleFacade.Troops.GetAttackPreview(context.TargetTroop,
                                                                                           context.ActingTroop,
                                                                                           DamageType.Melee,
-                                                                                          numUnitsAfterRetaliationMovePosition, numUnitsLeftAfterRetaliation,
-                                                                                          useSizeAtStartOfTurn: true);
+                                                                                          numUnitsAfterRetaliationMovePosition, numUnitsLeftAfterRetaliation);
 
                             // A first-striking target whose worst-case kills would wipe us out
                             // discards the option outright, unless the team has already lost.

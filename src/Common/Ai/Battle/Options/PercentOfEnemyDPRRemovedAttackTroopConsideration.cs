@@ -45,9 +45,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                     targetAttackPreview = input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop, 
                                                          context.TargetTroop, 
                                                          DamageType.Ranged,
-                                                         useSizeAtStartOfTurn: true,
-                                                         simulateIsWithinDeadlyRange: isWithinDeadlyRange,
-                                                         simulateHasMoved: simulateHasMoved);
+                                                         forceIsWithinDeadlyRange: isWithinDeadlyRange,
+                                                         forceHasMoved: simulateHasMoved);
                     
                 }
                 else if (BattleCalculator.GetIsWithinRange(context.ActingTroop, context.MoveToPosition.Value, targetTroop.Position, DamageType.Melee, 
@@ -55,8 +54,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 {
                     targetAttackPreview = input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop, 
                         context.TargetTroop, 
-                        DamageType.Melee,
-                        useSizeAtStartOfTurn: true);
+                        DamageType.Melee);
                 }
 
                 var damageRemoved = 0f;
@@ -123,16 +121,15 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 .Sum(enemy =>
                 {
                     var possibleHit = input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop, enemy,
-                        originalAttackDamageType,
-                        useSizeAtStartOfTurn: true, 
-                        simulateIsWithinDeadlyRange: false,
-                        simulateHasMoved: simulateHasMoved);
+                        originalAttackDamageType, 
+                        forceIsWithinDeadlyRange: false,
+                        forceHasMoved: simulateHasMoved);
                     
                     return possibleHit.KillRange.average * enemy.Stats.Damage.GetValue().average;
                 });
 
             // The float sum becomes an int, which truncates any fraction.
-            return damageRemoved;
+            return (int)damageRemoved;
         }
 
         private bool CanCauseExtraAttacks(BacteriaTypes type, DamageType damageType)

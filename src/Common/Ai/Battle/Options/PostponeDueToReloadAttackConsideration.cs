@@ -52,9 +52,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 var attackPreview = input.BattleFacade.Troops.GetAttackPreview(context.ActingTroop, 
                     context.TargetTroop,
                     DamageType.Ranged,
-                    useSizeAtStartOfTurn: true,
-                    simulateHasMoved: true,
-                    simulateIsWithinDeadlyRange: isWithinDeadlyRange);
+                    forceHasMoved: true,
+                    forceIsWithinDeadlyRange: isWithinDeadlyRange);
                 
                 var potentialTargetSize = context.TargetTroop.Stats.Size;
 

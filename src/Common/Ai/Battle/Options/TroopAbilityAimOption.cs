@@ -69,9 +69,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                                 Troop,
                                 enemy,
                                 Battle.DamageType.Ranged,
-                                withinAttackRange: true,
-                                withinDeadlyRange: isWithinDeadlyRange,
-                                useTargetRosterForCalculation: targetPositionIsDifferentFromCurrentPosition);
+                                forceIsWithinRange: true,
+                                forceIsWithinDeadlyRange: isWithinDeadlyRange);
 
                             // A minimum damage of zero counts as no real attack, so being in range
                             // alone does not set the flag.
@@ -113,9 +112,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                                 Troop,
                                 enemy,
                                 Battle.DamageType.Ranged,
-                                withinAttackRange: true,
-                                withinDeadlyRange: isWithinDeadlyRange,
-                                useTargetRosterForCalculation: targetPositionIsDifferentFromCurrentPosition);
+                                forceIsWithinRange: true,
+                                forceIsWithinDeadlyRange: isWithinDeadlyRange);
 
                             if (preview.DamageRange.min > 0)
                             {

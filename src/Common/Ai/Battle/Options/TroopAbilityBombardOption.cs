@@ -81,9 +81,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                             Troop,
                             enemy,
                             Battle.DamageType.Ranged,
-                            withinAttackRange: isWithinRange,
-                            withinDeadlyRange: isWithinDeadlyRange,
-                            useTargetRosterForCalculation: targetPositionIsDifferentFromCurrentPosition);
+                            forceIsWithinRange: isWithinRange,
+                            forceIsWithinDeadlyRange: isWithinDeadlyRange);
 
                         // Tracks the best average damage from a single normal ranged shot; a
                         // bombard target is only accepted if the blast beats it.

@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 						if (BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Troop.Position).Any())
 							return UtilityCalculation.ThrowAway;
 
-						if (!BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Position.Value, attackRange: true).Any()) //Dont move if not attakcking after
+						if (!BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Position.Value).Any()) //Dont move if not attakcking after
 							return UtilityCalculation.ThrowAway;
 					}
 

@@ -34,7 +34,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 						if (BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Troop.Position).Any())
 							return UtilityCalculation.ThrowAway;
 
-						if (!BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Position.Value, attackRange: true).Any()) //Dont move if not attakcking after
+						if (!BattleFacade.Level.AllAttackableEnemiesFromPosition(Troop, Position.Value).Any()) //Dont move if not attakcking after
 						{
 							// If no enemy can be attacked from the new position, the move is kept
 							// only when its distance equals moves left minus one.

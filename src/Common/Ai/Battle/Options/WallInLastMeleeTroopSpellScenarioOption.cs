@@ -62,7 +62,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                     // Tiles the enemy can reach from its own position. The enemy's own tile is
                     // then removed so no wall lands on it.
-                    _targetPoints = ((IMapLookup)_battleFacade.Level).PointsWithinReach(enemyTroop, enemyTroop.Position).Select(p => p.point.ToVector2Int()).ToList();
+                    _targetPoints = ((IMapLookup)_battleFacade.Level).PointsWithinReach(enemyTroop, enemyTroop.Position, enemyTroop.Stats.Movement.GetValue()).Select(p => p.point.ToVector2Int()).ToList();
                     _targetPoints.Remove(enemyTroop.Position);
                     if (_targetPoints.Count == 0) return UtilityCalculation.ThrowAway;
 

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using SongsOfConquest;
 using SongsOfConquest.Client.Battle.View;
+using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Localization;

@@ -1,0 +1,13 @@
+namespace SongsOfConquest.Client.UI
+{
+    /// <summary>What a text input field accepts.</summary>
+    public enum InputFieldContentType
+    {
+        Standard,
+        IntegerNumber,
+        DecimalNumber,
+        Alphanumeric,
+        Name,
+        Password,
+    }
+}
