@@ -35,6 +35,7 @@ namespace Host
         /// </summary>
         public static Dictionary<string, SceneContext> Start(string assets)
         {
+            ImportResources(Path.Combine(assets, "Resources"));
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             foreach (var scene in scenes)
@@ -107,6 +108,35 @@ namespace Host
                 }
             }
             throw new DirectoryNotFoundException("assets/host not found above " + AppContext.BaseDirectory);
+        }
+
+        /// <summary>
+        /// Imports the files under assets/Resources as the engine imports its assets: images as
+        /// textures, other files as text assets, each under its path without extension.
+        /// </summary>
+        private static void ImportResources(string folder)
+        {
+            if (!Directory.Exists(folder))
+            {
+                return;
+            }
+            foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
+                UnityEngine.Object asset;
+                if (Path.GetExtension(file) == ".png")
+                {
+                    var texture = new Texture2D(2, 2);
+                    texture.LoadImage(File.ReadAllBytes(file));
+                    asset = texture;
+                }
+                else
+                {
+                    asset = new TextAsset(File.ReadAllText(file));
+                }
+                asset.name = Path.GetFileName(path);
+                Resources.Register(path, asset);
+            }
         }
 
         private static Type FindInstaller(string name)
