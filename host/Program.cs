@@ -111,8 +111,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Imports the files under assets/Resources as the engine imports its assets: images as
-        /// textures, other files as text assets, each under its path without extension.
+        /// Imports the files under assets/Resources as the engine imports its assets: data assets
+        /// (.asset), images as textures, other files as text assets, each under its path without
+        /// extension. An asset already registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -123,8 +124,19 @@ namespace Host
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
+                if (Resources.Load(path) != null)
+                {
+                    continue;
+                }
                 UnityEngine.Object asset;
-                if (Path.GetExtension(file) == ".png")
+                if (Path.GetExtension(file) == ".asset")
+                {
+                    // A data asset: {"type": "the asset class", "data": {its serialized fields}}.
+                    var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+                    asset = ScriptableObject.CreateInstance(System.Reflection.Assembly.Load("Game").GetType((string)json["type"], true));
+                    JsonUtility.FromJsonOverwrite(json["data"].ToString(), asset);
+                }
+                else if (Path.GetExtension(file) == ".png")
                 {
                     var texture = new Texture2D(2, 2);
                     texture.LoadImage(File.ReadAllBytes(file));

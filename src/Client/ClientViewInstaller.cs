@@ -1,26 +1,39 @@
 using SongsOfConquest.Client.Audio;
-using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View.Effects;
+using SongsOfConquest.Common.GameActions;
 using SongsOfConquest.Utilities;
+using UnityEngine;
 using Zenject;
 
 namespace SongsOfConquest.Client
 {
     /// <summary>
-    /// Binds the view-side services of a client scene: input, the camera lookup and signals,
-    /// special effects, the scene loading waiter and the audio listener.
+    /// Binds the view-side services of a client scene: the camera lookup and signals, special
+    /// effects, the scene loading waiter, the audio listener, the command waiter that holds
+    /// responses back while the view animates, and the HUD action signals. The scene's main
+    /// camera is the one the camera lookup finds. The input manager they read is the project's
+    /// (ClientProjectInstaller).
     /// </summary>
     public class ClientViewInstaller : MonoInstaller
     {
+        private const string MainCameraTag = "MainCamera";
+
+        [SerializeField] private Camera _mainCamera;
+
         public override void InstallBindings()
         {
-            Container.BindInterfacesAndSelfTo<InputManager>().AsSingle();
+            var mainCamera = PlaceholderAssets.OrPlaceholder(_mainCamera, "Main Camera");
+            mainCamera.gameObject.tag = MainCameraTag;
+
             Container.BindInterfacesAndSelfTo<CameraLookup>().AsSingle();
             Container.BindInterfacesAndSelfTo<CameraSignals>().AsSingle();
             Container.BindInterfacesAndSelfTo<SpecialEffectsManager>().AsSingle();
             Container.Bind<SpecialAffectSignals>().AsSingle();
             Container.BindInterfacesAndSelfTo<SceneLoadingWaiter>().AsSingle();
             Container.BindInterfacesAndSelfTo<AudioListenerController>().AsSingle();
+            Container.BindInterfacesAndSelfTo<CommandWaiter>().AsSingle();
+            Container.BindInterfacesAndSelfTo<HUDActionSignals>().AsSingle();
         }
     }
 }

@@ -85,24 +85,4 @@ public static class ActionExtensions
             }
         }
     }
-
-    public static void SafeInvoke<T1, T2, T3, T4>(this Action<T1, T2, T3, T4> action, T1 arg1, T2 arg2, T3 arg3, T4 arg4)
-    {
-        if (action == null)
-        {
-            return;
-        }
-
-        foreach (Action<T1, T2, T3, T4> handler in action.GetInvocationList())
-        {
-            try
-            {
-                handler(arg1, arg2, arg3, arg4);
-            }
-            catch (Exception exception)
-            {
-                UnityEngine.Debug.LogError(exception);
-            }
-        }
-    }
 }

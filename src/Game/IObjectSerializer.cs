@@ -8,9 +8,6 @@ namespace SongsOfConquest
     {
         string Serialize(object value);
 
-        /// <summary>Pairs JSON that was already written for the given type with that type.</summary>
-        string Serialize(System.Type type, string json);
-
         T Deserialize<T>(string serialized);
     }
 }

@@ -13,12 +13,6 @@ namespace SongsOfConquest
         [SerializeField]
         private T _value;
 
-        public Optional(T value)
-        {
-            _hasValue = true;
-            _value = value;
-        }
-
         public bool HasValue() => _hasValue;
 
         /// <summary>The value, or the fallback when unset.</summary>

@@ -24,7 +24,6 @@ namespace SongsOfConquest
         public static string ColorNegative(this string text) => text.Color(FontColor.Negative);
         public static string ColorOrange(this string text) => text.Color(FontColor.Orange);
         public static string ColorMovement(this string text) => text.Color(FontColor.Committed);
-        public static string Warning(this string text) => text.Color(FontColor.Warning);
         public static string Highlight(this string text) => text.Color(FontColor.HaloYellow);
         public static string White(this string text) => text.Color(FontColor.White);
         public static string Green(this string text) => text.Color(FontColor.BrightGreen);

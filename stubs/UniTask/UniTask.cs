@@ -1,20 +1,17 @@
-// Stand-in for the UniTask library's UniTask (Cysharp.Threading.Tasks): an awaitable over System.Threading.Tasks.Task.
+// Stand-in for the UniTask library's UniTask (Cysharp.Threading.Tasks): an awaitable over System.Threading.Tasks.Task whose frame and time waits run on the engine loop's frames.
 using System;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks.CompilerServices;
+using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder))]
     public readonly struct UniTask
     {
-        // Length of one frame while waiting or polling: the stand-in has no player loop to hook
-        // into, so a frame is a timer tick of one frame at 60 frames a second, and the code after
-        // the await resumes on a pool thread (or the caller's synchronization context, if any).
-        internal static readonly TimeSpan FrameTime = TimeSpan.FromMilliseconds(16);
-
         private readonly Task _task;
 
         public UniTask(Task task)
@@ -47,11 +44,19 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask<T> FromResult<T>(T value) => new UniTask<T>(value);
 
+        /// <summary>Resumes at the next frame of the engine loop, on the thread that ticks it.</summary>
         public static UniTask NextFrame(CancellationToken cancellationToken = default)
         {
-            return new UniTask(Task.Delay(FrameTime, cancellationToken));
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return new UniTask(Task.FromCanceled(cancellationToken));
+            }
+
+            int frame = Time.frameCount;
+            return new UniTask(FrameWait.Start(() => Time.frameCount > frame, () => true, cancellationToken));
         }
 
+        /// <summary>Checks the predicate once a frame and resumes at the first frame in which it is false.</summary>
         public static UniTask WaitWhile(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             if (predicate == null)
@@ -65,17 +70,10 @@ namespace Cysharp.Threading.Tasks
                 return CompletedTask;
             }
 
-            return new UniTask(PollWhile(predicate, cancellationToken));
+            return new UniTask(FrameWait.Start(() => !predicate(), () => !predicate(), cancellationToken));
         }
 
-        private static async Task PollWhile(Func<bool> predicate, CancellationToken cancellationToken)
-        {
-            while (predicate())
-            {
-                await Task.Delay(FrameTime, cancellationToken);
-            }
-        }
-
+        /// <summary>Resumes at the first frame at which the engine's game time (or unscaled time) has moved on by the duration.</summary>
         public static UniTask WaitForSeconds(float duration, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -84,7 +82,12 @@ namespace Cysharp.Threading.Tasks
                 return CompletedTask;
             }
 
-            return new UniTask(Task.Delay(TimeSpan.FromSeconds(duration), cancellationToken));
+            float start = ignoreTimeScale ? Time.unscaledTime : Time.time;
+            Stopwatch clock = Stopwatch.StartNew();
+            return new UniTask(FrameWait.Start(
+                () => (ignoreTimeScale ? Time.unscaledTime : Time.time) - start >= duration,
+                () => clock.Elapsed.TotalSeconds >= duration,
+                cancellationToken));
         }
 
         public readonly struct Awaiter : ICriticalNotifyCompletion

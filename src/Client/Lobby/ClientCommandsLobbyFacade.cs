@@ -15,7 +15,7 @@ namespace SongsOfConquest.Client.Lobby
     /// Client side of the lobby facade: requests are validated and forwarded to the command
     /// processor, and the processor's executed responses come back as lobby events.
     /// </summary>
-    public class ClientCommandsLobbyFacade : CommonCommandsLobbyFacade, IClientCommandsLobbyFacade
+    public class ClientCommandsLobbyFacade : CommonCommandsLobbyFacade, IClientCommandsLobbyFacade, IInitializable, IDisposable
     {
         /// <summary>
         /// Events are raised through SafeInvoke, so a handler left unassigned does not stop the

@@ -39,12 +39,6 @@ namespace SongsOfConquest.Common.Details
 
         public DetailsSpaceSize Size;
 
-        public DetailsEmptySpace(DetailsSpaceSize size)
-        {
-            Size = size;
-            _isSecondary = false;
-        }
-
         public DetailsFrame Frame => DetailsFrame.None;
         private bool _isSecondary;
         public bool IsSecondary { get => _isSecondary; set => _isSecondary = value; }

@@ -7,8 +7,6 @@ namespace Fennelia.Analytics
 
         public static string EnvironmentId { get; private set; }
 
-        public static bool IsInitialized => EnvironmentName != null;
-
         public static void Initialize(string environmentName, string environmentId)
         {
             EnvironmentName = environmentName;

@@ -128,6 +128,7 @@ namespace Fennelia.GameConfig
             }
             catch (Exception exception) when (exception is JsonException || exception is FormatException || exception is InvalidCastException || exception is ArgumentException)
             {
+                UnityEngine.Debug.LogWarning($"Game config value {key} is not a {typeof(T).Name}: {exception.Message}");
                 value = defaultValue;
                 return false;
             }

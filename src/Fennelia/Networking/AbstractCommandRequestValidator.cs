@@ -9,8 +9,6 @@ namespace Fennelia.Networking
     /// </summary>
     public abstract class AbstractCommandRequestValidator<T> : ICommandRequestValidator where T : ICommandRequest
     {
-        public Type RequestType => typeof(T);
-
         public ValidationResult Validate(ICommandRequest request, int clientID, ValidationInfo info)
         {
             if (!(request is T typedRequest))

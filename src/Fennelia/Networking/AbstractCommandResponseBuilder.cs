@@ -13,8 +13,6 @@ namespace Fennelia.Networking
     {
         private List<CommandEntry> _entries;
 
-        public Type RequestType => typeof(T);
-
         public List<CommandEntry> BuildResponses(ICommandRequest request, int clientID)
         {
             if (!(request is T typedRequest))

@@ -8,8 +8,6 @@ namespace Fennelia.Networking
     /// </summary>
     public abstract class AbstractCommandResponseExecutor<T> : ITypedCommandResponseExecutor where T : ICommandResponse
     {
-        public Type ResponseType => typeof(T);
-
         public void Execute(ICommandResponse response, ExecutorInfo info)
         {
             if (!(response is T typedResponse))

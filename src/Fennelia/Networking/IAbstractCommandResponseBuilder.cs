@@ -14,11 +14,6 @@ namespace Fennelia.Networking
         /// </summary>
         void Add(ICommandRequest request);
 
-        /// <summary>
-        /// Queues a response for the server and every client.
-        /// </summary>
-        void Add(ICommandResponse response);
-
         void Add(ICommandResponse response, ResponseProcessType processType);
 
         /// <param name="clients">Addressed clients (excluded ones for FOR_OTHERS_ONLY); null, or a list holding -1, means all.</param>

@@ -7,8 +7,6 @@ namespace Fennelia.Networking
     /// </summary>
     public interface ICommandRequestValidator
     {
-        Type RequestType { get; }
-
         ValidationResult Validate(ICommandRequest request, int clientID, ValidationInfo info);
     }
 }

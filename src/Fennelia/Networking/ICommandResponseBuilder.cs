@@ -9,8 +9,6 @@ namespace Fennelia.Networking
     /// </summary>
     public interface ICommandResponseBuilder : IAbstractCommandResponseBuilder
     {
-        Type RequestType { get; }
-
         /// <summary>
         /// Runs the builder for one validated request and returns what it added, in order.
         /// </summary>

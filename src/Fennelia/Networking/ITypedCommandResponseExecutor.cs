@@ -7,6 +7,5 @@ namespace Fennelia.Networking
     /// </summary>
     public interface ITypedCommandResponseExecutor : ICommandResponseExecutor
     {
-        Type ResponseType { get; }
     }
 }

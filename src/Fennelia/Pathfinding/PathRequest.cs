@@ -12,12 +12,5 @@ namespace Fennelia.Pathfinding
         public int2 from;
         public int2 to;
         public PathfinderCacheType cacheType;
-
-        public PathRequest(int2 from, int2 to, PathfinderCacheType cacheType = PathfinderCacheType.Default)
-        {
-            this.from = from;
-            this.to = to;
-            this.cacheType = cacheType;
-        }
     }
 }

@@ -18,13 +18,9 @@ namespace Fennelia.Pathfinding
             Array = new CachePoint[Math.Max(0, width) * Math.Max(0, height)];
         }
 
-        public bool IsCreated => Array != null;
-
         public bool Contains(int2 point) => point.x >= 0 && point.y >= 0 && point.x < Dimensions.x && point.y < Dimensions.y;
 
         public int IndexOf(int2 point) => point.y * Dimensions.x + point.x;
-
-        public CachePoint Get(int2 point) => Array[IndexOf(point)];
 
         /// <summary>
         /// Clears the tiles; owners replace a disposed cache with a new one.

@@ -29,7 +29,5 @@ namespace Fennelia.Sound
                 _loadCounts[bank] = count - 1;
             }
         }
-
-        public bool IsLoaded(SoundBankType bank) => _loadCounts.ContainsKey(bank);
     }
 }

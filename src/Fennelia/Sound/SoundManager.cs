@@ -47,10 +47,6 @@ namespace Fennelia.Sound
 
         public IReadOnlyList<PlayedSound> Played => _played;
 
-        public IReadOnlyDictionary<string, string> States => _states;
-
-        public IReadOnlyDictionary<string, float> Parameters => _parameters;
-
         public IEventController PostEvent(string key)
         {
             return Record(key, null, null, false);
@@ -74,11 +70,6 @@ namespace Fennelia.Sound
         public void SetSwitch(string group, string value, GameObject target)
         {
             _switches[(group, target)] = value;
-        }
-
-        public string GetSwitch(string group, GameObject target)
-        {
-            return _switches.TryGetValue((group, target), out var value) ? value : null;
         }
 
         public void SetRTCPValue(string parameter, float value)

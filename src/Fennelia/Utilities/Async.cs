@@ -64,11 +64,6 @@ namespace Fennelia.Utilities
             return async;
         }
 
-        public static Async<T> FromUniTask<T>(Func<UniTask<T>> taskFactory)
-        {
-            return FromUniTask(taskFactory());
-        }
-
         /// <summary>
         /// Loads the referenced asset and completes with a shared handle to it, or with null when
         /// it cannot be loaded (logged as an error unless a missing asset is allowed).
@@ -202,28 +197,6 @@ namespace Fennelia.Utilities
                 next.Complete();
             });
             return next;
-        }
-
-        public UniTask ToUniTask(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
-        {
-            if (_isCompleted)
-            {
-                return UniTask.CompletedTask;
-            }
-
-            var source = new UniTaskCompletionSource();
-            CancellationTokenRegistration registration = default;
-            if (cancellationToken.CanBeCanceled)
-            {
-                registration = cancellationToken.Register(() => source.TrySetCanceled());
-            }
-
-            Wait(() =>
-            {
-                registration.Dispose();
-                source.TrySetResult();
-            });
-            return source.Task;
         }
     }
 }

@@ -15,13 +15,6 @@ namespace Fennelia.Utilities
 
         public T Result => _result;
 
-        public static new Async<T> MakePrecompleted()
-        {
-            var async = new Async<T>();
-            async.Complete(default(T));
-            return async;
-        }
-
         public static Async<T> MakePrecompleted(T result)
         {
             var async = new Async<T>();
@@ -59,18 +52,7 @@ namespace Fennelia.Utilities
             Wait(() => callback(_result));
         }
 
-        public Async Then(Action<T> callback)
-        {
-            var next = new Async();
-            Wait(() =>
-            {
-                callback?.Invoke(_result);
-                next.Complete();
-            });
-            return next;
-        }
-
-        public new UniTask<T> ToUniTask(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public UniTask<T> ToUniTask(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             if (IsCompleted)
             {

@@ -23,10 +23,6 @@ namespace Fennelia.Utilities
             _curve = new CatmullRomCurve(values, 2, resolution);
         }
 
-        public bool IsCreated => _curve != null;
-
-        public float length => _curve != null ? _curve.Length : 0f;
-
         public float2 Evaluate(float t)
         {
             if (_curve == null)
@@ -35,18 +31,6 @@ namespace Fennelia.Utilities
             }
 
             var v = _curve.Evaluate(t);
-            return new float2(v[0], v[1]);
-        }
-
-        /// <summary>Unit direction of travel at t.</summary>
-        public float2 GetDirection(float t)
-        {
-            if (_curve == null)
-            {
-                return default;
-            }
-
-            var v = _curve.GetDirection(t);
             return new float2(v[0], v[1]);
         }
     }

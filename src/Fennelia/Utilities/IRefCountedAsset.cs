@@ -5,9 +5,6 @@ namespace Fennelia.Utilities
     {
         T Asset { get; }
 
-        /// <summary>Adds a user; each must Release when done.</summary>
-        void Retain();
-
         /// <summary>Removes a user; the asset is unloaded when none is left.</summary>
         void Release();
     }

@@ -15,8 +15,6 @@ namespace Fennelia.Utilities
             this.max = max;
         }
 
-        public float average => (min + max) * 0.5f;
-
         public float GetRandomValue()
         {
             return UnityEngine.Random.Range(min, max);

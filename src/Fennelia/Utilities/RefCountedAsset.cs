@@ -20,16 +20,6 @@ namespace Fennelia.Utilities
 
         public T Asset => _asset;
 
-        public void Retain()
-        {
-            if (_users <= 0)
-            {
-                throw new InvalidOperationException("The asset has already been released");
-            }
-
-            _users++;
-        }
-
         public void Release()
         {
             if (_users <= 0)

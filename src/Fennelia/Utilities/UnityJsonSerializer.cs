@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using UnityEngine;
 
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// JSON serialization through Newtonsoft.Json. Members typed as an interface or base class
-    /// carry their concrete type name, so polymorphic state round-trips.
+    /// JSON serialization through Newtonsoft.Json with the engine's serialization rules: public
+    /// fields and [SerializeField] fields are written, properties, delegates and [NonSerialized] or readonly
+    /// fields are not, and ISerializationCallbackReceiver is called around each object. Members
+    /// typed as an interface or base class carry their concrete type name, so polymorphic state
+    /// round-trips.
     /// </summary>
     public class UnityJsonSerializer : IJsonSerializer
     {
@@ -14,6 +21,7 @@ namespace Fennelia.Utilities
             TypeNameHandling = TypeNameHandling.Auto,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            ContractResolver = new EngineRulesContractResolver(),
         };
 
         public string ToJson(object value)
@@ -34,6 +42,45 @@ namespace Fennelia.Utilities
         public void FromJsonOverwrite(string json, object target)
         {
             JsonConvert.PopulateObject(json, target, _settings);
+        }
+
+        private class EngineRulesContractResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var members = new List<MemberInfo>();
+                for (var type = objectType; type != null && type != typeof(object); type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsNotSerialized && !field.IsInitOnly && !typeof(Delegate).IsAssignableFrom(field.FieldType) &&
+                            (field.IsPublic || field.IsDefined(typeof(SerializeField), true) || field.IsDefined(typeof(SerializeReference), true)))
+                        {
+                            members.Add(field);
+                        }
+                    }
+                }
+                return members;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                property.Readable = true;
+                property.Writable = true;
+                return property;
+            }
+
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var contract = base.CreateObjectContract(objectType);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    contract.OnSerializingCallbacks.Add((value, context) => ((ISerializationCallbackReceiver)value).OnBeforeSerialize());
+                    contract.OnDeserializedCallbacks.Add((value, context) => ((ISerializationCallbackReceiver)value).OnAfterDeserialize());
+                }
+                return contract;
+            }
         }
     }
 }

@@ -40,8 +40,6 @@ namespace Fennelia.UtilityAI
 
         public event Action OnThinkStart;
 
-        public event Action<AiThinkResult> OnThinkComplete;
-
         /// <summary>
         /// Raised at the start of every think, just before the providers are asked for options.
         /// </summary>
@@ -349,7 +347,6 @@ namespace Fennelia.UtilityAI
                 _current = null;
             }
 
-            OnThinkComplete?.Invoke(result);
             run.Result.Complete(result);
         }
     }

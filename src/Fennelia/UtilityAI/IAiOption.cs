@@ -26,8 +26,6 @@ namespace Fennelia.UtilityAI
 
         IAiConsideration Consider(string description, Func<T, UtilityCalculation> func = null);
 
-        IAiConsideration ConsiderAsync(string description, Func<T, Action<UtilityCalculation>, IEnumerator> func);
-
         /// <summary>
         /// Builds the considerations afresh and calculates them, stepped like a coroutine.
         /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using Fennelia.UtilityAI.Core;
 
 namespace Fennelia.UtilityAI
 {
@@ -9,10 +8,5 @@ namespace Fennelia.UtilityAI
         /// Raised when a think begins, before any option is gathered.
         /// </summary>
         event Action OnThinkStart;
-
-        /// <summary>
-        /// Raised when a think ends, with its outcome.
-        /// </summary>
-        event Action<AiThinkResult> OnThinkComplete;
     }
 }

@@ -19,6 +19,8 @@ namespace SongsOfConquest.Server.Lobby
         private ILog _log;
         private IGame _game;
         private bool _didInitializeListeners;
+        // The player manager the handler was attached to; the game's server may be gone on dispose.
+        private IServerPlayerManager _serverPlayers;
 
         private List<LobbyConsentRegistryEntry> _activeRequests = new();
 
@@ -41,7 +43,8 @@ namespace SongsOfConquest.Server.Lobby
             // listener is attached on the first tick where it exists, and only once.
             if(!_didInitializeListeners && _game.server != null)
             {
-                _game.server.Players.OnPlayerDisconnected += HandlePlayerDisconnected;
+                _serverPlayers = _game.server.Players;
+                _serverPlayers.OnPlayerDisconnected += HandlePlayerDisconnected;
                 _didInitializeListeners = true;
             }
         }
@@ -53,7 +56,7 @@ namespace SongsOfConquest.Server.Lobby
             // remove.
             if (_didInitializeListeners)
             {
-                _game.server.Players.OnPlayerDisconnected -= HandlePlayerDisconnected;
+                _serverPlayers.OnPlayerDisconnected -= HandlePlayerDisconnected;
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the game engine's UnityEngine API: the frame loop. A host calls Tick to run Start/Update/LateUpdate,
-// coroutines, delayed Invokes and deferred Destroys.
+// coroutines, delayed Invokes, deferred Destroys and the per-frame callbacks other stand-ins register with RunNextFrame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Internal;
@@ -16,6 +16,23 @@ namespace UnityEngine {
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         private static readonly List<(Object obj, float time)> _pendingDestroys = new List<(Object, float)>();
         private static readonly List<PendingInvoke> _invokes = new List<PendingInvoke>();
+        private static readonly object _frameActionsLock = new object();
+        private static List<Action> _frameActions = new List<Action>();
+        private static volatile bool _hasTicked;
+
+        // True once anything in this process has called Tick.
+        public static bool HasTicked => _hasTicked;
+
+        // Runs the action once, in the next Tick's Update phase, on the thread that calls Tick. Any thread may call this;
+        // an action added while the callbacks run waits for the Tick after.
+        public static void RunNextFrame(Action action) {
+            if (action == null) {
+                throw new ArgumentNullException(nameof(action));
+            }
+            lock (_frameActionsLock) {
+                _frameActions.Add(action);
+            }
+        }
 
         internal static void Register(MonoBehaviour behaviour) {
             _behaviours.Add(behaviour);
@@ -42,6 +59,7 @@ namespace UnityEngine {
 
         // Runs one frame of deltaTime seconds (unscaled).
         public static void Tick(float deltaTime) {
+            _hasTicked = true;
             Time.Advance(deltaTime);
             MonoBehaviour[] snapshot = _behaviours.ToArray();
             foreach (MonoBehaviour b in snapshot) {
@@ -55,6 +73,7 @@ namespace UnityEngine {
                     MessageDispatcher.Send(b, "Update");
                 }
             }
+            RunFrameActions();
             RunInvokes();
             foreach (MonoBehaviour b in snapshot) {
                 if (b._coroutines.Count > 0 && !b._destroyed) {
@@ -86,6 +105,24 @@ namespace UnityEngine {
             }
             for (int i = due.Count - 1; i >= 0; i--) {
                 due[i].DestroyNow();
+            }
+        }
+
+        private static void RunFrameActions() {
+            List<Action> due;
+            lock (_frameActionsLock) {
+                if (_frameActions.Count == 0) {
+                    return;
+                }
+                due = _frameActions;
+                _frameActions = new List<Action>();
+            }
+            foreach (Action action in due) {
+                try {
+                    action();
+                } catch (Exception e) {
+                    Debug.LogException(e);
+                }
             }
         }
 

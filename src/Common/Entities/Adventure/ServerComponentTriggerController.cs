@@ -29,7 +29,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
   /// fire now and stores delayed ones as serialized containers that count down on their team's
   /// turns.
   /// </summary>
-  public class ServerComponentTriggerController : CommonComponentTriggerController, IServerComponentTriggerController
+  public class ServerComponentTriggerController : CommonComponentTriggerController, IServerComponentTriggerController, IComponentTriggerEvents
   {
     //injection
     [Inject]

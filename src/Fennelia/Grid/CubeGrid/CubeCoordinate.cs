@@ -25,8 +25,6 @@ namespace Fennelia.Grid.CubeGrid
             return new CubeCoordinate(q, point.y);
         }
 
-        public int2 ToOffset() => new int2(q + (r - (r & 1)) / 2, r);
-
         public static int Distance(CubeCoordinate a, CubeCoordinate b)
         {
             return (Math.Abs(a.q - b.q) + Math.Abs(a.r - b.r) + Math.Abs(a.s - b.s)) / 2;

@@ -35,10 +35,6 @@ namespace Fennelia.Networking.Commands
 
         public bool IsMasterClient => _channel.MasterClientId == _clientId;
 
-        public CommandProcessingMode ProcessingMode => _mode;
-
-        public LocalCommandChannel Channel => _channel;
-
         public int AverageRoundTripTime => _roundTripCount == 0 ? 0 : (int) (_roundTripTotalMs / _roundTripCount);
         public int MaximumRoundTripTime => _roundTripMax;
         public int MinimumRoundTripTime => _roundTripMin;

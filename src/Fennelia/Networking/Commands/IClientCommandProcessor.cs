@@ -35,10 +35,5 @@ namespace Fennelia.Networking.Commands
         /// Entry point for responses coming from the server.
         /// </summary>
         void ReceiveResponse(ICommandResponse response);
-
-        /// <summary>
-        /// Executes every response waiting in the queue, in arrival order.
-        /// </summary>
-        void ProcessQueuedResponses();
     }
 }

@@ -32,8 +32,6 @@ namespace Fennelia.Networking.Commands
         public Action<int> OnClientDisconnected { get; set; }
         public Action OnServerChanged { get; set; }
 
-        public IServerCommandProcessor Server => _server;
-
         public bool HasServer => _server != null;
 
         /// <summary>
@@ -93,11 +91,6 @@ namespace Fennelia.Networking.Commands
             {
                 OnClientDisconnected?.Invoke(client.ClientID);
             }
-        }
-
-        public bool IsConnected(int clientId)
-        {
-            return _clients.Any(c => c.ClientID == clientId);
         }
 
         /// <summary>

@@ -27,8 +27,6 @@ namespace Fennelia.Networking.Commands
         public Action<ICommandRequest> OnRequestProcessedStarted { get; set; }
         public Action<ICommandRequest> OnRequestProcessFailedValidation { get; set; }
 
-        public LocalCommandChannel Channel => _channel;
-
         public ServerCommandProcessor(DiContainer container, [InjectOptional] LocalCommandChannel channel)
         {
             _channel = channel ?? LocalCommandChannel.Default;

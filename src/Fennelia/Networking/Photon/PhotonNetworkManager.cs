@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Fennelia.Utilities;
 
 namespace Fennelia.Networking.Photon
@@ -8,8 +7,8 @@ namespace Fennelia.Networking.Photon
     /// <summary>
     /// The game's network manager. The online service is not available, so every game is a local
     /// one: the current game is the process's LocalGame, in which the local player is the master
-    /// client. Service() is the connection heartbeat and may run on a worker thread; it only
-    /// counts and touches no game state.
+    /// client. Service() is the connection heartbeat and may run on a worker thread; a local game
+    /// has nothing to pump.
     /// </summary>
     public class PhotonNetworkManager : ILavaNetManager, INetworkManager
     {
@@ -17,8 +16,6 @@ namespace Fennelia.Networking.Photon
 
         private readonly LocalGame _game;
         private readonly List<string> _recentErrors = new List<string>();
-        private ProtocolSettings _protocolSettings = new ProtocolSettings();
-        private long _serviceCount;
 
         /// <summary>Milliseconds between two Service() calls.</summary>
         public int UpdateFrequencyMs { get; } = 50;
@@ -26,10 +23,6 @@ namespace Fennelia.Networking.Photon
         public Action<string> onLog { get; set; }
 
         public IGame currentGame => _game;
-
-        public ProtocolSettings CurrentProtocol => _protocolSettings;
-
-        public long ServiceCount => Interlocked.Read(ref _serviceCount);
 
         public PhotonNetworkManager(LocalGame game)
         {
@@ -49,7 +42,7 @@ namespace Fennelia.Networking.Photon
 
         public void Service()
         {
-            Interlocked.Increment(ref _serviceCount);
+            // A local game has no connection to keep alive or messages to pump.
         }
 
         public void SwitchProtocol(ProtocolSettings settings)
@@ -59,7 +52,6 @@ namespace Fennelia.Networking.Photon
                 return;
             }
 
-            _protocolSettings = settings;
             Log($"Protocol set to {settings}");
         }
 

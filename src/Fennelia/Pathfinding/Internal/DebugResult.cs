@@ -15,7 +15,5 @@ namespace Fennelia.Pathfinding.Internal
         public PathNode[] path;
         public PathNode[] visited;
         public int expandedCount;
-
-        public bool found => path != null && path.Length > 0;
     }
 }

@@ -43,7 +43,9 @@ namespace SongsOfConquest.Server.Battle.Bacterias
 
             // The manifest installs its battle bindings before the shared bacteria system is
             // installed.
-            _dataLoader.Load<IBacteriaManifest>("Bacterias/BacteriaManifest").InstallBattle(Container);
+            // The battle lookups bind the manifest (an empty one when the game data has none).
+            BattleLookupsInstaller.Install(Container);
+            Container.Resolve<IBacteriaManifest>().InstallBattle(Container);
             BacteriaSystemInstaller.Install(Container);
         }
     }

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Artifacts;
+using SongsOfConquest.Common.Campaign;
+using Zenject;
+
+namespace Analytics
+{
+    /// <summary>
+    /// Runs the analytics registrations (AnalyticsInstaller.Install) as a scene installer of the
+    /// project (root) container, so the event managers and the analytics service are built at
+    /// startup and their events reach the telemetry behind IAnalytics. The event managers read
+    /// the input manager and the data lookups, so it goes after the installers binding those;
+    /// while one is not bound, nothing is installed and the missing ones are logged.
+    /// </summary>
+    public class AnalyticsSceneInstaller : Installer<AnalyticsSceneInstaller>
+    {
+        public override void InstallBindings()
+        {
+            var missing = new List<string>();
+            Require<IInputManager>(missing);
+            Require<ITroopLookup>(missing);
+            Require<IFactionLookup>(missing);
+            Require<IWielderLookup>(missing);
+            Require<IArtifactLookup>(missing);
+            Require<ICampaignManifest>(missing);
+            if (missing.Count > 0)
+            {
+                UnityEngine.Debug.LogWarning("AnalyticsSceneInstaller: analytics not installed, missing " + string.Join(", ", missing));
+                return;
+            }
+
+            AnalyticsInstaller.Install(Container);
+        }
+
+        private void Require<T>(List<string> missing)
+        {
+            if (!Container.HasBinding<T>())
+            {
+                missing.Add(typeof(T).Name);
+            }
+        }
+    }
+}

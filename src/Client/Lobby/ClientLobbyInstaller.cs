@@ -1,0 +1,23 @@
+using SongsOfConquest.Common.Lobby;
+using Zenject;
+
+namespace SongsOfConquest.Client.Lobby
+{
+    /// <summary>
+    /// Binds the client side of the lobby in the client's container: the client's copy of the
+    /// lobby state (filled by the server's syncs), the command facade that sends lobby requests
+    /// through the client processor, the lobby facade over both, and the system that answers the
+    /// server's consent requests.
+    /// </summary>
+    public class ClientLobbyInstaller : Installer<ClientLobbyInstaller>
+    {
+        public override void InstallBindings()
+        {
+            Container.BindInterfacesAndSelfTo<LobbyState>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ClientCommandsLobbyFacade>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ClientLobbyFacade>().AsSingle();
+            // NonLazy so consent requests are answered from the start.
+            Container.BindInterfacesAndSelfTo<ClientLobbyConsentManagementSystem>().AsSingle().NonLazy();
+        }
+    }
+}

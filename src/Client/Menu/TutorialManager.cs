@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using Fennelia.Utilities;
+using SongsOfConquest.Common;
+
+namespace SongsOfConquest.Client.Menu
+{
+    /// <summary>
+    /// Keeps which tutorials the player has seen. A tutorial is shown once (unless forced) and only
+    /// while tutorials are enabled; showing one marks it as seen. Nothing here draws the tutorial,
+    /// so a shown tutorial completes at once and none stays on screen.
+    /// </summary>
+    public class TutorialManager : ITutorialManager
+    {
+        private readonly HashSet<TutorialType> _shown = new HashSet<TutorialType>();
+
+        public bool TutorialsEnabled { get; set; } = true;
+
+        public bool IsTutorialShowing { get; private set; }
+
+        public bool HasBeenShown(TutorialType tutorialType)
+        {
+            return _shown.Contains(tutorialType);
+        }
+
+        public Async ShowTutorial(TutorialType tutorialType, bool forceShow = false)
+        {
+            if (!TutorialsEnabled || (HasBeenShown(tutorialType) && !forceShow))
+            {
+                return Async.MakePrecompleted();
+            }
+
+            MarkAsShown(tutorialType);
+            IsTutorialShowing = false;
+            return Async.MakePrecompleted();
+        }
+
+        public void MarkAsShown(TutorialType tutorialType)
+        {
+            _shown.Add(tutorialType);
+        }
+
+        public void ForceHide()
+        {
+            IsTutorialShowing = false;
+        }
+
+        public void ResetTutorials()
+        {
+            _shown.Clear();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using SongsOfConquest.Common.Lobby;
+using Zenject;
+
+namespace SongsOfConquest.Server.Lobby
+{
+    /// <summary>
+    /// Binds the server side of the lobby in the server's container: the server's own copy of the
+    /// lobby state, the command facade that runs lobby requests on the server directly, the lobby
+    /// facade over both, the cache of a loaded save, the factory that builds a lobby, and the two
+    /// systems that answer the clients: consent requests and lobby state syncs.
+    /// </summary>
+    public class ServerLobbyInstaller : Installer<ServerLobbyInstaller>
+    {
+        public override void InstallBindings()
+        {
+            Container.BindInterfacesAndSelfTo<LobbyState>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ServerCommandsLobbyFacade>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ServerLobbyFacade>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ServerLobbyCache>().AsSingle();
+            Container.BindInterfacesAndSelfTo<LobbyStateFactory>().AsSingle();
+            // NonLazy so both systems listen to the server's executed responses from the start.
+            Container.BindInterfacesAndSelfTo<ServerLobbyConsentManagementSystem>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<SyncLobbyStateSystem>().AsSingle().NonLazy();
+        }
+    }
+}

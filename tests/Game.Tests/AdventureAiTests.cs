@@ -1,0 +1,54 @@
+using Fennelia.UtilityAI;
+using Fennelia.UtilityAI.Core;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Ai.Adventure.Options;
+using SongsOfConquest.Common.Gamestate;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class AdventureAiTests
+    {
+        [Fact]
+        public void TheTeamReasonerPicksAndRunsAnOptionForAComputerTeam()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var container = contexts["ServerAdventure"].Container;
+            var state = container.Resolve<IAdventureState>();
+            var team = new TeamState(1, null, 0, 0, "computer") { AiMode = AiMode.On };
+            state.Teams.Add(team);
+            var turn = new AdventureTurn();
+            turn.Teams.Add(new AdventureTurnTeamData { TeamId = 1, IsAlive = true });
+            state.RoundData.TurnQueue.Add(turn);
+            // The client applies the responses to its own copy of the same state.
+            var clientState = contexts["ClientAdventure"].Container.Resolve<IAdventureState>();
+            clientState.Teams.Add(new TeamState(1, null, 0, 0, "computer") { AiMode = AiMode.On });
+            var clientTurn = new AdventureTurn();
+            clientTurn.Teams.Add(new AdventureTurnTeamData { TeamId = 1, IsAlive = true });
+            clientState.RoundData.TurnQueue.Add(clientTurn);
+
+            var reasoner = container.ResolveId<IAiReasoner<ITeamState>>("ai_team_reasoner");
+            var think = reasoner.Think(team);
+            for (var frame = 0; frame < 600 && !think.IsCompleted; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+
+            Assert.True(think.IsCompleted);
+            AiThinkResult result = think.Result;
+            Assert.False(result.Aborted);
+            // With nothing to recruit, build or explore, ending the turn is what is left.
+            Assert.IsType<EndAdventureTurnOption>(result.Option);
+
+            // Running it asks the server to mark the team ready to end its turn.
+            result.Option.Execute();
+            for (var frame = 0; frame < 5; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.True(turn.Teams[0].IsReadyToEndTurn);
+            Host.Program.Stop(contexts);
+        }
+    }
+}

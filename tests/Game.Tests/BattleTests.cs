@@ -1,0 +1,195 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Fennelia.Cartography;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using Fennelia.Utilities;
+using SongsOfConquest.Client.Battle;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Battle.States;
+using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Localization;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest.Common.Gamestate.Faction;
+using SongsOfConquest.Common.Gamestate.Unit;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Battle;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Game.Tests
+{
+    [Collection("Battle")]
+    public class BattleTests
+    {
+        public const int AttackerTeam = 0;
+        public const int DefenderTeam = 1;
+
+        /// <summary>
+        /// Two teams on a 6x4 map, each with a commander and one troop; the attacker's troop
+        /// (id 10, faster) is first in the queue, the defender's troop (id 20) second.
+        /// </summary>
+        public static BattleState TinyBattle()
+        {
+            var state = new BattleState(1) { Map = new MapFormat(6, 4), IsActive = true };
+            state.AttackingTeamId = AttackerTeam;
+            state.DefendingTeamId = DefenderTeam;
+            state.BattleTeams.Add(new TeamState(AttackerTeam, null, 0, 0, "attacker"));
+            state.BattleTeams.Add(new TeamState(DefenderTeam, null, 1, 0, "defender"));
+            state.BattleCommanders.Add(new CommanderState(1) { TeamId = AttackerTeam });
+            state.BattleCommanders.Add(new CommanderState(2) { TeamId = DefenderTeam });
+            state.BattleTroops.Add(Troop(10, AttackerTeam, 1, new Vector2Int(1, 1), 6));
+            state.BattleTroops.Add(Troop(20, DefenderTeam, 2, new Vector2Int(2, 1), 4));
+            state.Queue = new List<QueuedTroop> { new QueuedTroop(10, new Vector2Int(1, 1)), new QueuedTroop(20, new Vector2Int(2, 1)) };
+            state.CurrentTroopId = 10;
+            state.HighestID = 100;
+            return state;
+        }
+
+        public static BattleTroopState Troop(int id, int teamId, int commanderId, Vector2Int position, int initiative)
+        {
+            var troop = new BattleTroopState(id) { TeamId = teamId, CommanderId = commanderId, Position = position };
+            troop.Stats.Size = 5;
+            troop.Stats.MaxHealth.Overwrite(10);
+            troop.Stats.Initiative.Overwrite(initiative);
+            troop.Stats.Movement.Overwrite(3);
+            troop.Stats.Damage.Overwrite(new MinMax(4, 4));
+            troop.Stats.MeleeAttack.Offense.Overwrite(5);
+            return troop;
+        }
+
+        /// <summary>
+        /// The battle's data: one terrain theme whose tiles are all walkable at cost 1, and a
+        /// default commander definition (a normal wielder, so troops give it essence).
+        /// </summary>
+        public static void RegisterTinyBattleData()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var theme = ScriptableObject.CreateInstance<ThemeManifest>();
+            foreach (var field in typeof(ThemeManifest).GetFields(flags))
+            {
+                if (field.FieldType == typeof(ThemeManifest.TypeManifest))
+                {
+                    field.SetValue(theme, new ThemeManifest.TypeManifest());
+                }
+            }
+            var cartography = ScriptableObject.CreateInstance<CartographyManifest>();
+            typeof(CartographyManifest).GetField("_themes", flags).SetValue(cartography, new[] { theme });
+            Resources.Register(BattleLookupsInstaller.CartographyManifestPath, cartography);
+            var wielders = ScriptableObject.CreateInstance<WielderManifest>();
+            typeof(WielderManifest).GetField("_defaultWielder", flags).SetValue(wielders, ScriptableObject.CreateInstance<LocalCommanderDefinition>());
+            Resources.Register(BattleLookupsInstaller.WielderManifestPath, wielders);
+            // One faction with one unit (no troop ability), the unit of every troop here.
+            var faction = ScriptableObject.CreateInstance<FactionDefinition>();
+            typeof(FactionDefinition).GetField("_units", flags).SetValue(faction, new List<FactionDefinition.UnitDefinitionEntry>
+            {
+                new FactionDefinition.UnitDefinitionEntry { Vanilla = ScriptableObject.CreateInstance<UnitDefinition>() }
+            });
+            var factions = ScriptableObject.CreateInstance<FactionManifest>();
+            var objects = typeof(FactionManifest).BaseType.GetField("_objects", flags);
+            objects.SetValue(factions, new List<FactionDefinition> { faction });
+            Resources.Register(BattleLookupsInstaller.FactionManifestPath, factions);
+            // The "no ability" definition (id 0) that unit has.
+            var abilities = ScriptableObject.CreateInstance<TroopAbilityManifest>();
+            objects = typeof(TroopAbilityManifest).BaseType.GetField("_objects", flags);
+            objects.SetValue(abilities, new List<TroopAbilityDefinition> { ScriptableObject.CreateInstance<TroopAbilityDefinition>() });
+            Resources.Register(BattleLookupsInstaller.TroopAbilityManifestPath, abilities);
+        }
+
+        /// <summary>
+        /// Starts the scenes, loads the tiny battle into the server's battle, gives the attacking
+        /// team to the client and lets the client execute responses at once.
+        /// </summary>
+        public static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartTinyBattle()
+        {
+            RegisterTinyBattleData();
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            client.SetProcessingMode(CommandProcessingMode.Immediate);
+            contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(client.ClientID, AttackerTeam);
+            battle.ReplaceState(TinyBattle(), false);
+            // The client joins the battle: the server sends it the battle state.
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            return (contexts, battle, client);
+        }
+
+        [Fact]
+        public void EndingTheTurnThroughTheClientAdvancesTheQueueToTheNextTroop()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+
+            client.SendRequest(new EndBattleTurnCommand.Request(10));
+            Host.Program.Frame(contexts);
+
+            Assert.Equal(20, battle.Queue[0].Id);
+            Assert.Equal(20, battle.Troops.Current.Id);
+            Assert.Equal(DefenderTeam, battle.Teams.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TurnRequestsForAnotherTroopOrFromTheOtherSideAreRefused()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+
+            // Not the current troop.
+            client.SendRequest(new EndBattleTurnCommand.Request(20));
+            Assert.Equal(10, battle.Troops.Current.Id);
+
+            // The client's team is the attacker; once the defender holds the turn, the client
+            // cannot end it.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new EndBattleTurnCommand.Request(10));
+            Assert.Equal(20, battle.Troops.Current.Id);
+            client.SendRequest(new EndBattleTurnCommand.Request(20));
+            Assert.Equal(20, battle.Troops.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AMeleeAttackThroughTheClientDamagesTheTargetAndEndsTheTurn()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+
+            client.SendRequest(new AttackBattleTroopCommand.Request(10, 20));
+            Host.Program.Frame(contexts);
+
+            var target = battle.Troops.Get(20);
+            Assert.True(target.HealthLost > 0 || target.Stats.Size < 5);
+            Assert.Equal(1, battle.Troops.Get(10).AttacksMade);
+            Assert.Equal(20, battle.Troops.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AnAttackOnATroopOutOfReachIsRefused()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+            battle.Troops.Get(20).Position = new Vector2Int(5, 3);
+
+            client.SendRequest(new AttackBattleTroopCommand.Request(10, 20));
+
+            Assert.Equal(0, battle.Troops.Get(20).HealthLost);
+            Assert.Equal(10, battle.Troops.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ATroopsDetailsPanelIsBuiltWithItsLocalizedText()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+            var clientBattle = contexts["ClientBattle"].Container;
+            var details = clientBattle.Resolve<IClientBattleFacade>().Troops.GetDetails(10);
+            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            var entries = drawer.Build(details, clientBattle.Resolve<ILocalizationHandler>());
+
+            // Stat rows carry their localized labels and the battle troop's values.
+            Assert.Contains(entries, e => e.Text == "Damage" && e.SecondaryText == "[4-4]");
+            Assert.Contains(entries, e => e.Text == "Melee offense" && e.SecondaryText == "5");
+            Host.Program.Stop(contexts);
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Campaign;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Objectives;
+using SongsOfConquest.Common.Objectives.Story;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Game.Tests
+{
+    public class CampaignTests
+    {
+        /// <summary>
+        /// Adds a mod campaign of three maps (a unlocks b) to the project's campaign manifest.
+        /// </summary>
+        private static string AddCampaign(DiContainer project)
+        {
+            var identifier = "TestCampaign" + Guid.NewGuid().ToString("N");
+            var definition = ScriptableObject.CreateInstance<InternalCampaignDefinition>();
+            JsonUtility.FromJsonOverwrite("{\"_maps\":[{\"_identifier\":\"a\",\"_unlocksMaps\":[\"b\"]},{\"_identifier\":\"b\"},{\"_identifier\":\"c\"}]}", definition);
+            project.Resolve<ICampaignManifest>().AddModCampaign(identifier, definition);
+            return identifier;
+        }
+
+        /// <summary>Runs frames until done; files are read and written on worker threads.</summary>
+        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Host.Program.Frame(contexts);
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void ACampaignsProgressIsWrittenAndReadBack()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var project = contexts["Project"].Container;
+            var handler = project.Resolve<ICampaignStateHandler>();
+            var identifier = AddCampaign(project);
+
+            // Only the first level starts open.
+            var state = handler.Create(identifier);
+            Assert.Equal(new[] { false, true, true }, state.Levels.ConvertAll(l => l.IsLocked).ToArray());
+            state.Levels[0].IsCompleted = true;
+            state.Difficulty = CampaignDifficulty.Hard;
+            var save = handler.Save(state);
+            FramesUntil(contexts, () => save.IsCompleted);
+
+            var load = handler.Get(identifier);
+            FramesUntil(contexts, () => load.IsCompleted);
+            Assert.NotSame(state, load.Result);
+            Assert.Equal(identifier, load.Result.Identifier);
+            Assert.Equal(CampaignDifficulty.Hard, load.Result.Difficulty);
+            Assert.True(load.Result.Levels[0].IsCompleted);
+            Assert.False(load.Result.Levels[1].IsCompleted);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void UnknownCampaignsAndUnsupportedSavesAreRefused()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var project = contexts["Project"].Container;
+            var handler = project.Resolve<ICampaignStateHandler>();
+
+            // A campaign the manifest does not know gets no state, even when asked to create one.
+            Assert.Null(handler.Create("NoSuchCampaign"));
+            var load = handler.Get("NoSuchCampaign", createIfNotExist: true);
+            FramesUntil(contexts, () => load.IsCompleted);
+            Assert.Null(load.Result);
+
+            // Online games have no quick saves; the saver refuses before looking for a name.
+            var quickSave = project.Resolve<IGameSaver>().QuickSave(AdventureGameMode.Online);
+            Assert.Throws<InvalidOperationException>(() => quickSave.GetAwaiter().GetResult());
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AStoryObjectiveAddedByTheServerReachesTheTeamsClient()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var clientId = contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID;
+            contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(clientId, 0);
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var clientObjectives = contexts["ClientAdventure"].Container.Resolve<IStoryObjectiveManager>();
+            var objective = new TeamObjective(0, new Objective { identifier = "HoldTheBridge", name = "Hold the bridge", maxValue = 1 });
+            var add = new StoryObjectiveCommand.Request { Type = StoryObjectiveCommand.StoryObjectiveCommandType.Add, Objective = objective };
+
+            // Only the server adds objectives; the team's client receives them.
+            Assert.False(server.ValidateRequest(add, clientId).success);
+            server.ProcessServerRequest(add);
+            FramesUntil(contexts, () => clientObjectives.Has(objective));
+
+            // Once added it cannot be added again, and an unknown one cannot be updated.
+            Assert.Equal(StoryObjectiveCommand.RequestValidator.ObjectiveAlreadyExists, server.ValidateRequest(add, -1).errorCode);
+            var other = new TeamObjective(0, new Objective { identifier = "Unknown" });
+            var update = new StoryObjectiveCommand.Request { Type = StoryObjectiveCommand.StoryObjectiveCommandType.Update, Objective = other };
+            Assert.Equal(StoryObjectiveCommand.RequestValidator.NoSuchObjectiveFound, server.ValidateRequest(update, -1).errorCode);
+            Host.Program.Stop(contexts);
+        }
+    }
+}

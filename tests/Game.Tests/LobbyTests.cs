@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using SongsOfConquest.Common.Lobby;
+using Xunit;
+using Zenject;
+
+// Every test starts the host, whose engine loop keeps its behaviours in static lists; tests that
+// start it side by side interfere, so the tests of this assembly run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    public class LobbyTests
+    {
+        /// <summary>
+        /// Runs frames until done; the server compresses the lobby state on a worker thread, so
+        /// this waits in real time too.
+        /// </summary>
+        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Host.Program.Frame(contexts);
+                Thread.Sleep(1);
+            }
+        }
+
+        private static List<FinalConsentLobbyCommand.Response> CollectFinalConsents(IClientCommandProcessor client)
+        {
+            var finals = new List<FinalConsentLobbyCommand.Response>();
+            client.OnResponseExecuted += r =>
+            {
+                if (r is FinalConsentLobbyCommand.Response final)
+                {
+                    finals.Add(final);
+                }
+            };
+            return finals;
+        }
+
+        [Fact]
+        public void AConsentRequestGoesToTheServerIsAnsweredByTheClientAndSettledForEveryone()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var finals = CollectFinalConsents(client);
+
+            // For UGC the asker answers too: the server waits for the local client's answer, which
+            // the client's consent system sends from its privilege check; the offline user has no
+            // multiplayer privilege, so the answer, and the settled result, is Denied.
+            client.SendRequest(new AskConsentLobbyCommand.Request(new AskConsentLobbyPayload
+            {
+                Type = LobbyConsentType.AskToUseUGC,
+                AskingClientId = client.ClientID,
+            }));
+            FramesUntil(contexts, () => finals.Count > 0);
+
+            var final = Assert.Single(finals);
+            Assert.Equal(LobbyConsentType.AskToUseUGC, final.Payload.Type);
+            Assert.Equal(client.ClientID, final.Payload.AskingClientId);
+            Assert.Equal(LobbyConsentResponseType.Denied, final.Payload.LobbyConsentResponseType);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AskingAloneIsGrantedAtOnceAndOnlyTheServerMaySettle()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var finals = CollectFinalConsents(client);
+
+            // A join request has the asker left out of the responders; alone in the lobby, there is
+            // nobody to wait for.
+            client.SendRequest(new AskConsentLobbyCommand.Request(new AskConsentLobbyPayload
+            {
+                Type = LobbyConsentType.AskToJoin,
+                AskingClientId = client.ClientID,
+            }));
+            Host.Program.Frame(contexts);
+            Assert.Equal(LobbyConsentResponseType.Success, Assert.Single(finals).Payload.LobbyConsentResponseType);
+
+            // A client may neither settle a request nor answer one as the server.
+            var settle = new FinalConsentLobbyCommand.Request(new RespondToConsentLobbyPayload { Type = LobbyConsentType.AskToJoin });
+            Assert.False(server.ValidateRequest(settle, client.ClientID).success);
+            Assert.True(server.ValidateRequest(settle, -1).success);
+            Assert.False(server.ValidateRequest(new AskConsentLobbyCommand.Request(new AskConsentLobbyPayload()), -1).success);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheClientsLobbyStateIsSyncedFromTheServer()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            var clientLobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
+            serverLobby.HandshakeState = LobbyHandshakeState.Handshaking;
+            serverLobby.HandshakingClient = 5;
+
+            client.SendRequest(new RequestLobbyStateSyncCommand.Request());
+            FramesUntil(contexts, () => clientLobby.HandshakingClient == 5);
+
+            Assert.Equal(LobbyHandshakeState.Handshaking, clientLobby.HandshakeState);
+            Assert.Equal(5, clientLobby.HandshakingClient);
+            Host.Program.Stop(contexts);
+        }
+    }
+}
