@@ -62,8 +62,26 @@ namespace SongsOfConquest.Server.Battle
                 {
                     Container.BindInterfacesAndSelfTo<AiSettings>().AsSingle();
                 }
+                // The tuned consideration assets are game data; without them each option kind
+                // gets an empty provider and is scored by its own considerations only.
+                var actions = new AiBattleActionsProvider.Settings {
+                    MeleeMovementConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
+                    RangedMovementConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
+                    MeleeAttackConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
+                    RangedAttackConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
+                    MeleeAttackEntityConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
+                    RangeAttackEntityConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>()
+                };
+                // The scores are game data too; as the engine deserializes an asset, every nested
+                // group exists, with zero scores when no data is given.
+                var defines = ScriptableObject.CreateInstance<BattleAiDefines>();
+                defines.Considerations = new Considerations {
+                    LongTerm = new LongTerm { TargetSelection = new TargetSelection() },
+                    Common = new SongsOfConquest.Common.Ai.Battle.Common(), Movement = new Movement(),
+                    AttackEntity = new AttackEntity(), AttackTroop = new AttackTroop(), Ability = new Ability()
+                };
                 AiInstaller.Install(Container, BindingLocation.Server, ContextIdentifier.Battle,
-                    new AiBattleActionsProvider.Settings(), new AiLongTermBattleOptionProvider.Settings(), new BattleAiDefines());
+                    actions, new AiLongTermBattleOptionProvider.Settings(), defines);
             }
             else
             {

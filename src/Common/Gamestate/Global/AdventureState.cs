@@ -25,7 +25,7 @@ namespace SongsOfConquest.Common.Gamestate.Global
     /// lists around serialization, since the serializer only sees the concrete fields.
     /// </summary>
     [Serializable]
-    public class AdventureState : IAdventureState
+    public class AdventureState : IAdventureState, ISerializationCallbackReceiver
     {
         [SerializeField] bool _isStarted;
         [SerializeField] int _highestID;
