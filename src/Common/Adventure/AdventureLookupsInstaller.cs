@@ -33,7 +33,6 @@ namespace SongsOfConquest.Common.Adventure
         public const string ConvertTownTablePath = "Adventure/ConvertTownTable";
         public const string CartographyManifestPath = "CartographyAdventureManifest";
         // The path the faction lookup loads its manifest from.
-        public const string FactionManifestPath = "Factions/Faction Manifest";
 
         public override void InstallBindings()
         {

@@ -63,13 +63,6 @@ namespace SongsOfConquest.Server.Battle
             BindManifest<ISkillPoolManifest, SkillPoolManifest>(dataLoader, SkillPoolManifestPath);
             BindManifest<ICartographyManifest, CartographyManifest>(dataLoader, CartographyManifestPath, true);
 
-            // The faction lookup loads its manifest itself and refuses to start without one.
-            if (!Container.HasBinding<IFactionLookup>() && dataLoader.Load<FactionManifest>(FactionManifestPath) == null)
-            {
-                UnityEngine.Debug.LogWarning($"[Battle] No {nameof(FactionManifest)} at {FactionManifestPath} in the game data; the battle uses an empty one.");
-                Resources.Register(FactionManifestPath, ScriptableObject.CreateInstance<FactionManifest>());
-            }
-
             BindLookup<IBacteriaLookup, BacteriaLookup>();
             BindLookup<ISpellsLookup, SpellsLookup>();
             BindLookup<IArtifactLookup, ArtifactLookup>();
