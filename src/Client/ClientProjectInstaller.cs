@@ -1,5 +1,8 @@
 using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Client.Menu.PixelPerfect;
+using SongsOfConquest.Utilities;
 using Zenject;
 
 namespace SongsOfConquest.Client
@@ -16,6 +19,22 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesAndSelfTo<InputManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<SceneLoader>().AsSingle();
             Container.BindInterfacesAndSelfTo<FrameRateManager>().AsSingle();
+
+            InstallSystems();
+        }
+
+        /// <summary>
+        /// The menus' holder and sounds, the display and the clipboard. The menu sound keys and the
+        /// display's pixel grid are serialized data that nothing ships: the menu sounds are silent
+        /// and the grid is the default one.
+        /// </summary>
+        private void InstallSystems()
+        {
+            Container.BindInterfacesAndSelfTo<MenuSystemManager>().AsSingle();
+            Container.Bind<IMenuSoundManifest>().FromInstance(new MenuSoundManifest()).AsSingle();
+            Container.BindInterfacesAndSelfTo<MenuSoundManager>().AsSingle();
+            DisplayManagerInstaller.InstallBindings(Container, new DisplayInformation.Settings());
+            Container.BindInterfacesAndSelfTo<ClipboardUtility>().AsSingle();
         }
     }
 }

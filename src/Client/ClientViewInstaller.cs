@@ -34,6 +34,9 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesAndSelfTo<AudioListenerController>().AsSingle();
             Container.BindInterfacesAndSelfTo<CommandWaiter>().AsSingle();
             Container.BindInterfacesAndSelfTo<HUDActionSignals>().AsSingle();
+
+            // Takes the player through a lost connection and keeps the count of remote players.
+            Container.BindInterfacesAndSelfTo<DisconnectListener>().AsSingle();
         }
     }
 }

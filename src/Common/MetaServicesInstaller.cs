@@ -34,12 +34,28 @@ namespace SongsOfConquest.Common
                 Container.Bind<ICompressionUtility>().WithId("Fast").To<CompressionUtility>().AsCached();
             }
 
-            Container.BindInterfacesAndSelfTo<LocalUser>().AsSingle();
+            // Made at the start, so it hears the game config's first change (GameConfigInitializer).
+            Container.BindInterfacesAndSelfTo<LocalUser>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<PlatformNameManager>().AsSingle();
             // Reads the stats file once the container is built (IInitializable).
             Container.BindInterfacesAndSelfTo<BasePlayerStatsManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<CampaignStateHandler>().AsSingle();
             Container.BindInterfacesAndSelfTo<GameSaver>().AsSingle();
+
+            InstallSystems();
+        }
+
+        /// <summary>
+        /// The program's running systems: the game config's environment, set once the local user
+        /// listens, the network's servicing and log, and the platform's player session.
+        /// </summary>
+        private void InstallSystems()
+        {
+            Container.Bind<GameConfigInitializer>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<NetworkProjectUpdater>().AsSingle();
+            Container.BindInterfacesAndSelfTo<Logging.NetworkLogger>().AsSingle();
+            // The platform's session, offline: the disconnect listener reports the players to it.
+            Container.Bind<IPlayerSessionManager>().To<OfflinePlayerSessionManager>().AsSingle();
         }
     }
 }

@@ -78,7 +78,18 @@ namespace SongsOfConquest.Client.Battle
                 UnityEngine.Debug.Log("[Battle] No adventure facade bound; the battle AI is not installed.");
             }
 
+            InstallSystems();
             ExportToClient();
+        }
+
+        /// <summary>
+        /// The battle's running systems on this side: the turn timer and the battle's sound.
+        /// </summary>
+        private void InstallSystems()
+        {
+            Container.BindInterfacesAndSelfTo<BattleTurnTimerManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleAudioPreloader>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleParameterAudioReporter>().AsSingle();
         }
 
         /// <summary>

@@ -66,7 +66,20 @@ namespace SongsOfConquest.Client.Gamestate
                 GameCriteriaInstaller.Install(Container);
             }
 
+            InstallSystems();
             ExportToClient();
+        }
+
+        /// <summary>
+        /// The adventure's running systems on this side: the team statistics and their analytics,
+        /// the sound banks and the audio listener over the map. The listener's serialized settings
+        /// are the defaults.
+        /// </summary>
+        private void InstallSystems()
+        {
+            Container.BindInterfacesAndSelfTo<TeamStatisticsCollector>().AsSingle().WithArguments(BindingLocation.Client);
+            Container.BindInterfacesAndSelfTo<AdventureAudioPreloader>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AudioListenerPositioner>().AsSingle().WithArguments(new AudioListenerPositioner.Settings());
         }
 
         private void InstallMap()

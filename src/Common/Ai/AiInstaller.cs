@@ -154,6 +154,7 @@ namespace SongsOfConquest.Common.Ai
         private void InstallSetupAndPreferences()
         {
             Container.BindInterfacesAndSelfTo<AiSetup>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<PreferenceController>().AsSingle();
         }
 
         private void InstallCore()
@@ -177,6 +178,7 @@ namespace SongsOfConquest.Common.Ai
         {
             Container.BindInterfacesTo<AiCommanderRoleEvaluator>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<AiThreatMapManager>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<AiCommanderMoodUpdater>().AsSingle();
         }
         private void InstallEconomy()
         {
@@ -184,6 +186,7 @@ namespace SongsOfConquest.Common.Ai
             Container.BindInterfacesAndSelfTo<AiResourceTrader>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<PriorityBudget>().AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<PriorityBudgetLifecycle>().AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<AiBudgetEvaluator>().AsSingle();
         }
 
         private void InstallAdventureReasoners()
@@ -375,7 +378,8 @@ namespace SongsOfConquest.Common.Ai
                                         c.ObjectType == typeof(PreferenceDecisionInput) ||
                                         c.ObjectType == typeof(MapEntityRecruitableTroopsDecisionInput) ||
                                         c.ObjectType == typeof(CommanderThreatDecisionInput) ||
-                                        c.ObjectType == typeof(MapEntityDefenseDecisionInput))
+                                        c.ObjectType == typeof(MapEntityDefenseDecisionInput) ||
+                                        c.ObjectType == typeof(GamePhaseDecisionInput))
                 .NonLazy();
             
             //actual input sources
@@ -436,6 +440,8 @@ namespace SongsOfConquest.Common.Ai
             Container.BindInterfacesAndSelfTo<CommanderThreatDecisionInput>()
                 .AsSingle().NonLazy();
             Container.BindInterfacesAndSelfTo<MapEntityDefenseDecisionInput>()
+                .AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<GamePhaseDecisionInput>()
                 .AsSingle().NonLazy();
         }
 

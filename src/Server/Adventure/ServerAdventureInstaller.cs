@@ -16,6 +16,8 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Gamestate.Facade;
+using SongsOfConquest.Server.Game;
+using SongsOfConquest.Server.ServerSystem;
 using Zenject;
 
 namespace SongsOfConquest.Server.Adventure
@@ -62,6 +64,7 @@ namespace SongsOfConquest.Server.Adventure
                 GameCriteriaInstaller.Install(Container);
             }
 
+            InstallSystems();
             ExportToServer();
         }
 
@@ -89,6 +92,29 @@ namespace SongsOfConquest.Server.Adventure
                 Container.Bind<SpecialAffectSignals>().AsSingle();
             }
             Container.BindInterfacesAndSelfTo<AdventureStampApplier>().AsSingle();
+        }
+
+        /// <summary>
+        /// The running systems: the reactive systems the manager runs on each executed command and
+        /// frame, the lose and win rules of the game over, the team statistics and the listeners.
+        /// </summary>
+        private void InstallSystems()
+        {
+            Container.BindInterfacesAndSelfTo<ReactiveSystemManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<IncomeReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BuildingConstructionReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ResearchEnablerReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ArtifactMarketsReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<OccupyTownStateReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<RazeTownStateReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AttackCommanderReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SyncAdventureStateReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureGameOverReactiveSystem>().AsSingle();
+            Container.Bind<ILoseConditionEvaluator>().To<LoseConditionEvaluator>().AsSingle();
+            Container.Bind<IWinConditionEvaluator>().To<WinConditionEvaluator>().AsSingle();
+            Container.BindInterfacesAndSelfTo<TeamStatisticsCollector>().AsSingle().WithArguments(BindingLocation.Server);
+            Container.BindInterfacesAndSelfTo<ServerAutoTriggerController>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ServerDisconnectHandler>().AsSingle();
         }
 
         private void InstallFacades()

@@ -159,6 +159,9 @@ namespace SongsOfConquest.Server.Battle
             Container.BindInterfacesAndSelfTo<OneShotTroopAbilityReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<SongTroopAbilityReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<ZoneOfControlTriggerSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BacteriasOfConquest.Server.Battle.BacteriaTroopAbilityReactiveSystem>().AsSingle();
+            // Runs the battle's reactive systems on each executed command and frame.
+            Container.BindInterfacesAndSelfTo<ServerSystem.ReactiveSystemManager>().AsSingle();
         }
 
         /// <summary>

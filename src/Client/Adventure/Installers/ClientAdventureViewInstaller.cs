@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Adventure.Commander;
+using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Game;
@@ -54,6 +55,10 @@ namespace SongsOfConquest.Client.Adventure.Installers
                 _cameraSettings.Gamepad = ScriptableObject.CreateInstance<CameraSettings>();
             }
             AbstractCameraController.Install<AdventureCameraController>(Container, true, _cameraSettings);
+
+            // The selection's sounds and the end of turn read the player's selection.
+            Container.BindInterfacesAndSelfTo<AdventureSelectionSoundManager>().AsSingle();
+            CommonEndTurnProvider.InstallBindings(Container);
         }
 
         /// <summary>
