@@ -1,13 +1,16 @@
 // The start: does the engine's part and no more. It creates the scene contexts the way the engine's
 // scene context does, runs the project's installers that are in the build (their serialized settings
-// read from assets/installers/<Installer>.json), resolves and initializes what they bind, runs the
-// frame loop for the number of frames given on the command line, and disposes.
+// read from assets/installers/<Installer>.json), resolves and initializes what they bind, loads the
+// adventure's scene as the menu would, runs the frame loop for the number of frames given on the
+// command line, and disposes.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using SongsOfConquest.Client.Menu.Loading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Zenject;
 
 namespace Host
@@ -15,6 +18,8 @@ namespace Host
     public static class Program
     {
         public const float FrameSeconds = 1f / 60f;
+
+        private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> _sceneLoaded;
 
         public static int Main(string[] args)
         {
@@ -31,13 +36,33 @@ namespace Host
 
         /// <summary>
         /// Runs the scenes of assets/host/scenes.json in order; a scene with a parent gets a child
-        /// container of that scene's container.
+        /// container of that scene's container. The scenes of an engine scene ("Scene") run when
+        /// the engine loads it; the start loads the adventure's through the game's scene loader.
         /// </summary>
         public static Dictionary<string, SceneContext> Start(string assets)
         {
             ImportResources(Path.Combine(assets, "Resources"));
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
+            SceneManager.sceneLoaded -= _sceneLoaded;
+            _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets);
+            SceneManager.sceneLoaded += _sceneLoaded;
+            Run(scenes.Where(scene => scene.Scene == null), contexts, assets);
+            // The start's scenes live on as the engine's project context does.
+            foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
+            {
+                UnityEngine.Object.DontDestroyOnLoad(root);
+            }
+            var load = contexts["Project"].Container.Resolve<ISceneLoader>().Load(SceneType.Adventure, SceneLoaderOptions.NoLoadingScreen);
+            while (!load.IsCompleted)
+            {
+                Frame(contexts);
+            }
+            return contexts;
+        }
+
+        private static void Run(IEnumerable<HostScene> scenes, Dictionary<string, SceneContext> contexts, string assets)
+        {
             foreach (var scene in scenes)
             {
                 var parent = scene.Parent == null ? null : contexts[scene.Parent].Container;
@@ -73,7 +98,6 @@ namespace Host
                 context.Run(installMethods.ToArray());
                 contexts[scene.Name] = context;
             }
-            return contexts;
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
@@ -175,6 +199,7 @@ namespace Host
         {
             public string Name;
             public string Parent;
+            public string Scene;
             public List<string> Installers = new List<string>();
         }
     }

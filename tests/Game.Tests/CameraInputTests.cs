@@ -63,6 +63,8 @@ namespace Game.Tests
         public void CameraPansWhileTheStickIsHeldAndComesToRestAfterRelease()
         {
             InputSource.Current = new InputSource();
+            // The cursor rests mid-screen, away from the edges that pan the adventure's camera.
+            UnityEngine.InputSystem.Mouse.current.position.SetValue(new Vector2(Screen.width / 2f, Screen.height / 2f));
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var camera = CreateCamera(contexts);
 

@@ -1,4 +1,5 @@
-// Stand-in for the game engine's UnityEngine API: scenes kept in memory. Loading a scene by name creates an empty scene.
+// Stand-in for the game engine's UnityEngine API: scenes kept in memory. Loading a scene by name creates an empty scene
+// and raises sceneLoaded, where the host puts the scene's contents (its scene contexts).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -20,6 +21,8 @@ namespace UnityEngine.SceneManagement {
         private static SceneInfo _active;
 
         public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         static SceneManager() {
             _active = CreateInfo("Main", 0);
@@ -126,6 +129,7 @@ namespace UnityEngine.SceneManagement {
                 _active = info;
                 activeSceneChanged?.Invoke(previous, scene);
             }
+            sceneLoaded?.Invoke(scene, mode);
         }
 
         private static void Unload(SceneInfo info) {
