@@ -1,4 +1,6 @@
 using Fennelia.Networking;
+using SongsOfConquest.Common.Gamestate;
+using Zenject;
 namespace SongsOfConquest.Common
 {
 	public class StartGameCommand : ISyncCommandContainer, ICommandContainer
@@ -29,8 +31,11 @@ namespace SongsOfConquest.Common
 
 		public class ResponseExecutor : AbstractCommandResponseExecutor<Response>
 		{
+			[Inject] private ICommonAdventureFacade _adventureFacade;
+
 			protected override void Execute(Response response, ExecutorInfo info)
 			{
+				_adventureFacade.IsGameStarted = true;
 			}
 		}
 	}
