@@ -1,14 +1,22 @@
 // The start: does the engine's part and no more. It creates the scene contexts the way the engine's
 // scene context does, runs the project's installers that are in the build (their serialized settings
 // read from assets/installers/<Installer>.json), resolves and initializes what they bind, loads the
-// adventure's scene as the menu would, runs the frame loop for the number of frames given on the
-// command line, and disposes.
+// adventure's scene and the saved game as the menu would, runs the frame loop for the number of frames
+// given on the command line, and disposes.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Bitwave.Platform;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
 using Newtonsoft.Json;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zenject;
@@ -19,12 +27,20 @@ namespace Host
     {
         public const float FrameSeconds = 1f / 60f;
 
+        public const string ShippedSave = "saves/Skirmish.sav";
+
         private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> _sceneLoaded;
 
         public static int Main(string[] args)
         {
+            if (args.Length == 2 && args[0] == "new")
+            {
+                NewGame.Write(FindAssets(), Path.GetFullPath(args[1]));
+                return 0;
+            }
             var frames = args.Length > 0 ? int.Parse(args[0]) : 1;
-            var contexts = Start(FindAssets());
+            var assets = FindAssets();
+            var contexts = Start(assets, args.Length > 1 ? Path.GetFullPath(args[1]) : Path.Combine(assets, ShippedSave));
             for (var frame = 0; frame < frames; frame++)
             {
                 Frame(contexts);
@@ -37,9 +53,10 @@ namespace Host
         /// <summary>
         /// Runs the scenes of assets/host/scenes.json in order; a scene with a parent gets a child
         /// container of that scene's container. The scenes of an engine scene ("Scene") run when
-        /// the engine loads it; the start loads the adventure's through the game's scene loader.
+        /// the engine loads it; the start loads the adventure's through the game's scene loader and
+        /// then, if a save is given, the game from it.
         /// </summary>
-        public static Dictionary<string, SceneContext> Start(string assets)
+        public static Dictionary<string, SceneContext> Start(string assets, string save = null)
         {
             ImportResources(Path.Combine(assets, "Resources"));
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
@@ -57,6 +74,10 @@ namespace Host
             while (!load.IsCompleted)
             {
                 Frame(contexts);
+            }
+            if (save != null)
+            {
+                LoadGame(contexts, save);
             }
             return contexts;
         }
@@ -98,6 +119,54 @@ namespace Host
                 context.Run(installMethods.ToArray());
                 contexts[scene.Name] = context;
             }
+        }
+
+        /// <summary>
+        /// Sets the server's adventure up from a saved game: the file through the game's file
+        /// serializer, the state through the server facade's load, the saved teams to the local
+        /// client and the AI, then exploration for a game not yet begun, the setup, the start of the
+        /// game on every peer, and the client's request for the state.
+        /// </summary>
+        private static void LoadGame(Dictionary<string, SceneContext> contexts, string save)
+        {
+            var read = contexts["Project"].Container.Resolve<ILocalFileSerializer>().LoadRaw(FileSystemPath.ForPrimaryUser(save)).GetAwaiter();
+            while (!read.IsCompleted)
+            {
+                Frame(contexts);
+            }
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            adventure.Deserialize(read.GetResult().File);
+            var teams = contexts["Server"].Container.Resolve<IServerTeamManager>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            foreach (var team in adventure.Teams.All)
+            {
+                teams.SetComputerControlled(team.Id, team.AiMode != AiMode.Off);
+                if (team.IsHumanPlayer())
+                {
+                    teams.ForceJoin(client.ClientID, team.Id);
+                }
+            }
+            if (adventure.Level.GetTeamExplorationStates().Count == 0)
+            {
+                foreach (var team in adventure.Teams.All)
+                {
+                    adventure.Level.CreateExplorationForTeam(team.Id);
+                }
+                adventure.Level.InitialTeamExploration();
+            }
+            adventure.OnSetup?.Invoke(SetupReason.LoadGame);
+            Debug.Log($"Host: set up the game from {save} ({SetupReason.LoadGame}).");
+            adventure.Commands.StartGame();
+            Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
+            var synced = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            client.OnResponseExecuted += response =>
+            {
+                if (response is SyncAdventureStateCommand.Response)
+                {
+                    Debug.Log($"Host: client synced: teams {string.Join(", ", synced.Teams.All.Select(team => team.Id))}, map {synced.Level.Width}x{synced.Level.Height}.");
+                }
+            };
+            client.SendRequest(new RequestAdventureStateSyncCommand.Request(false));
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)

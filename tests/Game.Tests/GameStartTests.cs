@@ -1,13 +1,59 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using Fennelia.Cartography;
+using Fennelia.Networking.Commands;
+using Newtonsoft.Json.Linq;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Server.Gamestate;
+using UnityEngine;
 using Xunit;
+using Zenject;
 
 namespace Game.Tests
 {
     public class GameStartTests
     {
+        /// <summary>
+        /// Theme 0 of the adventure's cartography, which every map load reads, while the shipped
+        /// cartography manifest has no theme (the game data, issue 18, ships it).
+        /// </summary>
+        private static string Assets()
+        {
+            var assets = Host.Program.FindAssets();
+            var shipped = JObject.Parse(File.ReadAllText(Path.Combine(assets, "Resources", AdventureLookupsInstaller.CartographyManifestPath + ".asset")));
+            if (!shipped["data"]["_themes"].Any())
+            {
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                var theme = ScriptableObject.CreateInstance<ThemeManifest>();
+                foreach (var field in typeof(ThemeManifest).GetFields(flags).Where(f => f.FieldType == typeof(ThemeManifest.TypeManifest)))
+                {
+                    field.SetValue(theme, new ThemeManifest.TypeManifest());
+                }
+                var cartography = ScriptableObject.CreateInstance<CartographyManifest>();
+                typeof(CartographyManifest).GetField("_themes", flags).SetValue(cartography, new[] { theme });
+                Resources.Register(AdventureLookupsInstaller.CartographyManifestPath, cartography);
+            }
+            return assets;
+        }
+
+        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
+        {
+            for (var frame = 0; frame < 600 && !done(); frame++)
+            {
+                Host.Program.Frame(contexts);
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(done());
+        }
+
         [Fact]
         public void TheStartLoadsTheAdventureSceneWhoseAchievementTrackersAreCreated()
         {
@@ -16,6 +62,69 @@ namespace Game.Tests
             var achievements = contexts["ClientAdventure"].Container.Resolve<AdventureAchievementsManager>();
             var trackers = (IList)typeof(AdventureAchievementsManager).GetField("_trackers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(achievements);
             Assert.NotEmpty(trackers);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheShippedGameIsSetUpExploredAndStartedOnServerAndClient()
+        {
+            var assets = Assets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            Assert.Equal(new[] { 0, 1, 8 }, server.Teams.All.Select(team => team.Id));
+            Assert.True(server.IsGameStarted);
+            // Every team explores the map, so its travel costs can be looked up.
+            Assert.Equal(3, server.Level.GetTeamExplorationStates().Count);
+            Assert.True(float.IsFinite(server.Level.GetTravelCost(1, new Vector2Int(2, 2))));
+            // The local client plays the human team alone.
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            Assert.True(server.Teams.IsClientAllowedToMakeTurn(client.ClientID));
+
+            Host.Program.Frame(contexts);
+            Assert.True(contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>().IsGameStarted);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AGameSavedByTheGameSaverLoadsInTheNextStartWithTheSameState()
+        {
+            var assets = Assets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            server.Level.ExplorePoint(0, new Vector2Int(9, 9));
+            var saved = server.Serialize();
+            var name = "GameStart" + Guid.NewGuid().ToString("N");
+            var save = contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name).GetAwaiter();
+            FramesUntil(contexts, () => save.IsCompleted);
+            save.GetResult();
+            Host.Program.Stop(contexts);
+
+            var path = Path.Combine(Application.persistentDataPath, "Savegames", name + ".sav");
+            contexts = Host.Program.Start(assets, path);
+            server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            Assert.Equal(saved, server.Serialize());
+            Assert.True(server.Level.GetIsPointExplored(0, new Vector2Int(9, 9)));
+            Host.Program.Stop(contexts);
+            File.Delete(path);
+        }
+
+        [Fact(Skip = "Needs the state sync's reactive systems (issue 19) and the end of turn's turn timer and the client sync state lookup (issue 17).")]
+        public void WhenTheHumanTeamEndsItsTurnTheAiTeamTakesItsTurnAndHandsItBack()
+        {
+            var assets = Assets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            FramesUntil(contexts, () => client.Teams.All.Count() == 3);
+            var turns = new List<int>();
+            server.Commands.OnNewTurn += payload => turns.Add(payload.NewTurn.Teams[0].TeamId);
+
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
+            FramesUntil(contexts, () => client.Teams.CurrentRound == 1);
+
+            Assert.Equal(new[] { 1, 8, 0 }, turns);
+            Assert.True(server.Teams.IsInCurrentTurn(0));
+            Assert.True(client.Teams.IsInCurrentTurn(0));
             Host.Program.Stop(contexts);
         }
     }
