@@ -8,6 +8,8 @@ using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Battle.States;
+using SongsOfConquest.Common.Spells;
+using Fennelia.Networking;
 using SongsOfConquest.Server.Battle;
 using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
@@ -24,6 +26,8 @@ namespace SongsOfConquest.Client.Battle
     /// </summary>
     public class ClientBattleInstaller : Installer<ClientBattleInstaller>
     {
+        [Inject] private IGame _game;
+
         public override void InstallBindings()
         {
             BattleLookupsInstaller.Install(Container);
@@ -78,6 +82,8 @@ namespace SongsOfConquest.Client.Battle
                 UnityEngine.Debug.Log("[Battle] No adventure facade bound; the battle AI is not installed.");
             }
 
+            Container.Bind<ICommonSpellHandler>().To<CommonSpellHandler>().AsSingle();
+            Container.Bind<ITroopAbilityUtility>().To<TroopAbilityUtility>().AsSingle();
             ExportToClient();
         }
 
@@ -95,6 +101,10 @@ namespace SongsOfConquest.Client.Battle
 
             client.Bind<IClientBattleFacade>().FromMethod(_ => battle.Resolve<IClientBattleFacade>()).AsSingle();
             client.Bind<ICommonBattleFacade>().FromMethod(_ => battle.Resolve<ICommonBattleFacade>()).AsSingle();
+            client.Bind<ICommonSpellHandler>().FromMethod(_ => battle.Resolve<ICommonSpellHandler>()).AsSingle();
+            client.Bind<ITroopAbilityUtility>().FromMethod(_ => battle.Resolve<ITroopAbilityUtility>()).AsSingle();
+            // Validators of server-made requests read the hosting server's battle.
+            client.Bind<IServerBattleFacade>().FromMethod(_ => _game.server.Context.GetInstance<IServerBattleFacade>()).AsSingle();
             BattleLookupsInstaller.Export(battle, client);
         }
     }

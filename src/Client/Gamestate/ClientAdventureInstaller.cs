@@ -17,6 +17,8 @@ using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
+using SongsOfConquest.Server.Adventure;
+using SongsOfConquest.Server.Gamestate;
 using Zenject;
 
 namespace SongsOfConquest.Client.Gamestate
@@ -35,6 +37,8 @@ namespace SongsOfConquest.Client.Gamestate
         /// Tiles per cartography chunk, as the cartography installer uses by default.
         /// </summary>
         private const int ChunkSize = 16;
+
+        [Inject] private IGame _game;
 
         public override void InstallBindings()
         {
@@ -66,6 +70,7 @@ namespace SongsOfConquest.Client.Gamestate
                 GameCriteriaInstaller.Install(Container);
             }
 
+            InstallHandlerServices();
             ExportToClient();
         }
 
@@ -117,6 +122,18 @@ namespace SongsOfConquest.Client.Gamestate
         }
 
         /// <summary>
+        /// What the command handlers use beside the facades.
+        /// </summary>
+        private void InstallHandlerServices()
+        {
+            BuildingRequirementValidator.InstallBindings(Container, Container.Resolve<IAdventureState>());
+            Container.Bind<IArtifactInventory>().To<ArtifactInventory>().AsSingle();
+            Container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
+            var randomEvents = ServerAdventureInstaller.LoadRandomEventsManager(Container);
+            Container.Bind<IRandomEventsManager>().FromInstance(randomEvents).AsSingle();
+        }
+
+        /// <summary>
         /// The client's command processor creates the command executors through the client's
         /// container, which cannot see this child container; the game's client context also hands
         /// out the adventure facade. These contracts are bound there too, resolved from this
@@ -137,6 +154,16 @@ namespace SongsOfConquest.Client.Gamestate
             AdventureLookupsInstaller.ExportOne<ITeamProvider>(adventure, client);
             AdventureLookupsInstaller.ExportOne<ITutorialManager>(adventure, client);
             AdventureLookupsInstaller.Export(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IAiAdventureDifficultySettings>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IMarketplaceSystem>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IGameCriteriaVariableManager>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IStampApplier>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IBuildingRequirementValidator>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IArtifactInventory>(adventure, client);
+            AdventureLookupsInstaller.ExportOne<IRandomEventsManager>(adventure, client);
+            client.Bind<ICacheManager>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ICacheManager>()).AsSingle();
+            // Validators of server-made requests read the hosting server's adventure.
+            client.Bind<IServerAdventureFacade>().FromMethod(_ => _game.server.Context.GetInstance<IServerAdventureFacade>()).AsSingle();
             // The scene's cartography installer takes the adventure's cartography from the game's
             // client context by the Adventure id.
             CartographyContextInstaller.RebindFromContext(client, new ContainerContext(adventure), BindingLocation.Client, ContextIdentifier.Adventure);

@@ -1,3 +1,5 @@
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.BattleOnly;
 using SongsOfConquest.Common.Lobby;
 using Zenject;
 
@@ -18,6 +20,12 @@ namespace SongsOfConquest.Client.Lobby
             Container.BindInterfacesAndSelfTo<ClientLobbyFacade>().AsSingle();
             // NonLazy so consent requests are answered from the start.
             Container.BindInterfacesAndSelfTo<ClientLobbyConsentManagementSystem>().AsSingle().NonLazy();
+
+            Container.Bind<IClientSyncStateLookup>().To<ClientSyncStateLookup>().AsSingle();
+
+            Container.Bind<IBattleOnlyLobbyState>().To<BattleOnlyLobbyState>().AsSingle();
+            Container.BindInterfacesTo<ClientCommandsBattleOnlyLobbyFacade>().AsSingle();
+            Container.BindInterfacesTo<ClientBattleOnlyLobbyFacade>().AsSingle();
         }
     }
 }

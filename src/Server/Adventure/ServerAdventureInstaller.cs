@@ -1,21 +1,30 @@
 using Fennelia.Cartography;
 using Fennelia.Cartography.Converter;
 using Fennelia.Grid;
+using Fennelia.Networking;
 using Fennelia.Pathfinding;
+using Fennelia.Utilities;
 using Fennelia.Utilities.Criteria;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Army;
+using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
+using SongsOfConquest.Common.Triggers;
 using SongsOfConquest.Server.Gamestate;
 using SongsOfConquest.Server.Gamestate.Facade;
+using SongsOfConquest.Utilities;
+using UnityEngine;
 using Zenject;
 
 namespace SongsOfConquest.Server.Adventure
@@ -34,6 +43,8 @@ namespace SongsOfConquest.Server.Adventure
         /// Tiles per cartography chunk, as the cartography installer uses by default.
         /// </summary>
         private const int ChunkSize = 16;
+
+        public const string RandomEventsManagerPath = "RandomEvents/RandomEventsManager";
 
         public override void InstallBindings()
         {
@@ -62,6 +73,7 @@ namespace SongsOfConquest.Server.Adventure
                 GameCriteriaInstaller.Install(Container);
             }
 
+            InstallHandlerServices();
             ExportToServer();
         }
 
@@ -111,6 +123,44 @@ namespace SongsOfConquest.Server.Adventure
         }
 
         /// <summary>
+        /// What the command handlers use beside the facades. The trigger controller, the army
+        /// factory and the marketplace are bound here, before the export, so the later installers
+        /// find them.
+        /// </summary>
+        private void InstallHandlerServices()
+        {
+            BuildingRequirementValidator.InstallBindings(Container, Container.Resolve<IAdventureState>());
+            Container.Bind<IArtifactInventory>().To<ArtifactInventory>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ServerComponentTriggerController>().AsSingle();
+            Container.BindInterfacesAndSelfTo<ArmyFactory>().AsSingle();
+            Container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
+            var randomEvents = LoadRandomEventsManager(Container);
+            Container.Bind<IRandomEventsManager>().FromInstance(randomEvents).AsSingle();
+            Container.Bind<IInstantBattleResolver>().To<InstantBattleResolver>().AsSingle()
+                .WithArguments(new InstantBattleResolver.Settings());
+            Container.Bind<IBattleFinalizer>().To<BattleFinalizer>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureTurnTimerManager>().AsSingle();
+            // No camera listens on the server.
+            Container.Bind<ICameraSignals>().To<CameraSignals>().AsSingle();
+        }
+
+        /// <summary>
+        /// The random events are game data; without them an empty manager is used and the miss is
+        /// logged.
+        /// </summary>
+        public static IRandomEventsManager LoadRandomEventsManager(DiContainer container)
+        {
+            var manager = container.Resolve<IDataLoader>().Load<IRandomEventsManager>(RandomEventsManagerPath);
+            if (manager == null)
+            {
+                Debug.LogWarning($"[Adventure] No {nameof(RandomEventsManager)} at {RandomEventsManagerPath} in the game data; the adventure uses an empty one.");
+                manager = ScriptableObject.CreateInstance<RandomEventsManager>();
+            }
+
+            return manager;
+        }
+
+        /// <summary>
         /// The server's command processor creates the command handlers through the server's
         /// container, which cannot see this child container. The adventure contracts those
         /// handlers inject are bound there too, each resolved from this container when first
@@ -130,6 +180,28 @@ namespace SongsOfConquest.Server.Adventure
             AdventureLookupsInstaller.ExportOne<IAdventureState>(adventure, server);
             AdventureLookupsInstaller.ExportOne<ITeamProvider>(adventure, server);
             AdventureLookupsInstaller.Export(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IAiAdventureDifficultySettings>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IAiDataRegistry>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IServerComponentTriggerController>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IMarketplaceSystem>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<ITriggerProvider>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IPartnershipProvider>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IGameCriteriaVariableManager>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IStampApplier>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IBuildingRequirementValidator>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IArtifactInventory>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IRandomEventsManager>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IInstantBattleResolver>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IBattleFinalizer>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IAdventureTurnTimerManager>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<ICameraSignals>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<SpecialAffectSignals>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IArmyFactory>(adventure, server);
+            server.Bind<ICacheManager>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ICacheManager>()).AsSingle();
+            // The handlers ask for the adventure's trigger system by two ids.
+            server.Bind<ITriggerSystem>().WithId("adventure").FromMethod(_ => adventure.Resolve<ITriggerSystem>()).AsSingle();
+            server.Bind<ITriggerSystem>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ITriggerSystem>()).AsSingle();
+            CartographyContextInstaller.RebindFromContext(server, new ContainerContext(adventure), BindingLocation.Server, ContextIdentifier.Adventure);
         }
     }
 }

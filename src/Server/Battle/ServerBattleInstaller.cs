@@ -15,6 +15,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Common.Spells;
+using SongsOfConquest.Common.Statistics;
 using SongsOfConquest.Server.Bacterias;
 using SongsOfConquest.Server.Entities;
 using SongsOfConquest.Server.Battle.Facade;
@@ -185,6 +186,7 @@ namespace SongsOfConquest.Server.Battle
             server.Bind<BattlePathfinderMapCache>().FromMethod(_ => battle.Resolve<BattlePathfinderMapCache>()).AsSingle();
             server.Bind<BattlePointsInPath>().FromMethod(_ => battle.Resolve<BattlePointsInPath>()).AsSingle();
             server.Bind<BattlePointsWithinReach>().FromMethod(_ => battle.Resolve<BattlePointsWithinReach>()).AsSingle();
+            server.Bind<IBattleStatisticsManager>().FromMethod(_ => battle.Resolve<IBattleStatisticsManager>()).AsSingle();
             BattleLookupsInstaller.Export(battle, server);
         }
     }
