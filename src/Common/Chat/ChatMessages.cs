@@ -124,8 +124,7 @@ namespace SongsOfConquest.Common.Chat
             [Inject] private ITeamManager _teamManager;
             [Inject] private IPlayerManager _playerManager;
             [Inject] private ITeamColorManifest _teamColorManifest;
-            // Optional: outside an adventure (in the lobby) there are no partnerships.
-            [InjectOptional] private IPartnershipProvider _partnershipProvider;
+            [Inject] private IPartnershipProvider _partnershipProvider;
 
             protected override void Build(Request request, int clientID)
             {
@@ -173,7 +172,7 @@ namespace SongsOfConquest.Common.Chat
                 
                 ITeam[] GetAllPartnerTeamsOf(int teamId)
                 {
-                    return _teamManager.All.Where(x => x.TeamID == teamId || (_partnershipProvider != null && _partnershipProvider.IsInPartnership(teamId, x.TeamID))).ToArray();
+                    return _teamManager.All.Where(x => x.TeamID == teamId || _partnershipProvider.IsInPartnership(teamId, x.TeamID)).ToArray();
                 }
                 
                 ChatCommand.Response Build(int[] recipientTeamsIds = null)
@@ -220,8 +219,7 @@ namespace SongsOfConquest.Common.Chat
         [Inject] private readonly Bitwave.Platform.IPlatformManager _platformManager;
         [Inject] private readonly IPlatformUtility _platformUtility;
         [Inject] private readonly IGame _game;
-        // Optional: outside an adventure (in the lobby) no adventure facade is bound.
-        [InjectOptional] private readonly ICommonAdventureFacade _facade;
+        [Inject] private readonly ICommonAdventureFacade _facade;
         [Inject] private readonly IUserRelationshipManager _userRelationshipManager;
 
         private readonly List<TeamChatContainer> _containers = new List<TeamChatContainer>();
@@ -309,7 +307,7 @@ namespace SongsOfConquest.Common.Chat
                 message.Message = result.ResultString;
             }
 
-            var team = message.SenderTeamId == -1 || _facade == null ? null : _facade.Teams.Get(message.SenderTeamId);
+            var team = message.SenderTeamId == -1 ? null : _facade.Teams.Get(message.SenderTeamId);
             if (team != null)
             {
                 // The shown name is replaced by the platform's name for the team, whatever the
