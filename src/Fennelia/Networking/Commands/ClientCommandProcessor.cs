@@ -162,8 +162,13 @@ namespace Fennelia.Networking.Commands
                 return new ValidationResult(false);
             }
 
-            // Without a validator the client can create, the server's check is the only one.
-            ICommandRequestValidator validator = _handlers.GetValidator(request.GetType(), out _);
+            ICommandRequestValidator validator = _handlers.GetValidator(request.GetType(), out bool isUnavailable);
+            if (isUnavailable)
+            {
+                UnityEngine.Debug.LogError($"[Commands/Client] The validator of {request.GetType().FullName} cannot be created; the request is refused.");
+                return new ValidationResult(false);
+            }
+
             return validator == null ? new ValidationResult(true) : validator.Validate(request, clientId, info);
         }
 
