@@ -121,7 +121,7 @@ namespace SongsOfConquest.Common
             int endOffset = bytes.Length % 2 == 0 ? 0 : 1; // to hell with odd numbers
             for (int i = 0; i < bytes.Length; i++)
             {
-                int offset = i % 3 switch
+                int offset = (i % 3) switch
                 {
                     0 => 55,
                     1 => 16,
@@ -149,7 +149,7 @@ namespace SongsOfConquest.Common
                 // written from source position index, so the offset must be chosen by index, not
                 // by i.
                 int index = i % 2 == 0 ? i : bytes.Length - i - endOffset; // flip bytes as well
-                int offset = index % 3 switch
+                int offset = (index % 3) switch
                 {
                     0 => 55,
                     1 => 16,

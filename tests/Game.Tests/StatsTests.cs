@@ -45,5 +45,25 @@ namespace Game.Tests
             Assert.True(stats.CampaignsReadonly.TryGetCampaignMapStats("SomeModCampaign", "a", out _));
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void StatsSavedAtOneStartAreReadAtTheNext()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var writer = contexts["Project"].Container.Resolve<IPlayerStatsWriter>();
+            var campaign = "SavedCampaign" + Guid.NewGuid().ToString("N");
+            writer.Stats.Campaigns.ReportCampaignMapCompleted(campaign, "a", CampaignDifficulty.Hard, 17, true);
+            Host.Program.Stop(contexts);
+            // The stop saves; a save asked for while it runs returns that one.
+            var saved = writer.SaveToDisk();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => saved.IsCompleted, 5000));
+
+            contexts = Host.Program.Start(Host.Program.FindAssets());
+            var reader = contexts["Project"].Container.Resolve<IPlayerStatsReader>();
+            PlayerStatsCampaignMap record = null;
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => reader.ReadonlyStats.CampaignsReadonly.TryGetCampaignMapStats(campaign, "a", out record), 5000));
+            Assert.Equal(17, record.Rounds);
+            Host.Program.Stop(contexts);
+        }
     }
 }
