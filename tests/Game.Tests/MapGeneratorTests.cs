@@ -10,8 +10,8 @@ namespace Game.Tests
     public class MapGeneratorTests
     {
         private const string LayoutJson = "{\"name\":\"small\",\"playerCount\":2,\"size\":32,\"layouts\":[{\"name\":\"a\",\"randomizeStartingPositions\":false,"
-            + "\"nodes\":[{\"id\":0,\"point\":{\"x\":0.25,\"y\":0.5},\"player\":1,\"group\":0},{\"id\":1,\"point\":{\"x\":0.75,\"y\":0.5},\"player\":2,\"group\":1}],"
-            + "\"connections\":[{\"group\":0,\"nodeFrom\":0,\"nodeTo\":1,\"road\":1}]}]}";
+            + "\"nodes\":[{\"id\":1,\"point\":{\"x\":0.25,\"y\":0.5},\"player\":1,\"group\":0},{\"id\":2,\"point\":{\"x\":0.75,\"y\":0.5},\"player\":2,\"group\":1}],"
+            + "\"connections\":[{\"group\":0,\"nodeFrom\":1,\"nodeTo\":2,\"road\":1}]}]}";
 
         [Fact]
         public void ASmallTwoPlayerLayoutGeneratesTheSameSquareMapForTheSameSeed()
@@ -46,6 +46,28 @@ namespace Game.Tests
             Assert.True(first.Metadata.Size.x >= 32);
             Assert.Equal(first.Metadata.Size.x * first.Metadata.Size.y, first.Contents.ThemesArray.Length);
             Assert.Equal(first.Contents.ThemesArray, second.Contents.ThemesArray);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void APassageWithARoadIsWrittenAsRoadAndTheRestOfTheMapKeepsItsDecorations()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var generator = contexts["Project"].Container.Resolve<IRandomMapGenerator>();
+            var layouts = contexts["Project"].Container.Resolve<IRandomMapGeneratorLayoutManifest>();
+            Assert.True(layouts.AddFromMod("test", "small", LayoutJson, "test", "1.0", out var error), error);
+            var blueprint = new RandomMapGeneratorBlueprint("default", "default", true, "1.0", null,
+                new[] { new RandomMapGeneratorBlueprintRegion { id = "default", entries = new RandomMapGeneratorBlueprintEntry[0] } });
+            var async = generator.Generate(7, layouts.GetByName("small"), 0, new AdventureWinCondition[0], blueprint, new[] { FactionTypes.Arleon, FactionTypes.Loth });
+            for (int i = 0; i < 2000 && !async.IsCompleted; i++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.True(async.Result.Success, async.Result.Message);
+            var map = async.Result.Value;
+            Assert.Contains((byte)1, map.Contents.RoadsArray);
+            Assert.Contains(map.Contents.WaterArray, water => water > 0);
+            Assert.Contains(map.Contents.DecorationsArray, decoration => decoration > 0);
             Host.Program.Stop(contexts);
         }
     }

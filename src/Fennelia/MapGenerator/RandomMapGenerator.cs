@@ -219,16 +219,13 @@ namespace Fennelia.MapGenerator
                     }
                 }
 
-                if (passage.road > 0)
+                var type = (RoadType)Math.Min(passage.road, (int)RoadType.Cobblestone);
+                foreach (var point in path)
                 {
-                    var type = (RoadType)Math.Min(passage.road, (int)RoadType.Cobblestone);
-                    foreach (var point in path)
+                    var index = translator.PointToIndex(point);
+                    if (Result.roads[index].type == null || Result.roads[index].type < type)
                     {
-                        var index = translator.PointToIndex(point);
-                        if (Result.roads[index].type < type)
-                        {
-                            Result.roads[index].type = type;
-                        }
+                        Result.roads[index].type = type;
                     }
                 }
 
@@ -415,7 +412,7 @@ namespace Fennelia.MapGenerator
                 }
 
                 var index = translator.PointToIndex(point);
-                if (Result.tileRegions[index] == seed.id && !_isEdge[index] && Result.roads[index].type == RoadType.None && !IsNearGate(point))
+                if (Result.tileRegions[index] == seed.id && !_isEdge[index] && Result.roads[index].type == null && !IsNearGate(point))
                 {
                     return true;
                 }

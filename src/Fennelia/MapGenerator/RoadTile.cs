@@ -5,6 +5,9 @@ namespace Fennelia.MapGenerator
     [Serializable]
     public struct RoadTile
     {
-        public RoadType type;
+        /// <summary>
+        /// null off every path, None on a path without a road.
+        /// </summary>
+        public RoadType? type;
     }
 }
