@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -11,10 +12,11 @@ namespace Fennelia.Networking.Commands
     /// <summary>
     /// Gives the receiving peer its own copy of a request or response, as a network transfer
     /// would, so server and client states never share objects through a message. Messages are
-    /// written field by field to JSON and read back into new objects. Engine assets and types are
-    /// passed by reference; delegates (event subscriptions) are not transferred and are null in
-    /// the copy. A message that cannot be copied is passed as it is, and its type is reported
-    /// once.
+    /// written field by field to JSON and read back as the receiver builds them: each object from
+    /// its parameterless constructor where it has one, with the fields the message carries. Engine
+    /// assets and types are passed by reference; delegates are not transferred, so the copy keeps
+    /// its constructor's. A message that cannot be copied is passed as it is, and its type is
+    /// reported once.
     /// </summary>
     public static class CommandMessageCopier
     {
@@ -135,9 +137,10 @@ namespace Fennelia.Networking.Commands
         }
 
         /// <summary>
-        /// Serializes every instance field (public or not, including auto-property backing
-        /// fields) and no properties, and creates objects without running constructors, so the
-        /// copy holds exactly the values of the original.
+        /// Serializes the instance fields (public or not, including auto-property backing fields)
+        /// and no properties. Objects are made by their parameterless constructor where they have
+        /// one, and an object the constructor already made is filled in place, so the wrappers it
+        /// binds to its own fields stay bound; collections are replaced.
         /// </summary>
         private class FieldsOnlyContractResolver : DefaultContractResolver
         {
@@ -149,7 +152,9 @@ namespace Fennelia.Networking.Commands
                 {
                     foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!field.IsDefined(typeof(NonSerializedAttribute), false))
+                        // Delegates and get-only auto-properties are the constructor's to set.
+                        if (!field.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(field.FieldType) &&
+                            !(field.IsInitOnly && field.IsDefined(typeof(CompilerGeneratedAttribute), false)))
                         {
                             members.Add(field);
                         }
@@ -169,6 +174,7 @@ namespace Fennelia.Networking.Commands
                         property.Writable = true;
                         property.Ignored = false;
                         property.ShouldSerialize = null;
+                        property.ObjectCreationHandling = typeof(IEnumerable).IsAssignableFrom(property.PropertyType) ? ObjectCreationHandling.Replace : ObjectCreationHandling.Reuse;
                         // Fields of base classes can share a name with a field of a subclass.
                         property.PropertyName = member.DeclaringType == type ? member.Name : member.DeclaringType.Name + "." + member.Name;
                         return property;
@@ -185,7 +191,8 @@ namespace Fennelia.Networking.Commands
                 if (!objectType.IsInterface && !objectType.IsAbstract)
                 {
                     contract.OverrideCreator = null;
-                    contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+                    ConstructorInfo constructor = objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                    contract.DefaultCreator = () => constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(objectType);
                     contract.DefaultCreatorNonPublic = false;
                 }
 
