@@ -110,5 +110,22 @@ namespace Game.Tests
             Assert.Equal(5, clientLobby.HandshakingClient);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void JoiningATeamNamesThatTeamAndGivesItToTheClient()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            var teams = contexts["Server"].Container.Resolve<IServerTeamManager>();
+            var otherName = teams.Get(client.ClientID).Name;
+
+            serverLobby.JoinTeam(0, client.ClientID, "Ann");
+
+            Assert.Equal("Ann", teams.Get(0).Name);
+            Assert.Equal(otherName, teams.Get(client.ClientID).Name);
+            Assert.True(teams.IsPlayerInTeam(client.ClientID, 0));
+            Host.Program.Stop(contexts);
+        }
     }
 }

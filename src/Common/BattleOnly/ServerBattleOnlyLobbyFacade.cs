@@ -32,7 +32,7 @@ namespace SongsOfConquest.Common.BattleOnly
 		{
 			// The name is set before the join, and the team is then taken off computer control so
 			// the joining player drives it.
-			NetworkTeamManager.SetName(clientId, name);
+			NetworkTeamManager.SetName(teamId, name);
 			NetworkTeamManager.ForceJoin(clientId, teamId);
 			NetworkTeamManager.SetComputerControlled(teamId, false);
 		}

@@ -33,7 +33,7 @@ namespace SongsOfConquest.Common.Lobby
         {
             // The name is set before joining, and the team is set to human after, so AI control is
             // off once the client is in.
-            NetworkTeamManager.SetName(clientId, name);
+            NetworkTeamManager.SetName(teamId, name);
             NetworkTeamManager.ForceJoin(clientId, teamId);
             NetworkTeamManager.SetComputerControlled(teamId, false);
         }
