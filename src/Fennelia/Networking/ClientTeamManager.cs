@@ -1,4 +1,3 @@
-using System;
 using Fennelia.Networking.Commands;
 using Fennelia.Networking.Games.Teams;
 using Fennelia.Utilities;
@@ -9,33 +8,13 @@ namespace Fennelia.Networking
     /// A client's team manager. The client sees the game's shared team slots; joining a free slot
     /// (or one it already plays) succeeds at once, since the server runs in the same process.
     /// </summary>
-    public class ClientTeamManager : IClientTeamManager
+    public class ClientTeamManager : TeamManager, IClientTeamManager
     {
-        private readonly NetworkTeamRegistry _registry;
         private readonly IClientCommandProcessor _client;
 
-        public ClientTeamManager(NetworkTeamRegistry registry, IClientCommandProcessor client)
+        public ClientTeamManager(NetworkTeamRegistry registry, IClientCommandProcessor client) : base(registry)
         {
-            _registry = registry;
             _client = client;
-        }
-
-        public Action OnChanged
-        {
-            get => _registry.OnChanged;
-            set => _registry.OnChanged = value;
-        }
-
-        public ITeam[] All => _registry.All;
-
-        public ITeam Get(int teamId)
-        {
-            return _registry.Get(teamId);
-        }
-
-        public bool IsPlayerInTeam(int clientId, int teamId)
-        {
-            return _registry.Get(teamId)?.ControlledByClient(clientId) == true;
         }
 
         public ITeam[] GetAllForPlayer(int clientId)

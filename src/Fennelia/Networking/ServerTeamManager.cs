@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Fennelia.Networking.Commands;
 using Zenject;
@@ -8,33 +7,13 @@ namespace Fennelia.Networking
     /// <summary>
     /// The server's team manager over the game's shared team slots.
     /// </summary>
-    public class ServerTeamManager : IServerTeamManager
+    public class ServerTeamManager : TeamManager, IServerTeamManager
     {
-        private readonly NetworkTeamRegistry _registry;
         private readonly LocalCommandChannel _channel;
 
-        public ServerTeamManager(NetworkTeamRegistry registry, [InjectOptional] LocalCommandChannel channel)
+        public ServerTeamManager(NetworkTeamRegistry registry, [InjectOptional] LocalCommandChannel channel) : base(registry)
         {
-            _registry = registry;
             _channel = channel ?? LocalCommandChannel.Default;
-        }
-
-        public Action OnChanged
-        {
-            get => _registry.OnChanged;
-            set => _registry.OnChanged = value;
-        }
-
-        public ITeam[] All => _registry.All;
-
-        public ITeam Get(int teamId)
-        {
-            return _registry.Get(teamId);
-        }
-
-        public bool IsPlayerInTeam(int clientId, int teamId)
-        {
-            return _registry.Get(teamId)?.ControlledByClient(clientId) == true;
         }
 
         public void ForceJoin(int clientId, int teamId)
