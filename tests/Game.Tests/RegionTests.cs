@@ -1,6 +1,15 @@
 using System.Linq;
 using Fennelia.Grid;
 using Fennelia.Pathfinding;
+using Fennelia.Cartography;
+using Fennelia.Cartography.Sky;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Global;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Regions;
+using SongsOfConquest.Server.Gamestate;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -57,6 +66,40 @@ namespace Game.Tests
             Assert.Empty(pathfinder.PointsInPath(0, new int2(0, 0), new int2(7, 7), PathfinderCacheType.Default));
             var reach = pathfinder.PointsInReach(0, new int2(0, 0), 2f, PathfinderCacheType.Default).ToArray();
             Assert.DoesNotContain(reach, node => node.point.x >= 2);
+        }
+
+        [Fact]
+        public void ASmallAdventureMapLoadedOnTheServerIsSplitIntoRegions()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var adventure = contexts["ServerAdventure"].Container;
+            // The tree ships no terrain theme yet; one is imported as the engine imports a data asset.
+            var cartography = Resources.Load<CartographyManifest>(AdventureLookupsInstaller.CartographyManifestPath);
+            var noTheme = ((ICartographyManifest)cartography).AllThemes.Length == 0;
+            if (noTheme)
+            {
+                JsonUtility.FromJsonOverwrite("{\"_themes\":[{\"_temperate\":{}}]}", cartography);
+            }
+            var state = adventure.Resolve<IAdventureState>();
+            state.Teams.Add(adventure.Resolve<IAdventureStateFactory>().CreateTeam(1, 0, 1, "One"));
+            var facade = adventure.Resolve<IServerAdventureFacade>();
+            facade.IsGameStarted = true;
+            state.RoundData = facade.CreateRoundData(TurnStyle.Strict);
+            var map = new MapFormat(8, 8);
+            System.Array.Fill(map.Contents.TypesArray, (byte)TileVisualType.Temperate);
+            facade.Level.ReplaceMap(map, true);
+            facade.Level.CreateExplorationForTeam(1);
+
+            facade.Level.ReplaceMap(map, false);
+
+            var regions = adventure.Resolve<IRegionManager<AdventureRegionData>>().Data;
+            Assert.NotNull(regions.GetRegion(new Vector2Int(1, 1)));
+            Assert.NotNull(regions.GetRegion(new Vector2Int(6, 6)));
+            if (noTheme)
+            {
+                JsonUtility.FromJsonOverwrite("{\"_themes\":[]}", cartography);
+            }
+            Host.Program.Stop(contexts);
         }
     }
 }
