@@ -130,7 +130,7 @@ namespace SongsOfConquest.Server.Battle
             // with the provider and manager it wraps.
             Container.Bind(typeof(IServerBattleLevelFacade), typeof(ICommonBattleLevelFacade))
                 .To<ServerBattleLevelFacade>().AsSingle();
-            Container.Bind<ICommonBattleCommandsFacade>().To<ServerBattleCommandsFacade>().AsSingle();
+            Container.BindInterfacesTo<ServerBattleCommandsFacade>().AsSingle();
             Container.Bind<ICommonBattleSpellFacade>().To<ServerBattleSpellFacade>().AsSingle();
             Container.Bind<ICommonBattleBacteriaFacade>().To<CommonBattleBacteriaFacade>().AsSingle();
             Container.Bind(typeof(IServerArtifactFacade), typeof(IArtifactFacade)).To<ServerArtifactFacade>().AsSingle();
