@@ -138,6 +138,7 @@ namespace SongsOfConquest.Server.Battle
             Container.Bind(typeof(IArtifactProvider), typeof(IResearchProvider))
                 .FromMethod(context => context.Container.Resolve<IBattleState>()).AsSingle();
             Container.Bind<IBattle>().To<Battle>().AsSingle();
+            Container.Bind<IBattleStateFactory>().To<BattleStateFactory>().AsSingle();
         }
 
         private void InstallSystems()
@@ -185,6 +186,7 @@ namespace SongsOfConquest.Server.Battle
             server.Bind<BattlePathfinderMapCache>().FromMethod(_ => battle.Resolve<BattlePathfinderMapCache>()).AsSingle();
             server.Bind<BattlePointsInPath>().FromMethod(_ => battle.Resolve<BattlePointsInPath>()).AsSingle();
             server.Bind<BattlePointsWithinReach>().FromMethod(_ => battle.Resolve<BattlePointsWithinReach>()).AsSingle();
+            server.Bind<IBattleStateFactory>().FromMethod(_ => battle.Resolve<IBattleStateFactory>()).AsSingle();
             BattleLookupsInstaller.Export(battle, server);
         }
     }
