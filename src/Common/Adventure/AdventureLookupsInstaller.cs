@@ -69,7 +69,12 @@ namespace SongsOfConquest.Common.Adventure
             BindLookup<IMapEntityManifestRetriever, MapEntityManifestRetriever>();
             if (!Container.HasBinding<MapEntityManifestRetriever.Settings>())
             {
-                Container.Bind<MapEntityManifestRetriever.Settings>().FromInstance(new MapEntityManifestRetriever.Settings()).AsSingle();
+                var settings = new MapEntityManifestRetriever.Settings
+                {
+                    AdventureManifest = Container.ResolveId<IMapEntityManifest>(ContextIdentifier.Adventure),
+                    BattleManifest = LoadManifest<IMapEntityManifest, MapEntityManifest>(dataLoader, SongsOfConquest.Server.Battle.BattleLookupsInstaller.BattleMapEntityManifestPath),
+                };
+                Container.Bind<MapEntityManifestRetriever.Settings>().FromInstance(settings).AsSingle();
             }
         }
 

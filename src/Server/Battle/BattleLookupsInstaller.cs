@@ -10,6 +10,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Faction;
 using SongsOfConquest.Common.Gamestate.Global;
+using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Common.Spells;
@@ -37,6 +38,7 @@ namespace SongsOfConquest.Server.Battle
         public const string SkillManifestPath = "Skills/SkillManifest";
         public const string SkillPoolManifestPath = "Skills/SkillPoolManifest";
         public const string CartographyManifestPath = "CartographyBattleManifest";
+        public const string BattleSurroundingManifestPath = "BattleSurroundings/BattleSurroundingManifest";
         // The path the faction lookup loads its manifest from.
         public const string FactionManifestPath = "Factions/Faction Manifest";
 
@@ -62,6 +64,7 @@ namespace SongsOfConquest.Server.Battle
             BindManifest<ISkillManifest, SkillManifest>(dataLoader, SkillManifestPath);
             BindManifest<ISkillPoolManifest, SkillPoolManifest>(dataLoader, SkillPoolManifestPath);
             BindManifest<ICartographyManifest, CartographyManifest>(dataLoader, CartographyManifestPath, true);
+            BindManifest<IBattleSurroundingLookup, BattleSurroundingManifest>(dataLoader, BattleSurroundingManifestPath);
 
             BindLookup<IBacteriaLookup, BacteriaLookup>();
             BindLookup<ISpellsLookup, SpellsLookup>();
@@ -88,6 +91,7 @@ namespace SongsOfConquest.Server.Battle
             ExportOne<ISpellManifest>(battle, server);
             ExportOne<ISpellsLookup>(battle, server);
             ExportOne<IWielderLookup>(battle, server);
+            ExportOne<IBattleSurroundingLookup>(battle, server);
         }
 
         private static void ExportOne<T>(DiContainer battle, DiContainer server) where T : class
