@@ -125,7 +125,16 @@ namespace Fennelia.Networking.Commands
                 }
 
                 ICommandResponse delivered = CopyMessages ? CommandMessageCopier.Copy(response, out _) : response;
-                client.ReceiveResponse(delivered);
+                // A client's failure is its own, as over a network: it is logged there and the
+                // server's processing goes on.
+                try
+                {
+                    client.ReceiveResponse(delivered);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
             }
         }
 
