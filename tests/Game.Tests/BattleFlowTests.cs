@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Fennelia.Networking;
+using Fennelia.Networking.Commands;
+using Fennelia.Utilities;
+using SongsOfConquest;
+using SongsOfConquest.Client.Battle;
+using SongsOfConquest.Common;
+using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
+using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest.Common.Gamestate.Global;
+using SongsOfConquest.Common.Gamestate.Troop;
+using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server.Battle;
+using SongsOfConquest.Server.Gamestate;
+using UnityEngine;
+using Xunit;
+using Zenject;
+
+namespace Game.Tests
+{
+    [Collection("Battle")]
+    public class BattleFlowTests
+    {
+        private const int Attacker = 101;
+        private const int Defender = 201;
+
+        /// <summary>
+        /// The battle's spawn points: one blueprint for each side's spawns (ids 2 and 3).
+        /// </summary>
+        private static void RegisterSpawnPoints()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var blueprints = new List<MapEntityBlueprint>();
+            foreach (var side in new[] { BattleSide.Left_Attacker, BattleSide.Left_Attacker, BattleSide.Right_Defender })
+            {
+                var blueprint = ScriptableObject.CreateInstance<MapEntityBlueprint>();
+                typeof(MapEntityBlueprint).GetField("_isVisibleInGame", flags).SetValue(blueprint, false);
+                var spawnpoint = ScriptableObject.CreateInstance<BattleTroopSpawnpointComponent>();
+                spawnpoint.Side = side;
+                blueprint.Components.Add(spawnpoint);
+                blueprints.Add(blueprint);
+            }
+            var manifest = ScriptableObject.CreateInstance<MapEntityManifest>();
+            typeof(MapEntityManifest).BaseType.GetField("_objects", flags).SetValue(manifest, blueprints);
+            manifest.AssignIds();
+            Resources.Register(BattleLookupsInstaller.BattleMapEntityManifestPath, manifest);
+        }
+
+        /// <summary>
+        /// The same two armies in the server's and the client's adventure: the client's team 1
+        /// (commander 101, five troops of 5) and the computer's team 2 (commander 201, one troop
+        /// of 5).
+        /// </summary>
+        private static void AddArmies(Dictionary<string, SceneContext> contexts)
+        {
+            foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
+            {
+                var container = contexts[scene].Container;
+                var state = container.Resolve<IAdventureState>();
+                var factory = container.Resolve<IAdventureStateFactory>();
+                state.Teams.Add(factory.CreateTeam(1, 0, 0, "One"));
+                state.Teams.Add(factory.CreateTeam(2, 1, 0, "Two"));
+                state.Teams[1].AiMode = SongsOfConquest.Common.Ai.AiMode.On;
+                state.Commanders.Add(new CommanderState(Attacker) { TeamId = 1, Position = new Vector2Int(3, 3) });
+                state.Commanders.Add(new CommanderState(Defender) { TeamId = 2, Position = new Vector2Int(4, 3) });
+                state.Troops.Add(Troop(111, 1, Attacker));
+                state.Troops.Add(Troop(211, 2, Defender));
+            }
+        }
+
+        private static TroopState Troop(int id, int teamId, int commanderId)
+        {
+            var troop = new TroopState(id) { TeamId = teamId, Reference = new TroopReference(0, 0, 5, TroopUpgradeType.Vanilla) };
+            troop.Stats.Size = 5;
+            troop.Stats.MaxHealth.Overwrite(10);
+            troop.Stats.Initiative.Overwrite(teamId == 1 ? 6 : 4);
+            troop.Stats.Movement.Overwrite(3);
+            troop.Stats.Damage.Overwrite(new MinMax(4, 4));
+            troop.SetParent(commanderId, TroopParentType.Commander);
+            return troop;
+        }
+
+        /// <summary>
+        /// A battle map of the battles' size with the attacker's spawn points at x 0 and the
+        /// defender's at x 11.
+        /// </summary>
+        private static MapFormat BattleMap()
+        {
+            var map = new MapFormat(12, 10);
+            map.Contents.MapEntities.Add(new MapEntityFormat(0, 1, (ushort)BattleMapEntities.LeftSpawn));
+            map.Contents.MapEntities.Add(new MapEntityFormat(0, 2, (ushort)BattleMapEntities.LeftSpawn));
+            map.Contents.MapEntities.Add(new MapEntityFormat(11, 1, (ushort)BattleMapEntities.RightSpawn));
+            return map;
+        }
+
+        [Fact]
+        public void AnInitiatedBattleIsBuiltFromBothArmiesOnServerAndClientAndItsEventsFire()
+        {
+            BattleTests.RegisterTinyBattleData();
+            RegisterSpawnPoints();
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            AddArmies(contexts);
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            client.SetProcessingMode(CommandProcessingMode.Immediate);
+            contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(client.ClientID, 1);
+            var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
+            var events = new List<string>();
+            battle.OnSetup += () => events.Add("setup");
+            battle.Commands.OnAnyCommand += () => events.Add("command");
+            battle.Commands.OnBeginBattle += () => events.Add("begin");
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+
+            // As the attack sends it once both sides have placed their troops.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new InitiateBattleCommand.Request(
+                adventure, Attacker, Defender, false, false, BattleMap(),
+                new[] { new BattleTroopPlacementDefinition { TroopId = 111, SpawnpointId = 1 } },
+                new[] { new BattleTroopPlacementDefinition { TroopId = 211, SpawnpointId = 0 } },
+                new PostBattleAction[0]));
+            // The client joins the battle, then reports it has started.
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            client.SendRequest(new StartBattleCommand.Request());
+            Host.Program.Frame(contexts);
+
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            foreach (ICommonBattleFacade side in new ICommonBattleFacade[] { battle, clientBattle })
+            {
+                Assert.Equal(1, side.Teams.AttackingTeam.Id);
+                Assert.Equal(2, side.Teams.DefendingTeam.Id);
+                Assert.Equal(Attacker, side.Commanders.Attacker.Id);
+                Assert.Equal(Defender, side.Commanders.Defender.Id);
+                var troops = side.Troops.All.ToList();
+                Assert.Equal(new Vector2Int(0, 1), troops.Single(x => x.ParentTroopId == 111).Position);
+                Assert.Equal(new Vector2Int(11, 1), troops.Single(x => x.ParentTroopId == 211).Position);
+                // Each troop is queued for this round and the next, the faster attacker first.
+                Assert.Equal(4, side.Queue.Count);
+                Assert.Equal(troops.Single(x => x.ParentTroopId == 111).Id, side.Queue.CurrentTroopId);
+                Assert.Equal(new Vector2Int(12, 10), side.Level.GetMap().Metadata.Size);
+                Assert.True(side.IsBattleActive);
+            }
+            Assert.Contains("setup", events);
+            Assert.Contains("command", events);
+            Assert.Contains("begin", events);
+            Host.Program.Stop(contexts);
+        }
+    }
+}
