@@ -7,6 +7,7 @@ using Fennelia.Utilities;
 using SongsOfConquest;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -15,6 +16,8 @@ using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Troop;
 using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Utilities;
+using SongsOfConquest.Server.Bacterias;
 using SongsOfConquest.Server.Battle;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
@@ -56,7 +59,7 @@ namespace Game.Tests
         /// (commander 101, five troops of 5) and the computer's team 2 (commander 201, one troop
         /// of 5).
         /// </summary>
-        private static void AddArmies(Dictionary<string, SceneContext> contexts)
+        private static void AddArmies(Dictionary<string, SceneContext> contexts, BacteriaTypes? defenderEffect)
         {
             foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
             {
@@ -70,6 +73,11 @@ namespace Game.Tests
                 state.Commanders.Add(new CommanderState(Defender) { TeamId = 2, Position = new Vector2Int(4, 3) });
                 state.Troops.Add(Troop(111, 1, Attacker));
                 state.Troops.Add(Troop(211, 2, Defender));
+                if (defenderEffect.HasValue)
+                {
+                    state.Troops[1].Bacterias.Add(new BacteriaReference(300, defenderEffect.Value,
+                        new BacteriaDuration(BacteriaDurationType.Permanent, 0), new BacteriaCasterInformation { ScalingLevel = 1 }));
+                }
             }
         }
 
@@ -98,33 +106,44 @@ namespace Game.Tests
             return map;
         }
 
-        [Fact]
-        public void AnInitiatedBattleIsBuiltFromBothArmiesOnServerAndClientAndItsEventsFire()
+        /// <summary>
+        /// Starts the scenes with both armies, gives team 1 to the client, initiates the battle as
+        /// the attack sends it once both sides have placed their troops, and lets the client join
+        /// and start it.
+        /// </summary>
+        private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null)
         {
             BattleTests.RegisterTinyBattleData();
             RegisterSpawnPoints();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
-            AddArmies(contexts);
+            AddArmies(contexts, defenderEffect);
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
             client.SetProcessingMode(CommandProcessingMode.Immediate);
             contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(client.ClientID, 1);
             var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
-            var events = new List<string>();
-            battle.OnSetup += () => events.Add("setup");
-            battle.Commands.OnAnyCommand += () => events.Add("command");
-            battle.Commands.OnBeginBattle += () => events.Add("begin");
-            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            if (events != null)
+            {
+                battle.OnSetup += () => events.Add("setup");
+                battle.Commands.OnAnyCommand += () => events.Add("command");
+                battle.Commands.OnBeginBattle += () => events.Add("begin");
+            }
 
-            // As the attack sends it once both sides have placed their troops.
             contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new InitiateBattleCommand.Request(
-                adventure, Attacker, Defender, false, false, BattleMap(),
+                contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>(), Attacker, Defender, false, false, BattleMap(),
                 new[] { new BattleTroopPlacementDefinition { TroopId = 111, SpawnpointId = 1 } },
                 new[] { new BattleTroopPlacementDefinition { TroopId = 211, SpawnpointId = 0 } },
                 new PostBattleAction[0]));
-            // The client joins the battle, then reports it has started.
             client.SendRequest(new SyncBattleCommand.Request(false));
             client.SendRequest(new StartBattleCommand.Request());
             Host.Program.Frame(contexts);
+            return (contexts, battle, client);
+        }
+
+        [Fact]
+        public void AnInitiatedBattleIsBuiltFromBothArmiesOnServerAndClientAndItsEventsFire()
+        {
+            var events = new List<string>();
+            var (contexts, battle, client) = StartBattle(events);
 
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
             foreach (ICommonBattleFacade side in new ICommonBattleFacade[] { battle, clientBattle })
@@ -145,6 +164,31 @@ namespace Game.Tests
             Assert.Contains("setup", events);
             Assert.Contains("command", events);
             Assert.Contains("begin", events);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AnEffectATroopBringsIntoTheBattleChangesItsStatOnceTheBattleIsInitiated()
+        {
+            // Effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var effect = ScriptableObject.CreateInstance<GenericBacteriaInstaller>();
+            typeof(ManifestableObject).GetField("_id", flags).SetValue(effect, (ushort)1);
+            ((List<BacteriaModifierData>)typeof(GenericBacteriaInstaller).GetField("_modifierData", flags).GetValue(effect)).Add(
+                new BacteriaModifierData(BacteriaPropagation.Inheritance, BacteriaModifierType.TroopMovement, 2,
+                    BacteriaModifierApplicationType.Value, null, BacteriaPropagationFilterEvaluation.AND));
+            var manifest = ScriptableObject.CreateInstance<BacteriaManifest>();
+            typeof(BacteriaManifest).BaseType.GetField("_objects", flags).SetValue(manifest, new List<AbstractBacteriaInstaller> { effect });
+            Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, manifest);
+
+            var (contexts, battle, client) = StartBattle(defenderEffect: (BacteriaTypes)1);
+
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            foreach (ICommonBattleFacade side in new ICommonBattleFacade[] { battle, clientBattle })
+            {
+                Assert.Equal(5, side.Troops.All.Single(x => x.ParentTroopId == 211).Stats.Movement.GetValue());
+                Assert.Equal(3, side.Troops.All.Single(x => x.ParentTroopId == 111).Stats.Movement.GetValue());
+            }
             Host.Program.Stop(contexts);
         }
     }
