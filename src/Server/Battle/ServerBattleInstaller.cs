@@ -81,7 +81,9 @@ namespace SongsOfConquest.Server.Battle
                     AttackEntity = new AttackEntity(), AttackTroop = new AttackTroop(), Ability = new Ability()
                 };
                 AiInstaller.Install(Container, BindingLocation.Server, ContextIdentifier.Battle,
-                    actions, new AiLongTermBattleOptionProvider.Settings(), defines);
+                    actions, new AiLongTermBattleOptionProvider.Settings {
+                        selectTargetConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>()
+                    }, defines);
             }
             else
             {
