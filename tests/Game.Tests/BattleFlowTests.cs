@@ -13,8 +13,10 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest.Common.Gamestate.Faction;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Troop;
+using SongsOfConquest.Common.Gamestate.Unit;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Utilities;
 using SongsOfConquest.Server.Bacterias;
@@ -55,6 +57,25 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The tiny set's unit has no ability it can use: its ability is the "unavailable" one
+        /// (id 2, after "no ability").
+        /// </summary>
+        private static void RegisterUnavailableAbility()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var factions = (FactionManifest)Resources.Load(BattleLookupsInstaller.FactionManifestPath);
+            var faction = ((List<FactionDefinition>)typeof(FactionManifest).BaseType.GetField("_objects", flags).GetValue(factions))[0];
+            typeof(UnitDefinition).GetField("_troopAbility", flags).SetValue(faction.GetUnit(0).Vanilla, TroopAbilityType.Unavailable);
+            var abilities = ScriptableObject.CreateInstance<TroopAbilityManifest>();
+            typeof(TroopAbilityManifest).BaseType.GetField("_objects", flags).SetValue(abilities, new List<TroopAbilityDefinition>
+            {
+                ScriptableObject.CreateInstance<TroopAbilityDefinition>(), ScriptableObject.CreateInstance<TroopAbilityDefinition>()
+            });
+            abilities.AssignIds();
+            Resources.Register(BattleLookupsInstaller.TroopAbilityManifestPath, abilities);
+        }
+
+        /// <summary>
         /// The same two armies in the server's and the client's adventure: the client's team 1
         /// (commander 101, five troops of 5) and the computer's team 2 (commander 201, one troop
         /// of 5).
@@ -89,6 +110,9 @@ namespace Game.Tests
             troop.Stats.Initiative.Overwrite(teamId == 1 ? 6 : 4);
             troop.Stats.Movement.Overwrite(3);
             troop.Stats.Damage.Overwrite(new MinMax(4, 4));
+            troop.Stats.MeleeAttack.Offense.Overwrite(5);
+            troop.Stats.Attacks.Overwrite(1);
+            troop.Stats.Retaliations.Overwrite(1);
             troop.SetParent(commanderId, TroopParentType.Commander);
             return troop;
         }
@@ -97,12 +121,12 @@ namespace Game.Tests
         /// A battle map of the battles' size with the attacker's spawn points at x 0 and the
         /// defender's at x 11.
         /// </summary>
-        private static MapFormat BattleMap()
+        private static MapFormat BattleMap(int defenderX = 11)
         {
             var map = new MapFormat(12, 10);
             map.Contents.MapEntities.Add(new MapEntityFormat(0, 1, (ushort)BattleMapEntities.LeftSpawn));
             map.Contents.MapEntities.Add(new MapEntityFormat(0, 2, (ushort)BattleMapEntities.LeftSpawn));
-            map.Contents.MapEntities.Add(new MapEntityFormat(11, 1, (ushort)BattleMapEntities.RightSpawn));
+            map.Contents.MapEntities.Add(new MapEntityFormat((byte)defenderX, 1, (ushort)BattleMapEntities.RightSpawn));
             return map;
         }
 
@@ -111,9 +135,10 @@ namespace Game.Tests
         /// the attack sends it once both sides have placed their troops, and lets the client join
         /// and start it.
         /// </summary>
-        private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null)
+        private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null, int defenderX = 11)
         {
             BattleTests.RegisterTinyBattleData();
+            RegisterUnavailableAbility();
             RegisterSpawnPoints();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             AddArmies(contexts, defenderEffect);
@@ -129,7 +154,7 @@ namespace Game.Tests
             }
 
             contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new InitiateBattleCommand.Request(
-                contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>(), Attacker, Defender, false, false, BattleMap(),
+                contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>(), Attacker, Defender, false, false, BattleMap(defenderX),
                 new[] { new BattleTroopPlacementDefinition { TroopId = 111, SpawnpointId = 1 } },
                 new[] { new BattleTroopPlacementDefinition { TroopId = 211, SpawnpointId = 0 } },
                 new PostBattleAction[0]));
@@ -189,6 +214,27 @@ namespace Game.Tests
                 Assert.Equal(5, side.Troops.All.Single(x => x.ParentTroopId == 211).Stats.Movement.GetValue());
                 Assert.Equal(3, side.Troops.All.Single(x => x.ParentTroopId == 111).Stats.Movement.GetValue());
             }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheClientsTroopAttacksThenTheComputerSidePlaysItsTurnAndHandsItBack()
+        {
+            var (contexts, battle, client) = StartBattle(defenderX: 1);
+            var attacker = battle.Troops.All.Single(x => x.ParentTroopId == 111);
+            var defender = battle.Troops.All.Single(x => x.ParentTroopId == 211);
+
+            client.SendRequest(new AttackBattleTroopCommand.Request(attacker.Id, defender.Id));
+            Assert.True(defender.Stats.Size < 5);
+            Assert.Equal(2, battle.Teams.Current.Id);
+            // The server's battle AI plays the computer's troop on its turn.
+            for (var frame = 0; frame < 60 && battle.Teams.Current.Id == 2; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+
+            Assert.Equal(1, battle.Teams.Current.Id);
+            Assert.Equal(attacker.Id, battle.Troops.Current.Id);
             Host.Program.Stop(contexts);
         }
     }
