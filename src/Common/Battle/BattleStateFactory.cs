@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using Fennelia.Networking;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Game;
