@@ -35,7 +35,8 @@ namespace Game.Tests
         private const int Defender = 201;
 
         /// <summary>
-        /// The battle's spawn points: one blueprint for each side's spawns (ids 2 and 3).
+        /// The battle map's entities: the attacker's and the defender's spawn points (ids 2 and 3,
+        /// after the empty entity).
         /// </summary>
         private static void RegisterSpawnPoints()
         {
