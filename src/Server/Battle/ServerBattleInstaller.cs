@@ -82,7 +82,9 @@ namespace SongsOfConquest.Server.Battle
                     AttackEntity = new AttackEntity(), AttackTroop = new AttackTroop(), Ability = new Ability()
                 };
                 AiInstaller.Install(Container, BindingLocation.Server, ContextIdentifier.Battle,
-                    actions, new AiLongTermBattleOptionProvider.Settings(), defines);
+                    actions, new AiLongTermBattleOptionProvider.Settings {
+                        selectTargetConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>()
+                    }, defines);
             }
             else
             {
@@ -131,7 +133,7 @@ namespace SongsOfConquest.Server.Battle
             // with the provider and manager it wraps.
             Container.Bind(typeof(IServerBattleLevelFacade), typeof(ICommonBattleLevelFacade))
                 .To<ServerBattleLevelFacade>().AsSingle();
-            Container.Bind<ICommonBattleCommandsFacade>().To<ServerBattleCommandsFacade>().AsSingle();
+            Container.BindInterfacesTo<ServerBattleCommandsFacade>().AsSingle();
             Container.Bind<ICommonBattleSpellFacade>().To<ServerBattleSpellFacade>().AsSingle();
             Container.Bind<ICommonBattleBacteriaFacade>().To<CommonBattleBacteriaFacade>().AsSingle();
             Container.Bind(typeof(IServerArtifactFacade), typeof(IArtifactFacade)).To<ServerArtifactFacade>().AsSingle();
@@ -139,6 +141,7 @@ namespace SongsOfConquest.Server.Battle
             Container.Bind(typeof(IArtifactProvider), typeof(IResearchProvider))
                 .FromMethod(context => context.Container.Resolve<IBattleState>()).AsSingle();
             Container.Bind<IBattle>().To<Battle>().AsSingle();
+            Container.Bind<IBattleStateFactory>().To<BattleStateFactory>().AsSingle();
         }
 
         private void InstallSystems()
@@ -190,6 +193,7 @@ namespace SongsOfConquest.Server.Battle
             server.Bind<BattlePointsInPath>().FromMethod(_ => battle.Resolve<BattlePointsInPath>()).AsSingle();
             server.Bind<BattlePointsWithinReach>().FromMethod(_ => battle.Resolve<BattlePointsWithinReach>()).AsSingle();
             server.Bind<IBattleStatisticsManager>().FromMethod(_ => battle.Resolve<IBattleStatisticsManager>()).AsSingle();
+            server.Bind<IBattleStateFactory>().FromMethod(_ => battle.Resolve<IBattleStateFactory>()).AsSingle();
             BattleLookupsInstaller.Export(battle, server);
         }
     }
