@@ -14,15 +14,13 @@ namespace Game.Tests
     public class CommandHandlerTests
     {
         // IBattleStateFactory has no implementation yet; it belongs to the battles issue.
-        private static readonly string[] Pending = { "SongsOfConquest.Common.Battle.InitiateBattleCommand+ResponseBuilder" };
-
         [Fact]
         public void EveryCommandHandlerCanBeCreatedInItsProcessorsContainer()
         {
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var sides = new[] { ("Server", contexts["Server"].Container), ("Client", contexts["Client"].Container) };
             var handlers = typeof(ICommandRequest).Assembly.GetTypes()
-                .Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && !Pending.Contains(t.FullName));
+                .Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters);
             foreach (var type in handlers)
             {
                 // Both processors validate requests and execute responses; only the server builds.
