@@ -33,6 +33,8 @@ public static class VectorExtensions
 
     public static Vector3 ToVector3(this float3 value) => new Vector3(value.x, value.y, value.z);
 
+    public static float3 UpdateHeight(this float3 value, float height) => new float3(value.x, height, value.z);
+
     /// <summary>
     /// The six hexes around the point; the result may include hexes outside the map.
     /// </summary>

@@ -108,7 +108,11 @@ namespace SongsOfConquest.Client.Adventure
             CommanderTrade,
             WaitingForTurn,
             SimTurnlocked,
-            CommanderTradeTroops
+            CommanderTradeTroops,
+            InteractWithMapEntity = CommanderInteractMapEntity,
+            MoveToInteractWithMapEntity = CommanderMoveToPoint,
+            CommanderInteractWithSpecialTileNeighbour = CommanderInteractMapEntity,
+            CommanderInteractWithMapEntityOnNonNeighbourTile = CommanderMoveToPoint
         }
 
         protected enum MovementReason
@@ -155,7 +159,7 @@ namespace SongsOfConquest.Client.Adventure
             _stateMachine.RegisterState(State.CommanderTradeTroops, HandleCommanderTradeTroopsEnter);
             _stateMachine.RegisterState(State.CommanderAttack, HandleCommanderAttackEnter);
             _stateMachine.RegisterState(State.WaitForCommanderToFinish, HandleWaitForCommanderToFinishEnter, HandleWaitForCommanderToFinishUpdate, HandleWaitForCommanderToFinishExit);
-            _stateMachine.RegisterState(State.MenuSystemOpen, HandleMenuSystemOpenEnter, onExit: HandleMenuSystemOpenExit);
+            _stateMachine.RegisterState(State.MenuSystemOpen, HandleMenuSystemOpenEnter, exit: HandleMenuSystemOpenExit);
             _stateMachine.RegisterState(State.WaitingForTurn, HandleWaitingForTurnEnter);
         }
 
@@ -367,8 +371,7 @@ namespace SongsOfConquest.Client.Adventure
 
         protected void PlayClickOnGroundSpecialEffect(Vector2Int tilePos)
         {
-            Vector3 worldPos = _converter.PointToWorld(tilePos.ToInt2()).ToVector3();
-            worldPos.y = _facade.Level.GetEntityHeight(tilePos);
+            Vector3 worldPos = _converter.PointToWorld(tilePos.ToInt2()).UpdateHeight(_facade.Level.GetEntityHeight(tilePos));
             
             PlayClickOnGroundSpecialEffect(tilePos, worldPos);
         }

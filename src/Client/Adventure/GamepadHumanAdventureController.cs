@@ -297,7 +297,7 @@ namespace SongsOfConquest.Client.Adventure
 				{
 					_reason = MovementReason.Interact;
 					_cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
-					_newState = validElevationDifference ? State.CommanderInteractMapEntity : State.CommanderMoveToPoint;
+					_newState = validElevationDifference ? State.InteractWithMapEntity : State.MoveToInteractWithMapEntity;
 				}
 				else
 				{
@@ -385,7 +385,7 @@ namespace SongsOfConquest.Client.Adventure
 				{
 					_reason = MovementReason.Interact;
 					_cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
-					_newState = validElevationDifference ? State.CommanderInteractMapEntity : State.CommanderMoveToPoint;
+					_newState = validElevationDifference ? State.InteractWithMapEntity : State.MoveToInteractWithMapEntity;
 				}
 				else
 				{

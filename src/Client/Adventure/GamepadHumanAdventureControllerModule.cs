@@ -324,7 +324,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 Controller.Reason = HumanAdventureController.MovementReason.Interact;
                 _cameraController.MoveToIncludePosition(_converter.PointToWorld(Controller.InteractDestination.ToInt2()).ToVector3(), false);
-                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.CommanderInteractMapEntity : HumanAdventureController.State.CommanderMoveToPoint;
+                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.LocalCommanderInteractMapEntity : HumanAdventureController.State.LocalCommanderApproachInteractMapEntity;
             }
             else
             {
@@ -390,7 +390,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 Controller.Reason = HumanAdventureController.MovementReason.Interact;
                 _cameraController.MoveToIncludePosition(_converter.PointToWorld(Controller.InteractDestination.ToInt2()).ToVector3(), false);
-                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.CommanderInteractMapEntity : HumanAdventureController.State.CommanderMoveToPoint;
+                Controller.NewState = inRangeOfWielder ? HumanAdventureController.State.LocalCommanderInteractMapEntity : HumanAdventureController.State.LocalCommanderApproachInteractMapEntity;
             }
             else
             {

@@ -67,6 +67,10 @@ namespace SongsOfConquest.Client.Adventure
             WaitingForTurn,
             SimTurnlocked,
             CommanderTradeTroops,
+            LocalCommanderInteractMapEntity = CommanderInteractMapEntity,
+            LocalCommanderApproachInteractMapEntity = CommanderMoveToPoint,
+            CommanderMovingToMapEntityInteractablePoint = CommanderInteractMapEntity,
+            MoveTooHighElevationCommanderNearMapEntity = CommanderMoveToPoint,
         }
 
         /// <summary>

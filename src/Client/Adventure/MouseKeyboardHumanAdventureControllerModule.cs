@@ -248,8 +248,8 @@ namespace SongsOfConquest.Client.Adventure
                     // direct walk to the interaction point or the high-elevation approach state.
                     Controller.NewState =
                         neighbourDifference
-                            ? HumanAdventureController.State.CommanderInteractMapEntity
-                            : HumanAdventureController.State.CommanderMoveToPoint;
+                            ? HumanAdventureController.State.CommanderMovingToMapEntityInteractablePoint
+                            : HumanAdventureController.State.MoveTooHighElevationCommanderNearMapEntity;
                 }
                 else
                 {

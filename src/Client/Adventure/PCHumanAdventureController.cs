@@ -214,8 +214,8 @@ namespace SongsOfConquest.Client.Adventure
                     _reason = MovementReason.Interact;
                     _cameraController.MoveToIncludePosition(_converter.PointToWorld(_interactDestination.ToInt2()));
                     _newState = isNeighbour
-                        ? State.CommanderInteractMapEntity
-                        : State.CommanderMoveToPoint;
+                        ? State.CommanderInteractWithSpecialTileNeighbour
+                        : State.CommanderInteractWithMapEntityOnNonNeighbourTile;
                 }
                 else
                 {

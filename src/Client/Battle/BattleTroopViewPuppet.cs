@@ -252,7 +252,7 @@ namespace SongsOfConquest.Client.Battle
             _view.SetLastDamageResult(didAttackMapEntity, result);
 
             BattleTroopViewStateType type = result.Type == DamageType.Ranged
-                ? BattleTroopViewStateType.RangedAttack : BattleTroopViewStateType.MeleeAttack;
+                ? BattleTroopViewStateType.UsingRangedAbility : BattleTroopViewStateType.Attacking;
 
             Async waiter = this.AddActiveWaiter(type);
             PushStateToQueue(type);

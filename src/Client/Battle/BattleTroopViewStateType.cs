@@ -12,6 +12,8 @@ namespace SongsOfConquest.Client.Battle
 		Hit,
 		Dead,
 		UsingAbility,
-		Ready
+		Ready,
+		UsingRangedAbility = RangedAttack,
+		Attacking = MeleeAttack
 	}
 }

@@ -36,9 +36,9 @@ namespace Fennelia.Utilities
 
         public TransitionState CurrentTransitionState { get; private set; } = TransitionState.Initializing;
 
-        public void RegisterState(T stateType, Action onEnter = null, Action onUpdate = null, Action onExit = null)
+        public void RegisterState(T stateType, Action enter = null, Action update = null, Action exit = null)
         {
-            RegisterState(stateType, new DelegateState { OnEnter = onEnter, OnUpdate = onUpdate, OnExit = onExit });
+            RegisterState(stateType, new DelegateState { OnEnter = enter, OnUpdate = update, OnExit = exit });
         }
 
         public void RegisterState(T stateType, IState state)

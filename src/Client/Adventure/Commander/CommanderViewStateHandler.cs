@@ -56,9 +56,9 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 		}
 
 		public void Tick() {
-			// Applies at most one queued state per tick, and only once the current state has finished
-			// entering (Updating), that is when no transition is still running.
-			if (_stateQueue.Count > 0 && _stateMachine.CurrentTransitionState == TransitionState.Updating) {
+			// Applies at most one queued state per tick, and only when the machine is back in the
+			// Initializing transition state.
+			if (_stateQueue.Count > 0 && _stateMachine.CurrentTransitionState == TransitionState.Initializing) {
 				ChangeState(_stateQueue.Dequeue(), true);
 			}
 
@@ -78,9 +78,9 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 		}
 
 		void ChangeState(CommanderViewStateType newState, bool disregardQueueSize) {
-			// Because of operator precedence this reads (queue empty OR forced) AND Updating.
+			// Because of operator precedence this reads (queue empty OR forced) AND Initializing.
 			// A non-forced change while others are queued is enqueued so that order is kept.
-			if (_stateQueue.Count == 0 | disregardQueueSize && _stateMachine.CurrentTransitionState == TransitionState.Updating) {
+			if (_stateQueue.Count == 0 | disregardQueueSize && _stateMachine.CurrentTransitionState == TransitionState.Initializing) {
 				_previousState = _stateMachine.CurrentStateType;
 				_controller.SetLatestViewState(newState);
 				_stateMachine.ChangeState(newState);
