@@ -2,7 +2,7 @@ namespace SongsOfConquest
 {
     /// <summary>
     /// Built-in commanders that no player owns; a commander reference names one by its member
-    /// name, so every member keeps its own value.
+    /// name. The Mr names are the same commanders as the ones they equal.
     /// </summary>
     public enum NeutralCommanderTypes
     {
@@ -13,6 +13,9 @@ namespace SongsOfConquest
         Hidden = 4,
         FakeCommander = 5,
         NeutralGhosts = 6,
-        BuildingTiles = 7
+        BuildingTiles = 7,
+        MrFake = FakeCommander,
+        MrGhost = NeutralGhosts,
+        MrBuilding = BuildingTiles
     }
 }

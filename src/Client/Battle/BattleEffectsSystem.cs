@@ -101,9 +101,9 @@ namespace SongsOfConquest.Client.Battle
             _battleFacade.Commands.OnSurrender += HandleSurrender;
             // These references are only read by IsFakeCommander, which is reached only from
             // essence events raised after Initialize has run.
-            _mrFake = new CommanderReference(NeutralCommanderTypes.FakeCommander);
-            _mrGhost = new CommanderReference(NeutralCommanderTypes.NeutralGhosts);
-            _mrBuilding = new CommanderReference(NeutralCommanderTypes.BuildingTiles);
+            _mrFake = new CommanderReference(NeutralCommanderTypes.MrFake);
+            _mrGhost = new CommanderReference(NeutralCommanderTypes.MrGhost);
+            _mrBuilding = new CommanderReference(NeutralCommanderTypes.MrBuilding);
         }
         
         /// <summary>

@@ -106,11 +106,12 @@ namespace SongsOfConquest.Common.Details
             AddTexts(DetailsEntryKind.TextWithDivider, title, value, FontType.MediumBold, FontType.Normal);
         }
 
-        public void AddEntry(Sprite icon, string text, string value = null, bool alternate = false)
+        public void AddEntry(Sprite icon, string label, string value = null, bool alternate = false, bool forceHorizontalLayout = false)
         {
-            DetailsEntry entry = AddTexts(DetailsEntryKind.Entry, text, value, FontType.Normal, FontType.Normal);
+            DetailsEntry entry = AddTexts(DetailsEntryKind.Entry, label, value, FontType.Normal, FontType.Normal);
             entry.Icon = icon;
             entry.Alternate = alternate;
+            entry.ForceHorizontalLayout = forceHorizontalLayout;
             entry.HorizontalAlignment = HorizontalAlignment.Left;
         }
 

@@ -31,6 +31,7 @@ namespace SongsOfConquest.Common.Details
         public Sprite Icon;
         public Color Tint;
         public bool Alternate;
+        public bool ForceHorizontalLayout;
         public InputType Input;
         public List<(string Text, InputType Input)> Labels;
         public int Height;

@@ -38,7 +38,7 @@ namespace SongsOfConquest.Common.Details
         /// <summary>
         /// An icon, a text and a value in one row; alternate rows get a different background.
         /// </summary>
-        void AddEntry(Sprite icon, string text, string value = null, bool alternate = false);
+        void AddEntry(Sprite icon, string label, string value = null, bool alternate = false, bool forceHorizontalLayout = false);
 
         /// <summary>
         /// A label with the icon of the input to use; no input (the default) shows no icon.

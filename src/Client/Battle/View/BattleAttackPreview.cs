@@ -212,7 +212,7 @@ namespace SongsOfConquest.Client.Battle.View
 
             // Undefined means no attack is possible here; this falls through to the out-of-range
             // note or to hiding.
-            if (attackPreview.DamageType != DamageType.Invalid)
+            if (attackPreview.DamageType != DamageType.Undefined)
             {
                 _damageText.Text = attackPreview.DamageRange.min.ToString();
                 if (attackPreview.DamageRange.min != attackPreview.DamageRange.max)

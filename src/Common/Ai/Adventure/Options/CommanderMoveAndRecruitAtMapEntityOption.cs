@@ -486,14 +486,17 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 				drawer.AddText(
 					"Move towards and recruit");
 
-				drawer.AddEntry(null, "Next to",
-					_withMapEntityOption.IsStandingNextTo.ToString());
+				drawer.AddEntry(icon: null, label: "Next to",
+					_withMapEntityOption.IsStandingNextTo.ToString(),
+					forceHorizontalLayout: true);
 
-				drawer.AddEntry(null, "Score",
-					_withMapEntityOption.Score.ToString());
+				drawer.AddEntry(icon: null, label: "Score",
+					_withMapEntityOption.Score.ToString(),
+					forceHorizontalLayout: true);
 
-				drawer.AddEntry(null, "Rank",
-					_withMapEntityOption.Rank.ToString());
+				drawer.AddEntry(icon: null, label: "Rank",
+					_withMapEntityOption.Rank.ToString(),
+					forceHorizontalLayout: true);
 
 				NormalisedScoreAiDebugDetails.DrawConsiderations(_withMapEntityOption, drawer, loc);
 			}
