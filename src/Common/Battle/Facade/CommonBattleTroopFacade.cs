@@ -332,6 +332,16 @@ namespace SongsOfConquest.Common.Battle.Facade
         /// once at each end of the attacker's damage range. The forced sizes replace the live stack
         /// sizes, which lets a preview be shown for a stack of a size it does not have yet.
         /// </summary>
+        public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool areEnemiesTeleporter)
+        {
+            return GetAttackPreview(attackingBattleTroop, defendingBattleTroop, damageType, forceIsWithinRange: areEnemiesTeleporter ? true : null);
+        }
+
+        public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, int forcedAttackingTroopSize, int forcedDefendingTroopSize, bool areEnemiesTeleporter)
+        {
+            return GetAttackPreview(attackingBattleTroop, defendingBattleTroop, damageType, forcedAttackingTroopSize, forcedDefendingTroopSize, forceIsWithinRange: areEnemiesTeleporter ? true : null);
+        }
+
         public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop,
             IBattleTroopState defendingBattleTroop, DamageResult initialDamageCalculation, int? forcedAttackingTroopSize = null, int? forcedDefendingTroopSize = null)
         {
@@ -564,6 +574,12 @@ namespace SongsOfConquest.Common.Battle.Facade
         public DamageResult CalculateDamage(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool? forceIsWithinRange = null, bool? forceIsWithinDeadlyRange = null, bool? forceHasMoved = null, bool? forceShotBlocked = null, float extraMultiplier = 1)
         {
             return CalculateDamage(attackingBattleTroop, attackingBattleTroop.Position, defendingBattleTroop, damageType, forceIsWithinRange, forceIsWithinDeadlyRange, forceHasMoved, forceShotBlocked, extraMultiplier);
+        }
+
+        public DamageResult CalculateDamage(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool areEnemiesTeleporter, bool ignoreMorale, bool ignoreFatigue, bool ignoreOvermoved, float distanceDamagePercentage)
+        {
+            return CalculateDamage(attackingBattleTroop, defendingBattleTroop, damageType, forceIsWithinRange: areEnemiesTeleporter ? true : null,
+                forceHasMoved: ignoreOvermoved ? false : null, extraMultiplier: distanceDamagePercentage);
         }
 
         /// <summary>

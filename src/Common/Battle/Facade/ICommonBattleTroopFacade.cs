@@ -82,6 +82,13 @@ namespace SongsOfConquest.Common.Battle.Facade
         );
 
 		/// <summary>
+		/// A teleporting enemy is taken to be within range wherever it stands.
+		/// </summary>
+		AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool areEnemiesTeleporter);
+
+		AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, int forcedAttackingTroopSize, int forcedDefendingTroopSize, bool areEnemiesTeleporter);
+
+		/// <summary>
 		/// Builds the preview from a damage result that has already been computed, with troop sizes
 		/// overridden only when given.
 		/// </summary>
@@ -144,6 +151,12 @@ namespace SongsOfConquest.Common.Battle.Facade
             bool? forceHasMoved = null,
             bool? forceShotBlocked = null,
             float extraMultiplier = 1f);
+
+		/// <summary>
+		/// The battle has no morale or fatigue, so ignoring them changes nothing; ignoring overmoving
+		/// drops the moved penalty, and distanceDamagePercentage scales the damage.
+		/// </summary>
+		DamageResult CalculateDamage(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool areEnemiesTeleporter, bool ignoreMorale, bool ignoreFatigue, bool ignoreOvermoved, float distanceDamagePercentage);
 
 		DamageResult CalculateDamage(
             IBattleTroopState attackingBattleTroop,

@@ -54,7 +54,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 								continue;
 							}
 
-							var damagePreviewAlly = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee);
+							var damagePreviewAlly = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee, areEnemiesTeleporter: true);
 							var enemySizeAfter = enemy.Stats.Size - damagePreviewAlly.KillRange.average;
 
 							if (enemySizeAfter <= 0)
@@ -65,7 +65,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
 							// Retaliation is predicted from the enemy's size left after our
 							// strike, against our full stack.
-							var damagePreviewEnemy = input.BattleFacade.Troops.GetAttackPreview(enemy, Troop, DamageType.Melee, enemySizeAfter, size);
+							var damagePreviewEnemy = input.BattleFacade.Troops.GetAttackPreview(enemy, Troop, DamageType.Melee, enemySizeAfter, size, areEnemiesTeleporter: true);
 							if (damagePreviewEnemy.KillRange.average < damagePreviewAlly.KillRange.average)
 							{
 								evitarMuerte = true;
@@ -90,7 +90,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 					{
 						// Ranged damage is predicted with a 0.4 distance damage percentage,
 						// counting enemies this shot alone would wipe.
-						var ourAttackPrediction = BattleFacade.Troops.CalculateDamage(Troop, enemy, DamageType.Ranged, forceIsWithinRange: false);
+						var ourAttackPrediction = BattleFacade.Troops.CalculateDamage(Troop, enemy, DamageType.Ranged, areEnemiesTeleporter: true, ignoreMorale: false, ignoreFatigue: false, ignoreOvermoved: false, distanceDamagePercentage: 0.4f);
 		
 						if (ourAttackPrediction.SizeAfter <= 0)
 							numberOfSafeMoves++;
