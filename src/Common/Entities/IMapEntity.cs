@@ -51,6 +51,7 @@ namespace SongsOfConquest.Common.Entities
 		Ship = 129,
 		Sinkhole = 130,
 		Fairy = 131,
+		Treasure = 132,
 	}
 
 	/// <summary>

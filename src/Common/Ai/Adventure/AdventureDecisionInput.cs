@@ -1051,6 +1051,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             {
                 case MapEntityCategory.Pickup:
                 case MapEntityCategory.Artifact:
+                case MapEntityCategory.Treasure:
                 case MapEntityCategory.Building:
                 case MapEntityCategory.Utility:
                 case MapEntityCategory.TroopDwelling:

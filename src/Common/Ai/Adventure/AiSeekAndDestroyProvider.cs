@@ -144,7 +144,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             // Dead and stored commanders of the team are skipped and never get an option.
             ICommanderState[] commanders =
-                _adventureFacade.Commanders.GetForTeam(team.Id, includeDead: false).Where(c => !c.IsStoredInBuilding()).ToArray();
+                _adventureFacade.Commanders.GetForTeam(team.Id, includeDead: false, includeStored: false);
             List<IAiOption<IDecisionInput>> result = new List<IAiOption<IDecisionInput>>();
             foreach (ICommanderState commander in commanders)
             {

@@ -118,12 +118,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         /// <summary>
         /// By default this skips dead commanders and commanders whose GetIsEmpty is true; the flags
-        /// widen the filter.
+        /// widen the filter. Without includeStored, commanders stored in a building are skipped too.
         /// </summary>
-        public ICommanderState[] GetForTeam(int teamId, bool includeDead = false, bool includeEmpty = false)
+        public ICommanderState[] GetForTeam(int teamId, bool includeDead = false, bool includeEmpty = false, bool includeStored = true)
         {
             return _adventureState.Commanders
-                .Where(x => (x.IsAlive || includeDead) && x.TeamId == teamId && (includeEmpty || !x.GetIsEmpty()))
+                .Where(x => (x.IsAlive || includeDead) && x.TeamId == teamId && (includeEmpty || !x.GetIsEmpty()) && (includeStored || !x.IsStoredInBuilding()))
                 .ToArray();
         }
 

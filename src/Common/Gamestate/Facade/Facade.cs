@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         /// <summary>
         /// Dead and empty commanders are left out unless asked for; both flags default to false.
         /// </summary>
-        ICommanderState[] GetForTeam(int id, bool includeDead = false, bool includeEmpty = false);
+        ICommanderState[] GetForTeam(int id, bool includeDead = false, bool includeEmpty = false, bool includeStored = true);
         IEnumerable<ICommanderState> GetForPartnership(int teamId, bool includeDead = false, bool includeEmpty = false);
         /// <summary>
         /// Point lookups are scoped to a team id, so two teams can get different answers for the
