@@ -27,15 +27,9 @@ namespace SongsOfConquest.Common.Ai
         public PriorityBudgetState Budget => priorityBudgetState ??= new PriorityBudgetState();
 
         [SerializeField] private AiSelectorState _selectorState = new AiSelectorState();
-        /// <summary>
-        /// Data loaded without this field can leave it null, so it is recreated on first access.
-        /// </summary>
-        public AiSelectorState SelectorState => _selectorState ??= new AiSelectorState();
+        public AiSelectorState SelectorState => _selectorState;
 
         [SerializeField] private AISelectedBuildPlans _selectedBuildPlans = new AISelectedBuildPlans();
-        /// <summary>
-        /// Data loaded without this field can leave it null, so it is recreated on first access.
-        /// </summary>
-        public AISelectedBuildPlans SelectedBuildPlans => _selectedBuildPlans ??= new AISelectedBuildPlans();
+        public AISelectedBuildPlans SelectedBuildPlans => _selectedBuildPlans;
     }
 }

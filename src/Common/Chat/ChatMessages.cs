@@ -124,8 +124,7 @@ namespace SongsOfConquest.Common.Chat
             [Inject] private ITeamManager _teamManager;
             [Inject] private IPlayerManager _playerManager;
             [Inject] private ITeamColorManifest _teamColorManifest;
-            // Optional: outside an adventure (in the lobby) there are no partnerships.
-            [InjectOptional] private IPartnershipProvider _partnershipProvider;
+            [Inject] private IPartnershipProvider _partnershipProvider;
 
             protected override void Build(Request request, int clientID)
             {
@@ -173,7 +172,7 @@ namespace SongsOfConquest.Common.Chat
                 
                 ITeam[] GetAllPartnerTeamsOf(int teamId)
                 {
-                    return _teamManager.All.Where(x => x.TeamID == teamId || (_partnershipProvider != null && _partnershipProvider.IsInPartnership(teamId, x.TeamID))).ToArray();
+                    return _teamManager.All.Where(x => x.TeamID == teamId || _partnershipProvider.IsInPartnership(teamId, x.TeamID)).ToArray();
                 }
                 
                 ChatCommand.Response Build(int[] recipientTeamsIds = null)

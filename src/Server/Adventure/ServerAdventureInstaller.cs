@@ -129,6 +129,7 @@ namespace SongsOfConquest.Server.Adventure
             AdventureLookupsInstaller.ExportOne<ICommonAdventureFacade>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IAdventureState>(adventure, server);
             AdventureLookupsInstaller.ExportOne<ITeamProvider>(adventure, server);
+            AdventureLookupsInstaller.ExportOne<IPartnershipProvider>(adventure, server);
             AdventureLookupsInstaller.Export(adventure, server);
         }
     }

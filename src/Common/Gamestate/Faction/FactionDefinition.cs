@@ -227,6 +227,6 @@ namespace SongsOfConquest.Common.Gamestate.Faction
 		/// <summary>
 		/// The plans the AI picks from when it plays this faction.
 		/// </summary>
-		public SongsOfConquest.Common.Ai.Adventure.IAiScheme AiScheme => _aiScheme ??= new SongsOfConquest.Common.Ai.Adventure.AiScheme();
+		public SongsOfConquest.Common.Ai.Adventure.IAiScheme AiScheme => _aiScheme;
 	}
 }
