@@ -94,8 +94,8 @@ namespace SongsOfConquest.Common.Adventure
                         }
 
                         map = _levelSerializer.LoadRandomTypeAt(_clientSettings.Debug.ContentProfile, hasWall
-                                ? LevelType.BattleTownSiege_Walls
-                                : LevelType.BattleTownSiege, entity.Position,
+                                ? LevelType.SmallTownWalled
+                                : LevelType.SmallTown, entity.Position,
                             _facade.InstanceRandomSeed);
                         break;
                     }
@@ -105,8 +105,8 @@ namespace SongsOfConquest.Common.Adventure
                         // "large", ignoring case.
                         bool isLarge = ((AdventureMapEntities)entity.BlueprintId).ToString().Contains("large", StringComparison.InvariantCultureIgnoreCase);
                         map = _levelSerializer.LoadRandomTypeAt(_clientSettings.Debug.ContentProfile, isLarge
-                            ? LevelType.BattleLargeSettlementSiege
-                            : LevelType.BattleSmallSettlementSiege, entity.Position,
+                            ? LevelType.MediumFortPillars
+                            : LevelType.SmallTower, entity.Position,
                             _facade.InstanceRandomSeed);
                         break;
                     }

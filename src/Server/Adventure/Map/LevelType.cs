@@ -32,5 +32,10 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         Battle_Hills = 52,
         Battle_Water = 53,
         Battle_Walls = 54,
+
+        SmallTown = BattleTownSiege,
+        SmallTownWalled = BattleTownSiege_Walls,
+        SmallTower = BattleSmallSettlementSiege,
+        MediumFortPillars = BattleLargeSettlementSiege,
     }
 }
