@@ -35,9 +35,6 @@ namespace SongsOfConquest.Client.Battle
 
             // The client's copy of the battle; the server's sync commands overwrite it in place.
             Container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
-            // The battle state is engine-serialized data (serialized fields and callbacks); the
-            // facades copy and sync it with the engine's JSON.
-            Container.Bind<IJsonSerializer>().To<BattleStateJsonSerializer>().AsSingle();
 
             ServerBattleInstaller.InstallMap(Container);
 

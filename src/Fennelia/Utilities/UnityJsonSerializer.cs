@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
@@ -74,12 +76,46 @@ namespace Fennelia.Utilities
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 var contract = base.CreateObjectContract(objectType);
+                var fields = GetSerializableMembers(objectType).OfType<FieldInfo>().Where(f => !f.IsDefined(typeof(SerializeReference), true)).ToArray();
+                contract.OnDeserializedCallbacks.Add((value, context) => FillNulls(value, fields));
+                if (contract.DefaultCreator == null && contract.OverrideCreator == null && contract.CreatorParameters.Count == 0 && !objectType.IsAbstract)
+                {
+                    contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+                }
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     contract.OnSerializingCallbacks.Add((value, context) => ((ISerializationCallbackReceiver)value).OnBeforeSerialize());
                     contract.OnDeserializedCallbacks.Add((value, context) => ((ISerializationCallbackReceiver)value).OnAfterDeserialize());
                 }
                 return contract;
+            }
+
+            // As the engine reads them, strings, arrays, lists and serializable classes are never null.
+            private static void FillNulls(object value, FieldInfo[] fields)
+            {
+                foreach (var field in fields)
+                {
+                    var type = field.FieldType;
+                    if (field.GetValue(value) != null)
+                    {
+                        continue;
+                    }
+
+                    if (type == typeof(string))
+                    {
+                        field.SetValue(value, string.Empty);
+                    }
+                    else if (type.IsArray)
+                    {
+                        field.SetValue(value, Array.CreateInstance(type.GetElementType(), 0));
+                    }
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ||
+                             type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type))
+                    {
+                        var constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                        field.SetValue(value, constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+                    }
+                }
             }
         }
     }

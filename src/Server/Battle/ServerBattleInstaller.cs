@@ -46,9 +46,6 @@ namespace SongsOfConquest.Server.Battle
             // One battle state per battle container; ReplaceState copies a new battle into it, so
             // every facade keeps working on the same instance.
             Container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
-            // The battle state is engine-serialized data (serialized fields and callbacks); the
-            // facades copy and sync it with the engine's JSON.
-            Container.Bind<IJsonSerializer>().To<BattleStateJsonSerializer>().AsSingle();
 
             InstallMap(Container);
             InstallFacades();
