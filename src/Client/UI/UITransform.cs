@@ -11,31 +11,11 @@ namespace SongsOfConquest.Client.UI
     /// The base of the UI widgets: a transform that can be shown and hidden, focused and
     /// disposed of, with a tooltip, details and an optional input icon.
     /// </summary>
-    public class UITransform : MonoBehaviour, IUITransform
+    public class UITransform : UnityTransform, IUITransform
     {
         [SerializeField] private InputIcon _inputIcon;
 
         private TooltipDescription _tooltip;
-
-        public Transform MonoTransform => transform;
-
-        public Vector3 Position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
-
-        public Vector3 LocalPosition
-        {
-            get => transform.localPosition;
-            set => transform.localPosition = value;
-        }
-
-        public bool Active
-        {
-            get => gameObject.activeSelf;
-            set => gameObject.SetActive(value);
-        }
 
         /// <summary>The icon of the input that acts on this widget; null when it has none.</summary>
         protected InputIcon InputIcon => _inputIcon;
@@ -79,8 +59,6 @@ namespace SongsOfConquest.Client.UI
         {
             transform.SetAsLastSibling();
         }
-
-        public void DestroyAllChildren(bool immediate = false) => TransformChildren.DestroyAll(transform, immediate);
 
         /// <summary>Releases what the widget holds; widgets clear their callbacks here.</summary>
         public virtual void Dispose()
