@@ -31,49 +31,9 @@ namespace Fennelia.Cartography
         public static IEnumerable<CartographyValueUpdate> Create(Sprite sprite, CartographyValueType type, int2 position, byte[] values,
                                                                  bool blocking, CartographyValueUpdateMode mode, byte[] modeData)
         {
-            var result = new List<CartographyValueUpdate>();
-            var texture = sprite != null ? sprite.texture : null;
-            if (texture == null)
-            {
-                return result;
-            }
-
-            var width = texture.width;
-            var height = texture.height;
-            var originX = width / 2;
-            var originY = height / 2;
-
-            for (var y = 0; y < height; y++)
-            {
-                for (var x = 0; x < width; x++)
-                {
-                    var pixel = texture.GetPixel(x, y);
-                    if (pixel.a < AlphaThreshold)
-                    {
-                        continue;
-                    }
-
-                    byte value = 0;
-                    if (values != null && values.Length > 0)
-                    {
-                        var brightness = Math.Max(0f, Math.Min(1f, (pixel.r + pixel.g + pixel.b) / 3f));
-                        var index = (int)Math.Round(brightness * (values.Length - 1));
-                        value = values[index];
-                    }
-
-                    result.Add(new CartographyValueUpdate
-                    {
-                        position = new int2(position.x + x - originX, position.y + y - originY),
-                        type = type,
-                        mode = mode,
-                        value = value,
-                        isBlocking = blocking,
-                        modeData = modeData
-                    });
-                }
-            }
-
-            return result;
+            var flags = new bool[Math.Max(1, values?.Length ?? 0)];
+            Array.Fill(flags, blocking);
+            return Create(sprite, type, position, values, flags, mode, modeData);
         }
 
         /// <summary>
