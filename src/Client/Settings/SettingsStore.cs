@@ -37,51 +37,21 @@ namespace SongsOfConquest.Client.Settings
             return UnityEngine.PlayerPrefs.GetInt(_prefix + name, defaultValue);
         }
 
-        public void SetInt(string name, int value)
-        {
-            var key = _prefix + name;
-            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetInt(key, value) == value)
-            {
-                return;
-            }
-
-            UnityEngine.PlayerPrefs.SetInt(key, value);
-            Saved();
-        }
+        public void SetInt(string name, int value) => Set(name, value, UnityEngine.PlayerPrefs.GetInt, UnityEngine.PlayerPrefs.SetInt);
 
         public float GetFloat(string name, float defaultValue)
         {
             return UnityEngine.PlayerPrefs.GetFloat(_prefix + name, defaultValue);
         }
 
-        public void SetFloat(string name, float value)
-        {
-            var key = _prefix + name;
-            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetFloat(key, value) == value)
-            {
-                return;
-            }
-
-            UnityEngine.PlayerPrefs.SetFloat(key, value);
-            Saved();
-        }
+        public void SetFloat(string name, float value) => Set(name, value, UnityEngine.PlayerPrefs.GetFloat, UnityEngine.PlayerPrefs.SetFloat);
 
         public string GetString(string name, string defaultValue)
         {
             return UnityEngine.PlayerPrefs.GetString(_prefix + name, defaultValue);
         }
 
-        public void SetString(string name, string value)
-        {
-            var key = _prefix + name;
-            if (UnityEngine.PlayerPrefs.HasKey(key) && UnityEngine.PlayerPrefs.GetString(key, value) == value)
-            {
-                return;
-            }
-
-            UnityEngine.PlayerPrefs.SetString(key, value ?? string.Empty);
-            Saved();
-        }
+        public void SetString(string name, string value) => Set(name, value ?? string.Empty, UnityEngine.PlayerPrefs.GetString, UnityEngine.PlayerPrefs.SetString);
 
         public void DeleteKey(string name)
         {
@@ -96,6 +66,18 @@ namespace SongsOfConquest.Client.Settings
         }
 
         public bool HasKey(string name) => UnityEngine.PlayerPrefs.HasKey(_prefix + name);
+
+        private void Set<T>(string name, T value, Func<string, T, T> get, Action<string, T> set)
+        {
+            var key = _prefix + name;
+            if (UnityEngine.PlayerPrefs.HasKey(key) && Equals(get(key, value), value))
+            {
+                return;
+            }
+
+            set(key, value);
+            Saved();
+        }
 
         private void Saved()
         {
