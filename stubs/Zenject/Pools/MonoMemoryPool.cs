@@ -6,89 +6,66 @@ namespace Zenject
     public class MonoMemoryPool<TParam1, TParam2, TParam3, TValue> : MemoryPool<TParam1, TParam2, TParam3, TValue>
         where TValue : Component
     {
-        private Transform _originalParent;
+        private readonly MonoPoolItems<TValue> _items = new MonoPoolItems<TValue>();
 
-        protected override void OnCreated(TValue item)
-        {
-            item.gameObject.SetActive(false);
-            _originalParent = item.transform.parent;
-        }
+        protected override void OnCreated(TValue item) => _items.Created(item);
 
-        protected override void OnDestroyed(TValue item)
-        {
-            Object.Destroy(item.gameObject);
-        }
+        protected override void OnDestroyed(TValue item) => _items.Destroyed(item);
 
-        protected override void OnSpawned(TValue item)
-        {
-            item.gameObject.SetActive(true);
-        }
+        protected override void OnSpawned(TValue item) => _items.Spawned(item);
 
-        protected override void OnDespawned(TValue item)
-        {
-            item.gameObject.SetActive(false);
-            // Items moved elsewhere while spawned go back under the pool's parent.
-            if (item.transform.parent != _originalParent)
-            {
-                item.transform.SetParent(_originalParent, false);
-            }
-        }
+        protected override void OnDespawned(TValue item) => _items.Despawned(item);
     }
 
     public class MonoMemoryPool<TParam1, TParam2, TParam3, TParam4, TValue> : MemoryPool<TParam1, TParam2, TParam3, TParam4, TValue>
         where TValue : Component
     {
-        private Transform _originalParent;
+        private readonly MonoPoolItems<TValue> _items = new MonoPoolItems<TValue>();
 
-        protected override void OnCreated(TValue item)
-        {
-            item.gameObject.SetActive(false);
-            _originalParent = item.transform.parent;
-        }
+        protected override void OnCreated(TValue item) => _items.Created(item);
 
-        protected override void OnDestroyed(TValue item)
-        {
-            Object.Destroy(item.gameObject);
-        }
+        protected override void OnDestroyed(TValue item) => _items.Destroyed(item);
 
-        protected override void OnSpawned(TValue item)
-        {
-            item.gameObject.SetActive(true);
-        }
+        protected override void OnSpawned(TValue item) => _items.Spawned(item);
 
-        protected override void OnDespawned(TValue item)
-        {
-            item.gameObject.SetActive(false);
-            // Items moved elsewhere while spawned go back under the pool's parent.
-            if (item.transform.parent != _originalParent)
-            {
-                item.transform.SetParent(_originalParent, false);
-            }
-        }
+        protected override void OnDespawned(TValue item) => _items.Despawned(item);
     }
 
     public class MonoMemoryPool<TParam1, TParam2, TParam3, TParam4, TParam5, TValue> : MemoryPool<TParam1, TParam2, TParam3, TParam4, TParam5, TValue>
         where TValue : Component
     {
+        private readonly MonoPoolItems<TValue> _items = new MonoPoolItems<TValue>();
+
+        protected override void OnCreated(TValue item) => _items.Created(item);
+
+        protected override void OnDestroyed(TValue item) => _items.Destroyed(item);
+
+        protected override void OnSpawned(TValue item) => _items.Spawned(item);
+
+        protected override void OnDespawned(TValue item) => _items.Despawned(item);
+    }
+
+    internal class MonoPoolItems<TValue> where TValue : Component
+    {
         private Transform _originalParent;
 
-        protected override void OnCreated(TValue item)
+        public void Created(TValue item)
         {
             item.gameObject.SetActive(false);
             _originalParent = item.transform.parent;
         }
 
-        protected override void OnDestroyed(TValue item)
+        public void Destroyed(TValue item)
         {
             Object.Destroy(item.gameObject);
         }
 
-        protected override void OnSpawned(TValue item)
+        public void Spawned(TValue item)
         {
             item.gameObject.SetActive(true);
         }
 
-        protected override void OnDespawned(TValue item)
+        public void Despawned(TValue item)
         {
             item.gameObject.SetActive(false);
             // Items moved elsewhere while spawned go back under the pool's parent.

@@ -1,6 +1,7 @@
 // Stand-in for the DI container's provider that adds a new component to a GameObject (FromNewComponentOn / ...OnNewGameObject).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Zenject
 {
@@ -30,24 +31,18 @@ namespace Zenject
         public void GetAllInstancesWithInjectSplit(InjectContext context, List<TypeValuePair> args, ref Action injectAction, List<object> buffer)
         {
             var component = UnityBridge.CreateUnityObject(_componentType, _gameObject);
-            var allArgs = new List<object>();
-            foreach (var pair in _extraArgs)
-            {
-                allArgs.Add(pair.Value);
-            }
-            if (args != null)
-            {
-                foreach (var pair in args)
-                {
-                    allArgs.Add(pair.Value);
-                }
-            }
+            var allArgs = ArgValues(_extraArgs, args);
             buffer.Add(component);
             injectAction = () =>
             {
                 _container.Inject(component, allArgs);
                 _onInstantiated?.Invoke(context, component);
             };
+        }
+
+        internal static List<object> ArgValues(List<TypeValuePair> extraArgs, List<TypeValuePair> args)
+        {
+            return extraArgs.Concat(args ?? new List<TypeValuePair>()).Select(pair => pair.Value).ToList();
         }
     }
 }

@@ -38,18 +38,7 @@ namespace Zenject
             {
                 throw new ZenjectException($"Prefab '{_prefab}' has no component of type '{TypeNames.Pretty(_componentType)}'");
             }
-            var allArgs = new List<object>();
-            foreach (var pair in _extraArgs)
-            {
-                allArgs.Add(pair.Value);
-            }
-            if (args != null)
-            {
-                foreach (var pair in args)
-                {
-                    allArgs.Add(pair.Value);
-                }
-            }
+            var allArgs = NewComponentProvider.ArgValues(_extraArgs, args);
             buffer.Add(component);
             injectAction = () =>
             {
