@@ -2,7 +2,9 @@ using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Core;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using Xunit;
 
@@ -48,6 +50,24 @@ namespace Game.Tests
                 Host.Program.Frame(contexts);
             }
             Assert.True(turn.Teams[0].IsReadyToEndTurn);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheComputerCountsATreasureAsWorthGathering()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var input = contexts["ServerAdventure"].Container.Resolve<AdventureDecisionInput>();
+            var team = new TeamState(1, null, 0, 0, "computer") { AiMode = AiMode.On };
+            var treasure = new ServerMapEntity(new MapEntityState("chest", 7, 0, new IMapEntityComponentOverridableData[0], true,
+                MapEntityCategory.Treasure, default));
+            treasure.SetComponents(new IMapEntityComponent[0]);
+            treasure.SetCategory(MapEntityCategory.Treasure);
+
+            Assert.True(input.IsGatherableCandidate(treasure, team));
+            // An obstacle is not.
+            treasure.SetCategory(MapEntityCategory.Obstacle);
+            Assert.False(input.IsGatherableCandidate(treasure, team));
             Host.Program.Stop(contexts);
         }
     }

@@ -1,9 +1,11 @@
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Core;
 using Fennelia.UtilityAI.Blackboard;
+using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Common.Ai.Battle.Options;
 using SongsOfConquest.Common.Battle;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -45,6 +47,38 @@ namespace Game.Tests
             Assert.Equal(10, battle.Troops.Current.Id);
             Assert.Equal(BattleTests.AttackerTeam, battle.Teams.Current.Id);
             Assert.Equal(0, battle.Troops.Get(10).HealthLost);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void FaeyFireCountsTheEnemiesItsShotWouldWipe()
+        {
+            var (contexts, battle, _) = BattleTests.StartTinyBattle();
+            var container = contexts["ServerBattle"].Container;
+            var defines = container.Resolve<BattleDecisionInput>().Defines;
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(Ability).GetField("_baseScore", flags).SetValue(defines.Considerations.Ability, 1);
+            typeof(Ability).GetField("_faeyFireScore", flags).SetValue(defines.Considerations.Ability, 1);
+            // Troop 20 shoots and has moved; troop 10 is one unit of 3 health out of its reach:
+            // a shot at 0.4 of the damage wipes it, the least damage a hit does (a tenth) not.
+            var archer = battle.Troops.Get(20);
+            archer.Stats.RangedAttack.Offense.Overwrite(5);
+            archer.MovesTaken = 1;
+            var target = battle.Troops.Get(10);
+            target.Position = new Vector2Int(5, 3);
+            target.Stats.Size = 1;
+            target.Stats.MaxHealth.Overwrite(3);
+
+            var option = container.Resolve<IAiPool>().Option.Take<TroopAbilityFaeyFireOption>();
+            option.Reinitialize(archer, archer.Position, ScriptableObject.CreateInstance<EditableConsiderationProvider>());
+            var steps = Coroutines.Flatten(option.EvaluateConsiderations());
+            while (steps.MoveNext())
+            {
+            }
+
+            // Every enemy can be wiped from where it stands: the full score.
+            var kill = Assert.Single(option.Considerations, c => c.DebugName == "(Faey Fire) Kill consideration");
+            Assert.Equal(1f, kill.BaseScore);
             Host.Program.Stop(contexts);
         }
     }
