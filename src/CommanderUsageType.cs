@@ -10,6 +10,9 @@ namespace SongsOfConquest
         AsRandomHostile = 5,
         AsMapEntity = 2,
         AsFake = 3,
-        Campaign = 4
+        Campaign = 4,
+        Playable = Normal,
+        Default = Normal,
+        Standard = Normal,
     }
 }

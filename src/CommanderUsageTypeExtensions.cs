@@ -5,7 +5,7 @@ namespace SongsOfConquest
         public static bool IsPlayable(this CommanderUsageType type)
         {
             // Campaign wielders count as playable as well.
-            return type == CommanderUsageType.Normal || type == CommanderUsageType.Campaign;
+            return type == CommanderUsageType.Playable || type == CommanderUsageType.Campaign;
         }
 
         public static bool IsTemporary(this CommanderUsageType type)

@@ -245,7 +245,7 @@ namespace Analytics {
 			ChangeELORating(game.properties.averageEloRating);
 			ChangeRegion(game.region);
 			ChangeGamePhase(AiGamePhase.None);
-			ChangeMode(isDebug ? AdventureGameMode.Debug : AdventureGameMode.Battlegrounds);
+			ChangeMode(isDebug ? AdventureGameMode.Debug : AdventureGameMode.Battleground);
 			Tick();
 			
 			if(!game.isHosting)

@@ -117,7 +117,7 @@ namespace SongsOfConquest.Common
                         // Entities whose starting team is missing or None are left out. A
                         // claimable entity that also has a town component only reaches here
                         // through the town branch.
-                        if (startingTeamType != null && startingTeamType.Value != StartingTeamType.Unclaimed)
+                        if (startingTeamType != null && startingTeamType.Value != StartingTeamType.None)
                         {
                             locations.Add(new MiniMapPreviewStartingLocation()
                             {

@@ -9,6 +9,7 @@ namespace SongsOfConquest.Common
 
 		Upgraded,
 
-		SuperUpgraded
+		SuperUpgraded,
+		NotUpgraded = Vanilla,
 	}
 }

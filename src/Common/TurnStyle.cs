@@ -7,5 +7,8 @@ namespace SongsOfConquest.Common
 	{
 		Strict,
 		AdaptiveSimultaneous,
+		SimultaneousRound = AdaptiveSimultaneous,
+		OneAtATime = Strict,
+		AllAtOnce = AdaptiveSimultaneous,
 	}
 }

@@ -216,12 +216,12 @@ namespace SongsOfConquest.Regions {
 
     private void HandleCommanderInternalStateChanged(ICommanderState commander) {
       switch (commander.InternalState) {
-        case Common.Gamestate.Commander.CommanderInternalState.Default: {
+        case Common.Gamestate.Commander.CommanderInternalState.Active: {
           RefreshCommanderRegion(commander);
           break;
         }
 
-        case Common.Gamestate.Commander.CommanderInternalState.Hidden:
+        case Common.Gamestate.Commander.CommanderInternalState.Invisible:
         case Common.Gamestate.Commander.CommanderInternalState.Dead: {
           RemoveFromRegions(commander);
           break;

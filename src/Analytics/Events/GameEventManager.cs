@@ -228,7 +228,7 @@ public class GameEventManager : IGameEvents
     {
         IClientAdventureFacade adventureFacade = game.client.Context.GetInstance<IClientAdventureFacade>();
         // No report is sent for an undefined phase.
-        if (gamePhase == GamePhase.None) 
+        if (gamePhase == GamePhase.Undefined) 
         {
             return;
         }

@@ -254,7 +254,7 @@ namespace SongsOfConquest.Client.Adventure
             var source = payload.SelectionSource;
             // Selections made by clicking in the world, or with no stated source, do not move the
             // camera.
-            if (source == SelectionSource.World || source == SelectionSource.None)
+            if (source == SelectionSource.World || source == SelectionSource.Unspecified)
             {
                 return;
             }

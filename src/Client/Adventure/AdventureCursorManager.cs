@@ -178,7 +178,7 @@ namespace SongsOfConquest.Client.Adventure
                     {
                         var cursorType = teamInteractionState == TeamInteractionState.SimTurnCannotBattle
                             ? CursorType.CannotAttack
-                            : CursorType.MeleeAttack;
+                            : CursorType.Battle;
                         _cursorManager.SetCursor(cursorType);
                         return;
                     }

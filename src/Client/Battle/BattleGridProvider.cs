@@ -127,7 +127,7 @@ namespace SongsOfConquest.Client.Battle
         /// </summary>
         private bool CanDraw(int2[] points, int2 point, GridTerrainType type)
         {
-            if (type == GridTerrainType.Fill)
+            if (type == GridTerrainType.Filled)
             {
                 return true;
             }

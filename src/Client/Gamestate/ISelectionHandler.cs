@@ -40,6 +40,7 @@ namespace SongsOfConquest.Client.Gamestate
 		Hotkey,
 		GameLogic,
 		TownListHUD,
-		StoreCommander
+		StoreCommander,
+		Unspecified = None,
 	}
 }

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Client.Grid
 	public enum GridTerrainType
 	{
 		Fill,
-		Edges
+		Edges,
+		Filled = Fill,
 	}
 }

@@ -11,6 +11,7 @@ namespace SongsOfConquest.Common.Adventure
 		Early   = 2,
 		Mid     = 3,
 		Late    = 4,
-		VeryLate = 5
+		VeryLate = 5,
+		Undefined = None,
 	}
 }

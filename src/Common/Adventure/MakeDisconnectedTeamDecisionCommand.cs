@@ -72,7 +72,7 @@ namespace SongsOfConquest.Common.Adventure
                                 }
                             }
                         }
-                        Add(new SetAiModeCommand.Request(request.TeamId, AiMode.On, difficulty ?? _adventureDifficultySettings.GetDefaultDifficulty(), SetAiModeCommand.Realm.Both));
+                        Add(new SetAiModeCommand.Request(request.TeamId, AiMode.ImprovedAi, difficulty ?? _adventureDifficultySettings.GetDefaultDifficulty(), SetAiModeCommand.Realm.Both));
                         break;
                     default:
                         // New decision types must be handled here or the build throws.

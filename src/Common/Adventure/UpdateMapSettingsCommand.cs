@@ -69,7 +69,7 @@ namespace SongsOfConquest.Common.Adventure
                 Add(new Response(request.NewSettings));
                 if (request.NewSettings.SimultaneousTurns != _adventureFacade.MapSettings.SimultaneousTurns)
                 {
-                    Add(new UpdateAndResortTurnStyleCommand.Request(request.NewSettings.SimultaneousTurns ? TurnStyle.AdaptiveSimultaneous : TurnStyle.Strict));
+                    Add(new UpdateAndResortTurnStyleCommand.Request(request.NewSettings.SimultaneousTurns ? TurnStyle.SimultaneousRound : TurnStyle.OneAtATime));
                 }
             }
         }

@@ -12,6 +12,8 @@ namespace SongsOfConquest.Common.Ai
 		Worthy = 20,
 		Challenging = 35,
 		Overwhelming = 50,
-		Deadly = 60
+		Deadly = 60,
+		Easy = Simple,
+		Medium = Fair,
 	}
 }

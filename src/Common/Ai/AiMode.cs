@@ -12,5 +12,9 @@ namespace SongsOfConquest.Common.Ai
 		/// </summary>
 		Passive = 20,
 		AutoBattle = 30,
+		ImprovedAi = On,
+		None = Off,
+		Human = Off,
+		OFF = Off,
 	}
 }

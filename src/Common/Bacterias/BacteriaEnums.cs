@@ -122,7 +122,8 @@ namespace SongsOfConquest.Common.Bacterias
     public enum BacteriaModifierChangeType
     {
         Apply,
-        Remove
+        Remove,
+        Added = Apply,
     }
 
     [Serializable]
@@ -153,7 +154,9 @@ namespace SongsOfConquest.Common.Bacterias
         OwnerAttacks = 10,
         OwnerWasAttacked = 11,
         OwnerWasDamaged = 12,
-        OwnerAttacksOrUsedTroopAbility = 14
+        OwnerAttacksOrUsedTroopAbility = 14,
+        BattleEnd = EntireBattle,
+        NumberOfBattles = AdventureNumberOfBattles,
     }
 
     [Serializable]

@@ -62,7 +62,7 @@ namespace SongsOfConquest.Common.Battle
                 // The wielder definition is looked up by the commander's reference, and its usage
                 // type decides whether essence is allowed.
                 ICommanderDefinition commander = _wielderLookup.Get(requestedBattleCommander.Reference);
-                if (commander.Usage != CommanderUsageType.Normal && commander.Usage != CommanderUsageType.Campaign)
+                if (commander.Usage != CommanderUsageType.Default && commander.Usage != CommanderUsageType.Campaign)
                 {
                     return Fail();
                 }

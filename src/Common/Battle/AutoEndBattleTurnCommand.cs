@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Battle
 
             private bool IsBattleOver()
             {
-                return BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All) != BattleOutcome.Inconclusive;
+                return BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Attacker, _battleFacade.Commanders.Defender, _battleFacade.Troops.All) != BattleOutcome.BattleInProgress;
             }
         }
         

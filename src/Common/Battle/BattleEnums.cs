@@ -66,5 +66,7 @@ namespace SongsOfConquest.Common.Battle
         /// Another name for Inconclusive: the battle has no outcome yet.
         /// </summary>
         Unknown = Inconclusive,
+        BattleInProgress = Inconclusive,
+        Undecided = Inconclusive,
     }
 }

@@ -91,7 +91,7 @@ namespace SongsOfConquest.Common.Battle
                 if (BattleCalculator.GetBattleOutcome(
                         _battleFacade.Commanders.Attacker,
                         _battleFacade.Commanders.Defender,
-                        _battleFacade.Troops.All) != BattleOutcome.Inconclusive)
+                        _battleFacade.Troops.All) != BattleOutcome.Undecided)
                 {
                     Add(new BattleGameOverCommand.Request());
                     return;

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Common.Campaign
 	public enum CampaignType
 	{
 		Internal = 0,
-		Custom = 1
+		Custom = 1,
+		Regular = Internal,
 	}
 }

@@ -24,6 +24,7 @@ namespace SongsOfConquest.Common.Entities
 		Player6,
 		Player7,
 		Player8,
+		None = Unclaimed,
 	}
 	
 #endregion
@@ -121,6 +122,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 		PreBattle,
 		PostBattle,
 		PostDeath,
+		AreaDistance = Area,
 	}
 
 	/// <summary>
@@ -240,6 +242,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 	    Rounds,
 	    Turns,
 	    PlayerRounds,
+	    NewRound = Rounds,
     }
     
     /// <summary>

@@ -7,6 +7,7 @@ namespace SongsOfConquest.Common.Game
     {
         Undefined,
         Battle,
-        Adventure
+        Adventure,
+        None = Undefined,
     }
 }

@@ -16,5 +16,6 @@ namespace SongsOfConquest.Common.Gamestate
         /// A battlegrounds session started for debugging.
         /// </summary>
         Debug = 64,
+        Battleground = Battlegrounds,
     }
 }

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Common.Lobby
 	public enum LobbyHandshakeState
 	{
 		None = 0,
-		Handshaking = 1
+		Handshaking = 1,
+		Off = None,
 	}
 }

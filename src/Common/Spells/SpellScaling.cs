@@ -50,7 +50,7 @@ namespace SongsOfConquest.Common.Spells
             // Interval 1 counts levels after the first; example: level 4 gives 3 steps. Other
             // intervals count whole intervals: level 4, interval 2 gives 2.
             var level = (scalingData.LevelInterval == 1 ? ownerLevel - 1 : ownerLevel);
-            if (scalingData.ScalingEffect == SpellScalingEffect.Add) {
+            if (scalingData.ScalingEffect == SpellScalingEffect.AddToCustomValue) {
                 var amountToMultiply = Mathf.FloorToInt(level / scalingData.LevelInterval);
                 updatedValue += stat.Value * amountToMultiply;
             }

@@ -5,6 +5,7 @@ namespace SongsOfConquest.Common.Spells
     /// </summary>
     public enum SpellScalingEffect
     {
-        Add
+        Add,
+        AddToCustomValue = Add,
     }
 }

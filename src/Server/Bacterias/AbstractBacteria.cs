@@ -314,8 +314,8 @@ namespace SongsOfConquest.Server.Bacterias
             // rather than counted down here.
             switch (_bacteriaReference.Duration.Type)
             {
-                case BacteriaDurationType.EntireBattle:
-                case BacteriaDurationType.AdventureNumberOfBattles:
+                case BacteriaDurationType.BattleEnd:
+                case BacteriaDurationType.NumberOfBattles:
                 case BacteriaDurationType.CurrentBattleStackTurn:
                 case BacteriaDurationType.BattleStackRoundWithTail:
                     _bacteriaReference.Duration.Expire();

@@ -11,7 +11,8 @@ namespace SongsOfConquest.Server.Bacterias
         AdventureBattleFinalized,
         AdventureTroopAdded,
         AdventureTroopMovedToAnotherParent,
-        AdventureArtifactChangeOwner
+        AdventureArtifactChangeOwner,
+        AdventureTroopMoved = AdventureTroopMovedToAnotherParent,
     }
 
     /// <summary>

@@ -24,6 +24,10 @@ namespace SongsOfConquest.Server.Bacterias
         BattleTroopBurrowedUp,
         BattleSpellCast,
         BattleTroopBullRushed,
-        BattleMapEntityDamaged
+        BattleMapEntityDamaged,
+        BattleTroopEndedBecauseOfWait = BattleTurnWaited,
+        BattleTroopEndedTurn = BattleTurnEnded,
+        BattleTroopStartedTurnBecauseOfWait = BattleTurnWaitStarted,
+        BattleTroopStartedTurn = BattleTurnStarted,
     }
 }

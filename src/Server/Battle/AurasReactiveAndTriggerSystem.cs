@@ -264,7 +264,7 @@ namespace SongsOfConquest.Server.Battle {
             if (troop == ownerTroop) return false;
             if (ownerTroop.IsBurrowing) return false;
             if (auraSettings.Recipients == AuraRecipients.Enemies && troop.TeamId == ownerTroop.TeamId) return false;
-            if (auraSettings.Recipients == AuraRecipients.Friends && troop.TeamId != ownerTroop.TeamId) return false;
+            if (auraSettings.Recipients == AuraRecipients.Allies && troop.TeamId != ownerTroop.TeamId) return false;
             if (!IsTroopAffectedByAura(troop, ownerTroop.Position, auraBacteriaId, auraSettings)) return false;
             // A troop already holding the matching Good bacteria does not get the Bad one.
             switch (auraSettings.BacteriaToAdd.BacteriaType) {

@@ -45,7 +45,7 @@ namespace SongsOfConquest.Server.Commanders
             // Only enabled area-distance triggers count. A null trigger list yields an empty set
             // instead of an exception.
             var commanderTriggers = triggeringCommander.Triggers != null ? 
-                triggeringCommander.Triggers.Where(t => t.Type == CommanderTriggerType.Area && t.State == CommanderTriggerState.Enabled).ToArray() : 
+                triggeringCommander.Triggers.Where(t => t.Type == CommanderTriggerType.AreaDistance && t.State == CommanderTriggerState.Enabled).ToArray() : 
                 Enumerable.Empty<CommanderTriggerData>();
 
             // Every team is checked, including the interactor's own team.
@@ -66,7 +66,7 @@ namespace SongsOfConquest.Server.Commanders
                 }
 
                 if(otherCommander.Triggers is not null && otherCommander.Triggers.Any(ctd => 
-                    ctd.Type == CommanderTriggerType.Area && ctd.State == CommanderTriggerState.Enabled && distance <= ctd.Distance && _triggerController.CanTriggerCommander(commander, ctd).Success))
+                    ctd.Type == CommanderTriggerType.AreaDistance && ctd.State == CommanderTriggerState.Enabled && distance <= ctd.Distance && _triggerController.CanTriggerCommander(commander, ctd).Success))
                 {
                     return true;
                 }
@@ -124,7 +124,7 @@ namespace SongsOfConquest.Server.Commanders
             if (currentCommander.Triggers is { Length: > 0 })
             {
                 foreach (var areaTrigger in currentCommander.Triggers.Where(x =>
-                             x.Type == CommanderTriggerType.Area &&
+                             x.Type == CommanderTriggerType.AreaDistance &&
                              x.State == CommanderTriggerState.Enabled))
                 {
                     CheckAreaTrigger(interactingCommander, interactingCommanderPosition, currentCommander,
@@ -135,7 +135,7 @@ namespace SongsOfConquest.Server.Commanders
             if (interactingCommander.Triggers is { Length: > 0 })
             {
                 foreach (var areaTrigger in interactingCommander.Triggers.Where(x =>
-                             x.Type == CommanderTriggerType.Area &&
+                             x.Type == CommanderTriggerType.AreaDistance &&
                              x.State == CommanderTriggerState.Enabled))
                 {
                     // Roles are swapped here: the interactor's own trigger fires, and the

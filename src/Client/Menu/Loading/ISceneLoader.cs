@@ -66,5 +66,7 @@ namespace SongsOfConquest.Client.Menu.Loading
         Battlegrounds,
         AdventureLobby,
         CampaignMap,
+        Online = OnlineGameList,
+        Root = MainMenu,
     }
 }

@@ -144,7 +144,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             return _location == BindingLocation.Server
                 && _isActive
                 && CurrentTeam != null
-                && CurrentTeam.AiMode != AiMode.Off
+                && CurrentTeam.AiMode != AiMode.None
                 && !_isMakingDecision
                 && !_isGameOver;
         }

@@ -21,7 +21,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
         public enum ComparisonOperator
         {
             IsLowerThan,
-            IsGreaterThan
+            IsGreaterThan,
+            IsLessThan = IsLowerThan,
         }
 
         /// <summary>

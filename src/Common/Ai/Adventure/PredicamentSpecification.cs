@@ -118,7 +118,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             switch (operation)
             {
-                case Predicament.ComparisonOperator.IsLowerThan:
+                case Predicament.ComparisonOperator.IsLessThan:
                     return lhs < rhs;
                 case Predicament.ComparisonOperator.IsGreaterThan:
                     return lhs > rhs;

@@ -121,7 +121,7 @@ namespace SongsOfConquest.Common.Ai.Battle
             // with no think already running.
             return _location == BindingLocation.Server &&
                 _isActive &&
-                _currentTeam.AiMode != AiMode.Off &&
+                _currentTeam.AiMode != AiMode.None &&
                 !_isMakingDecision;
         }
 

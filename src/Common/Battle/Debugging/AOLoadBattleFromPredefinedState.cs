@@ -118,7 +118,7 @@ namespace SongsOfConquest.Common.Battle.Debugging
 
         public void Stop()
         {
-            _menuSystem.AbandonGame(_game, _networkLocation == NetworkLocation.Online ? MainMenuSceneType.OnlineGameList : MainMenuSceneType.MainMenu);
+            _menuSystem.AbandonGame(_game, _networkLocation == NetworkLocation.Online ? MainMenuSceneType.Online : MainMenuSceneType.Root);
         }
     }
 }

@@ -524,7 +524,7 @@ namespace SongsOfConquest.Common.Battle.Facade
                         var bacteriaRef = owner?.Bacterias.FirstOrDefault(x => x.Id == changedModifier.Modifier.BacteriaReferenceId);
                         //Can sometimes be null
                         if (bacteriaRef != null && 
-                            changeGroup.Key == BacteriaModifierChangeType.Apply)
+                            changeGroup.Key == BacteriaModifierChangeType.Added)
                         {
                             OnBacteriaModifierApplied?.Invoke(change.TargetId, bacteriaRef);
                         }

@@ -59,7 +59,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
         private void HandleNewRound(OnNewRoundPayload payload)
         {
-            if (Type != AutoDestructType.Rounds)
+            if (Type != AutoDestructType.NewRound)
                 return;
 
             // A NewRound timer pauses while the entity is owned and stops at zero, so OnDestruct
@@ -75,7 +75,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
         private void HandleNewTurn(OnNewTurnPayload payload)
         {
-            if (Type == AutoDestructType.Rounds)
+            if (Type == AutoDestructType.NewRound)
                 return;
 
             var owningTeam = GetOwningTeamId();

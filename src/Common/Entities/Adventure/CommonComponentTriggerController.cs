@@ -17,7 +17,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
             var commander = _facade.Commanders.Get(commanderId);
             // A missing commander counts as human, so AI-only filtering never applies to it.
-            var isAi = commander != null && _facade.Teams.Get(commander.TeamId).AiMode != AiMode.Off;
+            var isAi = commander != null && _facade.Teams.Get(commander.TeamId).AiMode != AiMode.Human;
             // If all triggers are marked to not be triggered by ai we simply cut it out completely.
             if (SkipAllTriggers(isAi, triggerData))
             {
@@ -40,7 +40,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             // Unlike CanTriggerMapEntity, a null commander is not handled beyond this line; the Id
             // access below would throw.
             var isAi = interactingCommander != null &&
-                       _facade.Teams.Get(interactingCommander.TeamId).AiMode != AiMode.Off;
+                       _facade.Teams.Get(interactingCommander.TeamId).AiMode != AiMode.Human;
             // AI-excluded triggers make the commander trigger fail outright rather than being
             // ignored.
             if (SkipAllTriggers(isAi, triggerData.TriggerData))

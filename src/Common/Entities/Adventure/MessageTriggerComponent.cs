@@ -96,7 +96,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 var team = _facade.Teams.Get(commander.TeamId);
                 // Any AI mode counts, so AI-controlled teams never get the message.
-                if (team.AiMode != AiMode.Off) aiMode = true;
+                if (team.AiMode != AiMode.None) aiMode = true;
             }
 
             if (aiMode || distance > OverridableData.Distance)

@@ -10,13 +10,13 @@ namespace SongsOfConquest.Common.Entities.Adventure
     [Serializable]
     public class PortalTriggerData
     {
-        public PortalTriggerType Type = PortalTriggerType.TownPortal;
+        public PortalTriggerType Type = PortalTriggerType.Town;
 
         public void Trigger(TriggeredCommandsContainer commandsContainer, ICommanderState commander)
         {
             switch (Type)
             {
-                case PortalTriggerType.TownPortal:
+                case PortalTriggerType.Town:
                     commandsContainer.QueueRequest(new CommanderTownPortalCommand.Request(commander.Id));
                     break;
                 default:

@@ -29,7 +29,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 // Any mode other than Ignore or Break throws.
                 switch (OverridableData.NoChangeClaimMode)
                 {
-                    case NoChangeClaimMode.Nothing:
+                    case NoChangeClaimMode.Ignore:
                         // Do nothing
                         break;
                     case NoChangeClaimMode.Break:

@@ -27,7 +27,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 			// The owning team is looked up from this building, not from the interactor. A null
 			// team state skips the request because the null-conditional comparison is false.
 			ITeamState teamState = AdventureFacade.Teams.Get(AdventureFacade.MapEntities.GetOwningTeamId(Entity.Id));
-			if (teamState?.AiMode == AiMode.Off)
+			if (teamState?.AiMode == AiMode.OFF)
 			{
 				// Only teams with AI off get the request sent from here, so AI-controlled owners
 				// never have it issued by this method.

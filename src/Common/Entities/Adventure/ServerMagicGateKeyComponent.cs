@@ -23,9 +23,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
         /// </summary>
         public void HandleInteractResult(int interactorId, IMapEntityResult result)
         {
-            var newStatus = OverridableData.status == MagicGateStatus.Locked
-                ? MagicGateStatus.Unlocked
-                : MagicGateStatus.Locked;
+            var newStatus = OverridableData.status == MagicGateStatus.Closed
+                ? MagicGateStatus.Open
+                : MagicGateStatus.Closed;
 
             // Targets a colour, not this entity, so every gate and key sharing the colour takes
             // the new status.

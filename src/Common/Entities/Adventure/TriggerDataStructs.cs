@@ -97,7 +97,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public enum NoChangeClaimMode
     {
         Nothing = 0,
-        Break = 2
+        Break = 2,
+        Ignore = Nothing,
     }
 
     public enum UnbanCommanderTriggerDataType
@@ -226,7 +227,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
     
     public enum PortalTriggerType
     {
-        TownPortal = 0
+        TownPortal = 0,
+        Town = TownPortal,
     }
 
     public enum LandscaperComponentMode
@@ -259,7 +261,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public enum MagicGateStatus
     {
         Locked = 0,
-        Unlocked = 1
+        Unlocked = 1,
+        Closed = Locked,
+        Open = Unlocked,
     }
 
     /// <summary>

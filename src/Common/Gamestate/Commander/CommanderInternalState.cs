@@ -10,5 +10,9 @@ namespace SongsOfConquest.Common.Gamestate.Commander {
         Default = 0,
         Dead = 1,
         Hidden = 2,
+        AtMap = Default,
+        Active = Default,
+        Invisible = Hidden,
+        Normal = Default,
     }
 }

@@ -21,7 +21,7 @@ namespace SongsOfConquest.Common.Gamestate.Commander
         [SerializeField] private CommanderClassType _class = CommanderClassType.Warden;
         [SerializeField] RaceType _race = default;
         [Tooltip("The intended usage type for the commander")]
-        [SerializeField] private CommanderUsageType _usageType = CommanderUsageType.Normal;
+        [SerializeField] private CommanderUsageType _usageType = CommanderUsageType.Standard;
         [SerializeField] private bool _selectableInTheLevelEditor = true;
         [SerializeField] private bool _visibleInCodex = true;
         [SerializeField] Cost _cost;

@@ -395,7 +395,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
             {
             // Move rather than Add puts a returning commander back in the caches at its stored
             // position.
-            case CommanderInternalState.Default:
+            case CommanderInternalState.AtMap:
                 foreach (var cache in _cacheManager.AllDynamicIdCaches)
                 {
                     cache.Move(commanderId, commander.Position.ToInt2());

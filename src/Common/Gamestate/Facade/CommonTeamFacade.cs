@@ -179,7 +179,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 					else
 					{
 						// No one is in battle, player is free to do things, including ending their turn
-						result = TeamInteractionState.FullyInteractive;
+						result = TeamInteractionState.CanInteract;
 					}
 				}
 			}
@@ -190,12 +190,12 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 				if (currentTurn.Teams.Any(x => x.IsAlive && Get(x.TeamId).AiMode != Ai.AiMode.Off))
 				{
 					// AI is still doing something
-					result = TeamInteractionState.AITurn;
+					result = TeamInteractionState.MapNoInputOverlay;
 				}
 				else
 				{
 					// No AI, it's empty turn, waiting for next one to start
-					result = TeamInteractionState.NotYourTurn;
+					result = TeamInteractionState.MapNoInput;
 				}
 			}
 

@@ -25,6 +25,9 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 		/// Simultaneous turn in which the team may not act at all.
 		/// </summary>
 		SimTurnLocked,
+		CanInteract = FullyInteractive,
+		MapNoInputOverlay = AITurn,
+		MapNoInput = NotYourTurn,
 	}
 	/// <summary>
 	/// Contract for team state, turn order, income, bans, partnerships and addon ownership.

@@ -117,7 +117,7 @@ namespace SongsOfConquest.Common.Gamestate.Faction
 
 				if (returnUnitDef == null)
 				{
-					if (upgradeType != TroopUpgradeType.Vanilla)
+					if (upgradeType != TroopUpgradeType.NotUpgraded)
 					{
 						isFallback = true;
 					}

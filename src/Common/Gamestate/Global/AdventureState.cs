@@ -29,7 +29,7 @@ namespace SongsOfConquest.Common.Gamestate.Global
     {
         [SerializeField] bool _isStarted;
         [SerializeField] int _highestID;
-        [SerializeField] private GameMode _gameMode = GameMode.Undefined;
+        [SerializeField] private GameMode _gameMode = GameMode.None;
         [SerializeField] private int _instanceRandomSeed;
         [SerializeField] private int _currentTurn;
         [SerializeField] private string _gameConfig;

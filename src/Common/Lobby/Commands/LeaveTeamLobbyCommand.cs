@@ -15,7 +15,7 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 			[Inject] private ICommonLobbyFacade _facade;
 
 			protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info) {
-				if (_facade.HandshakeState != LobbyHandshakeState.None) {
+				if (_facade.HandshakeState != LobbyHandshakeState.Off) {
 					return Fail();
 				}
 				if (info.isServerCreatedRequest) {

@@ -62,7 +62,7 @@ namespace SongsOfConquest.Common.Trackers.Adventure
 			{
 				return;
 			}
-			if(!(campaign is InternalCampaignDefinition internalCampaign) || internalCampaign.Type != CampaignType.Internal)
+			if(!(campaign is InternalCampaignDefinition internalCampaign) || internalCampaign.Type != CampaignType.Regular)
 			{
 				return;
 			}

@@ -232,7 +232,7 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			else if (r is Common.Adventure.ChangeTroopFormationCommand.Response changeTroopFormationResponse
 				&& changeTroopFormationResponse.ParentId != changeTroopFormationResponse.PreviousParentId)
 			{
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
 				{
 					TroopId = changeTroopFormationResponse.TroopId
 				});
@@ -240,11 +240,11 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			}
 			else if (r is Common.Adventure.SwapTroopsCommand.Response swapTroopsResponse)
 			{
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
 				{
 					TroopId = swapTroopsResponse.TroopId1
 				});
-				SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
+				SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
 				{
 					TroopId = swapTroopsResponse.TroopId2
 				});
@@ -254,14 +254,14 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
 			{
 				foreach (var troop in _adventureFacade.Troops.GetForCommander(swapAllTroopsResponse.Commander1Id))
 				{
-					SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
+					SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
 					{
 						TroopId = troop.Id
 					});
 				}
 				foreach (var troop in _adventureFacade.Troops.GetForCommander(swapAllTroopsResponse.Commander2Id))
 				{
-					SendEvent(BacteriaAdventureEventType.AdventureTroopMovedToAnotherParent, new AdventureTroopMovedPayload()
+					SendEvent(BacteriaAdventureEventType.AdventureTroopMoved, new AdventureTroopMovedPayload()
 					{
 						TroopId = troop.Id
 					});

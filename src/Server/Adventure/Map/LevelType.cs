@@ -27,15 +27,16 @@ namespace SongsOfConquest.Server.Adventure.Map.Provider
         BorderSiege = 15,
         BorderSiege_Walls = 16,
 
+        // Other names of the siege types. In this order ToString (the level folder) still gives the names above.
+        SmallTown = BattleTownSiege,
+        MediumFortPillars = BattleLargeSettlementSiege,
+        SmallTownWalled = BattleTownSiege_Walls,
+        SmallTower = BattleSmallSettlementSiege,
+
         Battle_Plains = 50,
         Battle_Woods = 51,
         Battle_Hills = 52,
         Battle_Water = 53,
         Battle_Walls = 54,
-
-        SmallTown = BattleTownSiege,
-        SmallTownWalled = BattleTownSiege_Walls,
-        SmallTower = BattleSmallSettlementSiege,
-        MediumFortPillars = BattleLargeSettlementSiege,
     }
 }

@@ -7,6 +7,7 @@ namespace SongsOfConquest.Server.Bacterias.Utilities
     {
         Friends,
         Enemies,
-        All
+        All,
+        Allies = Friends,
     }
 }

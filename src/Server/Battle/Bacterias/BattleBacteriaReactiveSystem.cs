@@ -148,13 +148,13 @@ namespace SongsOfConquest.Server.Battle.Bacterias
                     var endingTroop = _battleFacade.Troops.Get(response.StackThatEndedTurnId);
                     var newTroop = _battleFacade.Troops.Get(response.NewTurnTroopId);
 
-                    var newEventType = response.EndedBecauseOfWait ? BacteriaBattleEventType.BattleTurnWaited : BacteriaBattleEventType.BattleTurnEnded;
+                    var newEventType = response.EndedBecauseOfWait ? BacteriaBattleEventType.BattleTroopEndedBecauseOfWait : BacteriaBattleEventType.BattleTroopEndedTurn;
 
                     SendEvent(newEventType, endingTroop);
 
                     // Whether the starting turn counts as "after waiting" is read from the queue,
                     // not from the response.
-                    var startNewEventType = BattleQueueUtilities.DidTroopWait(_battleFacade, newTroop.Id) ? BacteriaBattleEventType.BattleTurnWaitStarted : BacteriaBattleEventType.BattleTurnStarted;
+                    var startNewEventType = BattleQueueUtilities.DidTroopWait(_battleFacade, newTroop.Id) ? BacteriaBattleEventType.BattleTroopStartedTurnBecauseOfWait : BacteriaBattleEventType.BattleTroopStartedTurn;
 
                     SendEvent(startNewEventType, newTroop);
 

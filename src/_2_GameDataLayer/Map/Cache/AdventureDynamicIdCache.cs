@@ -149,7 +149,7 @@ namespace _2_GameDataLayer.Map.Cache
 		{
 			// Only commanders in the Normal internal state, with one of the four usages listed,
 			// ever get entries.
-			if (commander.InternalState != CommanderInternalState.Default)
+			if (commander.InternalState != CommanderInternalState.Normal)
 			{
 				return;
 			}

@@ -36,5 +36,6 @@ namespace SongsOfConquest.Client.View.Menu.Cursor
         Locked,
 
         Unset = 255,
+        Battle = MeleeAttack,
     }
 }

@@ -52,7 +52,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                     }
 
                     // A team already under AI control cannot be handed another AutoBattle request.
-                    if (_facade.Teams.Get(request.TeamId).AiMode != AiMode.Off)
+                    if (_facade.Teams.Get(request.TeamId).AiMode != AiMode.None)
                     {
                         return Fail();//cannot have multiple moves simultaneously
                     }
@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
                 
                 // The turn order is resorted only when the adventure mode actually changes and
                 // teams do not all move at once.
-                if (_adventureFacade.Teams.CurrentTurnStyle != TurnStyle.AdaptiveSimultaneous && team.AiMode != request.Mode)
+                if (_adventureFacade.Teams.CurrentTurnStyle != TurnStyle.AllAtOnce && team.AiMode != request.Mode)
                 {
                     if (request.SettingRealm == Realm.Adventure || request.SettingRealm == Realm.Both)
                     {
