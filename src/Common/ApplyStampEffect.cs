@@ -12,5 +12,6 @@ namespace SongsOfConquest.Common
         SmallSmoke = 4,
         DiffuseSmoke = 5,
         LothMagic = 6,
+        SameAsPrimed = Destruction,
     }
 }

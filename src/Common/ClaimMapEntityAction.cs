@@ -16,5 +16,7 @@ namespace SongsOfConquest.Common
         UtilityClaim = 6,
         Convert = 7,
         Break = 8,
+        Disband = Raze,
+        Sack = Break,
     }
 }

@@ -256,7 +256,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // The active style is used only while the cursor is inside the range, which is why
                 // CheckCursorInRange redraws when that flag flips.
-                _grid.Set(int2.zero, result.ToArray(), _isCursorInRange ? GridType.HighlightedMovementRange : GridType.InactiveRange);
+                _grid.Set(int2.zero, result.ToArray(), _isCursorInRange ? GridType.AreaOfEffectAndCenter : GridType.AreaOfEffectInactive);
             }
         }
 

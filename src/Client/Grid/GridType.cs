@@ -43,6 +43,8 @@ namespace SongsOfConquest.Client.Grid
 		/// <summary>
 		/// The plain square grid over the terrain.
 		/// </summary>
-		Rectangle
+		Rectangle,
+		AreaOfEffectAndCenter = HighlightedMovementRange,
+		AreaOfEffectInactive = InactiveRange,
 	}
 }

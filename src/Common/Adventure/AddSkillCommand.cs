@@ -56,7 +56,7 @@ public class AddSkillCommand : global::Fennelia.Networking.ICommandContainer {
 			} else {
 				global::SongsOfConquest.Common.Skills.SkillVariant newSkillVariant = _skillLookup.GetDefinition(request.Skill).Variant;
 				int count = commander.Skills.Count((s) => (_skillLookup.GetDefinition(s).Variant == newSkillVariant));
-				int countLimit = (newSkillVariant == global::SongsOfConquest.Common.Skills.SkillVariant.Power) ? global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant : 2;
+				int countLimit = (newSkillVariant == global::SongsOfConquest.Common.Skills.SkillVariant.Class) ? global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant : 2;
 				if (count >= countLimit) {
 					return Fail(global::SongsOfConquest.Common.Adventure.AddSkillCommand.NoRoomForNewSkillOfVariant);
 				}

@@ -85,7 +85,7 @@ namespace SongsOfConquest.Common.Adventure
             protected override void Execute(Response response, ExecutorInfo info)
             {
                 var cartographyValueUpdateArray = CreateStampValues(response.Location, response.Radius);
-                _stampApplier.Apply(cartographyValueUpdateArray, info.isServer ? ApplyStampEffect.None : ApplyStampEffect.Destruction);
+                _stampApplier.Apply(cartographyValueUpdateArray, info.isServer ? ApplyStampEffect.None : ApplyStampEffect.SameAsPrimed);
             }
 
 

@@ -15,6 +15,9 @@ namespace SongsOfConquest.Common.Entities
         /// Blocking depends on the relation between teams, which is why the ForTeam variants exist.
         /// </summary>
         BlocksNotPartners,
+        Visible = BlocksAll,
+        Hidden = BlocksNone,
+        None = BlocksAll,
     }
 
     /// <summary>

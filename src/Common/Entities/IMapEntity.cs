@@ -204,6 +204,18 @@ namespace SongsOfConquest.Common.Entities
 			IgnoreAndStop,
 			IgnoreAndProceed,
 			InteractAndStop,
+			Valid = InteractAndProceed,
+			InvalidHovering = IgnoreAndProceed,
+			EvaluateAndProceed = IgnoreAndProceed,
+			Interact = InteractAndProceed,
+			Inhibit = IgnoreAndProceed,
+			Proceed = InteractAndProceed,
+			Cancel = IgnoreAndStop,
+			Allow = InteractAndProceed,
+			Disallow = IgnoreAndStop,
+			NothingToSee = IgnoreAndProceed,
+			Success = InteractAndProceed,
+			SuccessAndStop = InteractAndStop,
 		}
 		
 		public ResultType Result;

@@ -183,7 +183,7 @@ namespace SongsOfConquest.Common.Entities
                 var claimComponent = parentEntity.GetComponent<IClaimableComponent>() as IMapEntityComponent;
 
                 // If there's no claimable component, return Valid
-                resultType = claimComponent?.CanSelect(teamId).Result ?? MapEntityValidationResult.ResultType.InteractAndProceed;
+                resultType = claimComponent?.CanSelect(teamId).Result ?? MapEntityValidationResult.ResultType.Valid;
             }
 
             // ComponentType records this child component as the source, even when the result came

@@ -7,7 +7,7 @@ namespace SongsOfConquest.Common.Entities
         /// </summary>
         public static bool IsSuccess(this MapEntityValidationResult.ResultType type)
         {
-            return type == MapEntityValidationResult.ResultType.InteractAndProceed ||
+            return type == MapEntityValidationResult.ResultType.Interact ||
                    type == MapEntityValidationResult.ResultType.InteractAndStop;
         }
     }

@@ -6,6 +6,7 @@ namespace SongsOfConquest.Common.Lobby
 	public enum LobbyStateType
 	{
 		New,
-		Loading
+		Loading,
+		Lobby = New,
 	}
 }

@@ -7,5 +7,6 @@ namespace SongsOfConquest.Common.Skills
     {
         Normal = 0,
         Power = 1,
+        Class = Power,
     }
 }

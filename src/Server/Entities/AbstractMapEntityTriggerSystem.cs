@@ -86,8 +86,8 @@ namespace SongsOfConquest.Server.Entities
             foreach (TriggerResult triggerResult in _triggerResults.OrderBy(x => x.distance))
             {
                 TriggerResult validationResult = triggerResult;
-                if (validationResult.result.Result == MapEntityValidationResult.ResultType.InteractAndProceed ||
-                    validationResult.result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
+                if (validationResult.result.Result == MapEntityValidationResult.ResultType.Success ||
+                    validationResult.result.Result == MapEntityValidationResult.ResultType.SuccessAndStop)
                 {
                     if (validationResult.mapEntity.GetComponent(validationResult.result.ComponentType) is
                         IServerMapEntityComponent entityComponent)
@@ -97,7 +97,7 @@ namespace SongsOfConquest.Server.Entities
 
                     // Only SuccessAndStop continues to further results; a plain Success ends
                     // processing after it is handled, and failures are skipped.
-                    if (validationResult.result.Result != MapEntityValidationResult.ResultType.InteractAndStop)
+                    if (validationResult.result.Result != MapEntityValidationResult.ResultType.SuccessAndStop)
                     {
                         break;
                     }

@@ -143,7 +143,7 @@ namespace SongsOfConquest.Server.Entities
             // they were collected.
             foreach (var result in results.OrderBy(x => x.distance))
             {
-                if (result.result.Result == MapEntityValidationResult.ResultType.InteractAndProceed
+                if (result.result.Result == MapEntityValidationResult.ResultType.Interact
                     || result.result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
                 {
                     (result.mapEntity.GetComponent(result.result.ComponentType) as IServerMapEntityComponent)?.HandleTriggerResult(interactorId, responseBuilder);

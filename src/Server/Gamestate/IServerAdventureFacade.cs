@@ -16,7 +16,8 @@ namespace SongsOfConquest.Server.Gamestate
     {
         NewGame,
         LoadGame,
-        HostMigration
+        HostMigration,
+        Default = NewGame,
     }
 
     /// <summary>

@@ -97,7 +97,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         {
             // Only a default setup triggers evaluation; other setup reasons are left to the sync
             // handler.
-            if (reason == SetupReason.NewGame)
+            if (reason == SetupReason.Default)
             {
                 foreach (var team in _adventureFacade.Teams.All)
                 {

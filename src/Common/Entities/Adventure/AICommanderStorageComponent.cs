@@ -26,7 +26,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 		{
 			// A failing store action still reports InvalidHovering rather than a hard invalid
 			// result, so the cursor can show the building as not usable.
-			var resultType = GenerateStoreCommanderAction(interactorId).CanExecute ? MapEntityValidationResult.ResultType.InteractAndProceed : MapEntityValidationResult.ResultType.IgnoreAndProceed;
+			var resultType = GenerateStoreCommanderAction(interactorId).CanExecute ? MapEntityValidationResult.ResultType.Valid : MapEntityValidationResult.ResultType.InvalidHovering;
 
 			return new MapEntityValidationResult
 			{

@@ -119,7 +119,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 result = IsInteractorOnOwningTeam(interactorId) ? 
                     MapEntityValidationResult.ResultType.InteractAndStop 
-                    : MapEntityValidationResult.ResultType.IgnoreAndProceed;
+                    : MapEntityValidationResult.ResultType.EvaluateAndProceed;
 
                 if (result == MapEntityValidationResult.ResultType.InteractAndStop &&
                     AdventureFacade.Teams.IsBattlefieldOccupied())

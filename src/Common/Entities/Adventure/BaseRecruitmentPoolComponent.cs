@@ -51,8 +51,8 @@ namespace SongsOfConquest.Common.Entities.Adventure {
 
 			return new MapEntityValidationResult {
 				Result = isMyTeam && isClaimed
-					? MapEntityValidationResult.ResultType.InteractAndProceed
-					: MapEntityValidationResult.ResultType.IgnoreAndProceed,
+					? MapEntityValidationResult.ResultType.Interact
+					: MapEntityValidationResult.ResultType.Inhibit,
 				ComponentType = GetType()
 			};
 		}

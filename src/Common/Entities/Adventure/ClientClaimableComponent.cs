@@ -31,8 +31,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
             return new MapEntityValidationResult()
             {
                 Result = teamId == OverridableData.ClaimedTeamId
-                    ? MapEntityValidationResult.ResultType.InteractAndProceed
-                    : MapEntityValidationResult.ResultType.IgnoreAndStop,
+                    ? MapEntityValidationResult.ResultType.Proceed
+                    : MapEntityValidationResult.ResultType.Cancel,
                 ComponentType = GetType(),
             };
         }

@@ -59,7 +59,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             var successful = false;
             // Only the two interact results count as success; IgnoreAndProceed and any other
             // result mean failure.
-            if (result.Result == MapEntityValidationResult.ResultType.InteractAndProceed ||
+            if (result.Result == MapEntityValidationResult.ResultType.Interact ||
                 result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
             {
                 successful = true;

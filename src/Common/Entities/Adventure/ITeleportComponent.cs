@@ -70,5 +70,6 @@ namespace SongsOfConquest.Common.Entities.Adventure
         Trigger = 5,
         TownPortalBuilding = 6,
         TownPortalScroll = 7,
+        Everyone = Unknown,
     }
 }

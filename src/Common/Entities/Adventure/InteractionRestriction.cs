@@ -106,7 +106,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
             var result = new MapEntityValidationResult
             {
-                Result = allow ? MapEntityValidationResult.ResultType.InteractAndProceed : MapEntityValidationResult.ResultType.IgnoreAndStop,
+                Result = allow ? MapEntityValidationResult.ResultType.Allow : MapEntityValidationResult.ResultType.Disallow,
                 ComponentType = type,
                 LocalizationKey = localizationKey,
                 SoundKey = soundKey,

@@ -70,7 +70,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public MagicGateStatus GetStatus()
         {
             var status = Entity.GetComponent<ILocationComponent>().GetStatus();
-            if (status != LocationComponentStatus.BlocksAll)
+            if (status != LocationComponentStatus.Visible)
             {
                 return MagicGateStatus.Unlocked;
             }

@@ -40,10 +40,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 switch (request.status)
                 {
                     case MagicGateStatus.Locked:
-                        status = LocationComponentStatus.BlocksAll;
+                        status = LocationComponentStatus.Visible;
                         break;
                     default:
-                        status = LocationComponentStatus.BlocksNone;
+                        status = LocationComponentStatus.Hidden;
                         break;
                 }
 

@@ -56,7 +56,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 					Add(new SetMapEntityLocationStatusCommand.Request
 					{
 						MapEntityId = actor.Id,
-						Status = request.IsVisible ? LocationComponentStatus.BlocksAll : LocationComponentStatus.BlocksNone
+						Status = request.IsVisible ? LocationComponentStatus.Visible : LocationComponentStatus.Hidden
 					});
 					Add(new Response
 					{

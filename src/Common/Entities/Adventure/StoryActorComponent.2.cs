@@ -137,7 +137,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         {
             MapEntityValidationResult.ResultType visible = GetIsVisible()
                 ? MapEntityValidationResult.ResultType.InteractAndProceed
-                : MapEntityValidationResult.ResultType.IgnoreAndProceed;
+                : MapEntityValidationResult.ResultType.NothingToSee;
 
             return new MapEntityValidationResult()
             {
@@ -203,7 +203,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
             if (Entity.TryGetComponent(out ILocationComponent locationComponent))
             {
-                locationComponent.SetStatus(GetIsVisible() ? LocationComponentStatus.BlocksAll : LocationComponentStatus.BlocksNone);
+                locationComponent.SetStatus(GetIsVisible() ? LocationComponentStatus.Visible : LocationComponentStatus.Hidden);
                 locationComponent.SetShape(OverridableData.Shape);
             }
 

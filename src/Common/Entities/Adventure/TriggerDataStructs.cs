@@ -131,6 +131,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         
         Any = 100,
         Unknown = 101,
+        Reserve = Unknown,
     }
 
     /// <summary>

@@ -636,7 +636,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 // Only realms that include interpretation notify the interface. A change to any
                 // other realm alone raises nothing here.
                 if ((aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Both ||
-                     aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Adventure))
+                     aiModeChanged.SettingRealm == SetAiModeCommand.Realm.Interpretation))
                 {
                     OnAiModeChanged.SafeInvoke(new OnAiModeChangedPayload(){TeamId = aiModeChanged.TeamId});
                 }

@@ -62,8 +62,8 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 
 			protected override void Build(Request request, int clientID) {
 				var teamState = _facade.GetTeamState(request.TeamId);
-				var nickname = (_facade.StateType == LobbyStateType.New) ? request.Nickname : teamState.StoredName;
-				if (_facade.StateType == LobbyStateType.New) {
+				var nickname = (_facade.StateType == LobbyStateType.Lobby) ? request.Nickname : teamState.StoredName;
+				if (_facade.StateType == LobbyStateType.Lobby) {
 					var forcedName = _facade.CurrentMap.ForcedNames.FirstOrDefault(x => x.Team == request.TeamId);
 					if (forcedName != null) {
 						nickname = forcedName.Name;

@@ -176,7 +176,7 @@ namespace SongsOfConquest.Common.Map.Cache
         
             // None and BlocksNone carry no per-team rule; any other status puts the tile into
             // _specialPositions.
-            var hasSpecialBlocking = locationComponent.GetStatus() != LocationComponentStatus.BlocksAll && locationComponent.GetStatus() != LocationComponentStatus.BlocksNone;
+            var hasSpecialBlocking = locationComponent.GetStatus() != LocationComponentStatus.None && locationComponent.GetStatus() != LocationComponentStatus.BlocksNone;
                     
             bool destroysAfterInteraction = (mapEntity.Category == MapEntityCategory.Pickup || mapEntity.Category == MapEntityCategory.Artifact) && mapEntity.DestroysAfterInteraction();
         
@@ -203,7 +203,7 @@ namespace SongsOfConquest.Common.Map.Cache
     
         protected void AddMapEntityBlockingPoints(IMapEntityState mapEntityState, LocationComponentOverridableData locationData)
         {
-            var hasSpecialBlocking = locationData.Status != LocationComponentStatus.BlocksAll && locationData.Status != LocationComponentStatus.BlocksNone;
+            var hasSpecialBlocking = locationData.Status != LocationComponentStatus.None && locationData.Status != LocationComponentStatus.BlocksNone;
             bool destroysAfterInteraction = false;
             if (mapEntityState.Category == MapEntityCategory.Pickup || mapEntityState.Category == MapEntityCategory.Artifact)
             {
@@ -228,7 +228,7 @@ namespace SongsOfConquest.Common.Map.Cache
 
                 // Only a blocking category with no location status writes Infinity; other statuses
                 // leave the cost to GetForTeam.
-                if (mapEntityState.Category.IsBlocking() && locationData.Status == LocationComponentStatus.BlocksAll)
+                if (mapEntityState.Category.IsBlocking() && locationData.Status == LocationComponentStatus.None)
                 {
                     SetValue(point, Mathf.Infinity);
                 }

@@ -279,8 +279,8 @@ namespace SongsOfConquest.Server.Ai.Adventure
             if (actions.GetRandom(out var res))
             {
                 if(res == ClaimMapEntityAction.Loot ||
-                   res == ClaimMapEntityAction.Raze || 
-                   res == ClaimMapEntityAction.Break || 
+                   res == ClaimMapEntityAction.Disband || 
+                   res == ClaimMapEntityAction.Sack || 
                    res == ClaimMapEntityAction.Convert)
                     _adventureFacade.Commands.SiegeConvert(attackingCommanderId, mapEntityId);
             }

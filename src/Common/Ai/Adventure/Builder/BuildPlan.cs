@@ -12,5 +12,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
 		MainSmallSettlement	= 4,
 		SmallSettlement		= 5,
 		AuxiliarySmallSettlement = 6,
+		Normal = Town,
 	}
 }

@@ -18,7 +18,8 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
             
             Adventure,
             Battle,
-            Both
+            Both,
+            Interpretation = Adventure,
         }
         
         public class Request : ICommandRequest

@@ -103,7 +103,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     return UtilityCalculation.Indifferent;
                 }
 
-                if (_buildPlan != BuildPlan.Town)
+                if (_buildPlan != BuildPlan.Normal)
                 {
                     return UtilityCalculation.Indifferent;
                 }
