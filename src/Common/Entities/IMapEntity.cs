@@ -52,6 +52,13 @@ namespace SongsOfConquest.Common.Entities
 		Sinkhole = 130,
 		Fairy = 131,
 		Treasure = 132,
+		Resource = Pickup,
+		Shrine = Utility,
+		Dwelling = TroopDwelling,
+		Mine = ResourceGenerator,
+		Location = Utility,
+		Adventure = Utility,
+		MapObject = Pickup,
 	}
 
 	/// <summary>

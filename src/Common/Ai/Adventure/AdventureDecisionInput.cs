@@ -1049,13 +1049,13 @@ namespace SongsOfConquest.Common.Ai.Adventure
             }
             switch (entity.Category)
             {
-                case MapEntityCategory.Pickup:
+                case MapEntityCategory.Resource:
                 case MapEntityCategory.Artifact:
                 case MapEntityCategory.Treasure:
                 case MapEntityCategory.Building:
-                case MapEntityCategory.Utility:
-                case MapEntityCategory.TroopDwelling:
-                case MapEntityCategory.ResourceGenerator:
+                case MapEntityCategory.Shrine:
+                case MapEntityCategory.Dwelling:
+                case MapEntityCategory.Mine:
                 case MapEntityCategory.Experience:
                     return true;
             }

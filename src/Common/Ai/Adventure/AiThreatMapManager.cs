@@ -339,7 +339,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 {
                     // threat maps can use these as immediately walkable because the threat areas are based purely on formular and then
                     // adjusted based on reachability map stages
-                    if (entityAtPosition.Category == MapEntityCategory.Utility || entityAtPosition.Category == MapEntityCategory.Artifact)
+                    if (entityAtPosition.Category == MapEntityCategory.Location || entityAtPosition.Category == MapEntityCategory.Artifact)
                     {
                         var locationCost = 0.5f;
                         if (locationCost > postReach && postReach >= 0.5f)

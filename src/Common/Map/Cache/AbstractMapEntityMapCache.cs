@@ -178,7 +178,7 @@ namespace SongsOfConquest.Common.Map.Cache
             // _specialPositions.
             var hasSpecialBlocking = locationComponent.GetStatus() != LocationComponentStatus.None && locationComponent.GetStatus() != LocationComponentStatus.BlocksNone;
                     
-            bool destroysAfterInteraction = (mapEntity.Category == MapEntityCategory.Pickup || mapEntity.Category == MapEntityCategory.Artifact) && mapEntity.DestroysAfterInteraction();
+            bool destroysAfterInteraction = (mapEntity.Category == MapEntityCategory.MapObject || mapEntity.Category == MapEntityCategory.Artifact) && mapEntity.DestroysAfterInteraction();
         
             foreach (var point in locationComponent.CalculatedBlockingPoints)
             {
@@ -205,7 +205,7 @@ namespace SongsOfConquest.Common.Map.Cache
         {
             var hasSpecialBlocking = locationData.Status != LocationComponentStatus.None && locationData.Status != LocationComponentStatus.BlocksNone;
             bool destroysAfterInteraction = false;
-            if (mapEntityState.Category == MapEntityCategory.Pickup || mapEntityState.Category == MapEntityCategory.Artifact)
+            if (mapEntityState.Category == MapEntityCategory.MapObject || mapEntityState.Category == MapEntityCategory.Artifact)
             {
                 if (_mapEntityProvider != null)
                 {

@@ -63,7 +63,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
             foreach (KeyValuePair<int, MapEntityRegionData> keyValuePair in data.Region.Data.Entities)
             {
-                if (keyValuePair.Value.Entity.Category != MapEntityCategory.Utility
+                if (keyValuePair.Value.Entity.Category != MapEntityCategory.Adventure
                     || !keyValuePair.Value.Entity.TryGetComponent<IRewardOnInteractComponent>(out IRewardOnInteractComponent rewardOnInteractComponent))
                 {
                     continue;
