@@ -222,7 +222,7 @@ namespace SongsOfConquest.Regions {
         }
 
         case Common.Gamestate.Commander.CommanderInternalState.Invisible:
-        case Common.Gamestate.Commander.CommanderInternalState.Dead: {
+        case Common.Gamestate.Commander.CommanderInternalState.Escaping: {
           RemoveFromRegions(commander);
           break;
         }

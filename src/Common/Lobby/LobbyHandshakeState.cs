@@ -8,5 +8,6 @@ namespace SongsOfConquest.Common.Lobby
 		None = 0,
 		Handshaking = 1,
 		Off = None,
+		Ready = None,
 	}
 }

@@ -14,5 +14,6 @@ namespace SongsOfConquest.Common.Gamestate.Commander {
         Active = Default,
         Invisible = Hidden,
         Normal = Default,
+        Escaping = Dead,
     }
 }

@@ -41,7 +41,7 @@ namespace SongsOfConquest.Common.Lobby.Commands
             /// </summary>
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
-                if (_lobbyFacade.HandshakeState != LobbyHandshakeState.None)
+                if (_lobbyFacade.HandshakeState != LobbyHandshakeState.Ready)
                 {
                     return Fail();
                 }

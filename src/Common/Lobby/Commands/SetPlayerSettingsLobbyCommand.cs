@@ -31,7 +31,7 @@ namespace SongsOfConquest.Common.Lobby.Commands
             /// </summary>
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
-                if (_facade.HandshakeState != LobbyHandshakeState.None)
+                if (_facade.HandshakeState != LobbyHandshakeState.Ready)
                 {
                     return Fail();
                 }
