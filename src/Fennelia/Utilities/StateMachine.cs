@@ -23,6 +23,8 @@ namespace Fennelia.Utilities
         private readonly bool _doReentry;
         private IState _currentState;
         private bool _hasState;
+        private int _updatedFrame = -1;
+        private int _changing;
 
         public StateMachine(string name, bool doReentry = true)
         {
@@ -34,7 +36,9 @@ namespace Fennelia.Utilities
 
         public IState CurrentStateObject => _currentState;
 
-        public TransitionState CurrentTransitionState { get; private set; } = TransitionState.Initializing;
+        public TransitionState CurrentTransitionState =>
+            _changing > 0 ? TransitionState.Changing
+            : _updatedFrame == UnityEngine.Time.frameCount ? TransitionState.Updating : TransitionState.Initializing;
 
         public void RegisterState(T stateType, Action enter = null, Action update = null, Action exit = null)
         {
@@ -70,6 +74,7 @@ namespace Fennelia.Utilities
             }
 
             var previous = _currentState;
+            _changing++;
             if (_hasState)
             {
                 previous.OnExit?.Invoke();
@@ -78,11 +83,8 @@ namespace Fennelia.Utilities
             _currentState = next;
             _hasState = true;
             CurrentStateType = stateType;
-            CurrentTransitionState = TransitionState.Initializing;
             next.OnEnter?.Invoke();
-            // Entering has finished: the new state now runs, and a change asked for from here on is
-            // no longer one made in the middle of a transition.
-            CurrentTransitionState = TransitionState.Updating;
+            _changing--;
         }
 
         public void Update()
@@ -100,7 +102,7 @@ namespace Fennelia.Utilities
             }
 
             var state = _currentState;
-            CurrentTransitionState = TransitionState.Updating;
+            _updatedFrame = UnityEngine.Time.frameCount;
             state.OnUpdate?.Invoke();
         }
 

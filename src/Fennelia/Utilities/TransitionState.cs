@@ -1,13 +1,14 @@
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Where a StateMachine is with its current state: Initializing while a change is running
-    /// (the old state's exit and the new state's enter) and before any state was entered;
-    /// Updating once the new state has been entered, while it runs its updates.
+    /// Where a StateMachine is in the current frame: Initializing until it is updated in the frame,
+    /// Updating from its update on, Changing while a change (the old state's exit and the new
+    /// state's enter) runs.
     /// </summary>
     public enum TransitionState
     {
         Initializing,
         Updating,
+        Changing,
     }
 }
