@@ -326,12 +326,6 @@ namespace SongsOfConquest.Common.Battle.Facade
             return GetAttackPreview(attackingBattleTroop, defendingBattleTroop, initialDamageCalculation, forcedAttackingTroopSize, forcedDefendingTroopSize);
         }
 
-        /// <summary>
-        /// Turns a single damage calculation into a min/max preview. Only the multipliers and the
-        /// type are taken from initialDamageCalculation. Damage and kills are recalculated twice,
-        /// once at each end of the attacker's damage range. The forced sizes replace the live stack
-        /// sizes, which lets a preview be shown for a stack of a size it does not have yet.
-        /// </summary>
         public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IBattleTroopState defendingBattleTroop, DamageType damageType, bool areEnemiesTeleporter)
         {
             return GetAttackPreview(attackingBattleTroop, defendingBattleTroop, damageType, forceIsWithinRange: areEnemiesTeleporter ? true : null);
@@ -342,6 +336,12 @@ namespace SongsOfConquest.Common.Battle.Facade
             return GetAttackPreview(attackingBattleTroop, defendingBattleTroop, damageType, forcedAttackingTroopSize, forcedDefendingTroopSize, forceIsWithinRange: areEnemiesTeleporter ? true : null);
         }
 
+        /// <summary>
+        /// Turns a single damage calculation into a min/max preview. Only the multipliers and the
+        /// type are taken from initialDamageCalculation. Damage and kills are recalculated twice,
+        /// once at each end of the attacker's damage range. The forced sizes replace the live stack
+        /// sizes, which lets a preview be shown for a stack of a size it does not have yet.
+        /// </summary>
         public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop,
             IBattleTroopState defendingBattleTroop, DamageResult initialDamageCalculation, int? forcedAttackingTroopSize = null, int? forcedDefendingTroopSize = null)
         {
