@@ -51,6 +51,14 @@ namespace SongsOfConquest.Common.Entities
 		Ship = 129,
 		Sinkhole = 130,
 		Fairy = 131,
+		Treasure = 132,
+		Resource = Pickup,
+		Shrine = Utility,
+		Dwelling = TroopDwelling,
+		Mine = ResourceGenerator,
+		Location = Utility,
+		Adventure = Utility,
+		MapObject = Pickup,
 	}
 
 	/// <summary>
@@ -203,6 +211,18 @@ namespace SongsOfConquest.Common.Entities
 			IgnoreAndStop,
 			IgnoreAndProceed,
 			InteractAndStop,
+			Valid = InteractAndProceed,
+			InvalidHovering = IgnoreAndProceed,
+			EvaluateAndProceed = IgnoreAndProceed,
+			Interact = InteractAndProceed,
+			Inhibit = IgnoreAndProceed,
+			Proceed = InteractAndProceed,
+			Cancel = IgnoreAndStop,
+			Allow = InteractAndProceed,
+			Disallow = IgnoreAndStop,
+			NothingToSee = IgnoreAndProceed,
+			Success = InteractAndProceed,
+			SuccessAndStop = InteractAndStop,
 		}
 		
 		public ResultType Result;

@@ -97,7 +97,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public enum NoChangeClaimMode
     {
         Nothing = 0,
-        Break = 2
+        Break = 2,
+        Ignore = Nothing,
     }
 
     public enum UnbanCommanderTriggerDataType
@@ -130,6 +131,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         
         Any = 100,
         Unknown = 101,
+        Reserve = Unknown,
     }
 
     /// <summary>
@@ -226,7 +228,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
     
     public enum PortalTriggerType
     {
-        TownPortal = 0
+        TownPortal = 0,
+        Town = TownPortal,
     }
 
     public enum LandscaperComponentMode
@@ -259,7 +262,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
     public enum MagicGateStatus
     {
         Locked = 0,
-        Unlocked = 1
+        Unlocked = 1,
+        Closed = Locked,
+        Open = Unlocked,
     }
 
     /// <summary>
