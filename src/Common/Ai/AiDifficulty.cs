@@ -12,8 +12,6 @@ namespace SongsOfConquest.Common.Ai
 		Worthy = 20,
 		Challenging = 35,
 		Overwhelming = 50,
-		Deadly = 60,
-		Easy = Simple,
-		Medium = Fair,
+		Deadly = 60
 	}
 }

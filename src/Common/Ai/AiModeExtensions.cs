@@ -7,8 +7,8 @@ namespace SongsOfConquest.Common.Ai {
         /// 0.5 means 50% extra.
         /// </summary>
         public static float ExtraGoldIncomePercentage(this AiDifficulty aiMode, bool isCampaign) => aiMode switch {
-            AiDifficulty.Easy => 0f,
-            AiDifficulty.Medium => isCampaign ? 0.1f : 0.5f,
+            AiDifficulty.Simple => 0f,
+            AiDifficulty.Fair => isCampaign ? 0.1f : 0.5f,
             _ => throw new ArgumentOutOfRangeException(nameof(aiMode), aiMode, null)
         };
         
@@ -16,8 +16,8 @@ namespace SongsOfConquest.Common.Ai {
         /// Same table as gold; both must cover every difficulty the income system can meet.
         /// </summary>
         public static float ExtraResourcesIncomePercentage(this AiDifficulty aiMode, bool isCampaign) => aiMode switch {
-            AiDifficulty.Easy => 0f,
-            AiDifficulty.Medium => isCampaign ? 0.1f : 0.5f,
+            AiDifficulty.Simple => 0f,
+            AiDifficulty.Fair => isCampaign ? 0.1f : 0.5f,
             _ => throw new ArgumentOutOfRangeException(nameof(aiMode), aiMode, null)
         };
     }

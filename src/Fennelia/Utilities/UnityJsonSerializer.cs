@@ -112,8 +112,12 @@ namespace Fennelia.Utilities
                     else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ||
                              type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type))
                     {
-                        var constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                        field.SetValue(value, constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+                        var constructor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                            .FirstOrDefault(c => c.GetParameters().All(p => p.IsOptional));
+                        if (constructor != null)
+                        {
+                            field.SetValue(value, constructor.Invoke(constructor.GetParameters().Select(p => p.DefaultValue).ToArray()));
+                        }
                     }
                 }
             }

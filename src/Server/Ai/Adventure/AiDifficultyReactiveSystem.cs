@@ -74,7 +74,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
         private void CheckAIDwellingIncrease(int teamId) {
             var selectedTeam = _adventureFacade.Teams.Get(teamId);
             var aiBacteria = selectedTeam.Bacterias.FirstOrDefault(x => x.BacteriaType == BacteriaTypes.DywellingHapnessIncrease);
-            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Easy) {
+            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Simple) {
                 if (aiBacteria == null) {
                     _commandProcessor.ProcessServerRequest(new AddAdventureBacteriaCommand.Request(teamId, selectedTeam.GetType(), BacteriaTypes.DywellingHapnessIncrease, new BacteriaDuration(BacteriaDurationType.Permanent)));
                 }
@@ -91,7 +91,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
         private void CheckAIExperience(int teamId) {
             var selectedTeam = _adventureFacade.Teams.Get(teamId);
             var aiBacteria = selectedTeam.Bacterias.FirstOrDefault(x => x.BacteriaType == BacteriaTypes.FasterProgress);
-            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Easy) {
+            if (selectedTeam.AiMode != AiMode.None && selectedTeam.AiDifficulty != AiDifficulty.Simple) {
                 if (aiBacteria == null) {
                     _commandProcessor.ProcessServerRequest(new AddAdventureBacteriaCommand.Request(teamId, selectedTeam.GetType(), BacteriaTypes.FasterProgress, new BacteriaDuration(BacteriaDurationType.Permanent)));
                 }
