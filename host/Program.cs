@@ -121,6 +121,7 @@ namespace Host
             {
                 return;
             }
+            var dataAssets = new List<(UnityEngine.Object asset, string data)>();
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
@@ -134,7 +135,7 @@ namespace Host
                     // A data asset: {"type": "the asset class", "data": {its serialized fields}}.
                     var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
                     asset = ScriptableObject.CreateInstance(System.Reflection.Assembly.Load("Game").GetType((string)json["type"], true));
-                    JsonUtility.FromJsonOverwrite(json["data"].ToString(), asset);
+                    dataAssets.Add((asset, json["data"].ToString()));
                 }
                 else if (Path.GetExtension(file) == ".png")
                 {
@@ -148,6 +149,11 @@ namespace Host
                 }
                 asset.name = Path.GetFileName(path);
                 Resources.Register(path, asset);
+            }
+            // Filled once all are registered, so a reference to another asset (its path) resolves.
+            foreach (var (asset, data) in dataAssets)
+            {
+                JsonUtility.FromJsonOverwrite(data, asset);
             }
         }
 

@@ -1,7 +1,8 @@
 namespace SongsOfConquest
 {
     /// <summary>
-    /// Identifies a troop ability; the number is the ability definition id.
+    /// Identifies a troop ability; the number is the id of its definition in the troop ability
+    /// manifest, counted from 1 in the manifest's order. None (0) has no definition.
     /// </summary>
     public enum TroopAbilityType
     {

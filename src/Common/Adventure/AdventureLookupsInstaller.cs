@@ -17,8 +17,7 @@ namespace SongsOfConquest.Common.Adventure
     /// <summary>
     /// Binds the data manifests and lookups an adventure reads (effects, troop abilities, adventure
     /// map entities, artifacts, research, skills, commanders, factions and town conversion), each only when no parent container binds it already. A manifest is
-    /// loaded from the game data; when the data holds none, an empty manifest is used and the miss
-    /// is logged, so the adventure runs without those definitions.
+    /// loaded from the game data.
     /// </summary>
     public class AdventureLookupsInstaller : Installer<AdventureLookupsInstaller>
     {
@@ -32,7 +31,6 @@ namespace SongsOfConquest.Common.Adventure
         public const string WielderManifestPath = "Commanders/WielderManifest";
         public const string ConvertTownTablePath = "Adventure/ConvertTownTable";
         public const string CartographyManifestPath = "CartographyAdventureManifest";
-        // The path the faction lookup loads its manifest from.
 
         public override void InstallBindings()
         {
@@ -74,19 +72,12 @@ namespace SongsOfConquest.Common.Adventure
         }
 
         /// <summary>
-        /// The adventure cartography manifest from the game data, or an empty one when the data
-        /// holds none. Each adventure container binds its own, apart from the battle's.
+        /// The adventure cartography manifest from the game data. Each adventure container binds
+        /// its own, apart from the battle's.
         /// </summary>
         public static CartographyManifest LoadCartographyManifest(DiContainer container)
         {
-            var manifest = container.Resolve<IDataLoader>().Load<CartographyManifest>(CartographyManifestPath);
-            if (manifest == null)
-            {
-                Debug.LogWarning($"[Adventure] No {nameof(CartographyManifest)} at {CartographyManifestPath} in the game data; the adventure uses an empty one.");
-                manifest = ScriptableObject.CreateInstance<CartographyManifest>();
-            }
-
-            return manifest;
+            return container.Resolve<IDataLoader>().Load<CartographyManifest>(CartographyManifestPath);
         }
 
         /// <summary>
@@ -133,14 +124,7 @@ namespace SongsOfConquest.Common.Adventure
             where TContract : class
             where TManifest : ScriptableObject, TContract
         {
-            var manifest = dataLoader.Load<TContract>(path);
-            if (manifest == null)
-            {
-                Debug.LogWarning($"[Adventure] No {typeof(TManifest).Name} at {path} in the game data; the adventure uses an empty one.");
-                manifest = ScriptableObject.CreateInstance<TManifest>();
-            }
-
-            return manifest;
+            return dataLoader.Load<TContract>(path);
         }
 
         private void BindLookup<TContract, TLookup>() where TLookup : TContract

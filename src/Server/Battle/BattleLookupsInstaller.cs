@@ -21,9 +21,7 @@ namespace SongsOfConquest.Server.Battle
     /// <summary>
     /// Binds the data manifests and lookups a battle reads (effects, spells, troop abilities,
     /// battle map entities, artifacts, research, commanders and the battle cartography), each only
-    /// when no parent container binds it already. A manifest is loaded from the game data; when the
-    /// data holds none, an empty manifest is bound and the miss is logged, so the battle runs
-    /// without those definitions.
+    /// when no parent container binds it already. A manifest is loaded from the game data.
     /// </summary>
     public class BattleLookupsInstaller : Installer<BattleLookupsInstaller>
     {
@@ -111,14 +109,7 @@ namespace SongsOfConquest.Server.Battle
                 return;
             }
 
-            var manifest = dataLoader.Load<TContract>(path);
-            if (manifest == null)
-            {
-                UnityEngine.Debug.LogWarning($"[Battle] No {typeof(TManifest).Name} at {path} in the game data; the battle uses an empty one.");
-                manifest = ScriptableObject.CreateInstance<TManifest>();
-            }
-
-            Container.Bind<TContract>().FromInstance(manifest).AsSingle();
+            Container.Bind<TContract>().FromInstance(dataLoader.Load<TContract>(path)).AsSingle();
         }
 
         private void BindLookup<TContract, TLookup>() where TLookup : TContract
