@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
-using Fennelia.Cartography;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
@@ -12,8 +10,6 @@ using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
-using SongsOfConquest.Common.Gamestate.Faction;
-using SongsOfConquest.Common.Gamestate.Unit;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Battle;
 using UnityEngine;
@@ -62,50 +58,11 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The battle's data: one terrain theme whose tiles are all walkable at cost 1, and a
-        /// default commander definition (a normal wielder, so troops give it essence).
-        /// </summary>
-        public static void RegisterTinyBattleData()
-        {
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var theme = ScriptableObject.CreateInstance<ThemeManifest>();
-            foreach (var field in typeof(ThemeManifest).GetFields(flags))
-            {
-                if (field.FieldType == typeof(ThemeManifest.TypeManifest))
-                {
-                    field.SetValue(theme, new ThemeManifest.TypeManifest());
-                }
-            }
-            var cartography = ScriptableObject.CreateInstance<CartographyManifest>();
-            typeof(CartographyManifest).GetField("_themes", flags).SetValue(cartography, new[] { theme });
-            Resources.Register(BattleLookupsInstaller.CartographyManifestPath, cartography);
-            var wielders = ScriptableObject.CreateInstance<WielderManifest>();
-            typeof(WielderManifest).GetField("_defaultWielder", flags).SetValue(wielders, ScriptableObject.CreateInstance<LocalCommanderDefinition>());
-            Resources.Register(BattleLookupsInstaller.WielderManifestPath, wielders);
-            // One faction with one unit (no troop ability), the unit of every troop here.
-            var faction = ScriptableObject.CreateInstance<FactionDefinition>();
-            typeof(FactionDefinition).GetField("_units", flags).SetValue(faction, new List<FactionDefinition.UnitDefinitionEntry>
-            {
-                new FactionDefinition.UnitDefinitionEntry { Vanilla = ScriptableObject.CreateInstance<UnitDefinition>() }
-            });
-            var factions = ScriptableObject.CreateInstance<FactionManifest>();
-            var objects = typeof(FactionManifest).BaseType.GetField("_objects", flags);
-            objects.SetValue(factions, new List<FactionDefinition> { faction });
-            Resources.Register(BattleLookupsInstaller.FactionManifestPath, factions);
-            // The "no ability" definition (id 0) that unit has.
-            var abilities = ScriptableObject.CreateInstance<TroopAbilityManifest>();
-            objects = typeof(TroopAbilityManifest).BaseType.GetField("_objects", flags);
-            objects.SetValue(abilities, new List<TroopAbilityDefinition> { ScriptableObject.CreateInstance<TroopAbilityDefinition>() });
-            Resources.Register(BattleLookupsInstaller.TroopAbilityManifestPath, abilities);
-        }
-
-        /// <summary>
         /// Starts the scenes, loads the tiny battle into the server's battle, gives the attacking
         /// team to the client and lets the client execute responses at once.
         /// </summary>
         public static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartTinyBattle()
         {
-            RegisterTinyBattleData();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();

@@ -35,8 +35,6 @@ namespace SongsOfConquest.Server.Battle
         public const string SkillManifestPath = "Skills/SkillManifest";
         public const string SkillPoolManifestPath = "Skills/SkillPoolManifest";
         public const string CartographyManifestPath = "CartographyBattleManifest";
-        // The path the faction lookup loads its manifest from.
-        public const string FactionManifestPath = "Factions/Faction Manifest";
 
         public override void InstallBindings()
         {
