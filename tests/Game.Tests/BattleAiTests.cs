@@ -12,7 +12,7 @@ namespace Game.Tests
     public class BattleAiTests
     {
         [Fact]
-        public void TheTroopReasonerOfTheComputerSidePicksAndRunsEndingItsTurn()
+        public void TheTroopReasonerOfTheComputerSidePicksAndRunsAnAttackOnTheAdjacentEnemy()
         {
             var (contexts, battle, client) = BattleTests.StartTinyBattle();
             var container = contexts["ServerBattle"].Container;
@@ -35,16 +35,18 @@ namespace Game.Tests
             Assert.True(think.IsCompleted);
             AiThinkResult result = think.Result;
             Assert.False(result.Aborted);
-            // Without tuned scores every move and attack scores 0, so the fixed low score of
-            // ending the turn wins.
-            Assert.IsType<BattleEndTurnOption>(result.Option);
+            // With the shipped scores, attacking troop 10 next to it beats the fixed low score of
+            // ending the turn.
+            Assert.IsType<BattleMoveAndMeleeAttackOption>(result.Option);
 
-            // Running it ends troop 20's turn on the server: the queue comes back to troop 10.
+            // Running it attacks on the server, which ends troop 20's turn: the queue comes back
+            // to troop 10.
             result.Option.Execute();
             Host.Program.Frame(contexts);
+            var target = battle.Troops.Get(10);
+            Assert.True(target.HealthLost > 0 || target.Stats.Size < 5);
             Assert.Equal(10, battle.Troops.Current.Id);
             Assert.Equal(BattleTests.AttackerTeam, battle.Teams.Current.Id);
-            Assert.Equal(0, battle.Troops.Get(10).HealthLost);
             Host.Program.Stop(contexts);
         }
     }

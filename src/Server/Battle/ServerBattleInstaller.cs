@@ -62,26 +62,21 @@ namespace SongsOfConquest.Server.Battle
                 {
                     Container.BindInterfacesAndSelfTo<AiSettings>().AsSingle();
                 }
-                // The tuned consideration assets are game data; without them each option kind
-                // gets an empty provider and is scored by its own considerations only.
+                // The consideration assets and the scores are game data.
+                var dataLoader = Container.Resolve<IDataLoader>();
                 var actions = new AiBattleActionsProvider.Settings {
-                    MeleeMovementConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
-                    RangedMovementConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
-                    MeleeAttackConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
-                    RangedAttackConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
-                    MeleeAttackEntityConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>(),
-                    RangeAttackEntityConsiderationProvider = ScriptableObject.CreateInstance<EditableConsiderationProvider>()
+                    MeleeMovementConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/MeleeMovementConsiderations"),
+                    RangedMovementConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/RangedMovementConsiderations"),
+                    MeleeAttackConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/MeleeAttackConsiderations"),
+                    RangedAttackConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/RangedAttackConsiderations"),
+                    MeleeAttackEntityConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/MeleeAttackEntityConsiderations"),
+                    RangeAttackEntityConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/RangedAttackEntityConsiderations")
                 };
-                // The scores are game data too; as the engine deserializes an asset, every nested
-                // group exists, with zero scores when no data is given.
-                var defines = ScriptableObject.CreateInstance<BattleAiDefines>();
-                defines.Considerations = new Considerations {
-                    LongTerm = new LongTerm { TargetSelection = new TargetSelection() },
-                    Common = new SongsOfConquest.Common.Ai.Battle.Common(), Movement = new Movement(),
-                    AttackEntity = new AttackEntity(), AttackTroop = new AttackTroop(), Ability = new Ability()
+                var longTerm = new AiLongTermBattleOptionProvider.Settings {
+                    selectTargetConsiderationProvider = dataLoader.Load<EditableConsiderationProvider>("Ai/Battle/SelectTargetConsiderations")
                 };
                 AiInstaller.Install(Container, BindingLocation.Server, ContextIdentifier.Battle,
-                    actions, new AiLongTermBattleOptionProvider.Settings(), defines);
+                    actions, longTerm, dataLoader.Load<BattleAiDefines>("Ai/Battle/BattleAiDefines"));
             }
             else
             {
