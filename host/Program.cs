@@ -112,8 +112,8 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), images as textures, other files as text assets, each under its path without
-        /// extension. An asset already registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, other files as text assets, each under
+        /// its path without extension. An asset already registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -136,6 +136,11 @@ namespace Host
                     var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
                     asset = ScriptableObject.CreateInstance(System.Reflection.Assembly.Load("Game").GetType((string)json["type"], true));
                     dataAssets.Add((asset, json["data"].ToString()));
+                }
+                else if (Path.GetExtension(file) == ".mat")
+                {
+                    // A material: the file names its shader.
+                    asset = new Material(Shader.Find(File.ReadAllText(file).Trim()));
                 }
                 else if (Path.GetExtension(file) == ".png")
                 {
