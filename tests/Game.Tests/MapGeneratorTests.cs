@@ -9,25 +9,18 @@ namespace Game.Tests
 {
     public class MapGeneratorTests
     {
-        private const string LayoutJson = "{\"name\":\"small\",\"playerCount\":2,\"size\":32,\"layouts\":[{\"name\":\"a\",\"randomizeStartingPositions\":false,"
-            + "\"nodes\":[{\"id\":0,\"point\":{\"x\":0.25,\"y\":0.5},\"player\":1,\"group\":0},{\"id\":1,\"point\":{\"x\":0.75,\"y\":0.5},\"player\":2,\"group\":1}],"
-            + "\"connections\":[{\"group\":0,\"nodeFrom\":0,\"nodeTo\":1,\"road\":1}]}]}";
-
         [Fact]
         public void ASmallTwoPlayerLayoutGeneratesTheSameSquareMapForTheSameSeed()
         {
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var generator = contexts["Project"].Container.Resolve<IRandomMapGenerator>();
             var layouts = contexts["Project"].Container.Resolve<IRandomMapGeneratorLayoutManifest>();
-            Assert.True(layouts.AddFromMod("test", "small", LayoutJson, "test", "1.0", out var error), error);
-            var layout = layouts.GetByName("small");
+            var layout = layouts.GetByName("Small");
             Assert.Equal(2, layout.playerCount);
-            var blueprint = new RandomMapGeneratorBlueprint("default", "default", true, "1.0", null,
-                new[] { new RandomMapGeneratorBlueprintRegion { id = "default", entries = new RandomMapGeneratorBlueprintEntry[0] } });
 
             MapFormat Generate()
             {
-                var async = generator.Generate(7, layout, 0, new AdventureWinCondition[0], blueprint, new[] { FactionTypes.Arleon, FactionTypes.Loth });
+                var async = generator.Generate(7, "Small", 0, new AdventureWinCondition[0], new[] { FactionTypes.Arleon, FactionTypes.Loth });
                 for (int i = 0; i < 2000 && !async.IsCompleted; i++)
                 {
                     Host.Program.Frame(contexts);
@@ -46,6 +39,8 @@ namespace Game.Tests
             Assert.True(first.Metadata.Size.x >= 32);
             Assert.Equal(first.Metadata.Size.x * first.Metadata.Size.y, first.Contents.ThemesArray.Length);
             Assert.Equal(first.Contents.ThemesArray, second.Contents.ThemesArray);
+            // Each player gets the town the shipped layout names.
+            Assert.Equal(2, first.Contents.MapEntities.Count(e => e.Id == (ushort)AdventureMapEntities.HumanTownCapital));
             Host.Program.Stop(contexts);
         }
     }
