@@ -112,8 +112,9 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, other files as text assets, each under
-        /// its path without extension. An asset already registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, other files as text assets (.bytes with
+        /// their bytes as they are), each under its path without extension. An asset already
+        /// registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -147,6 +148,10 @@ namespace Host
                     var texture = new Texture2D(2, 2);
                     texture.LoadImage(File.ReadAllBytes(file));
                     asset = texture;
+                }
+                else if (Path.GetExtension(file) == ".bytes")
+                {
+                    asset = new TextAsset(File.ReadAllBytes(file));
                 }
                 else
                 {

@@ -12,7 +12,7 @@ namespace UnityEngine {
             _bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
         }
 
-        internal TextAsset(byte[] bytes) {
+        public TextAsset(byte[] bytes) {
             _bytes = bytes ?? new byte[0];
         }
 
