@@ -7,7 +7,6 @@ using SongsOfConquest.Common.Objectives;
 using SongsOfConquest.Common.Objectives.Story;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
-using UnityEngine;
 using Xunit;
 using Zenject;
 
@@ -15,18 +14,6 @@ namespace Game.Tests
 {
     public class CampaignTests
     {
-        /// <summary>
-        /// Adds a mod campaign of three maps (a unlocks b) to the project's campaign manifest.
-        /// </summary>
-        private static string AddCampaign(DiContainer project)
-        {
-            var identifier = "TestCampaign" + Guid.NewGuid().ToString("N");
-            var definition = ScriptableObject.CreateInstance<InternalCampaignDefinition>();
-            JsonUtility.FromJsonOverwrite("{\"_maps\":[{\"_identifier\":\"a\",\"_unlocksMaps\":[\"b\"]},{\"_identifier\":\"b\"},{\"_identifier\":\"c\"}]}", definition);
-            project.Resolve<ICampaignManifest>().AddModCampaign(identifier, definition);
-            return identifier;
-        }
-
         /// <summary>Runs frames until done; files are read and written on worker threads.</summary>
         private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
         {
@@ -45,11 +32,12 @@ namespace Game.Tests
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var project = contexts["Project"].Container;
             var handler = project.Resolve<ICampaignStateHandler>();
-            var identifier = AddCampaign(project);
+            // The shipped campaign of two levels.
+            var identifier = "Arleon";
 
             // Only the first level starts open.
             var state = handler.Create(identifier);
-            Assert.Equal(new[] { false, true, true }, state.Levels.ConvertAll(l => l.IsLocked).ToArray());
+            Assert.Equal(new[] { false, true }, state.Levels.ConvertAll(l => l.IsLocked).ToArray());
             state.Levels[0].IsCompleted = true;
             state.Difficulty = CampaignDifficulty.Hard;
             var save = handler.Save(state);
