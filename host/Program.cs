@@ -205,8 +205,9 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), images as textures, other files as text assets, each under its path without
-        /// extension. An asset already registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, other files as text assets (.bytes with
+        /// their bytes as they are), each under its path without extension. An asset already
+        /// registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -214,6 +215,7 @@ namespace Host
             {
                 return;
             }
+            var dataAssets = new List<(UnityEngine.Object asset, string data)>();
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
@@ -227,7 +229,12 @@ namespace Host
                     // A data asset: {"type": "the asset class", "data": {its serialized fields}}.
                     var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
                     asset = ScriptableObject.CreateInstance(System.Reflection.Assembly.Load("Game").GetType((string)json["type"], true));
-                    JsonUtility.FromJsonOverwrite(json["data"].ToString(), asset);
+                    dataAssets.Add((asset, json["data"].ToString()));
+                }
+                else if (Path.GetExtension(file) == ".mat")
+                {
+                    // A material: the file names its shader.
+                    asset = new Material(Shader.Find(File.ReadAllText(file).Trim()));
                 }
                 else if (Path.GetExtension(file) == ".png")
                 {
@@ -235,12 +242,21 @@ namespace Host
                     texture.LoadImage(File.ReadAllBytes(file));
                     asset = texture;
                 }
+                else if (Path.GetExtension(file) == ".bytes")
+                {
+                    asset = new TextAsset(File.ReadAllBytes(file));
+                }
                 else
                 {
                     asset = new TextAsset(File.ReadAllText(file));
                 }
                 asset.name = Path.GetFileName(path);
                 Resources.Register(path, asset);
+            }
+            // Filled once all are registered, so a reference to another asset (its path) resolves.
+            foreach (var (asset, data) in dataAssets)
+            {
+                JsonUtility.FromJsonOverwrite(data, asset);
             }
         }
 

@@ -58,25 +58,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The tiny set's unit has no ability it can use: its ability is the "unavailable" one
-        /// (id 2, after "no ability").
-        /// </summary>
-        private static void RegisterUnavailableAbility()
-        {
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var factions = (FactionManifest)Resources.Load(BattleLookupsInstaller.FactionManifestPath);
-            var faction = ((List<FactionDefinition>)typeof(FactionManifest).BaseType.GetField("_objects", flags).GetValue(factions))[0];
-            typeof(UnitDefinition).GetField("_troopAbility", flags).SetValue(faction.GetUnit(0).Vanilla, TroopAbilityType.Unavailable);
-            var abilities = ScriptableObject.CreateInstance<TroopAbilityManifest>();
-            typeof(TroopAbilityManifest).BaseType.GetField("_objects", flags).SetValue(abilities, new List<TroopAbilityDefinition>
-            {
-                ScriptableObject.CreateInstance<TroopAbilityDefinition>(), ScriptableObject.CreateInstance<TroopAbilityDefinition>()
-            });
-            abilities.AssignIds();
-            Resources.Register(BattleLookupsInstaller.TroopAbilityManifestPath, abilities);
-        }
-
-        /// <summary>
         /// The same two armies in the server's and the client's adventure: the client's team 1
         /// (commander 101, five troops of 5) and the computer's team 2 (commander 201, one troop
         /// of 5).
@@ -138,8 +119,6 @@ namespace Game.Tests
         /// </summary>
         private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null, int defenderX = 11)
         {
-            BattleTests.RegisterTinyBattleData();
-            RegisterUnavailableAbility();
             RegisterSpawnPoints();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             AddArmies(contexts, defenderEffect);

@@ -78,6 +78,7 @@ namespace Fennelia.Utilities
                 var contract = base.CreateObjectContract(objectType);
                 var fields = GetSerializableMembers(objectType).OfType<FieldInfo>().Where(f => !f.IsDefined(typeof(SerializeReference), true)).ToArray();
                 contract.OnDeserializedCallbacks.Add((value, context) => FillNulls(value, fields));
+                contract.OnSerializingCallbacks.Add((value, context) => FillNulls(value, fields));
                 if (contract.DefaultCreator == null && contract.OverrideCreator == null && contract.CreatorParameters.Count == 0 && !objectType.IsAbstract)
                 {
                     contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
@@ -90,7 +91,7 @@ namespace Fennelia.Utilities
                 return contract;
             }
 
-            // As the engine reads them, strings, arrays, lists and serializable classes are never null.
+            // As the engine reads and writes them, strings, arrays, lists and serializable classes are never null.
             private static void FillNulls(object value, FieldInfo[] fields)
             {
                 foreach (var field in fields)
