@@ -3,11 +3,16 @@
 // Run: dotnet run --project host -- new assets/saves/Skirmish.sav
 using System.Collections.Generic;
 using System.IO;
+using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
+using SongsOfConquest.Server;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
 
@@ -16,8 +21,10 @@ namespace Host
     public static class NewGame
     {
         /// <summary>
-        /// A 16 by 16 map; team 0 for the local client and team 1 for the AI, each in its own
-        /// partnership, and the neutral team 8; the turns in team order.
+        /// A 16 by 16 map; team 0 (Arleon) for the local client and team 1 (Loth) for the AI, each
+        /// in its own partnership with 1000 gold, a town and a camp with its starting commander
+        /// (Aleah, Ambertina), and the neutral team 8; beside the human team an unclaimed research
+        /// library and an artifact; the turns in team order.
         /// </summary>
         public static void Write(string assets, string save)
         {
@@ -27,14 +34,35 @@ namespace Host
             adventure.Level.ReplaceMap(new MapFormat(16, 16), true, false);
             adventure.Level.StartInfo.Mode = AdventureGameMode.Skirmish;
             adventure.SetGameMode(GameMode.Adventure);
-            adventure.Teams.Create(0, (int)TeamColor.Blue, 1, "Player", null, 9);
-            var computer = adventure.Teams.Create(1, (int)TeamColor.Red, 1, "Computer", null, 9);
+            adventure.Teams.Create(0, (int)TeamColor.Blue, 1, "Player", Gold(1000), 9);
+            var computer = adventure.Teams.Create(1, (int)TeamColor.Red, 2, "Computer", Gold(1000), 9);
             computer.AiMode = AiMode.On;
             computer.AiDifficulty = AiDifficulty.Simple;
             // The last of the 16 colour rows is the neutral colour.
             adventure.Teams.Create(8, 15, 0, "Neutral", null, 9);
             adventure.Teams.AddPartnershipStates(new Dictionary<int, List<int>> { { 0, new List<int> { 0 } }, { 1, new List<int> { 1 } } });
             container.Resolve<IAdventureState>().RoundData = adventure.CreateRoundData(TurnStyle.Strict);
+            foreach (var team in adventure.Teams.All)
+            {
+                adventure.Level.CreateExplorationForTeam(team.Id);
+            }
+
+            // Each camp below its town, as the random map generator places a team's camp.
+            Place(adventure, AdventureMapEntities.HumanTownCapital, 2, 3, 0);
+            Place(adventure, AdventureMapEntities.Camp, 3, 2, 0, "Aleah");
+            Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, -1);
+            Place(adventure, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
+            Place(adventure, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
+            Place(adventure, AdventureMapEntities.Camp, 12, 10, 1, "Ambertina");
+            var difficulty = container.Resolve<IAiAdventureDifficultySettings>();
+            foreach (var spawnPoint in adventure.Level.GetSpawnPoints(CommanderSpawnPointType.Automatic))
+            {
+                var payload = adventure.Commanders.CreateStartingCommanderInFull(spawnPoint.CommanderReference, spawnPoint, difficulty);
+                adventure.Commanders.Add(payload.commander);
+                payload.artifacts.ForEach(adventure.Artifacts.Add);
+                payload.troops.ForEach(adventure.Troops.Add);
+            }
+            adventure.Level.InitialTeamExploration();
 
             var write = container.Resolve<ILocalFileSerializer>()
                 .SaveUncompressed(adventure.Serialize(), Path.GetDirectoryName(save), Path.GetFileNameWithoutExtension(save), "sav").GetAwaiter();
@@ -44,6 +72,41 @@ namespace Host
             }
             write.GetResult();
             Program.Stop(contexts);
+        }
+
+        private static TeamResourcesState Gold(int amount)
+        {
+            var resources = new TeamResourcesState();
+            resources.AddResource(ResourceType.Gold, amount);
+            return resources;
+        }
+
+        /// <summary>
+        /// A map entity with its build sites, claimed by the team (-1: unclaimed); a camp spawns the
+        /// commander named.
+        /// </summary>
+        private static void Place(IServerAdventureFacade adventure, AdventureMapEntities blueprint, int x, int y, int teamId, string commander = null)
+        {
+            var startingTeam = new StartingTeamInfo();
+            startingTeam.SetTeamId(teamId);
+            foreach (var state in adventure.MapEntities.CreateAllStates(new MapEntityFormat((byte)x, (byte)y, (ushort)blueprint), startingTeam))
+            {
+                if (state.TryGetComponentData(out ClaimableComponentOverridableData claimable))
+                {
+                    claimable.ClaimedTeamId = teamId;
+                    claimable.OriginalOwnerTeamId = teamId == -1 ? 8 : teamId;
+                }
+                if (state.TryGetComponentData(out CommanderSpawnpointComponentOverridableData spawnPoint))
+                {
+                    spawnPoint.Commander = new CommanderReference(commander);
+                }
+                // The pickup holds the artifact the data ships.
+                if (state.TryGetComponentData(out ArtifactPickupComponentOverridableData pickup))
+                {
+                    pickup.Reference = new ArtifactReference { type = ArtifactTypes.AmuletOfMagicShield };
+                }
+                adventure.MapEntities.AddState(state);
+            }
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Game.Tests
             Assert.True(server.IsGameStarted);
             // Every team explores the map, so its travel costs can be looked up.
             Assert.Equal(3, server.Level.GetTeamExplorationStates().Count);
-            Assert.True(float.IsFinite(server.Level.GetTravelCost(1, new Vector2Int(2, 2))));
+            Assert.True(float.IsFinite(server.Level.GetTravelCost(1, new Vector2Int(9, 9))));
             // The local client plays the human team alone.
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
             Assert.True(server.Teams.IsClientAllowedToMakeTurn(client.ClientID));
@@ -91,7 +91,7 @@ namespace Game.Tests
             var assets = Assets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
-            server.Level.ExplorePoint(0, new Vector2Int(9, 9));
+            server.Level.ExplorePoint(0, new Vector2Int(14, 14));
             var saved = server.Serialize();
             var name = "GameStart" + Guid.NewGuid().ToString("N");
             var save = contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name).GetAwaiter();
@@ -103,7 +103,7 @@ namespace Game.Tests
             contexts = Host.Program.Start(assets, path);
             server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             Assert.Equal(saved, server.Serialize());
-            Assert.True(server.Level.GetIsPointExplored(0, new Vector2Int(9, 9)));
+            Assert.True(server.Level.GetIsPointExplored(0, new Vector2Int(14, 14)));
             Host.Program.Stop(contexts);
             File.Delete(path);
         }

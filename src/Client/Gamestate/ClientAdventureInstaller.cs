@@ -11,6 +11,7 @@ using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Global;
@@ -92,6 +93,8 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<IMapProvider>().To<AdventureMapProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<MapManager>().AsSingle();
             MapEntityInstaller.Install(Container, BindingLocation.Client);
+            // The client's map entity components decide their triggers through it.
+            Container.Bind<ICommonComponentTriggerController>().To<CommonComponentTriggerController>().AsSingle();
             Container.Bind<IMapEntityProvider>().To<AdventureMapEntityProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureMapEntityCache>().AsSingle();
             // The scene's cartography installer may already have taken the manifests and the
