@@ -170,20 +170,9 @@ namespace SongsOfConquest.Server.Adventure
             Container.Bind<ICameraSignals>().To<CameraSignals>().AsSingle();
         }
 
-        /// <summary>
-        /// The random events are game data; without them an empty manager is used and the miss is
-        /// logged.
-        /// </summary>
         public static IRandomEventsManager LoadRandomEventsManager(DiContainer container)
         {
-            var manager = container.Resolve<IDataLoader>().Load<IRandomEventsManager>(RandomEventsManagerPath);
-            if (manager == null)
-            {
-                Debug.LogWarning($"[Adventure] No {nameof(RandomEventsManager)} at {RandomEventsManagerPath} in the game data; the adventure uses an empty one.");
-                manager = ScriptableObject.CreateInstance<RandomEventsManager>();
-            }
-
-            return manager;
+            return container.Resolve<IDataLoader>().Load<IRandomEventsManager>(RandomEventsManagerPath);
         }
 
         /// <summary>
