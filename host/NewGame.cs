@@ -63,6 +63,8 @@ namespace Host
                 payload.troops.ForEach(adventure.Troops.Add);
             }
             adventure.Level.InitialTeamExploration();
+            // The save holds the game at its start, so its load builds the map's regions.
+            adventure.Commands.StartGame();
 
             var write = container.Resolve<ILocalFileSerializer>()
                 .SaveUncompressed(adventure.Serialize(), Path.GetDirectoryName(save), Path.GetFileNameWithoutExtension(save), "sav").GetAwaiter();

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Fennelia.Cartography;
 using Fennelia.Networking.Commands;
-using Newtonsoft.Json.Linq;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
@@ -21,29 +19,6 @@ namespace Game.Tests
 {
     public class GameStartTests
     {
-        /// <summary>
-        /// Theme 0 of the adventure's cartography, which every map load reads, while the shipped
-        /// cartography manifest has no theme (the game data, issue 18, ships it).
-        /// </summary>
-        private static string Assets()
-        {
-            var assets = Host.Program.FindAssets();
-            var shipped = JObject.Parse(File.ReadAllText(Path.Combine(assets, "Resources", AdventureLookupsInstaller.CartographyManifestPath + ".asset")));
-            if (!shipped["data"]["_themes"].Any())
-            {
-                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-                var theme = ScriptableObject.CreateInstance<ThemeManifest>();
-                foreach (var field in typeof(ThemeManifest).GetFields(flags).Where(f => f.FieldType == typeof(ThemeManifest.TypeManifest)))
-                {
-                    field.SetValue(theme, new ThemeManifest.TypeManifest());
-                }
-                var cartography = ScriptableObject.CreateInstance<CartographyManifest>();
-                typeof(CartographyManifest).GetField("_themes", flags).SetValue(cartography, new[] { theme });
-                Resources.Register(AdventureLookupsInstaller.CartographyManifestPath, cartography);
-            }
-            return assets;
-        }
-
         private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
         {
             for (var frame = 0; frame < 600 && !done(); frame++)
@@ -68,7 +43,7 @@ namespace Game.Tests
         [Fact]
         public void TheShippedGameIsSetUpExploredAndStartedOnServerAndClient()
         {
-            var assets = Assets();
+            var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             Assert.Equal(new[] { 0, 1, 8 }, server.Teams.All.Select(team => team.Id));
@@ -88,7 +63,7 @@ namespace Game.Tests
         [Fact]
         public void AGameSavedByTheGameSaverLoadsInTheNextStartWithTheSameState()
         {
-            var assets = Assets();
+            var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             server.Level.ExplorePoint(0, new Vector2Int(14, 14));
@@ -108,10 +83,10 @@ namespace Game.Tests
             File.Delete(path);
         }
 
-        [Fact(Skip = "Needs the state sync's reactive systems (issue 19) and the end of turn's turn timer and the client sync state lookup (issue 17).")]
+        [Fact]
         public void WhenTheHumanTeamEndsItsTurnTheAiTeamTakesItsTurnAndHandsItBack()
         {
-            var assets = Assets();
+            var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
@@ -125,6 +100,9 @@ namespace Game.Tests
             Assert.Equal(new[] { 1, 8, 0 }, turns);
             Assert.True(server.Teams.IsInCurrentTurn(0));
             Assert.True(client.Teams.IsInCurrentTurn(0));
+            // The human team's town pays its 500 gold at the new round.
+            Assert.Equal(1500, server.Teams.Get(0).Resources.Gold.Amount);
+            Assert.Equal(1500, client.Teams.Get(0).Resources.Gold.Amount);
             Host.Program.Stop(contexts);
         }
     }
