@@ -31,19 +31,8 @@ using Zenject;
 
 namespace SongsOfConquest.Server.Adventure
 {
-    /// <summary>
-    /// Binds the server side of an adventure in the adventure's container: the adventure state
-    /// (with every provider interface it joins), the server facades that work on it, the server
-    /// map entity manager, the adventure map (provider, manager, cartography, caches, pathfinding
-    /// and stamps), the turn manager, the AI difficulty rules and the game criteria. The command
-    /// handlers run on the server's container, so the contracts they inject are also bound there,
-    /// resolved from this container.
-    /// </summary>
     public class ServerAdventureInstaller : Installer<ServerAdventureInstaller>
     {
-        /// <summary>
-        /// Tiles per cartography chunk, as the cartography installer uses by default.
-        /// </summary>
         private const int ChunkSize = 16;
 
         public const string RandomEventsManagerPath = "RandomEvents/RandomEventsManager";
@@ -51,65 +40,64 @@ namespace SongsOfConquest.Server.Adventure
         public override void InstallBindings()
         {
             AdventureLookupsInstaller.Install(Container);
-
-            // One adventure state per adventure container; a sync or a load writes into it, so
-            // every facade keeps working on the same instance.
             Container.BindInterfacesAndSelfTo<AdventureState>().AsSingle();
-            // The adventure's map entities, bound under the adventure's id by the lookups.
-            var adventure = Container;
-            Container.Bind<IMapEntityManifest>()
-                .FromMethod(_ => adventure.ResolveId<IMapEntityManifest>(ContextIdentifier.Adventure)).AsSingle();
-
-            InstallMap();
+            InstallMap(Container, BindingLocation.Server);
             InstallFacades();
-
-            Container.BindInterfacesAndSelfTo<AdventureTurnManager>().AsSingle();
-            Container.BindInterfacesAndSelfTo<GameSessionTimeRetriever>().AsSingle();
-            if (!Container.HasBinding<IAiAdventureDifficultySettings>())
-            {
-                Container.BindInterfacesAndSelfTo<AiAdventureDifficultySettings>().AsSingle();
-            }
-            // The criteria read the teams, commanders, map entities and rounds bound here.
-            if (!Container.HasBinding<IGameCriteriaVariableManager>())
-            {
-                GameCriteriaInstaller.Install(Container);
-            }
-
+            InstallServices(Container);
             InstallSystems();
             InstallHandlerServices();
             ExportToServer();
         }
 
-        private void InstallMap()
+        /// <summary>
+        /// The adventure map bindings both sides share.
+        /// </summary>
+        public static void InstallMap(DiContainer container, BindingLocation location)
         {
-            // The adventure map lives in the level state; the manager queues edits to it.
-            Container.Bind<IMapProvider>().To<SongsOfConquest.Client.Adventure.AdventureMapProvider>().AsSingle();
-            Container.BindInterfacesAndSelfTo<MapManager>().AsSingle();
-            MapEntityInstaller.Install(Container, BindingLocation.Server);
-            Container.Bind<IMapEntityProvider>().To<AdventureMapEntityProvider>().AsSingle();
-            Container.BindInterfacesAndSelfTo<AdventureMapEntityCache>().AsSingle();
-            var cartographyManifest = AdventureLookupsInstaller.LoadCartographyManifest(Container);
-            Container.Bind<ICartographyManifest>().FromInstance(cartographyManifest).AsSingle();
-            Container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
-            // Adventure maps are square tiles.
-            Container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
-                .WithArguments(TranslatorType.Square, ChunkSize);
-            Container.Bind<IStaticMapCache>().To<AdventureStaticMapCache>().AsSingle();
-            Container.Bind(typeof(ICacheManager), typeof(IPathfinderCacheProvider)).To<AdventureCacheManager>().AsSingle();
-            Container.Bind<IPathfinder>().To<Pathfinder>().AsSingle();
-            // The stamp applier raises the special effects of a stamp; the server has no view
-            // that binds their signals.
-            if (!Container.HasBinding<SpecialAffectSignals>())
+            container.Bind<IMapEntityManifest>()
+                .FromMethod(_ => container.ResolveId<IMapEntityManifest>(ContextIdentifier.Adventure)).AsSingle();
+            container.Bind<IMapProvider>().To<AdventureMapProvider>().AsSingle();
+            container.BindInterfacesAndSelfTo<MapManager>().AsSingle();
+            MapEntityInstaller.Install(container, location);
+            container.Bind<IMapEntityProvider>().To<AdventureMapEntityProvider>().AsSingle();
+            container.BindInterfacesAndSelfTo<AdventureMapEntityCache>().AsSingle();
+            var cartographyManifest = AdventureLookupsInstaller.LoadCartographyManifest(container);
+            container.Bind<ICartographyManifest>().FromInstance(cartographyManifest).AsSingle();
+            if (location == BindingLocation.Client)
             {
-                Container.Bind<SpecialAffectSignals>().AsSingle();
+                container.Bind<ICartographyVisualManifest>().FromInstance(cartographyManifest).AsSingle();
             }
-            Container.BindInterfacesAndSelfTo<AdventureStampApplier>().AsSingle();
+            container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
+            container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
+                .WithArguments(TranslatorType.Square, ChunkSize);
+            container.Bind<IStaticMapCache>().To<AdventureStaticMapCache>().AsSingle();
+            container.Bind(typeof(ICacheManager), typeof(IPathfinderCacheProvider)).To<AdventureCacheManager>().AsSingle();
+            container.Bind<IPathfinder>().To<Pathfinder>().AsSingle();
+            container.BindInterfacesAndSelfTo<AdventureStampApplier>().AsSingle();
         }
 
         /// <summary>
-        /// The running systems: the reactive systems the manager runs on each executed command and
-        /// frame, the lose and win rules of the game over, the team statistics and the listeners.
+        /// The turns, rules and command handlers' services both sides share.
         /// </summary>
+        public static void InstallServices(DiContainer container)
+        {
+            container.BindInterfacesAndSelfTo<AdventureTurnManager>().AsSingle();
+            container.BindInterfacesAndSelfTo<GameSessionTimeRetriever>().AsSingle();
+            if (!container.HasBinding<IAiAdventureDifficultySettings>())
+            {
+                container.BindInterfacesAndSelfTo<AiAdventureDifficultySettings>().AsSingle();
+            }
+            if (!container.HasBinding<IGameCriteriaVariableManager>())
+            {
+                GameCriteriaInstaller.Install(container);
+            }
+            BuildingRequirementValidator.InstallBindings(container, container.Resolve<IAdventureState>());
+            container.Bind<IArtifactInventory>().To<ArtifactInventory>().AsSingle();
+            container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
+            var randomEvents = LoadRandomEventsManager(container);
+            container.Bind<IRandomEventsManager>().FromInstance(randomEvents).AsSingle();
+        }
+
         private void InstallSystems()
         {
             Container.BindInterfacesAndSelfTo<ReactiveSystemManager>().AsSingle();
@@ -148,33 +136,20 @@ namespace SongsOfConquest.Server.Adventure
             Container.Bind(typeof(IServerResearchFacade), typeof(IResearchFacade)).To<ServerResearchFacade>().AsSingle();
         }
 
-        /// <summary>
-        /// What the command handlers use beside the facades. The trigger controller, the army
-        /// factory and the marketplace are bound here, before the export, so the later installers
-        /// find them.
-        /// </summary>
         private void InstallHandlerServices()
         {
-            BuildingRequirementValidator.InstallBindings(Container, Container.Resolve<IAdventureState>());
-            Container.Bind<IArtifactInventory>().To<ArtifactInventory>().AsSingle();
             Container.BindInterfacesAndSelfTo<ServerComponentTriggerController>().AsSingle();
             Container.BindInterfacesAndSelfTo<ArmyFactory>().AsSingle();
-            Container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
-            var randomEvents = LoadRandomEventsManager(Container);
-            Container.Bind<IRandomEventsManager>().FromInstance(randomEvents).AsSingle();
             Container.Bind<IInstantBattleResolver>().To<InstantBattleResolver>().AsSingle()
                 .WithArguments(new InstantBattleResolver.Settings());
             Container.Bind<IBattleFinalizer>().To<BattleFinalizer>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureTurnTimerManager>().AsSingle();
-            // No camera listens on the server.
+            // No camera or view listens on the server.
             Container.Bind<ICameraSignals>().To<CameraSignals>().AsSingle();
+            Container.Bind<SpecialAffectSignals>().AsSingle();
         }
 
-        /// <summary>
-        /// The random events are game data; without them an empty manager is used and the miss is
-        /// logged.
-        /// </summary>
-        public static IRandomEventsManager LoadRandomEventsManager(DiContainer container)
+        private static IRandomEventsManager LoadRandomEventsManager(DiContainer container)
         {
             var manager = container.Resolve<IDataLoader>().Load<IRandomEventsManager>(RandomEventsManagerPath);
             if (manager == null)
@@ -187,48 +162,45 @@ namespace SongsOfConquest.Server.Adventure
         }
 
         /// <summary>
-        /// The server's command processor creates the command handlers through the server's
-        /// container, which cannot see this child container. The adventure contracts those
-        /// handlers inject are bound there too, each resolved from this container when first
-        /// asked for; contracts the server already has are left alone.
+        /// Binds in the parent container, resolved from the adventure's, what the command handlers
+        /// of both sides inject.
         /// </summary>
+        public static void Export(DiContainer adventure, DiContainer parent, BindingLocation location)
+        {
+            AdventureLookupsInstaller.ExportOne<ICommonAdventureFacade>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IAdventureState>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<ITeamProvider>(adventure, parent);
+            AdventureLookupsInstaller.Export(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IAiAdventureDifficultySettings>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IMarketplaceSystem>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IGameCriteriaVariableManager>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IStampApplier>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IBuildingRequirementValidator>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IArtifactInventory>(adventure, parent);
+            AdventureLookupsInstaller.ExportOne<IRandomEventsManager>(adventure, parent);
+            parent.Bind<ICacheManager>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ICacheManager>()).AsSingle();
+            CartographyContextInstaller.RebindFromContext(parent, new ContainerContext(adventure), location, ContextIdentifier.Adventure);
+        }
+
         private void ExportToServer()
         {
             var adventure = Container;
             var server = Container.ParentContainer;
-            if (server == null)
-            {
-                return;
-            }
-
             AdventureLookupsInstaller.ExportOne<IServerAdventureFacade>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<ICommonAdventureFacade>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IAdventureState>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<ITeamProvider>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IPartnershipProvider>(adventure, server);
-            AdventureLookupsInstaller.Export(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IAiAdventureDifficultySettings>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IAiDataRegistry>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IServerComponentTriggerController>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IMarketplaceSystem>(adventure, server);
             AdventureLookupsInstaller.ExportOne<ITriggerProvider>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IPartnershipProvider>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IGameCriteriaVariableManager>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IStampApplier>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IBuildingRequirementValidator>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IArtifactInventory>(adventure, server);
-            AdventureLookupsInstaller.ExportOne<IRandomEventsManager>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IInstantBattleResolver>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IBattleFinalizer>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IAdventureTurnTimerManager>(adventure, server);
             AdventureLookupsInstaller.ExportOne<ICameraSignals>(adventure, server);
             AdventureLookupsInstaller.ExportOne<SpecialAffectSignals>(adventure, server);
             AdventureLookupsInstaller.ExportOne<IArmyFactory>(adventure, server);
-            server.Bind<ICacheManager>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ICacheManager>()).AsSingle();
             // The handlers ask for the adventure's trigger system by two ids.
             server.Bind<ITriggerSystem>().WithId("adventure").FromMethod(_ => adventure.Resolve<ITriggerSystem>()).AsSingle();
             server.Bind<ITriggerSystem>().WithId(ContextIdentifier.Adventure).FromMethod(_ => adventure.Resolve<ITriggerSystem>()).AsSingle();
-            CartographyContextInstaller.RebindFromContext(server, new ContainerContext(adventure), BindingLocation.Server, ContextIdentifier.Adventure);
+            Export(adventure, server, BindingLocation.Server);
         }
     }
 }
