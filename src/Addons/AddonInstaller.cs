@@ -3,8 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Addons
 {
     /// <summary>
-    /// Binds the add-on ownership service; install it in the project (root) container before the
-    /// manifests that ask for it. A service already bound is left as is.
+    /// Binds the add-on ownership service.
     /// </summary>
     public class AddonInstaller : Installer<AddonInstaller>
     {

@@ -8,11 +8,7 @@ using Zenject;
 namespace Analytics
 {
     /// <summary>
-    /// Runs the analytics registrations (AnalyticsInstaller.Install) as a scene installer of the
-    /// project (root) container, so the event managers and the analytics service are built at
-    /// startup and their events reach the telemetry behind IAnalytics. The event managers read
-    /// the input manager and the data lookups, so it goes after the installers binding those;
-    /// while one is not bound, nothing is installed and the missing ones are logged.
+    /// Runs the analytics registrations once the services they read are bound.
     /// </summary>
     public class AnalyticsSceneInstaller : Installer<AnalyticsSceneInstaller>
     {

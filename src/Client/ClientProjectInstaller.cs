@@ -8,9 +8,7 @@ using Zenject;
 namespace SongsOfConquest.Client
 {
     /// <summary>
-    /// Binds the client services that live as long as the program, in the project (root)
-    /// container: the one input manager (read by the system popups of the project and by every
-    /// client scene below it), the scene loader and the frame rate manager.
+    /// Binds the client services that live as long as the program.
     /// </summary>
     public class ClientProjectInstaller : Installer<ClientProjectInstaller>
     {
@@ -24,9 +22,7 @@ namespace SongsOfConquest.Client
         }
 
         /// <summary>
-        /// The menus' holder and sounds, the display and the clipboard. The menu sound keys and the
-        /// display's pixel grid are serialized data that nothing ships: the menu sounds are silent
-        /// and the grid is the default one.
+        /// The menu sounds and the display's grid are the defaults: nothing ships them.
         /// </summary>
         private void InstallSystems()
         {

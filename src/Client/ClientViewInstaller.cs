@@ -9,11 +9,7 @@ using Zenject;
 namespace SongsOfConquest.Client
 {
     /// <summary>
-    /// Binds the view-side services of a client scene: the camera lookup and signals, special
-    /// effects, the scene loading waiter, the audio listener, the command waiter that holds
-    /// responses back while the view animates, and the HUD action signals. The scene's main
-    /// camera is the one the camera lookup finds. The input manager they read is the project's
-    /// (ClientProjectInstaller).
+    /// Binds the view-side services of a client scene.
     /// </summary>
     public class ClientViewInstaller : MonoInstaller
     {
@@ -34,8 +30,6 @@ namespace SongsOfConquest.Client
             Container.BindInterfacesAndSelfTo<AudioListenerController>().AsSingle();
             Container.BindInterfacesAndSelfTo<CommandWaiter>().AsSingle();
             Container.BindInterfacesAndSelfTo<HUDActionSignals>().AsSingle();
-
-            // Takes the player through a lost connection and keeps the count of remote players.
             Container.BindInterfacesAndSelfTo<DisconnectListener>().AsSingle();
         }
     }

@@ -4,10 +4,7 @@ using Zenject;
 namespace SongsOfConquest.Common
 {
     /// <summary>
-    /// Binds, in the client adventure's container, the manager that writes the local player's
-    /// adventure stats and the one that tracks adventure achievements (recorded locally through
-    /// IAchievementManager), once that container has the client adventure facade; installers
-    /// binding it go first.
+    /// Binds the adventure stats and achievements in the client adventure's container.
     /// </summary>
     public class AdventureStatsAndAchievementsInstaller : Installer<AdventureStatsAndAchievementsInstaller>
     {

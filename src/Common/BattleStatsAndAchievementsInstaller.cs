@@ -4,10 +4,7 @@ using Zenject;
 namespace SongsOfConquest.Common
 {
     /// <summary>
-    /// Binds, in the client battle's container, the manager that writes the local player's
-    /// battle stats and the one that tracks battle achievements (recorded locally through
-    /// IAchievementManager), once that container has the client battle facade; installers binding
-    /// it go first.
+    /// Binds the battle stats and achievements in the client battle's container.
     /// </summary>
     public class BattleStatsAndAchievementsInstaller : Installer<BattleStatsAndAchievementsInstaller>
     {

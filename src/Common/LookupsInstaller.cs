@@ -13,8 +13,7 @@ using Zenject;
 namespace SongsOfConquest.Common
 {
 	/// <summary>
-	/// The manifests and lookups both the adventure and the battle read, each bound only when no
-	/// parent container binds it already.
+	/// The manifests and lookups both the adventure and the battle read, each bound unless a parent has it.
 	/// </summary>
 	public abstract class LookupsInstaller<TDerived> : Installer<TDerived>
 		where TDerived : LookupsInstaller<TDerived>
@@ -28,8 +27,7 @@ namespace SongsOfConquest.Common
 		public const string WielderManifestPath = "Commanders/WielderManifest";
 
 		/// <summary>
-		/// Binds T in the parent container, resolved from the child container when first asked for,
-		/// unless the parent already has T.
+		/// Binds T in the parent container, resolved from the child's, unless the parent has it.
 		/// </summary>
 		public static void ExportOne<T>(DiContainer child, DiContainer parent) where T : class
 		{

@@ -3,8 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Mods
 {
     /// <summary>
-    /// Binds the profanity cache of community maps and mod text in the project (root) container;
-    /// it starts its work queue when the container is initialized and stops it on dispose.
+    /// Binds the profanity cache of community maps and mod text.
     /// </summary>
     public class ModsInstaller : Installer<ModsInstaller>
     {

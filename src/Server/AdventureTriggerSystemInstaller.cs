@@ -5,10 +5,7 @@ using Zenject;
 namespace SongsOfConquest.Server
 {
     /// <summary>
-    /// Binds the adventure's trigger system (ITriggerSystem) in the server adventure's container,
-    /// with the component trigger controller it builds its trigger requests with (unless one is
-    /// bound already), once that container has the server adventure facade; installers binding
-    /// the facade go first.
+    /// Binds the adventure's trigger system in the server adventure's container.
     /// </summary>
     public class AdventureTriggerSystemInstaller : Installer<AdventureTriggerSystemInstaller>
     {

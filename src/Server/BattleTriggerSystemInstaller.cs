@@ -4,8 +4,7 @@ using Zenject;
 namespace SongsOfConquest.Server
 {
     /// <summary>
-    /// Binds the battle's trigger system (ITriggerSystem) in the server battle's container, once
-    /// that container has the battle facade; installers binding it go first.
+    /// Binds the battle's trigger system in the server battle's container.
     /// </summary>
     public class BattleTriggerSystemInstaller : Installer<BattleTriggerSystemInstaller>
     {

@@ -45,8 +45,6 @@ namespace SongsOfConquest.Client.Gamestate
 		private void InstallFacades()
 		{
 			Container.BindInterfacesAndSelfTo<ClientAdventureFacade>().AsSingle();
-			// The level facade also reads and writes the map, but the map contracts stay with the
-			// provider and manager it wraps.
 			Container.Bind(typeof(IClientLevelFacade), typeof(ICommonLevelFacade), typeof(ClientLevelFacade))
 				.To<ClientLevelFacade>().AsSingle();
 			Container.BindInterfacesAndSelfTo<ClientTeamFacade>().AsSingle();

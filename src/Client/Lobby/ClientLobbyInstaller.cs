@@ -6,10 +6,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Lobby
 {
     /// <summary>
-    /// Binds the client side of the lobby in the client's container: the client's copy of the
-    /// lobby state (filled by the server's syncs), the command facade that sends lobby requests
-    /// through the client processor, the lobby facade over both, and the system that answers the
-    /// server's consent requests.
+    /// Binds the client side of the lobby in the client's container.
     /// </summary>
     public class ClientLobbyInstaller : Installer<ClientLobbyInstaller>
     {

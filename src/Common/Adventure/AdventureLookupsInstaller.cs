@@ -12,8 +12,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Adventure
 {
     /// <summary>
-    /// Binds the data manifests and lookups an adventure reads, each only when no parent container
-    /// binds it already.
+    /// Binds the data manifests and lookups an adventure reads.
     /// </summary>
     public class AdventureLookupsInstaller : LookupsInstaller<AdventureLookupsInstaller>
     {
@@ -26,8 +25,7 @@ namespace SongsOfConquest.Common.Adventure
             var dataLoader = Container.Resolve<IDataLoader>();
 
             BindManifests(dataLoader);
-            // The adventure's map entities are bound under the adventure's id, so a battle container
-            // still binds its own.
+            // Under the adventure's id, so a battle container still binds its own map entities.
             if (!Container.HasBindingId<IMapEntityManifest>(ContextIdentifier.Adventure))
             {
                 var mapEntityManifest = dataLoader.Load<IMapEntityManifest>(AdventureMapEntityManifestPath);

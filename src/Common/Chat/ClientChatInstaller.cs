@@ -3,9 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Chat
 {
     /// <summary>
-    /// Binds the local client's chat in the client's adventure container, where its adventure
-    /// facade is, and IChatSystem in the client's container for the chat command's executor: it
-    /// sends chat requests and keeps the received messages per team with their unread flags.
+    /// Binds the client's chat, also in the client's container for the chat command's executor.
     /// </summary>
     public class ClientChatInstaller : Installer<ClientChatInstaller>
     {

@@ -3,9 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Chat
 {
     /// <summary>
-    /// Binds the server's chat in the server's adventure container, where its adventure facade is,
-    /// and IChatSystem in the server's container for the chat command's executor, so the server
-    /// can broadcast and keeps each team's history.
+    /// Binds the server's chat, also in the server's container for the chat command's executor.
     /// </summary>
     public class ServerChatInstaller : Installer<ServerChatInstaller>
     {

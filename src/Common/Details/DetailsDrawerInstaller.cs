@@ -3,8 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Details
 {
     /// <summary>
-    /// Binds the details drawer; each user gets its own drawer, since a drawer holds the entries
-    /// of the panel it builds.
+    /// Binds the details drawer, one per user: a drawer holds the entries of its panel.
     /// </summary>
     public class DetailsDrawerInstaller : MonoInstaller<DetailsDrawerInstaller>
     {

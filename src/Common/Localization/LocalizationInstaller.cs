@@ -3,8 +3,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Localization
 {
     /// <summary>
-    /// Binds the one localization handler of the program, which reads the string tables under
-    /// assets/localization.
+    /// Binds the localization handler.
     /// </summary>
     public class LocalizationInstaller : MonoInstaller<LocalizationInstaller>
     {

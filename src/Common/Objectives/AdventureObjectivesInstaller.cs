@@ -5,10 +5,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Objectives
 {
     /// <summary>
-    /// Runs the objective registrations (ObjectiveInstaller.InstallBindings) as a scene installer
-    /// of an adventure container, once that container has the adventure facade and the story
-    /// objectives the managers read; installers binding those go first. The story objective manager
-    /// is also made visible to the parent container, where the command handlers are created.
+    /// Runs the objective registrations in an adventure container that has the facade and story objectives.
     /// </summary>
     public class AdventureObjectivesInstaller : Installer<AdventureObjectivesInstaller>
     {
@@ -22,9 +19,7 @@ namespace SongsOfConquest.Common.Objectives
 
             ObjectiveInstaller.InstallBindings(Container);
 
-            // The side's command processor creates the story objective command's handlers through
-            // the parent (server or client) container, which cannot see this one; the manager
-            // they inject is bound there too, resolved from this container.
+            // The story objective command's handlers are created through the parent container.
             var adventure = Container;
             var parent = Container.ParentContainer;
             if (parent != null && !parent.HasBinding<IStoryObjectiveManager>())

@@ -5,10 +5,7 @@ using Zenject;
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// Binds what the server and client sides of a local game share, in their common parent
-    /// container: the command channel, the team slots, the players, the game (IGame) and the
-    /// network manager (ILavaNetManager, INetworkManager). Install ServerNetworkingInstaller in
-    /// the server's child container and ClientNetworkingInstaller in the client's.
+    /// Binds what the server and client sides of a local game share, in their parent container.
     /// </summary>
     public class NetworkingInstaller : Installer<NetworkingInstaller>
     {

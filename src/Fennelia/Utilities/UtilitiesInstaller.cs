@@ -13,11 +13,7 @@ using Zenject;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Binds the program-wide services: main-loop tasks and time, serialization and compression,
-    /// data loading, local files, preferences, log and debug values, game config, client
-    /// settings, sound, the local offline platform user with locally recorded achievements, and
-    /// the telemetry behind analytics. Install it once in the project (root) container; a
-    /// service already bound is left as is.
+    /// Binds the program-wide services in the project container; a service already bound is left as is.
     /// </summary>
     public class UtilitiesInstaller : Installer<UtilitiesInstaller>
     {
@@ -36,7 +32,6 @@ namespace Fennelia.Utilities
             BindSingle<IPlayerPrefs, UnityPlayerPrefs>();
             if (!Container.HasBinding<IFileSystemManager>())
             {
-                // The user's files live under the engine's persistent data folder.
                 Container.Bind<IFileSystemManager>().FromInstance(new LocalFileSystemManager()).AsSingle();
             }
 

@@ -120,8 +120,6 @@ namespace SongsOfConquest.Server.Adventure
         private void InstallFacades()
         {
             Container.BindInterfacesAndSelfTo<ServerAdventureFacade>().AsSingle();
-            // The level facade also reads and writes the map, but the map contracts stay with the
-            // provider and manager it wraps.
             Container.Bind(typeof(IServerLevelFacade), typeof(ICommonLevelFacade), typeof(ServerLevelFacade))
                 .To<ServerLevelFacade>().AsSingle();
             Container.BindInterfacesAndSelfTo<ServerTeamFacade>().AsSingle();
@@ -162,8 +160,7 @@ namespace SongsOfConquest.Server.Adventure
         }
 
         /// <summary>
-        /// Binds in the parent container, resolved from the adventure's, what the command handlers
-        /// of both sides inject.
+        /// Binds in the parent container what the command handlers of both sides inject.
         /// </summary>
         public static void Export(DiContainer adventure, DiContainer parent, BindingLocation location)
         {

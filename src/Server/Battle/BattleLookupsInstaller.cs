@@ -14,8 +14,7 @@ using Zenject;
 namespace SongsOfConquest.Server.Battle
 {
     /// <summary>
-    /// Binds the data manifests and lookups a battle reads, each only when no parent container binds
-    /// it already.
+    /// Binds the data manifests and lookups a battle reads.
     /// </summary>
     public class BattleLookupsInstaller : LookupsInstaller<BattleLookupsInstaller>
     {
@@ -26,8 +25,7 @@ namespace SongsOfConquest.Server.Battle
 
         public override void InstallBindings()
         {
-            // Installed once per battle container; the installers of a battle scene may each ask
-            // for it.
+            // Installed once per battle container, though each battle installer asks for it.
             if (Container.HasBinding<BattleLookupsInstaller>())
             {
                 return;

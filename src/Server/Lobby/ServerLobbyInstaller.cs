@@ -8,10 +8,7 @@ using Zenject;
 namespace SongsOfConquest.Server.Lobby
 {
     /// <summary>
-    /// Binds the server side of the lobby in the server's container: the server's own copy of the
-    /// lobby state, the command facade that runs lobby requests on the server directly, the lobby
-    /// facade over both, the cache of a loaded save, the factory that builds a lobby, and the two
-    /// systems that answer the clients: consent requests and lobby state syncs.
+    /// Binds the server side of the lobby in the server's container.
     /// </summary>
     public class ServerLobbyInstaller : Installer<ServerLobbyInstaller>
     {

@@ -4,9 +4,7 @@ using Zenject;
 namespace SongsOfConquest.Server.Statistics
 {
     /// <summary>
-    /// Binds the battle statistics manager (IBattleStatisticsManager) in the server battle's
-    /// container, once that container has the battle facade; it collects each battle's damage,
-    /// kills and casts from the server's executed responses.
+    /// Binds the battle statistics manager in the server battle's container.
     /// </summary>
     public class BattleStatisticsInstaller : Installer<BattleStatisticsInstaller>
     {

@@ -4,9 +4,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.Campaign
 {
     /// <summary>
-    /// Binds, in the client adventure's container, the savers that store a won campaign level
-    /// (IAdventureCampaignSaver) and the commanders kept in the vault, once that container has the
-    /// client adventure facade; installers binding it go first.
+    /// Binds the campaign savers in the client adventure's container.
     /// </summary>
     public class AdventureCampaignInstaller : Installer<AdventureCampaignInstaller>
     {

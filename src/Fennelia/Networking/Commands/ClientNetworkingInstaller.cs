@@ -3,12 +3,7 @@ using Zenject;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Binds the local client side in the client's container: the command processor
-    /// (IClientCommandProcessor, ICommandProcessor, and ITickable so each frame executes the
-    /// responses that arrived), team and player managers (IClientTeamManager, ITeamManager,
-    /// IClientPlayerManager, IPlayerManager) and the IClient endpoint, which attaches itself to
-    /// the game at once. The shared parts come from a parent container set up by
-    /// NetworkingInstaller.
+    /// Binds the local client side in the client's container.
     /// </summary>
     public class ClientNetworkingInstaller : Installer<ClientNetworkingInstaller>
     {

@@ -10,11 +10,7 @@ using Zenject;
 namespace SongsOfConquest.Server.Ai.Adventure
 {
     /// <summary>
-    /// Installs the computer opponents of an adventure on the server: the shared AI installer for the
-    /// adventure phase, and the server-only systems around it (the difficulty reactive system and the
-    /// chat bot). The battle settings the shared installer takes are only read for battles, so the
-    /// adventure passes none. The AI's processing settings and the clock the chat bot waits on are
-    /// bound here unless a parent scene already has them.
+    /// Installs the computer opponents of an adventure on the server.
     /// </summary>
     public class ServerAdventureAiInstaller : Installer<ServerAdventureAiInstaller>
     {
@@ -30,14 +26,11 @@ namespace SongsOfConquest.Server.Ai.Adventure
                 Container.Bind<ITime>().To<UnityTime>().AsSingle();
             }
 
-            // The marketplace is shared with the trade command; the AI trades through it too.
             if (!Container.HasBinding<IMarketplaceSystem>())
             {
                 Container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
             }
 
-            // The AI's trigger knowledge source listens to the component trigger controller, which
-            // builds armies through the army factory.
             if (!Container.HasBinding<IArmyFactory>())
             {
                 Container.BindInterfacesAndSelfTo<ArmyFactory>().AsSingle();
