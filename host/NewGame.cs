@@ -50,7 +50,7 @@ namespace Host
             // Each camp below its town, as the random map generator places a team's camp.
             Place(adventure, AdventureMapEntities.HumanTownCapital, 2, 3, 0);
             Place(adventure, AdventureMapEntities.Camp, 3, 2, 0, "Aleah");
-            Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, -1);
+            Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, 0);
             Place(adventure, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
             Place(adventure, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
             Place(adventure, AdventureMapEntities.Camp, 12, 10, 1, "Ambertina");

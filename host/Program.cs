@@ -124,8 +124,8 @@ namespace Host
         /// <summary>
         /// Sets the server's adventure up from a saved game: the file through the game's file
         /// serializer, the state through the server facade's load, the saved teams to the local
-        /// client and the AI, then exploration for a game not yet begun, the setup, the start of the
-        /// game on every peer, and the client's request for the state.
+        /// client and the AI, then exploration for a game not yet begun, the client's request for the
+        /// state, the setup, and the start of the game on every peer.
         /// </summary>
         private static void LoadGame(Dictionary<string, SceneContext> contexts, string save)
         {
@@ -154,19 +154,26 @@ namespace Host
                 }
                 adventure.Level.InitialTeamExploration();
             }
-            adventure.OnSetup?.Invoke(SetupReason.LoadGame);
-            Debug.Log($"Host: set up the game from {save} ({SetupReason.LoadGame}).");
-            adventure.Commands.StartGame();
-            Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
+            // The client has the state before the changes of the setup reach it.
             var synced = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var isSynced = false;
             client.OnResponseExecuted += response =>
             {
                 if (response is SyncAdventureStateCommand.Response)
                 {
+                    isSynced = true;
                     Debug.Log($"Host: client synced: teams {string.Join(", ", synced.Teams.All.Select(team => team.Id))}, map {synced.Level.Width}x{synced.Level.Height}.");
                 }
             };
             client.SendRequest(new RequestAdventureStateSyncCommand.Request(false));
+            while (!isSynced)
+            {
+                Frame(contexts);
+            }
+            adventure.OnSetup?.Invoke(SetupReason.LoadGame);
+            Debug.Log($"Host: set up the game from {save} ({SetupReason.LoadGame}).");
+            adventure.Commands.StartGame();
+            Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
