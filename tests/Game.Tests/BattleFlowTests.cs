@@ -184,6 +184,7 @@ namespace Game.Tests
                     BacteriaModifierApplicationType.Value, null, BacteriaPropagationFilterEvaluation.AND));
             var manifest = ScriptableObject.CreateInstance<BacteriaManifest>();
             typeof(BacteriaManifest).BaseType.GetField("_objects", flags).SetValue(manifest, new List<AbstractBacteriaInstaller> { effect });
+            var shipped = Resources.Load(BattleLookupsInstaller.BacteriaManifestPath);
             Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, manifest);
 
             var (contexts, battle, client) = StartBattle(defenderEffect: (BacteriaTypes)1);
@@ -195,6 +196,8 @@ namespace Game.Tests
                 Assert.Equal(3, side.Troops.All.Single(x => x.ParentTroopId == 111).Stats.Movement.GetValue());
             }
             Host.Program.Stop(contexts);
+            // The tests after this one start from the shipped effects again.
+            Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, shipped);
         }
 
         [Fact]

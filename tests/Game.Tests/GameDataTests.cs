@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
+using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
@@ -16,8 +18,6 @@ using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Lobby.Commands;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
-using SongsOfConquest.Server.Gamestate;
-using UnityEngine;
 using Xunit;
 using Zenject;
 
@@ -63,24 +63,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AShippedCommanderIsMadeWithItsStatsAndStartingArmy()
+        public void AShippedCommanderIsRecruitedAtTheHumanTeamsTownWithItsStatsAndStartingArmy()
         {
-            var contexts = Host.Program.Start(Host.Program.FindAssets());
-            var adventure = contexts["ServerAdventure"].Container;
-            adventure.Resolve<IAdventureState>().Teams.Add(adventure.Resolve<IAdventureStateFactory>().CreateTeam(1, 1, 0, "One"));
-            adventure.Resolve<IMapProvider>().ReplaceMap(new MapFormat(8, 8), true);
-            var facade = adventure.Resolve<IServerAdventureFacade>();
-            facade.Level.CreateExplorationForTeam(1);
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var peers = new[] { "ServerAdventure", "ClientAdventure" }.Select(scene => contexts[scene].Container.Resolve<ICommonAdventureFacade>()).ToArray();
+            var town = peers[0].MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital && peers[0].MapEntities.GetOwningTeamId(e.Id) == 0);
 
-            // As a purchase spawns it on the server.
-            var payload = facade.Commanders.CreateInFull(new CommanderReference("Aleah"), 1,
-                new Vector2Int(2, 2), adventure.Resolve<IAiAdventureDifficultySettings>());
+            // The client takes the setup's changes, the towns' commander cap, in the first frames.
+            FramesUntil(contexts, () => peers[1].Teams.Get(0).Stats.CommanderPopulationCap.GetValue() == 2);
+            // Ambertina costs 500 gold; the human team has 1000.
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new BuyCommanderCommand.Request(new CommanderReference("Ambertina"), 0, town.Id));
+            FramesUntil(contexts, () => peers[1].Commanders.GetForTeam(0).Length == 2);
 
-            Assert.Equal(1, payload.commander.Stats.Offense.GetValue());
-            Assert.Equal(1, payload.commander.Stats.Defense.GetValue());
-            var troop = Assert.Single(payload.troops);
-            Assert.Equal(new TroopReference(1, 0, TroopUpgradeType.Vanilla), new TroopReference(troop.Reference.FactionIndex, troop.Reference.UnitIndex, troop.Reference.UpgradeType));
-            Assert.Equal(10, troop.Stats.Size);
+            foreach (var peer in peers)
+            {
+                var commander = peer.Commanders.GetForTeam(0).Single(c => c.Reference.Name == "Ambertina");
+                Assert.Equal(1, commander.Stats.Offense.GetValue());
+                Assert.Equal(1, commander.Stats.Defense.GetValue());
+                var troop = Assert.Single(peer.Troops.GetForCommander(commander.Id));
+                Assert.Equal(new TroopReference(2, 0, TroopUpgradeType.Vanilla), new TroopReference(troop.Reference.FactionIndex, troop.Reference.UnitIndex, troop.Reference.UpgradeType));
+                Assert.Equal(10, troop.Stats.Size);
+                Assert.Equal(500, peer.Teams.Get(0).Resources.Gold.Amount);
+            }
             Host.Program.Stop(contexts);
         }
 
