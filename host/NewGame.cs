@@ -23,8 +23,8 @@ namespace Host
         /// <summary>
         /// A 16 by 16 map; team 0 (Arleon) for the local client and team 1 (Loth) for the AI, each
         /// in its own partnership with 1000 gold, a town and a camp with its starting commander
-        /// (Aleah, Ambertina), and the neutral team 8; beside the human team an unclaimed research
-        /// library and an artifact; the turns in team order.
+        /// (Aleah, Ambertina), and the neutral team 8; beside the human commander the human team's
+        /// research library and an artifact; the turns in team order.
         /// </summary>
         public static void Write(string assets, string save)
         {
