@@ -74,7 +74,7 @@ namespace SongsOfConquest.Common.Adventure
                 // also allows the free modes below.
                 if (skipServerChecks)
                 {
-                    info = new ValidationInfo(true, info.isValidatingOnServer);
+                    info.isServerCreatedRequest = true;
                 }
                 
                 if (GetIsFree(request.Mode) && !info.isServerCreatedRequest)

@@ -4,7 +4,6 @@ using Fennelia.Networking;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
-using Fennelia.Networking.Commands;
 
 namespace SongsOfConquest.Common.Adventure
 {
@@ -98,7 +97,7 @@ namespace SongsOfConquest.Common.Adventure
                 {
                     TeamId = request.TeamId,
                     Point = request.Point
-                }, ResponseProcessType.PerClient, clientIds);
+                },response_process_to:clientIds);
             }
         }
 

@@ -65,6 +65,11 @@ namespace Fennelia.Networking
             Add(response, processType, new[] { clientId });
         }
 
+        public void Add(ICommandResponse response, int[] response_process_to)
+        {
+            Add(response, ResponseProcessType.PerClient, response_process_to);
+        }
+
         public void Add(ICommandResponse response, ResponseProcessType processType, int[] clients)
         {
             if (response == null)

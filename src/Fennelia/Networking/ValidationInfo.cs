@@ -9,7 +9,7 @@ namespace Fennelia.Networking
         /// True when the server itself created the request (client id -1), false for requests sent
         /// by a client.
         /// </summary>
-        public readonly bool isServerCreatedRequest;
+        public bool isServerCreatedRequest;
 
         /// <summary>
         /// True when the server's processor runs the check, false for a client's local pre-check.
