@@ -16,7 +16,7 @@ namespace SongsOfConquest
         public bool HasValue() => _hasValue;
 
         /// <summary>The value, or the fallback when unset.</summary>
-        public T GetOr(T fallback) => _hasValue ? _value : fallback;
+        public T GetOr(T defaultValue) => _hasValue ? _value : defaultValue;
 
         /// <summary>The value, or the type's default (null for references) when unset.</summary>
         public T GetOrNull() => _hasValue ? _value : default;

@@ -180,25 +180,25 @@ namespace SongsOfConquest.Client.UI
                     if (_minWidth.HasValue())
                     {
                         _defaultMinWidth = _layoutElement.minWidth;
-                        _layoutElement.minWidth = _minWidth.GetOr(0f);
+                        _layoutElement.minWidth = _minWidth.GetOr(defaultValue:0f);
                     }
                     
                     if (_minHeight.HasValue())
                     {
                         _defaultMinHeight = _layoutElement.minHeight;
-                        _layoutElement.minHeight = _minHeight.GetOr(0f);
+                        _layoutElement.minHeight = _minHeight.GetOr(defaultValue: 0f);
                     }
                     
                     if (_preferredWidth.HasValue())
                     {
                         _defaultPreferredWidth = _layoutElement.preferredWidth;
-                        _layoutElement.preferredWidth = _preferredWidth.GetOr(0f);
+                        _layoutElement.preferredWidth = _preferredWidth.GetOr(defaultValue: 0f);
                     }
                     
                     if (_preferredHeight.HasValue())
                     {
                         _defaultPreferredHeight = _layoutElement.preferredHeight;
-                        _layoutElement.preferredHeight = _preferredHeight.GetOr(0f);
+                        _layoutElement.preferredHeight = _preferredHeight.GetOr(defaultValue: 0f);
                     }
                     break;
                 
