@@ -170,7 +170,7 @@ namespace SongsOfConquest.Client.Battle
         {
             // Lets the current state tidy up before Idle is requested, since the queued change may
             // not run until later.
-            ((IBattleTroopViewState)_stateMachine.CurrentStateObject).HandlePreExit();
+            _stateMachine.CurrentStateObject.HandlePreExit();
             PushStateToQueue( BattleTroopViewStateType.Idle );
         }
 
