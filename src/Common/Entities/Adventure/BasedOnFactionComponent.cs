@@ -109,7 +109,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 		/// <summary>
 		/// Editor range is 1 to 3. The value is copied into the spawned entity's level data.
 		/// </summary>
-		[LevelEditor("LevelEditor/BasedOnFactionComponentOverridableData/Level"), MinMaxSliderFloat(1, 3)]
+		[LevelEditor("LevelEditor/BasedOnFactionComponentOverridableData/Level"), MinMaxSlider(1, 3)]
 		public int StartingLevel = 1;
 
 		[LevelEditor("LevelEditor/BasedOnFactionComponentOverridableData/AllowChangesDuringGamePlay")]
