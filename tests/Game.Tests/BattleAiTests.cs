@@ -83,5 +83,33 @@ namespace Game.Tests
             Assert.Equal(1f, kill.BaseScore);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void DrainEssenceOfASmallStackIsDroppedWhenItsAttackWouldKillTheEnemyItMovesNextTo()
+        {
+            var (contexts, battle, _) = BattleTests.StartTinyBattle();
+            var container = contexts["ServerBattle"].Container;
+            // Troop 20 (2 units) stands away from troop 10 (1 unit of 10 health, 3 essence) and
+            // would drain it from (2, 1), next to it; one of its units deals 20.
+            var drainer = battle.Troops.Get(20);
+            drainer.Position = new Vector2Int(4, 1);
+            drainer.Stats.Size = 2;
+            drainer.Stats.Damage.Overwrite(new Fennelia.Utilities.MinMax(20, 20));
+            var enemy = battle.Troops.Get(10);
+            enemy.Stats.Size = 1;
+            enemy.Stats.Essences.Order.Overwrite(3);
+
+            var option = container.Resolve<IAiPool>().Option.Take<TroopAbilityDrainEssenceOption>();
+            option.Reinitialize(drainer, new Vector2Int(2, 1), ScriptableObject.CreateInstance<EditableConsiderationProvider>());
+            var steps = Coroutines.Flatten(option.EvaluateConsiderations());
+            while (steps.MoveNext())
+            {
+            }
+
+            // The attack from the new place kills the enemy, so the drain is thrown away.
+            var use = Assert.Single(option.Considerations, c => c.DebugName == "(Drain Essence) Use ability");
+            Assert.Equal(0f, use.Multiplier);
+            Host.Program.Stop(contexts);
+        }
     }
 }

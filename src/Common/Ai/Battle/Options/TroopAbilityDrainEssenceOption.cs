@@ -66,7 +66,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 								Boolean hasFaeyFire = enemy.Bacterias.Any(x => x.BacteriaType == BacteriaTypes.BacteriaFaeyFireActive);
 								if (hasFaeyFire)
 								{
-									AttackPreview enemyKillPreview = input.BattleFacade.Troops.GetAttackPreview(enemy, Troop, DamageType.Melee);
+									AttackPreview enemyKillPreview = input.BattleFacade.Troops.GetAttackPreview(enemy, Troop, DamageType.Melee, areEnemiesTeleporter: true);
 									selfSize -= enemyKillPreview.KillRange.average;
 								}
 							}
@@ -74,7 +74,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
 						if (selfSize > 0)
 						{
-							AttackPreview selfKillPreview = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee, enemy.Stats.Size, selfSize);
+							AttackPreview selfKillPreview = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee, enemy.Stats.Size, selfSize, areEnemiesTeleporter: true);
 							// Max kills is used, so any chance of wiping the enemy stack counts as
 							// a kill.
 							enemySize -= selfKillPreview.KillRange.max;
