@@ -166,11 +166,7 @@ namespace SongsOfConquest.Common.Adventure
 			[Inject] IServerComponentTriggerController _triggerController;
 			[Inject] IWielderLookup _wielderLookup;
 
-			// The builder framework builds synchronously; a map load that completes later adds its
-			// response only if the loader finishes within the build.
-			protected override void Build(Request request, int clientID) => BuildAsync(request, clientID);
-
-			private Async BuildAsync(Request request, int clientID)
+			protected override Async BuildAsync(Request request, int clientID)
 			{
 				ICommanderState attackingCommander = _facade.Commanders.Get(request.AttackingCommanderId);
 				ICommanderState defendingCommander = _facade.Commanders.Get(request.DefendingCommanderId);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Fennelia.Networking.Commands;
+using Fennelia.Utilities;
 
 namespace Fennelia.Networking
 {
@@ -37,7 +38,12 @@ namespace Fennelia.Networking
         }
 
         /// <param name="clientID">The sending client, or -1 when the server created the request.</param>
-        protected abstract void Build(T request, int clientID);
+        protected virtual void Build(T request, int clientID) => BuildAsync(request, clientID);
+
+        /// <summary>
+        /// A build that may wait: only what it adds before Build returns is sent.
+        /// </summary>
+        protected virtual Async BuildAsync(T request, int clientID) => Async.MakePrecompleted();
 
         public void Add(ICommandRequest request)
         {
