@@ -10,6 +10,7 @@ using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Level;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.LevelEditor;
+using SongsOfConquest.Common.Ai;
 
 namespace SongsOfConquest.Common.Gamestate.Facade
 {
@@ -187,7 +188,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 			{
 				// All players that are able to act are done, we're on to the next turn
 				// Now we're just waiting for AI to do all of its stuff
-				if (currentTurn.Teams.Any(x => x.IsAlive && Get(x.TeamId).AiMode != Ai.AiMode.Off))
+				if (currentTurn.Teams.Any(x => x.IsAlive && Get(x.TeamId).AiMode != AiMode.OFF))
 				{
 					// AI is still doing something
 					result = TeamInteractionState.MapNoInputOverlay;
