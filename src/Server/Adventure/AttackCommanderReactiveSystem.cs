@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using SongsOfConquest.Common.Ai;
 
 namespace SongsOfConquest.Server.Adventure
 {
@@ -204,7 +205,7 @@ namespace SongsOfConquest.Server.Adventure
         private void HandleBattleInitiatedEnter()
         {
             var attackerTeam = _adventureFacade.Teams.Get(_adventureFacade.Commanders.Get(_attackerSetup.CommanderId).TeamId);
-            if (attackerTeam.AiMode != Common.Ai.AiMode.Off)
+            if (attackerTeam.AiMode != AiMode.None)
             {
                 var attackerTroops = _adventureFacade.GetAllBattlingTroopsForCommander(_attackerSetup.CommanderId);
 
@@ -215,7 +216,7 @@ namespace SongsOfConquest.Server.Adventure
             }
 
             var defenderTeam = _adventureFacade.Teams.Get(_adventureFacade.Commanders.Get(_defenderSetup.CommanderId).TeamId);
-            if (defenderTeam.AiMode != Common.Ai.AiMode.Off)
+            if (defenderTeam.AiMode != AiMode.None)
             {
                 var defenderTroops = _adventureFacade.GetAllBattlingTroopsForCommander(_defenderSetup.CommanderId);
 
