@@ -239,7 +239,7 @@ namespace SongsOfConquest.Client.Adventure
             {
                 if (mapEntity != null)
                 {
-                    MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()), false, Vector3.zero);
+                    MoveToPosition(_converter.PointToWorld(mapEntity.Position.ToInt2()));
                 }
             }
         }
@@ -298,7 +298,7 @@ namespace SongsOfConquest.Client.Adventure
             }
             else if (_selectionHandler.SelectedMapEntity != null)
             {
-                MoveToPosition(_converter.PointToWorld(_selectionHandler.SelectedMapEntity.Position.ToInt2()), false, Vector3.zero);
+                MoveToPosition(_converter.PointToWorld(_selectionHandler.SelectedMapEntity.Position.ToInt2()));
             }
         }
 
