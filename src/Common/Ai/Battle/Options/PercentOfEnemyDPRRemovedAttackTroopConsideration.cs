@@ -129,7 +129,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 });
 
             // The float sum becomes an int, which truncates any fraction.
-            return (int)damageRemoved;
+            return damageRemoved;
         }
 
         private bool CanCauseExtraAttacks(BacteriaTypes type, DamageType damageType)
