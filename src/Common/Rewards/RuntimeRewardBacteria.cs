@@ -19,7 +19,7 @@ namespace SongsOfConquest.Common.Rewards
         /// </summary>
         public BacteriaDuration GetDuration()
         {
-            return Duration != null ? Duration.Copy() : new BacteriaDuration(BacteriaDurationType.Permanent, 0);
+            return Duration != null ? Duration.Copy() : new BacteriaDuration(BacteriaDurationType.Permanent);
         }
     }
 }

@@ -117,7 +117,7 @@ namespace SongsOfConquest.Common.Gamestate.Global {
             // Every commander starts with one permanent generic effect, always added first in the
             // list.
             state.Bacterias = new List<BacteriaReference>() {
-                new(generateUniqueIDMethod.Invoke(), BacteriaTypes.GenericCommander, new BacteriaDuration(BacteriaDurationType.Permanent, 0),
+                new(generateUniqueIDMethod.Invoke(), BacteriaTypes.GenericCommander, new BacteriaDuration(BacteriaDurationType.Permanent),
                     new BacteriaCasterInformation {
                         ScalingLevel = state.Level,
                         SpellDamagePowerPercent = state.Stats.SpellDamagePowerPercent.GetValue()
