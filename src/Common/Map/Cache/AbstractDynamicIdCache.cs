@@ -91,7 +91,7 @@ namespace SongsOfConquest.Common.Map.Cache
 
         public void SetAsDirty(IEnumerable<Vector2Int> dirtyPoints)
         {
-            _dirtyPoints.UnionWith(dirtyPoints);
+            _dirtyPoints.AddRange(dirtyPoints);
         }
 
         public void ClearDirtyPoints()

@@ -330,7 +330,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
             
             // Carried-over bacteria get fresh ids through CreateBacterias, so copied references
             // never share ids with existing ones.
-            foreach (var created in CreateBacterias(bacteria)) commander.Bacterias.Add(created);
+            commander.Bacterias.AddRange(CreateBacterias(bacteria));
 
             // Runs last, after difficulty modifiers, so the cheat overwrites their stats and the
             // troop sizes before troop states are built.
