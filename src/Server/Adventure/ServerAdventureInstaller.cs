@@ -109,6 +109,7 @@ namespace SongsOfConquest.Server.Adventure
             Container.BindInterfacesAndSelfTo<RazeTownStateReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<AttackCommanderReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<SyncAdventureStateReactiveSystem>().AsSingle();
+            Container.BindInterfacesAndSelfTo<RandomEventsReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureGameOverReactiveSystem>().AsSingle();
             Container.Bind<ILoseConditionEvaluator>().To<LoseConditionEvaluator>().AsSingle();
             Container.Bind<IWinConditionEvaluator>().To<WinConditionEvaluator>().AsSingle();

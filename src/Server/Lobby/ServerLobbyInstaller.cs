@@ -34,6 +34,7 @@ namespace SongsOfConquest.Server.Lobby
             Container.Bind<IBattleOnlyLobbyState>().To<BattleOnlyLobbyState>().AsSingle();
             Container.BindInterfacesTo<ServerCommandsBattleOnlyLobbyFacade>().AsSingle();
             Container.BindInterfacesTo<ServerBattleOnlyLobbyFacade>().AsSingle();
+            Container.BindInterfacesAndSelfTo<SyncBattleOnlyLobbyStateSystem>().AsSingle();
             Container.Bind<IBattleOnlyLobbyStateFactory>().To<BattleOnlyLobbyStateFactory>().AsSingle();
         }
     }
