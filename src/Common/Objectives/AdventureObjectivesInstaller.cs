@@ -1,3 +1,4 @@
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Objectives.Story;
 using Zenject;
@@ -20,12 +21,7 @@ namespace SongsOfConquest.Common.Objectives
             ObjectiveInstaller.InstallBindings(Container);
 
             // The story objective command's handlers are created through the parent container.
-            var adventure = Container;
-            var parent = Container.ParentContainer;
-            if (parent != null && !parent.HasBinding<IStoryObjectiveManager>())
-            {
-                parent.Bind<IStoryObjectiveManager>().FromMethod(_ => adventure.Resolve<IStoryObjectiveManager>()).AsSingle();
-            }
+            AdventureLookupsInstaller.ExportOne<IStoryObjectiveManager>(Container, Container.ParentContainer);
         }
     }
 }

@@ -2,7 +2,6 @@ using Fennelia.Utilities;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
-using SongsOfConquest.Common.Army;
 using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Server.Ai;
 using Zenject;
@@ -24,16 +23,6 @@ namespace SongsOfConquest.Server.Ai.Adventure
             if (!Container.HasBinding<ITime>())
             {
                 Container.Bind<ITime>().To<UnityTime>().AsSingle();
-            }
-
-            if (!Container.HasBinding<IMarketplaceSystem>())
-            {
-                Container.BindInterfacesAndSelfTo<MarketplaceSystem>().AsSingle();
-            }
-
-            if (!Container.HasBinding<IArmyFactory>())
-            {
-                Container.BindInterfacesAndSelfTo<ArmyFactory>().AsSingle();
             }
 
             Container.BindInterfacesAndSelfTo<PredicamentValidator>().AsSingle();
