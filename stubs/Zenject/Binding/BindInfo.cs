@@ -29,6 +29,7 @@ namespace Zenject
         ComponentInNewPrefab,
         NewComponentOn,
         NewComponentOnNewGameObject,
+        Factory,
     }
 
     internal sealed class BindInfo
@@ -43,6 +44,7 @@ namespace Zenject
         public Func<InjectContext, object> Method;
         public Action<DiContainer> SubContainerInstall;
         public object SubIdentifier;
+        public Type SubFactoryType;
         public object Prefab;
         public object TargetGameObject;
         public object ParentTransform;

@@ -68,6 +68,13 @@ namespace Zenject
             return new SubContainerBinder(this);
         }
 
+        public ConcreteBinder FromFactory<TFactory>()
+        {
+            Info.From = FromKinds.Factory;
+            Info.SubFactoryType = typeof(TFactory);
+            return this;
+        }
+
         public ConcreteBinder FromComponentInNewPrefab(UnityEngine.Object prefab)
         {
             Info.From = FromKinds.ComponentInNewPrefab;

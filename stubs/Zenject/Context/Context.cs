@@ -50,7 +50,7 @@ namespace Zenject
         /// <summary>Injects the MonoBehaviours under the root (nested contexts inject their own part).</summary>
         protected void InjectHierarchy(GameObject root)
         {
-            foreach (var behaviour in UnityBridge.GetInjectableBehaviours(root))
+            foreach (var behaviour in UnityBridge.GetInjectableBehaviours(root, root == gameObject))
             {
                 if (!ReferenceEquals(behaviour, this))
                 {

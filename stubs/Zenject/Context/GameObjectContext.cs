@@ -1,5 +1,5 @@
 // Stand-in for the DI container's GameObject context: when its parent container injects it, it builds a child container,
-// installs, injects its own hierarchy, resolves, and joins the parent's kernel for Initialize/Tick/Dispose.
+// installs, resolves, injects its own hierarchy, and joins the parent's kernel for Initialize/Tick/Dispose.
 using System;
 using UnityEngine;
 
@@ -42,8 +42,11 @@ namespace Zenject
             PostInstall?.Invoke();
 
             PreResolve?.Invoke();
-            InjectHierarchy(gameObject);
+            // The roots (the kernel's objects among them) are made before the hierarchy is injected, as the container's
+            // kernel is a root.
             _container.ResolveRoots();
+            _kernel.Resolve();
+            InjectHierarchy(gameObject);
             PostResolve?.Invoke();
 
             _kernel.Initialize();

@@ -38,6 +38,20 @@ namespace Zenject
             child.Parent = null;
         }
 
+        /// <summary>Collects (resolves) the lifecycle objects bound in the container, in binding order, once.</summary>
+        public void Resolve()
+        {
+            if (_initializables != null)
+            {
+                return;
+            }
+            _initializables = Collect<IInitializable>();
+            _tickables = Collect<ITickable>();
+            _lateTickables = Collect<ILateTickable>();
+            _fixedTickables = Collect<IFixedTickable>();
+            _disposables = Collect<IDisposable>();
+        }
+
         /// <summary>Collects the lifecycle objects bound in the container (binding order) and initializes them.</summary>
         public void Initialize()
         {
@@ -46,11 +60,7 @@ namespace Zenject
                 return;
             }
             IsInitialized = true;
-            _initializables = Collect<IInitializable>();
-            _tickables = Collect<ITickable>();
-            _lateTickables = Collect<ILateTickable>();
-            _fixedTickables = Collect<IFixedTickable>();
-            _disposables = Collect<IDisposable>();
+            Resolve();
             foreach (var initializable in _initializables)
             {
                 initializable.Initialize();

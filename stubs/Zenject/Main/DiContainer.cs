@@ -304,6 +304,8 @@ namespace Zenject
                     return new ResolveProvider(this, concrete, info.SubIdentifier);
                 case FromKinds.SubContainerMethod:
                     return new SubContainerProvider(this, concrete, info.SubIdentifier, info.SubContainerInstall);
+                case FromKinds.Factory:
+                    return new SubFactoryProvider(this, concrete, info.SubFactoryType);
                 case FromKinds.ComponentInNewPrefab:
                     return new PrefabComponentProvider(this, concrete, info.Prefab, info.ParentTransform, info.Arguments, info.OnInstantiated);
                 case FromKinds.NewComponentOn:

@@ -64,13 +64,13 @@ namespace Zenject
         }
 
         /// <summary>
-        /// The MonoBehaviours to inject under a GameObject. A nested GameObjectContext is included,
-        /// but not what lies under it: that context injects its own part.
+        /// The MonoBehaviours to inject under a GameObject. A GameObjectContext is included, but not
+        /// what lies under it: that context injects its own part (isContextRoot: the context's own).
         /// </summary>
-        public static List<MonoBehaviour> GetInjectableBehaviours(GameObject gameObject)
+        public static List<MonoBehaviour> GetInjectableBehaviours(GameObject gameObject, bool isContextRoot = false)
         {
             var result = new List<MonoBehaviour>();
-            Collect(gameObject.transform, result, true);
+            Collect(gameObject.transform, result, isContextRoot);
             return result;
         }
 

@@ -42,9 +42,14 @@ namespace Zenject
             buffer.Add(component);
             injectAction = () =>
             {
-                // The component that is handed out receives the extra arguments; the rest of the copy is injected plainly.
-                _container.Inject(component, allArgs);
-                foreach (var behaviour in UnityBridge.GetInjectableBehaviours(gameObject))
+                // The component that is handed out receives the extra arguments; the rest of the copy is injected plainly
+                // (a GameObjectContext injects its own part).
+                var behaviours = UnityBridge.GetInjectableBehaviours(gameObject);
+                if (behaviours.Contains(component as MonoBehaviour))
+                {
+                    _container.Inject(component, allArgs);
+                }
+                foreach (var behaviour in behaviours)
                 {
                     if (!ReferenceEquals(behaviour, component))
                     {
