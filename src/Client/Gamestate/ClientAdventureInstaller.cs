@@ -1,7 +1,5 @@
 using Fennelia.Networking;
 using Fennelia.Cartography;
-using Fennelia.Cartography.Converter;
-using Fennelia.Grid;
 using Fennelia.Pathfinding;
 using Fennelia.Utilities.Criteria;
 using SongsOfConquest.Client.Adventure;
@@ -97,21 +95,7 @@ namespace SongsOfConquest.Client.Gamestate
             Container.Bind<ICommonComponentTriggerController>().To<CommonComponentTriggerController>().AsSingle();
             Container.Bind<IMapEntityProvider>().To<AdventureMapEntityProvider>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureMapEntityCache>().AsSingle();
-            // The scene's cartography installer may already have taken the manifests and the
-            // converter from the game's client context; otherwise they are made here.
-            if (!Container.HasBinding<ICartographyManifest>())
-            {
-                var cartographyManifest = AdventureLookupsInstaller.LoadCartographyManifest(Container);
-                Container.Bind<ICartographyManifest>().FromInstance(cartographyManifest).AsSingle();
-                Container.Bind<ICartographyVisualManifest>().FromInstance(cartographyManifest).AsSingle();
-            }
-            Container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
-            if (!Container.HasBinding<ICartographyConverter>())
-            {
-                // Adventure maps are square tiles.
-                Container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
-                    .WithArguments(TranslatorType.Square, ChunkSize);
-            }
+            CartographyContextInstaller.Install(Container, BindingLocation.Client, ContextIdentifier.Adventure, ChunkSize);
             Container.Bind<IStaticMapCache>().To<AdventureStaticMapCache>().AsSingle();
             Container.Bind(typeof(ICacheManager), typeof(IPathfinderCacheProvider)).To<AdventureCacheManager>().AsSingle();
             Container.Bind<IPathfinder>().To<Pathfinder>().AsSingle();
