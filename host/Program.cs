@@ -29,6 +29,8 @@ namespace Host
 
         public const string ShippedSave = "saves/Skirmish.sav";
 
+        public const string AdventureViewScene = "AdventureViewScene";
+
         private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> _sceneLoaded;
 
         public static int Main(string[] args)
@@ -159,14 +161,22 @@ namespace Host
             adventure.Commands.StartGame();
             Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
             var synced = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var isSynced = false;
             client.OnResponseExecuted += response =>
             {
                 if (response is SyncAdventureStateCommand.Response)
                 {
                     Debug.Log($"Host: client synced: teams {string.Join(", ", synced.Teams.All.Select(team => team.Id))}, map {synced.Level.Width}x{synced.Level.Height}.");
+                    isSynced = true;
                 }
             };
             client.SendRequest(new RequestAdventureStateSyncCommand.Request(false));
+            // The adventure's view is loaded once the state has reached the client, as the menu's sync loads it.
+            while (!isSynced)
+            {
+                Frame(contexts);
+            }
+            SceneManager.LoadSceneAsync(AdventureViewScene, LoadSceneMode.Additive);
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
@@ -188,6 +198,8 @@ namespace Host
             {
                 context.Dispose();
             }
+            // What the disposal destroyed is gone, as at the end of the engine's frame.
+            EngineLoop.FlushDestroys();
         }
 
         public static string FindAssets()
@@ -205,8 +217,9 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, other files as text assets (.bytes with
-        /// their bytes as they are), each under its path without extension. An asset already
+        /// (.asset), materials (.mat), images as textures, prefabs (.prefab) as blank objects with the named components, other
+        /// files as text assets (.bytes with their bytes as they are), each under its path without
+        /// extension. An asset already
         /// registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
@@ -245,6 +258,18 @@ namespace Host
                 else if (Path.GetExtension(file) == ".bytes")
                 {
                     asset = new TextAsset(File.ReadAllBytes(file));
+                }
+                else if (Path.GetExtension(file) == ".prefab")
+                {
+                    // A prefab whose art nothing supplies: a blank object carrying the components
+                    // the file names (one a line), kept out of the scenes.
+                    var prefab = new GameObject();
+                    foreach (var component in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
+                    {
+                        prefab.AddComponent(System.Reflection.Assembly.Load("Game").GetType(component.Trim(), true));
+                    }
+                    UnityEngine.Object.DontDestroyOnLoad(prefab);
+                    asset = prefab;
                 }
                 else
                 {
