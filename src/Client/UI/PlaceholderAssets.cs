@@ -37,14 +37,40 @@ namespace SongsOfConquest.Client.UI
             return AsPrefab(Create(typeof(T), name).gameObject);
         }
 
+        private static GameObject _prefabs;
+
         /// <summary>
-        /// Keeps a placeholder prefab out of the loaded scene, as a prefab asset is: the scene's
-        /// context does not inject it, only the copies made of it.
+        /// Keeps a placeholder prefab out of the loaded scene and the frame loop, as a prefab asset
+        /// is: the scene's context does not inject it and it is not updated, only the copies made
+        /// of it (it lies under an inactive holder).
         /// </summary>
         public static GameObject AsPrefab(GameObject prefab)
         {
-            UnityEngine.Object.DontDestroyOnLoad(prefab);
+            if (_prefabs == null)
+            {
+                _prefabs = new GameObject("Prefabs");
+                _prefabs.SetActive(false);
+                UnityEngine.Object.DontDestroyOnLoad(_prefabs);
+            }
+            prefab.transform.SetParent(_prefabs.transform, false);
             return prefab;
+        }
+
+        /// <summary>
+        /// A blank stand-in for a scene object reached through its interface (a menu system):
+        /// every call does nothing and answers the default value.
+        /// </summary>
+        public static T Blank<T>() where T : class
+        {
+            return DispatchProxy.Create<T, BlankProxy>();
+        }
+
+        public class BlankProxy : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
         }
 
         private static Component Create(Type componentType, string name)

@@ -2,9 +2,15 @@ using System.Collections.Generic;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Entities;
+using SongsOfConquest.Client.Entities.Adventure;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Client.View;
+using SongsOfConquest.Client.View.Menu.Cursor;
 using SongsOfConquest.Common.Game;
+using SongsOfConquest.Common.GameActions;
 using Unity.Mathematics;
 using UnityEngine;
 using Zenject;
@@ -27,6 +33,16 @@ namespace SongsOfConquest.Client.Adventure.Installers
         [SerializeField]
         [Tooltip("Tiles of background drawn around the playable map on each side.")]
         private int _mapPadding;
+
+        [SerializeField] private GroundSpecialEffectMappings _groundSpecialEffectMappings;
+
+        [SerializeField] private ClientAdventureColors _clientAdventureColors;
+
+        [SerializeField] private MapEntityHighlightUtility.Settings _mapEntityHighlightSettings = new MapEntityHighlightUtility.Settings();
+
+        [SerializeField] private BuildMapEntityActionProvider _smallBuildSiteActionProvider;
+        [SerializeField] private BuildMapEntityActionProvider _mediumBuildSiteActionProvider;
+        [SerializeField] private BuildMapEntityActionProvider _largeBuildSiteActionProvider;
 
         public override void InstallBindings()
         {
@@ -56,9 +72,53 @@ namespace SongsOfConquest.Client.Adventure.Installers
             }
             AbstractCameraController.Install<AdventureCameraController>(Container, true, _cameraSettings);
 
+            Container.BindFactory<int, ushort, Vector2Int, IMapEntityView, MapEntityViewFactory>().FromFactory<MapEntityViewPrefabFactory>();
+            Container.Bind<IMapEntityViewFactory>().To<MapEntityViewFactory>().FromResolve();
+            Container.BindInterfacesTo<AdventureMapEntityViewManager>().AsSingle();
+            Container.BindInterfacesTo<CommanderMovementDetector>().AsSingle();
+
+            // The menus, the cursor, the grid and the path drawn over the map are scene objects
+            // nothing in the tree supplies.
+            Container.Bind<IMenuSystem>().FromInstance(PlaceholderAssets.Blank<IMenuSystem>()).AsSingle();
+            Container.Bind<IAdventureMenuSystem>().FromInstance(PlaceholderAssets.Blank<IAdventureMenuSystem>()).AsSingle();
+            Container.Bind<ICursorManager>().FromInstance(PlaceholderAssets.Blank<ICursorManager>()).AsSingle();
+            Container.Bind<IGrid>().FromInstance(PlaceholderAssets.Blank<IGrid>()).AsSingle();
+            Container.Bind<IPathRenderer>().FromInstance(PlaceholderAssets.Blank<IPathRenderer>()).AsSingle();
+            Container.Bind<IGroundSpecialEffectMappings>().FromInstance(OrBlank(_groundSpecialEffectMappings)).AsSingle();
+            Container.BindInstance(OrBlank(_clientAdventureColors));
+            if (_mapEntityHighlightSettings.MapEntitySelectionMarker == null)
+            {
+                _mapEntityHighlightSettings.MapEntitySelectionMarker = PlaceholderAssets.OrPlaceholderPrefab<MapEntitySelectionMarker>(null, "MapEntitySelectionMarker").GetComponent<MapEntitySelectionMarker>();
+            }
+            Container.BindInstance(_mapEntityHighlightSettings);
+
+            // The player's side: the highlights, path, cursor and grid the controller drives.
+            Container.BindInterfacesTo<ObjectRaycaster>().AsSingle();
+            Container.BindInterfacesTo<MapEntityHighlightUtility>().AsSingle();
+            Container.BindInterfacesTo<CommanderHighlightUtility>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventurePathManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureHighlightManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureCursorManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureGridManager>().AsSingle();
+            Container.BindInterfacesTo<PCHumanAdventureController>().AsSingle();
+            Container.BindInterfacesTo<AdventureHotkeys>().AsSingle();
+            Container.BindInterfacesTo<DynamicAdventureSelector>().AsSingle();
+            Container.BindInterfacesTo<CommanderCameraFollower>().AsSingle();
+
             // The selection's sounds and the end of turn read the player's selection.
             Container.BindInterfacesAndSelfTo<AdventureSelectionSoundManager>().AsSingle();
+            Container.Bind<BuildMapEntityActionProvider>().WithId("SmallBuildSiteActionProvider").FromInstance(OrBlank(_smallBuildSiteActionProvider));
+            Container.Bind<BuildMapEntityActionProvider>().WithId("MediumBuildSiteActionProvider").FromInstance(OrBlank(_mediumBuildSiteActionProvider));
+            Container.Bind<BuildMapEntityActionProvider>().WithId("LargeBuildSiteActionProvider").FromInstance(OrBlank(_largeBuildSiteActionProvider));
             CommonEndTurnProvider.InstallBindings(Container);
+        }
+
+        /// <summary>
+        /// The assigned data asset, or a blank one where the scene assigns none.
+        /// </summary>
+        private static T OrBlank<T>(T assigned) where T : ScriptableObject
+        {
+            return assigned != null ? assigned : ScriptableObject.CreateInstance<T>();
         }
 
         /// <summary>
