@@ -1,3 +1,4 @@
+using Cinemachine;
 using SongsOfConquest.Client.Audio;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View.Effects;
@@ -25,6 +26,11 @@ namespace SongsOfConquest.Client
         {
             var mainCamera = PlaceholderAssets.OrPlaceholder(_mainCamera, "Main Camera");
             mainCamera.gameObject.tag = MainCameraTag;
+            // The main camera shows the live virtual camera's view, as its brain does.
+            if (mainCamera.GetComponent<CinemachineBrain>() == null)
+            {
+                mainCamera.gameObject.AddComponent<CinemachineBrain>();
+            }
 
             Container.BindInterfacesAndSelfTo<CameraLookup>().AsSingle();
             Container.BindInterfacesAndSelfTo<CameraSignals>().AsSingle();
