@@ -8,8 +8,8 @@ using Zenject;
 namespace SongsOfConquest.Client.Entities
 {
 	/// <summary>
-	/// Makes a map entity's view from its blueprint's view prefab, with the entity injected, at the
-	/// point's world position.
+	/// Makes a map entity's view from its blueprint's view prefab, with the entity and the view's
+	/// fog reporter injected, at the point's world position.
 	/// </summary>
 	public class MapEntityViewPrefabFactory : IFactory<int, ushort, Vector2Int, IMapEntityView>
 	{
@@ -31,9 +31,12 @@ namespace SongsOfConquest.Client.Entities
 		{
 			var entity = _mapEntities.Get(entityId);
 			var prefab = _manifest.GetBlueprint(blueprintId).GetComponentBlueprint<ViewComponent>().GetPrefab(entity.GetComponent<IViewComponent>().Type);
+			var fogReporter = new MapEntityFogReporter();
 			var subContainer = _container.CreateSubContainer();
 			subContainer.Bind<IMapEntity>().FromInstance(entity);
+			subContainer.BindInstance(fogReporter);
 			var view = subContainer.InstantiatePrefabForComponent<MapEntityViewBehavior>(prefab != null ? prefab : _placeholderPrefab);
+			view.FogReporter = fogReporter;
 			view.transform.position = _converter.PointToWorld(point.ToInt2());
 			return view;
 		}

@@ -8,7 +8,8 @@ namespace SongsOfConquest.Client.UI
     /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor:
     /// where none was assigned (the art is missing), a plain GameObject carrying the component
     /// the code asks for takes its place, with a blank child widget for each widget field of the
-    /// component that the prefab would have linked.
+    /// component that the prefab would have linked, and the serialized values that ship for it
+    /// (Resources/Placeholders/name, as JSON).
     /// </summary>
     public static class PlaceholderAssets
     {
@@ -34,7 +35,7 @@ namespace SongsOfConquest.Client.UI
             {
                 return assigned;
             }
-            return AsPrefab(Create(typeof(T), name).gameObject);
+            return Create(typeof(T), name, true).gameObject;
         }
 
         private static GameObject _prefabs;
@@ -73,7 +74,7 @@ namespace SongsOfConquest.Client.UI
             }
         }
 
-        private static Component Create(Type componentType, string name)
+        private static Component Create(Type componentType, string name, bool asPrefab = false)
         {
             // Built inactive, so the component wakes only once its linked widgets are in place.
             var gameObject = new GameObject(name);
@@ -92,6 +93,15 @@ namespace SongsOfConquest.Client.UI
                     child.transform.SetParent(gameObject.transform, false);
                     field.SetValue(component, child.AddComponent(field.FieldType));
                 }
+            }
+            var data = Resources.Load<TextAsset>("Placeholders/" + name);
+            if (data != null)
+            {
+                JsonUtility.FromJsonOverwrite(data.text, component);
+            }
+            if (asPrefab)
+            {
+                AsPrefab(gameObject);
             }
             gameObject.SetActive(true);
             return component;

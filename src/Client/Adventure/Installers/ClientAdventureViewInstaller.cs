@@ -11,8 +11,10 @@ using SongsOfConquest.Client.View;
 using SongsOfConquest.Client.View.Menu.Cursor;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Utilities;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.Installers
@@ -60,8 +62,19 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesAndSelfTo<CommanderViewManager>().AsSingle();
 
             // A rig or camera settings not assigned in the scene get a blank rig and the default
-            // camera settings.
-            _cameraSettings.CameraRigTransform = PlaceholderAssets.OrPlaceholder(_cameraSettings.CameraRigTransform, "CameraRig");
+            // camera settings. The blank rig carries the zoom, its swivel holding its stick holding
+            // its virtual camera; the container makes it, as the scene's context injects a scene
+            // object before it wakes.
+            if (_cameraSettings.CameraRigTransform == null)
+            {
+                var rig = PlaceholderAssets.OrPlaceholderPrefab<CameraZoomer>(null, "CameraRig");
+                rig.AddComponent<UnityTransform>();
+                rig.transform.Find("stick").SetParent(rig.transform.Find("swivel"), false);
+                rig.transform.Find("virtualCamera").SetParent(rig.transform.Find("swivel/stick"), false);
+                Container.Bind<CameraZoomer>().FromComponentInNewPrefab(rig).AsSingle().NonLazy()
+                         .OnInstantiated<CameraZoomer>((_, zoomer) => _cameraSettings.CameraRigTransform = zoomer.GetComponent<UnityTransform>());
+                PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
+            }
             if (_cameraSettings.MouseKeyboard == null)
             {
                 _cameraSettings.MouseKeyboard = ScriptableObject.CreateInstance<CameraSettings>();
