@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Adventure.Commander;
+using SongsOfConquest.Client.Adventure.Map;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Entities.Adventure;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.InputManagement;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Client.View;
@@ -21,10 +23,9 @@ namespace SongsOfConquest.Client.Adventure.Installers
 {
     /// <summary>
     /// Binds the views of the adventure map in the adventure scene: the selection of the player,
-    /// the cartography that draws the map (fed by the cartography installer), the commander views
-    /// (a pool of commander view prefabs, each with its own context running the commander view
-    /// installer) and the adventure camera controller on its rig. The adventure facades they read
-    /// are bound by the adventure's own installer.
+    /// the cartography that draws the map (fed by the cartography installer), the commander and
+    /// map entity views, the adventure camera controller on its rig and the player's controller.
+    /// The adventure facades they read are bound by the adventure's own installer.
     /// </summary>
     public class ClientAdventureViewInstaller : MonoInstaller<ClientAdventureViewInstaller>
     {
@@ -73,7 +74,6 @@ namespace SongsOfConquest.Client.Adventure.Installers
                 rig.transform.Find("virtualCamera").SetParent(rig.transform.Find("swivel/stick"), false);
                 Container.Bind<CameraZoomer>().FromComponentInNewPrefab(rig).AsSingle().NonLazy()
                          .OnInstantiated<CameraZoomer>((_, zoomer) => _cameraSettings.CameraRigTransform = zoomer.GetComponent<UnityTransform>());
-                PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
             }
             if (_cameraSettings.MouseKeyboard == null)
             {
@@ -90,8 +90,9 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesTo<AdventureMapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<CommanderMovementDetector>().AsSingle();
 
-            // The menus, the cursor, the grid and the path drawn over the map are scene objects
-            // nothing in the tree supplies.
+            // The event system, the menus, the cursor, the grid and the path drawn over the map are
+            // scene objects nothing in the tree supplies.
+            PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
             Container.Bind<IMenuSystem>().FromInstance(PlaceholderAssets.Blank<IMenuSystem>()).AsSingle();
             Container.Bind<IAdventureMenuSystem>().FromInstance(PlaceholderAssets.Blank<IAdventureMenuSystem>()).AsSingle();
             Container.Bind<ICursorManager>().FromInstance(PlaceholderAssets.Blank<ICursorManager>()).AsSingle();
@@ -113,7 +114,16 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesAndSelfTo<AdventureHighlightManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureCursorManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureGridManager>().AsSingle();
-            Container.BindInterfacesTo<PCHumanAdventureController>().AsSingle();
+            // The controller of the device the player uses.
+            if (Container.Resolve<IInputManager>().CurrentInputMode == InputMode.Gamepad)
+            {
+                Container.Bind<IAdventureTooltipManager>().FromInstance(PlaceholderAssets.Blank<IAdventureTooltipManager>()).AsSingle();
+                Container.BindInterfacesTo<GamepadHumanAdventureController>().AsSingle();
+            }
+            else
+            {
+                Container.BindInterfacesTo<PCHumanAdventureController>().AsSingle();
+            }
             Container.BindInterfacesTo<AdventureHotkeys>().AsSingle();
             Container.BindInterfacesTo<DynamicAdventureSelector>().AsSingle();
             Container.BindInterfacesTo<CommanderCameraFollower>().AsSingle();
