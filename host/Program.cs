@@ -217,10 +217,9 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, prefabs (.prefab) as blank objects with the named components, other
-        /// files as text assets (.bytes with their bytes as they are), each under its path without
-        /// extension. An asset already
-        /// registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, prefabs (.prefab) as blank objects with the
+        /// components they name, other files as text assets (.bytes with their bytes as they are),
+        /// each under its path without extension. An asset already registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -229,6 +228,7 @@ namespace Host
                 return;
             }
             var dataAssets = new List<(UnityEngine.Object asset, string data)>();
+            GameObject prefabs = null;
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
@@ -262,13 +262,20 @@ namespace Host
                 else if (Path.GetExtension(file) == ".prefab")
                 {
                     // A prefab whose art nothing supplies: a blank object carrying the components
-                    // the file names (one a line), kept out of the scenes.
+                    // the file names (one a line), kept out of the scenes and the frame loop as an
+                    // asset is (under an inactive holder).
+                    if (prefabs == null)
+                    {
+                        prefabs = new GameObject("Prefabs");
+                        prefabs.SetActive(false);
+                        UnityEngine.Object.DontDestroyOnLoad(prefabs);
+                    }
                     var prefab = new GameObject();
+                    prefab.transform.SetParent(prefabs.transform, false);
                     foreach (var component in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
                     {
                         prefab.AddComponent(System.Reflection.Assembly.Load("Game").GetType(component.Trim(), true));
                     }
-                    UnityEngine.Object.DontDestroyOnLoad(prefab);
                     asset = prefab;
                 }
                 else
