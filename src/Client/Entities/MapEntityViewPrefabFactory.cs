@@ -1,4 +1,6 @@
+using System.Linq;
 using Fennelia.Cartography;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.UI;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -17,19 +19,23 @@ namespace SongsOfConquest.Client.Entities
 		private readonly ICommonMapEntityFacade _mapEntities;
 		private readonly IMapEntityManifest _manifest;
 		private readonly ICartographyConverter _converter;
+		private readonly IFogOfWarMemoryCache _fogOfWarMemoryCache;
 		private readonly GameObject _placeholderPrefab = PlaceholderAssets.OrPlaceholderPrefab<MapEntityViewBehavior>(null, "MapEntityView");
 
-		public MapEntityViewPrefabFactory(DiContainer container, ICommonMapEntityFacade mapEntities, IMapEntityManifest manifest, ICartographyConverter converter)
+		public MapEntityViewPrefabFactory(DiContainer container, ICommonMapEntityFacade mapEntities, IMapEntityManifest manifest, ICartographyConverter converter,
+			IFogOfWarMemoryCache fogOfWarMemoryCache)
 		{
 			_container = container;
 			_mapEntities = mapEntities;
 			_manifest = manifest;
 			_converter = converter;
+			_fogOfWarMemoryCache = fogOfWarMemoryCache;
 		}
 
 		public IMapEntityView Create(int entityId, ushort blueprintId, Vector2Int point)
 		{
-			var entity = _mapEntities.Get(entityId);
+			// A destroyed entity remembered under the fog is shown as last seen.
+			var entity = _mapEntities.Exists(entityId) ? _mapEntities.Get(entityId) : _fogOfWarMemoryCache.DestroyedMapEntities.First(destroyed => destroyed.Id == entityId);
 			var prefab = _manifest.GetBlueprint(blueprintId).GetComponentBlueprint<ViewComponent>().GetPrefab(entity.GetComponent<IViewComponent>().Type);
 			var fogReporter = new MapEntityFogReporter();
 			var subContainer = _container.CreateSubContainer();
