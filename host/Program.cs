@@ -29,6 +29,8 @@ namespace Host
 
         public const string ShippedSave = "saves/Skirmish.sav";
 
+        public const string AdventureViewScene = "AdventureViewScene";
+
         private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> _sceneLoaded;
 
         public static int Main(string[] args)
@@ -174,6 +176,8 @@ namespace Host
             Debug.Log($"Host: set up the game from {save} ({SetupReason.LoadGame}).");
             adventure.Commands.StartGame();
             Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
+            // The adventure's view is loaded once the state has reached the client, as the menu's sync loads it.
+            SceneManager.LoadSceneAsync(AdventureViewScene, LoadSceneMode.Additive);
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
@@ -195,6 +199,8 @@ namespace Host
             {
                 context.Dispose();
             }
+            // What the disposal destroyed is gone, as at the end of the engine's frame.
+            EngineLoop.FlushDestroys();
         }
 
         public static string FindAssets()
@@ -212,9 +218,9 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, other files as text assets (.bytes with
-        /// their bytes as they are), each under its path without extension. An asset already
-        /// registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, prefabs (.prefab) as blank objects with the
+        /// components they name, other files as text assets (.bytes with their bytes as they are),
+        /// each under its path without extension. An asset already registered under a path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -223,6 +229,7 @@ namespace Host
                 return;
             }
             var dataAssets = new List<(UnityEngine.Object asset, string data)>();
+            GameObject prefabs = null;
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var path = Path.ChangeExtension(Path.GetRelativePath(folder, file), null).Replace('\\', '/');
@@ -252,6 +259,25 @@ namespace Host
                 else if (Path.GetExtension(file) == ".bytes")
                 {
                     asset = new TextAsset(File.ReadAllBytes(file));
+                }
+                else if (Path.GetExtension(file) == ".prefab")
+                {
+                    // A prefab whose art nothing supplies: a blank object carrying the components
+                    // the file names (one a line), kept out of the scenes and the frame loop as an
+                    // asset is (under an inactive holder).
+                    if (prefabs == null)
+                    {
+                        prefabs = new GameObject("Prefabs");
+                        prefabs.SetActive(false);
+                        UnityEngine.Object.DontDestroyOnLoad(prefabs);
+                    }
+                    var prefab = new GameObject();
+                    prefab.transform.SetParent(prefabs.transform, false);
+                    foreach (var component in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
+                    {
+                        prefab.AddComponent(System.Reflection.Assembly.Load("Game").GetType(component.Trim(), true));
+                    }
+                    asset = prefab;
                 }
                 else
                 {

@@ -8,7 +8,8 @@ namespace SongsOfConquest.Client.UI
     /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor:
     /// where none was assigned (the art is missing), a plain GameObject carrying the component
     /// the code asks for takes its place, with a blank child widget for each widget field of the
-    /// component that the prefab would have linked.
+    /// component that the prefab would have linked, and the serialized values that ship for it
+    /// (Resources/Placeholders/name, as JSON).
     /// </summary>
     public static class PlaceholderAssets
     {
@@ -34,20 +35,46 @@ namespace SongsOfConquest.Client.UI
             {
                 return assigned;
             }
-            return AsPrefab(Create(typeof(T), name).gameObject);
+            return Create(typeof(T), name, true).gameObject;
         }
 
+        private static GameObject _prefabs;
+
         /// <summary>
-        /// Keeps a placeholder prefab out of the loaded scene, as a prefab asset is: the scene's
-        /// context does not inject it, only the copies made of it.
+        /// Keeps a placeholder prefab out of the loaded scene and the frame loop, as a prefab asset
+        /// is: the scene's context does not inject it and it is not updated, only the copies made
+        /// of it (it lies under an inactive holder).
         /// </summary>
         public static GameObject AsPrefab(GameObject prefab)
         {
-            UnityEngine.Object.DontDestroyOnLoad(prefab);
+            if (_prefabs == null)
+            {
+                _prefabs = new GameObject("Prefabs");
+                _prefabs.SetActive(false);
+                UnityEngine.Object.DontDestroyOnLoad(_prefabs);
+            }
+            prefab.transform.SetParent(_prefabs.transform, false);
             return prefab;
         }
 
-        private static Component Create(Type componentType, string name)
+        /// <summary>
+        /// A blank stand-in for a scene object reached through its interface (a menu system):
+        /// every call does nothing and answers the default value.
+        /// </summary>
+        public static T Blank<T>() where T : class
+        {
+            return DispatchProxy.Create<T, BlankProxy>();
+        }
+
+        public class BlankProxy : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+        }
+
+        private static Component Create(Type componentType, string name, bool asPrefab = false)
         {
             // Built inactive, so the component wakes only once its linked widgets are in place.
             var gameObject = new GameObject(name);
@@ -66,6 +93,15 @@ namespace SongsOfConquest.Client.UI
                     child.transform.SetParent(gameObject.transform, false);
                     field.SetValue(component, child.AddComponent(field.FieldType));
                 }
+            }
+            var data = Resources.Load<TextAsset>("Placeholders/" + name);
+            if (data != null)
+            {
+                JsonUtility.FromJsonOverwrite(data.text, component);
+            }
+            if (asPrefab)
+            {
+                AsPrefab(gameObject);
             }
             gameObject.SetActive(true);
             return component;

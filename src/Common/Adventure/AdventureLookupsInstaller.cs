@@ -50,14 +50,6 @@ namespace SongsOfConquest.Common.Adventure
         }
 
         /// <summary>
-        /// Each adventure container binds its own cartography manifest, apart from the battle's.
-        /// </summary>
-        public static CartographyManifest LoadCartographyManifest(DiContainer container)
-        {
-            return container.Resolve<IDataLoader>().Load<CartographyManifest>(CartographyManifestPath);
-        }
-
-        /// <summary>
         /// Binds in the parent container the lookups that the command handlers inject.
         /// </summary>
         public static void Export(DiContainer adventure, DiContainer parent)

@@ -61,15 +61,7 @@ namespace SongsOfConquest.Server.Adventure
             MapEntityInstaller.Install(container, location);
             container.Bind<IMapEntityProvider>().To<AdventureMapEntityProvider>().AsSingle();
             container.BindInterfacesAndSelfTo<AdventureMapEntityCache>().AsSingle();
-            var cartographyManifest = AdventureLookupsInstaller.LoadCartographyManifest(container);
-            container.Bind<ICartographyManifest>().FromInstance(cartographyManifest).AsSingle();
-            if (location == BindingLocation.Client)
-            {
-                container.Bind<ICartographyVisualManifest>().FromInstance(cartographyManifest).AsSingle();
-            }
-            container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
-            container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
-                .WithArguments(TranslatorType.Square, ChunkSize);
+            CartographyContextInstaller.Install(container, location, ContextIdentifier.Adventure, ChunkSize);
             container.Bind<IStaticMapCache>().To<AdventureStaticMapCache>().AsSingle();
             container.Bind(typeof(ICacheManager), typeof(IPathfinderCacheProvider)).To<AdventureCacheManager>().AsSingle();
             container.Bind<IPathfinder>().To<Pathfinder>().AsSingle();

@@ -1,22 +1,31 @@
 using System.Collections.Generic;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Adventure.Commander;
+using SongsOfConquest.Client.Adventure.Map;
 using SongsOfConquest.Client.Entities;
+using SongsOfConquest.Client.Entities.Adventure;
 using SongsOfConquest.Client.Gamestate;
+using SongsOfConquest.Client.Grid;
+using SongsOfConquest.Client.InputManagement;
+using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Client.View;
+using SongsOfConquest.Client.View.Menu.Cursor;
 using SongsOfConquest.Common.Game;
+using SongsOfConquest.Common.GameActions;
+using SongsOfConquest.Utilities;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Zenject;
 
 namespace SongsOfConquest.Client.Adventure.Installers
 {
     /// <summary>
     /// Binds the views of the adventure map in the adventure scene: the selection of the player,
-    /// the cartography that draws the map (fed by the cartography installer), the commander views
-    /// (a pool of commander view prefabs, each with its own context running the commander view
-    /// installer) and the adventure camera controller on its rig. The adventure facades they read
-    /// are bound by the adventure's own installer.
+    /// the cartography that draws the map (fed by the cartography installer), the commander and
+    /// map entity views, the adventure camera controller on its rig and the player's controller.
+    /// The adventure facades they read are bound by the adventure's own installer.
     /// </summary>
     public class ClientAdventureViewInstaller : MonoInstaller<ClientAdventureViewInstaller>
     {
@@ -27,6 +36,16 @@ namespace SongsOfConquest.Client.Adventure.Installers
         [SerializeField]
         [Tooltip("Tiles of background drawn around the playable map on each side.")]
         private int _mapPadding;
+
+        [SerializeField] private GroundSpecialEffectMappings _groundSpecialEffectMappings;
+
+        [SerializeField] private ClientAdventureColors _clientAdventureColors;
+
+        [SerializeField] private MapEntityHighlightUtility.Settings _mapEntityHighlightSettings = new MapEntityHighlightUtility.Settings();
+
+        [SerializeField] private BuildMapEntityActionProvider _smallBuildSiteActionProvider;
+        [SerializeField] private BuildMapEntityActionProvider _mediumBuildSiteActionProvider;
+        [SerializeField] private BuildMapEntityActionProvider _largeBuildSiteActionProvider;
 
         public override void InstallBindings()
         {
@@ -44,8 +63,18 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesAndSelfTo<CommanderViewManager>().AsSingle();
 
             // A rig or camera settings not assigned in the scene get a blank rig and the default
-            // camera settings.
-            _cameraSettings.CameraRigTransform = PlaceholderAssets.OrPlaceholder(_cameraSettings.CameraRigTransform, "CameraRig");
+            // camera settings. The blank rig carries the zoom, its swivel holding its stick holding
+            // its virtual camera; the container makes it, as the scene's context injects a scene
+            // object before it wakes.
+            if (_cameraSettings.CameraRigTransform == null)
+            {
+                var rig = PlaceholderAssets.OrPlaceholderPrefab<CameraZoomer>(null, "CameraRig");
+                rig.AddComponent<UnityTransform>();
+                rig.transform.Find("stick").SetParent(rig.transform.Find("swivel"), false);
+                rig.transform.Find("virtualCamera").SetParent(rig.transform.Find("swivel/stick"), false);
+                Container.Bind<CameraZoomer>().FromComponentInNewPrefab(rig).AsSingle().NonLazy()
+                         .OnInstantiated<CameraZoomer>((_, zoomer) => _cameraSettings.CameraRigTransform = zoomer.GetComponent<UnityTransform>());
+            }
             if (_cameraSettings.MouseKeyboard == null)
             {
                 _cameraSettings.MouseKeyboard = ScriptableObject.CreateInstance<CameraSettings>();
@@ -56,9 +85,63 @@ namespace SongsOfConquest.Client.Adventure.Installers
             }
             AbstractCameraController.Install<AdventureCameraController>(Container, true, _cameraSettings);
 
+            Container.BindFactory<int, ushort, Vector2Int, IMapEntityView, MapEntityViewFactory>().FromFactory<MapEntityViewPrefabFactory>();
+            Container.Bind<IMapEntityViewFactory>().To<MapEntityViewFactory>().FromResolve();
+            Container.BindInterfacesTo<AdventureMapEntityViewManager>().AsSingle();
+            Container.BindInterfacesTo<CommanderMovementDetector>().AsSingle();
+
+            // The event system, the menus, the cursor, the grid and the path drawn over the map are
+            // scene objects nothing in the tree supplies.
+            PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
+            Container.Bind<IMenuSystem>().FromInstance(PlaceholderAssets.Blank<IMenuSystem>()).AsSingle();
+            Container.Bind<IAdventureMenuSystem>().FromInstance(PlaceholderAssets.Blank<IAdventureMenuSystem>()).AsSingle();
+            Container.Bind<ICursorManager>().FromInstance(PlaceholderAssets.Blank<ICursorManager>()).AsSingle();
+            Container.Bind<IGrid>().FromInstance(PlaceholderAssets.Blank<IGrid>()).AsSingle();
+            Container.Bind<IPathRenderer>().FromInstance(PlaceholderAssets.Blank<IPathRenderer>()).AsSingle();
+            Container.Bind<IGroundSpecialEffectMappings>().FromInstance(OrBlank(_groundSpecialEffectMappings)).AsSingle();
+            Container.BindInstance(OrBlank(_clientAdventureColors));
+            if (_mapEntityHighlightSettings.MapEntitySelectionMarker == null)
+            {
+                _mapEntityHighlightSettings.MapEntitySelectionMarker = PlaceholderAssets.OrPlaceholderPrefab<MapEntitySelectionMarker>(null, "MapEntitySelectionMarker").GetComponent<MapEntitySelectionMarker>();
+            }
+            Container.BindInstance(_mapEntityHighlightSettings);
+
+            // The player's side: the highlights, path, cursor and grid the controller drives.
+            Container.BindInterfacesTo<ObjectRaycaster>().AsSingle();
+            Container.BindInterfacesTo<MapEntityHighlightUtility>().AsSingle();
+            Container.BindInterfacesTo<CommanderHighlightUtility>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventurePathManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureHighlightManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureCursorManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<AdventureGridManager>().AsSingle();
+            // The controller of the device the player uses.
+            if (Container.Resolve<IInputManager>().CurrentInputMode == InputMode.Gamepad)
+            {
+                Container.Bind<IAdventureTooltipManager>().FromInstance(PlaceholderAssets.Blank<IAdventureTooltipManager>()).AsSingle();
+                Container.BindInterfacesTo<GamepadHumanAdventureController>().AsSingle();
+            }
+            else
+            {
+                Container.BindInterfacesTo<PCHumanAdventureController>().AsSingle();
+            }
+            Container.BindInterfacesTo<AdventureHotkeys>().AsSingle();
+            Container.BindInterfacesTo<DynamicAdventureSelector>().AsSingle();
+            Container.BindInterfacesTo<CommanderCameraFollower>().AsSingle();
+
             // The selection's sounds and the end of turn read the player's selection.
             Container.BindInterfacesAndSelfTo<AdventureSelectionSoundManager>().AsSingle();
+            Container.Bind<BuildMapEntityActionProvider>().WithId("SmallBuildSiteActionProvider").FromInstance(OrBlank(_smallBuildSiteActionProvider));
+            Container.Bind<BuildMapEntityActionProvider>().WithId("MediumBuildSiteActionProvider").FromInstance(OrBlank(_mediumBuildSiteActionProvider));
+            Container.Bind<BuildMapEntityActionProvider>().WithId("LargeBuildSiteActionProvider").FromInstance(OrBlank(_largeBuildSiteActionProvider));
             CommonEndTurnProvider.InstallBindings(Container);
+        }
+
+        /// <summary>
+        /// The assigned data asset, or a blank one where the scene assigns none.
+        /// </summary>
+        private static T OrBlank<T>(T assigned) where T : ScriptableObject
+        {
+            return assigned != null ? assigned : ScriptableObject.CreateInstance<T>();
         }
 
         /// <summary>
