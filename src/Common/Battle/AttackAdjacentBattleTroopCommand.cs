@@ -120,14 +120,14 @@ namespace SongsOfConquest.Common.Battle
             }
 
             // Quick battles, inactive battles (unless allowed) and battles with no clients run on
-            // the server and forward the result to clients.
+            // the server and forward the result to those clients only.
             if ((_battleFacade.IsBattleActive || !requireActiveBattleState) && !_battleFacade.IsQuickBattle && clients.Length > 0)
             {
                 base.Add(response, ResponseProcessType.Simulate, clients);
             }
             else
             {
-                base.Add(response, ResponseProcessType.ExecuteAndForwardToClients);
+                base.Add(response, ResponseProcessType.ExecuteAndForwardToClients, clients);
             }
         }
 
