@@ -53,7 +53,7 @@ namespace Host
             Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, -1);
             Place(adventure, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
             Place(adventure, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
-            Place(adventure, AdventureMapEntities.Camp, 12, 10, 1, "Ambertina");
+            Place(adventure, AdventureMapEntities.Camp, 8, 1, 1, "Ambertina");
             var difficulty = container.Resolve<IAiAdventureDifficultySettings>();
             foreach (var spawnPoint in adventure.Level.GetSpawnPoints(CommanderSpawnPointType.Automatic))
             {
