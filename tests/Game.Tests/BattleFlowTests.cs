@@ -7,12 +7,14 @@ using Fennelia.Utilities;
 using SongsOfConquest;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Faction;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Troop;
@@ -215,6 +217,89 @@ namespace Game.Tests
 
             Assert.Equal(1, battle.Teams.Current.Id);
             Assert.Equal(attacker.Id, battle.Troops.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+            /// <summary>
+        /// From the shipped game: the human commander walks up to the AI's commander and attacks
+        /// it; the client does what the battle screens would (troop placement, sync, ready, the
+        /// troops' moves, the Advance spell, the result screen's finalize).
+        /// </summary>
+        [Fact]
+        public void AnAttackFromTheShippedGameIsFoughtOutAgainstTheBattleAiAndItsResultReachesTheAdventure()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, System.IO.Path.Combine(assets, Host.Program.ShippedSave));
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            Host.Program.Frame(contexts);
+            var aleah = adventure.Commanders.All.Single(x => x.TeamId == 0);
+            var ambertina = adventure.Commanders.All.Single(x => x.TeamId == 1);
+            var results = new List<IBattleResult>();
+            client.OnResponseExecuted += response => { if (response is BattleResultCommand.Response result) results.Add(result.Result); };
+
+            client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
+            client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, ambertina.Id));
+            Host.Program.Frame(contexts);
+            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
+            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            Host.Program.Frame(contexts);
+            clientBattle.Commands.Ready();
+            Assert.Equal(new[] { aleah.Id, ambertina.Id }, new[] { battle.Commanders.Attacker.Id, battle.Commanders.Defender.Id });
+            var attacks = new List<int>();
+            battle.Commands.OnAttack += payload => attacks.Add(battle.Troops.Get(payload.AttackerId).TeamId);
+            var human = battle.Troops.All.Single(x => x.TeamId == 0);
+            var ai = battle.Troops.All.Single(x => x.TeamId == 1);
+            var aiStart = ai.Position;
+
+            // Advance adds 2 movement to the troop it is cast on, on server and client.
+            for (var frame = 0; frame < 600 && battle.IsBattleActive; frame++)
+            {
+                Host.Program.Frame(contexts);
+                if (battle.Teams.Current.Id != 0)
+                {
+                    continue;
+                }
+                var movement = human.Stats.Movement.GetValue();
+                var cast = new List<Vector2Int> { human.Position };
+                if (clientBattle.Commands.CanCastSpell(0, SpellTypes.Advance, cast))
+                {
+                    clientBattle.Commands.CastSpell(0, SpellTypes.Advance, cast);
+                    Host.Program.Frame(contexts);
+                    Assert.Equal(movement + 2, human.Stats.Movement.GetValue());
+                    Assert.Equal(movement + 2, clientBattle.Troops.Get(human.Id).Stats.Movement.GetValue());
+                }
+                if (clientBattle.Commands.CanAttack(human.Id, ai.Position))
+                {
+                    clientBattle.Commands.Attack(human.Id, ai.Position);
+                    continue;
+                }
+                var moves = Enumerable.Range(0, 120).Select(i => new Vector2Int(i % 12, i / 12)).Where(p => clientBattle.Commands.CanMove(human.Id, p));
+                clientBattle.Commands.Move(human.Id, moves.OrderBy(p => Vector2Int.Distance(p, ai.Position)).First());
+            }
+            Host.Program.Frame(contexts);
+
+            Assert.False(battle.IsBattleActive);
+            Assert.NotEqual(aiStart, ai.Position);
+            Assert.Contains(0, attacks);
+            Assert.Contains(1, attacks);
+            Assert.Single(results);
+            // The result screen finalizes the battle: the loser's commander is killed and the
+            // winner's army keeps the troops it has left.
+            clientAdventure.Commands.FinalizeBattle();
+            Host.Program.Frame(contexts);
+            var (winner, loser, survivor) = human.Stats.Size > 0 ? (aleah, ambertina, human) : (ambertina, aleah, ai);
+            foreach (ICommonAdventureFacade side in new ICommonAdventureFacade[] { adventure, clientAdventure })
+            {
+                Assert.False(side.Commanders.Get(loser.Id).IsAlive);
+                Assert.True(side.Commanders.Get(winner.Id).IsAlive);
+                Assert.Empty(side.Troops.GetForCommander(loser.Id));
+                Assert.Equal(survivor.Stats.Size, side.Troops.Get(survivor.ParentTroopId).Stats.Size);
+            }
+            Assert.True(clientBattle.IsBattleFinalized);
             Host.Program.Stop(contexts);
         }
     }
