@@ -41,6 +41,9 @@ namespace SongsOfConquest.Client.Battle
             Container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
 
             ServerBattleInstaller.InstallMap(Container);
+            // The battle view's cartography draws the battle map.
+            Container.BindInterfacesAndSelfTo<CartographyVisualAdapter>().AsSingle();
+            Container.Bind<CartographySettings>().FromMethod(context => context.Container.Resolve<ICartographyManifest>().Settings).AsSingle();
 
             Container.Bind<IClientMapEntityManager>().To<ClientMapEntityManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<ClientBattleFacade>().AsSingle();

@@ -49,6 +49,7 @@ namespace SongsOfConquest.Server.Battle
             Container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
 
             InstallMap(Container);
+            Container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
             InstallFacades();
             InstallSystems();
 
@@ -85,8 +86,8 @@ namespace SongsOfConquest.Server.Battle
         }
 
         /// <summary>
-        /// The battle map bindings both sides share: provider, manager, cartography, caches and
-        /// pathfinding over the map held by the bound battle state.
+        /// The battle map bindings both sides share: provider, manager, cartography converter,
+        /// caches and pathfinding over the map held by the bound battle state.
         /// </summary>
         public static void InstallMap(DiContainer container)
         {
@@ -94,7 +95,6 @@ namespace SongsOfConquest.Server.Battle
             container.Bind<IMapProvider>().To<BattleMapProvider>().AsSingle();
             container.Bind<IMapManager>().To<MapManager>().AsSingle();
             container.Bind<IMapEntityMapCache>().To<BattleMapEntityCache>().AsSingle();
-            container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
             // Battles are fought on hex tiles.
             container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
                 .WithArguments(TranslatorType.Flat, ChunkSize);
