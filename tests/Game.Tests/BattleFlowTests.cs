@@ -37,29 +37,6 @@ namespace Game.Tests
         private const int Defender = 201;
 
         /// <summary>
-        /// The battle map's entities: the attacker's and the defender's spawn points (ids 2 and 3,
-        /// after the empty entity).
-        /// </summary>
-        private static void RegisterSpawnPoints()
-        {
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var blueprints = new List<MapEntityBlueprint>();
-            foreach (var side in new[] { BattleSide.Left_Attacker, BattleSide.Left_Attacker, BattleSide.Right_Defender })
-            {
-                var blueprint = ScriptableObject.CreateInstance<MapEntityBlueprint>();
-                typeof(MapEntityBlueprint).GetField("_isVisibleInGame", flags).SetValue(blueprint, false);
-                var spawnpoint = ScriptableObject.CreateInstance<BattleTroopSpawnpointComponent>();
-                spawnpoint.Side = side;
-                blueprint.Components.Add(spawnpoint);
-                blueprints.Add(blueprint);
-            }
-            var manifest = ScriptableObject.CreateInstance<MapEntityManifest>();
-            typeof(MapEntityManifest).BaseType.GetField("_objects", flags).SetValue(manifest, blueprints);
-            manifest.AssignIds();
-            Resources.Register(BattleLookupsInstaller.BattleMapEntityManifestPath, manifest);
-        }
-
-        /// <summary>
         /// The same two armies in the server's and the client's adventure: the client's team 1
         /// (commander 101, five troops of 5) and the computer's team 2 (commander 201, one troop
         /// of 5).
@@ -121,7 +98,6 @@ namespace Game.Tests
         /// </summary>
         private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null, int defenderX = 11)
         {
-            RegisterSpawnPoints();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             AddArmies(contexts, defenderEffect);
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
@@ -177,17 +153,7 @@ namespace Game.Tests
         [Fact]
         public void AnEffectATroopBringsIntoTheBattleChangesItsStatOnceTheBattleIsInitiated()
         {
-            // Effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var effect = ScriptableObject.CreateInstance<GenericBacteriaInstaller>();
-            typeof(ManifestableObject).GetField("_id", flags).SetValue(effect, (ushort)1);
-            ((List<BacteriaModifierData>)typeof(GenericBacteriaInstaller).GetField("_modifierData", flags).GetValue(effect)).Add(
-                new BacteriaModifierData(BacteriaPropagation.Inheritance, BacteriaModifierType.TroopMovement, 2,
-                    BacteriaModifierApplicationType.Value, null, BacteriaPropagationFilterEvaluation.AND));
-            var manifest = ScriptableObject.CreateInstance<BacteriaManifest>();
-            typeof(BacteriaManifest).BaseType.GetField("_objects", flags).SetValue(manifest, new List<AbstractBacteriaInstaller> { effect });
-            Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, manifest);
-
+            // The shipped effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.
             var (contexts, battle, client) = StartBattle(defenderEffect: (BacteriaTypes)1);
 
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
