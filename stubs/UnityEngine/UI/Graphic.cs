@@ -2,6 +2,7 @@
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour {
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private Material m_Material;

@@ -42,13 +42,22 @@ namespace Zenject
             buffer.Add(component);
             injectAction = () =>
             {
-                // The component that is handed out receives the extra arguments; the rest of the copy is injected plainly.
-                _container.Inject(component, allArgs);
-                foreach (var behaviour in UnityBridge.GetInjectableBehaviours(gameObject))
+                var gameObjectContext = gameObject.GetComponent<GameObjectContext>();
+                if (gameObjectContext != null)
                 {
-                    if (!ReferenceEquals(behaviour, component))
+                    // A context on the copy's root builds its own container, which injects the copy.
+                    _container.Inject(gameObjectContext);
+                }
+                else
+                {
+                    // The component that is handed out receives the extra arguments; the rest of the copy is injected plainly.
+                    _container.Inject(component, allArgs);
+                    foreach (var behaviour in UnityBridge.GetInjectableBehaviours(gameObject))
                     {
-                        _container.Inject(behaviour);
+                        if (!ReferenceEquals(behaviour, component))
+                        {
+                            _container.Inject(behaviour);
+                        }
                     }
                 }
                 if (activate)
