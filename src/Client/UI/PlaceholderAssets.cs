@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -8,7 +9,7 @@ namespace SongsOfConquest.Client.UI
     /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor:
     /// where none was assigned (the art is missing), a plain GameObject carrying the component
     /// the code asks for takes its place, with a blank child widget for each widget field of the
-    /// component that the prefab would have linked.
+    /// component (and of those widgets) that the prefab would have linked.
     /// </summary>
     public static class PlaceholderAssets
     {
@@ -53,22 +54,33 @@ namespace SongsOfConquest.Client.UI
             var gameObject = new GameObject(name);
             gameObject.SetActive(false);
             var component = gameObject.AddComponent(componentType);
-            foreach (var field in componentType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            Link(component, new List<Type> { componentType });
+            gameObject.SetActive(true);
+            return component;
+        }
+
+        /// <summary>
+        /// Gives each widget field a blank child widget, and so on for the child's own widget
+        /// fields; a widget type is not nested inside itself.
+        /// </summary>
+        private static void Link(Component component, List<Type> parents)
+        {
+            foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
-                if (!serialized || field.IsInitOnly || !typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType.IsAbstract)
+                if (!serialized || field.IsInitOnly || !typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType.IsAbstract || parents.Contains(field.FieldType))
                 {
                     continue;
                 }
                 if (field.GetValue(component) as UnityEngine.Object == null)
                 {
                     var child = new GameObject(field.Name.TrimStart('_'));
-                    child.transform.SetParent(gameObject.transform, false);
-                    field.SetValue(component, child.AddComponent(field.FieldType));
+                    child.transform.SetParent(component.transform, false);
+                    var linked = child.AddComponent(field.FieldType);
+                    field.SetValue(component, linked);
+                    Link(linked, new List<Type>(parents) { field.FieldType });
                 }
             }
-            gameObject.SetActive(true);
-            return component;
         }
     }
 }
