@@ -62,6 +62,9 @@ namespace Host
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             SceneManager.sceneLoaded -= _sceneLoaded;
+            // The engine starts in a scene of its own, without what an earlier start left in its
+            // scenes.
+            SceneManager.LoadSceneAsync("Main");
             _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets);
             SceneManager.sceneLoaded += _sceneLoaded;
             Run(scenes.Where(scene => scene.Scene == null), contexts, assets);
@@ -205,9 +208,10 @@ namespace Host
 
         /// <summary>
         /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, other files as text assets (.bytes with
-        /// their bytes as they are), each under its path without extension. An asset already
-        /// registered under a path stays.
+        /// (.asset), materials (.mat), images as textures, prefabs (.prefab: the components of a
+        /// blank object, one type a line), other files as text assets (.bytes with their bytes as
+        /// they are), each under its path without extension. An asset already registered under a
+        /// path stays.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -245,6 +249,18 @@ namespace Host
                 else if (Path.GetExtension(file) == ".bytes")
                 {
                     asset = new TextAsset(File.ReadAllBytes(file));
+                }
+                else if (Path.GetExtension(file) == ".prefab")
+                {
+                    // A prefab whose art is missing: a blank object carrying the components the
+                    // file names, kept out of the scenes as a prefab asset is.
+                    var prefab = new GameObject();
+                    foreach (var component in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
+                    {
+                        prefab.AddComponent(System.Reflection.Assembly.Load("Game").GetType(component.Trim(), true));
+                    }
+                    UnityEngine.Object.DontDestroyOnLoad(prefab);
+                    asset = prefab;
                 }
                 else
                 {
