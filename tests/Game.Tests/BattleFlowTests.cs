@@ -213,6 +213,10 @@ namespace Game.Tests
             var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
             Host.Program.Frame(contexts);
+            // The battle's view scene loads on top of the adventure and shows both troops.
+            contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(SongsOfConquest.Client.Menu.Loading.SceneType.Battle.SceneName, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            var views = contexts["ClientBattleView"].Container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>();
+            Assert.All(battle.Troops.All, troop => Assert.True(views.HasTroopView(troop.Id)));
             clientBattle.Commands.Ready();
             Assert.Equal(new[] { aleah.Id, ambertina.Id }, new[] { battle.Commanders.Attacker.Id, battle.Commanders.Defender.Id });
             var attacks = new List<int>();
@@ -221,21 +225,31 @@ namespace Game.Tests
             var ai = battle.Troops.All.Single(x => x.TeamId == 1);
             var aiStart = ai.Position;
 
+            // The player acts once the client has played out every turn the server began.
+            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
+            var turns = new int[2];
+            var castTurn = -1;
+            battle.Commands.OnNewTurn += _ => turns[0]++;
+            clientBattle.Commands.OnNewTurn += _ => turns[1]++;
             // Advance adds 2 movement to the troop it is cast on, on server and client.
-            for (var frame = 0; frame < 600 && battle.IsBattleActive; frame++)
+            for (var frame = 0; frame < 3000 && results.Count == 0; frame++)
             {
                 Host.Program.Frame(contexts);
-                if (battle.Teams.Current.Id != 0)
+                if (!battle.IsBattleActive || turns[0] != turns[1] || waiter.IsWaiting || clientBattle.Teams.Current.Id != 0)
                 {
                     continue;
                 }
                 var movement = human.Stats.Movement.GetValue();
                 var cast = new List<Vector2Int> { human.Position };
-                if (clientBattle.Commands.CanCastSpell(0, SpellTypes.Advance, cast))
+                if (castTurn != turns[0] && clientBattle.Commands.CanCastSpell(0, SpellTypes.Advance, cast))
                 {
+                    castTurn = turns[0];
                     clientBattle.Commands.CastSpell(0, SpellTypes.Advance, cast);
-                    Host.Program.Frame(contexts);
                     Assert.Equal(movement + 2, human.Stats.Movement.GetValue());
+                    for (var wait = 0; wait < 300 && clientBattle.Troops.Get(human.Id).Stats.Movement.GetValue() != movement + 2; wait++)
+                    {
+                        Host.Program.Frame(contexts);
+                    }
                     Assert.Equal(movement + 2, clientBattle.Troops.Get(human.Id).Stats.Movement.GetValue());
                 }
                 if (clientBattle.Commands.CanAttack(human.Id, ai.Position))
@@ -246,7 +260,6 @@ namespace Game.Tests
                 var moves = Enumerable.Range(0, 120).Select(i => new Vector2Int(i % 12, i / 12)).Where(p => clientBattle.Commands.CanMove(human.Id, p));
                 clientBattle.Commands.Move(human.Id, moves.OrderBy(p => Vector2Int.Distance(p, ai.Position)).First());
             }
-            Host.Program.Frame(contexts);
 
             Assert.False(battle.IsBattleActive);
             Assert.NotEqual(aiStart, ai.Position);
@@ -256,7 +269,10 @@ namespace Game.Tests
             // The result screen finalizes the battle: the loser's commander is killed and the
             // winner's army keeps the troops it has left.
             clientAdventure.Commands.FinalizeBattle();
-            Host.Program.Frame(contexts);
+            for (var frame = 0; frame < 600 && !clientBattle.IsBattleFinalized; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
             var (winner, loser, survivor) = human.Stats.Size > 0 ? (aleah, ambertina, human) : (ambertina, aleah, ai);
             foreach (ICommonAdventureFacade side in new ICommonAdventureFacade[] { adventure, clientAdventure })
             {

@@ -69,6 +69,8 @@ namespace SongsOfConquest.Client.Battle
 
                 // nodes
                 var nodes = go.GetComponentInChildren<CharacterNodes>() ?? go.AddComponent<CharacterNodes>();
+                troopViewContainer._objectRaycasterBehavior = go.AddComponent<ObjectRaycasterBehavior>();
+                troopViewContainer._objectRaycasterBehavior.Refresh(Vector3.one, false);
                 
                 view.SetTroop(troop, spriteAnimator, audioUnitDefinition, visualDefinition, mapSize, viewManager, nodes);
                 view.AddListeners();

@@ -1,7 +1,11 @@
 using System.Collections.Generic;
 using Fennelia.Cartography;
+using SongsOfConquest.Client.Battle.MapEntities;
 using SongsOfConquest.Client.Battle.View;
+using SongsOfConquest.Client.Entities;
+using SongsOfConquest.Client.Entities.Battle;
 using SongsOfConquest.Client.UI;
+using SongsOfConquest.Client.View.Effects;
 using SongsOfConquest.Common.Game;
 using Unity.Mathematics;
 using UnityEngine;
@@ -12,8 +16,9 @@ namespace SongsOfConquest.Client.Battle
     /// <summary>
     /// Binds the views of the battlefield in the battle scene: the cartography that draws the
     /// field, the troop views (a pool of troop view prefabs, each with its own context running the
-    /// troop view installer) and their status panels, the view manager over them, and the battle
-    /// camera controller on its rig. The battle facades they read are bound by the battle's own
+    /// troop view installer) and their status panels, the view manager over them, the map
+    /// entities' views, what plays the battle's commands out on them, and the battle camera
+    /// controller on its rig. The battle facades they read are bound by the battle's own
     /// installer.
     /// </summary>
     public class ClientBattleViewInstaller : MonoInstaller<ClientBattleViewInstaller>
@@ -21,6 +26,16 @@ namespace SongsOfConquest.Client.Battle
         [SerializeField] private BattleTroopViewMonoContainer _troopViewPrefab;
 
         [SerializeField] private BattleTroopStatusPanel _statusPanelPrefab;
+
+        [SerializeField] private BattleDamageIndicator _damageIndicatorPrefab;
+
+        [SerializeField] private AttackTriggerIndicator _attackTriggerIndicatorPrefab;
+
+        [SerializeField] private BattleMapEntityViewStatus _mapEntityStatusPrefab;
+
+        [SerializeField] private SpecialEffectsManifest _specialEffectsManifest;
+
+        [SerializeField] private GroundSpecialEffectMappings _groundEffectMappings;
 
         [SerializeField] private AbstractCameraController.Settings _cameraSettings = new AbstractCameraController.Settings();
 
@@ -37,6 +52,34 @@ namespace SongsOfConquest.Client.Battle
             Container.BindMemoryPool<BattleTroopStatusPanel, BattleTroopStatusPanel.Pool>()
                      .FromComponentInNewPrefab(PlaceholderAssets.OrPlaceholderPrefab<BattleTroopStatusPanel>(_statusPanelPrefab != null ? _statusPanelPrefab.gameObject : null, "BattleTroopStatusPanel"));
             Container.BindInterfacesAndSelfTo<BattleViewManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleGridProvider>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleTroopMovementDetector>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleHudSignals>().AsSingle();
+            Container.Bind<ISpecialEffectsManifest>().FromInstance(_specialEffectsManifest).AsSingle();
+            Container.Bind<IGroundSpecialEffectMappings>().FromInstance(_groundEffectMappings).AsSingle();
+
+            // The battle map's entities; a view prefab nothing supplies is a blank view object.
+            Container.BindFactoryCustomInterface<IMapEntityView, MapEntityViewFactory, IMapEntityViewFactory>()
+                     .To<MapEntityViewBehavior>().FromNewComponentOnNewGameObject();
+            Container.BindInterfacesAndSelfTo<BattleMapEntityViewManager>().AsSingle();
+            Container.BindMemoryPool<BattleMapEntityViewStatus, BattleMapEntityViewStatus.Pool>()
+                     .FromComponentInNewPrefab(PoolPrefab(_mapEntityStatusPrefab, "BattleMapEntityViewStatus"));
+            Container.BindInterfacesAndSelfTo<BattleMapEntityViewStatusManager>().AsSingle();
+
+            // What the troop views play out: the commands' animations, damage numbers and effects.
+            Container.BindInterfacesAndSelfTo<BattleSignals>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleTroopViewPuppetMaster>().AsSingle();
+            var damageIndicatorPrefab = PoolPrefab(_damageIndicatorPrefab, "BattleDamageIndicator");
+            if (_damageIndicatorPrefab == null)
+            {
+                // The kills' skull is an image.
+                damageIndicatorPrefab.transform.Find("skull").gameObject.AddComponent<UnityEngine.UI.Image>();
+            }
+            Container.BindMemoryPool<BattleDamageIndicator, BattleDamageIndicator.Pool>().FromComponentInNewPrefab(damageIndicatorPrefab);
+            Container.BindMemoryPool<AttackTriggerIndicator, AttackTriggerIndicator.Pool>()
+                     .FromComponentInNewPrefab(PoolPrefab(_attackTriggerIndicatorPrefab, "AttackTriggerIndicator"));
+            Container.BindInterfacesAndSelfTo<BattleDamageNumberManager>().AsSingle();
+            Container.BindInterfacesAndSelfTo<BattleEffectsSystem>().AsSingle();
 
             // A rig or camera settings not assigned in the scene get a blank rig and the default
             // camera settings. The battle camera does not zoom.
@@ -53,15 +96,36 @@ namespace SongsOfConquest.Client.Battle
         }
 
         /// <summary>
-        /// A blank troop view prefab: its own context running the troop view installer, and the
-        /// container the pool hands out.
+        /// The assigned prefab of a pool's items, or a blank placeholder carrying a T, inactive as
+        /// the pool's items are until spawned.
+        /// </summary>
+        private static GameObject PoolPrefab<T>(T assigned, string name) where T : Component
+        {
+            if (assigned != null)
+            {
+                return assigned.gameObject;
+            }
+            var prefab = PlaceholderAssets.OrPlaceholderPrefab<T>(null, name);
+            prefab.SetActive(false);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A blank troop view prefab: its own context running the troop view installer on its
+        /// world and container transforms, and the container the pool hands out.
         /// </summary>
         private static GameObject CreateTroopViewPlaceholder()
         {
             var prefab = new GameObject("BattleTroopView");
             prefab.SetActive(false);
             var context = prefab.AddComponent<GameObjectContext>();
-            context.Installers = new List<MonoInstaller> { prefab.AddComponent<BattleTroopViewInstaller>() };
+            var installer = prefab.AddComponent<BattleTroopViewInstaller>();
+            // The unit's figure goes into the container, under the view's world transform.
+            installer.WorldTransform = new GameObject("WorldTransform").AddComponent<UnityTransform>();
+            installer.WorldTransform.transform.SetParent(prefab.transform, false);
+            installer.ContainerTransform = new GameObject("ContainerTransform").AddComponent<UnityTransform>();
+            installer.ContainerTransform.transform.SetParent(installer.WorldTransform.transform, false);
+            context.Installers = new List<MonoInstaller> { installer };
             prefab.AddComponent<BattleTroopViewMonoContainer>();
             return PlaceholderAssets.AsPrefab(prefab);
         }
