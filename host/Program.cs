@@ -64,6 +64,9 @@ namespace Host
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             SceneManager.sceneLoaded -= _sceneLoaded;
+            // The engine starts in a scene of its own, without what an earlier start left in its
+            // scenes.
+            SceneManager.LoadSceneAsync("Main");
             _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets);
             SceneManager.sceneLoaded += _sceneLoaded;
             Run(scenes.Where(scene => scene.Scene == null), contexts, assets);

@@ -94,7 +94,8 @@ namespace Game.Tests
             var converter = view.Resolve<ICartographyConverter>();
 
             Assert.Equal(255, fog.GetFog(client.Commanders.GetForTeam(0).Single().Position.x, client.Commanders.GetForTeam(0).Single().Position.y));
-            Assert.Equal(0, fog.GetFog(client.Commanders.GetForTeam(1).Single().Position.x, client.Commanders.GetForTeam(1).Single().Position.y));
+            // The AI's town, across the map.
+            Assert.Equal(0, fog.GetFog(11, 11));
             foreach (var entity in client.MapEntities.All)
             {
                 var isRevealed = fog.GetFog(entity.Position.x, entity.Position.y) == 255;

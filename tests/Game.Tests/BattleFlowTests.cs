@@ -7,12 +7,14 @@ using Fennelia.Utilities;
 using SongsOfConquest;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
+using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Faction;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Gamestate.Troop;
@@ -33,29 +35,6 @@ namespace Game.Tests
     {
         private const int Attacker = 101;
         private const int Defender = 201;
-
-        /// <summary>
-        /// The battle map's entities: the attacker's and the defender's spawn points (ids 2 and 3,
-        /// after the empty entity).
-        /// </summary>
-        private static void RegisterSpawnPoints()
-        {
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var blueprints = new List<MapEntityBlueprint>();
-            foreach (var side in new[] { BattleSide.Left_Attacker, BattleSide.Left_Attacker, BattleSide.Right_Defender })
-            {
-                var blueprint = ScriptableObject.CreateInstance<MapEntityBlueprint>();
-                typeof(MapEntityBlueprint).GetField("_isVisibleInGame", flags).SetValue(blueprint, false);
-                var spawnpoint = ScriptableObject.CreateInstance<BattleTroopSpawnpointComponent>();
-                spawnpoint.Side = side;
-                blueprint.Components.Add(spawnpoint);
-                blueprints.Add(blueprint);
-            }
-            var manifest = ScriptableObject.CreateInstance<MapEntityManifest>();
-            typeof(MapEntityManifest).BaseType.GetField("_objects", flags).SetValue(manifest, blueprints);
-            manifest.AssignIds();
-            Resources.Register(BattleLookupsInstaller.BattleMapEntityManifestPath, manifest);
-        }
 
         /// <summary>
         /// The same two armies in the server's and the client's adventure: the client's team 1
@@ -119,7 +98,6 @@ namespace Game.Tests
         /// </summary>
         private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null, int defenderX = 11)
         {
-            RegisterSpawnPoints();
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             AddArmies(contexts, defenderEffect);
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
@@ -175,18 +153,7 @@ namespace Game.Tests
         [Fact]
         public void AnEffectATroopBringsIntoTheBattleChangesItsStatOnceTheBattleIsInitiated()
         {
-            // Effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.
-            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var effect = ScriptableObject.CreateInstance<GenericBacteriaInstaller>();
-            typeof(ManifestableObject).GetField("_id", flags).SetValue(effect, (ushort)1);
-            ((List<BacteriaModifierData>)typeof(GenericBacteriaInstaller).GetField("_modifierData", flags).GetValue(effect)).Add(
-                new BacteriaModifierData(BacteriaPropagation.Inheritance, BacteriaModifierType.TroopMovement, 2,
-                    BacteriaModifierApplicationType.Value, null, BacteriaPropagationFilterEvaluation.AND));
-            var manifest = ScriptableObject.CreateInstance<BacteriaManifest>();
-            typeof(BacteriaManifest).BaseType.GetField("_objects", flags).SetValue(manifest, new List<AbstractBacteriaInstaller> { effect });
-            var shipped = Resources.Load(BattleLookupsInstaller.BacteriaManifestPath);
-            Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, manifest);
-
+            // The shipped effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.
             var (contexts, battle, client) = StartBattle(defenderEffect: (BacteriaTypes)1);
 
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
@@ -196,8 +163,6 @@ namespace Game.Tests
                 Assert.Equal(3, side.Troops.All.Single(x => x.ParentTroopId == 111).Stats.Movement.GetValue());
             }
             Host.Program.Stop(contexts);
-            // The tests after this one start from the shipped effects again.
-            Resources.Register(BattleLookupsInstaller.BacteriaManifestPath, shipped);
         }
 
         [Fact]
@@ -218,6 +183,110 @@ namespace Game.Tests
 
             Assert.Equal(1, battle.Teams.Current.Id);
             Assert.Equal(attacker.Id, battle.Troops.Current.Id);
+            Host.Program.Stop(contexts);
+        }
+            /// <summary>
+        /// From the shipped game: the human commander walks up to the AI's commander and attacks
+        /// it; the client does what the battle screens would (troop placement, sync, ready, the
+        /// troops' moves, the Advance spell, the result screen's finalize).
+        /// </summary>
+        [Fact]
+        public void AnAttackFromTheShippedGameIsFoughtOutAgainstTheBattleAiAndItsResultReachesTheAdventure()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, System.IO.Path.Combine(assets, Host.Program.ShippedSave));
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            Host.Program.Frame(contexts);
+            var aleah = adventure.Commanders.All.Single(x => x.TeamId == 0);
+            var ambertina = adventure.Commanders.All.Single(x => x.TeamId == 1);
+            var results = new List<IBattleResult>();
+            client.OnResponseExecuted += response => { if (response is BattleResultCommand.Response result) results.Add(result.Result); };
+
+            client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
+            client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, ambertina.Id));
+            Host.Program.Frame(contexts);
+            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
+            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            // The client plays the responses out once the adventure's view has walked the commander.
+            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
+            do
+            {
+                Host.Program.Frame(contexts);
+            }
+            while (waiter.IsWaiting);
+            // The battle's view scene loads on top of the adventure and shows both troops.
+            contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(SongsOfConquest.Client.Menu.Loading.SceneType.Battle.SceneName, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            var views = contexts["ClientBattleView"].Container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>();
+            Assert.All(battle.Troops.All, troop => Assert.True(views.HasTroopView(troop.Id)));
+            clientBattle.Commands.Ready();
+            Assert.Equal(new[] { aleah.Id, ambertina.Id }, new[] { battle.Commanders.Attacker.Id, battle.Commanders.Defender.Id });
+            var attacks = new List<int>();
+            battle.Commands.OnAttack += payload => attacks.Add(battle.Troops.Get(payload.AttackerId).TeamId);
+            var human = battle.Troops.All.Single(x => x.TeamId == 0);
+            var ai = battle.Troops.All.Single(x => x.TeamId == 1);
+            var aiStart = ai.Position;
+
+            // The player acts once the client has played out every turn the server began.
+            var turns = new int[2];
+            var castTurn = -1;
+            battle.Commands.OnNewTurn += _ => turns[0]++;
+            clientBattle.Commands.OnNewTurn += _ => turns[1]++;
+            // Advance adds 2 movement to the troop it is cast on, on server and client.
+            for (var frame = 0; frame < 3000 && results.Count == 0; frame++)
+            {
+                Host.Program.Frame(contexts);
+                if (!battle.IsBattleActive || turns[0] != turns[1] || waiter.IsWaiting || clientBattle.Teams.Current.Id != 0)
+                {
+                    continue;
+                }
+                var movement = human.Stats.Movement.GetValue();
+                var cast = new List<Vector2Int> { human.Position };
+                if (castTurn != turns[0] && clientBattle.Commands.CanCastSpell(0, SpellTypes.Advance, cast))
+                {
+                    castTurn = turns[0];
+                    clientBattle.Commands.CastSpell(0, SpellTypes.Advance, cast);
+                    Assert.Equal(movement + 2, human.Stats.Movement.GetValue());
+                    for (var wait = 0; wait < 300 && clientBattle.Troops.Get(human.Id).Stats.Movement.GetValue() != movement + 2; wait++)
+                    {
+                        Host.Program.Frame(contexts);
+                    }
+                    Assert.Equal(movement + 2, clientBattle.Troops.Get(human.Id).Stats.Movement.GetValue());
+                }
+                if (clientBattle.Commands.CanAttack(human.Id, ai.Position))
+                {
+                    clientBattle.Commands.Attack(human.Id, ai.Position);
+                    continue;
+                }
+                var moves = Enumerable.Range(0, 120).Select(i => new Vector2Int(i % 12, i / 12)).Where(p => clientBattle.Commands.CanMove(human.Id, p));
+                clientBattle.Commands.Move(human.Id, moves.OrderBy(p => Vector2Int.Distance(p, ai.Position)).First());
+            }
+
+            Assert.False(battle.IsBattleActive);
+            Assert.NotEqual(aiStart, ai.Position);
+            Assert.Contains(0, attacks);
+            Assert.Contains(1, attacks);
+            Assert.Single(results);
+            // The result screen finalizes the battle: the loser's commander is killed and the
+            // winner's army keeps the troops it has left.
+            clientAdventure.Commands.FinalizeBattle();
+            for (var frame = 0; frame < 600 && !clientBattle.IsBattleFinalized; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            var (winner, loser, survivor) = human.Stats.Size > 0 ? (aleah, ambertina, human) : (ambertina, aleah, ai);
+            foreach (ICommonAdventureFacade side in new ICommonAdventureFacade[] { adventure, clientAdventure })
+            {
+                Assert.False(side.Commanders.Get(loser.Id).IsAlive);
+                Assert.True(side.Commanders.Get(winner.Id).IsAlive);
+                Assert.Empty(side.Troops.GetForCommander(loser.Id));
+                Assert.Equal(survivor.Stats.Size, side.Troops.Get(survivor.ParentTroopId).Stats.Size);
+            }
+            Assert.True(clientBattle.IsBattleFinalized);
             Host.Program.Stop(contexts);
         }
     }
