@@ -27,11 +27,8 @@ using Zenject;
 namespace SongsOfConquest.Server.Battle
 {
     /// <summary>
-    /// Binds the server side of a battle in the battle's container: the battle state, the server
-    /// battle facades that work on it, the battle map (provider, manager, cartography, caches and
-    /// pathfinding), the battle trigger system, the spell handler, the reactive systems that keep
-    /// the turn queue up to date, and the battle AI. The command handlers run on the server's
-    /// container, so the contracts they inject are also bound there, resolved from this container.
+    /// Binds the server side of a battle and passes what the server's command handlers inject up
+    /// to the server's container.
     /// </summary>
     public class ServerBattleInstaller : Installer<ServerBattleInstaller>
     {
@@ -42,19 +39,13 @@ namespace SongsOfConquest.Server.Battle
 
         public override void InstallBindings()
         {
-            BattleLookupsInstaller.Install(Container);
-
-            // One battle state per battle container; ReplaceState copies a new battle into it, so
-            // every facade keeps working on the same instance.
-            Container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
-
-            InstallMap(Container);
+            InstallState(Container);
             Container.BindInterfacesAndSelfTo<CartographyAdapter>().AsSingle();
             InstallFacades();
             InstallSystems();
 
             // The battle AI reads the battle regions, which the region manager builds with the
-            // adventure's facade; without an adventure there is no battle AI.
+            // adventure's facade.
             if (Container.HasBinding<ICommonAdventureFacade>())
             {
                 if (!Container.HasBinding<IAiSettings>())
@@ -86,16 +77,25 @@ namespace SongsOfConquest.Server.Battle
         }
 
         /// <summary>
-        /// The battle map bindings both sides share: provider, manager, cartography converter,
-        /// caches and pathfinding over the map held by the bound battle state.
+        /// What both sides' battle containers bind alike: the lookups, one battle state (a new
+        /// battle is copied into it), its map, and what reads the state.
         /// </summary>
+        public static void InstallState(DiContainer container)
+        {
+            BattleLookupsInstaller.Install(container);
+            container.Bind<IBattleState>().FromInstance(new BattleState(0)).AsSingle();
+            InstallMap(container);
+            container.Bind(typeof(IArtifactProvider), typeof(IResearchProvider))
+                .FromMethod(context => context.Container.Resolve<IBattleState>()).AsSingle();
+            container.Bind<ICommonBattleBacteriaFacade>().To<CommonBattleBacteriaFacade>().AsSingle();
+            container.Bind<ITroopAbilityUtility>().To<TroopAbilityUtility>().AsSingle();
+        }
+
         public static void InstallMap(DiContainer container)
         {
-            // The battle map lives in the battle state; the manager queues edits to it.
             container.Bind<IMapProvider>().To<BattleMapProvider>().AsSingle();
             container.Bind<IMapManager>().To<MapManager>().AsSingle();
             container.Bind<IMapEntityMapCache>().To<BattleMapEntityCache>().AsSingle();
-            // Battles are fought on hex tiles.
             container.Bind<ICartographyConverter>().To<CartographyConverter>().AsSingle()
                 .WithArguments(TranslatorType.Flat, ChunkSize);
             container.Bind<IStaticMapCache>().To<BattleStaticMapCache>().AsSingle();
@@ -119,30 +119,21 @@ namespace SongsOfConquest.Server.Battle
             Container.BindInterfacesTo<ServerBattleTroopFacade>().AsSingle();
             Container.BindInterfacesTo<ServerBattleQueueFacade>().AsSingle();
             Container.BindInterfacesTo<ServerBattleMapEntityFacade>().AsSingle();
-            // The level facade also reads and writes the map, but the map contracts above stay
-            // with the provider and manager it wraps.
             Container.Bind(typeof(IServerBattleLevelFacade), typeof(ICommonBattleLevelFacade))
                 .To<ServerBattleLevelFacade>().AsSingle();
             Container.BindInterfacesTo<ServerBattleCommandsFacade>().AsSingle();
             Container.Bind<ICommonBattleSpellFacade>().To<ServerBattleSpellFacade>().AsSingle();
-            Container.Bind<ICommonBattleBacteriaFacade>().To<CommonBattleBacteriaFacade>().AsSingle();
             Container.Bind(typeof(IServerArtifactFacade), typeof(IArtifactFacade)).To<ServerArtifactFacade>().AsSingle();
             Container.Bind(typeof(IServerResearchFacade), typeof(IResearchFacade)).To<ServerResearchFacade>().AsSingle();
-            Container.Bind(typeof(IArtifactProvider), typeof(IResearchProvider))
-                .FromMethod(context => context.Container.Resolve<IBattleState>()).AsSingle();
             Container.Bind<IBattle>().To<Battle>().AsSingle();
             Container.Bind<IBattleStateFactory>().To<BattleStateFactory>().AsSingle();
         }
 
         private void InstallSystems()
         {
-            // BattleTriggerSystemInstaller, after this installer in the scene, binds the battle's
-            // ITriggerSystem; command handlers ask for it by the id "battle".
             Container.Bind<ITriggerSystem>().WithId("battle").FromResolve().AsCached();
-            // The battle's effect system (BattleBacteriaSystemInstaller) by the id "battle".
             Container.Bind<IBacteriaSystem>().WithId("battle").FromResolve().AsCached();
             Container.Bind(typeof(IServerSpellHandler), typeof(ICommonSpellHandler)).To<ServerSpellHandler>().AsSingle();
-            Container.Bind<ITroopAbilityUtility>().To<TroopAbilityUtility>().AsSingle();
             Container.BindInterfacesAndSelfTo<UpdateBattleQueueReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<OverwatchTroopAbilityReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<AurasReactiveAndTriggerSystem>().AsSingle();
@@ -154,15 +145,9 @@ namespace SongsOfConquest.Server.Battle
             Container.BindInterfacesAndSelfTo<SongTroopAbilityReactiveSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<ZoneOfControlTriggerSystem>().AsSingle();
             Container.BindInterfacesAndSelfTo<BacteriasOfConquest.Server.Battle.BacteriaTroopAbilityReactiveSystem>().AsSingle();
-            // Runs the battle's reactive systems on each executed command and frame.
             Container.BindInterfacesAndSelfTo<ServerSystem.ReactiveSystemManager>().AsSingle();
         }
 
-        /// <summary>
-        /// The server's command processor creates the command handlers through the server's
-        /// container, which cannot see this child container. The battle contracts those handlers
-        /// inject are bound there too, each resolved from this container when first asked for.
-        /// </summary>
         private void ExportToServer()
         {
             var battle = Container;
@@ -172,19 +157,27 @@ namespace SongsOfConquest.Server.Battle
                 return;
             }
 
-            server.Bind<ICommonBattleFacade>().FromMethod(_ => battle.Resolve<ICommonBattleFacade>()).AsSingle();
+            Export(battle, server);
             server.Bind<IServerBattleFacade>().FromMethod(_ => battle.Resolve<IServerBattleFacade>()).AsSingle();
             server.Bind<ITriggerSystem>().WithId("battle").FromMethod(_ => battle.ResolveId<ITriggerSystem>("battle")).AsSingle();
             server.Bind<IBacteriaSystem>().WithId("battle").FromMethod(_ => battle.ResolveId<IBacteriaSystem>("battle")).AsSingle();
             server.Bind<IServerSpellHandler>().FromMethod(_ => battle.Resolve<IServerSpellHandler>()).AsSingle();
-            server.Bind<ICommonSpellHandler>().FromMethod(_ => battle.Resolve<ICommonSpellHandler>()).AsSingle();
-            server.Bind<ITroopAbilityUtility>().FromMethod(_ => battle.Resolve<ITroopAbilityUtility>()).AsSingle();
             server.Bind<BattlePathfinderMapCache>().FromMethod(_ => battle.Resolve<BattlePathfinderMapCache>()).AsSingle();
             server.Bind<BattlePointsInPath>().FromMethod(_ => battle.Resolve<BattlePointsInPath>()).AsSingle();
             server.Bind<BattlePointsWithinReach>().FromMethod(_ => battle.Resolve<BattlePointsWithinReach>()).AsSingle();
             server.Bind<IBattleStatisticsManager>().FromMethod(_ => battle.Resolve<IBattleStatisticsManager>()).AsSingle();
             server.Bind<IBattleStateFactory>().FromMethod(_ => battle.Resolve<IBattleStateFactory>()).AsSingle();
-            BattleLookupsInstaller.Export(battle, server);
+        }
+
+        /// <summary>
+        /// What both sides' command handlers inject from the battle.
+        /// </summary>
+        public static void Export(DiContainer battle, DiContainer processor)
+        {
+            BattleLookupsInstaller.ExportOne<ICommonBattleFacade>(battle, processor);
+            BattleLookupsInstaller.ExportOne<ICommonSpellHandler>(battle, processor);
+            BattleLookupsInstaller.ExportOne<ITroopAbilityUtility>(battle, processor);
+            BattleLookupsInstaller.Export(battle, processor);
         }
     }
 }
