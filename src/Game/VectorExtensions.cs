@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Fennelia.Grid;
 using Unity.Mathematics;

@@ -1,6 +1,5 @@
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Research;
 using SongsOfConquest.Common.Spells;
 

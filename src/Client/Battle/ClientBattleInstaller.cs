@@ -1,17 +1,13 @@
 using Fennelia.Cartography;
-using Fennelia.Utilities;
 using SongsOfConquest.Client.Battle.Facade;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
-using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Spells;
 using Fennelia.Networking;
 using SongsOfConquest.Server.Battle;
-using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 using Zenject;
 

@@ -1,5 +1,4 @@
 using Fennelia.Networking;
-using Fennelia.Cartography.Converter;
 using Fennelia.Grid;
 using Fennelia.Pathfinding;
 using Fennelia.Utilities.Criteria;
@@ -8,12 +7,9 @@ using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Client.Menu;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Global;
-using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Adventure;
 using SongsOfConquest.Server.Gamestate;

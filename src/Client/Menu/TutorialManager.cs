@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
-using SongsOfConquest.Common;
 
 namespace SongsOfConquest.Client.Menu
 {

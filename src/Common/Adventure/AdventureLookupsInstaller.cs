@@ -1,4 +1,3 @@
-using Fennelia.Cartography;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Artifacts;
 using SongsOfConquest.Common.Bacterias;

@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Bacterias;
 
 namespace SongsOfConquest.Common.Gamestate
 {

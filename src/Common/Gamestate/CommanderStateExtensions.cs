@@ -1,5 +1,4 @@
 using SongsOfConquest.Common.Levels;
-using SongsOfConquest.Common.Skills;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Gamestate

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Fennelia.Grid;
 using Unity.Mathematics;
 using UnityEngine;

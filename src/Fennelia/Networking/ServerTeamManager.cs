@@ -1,4 +1,3 @@
-using System.Linq;
 using Fennelia.Networking.Commands;
 using Zenject;
 

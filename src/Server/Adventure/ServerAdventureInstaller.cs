@@ -1,5 +1,4 @@
 using Fennelia.Cartography;
-using Fennelia.Cartography.Converter;
 using Fennelia.Grid;
 using Fennelia.Networking;
 using Fennelia.Pathfinding;
@@ -26,7 +25,6 @@ using SongsOfConquest.Server.Gamestate.Facade;
 using SongsOfConquest.Server.Game;
 using SongsOfConquest.Server.ServerSystem;
 using SongsOfConquest.Utilities;
-using UnityEngine;
 using Zenject;
 
 namespace SongsOfConquest.Server.Adventure

@@ -4,10 +4,8 @@ using SongsOfConquest.Common;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.Faction;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Common.Skills;
 using SongsOfConquest.Common.Spells;
 using Zenject;
 

@@ -7,11 +7,9 @@ using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Battle;
-using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Battle.States;
-using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Common.Spells;
@@ -21,7 +19,6 @@ using SongsOfConquest.Server.Entities;
 using SongsOfConquest.Server.Battle.Facade;
 using SongsOfConquest.Server.Spells;
 using SongsOfConquest.Common.Gamestate;
-using UnityEngine;
 using Zenject;
 
 namespace SongsOfConquest.Server.Battle

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using SongsOfConquest.Client.UI;
 
 namespace SongsOfConquest.Client.Menu.Tooltip
 {

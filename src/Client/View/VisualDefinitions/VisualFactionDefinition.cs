@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Gamestate;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.View.VisualDefinitions

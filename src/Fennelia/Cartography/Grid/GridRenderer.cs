@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Fennelia.Cartography.Effects;
 using Unity.Mathematics;

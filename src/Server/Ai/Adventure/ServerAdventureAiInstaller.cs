@@ -1,9 +1,7 @@
 using Fennelia.Utilities;
-using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Battle;
-using SongsOfConquest.Server.Ai;
 using Zenject;
 
 namespace SongsOfConquest.Server.Ai.Adventure

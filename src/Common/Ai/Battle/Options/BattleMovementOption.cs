@@ -1,4 +1,3 @@
-using Fennelia.UtilityAI;
 using Fennelia.Utilities;
 using SongsOfConquest.Common.Battle;
 using UnityEngine;

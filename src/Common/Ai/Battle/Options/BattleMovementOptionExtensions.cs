@@ -1,7 +1,6 @@
 using System.Linq;
 using Fennelia.Cartography;
 using SongsOfConquest.Common.Battle;
-using Unity.Mathematics;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Ai.Battle.Options
