@@ -13,6 +13,7 @@ using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server;
+using SongsOfConquest.Server.Adventure.Map.Provider;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;
 
@@ -33,6 +34,7 @@ namespace Host
             var adventure = container.Resolve<IServerAdventureFacade>();
             adventure.Level.ReplaceMap(new MapFormat(16, 16), true, false);
             adventure.Level.StartInfo.Mode = AdventureGameMode.Skirmish;
+            adventure.Level.StartInfo.MapProviderData = new MapProviderData { name = "Skirmish", type = MapProviderType.Internal, path = Program.ShippedSave };
             adventure.SetGameMode(GameMode.Adventure);
             adventure.Teams.Create(0, (int)TeamColor.Blue, 1, "Player", Gold(1000), 9);
             var computer = adventure.Teams.Create(1, (int)TeamColor.Red, 2, "Computer", Gold(1000), 9);

@@ -130,7 +130,8 @@ namespace Host
         /// Sets the server's adventure up from a saved game: the file through the game's file
         /// serializer, the state through the server facade's load, the saved teams to the local
         /// client and the AI, then exploration for a game not yet begun, the client's request for the
-        /// state, the setup, and the start of the game on every peer.
+        /// state, the setup, the start of the game on every peer, the view, and the client's report that its
+        /// sync is complete.
         /// </summary>
         private static void LoadGame(Dictionary<string, SceneContext> contexts, string save)
         {
@@ -181,6 +182,7 @@ namespace Host
             Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
             // The adventure's view is loaded once the state has reached the client, as the menu's sync loads it.
             SceneManager.LoadSceneAsync(AdventureViewScene, LoadSceneMode.Additive);
+            client.SendRequest(new SyncAdventureStateCompleteCommand.Request());
         }
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
