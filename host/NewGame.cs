@@ -1,6 +1,4 @@
-// The writer of the save the start ships (assets/saves/Skirmish.sav): the plainest game, made with the
-// game's own classes and written by the game's file serializer as plain text.
-// Run: dotnet run --project host -- new assets/saves/Skirmish.sav
+// Writes the save the start ships: dotnet run --project host -- new assets/saves/Skirmish.sav
 using System.Collections.Generic;
 using System.IO;
 using SongsOfConquest;
@@ -21,10 +19,7 @@ namespace Host
     public static class NewGame
     {
         /// <summary>
-        /// A 16 by 16 map; team 0 (Arleon) for the local client and team 1 (Loth) for the AI, each
-        /// in its own partnership with 1000 gold, a town and a camp with its starting commander
-        /// (Aleah, Ambertina), and the neutral team 8; beside the human commander the human team's
-        /// research library and an artifact; the turns in team order.
+        /// A 16 by 16 map: a human and an AI team, each with a town and a camp, and the neutral team.
         /// </summary>
         public static void Write(string assets, string save)
         {

@@ -1,8 +1,4 @@
-// The start: does the engine's part and no more. It creates the scene contexts the way the engine's
-// scene context does, runs the project's installers that are in the build (their serialized settings
-// read from assets/installers/<Installer>.json), resolves and initializes what they bind, loads the
-// adventure's scene and the saved game as the menu would, runs the frame loop for the number of frames
-// given on the command line, and disposes.
+// The start: does the engine's part (scene contexts, installers, frame loop) and no more.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,10 +49,7 @@ namespace Host
         }
 
         /// <summary>
-        /// Runs the scenes of assets/host/scenes.json in order; a scene with a parent gets a child
-        /// container of that scene's container. The scenes of an engine scene ("Scene") run when
-        /// the engine loads it; the start loads the adventure's through the game's scene loader and
-        /// then, if a save is given, the game from it.
+        /// Runs the scenes of assets/host/scenes.json, loads the adventure's scene and the saved game.
         /// </summary>
         public static Dictionary<string, SceneContext> Start(string assets, string save = null)
         {
@@ -64,8 +57,7 @@ namespace Host
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             SceneManager.sceneLoaded -= _sceneLoaded;
-            // The engine starts in a scene of its own, without what an earlier start left in its
-            // scenes.
+            // Each start begins in a new scene, as the engine starts.
             SceneManager.LoadSceneAsync("Main");
             _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets);
             SceneManager.sceneLoaded += _sceneLoaded;
@@ -127,10 +119,7 @@ namespace Host
         }
 
         /// <summary>
-        /// Sets the server's adventure up from a saved game: the file through the game's file
-        /// serializer, the state through the server facade's load, the saved teams to the local
-        /// client and the AI, then exploration for a game not yet begun, the client's request for the
-        /// state, the setup, and the start of the game on every peer.
+        /// Sets the server's adventure up from a saved game and starts it on every peer.
         /// </summary>
         private static void LoadGame(Dictionary<string, SceneContext> contexts, string save)
         {
@@ -220,10 +209,7 @@ namespace Host
         }
 
         /// <summary>
-        /// Imports the files under assets/Resources as the engine imports its assets: data assets
-        /// (.asset), materials (.mat), images as textures, prefabs (.prefab) as blank objects with the
-        /// components they name, other files as text assets (.bytes with their bytes as they are),
-        /// each under its path without extension. An asset already registered under a path stays.
+        /// Imports the files under assets/Resources as the engine imports its assets.
         /// </summary>
         private static void ImportResources(string folder)
         {
@@ -265,9 +251,7 @@ namespace Host
                 }
                 else if (Path.GetExtension(file) == ".prefab")
                 {
-                    // A prefab whose art nothing supplies: a blank object carrying the components
-                    // the file names (one a line), kept out of the scenes and the frame loop as an
-                    // asset is (under an inactive holder).
+                    // A blank object carrying the components the file names, under an inactive holder.
                     if (prefabs == null)
                     {
                         prefabs = new GameObject("Prefabs");

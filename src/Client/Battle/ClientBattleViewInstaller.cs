@@ -14,12 +14,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Battle
 {
     /// <summary>
-    /// Binds the views of the battlefield in the battle scene: the cartography that draws the
-    /// field, the troop views (a pool of troop view prefabs, each with its own context running the
-    /// troop view installer) and their status panels, the view manager over them, the map
-    /// entities' views, what plays the battle's commands out on them, and the battle camera
-    /// controller on its rig. The battle facades they read are bound by the battle's own
-    /// installer.
+    /// Binds the views of the battlefield in the battle scene and the battle camera.
     /// </summary>
     public class ClientBattleViewInstaller : MonoInstaller<ClientBattleViewInstaller>
     {
@@ -58,7 +53,7 @@ namespace SongsOfConquest.Client.Battle
             Container.Bind<ISpecialEffectsManifest>().FromInstance(_specialEffectsManifest).AsSingle();
             Container.Bind<IGroundSpecialEffectMappings>().FromInstance(_groundEffectMappings).AsSingle();
 
-            // The battle map's entities; a view prefab nothing supplies is a blank view object.
+            // The battle map's entities.
             Container.BindFactoryCustomInterface<IMapEntityView, MapEntityViewFactory, IMapEntityViewFactory>()
                      .To<MapEntityViewBehavior>().FromNewComponentOnNewGameObject();
             Container.BindInterfacesAndSelfTo<BattleMapEntityViewManager>().AsSingle();
@@ -66,7 +61,6 @@ namespace SongsOfConquest.Client.Battle
                      .FromComponentInNewPrefab(PoolPrefab(_mapEntityStatusPrefab, "BattleMapEntityViewStatus"));
             Container.BindInterfacesAndSelfTo<BattleMapEntityViewStatusManager>().AsSingle();
 
-            // What the troop views play out: the commands' animations, damage numbers and effects.
             Container.BindInterfacesAndSelfTo<BattleSignals>().AsSingle();
             Container.BindInterfacesAndSelfTo<BattleTroopViewPuppetMaster>().AsSingle();
             var damageIndicatorPrefab = PoolPrefab(_damageIndicatorPrefab, "BattleDamageIndicator");
@@ -81,8 +75,7 @@ namespace SongsOfConquest.Client.Battle
             Container.BindInterfacesAndSelfTo<BattleDamageNumberManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<BattleEffectsSystem>().AsSingle();
 
-            // A rig or camera settings not assigned in the scene get a blank rig and the default
-            // camera settings. The battle camera does not zoom.
+            // A rig or camera settings not assigned in the scene get a blank rig and the defaults.
             _cameraSettings.CameraRigTransform = PlaceholderAssets.OrPlaceholder(_cameraSettings.CameraRigTransform, "CameraRig");
             if (_cameraSettings.MouseKeyboard == null)
             {
@@ -96,8 +89,7 @@ namespace SongsOfConquest.Client.Battle
         }
 
         /// <summary>
-        /// The assigned prefab of a pool's items, or a blank placeholder carrying a T, inactive as
-        /// the pool's items are until spawned.
+        /// The assigned prefab of a pool's items, or an inactive blank placeholder carrying a T.
         /// </summary>
         private static GameObject PoolPrefab<T>(T assigned, string name) where T : Component
         {
@@ -111,8 +103,7 @@ namespace SongsOfConquest.Client.Battle
         }
 
         /// <summary>
-        /// A blank troop view prefab: its own context running the troop view installer on its
-        /// world and container transforms, and the container the pool hands out.
+        /// A blank troop view prefab with its own context running the troop view installer.
         /// </summary>
         private static GameObject CreateTroopViewPlaceholder()
         {
@@ -120,7 +111,6 @@ namespace SongsOfConquest.Client.Battle
             prefab.SetActive(false);
             var context = prefab.AddComponent<GameObjectContext>();
             var installer = prefab.AddComponent<BattleTroopViewInstaller>();
-            // The unit's figure goes into the container, under the view's world transform.
             installer.WorldTransform = new GameObject("WorldTransform").AddComponent<UnityTransform>();
             installer.WorldTransform.transform.SetParent(prefab.transform, false);
             installer.ContainerTransform = new GameObject("ContainerTransform").AddComponent<UnityTransform>();

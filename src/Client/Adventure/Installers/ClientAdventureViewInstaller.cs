@@ -22,10 +22,7 @@ using Zenject;
 namespace SongsOfConquest.Client.Adventure.Installers
 {
     /// <summary>
-    /// Binds the views of the adventure map in the adventure scene: the selection of the player,
-    /// the cartography that draws the map (fed by the cartography installer), the commander and
-    /// map entity views, the adventure camera controller on its rig and the player's controller.
-    /// The adventure facades they read are bound by the adventure's own installer.
+    /// Binds the views of the adventure map, its camera and the player's controller.
     /// </summary>
     public class ClientAdventureViewInstaller : MonoInstaller<ClientAdventureViewInstaller>
     {
@@ -62,10 +59,7 @@ namespace SongsOfConquest.Client.Adventure.Installers
                      .FromComponentInNewPrefab(_commanderViewPrefab != null ? _commanderViewPrefab.gameObject : CreateCommanderViewPlaceholder());
             Container.BindInterfacesAndSelfTo<CommanderViewManager>().AsSingle();
 
-            // A rig or camera settings not assigned in the scene get a blank rig and the default
-            // camera settings. The blank rig carries the zoom, its swivel holding its stick holding
-            // its virtual camera; the container makes it, as the scene's context injects a scene
-            // object before it wakes.
+            // A rig or camera settings not assigned in the scene get a blank rig and the defaults.
             if (_cameraSettings.CameraRigTransform == null)
             {
                 var rig = PlaceholderAssets.OrPlaceholderPrefab<CameraZoomer>(null, "CameraRig");
@@ -90,8 +84,7 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesTo<AdventureMapEntityViewManager>().AsSingle();
             Container.BindInterfacesTo<CommanderMovementDetector>().AsSingle();
 
-            // The event system, the menus, the cursor, the grid and the path drawn over the map are
-            // scene objects nothing in the tree supplies.
+            // Scene objects nothing in the tree supplies.
             PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
             Container.Bind<IMenuSystem>().FromInstance(PlaceholderAssets.Blank<IMenuSystem>()).AsSingle();
             Container.Bind<IAdventureMenuSystem>().FromInstance(PlaceholderAssets.Blank<IAdventureMenuSystem>()).AsSingle();
@@ -106,7 +99,6 @@ namespace SongsOfConquest.Client.Adventure.Installers
             }
             Container.BindInstance(_mapEntityHighlightSettings);
 
-            // The player's side: the highlights, path, cursor and grid the controller drives.
             Container.BindInterfacesTo<ObjectRaycaster>().AsSingle();
             Container.BindInterfacesTo<MapEntityHighlightUtility>().AsSingle();
             Container.BindInterfacesTo<CommanderHighlightUtility>().AsSingle();
@@ -114,7 +106,6 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesAndSelfTo<AdventureHighlightManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureCursorManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<AdventureGridManager>().AsSingle();
-            // The controller of the device the player uses.
             if (Container.Resolve<IInputManager>().CurrentInputMode == InputMode.Gamepad)
             {
                 Container.Bind<IAdventureTooltipManager>().FromInstance(PlaceholderAssets.Blank<IAdventureTooltipManager>()).AsSingle();
@@ -128,7 +119,6 @@ namespace SongsOfConquest.Client.Adventure.Installers
             Container.BindInterfacesTo<DynamicAdventureSelector>().AsSingle();
             Container.BindInterfacesTo<CommanderCameraFollower>().AsSingle();
 
-            // The selection's sounds and the end of turn read the player's selection.
             Container.BindInterfacesAndSelfTo<AdventureSelectionSoundManager>().AsSingle();
             Container.Bind<BuildMapEntityActionProvider>().WithId("SmallBuildSiteActionProvider").FromInstance(OrBlank(_smallBuildSiteActionProvider));
             Container.Bind<BuildMapEntityActionProvider>().WithId("MediumBuildSiteActionProvider").FromInstance(OrBlank(_mediumBuildSiteActionProvider));
@@ -136,17 +126,13 @@ namespace SongsOfConquest.Client.Adventure.Installers
             CommonEndTurnProvider.InstallBindings(Container);
         }
 
-        /// <summary>
-        /// The assigned data asset, or a blank one where the scene assigns none.
-        /// </summary>
         private static T OrBlank<T>(T assigned) where T : ScriptableObject
         {
             return assigned != null ? assigned : ScriptableObject.CreateInstance<T>();
         }
 
         /// <summary>
-        /// A blank commander view prefab: its own context running the commander view installer,
-        /// and the container the pool hands out.
+        /// A blank commander view prefab with its own context running the commander view installer.
         /// </summary>
         private static GameObject CreateCommanderViewPlaceholder()
         {
