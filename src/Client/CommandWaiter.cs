@@ -9,9 +9,7 @@ using UnityEngine;
 namespace SongsOfConquest.Client
 {
     /// <summary>
-    /// The client's command waiter. It is the gate of the client's command processor: a queued
-    /// response is executed only when no wait is running, and a response type with a pending
-    /// WaitForType delay first starts that delay. Time is read from the engine clock.
+    /// The client's command waiter, the gate of the client's command processor.
     /// </summary>
     public class CommandWaiter : ICommandWaiter, IResponseExecutionGate
     {

@@ -4,9 +4,7 @@ using Fennelia.Utilities;
 namespace SongsOfConquest.Client
 {
     /// <summary>
-    /// Holds back the client's queued command responses while the view shows something (an
-    /// animation, a tutorial, a camera move), so the next state change is not shown before the
-    /// previous one has finished.
+    /// Holds back the client's queued command responses while the view shows something.
     /// </summary>
     public interface ICommandWaiter
     {

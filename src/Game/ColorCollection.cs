@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The colours of a team, faction or menu theme: the main colour, the one that goes with it and a
-/// dark shade. It lives in the global namespace, where every user (some name it as
-/// global::ColorCollection) finds it.
+/// The colours of a team, faction or menu theme.
 /// </summary>
 [Serializable]
 public class ColorCollection

@@ -9,9 +9,7 @@ namespace SongsOfConquest
         private static readonly ContentProfileType[] _singleProfiles = CollectSingleProfiles();
 
         /// <summary>
-        /// True when the given content profile shares at least one profile with this one, e.g. a
-        /// blueprint marked StartingMap | EmbarkMap is included in the EmbarkMap profile. Content
-        /// with no profile (None) is included nowhere.
+        /// True when the given content profile shares at least one profile with this one.
         /// </summary>
         public static bool IsIncludedInProfile(this ContentProfileType profile, ContentProfileType other)
         {

@@ -81,10 +81,7 @@ namespace SongsOfConquest
         }
 
         /// <summary>
-        /// An element drawn with a chance proportional to its weight, from the seed: the same seed
-        /// over the same sequence picks the same element. Elements weighing zero or less are never
-        /// drawn; when none weighs more than zero the first element is returned. Throws when there
-        /// is none.
+        /// An element drawn from the seed with a chance proportional to its weight.
         /// </summary>
         public static T RandomElementByWeight<T>(this IEnumerable<T> source, Func<T, float> weightSelector, int seed)
         {

@@ -1,9 +1,7 @@
 namespace SongsOfConquest
 {
     /// <summary>
-    /// Identifies a faction; the number is the faction index used by teams and faction definitions
-    /// (0 is the neutral faction, 1 to 5 are the playable factions). Negative values are choices
-    /// that are not a faction yet.
+    /// Identifies a faction by its index (0 is neutral); negative values are not a faction yet.
     /// </summary>
     public enum FactionTypes
     {

@@ -4,9 +4,7 @@ using Fennelia.Utilities;
 namespace SongsOfConquest
 {
     /// <summary>
-    /// Shows a field in the level editor under the given localization path. The field is offered
-    /// only in the content profiles it is marked with (every profile by default); a nested field
-    /// is drawn with its own fields inside it.
+    /// Shows a field in the level editor under the given localization path.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = false, Inherited = true)]
     public class LevelEditorAttribute : Attribute

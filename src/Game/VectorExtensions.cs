@@ -4,9 +4,7 @@ using Unity.Mathematics;
 using UnityEngine;
 
 /// <summary>
-/// Grid helpers on map points. Battle maps are hex grids in offset rows (odd rows shifted half a
-/// hex towards +x); adventure maps are square grids where a tile touches its eight surrounding
-/// tiles.
+/// Grid helpers on map points: battle maps are hex grids in offset rows, adventure maps square.
 /// </summary>
 public static class VectorExtensions
 {

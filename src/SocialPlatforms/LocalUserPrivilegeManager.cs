@@ -5,9 +5,7 @@ using Cysharp.Threading.Tasks;
 namespace SongsOfConquest.SocialPlatforms
 {
     /// <summary>
-    /// Privileges of the local offline user. Platform privileges such as online multiplayer come
-    /// with a platform account or subscription, which the offline user does not have, so every
-    /// request is refused.
+    /// Privileges of the local offline user, who has no platform account: every request is refused.
     /// </summary>
     public class LocalUserPrivilegeManager : IUserPrivilegeManager
     {

@@ -6,9 +6,7 @@ using Cysharp.Threading.Tasks;
 namespace SongsOfConquest.SocialPlatforms
 {
     /// <summary>
-    /// Players met in sessions, kept in memory under the names they reported. Without a platform
-    /// friends list nobody is blocked or muted, so every permission is granted; the names of the
-    /// most recent co-players are remembered.
+    /// Players met in sessions, kept in memory; without a platform friends list nobody is blocked.
     /// </summary>
     public class LocalUserRelationshipManager : IUserRelationshipManager
     {

@@ -7,9 +7,7 @@ using UnityEngine;
 namespace SongsOfConquest.Tools
 {
     /// <summary>
-    /// Builds the enum of a list of assets: every asset keeps the id saved for it in the
-    /// GUID2Id list, and an asset seen for the first time gets the next unused id. An asset's key
-    /// is its name, the identity an asset keeps from one run to the next.
+    /// Builds the enum of a list of assets, keeping the ids saved in the GUID2Id list.
     /// </summary>
     public static class AbstractManifestUtilities<T> where T : UnityEngine.Object
     {

@@ -4,9 +4,7 @@ using UnityEngine;
 namespace SongsOfConquest.Utilities
 {
     /// <summary>
-    /// The display's resolutions, largest first and one entry per size (the highest refresh
-    /// rate). Windows must be smaller than the display in both directions; when none is, the
-    /// full-screen list is used.
+    /// The display's resolutions, largest first and one entry per size.
     /// </summary>
     public class ResolutionRetriever : IResolutionRetriever
     {

@@ -5,9 +5,8 @@ using UnityEngine;
 namespace SongsOfConquest.Adventure.Map
 {
     /// <summary>
-    /// Holds the bundled, remote and mod blueprints by name. A later source replaces an earlier one
-    /// of the same name unless its version is older; layouts name their blueprint, "default" when
-    /// they name none.
+    /// Holds the bundled, remote and mod blueprints by name; a later source replaces an earlier one
+    /// of the same name unless its version is older.
     /// </summary>
     [CreateAssetMenu(fileName = "RandomMapGeneratorBlueprintManifest", menuName = "Commanders/Random Map Generator Blueprint Manifest")]
     public class RandomMapGeneratorBlueprintManifest : ScriptableObject, IRandomMapGeneratorBlueprintManifest

@@ -9,9 +9,7 @@ namespace SongsOfConquest.Client.Battle
     public static class AudioUnitDefinitionExtensions
     {
         /// <summary>
-        /// The attacker's ranged weapon is used for ranged damage and its melee weapon otherwise;
-        /// e.g. a slashing melee attacker hitting plate armor gives "Impact_Slashing_PlateArmor".
-        /// An attacker without a sound for that weapon gives null, so nothing is played.
+        /// The impact sound of the attacker's weapon (ranged for ranged damage) on the armor, or null.
         /// </summary>
         public static string GetImpactSoundKey(this IAudioUnitDefinition attacker, IAudioUnitDefinition target, DamageType damageType)
         {

@@ -1,10 +1,8 @@
 namespace SongsOfConquest.Client.InputManagement
 {
     /// <summary>
-    /// The layer an input registration belongs to. A registration at a blocking layer (below
-    /// RequestedAction) raises the current layer while it exists, and only registrations at or above
-    /// the current layer receive input. The layers from RequestedAction up are never blocked and
-    /// never block. The first names are the one gameplay layer under its several names.
+    /// The layer an input registration belongs to; a registration at a blocking layer (below
+    /// RequestedAction) keeps the layers under it from input.
     /// </summary>
     public enum InputLevel
     {

@@ -8,9 +8,7 @@ using Zenject;
 namespace SongsOfConquest.Client.InputManagement
 {
     /// <summary>
-    /// Reads its input source once a frame, fires the callbacks of the layers that receive input
-    /// and answers the pollers. The current layer is the highest blocking layer that has a
-    /// registration; registrations below it get nothing until it is gone.
+    /// Reads its input source once a frame and fires the callbacks of the layers that receive input.
     /// </summary>
     public class InputManager : IInputManager, ITickable, IInitializable, IDisposable
     {

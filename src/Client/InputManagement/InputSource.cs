@@ -4,9 +4,7 @@ using UnityEngine;
 namespace SongsOfConquest.Client.InputManagement
 {
     /// <summary>
-    /// Where the input manager reads input: the host (or a test) sets which actions are held,
-    /// the axis and stick values, the pointer and the device; the input manager reads it once a
-    /// frame. Current is the source the input managers read unless one is injected.
+    /// Where the input manager reads input; the host (or a test) sets it.
     /// </summary>
     public class InputSource
     {

@@ -4,9 +4,8 @@ using Fennelia.Utilities;
 namespace SongsOfConquest.Client.Menu
 {
     /// <summary>
-    /// Keeps which tutorials the player has seen. A tutorial is shown once (unless forced) and only
-    /// while tutorials are enabled; showing one marks it as seen. Nothing here draws the tutorial,
-    /// so a shown tutorial completes at once and none stays on screen.
+    /// Keeps which tutorials the player has seen; nothing draws them, so a shown tutorial completes
+    /// at once.
     /// </summary>
     public class TutorialManager : ITutorialManager
     {

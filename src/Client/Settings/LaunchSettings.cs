@@ -3,9 +3,7 @@ using System;
 namespace SongsOfConquest.Client.Settings
 {
     /// <summary>
-    /// Options read from the command line the game was started with. "-enableAiDataDump" turns on
-    /// the AI data reporting and "-elasticsearchHost VALUE" names the data store it reports to;
-    /// without them reporting stays off and the host is empty.
+    /// Options read from the command line the game was started with.
     /// </summary>
     public class LaunchSettings : ILaunchSettings
     {

@@ -6,11 +6,8 @@ using UnityEngine;
 namespace SongsOfConquest.Client.UI
 {
     /// <summary>
-    /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor:
-    /// where none was assigned (the art is missing), a plain GameObject carrying the component
-    /// the code asks for takes its place, with a blank child widget for each widget field of the
-    /// component (and of those widgets) that the prefab would have linked, and the serialized values that ship for it
-    /// (Resources/Placeholders/name, as JSON).
+    /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor, where
+    /// none was assigned, with the serialized values that ship for them (Resources/Placeholders/name).
     /// </summary>
     public static class PlaceholderAssets
     {
@@ -42,9 +39,7 @@ namespace SongsOfConquest.Client.UI
         private static GameObject _prefabs;
 
         /// <summary>
-        /// Keeps a placeholder prefab out of the loaded scene and the frame loop, as a prefab asset
-        /// is: the scene's context does not inject it and it is not updated, only the copies made
-        /// of it (it lies under an inactive holder).
+        /// Keeps a placeholder prefab out of the loaded scene and the frame loop, as a prefab asset is.
         /// </summary>
         public static GameObject AsPrefab(GameObject prefab)
         {

@@ -75,10 +75,7 @@ namespace SongsOfConquest.Common.Ai
         }
 
         /// <summary>
-        /// The adventure tuning used when no custom settings are given. The mood list is read by
-        /// slot: slot 0 for a lone commander, slots 1-2 for two commanders, slots 3 on for three
-        /// or more; commanders past the list get the fallback mood. The wanted army value follows
-        /// the strongest army quickly upwards and slowly downwards.
+        /// The adventure tuning used when no custom settings are given.
         /// </summary>
         private static Adventure.AdventureAiSettings CreateDefaultAdventureSettings()
         {

@@ -10,9 +10,7 @@ using SongsOfConquest.Server.Map;
 namespace SongsOfConquest.Common.Battle
 {
 	/// <summary>
-	/// Builds a new battle from both armies: battle copies of the teams, commanders and troops, each
-	/// troop on the spawn point its placement names (the attacker's left spawns, the defender's
-	/// right), and the battle map with its entities.
+	/// Builds a new battle from both armies, each troop on the spawn point its placement names.
 	/// </summary>
 	public class BattleStateFactory : IBattleStateFactory
 	{

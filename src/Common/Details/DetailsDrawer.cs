@@ -7,9 +7,7 @@ using UnityEngine;
 namespace SongsOfConquest.Common.Details
 {
     /// <summary>
-    /// Builds a details panel as a list of entries (one per call, in call order, with their texts,
-    /// fonts and colours) for the UI to show. Icons come from the Icons table, keyed by the
-    /// *IconKey names; a missing icon is null.
+    /// Builds a details panel as a list of entries for the UI to show.
     /// </summary>
     public class DetailsDrawer : IDetailsDrawer
     {

@@ -5,9 +5,7 @@ using UnityEngine;
 namespace SongsOfConquest.Common.Details
 {
     /// <summary>
-    /// One row of a built details panel: its kind, its position and what it shows. Text is the main
-    /// (left or header) text and SecondaryText the value, right or sub header text. A text row keeps
-    /// its text mesh, so later changes to the mesh (text, colour) show in the entry.
+    /// One row of a built details panel: its kind, its position and what it shows.
     /// </summary>
     public class DetailsEntry
     {

@@ -4,9 +4,7 @@ using SongsOfConquest.Common.Gamestate;
 namespace SongsOfConquest.Common.Entities
 {
     /// <summary>
-    /// The live adventure map entities as the map entity cache and the criteria checkers read them:
-    /// entities come from the entity manager, new ids from the adventure state like every other
-    /// state id. It sits beside the map entity facade, which itself reads the caches.
+    /// The live adventure map entities as the map entity cache and the criteria checkers read them.
     /// </summary>
     public class AdventureMapEntityProvider : IMapEntityProvider
     {

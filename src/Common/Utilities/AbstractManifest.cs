@@ -4,9 +4,7 @@ using UnityEngine;
 namespace SongsOfConquest.Common.Utilities
 {
     /// <summary>
-    /// A list of data assets of one kind. Each asset's id is its position in the list, counted
-    /// from 1 (or from 0 when StartIdGenerationAtZero); the ids also name the values of the
-    /// enum generated from the manifest.
+    /// A list of data assets of one kind; an asset's id is its position in the list.
     /// </summary>
     public abstract class AbstractManifest<T> : ScriptableObject where T : ManifestableObject
     {

@@ -6,9 +6,7 @@ using Newtonsoft.Json.Linq;
 namespace Fennelia.Analytics
 {
     /// <summary>
-    /// Serializes each event's fields to JSON and submits it to the telemetry service under the
-    /// event's key. Sampling is decided once per session: a session draws one number and sends
-    /// an importance only when the number falls below that importance's allowed share.
+    /// Submits each event's fields as JSON to the telemetry service, sampled once per session.
     /// </summary>
     public class LavaAnalytics : ILavaAnalytics
     {

@@ -7,9 +7,7 @@ using UnityEngine;
 namespace Fennelia.Cartography
 {
     /// <summary>
-    /// Settings of one cartography context: grid layout, the texture sets of terrain, water and
-    /// roads, the grid overlay, the lightmap and decal effect cameras, and how often terrain
-    /// statistics refresh.
+    /// Settings of one cartography context.
     /// </summary>
     [Serializable]
     public class CartographySettings

@@ -6,9 +6,7 @@ using UnityEngine;
 namespace Fennelia.Cartography
 {
     /// <summary>
-    /// Converts between map points and world positions and answers grid questions (neighbours,
-    /// distances, circles, lines) for one map. Map points are shifted by Offset before they are
-    /// placed in the world, so the playable map can sit inside a larger padded world.
+    /// Converts between map points and world positions and answers grid questions for one map.
     /// </summary>
     public interface ICartographyConverter : IDisposable
     {

@@ -6,9 +6,8 @@ using Newtonsoft.Json.Linq;
 namespace Fennelia.GameConfig
 {
     /// <summary>
-    /// Game config read from assets/config/gameconfig.json (with gameconfig.{environment}.json
-    /// laid over it when present). Temporary layers and set values are merged on top; lookups
-    /// walk the merged JSON along the dot-separated key.
+    /// Game config read from assets/config/gameconfig.json, with gameconfig.{environment}.json laid
+    /// over it when present.
     /// </summary>
     public class GameConfig : IGameConfig
     {

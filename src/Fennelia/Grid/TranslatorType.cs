@@ -1,9 +1,7 @@
 namespace Fennelia.Grid
 {
     /// <summary>
-    /// Layout of a map grid. Square maps connect each tile to its eight surrounding tiles; Flat maps
-    /// are hex grids in offset rows, where every odd row is shifted half a tile towards +x and
-    /// holds one tile fewer.
+    /// Layout of a map grid: Square (eight neighbours) or Flat (a hex grid in offset rows).
     /// </summary>
     public enum TranslatorType
     {

@@ -6,9 +6,7 @@ using Unity.Mathematics;
 namespace Fennelia.MapGenerator
 {
     /// <summary>
-    /// Reads the optional fields of the generator's JSON layouts and blueprints. A key counts as
-    /// missing when the token is null or not an object, when the key is absent or null, or when
-    /// its value does not convert to the asked type.
+    /// Reads the optional fields of the generator's JSON layouts and blueprints.
     /// </summary>
     public static class JTokenExtensions
     {
@@ -74,9 +72,7 @@ namespace Fennelia.MapGenerator
         }
 
         /// <summary>
-        /// Enum names (any case) or numbers under the key, as a single value or an array. A name
-        /// that is not a member becomes defaultValue; missing gives a one-element array holding
-        /// defaultValue.
+        /// Enum names (any case) or numbers under the key, as a single value or an array.
         /// </summary>
         public static TEnum[] TryGetEnumValues<TEnum>(this JToken token, string key, TEnum defaultValue) where TEnum : struct, Enum
         {

@@ -11,10 +11,8 @@ using Unity.Mathematics;
 namespace Fennelia.MapGenerator
 {
     /// <summary>
-    /// Lays out a random map from a layout: places the region origins, splits the land between
-    /// them (bigger fill, bigger region), opens guarded passages with roads between connected
-    /// regions, closes the other borders with obstacles, and picks spots for portals and items.
-    /// Generate runs the steps one by one so a caller can spread the work over frames.
+    /// Lays out a random map from a layout; Generate runs the steps one by one so a caller can
+    /// spread the work over frames.
     /// </summary>
     public class RandomMapGenerator : IDisposable
     {
@@ -150,9 +148,8 @@ namespace Fennelia.MapGenerator
         }
 
         /// <summary>
-        /// Each land tile goes to the origin with the smallest distance divided by the square root
-        /// of its fill, so regions grow in area with their fill. The outer ring of edgeWidth tiles
-        /// stays outside every region.
+        /// Each land tile goes to the origin with the smallest distance divided by the square root of
+        /// its fill.
         /// </summary>
         private void AssignRegions()
         {
@@ -187,9 +184,7 @@ namespace Fennelia.MapGenerator
         }
 
         /// <summary>
-        /// Each passage runs from one origin to the other along the cheapest way, preferring the two
-        /// regions' own land. Its gate is where the way leaves the first region; the gate gets a
-        /// guard and stays free of obstacles, and the way gets the passage's road.
+        /// Each passage runs the cheapest way between two origins; its gate gets a guard, the way a road.
         /// </summary>
         private void OpenPassages()
         {

@@ -1,9 +1,7 @@
 namespace Fennelia.MapGenerator
 {
     /// <summary>
-    /// Where a tile lies within its region. Edge tiles are Inner (scattered inside a region), Outer
-    /// (facing the outside of the map's regions) or Border (between two regions); spawn points are
-    /// NextToRoad, RegionEdge, AreaEdge (near the playable area's rim), MapEdge or OutInTheOpen.
+    /// Where a tile lies within its region.
     /// </summary>
     public enum RegionLocation
     {

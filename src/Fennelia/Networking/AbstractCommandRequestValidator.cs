@@ -3,9 +3,8 @@ using System;
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// Base of every command's RequestValidator. The processor creates one instance per processor
-    /// through the DI container, so [Inject] members are filled from the side (server or client)
-    /// that validates.
+    /// Base of every command's RequestValidator, created through the DI container of the side that
+    /// validates.
     /// </summary>
     public abstract class AbstractCommandRequestValidator<T> : ICommandRequestValidator where T : ICommandRequest
     {

@@ -6,9 +6,7 @@ using Fennelia.Utilities;
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// Base of every command's ResponseBuilder. It runs on the server only, after the request has
-    /// passed validation, and turns the request into responses (and follow-up requests) with Add.
-    /// A build that starts another build of the same builder keeps both lists apart.
+    /// Base of every command's ResponseBuilder; it runs on the server only, after validation.
     /// </summary>
     public abstract class AbstractCommandResponseBuilder<T> : ICommandResponseBuilder where T : ICommandRequest
     {

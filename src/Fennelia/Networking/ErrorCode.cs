@@ -1,9 +1,7 @@
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// Validation error codes that interface code reacts to. The values are the codes the
-    /// commander revive request fails with (spawn point taken, no room in the team, cannot
-    /// afford, revived too soon, revive limit of the map not reached yet).
+    /// Validation error codes that interface code reacts to.
     /// </summary>
     public static class ErrorCode
     {

@@ -1,10 +1,8 @@
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// Marks a class that groups one command: its nested Request, RequestValidator,
-    /// ResponseBuilder, Response and ResponseExecutor types. The command processors find the
-    /// handlers of a request or response by looking at the nested types of its declaring
-    /// container.
+    /// Marks a class that groups one command's nested Request, RequestValidator, ResponseBuilder,
+    /// Response and ResponseExecutor types.
     /// </summary>
     public interface ICommandContainer
     {

@@ -7,9 +7,8 @@ using Fennelia.Networking.Games;
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// An offline game hosted by this process: the server and the local client run side by side
-    /// and talk through the LocalCommandChannel. The server and client sides attach themselves
-    /// when their containers create their endpoints.
+    /// An offline game hosted by this process: the server and the local client talk through the
+    /// LocalCommandChannel.
     /// </summary>
     public class LocalGame : IGame, IDisposable
     {

@@ -4,9 +4,7 @@ using Fennelia.Networking.Commands;
 namespace Fennelia.Networking
 {
     /// <summary>
-    /// The local game's server connection. When a client leaves, its teams are freed before
-    /// onClientDisconnected is raised. Raw messages have no receiver in a local game; they are
-    /// noted in the game's activity log.
+    /// The local game's server connection.
     /// </summary>
     public class LocalNetworkServer : INetworkServer, IDisposable
     {

@@ -12,10 +12,7 @@ using Zenject;
 namespace Fennelia.Pathfinding
 {
     /// <summary>
-    /// Dijkstra searches over the tile costs a team's cache provides. Entering a tile costs its
-    /// travel cost; on square grids a diagonal step costs 1.4 times that. Impassable tiles
-    /// (infinite cost) and tiles outside the map are never entered, and on hex grids a step may
-    /// climb or drop at most one elevation level.
+    /// Dijkstra searches over the tile costs a team's cache provides.
     /// </summary>
     public class Pathfinder : IPathfinder
     {

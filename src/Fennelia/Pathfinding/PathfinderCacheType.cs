@@ -1,10 +1,7 @@
 namespace Fennelia.Pathfinding
 {
     /// <summary>
-    /// Which travel costs a search reads and how it treats its ends. IgnoreDestroyItems and
-    /// IgnoreMapOccupation select other cost layers of the team cache; CalculateOnly lets a path end
-    /// on an impassable destination (e.g. a building to interact with); the remaining values are
-    /// names callers use for ordinary searches over the team's default costs.
+    /// Which travel costs a search reads and how it treats its ends.
     /// </summary>
     public enum PathfinderCacheType
     {

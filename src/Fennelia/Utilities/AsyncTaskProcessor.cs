@@ -7,9 +7,7 @@ using Zenject;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Steps coroutines, frame waits and timed delays once per tick. A routine may yield null
-    /// (wait one frame), another IEnumerator (run it to its end first) or an Async (wait for it);
-    /// anything else waits one frame.
+    /// Steps coroutines, frame waits and timed delays once per tick.
     /// </summary>
     public class AsyncTaskProcessor : IAsyncTaskProcessor, ITickable
     {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// A Catmull-Rom curve through points of any dimension, evaluated by arc length: t = 0 is the
-    /// first point, t = 1 the last, and equal steps of t cover equal distances along the curve.
-    /// Each segment is measured with the given number of samples.
+    /// A Catmull-Rom curve through points of any dimension, evaluated by arc length (t from 0 to 1).
     /// </summary>
     internal sealed class CatmullRomCurve
     {

@@ -4,9 +4,7 @@ using Unity.Mathematics;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// A smooth curve through the given float4 points, evaluated by arc length (t from 0 at the
-    /// first point to 1 at the last). Resolution is the number of samples used to measure each
-    /// segment. The default value is not created.
+    /// A smooth curve through the given float4 points, evaluated by arc length (t from 0 to 1).
     /// </summary>
     public struct CatmullRomSpline4D
     {

@@ -3,10 +3,7 @@ using System;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// The content profiles a piece of content (map, unit, faction, artifact, level editor field …)
-    /// belongs to. Each single profile is one bit, so content can belong to several profiles at once
-    /// (e.g. StartingMap | EmbarkMap | QuestEditor); the wide values include every profile.
-    /// Serialized data stores the number, e.g. 50 is Basic | VIP | Met_CloseBeta.
+    /// The content profiles a piece of content belongs to, one bit each.
     /// </summary>
     [Flags]
     public enum ContentProfileType

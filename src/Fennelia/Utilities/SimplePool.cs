@@ -4,9 +4,7 @@ using System.Collections.Generic;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Keeps created objects for reuse. Take hands out an inactive object (creating one when the
-    /// pool may grow) and runs the activator; Recycle runs the deactivator and keeps the object
-    /// for the next Take; Dispose runs the destroyer on every object.
+    /// Keeps created objects for reuse.
     /// </summary>
     public class SimplePool<T> : IDisposable where T : class
     {

@@ -4,10 +4,7 @@ using System.Collections.Generic;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// A finite state machine keyed by T. ChangeState leaves the current state (its exit runs)
-    /// and enters the new one (its enter runs) at once; Update runs the current state's update.
-    /// Without re-entry, changing to the state already current does nothing. Updated before any
-    /// change, it first enters the state registered for default(T).
+    /// A finite state machine keyed by T.
     /// </summary>
     public class StateMachine<T>
     {

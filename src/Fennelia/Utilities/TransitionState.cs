@@ -1,9 +1,7 @@
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Where a StateMachine is in the current frame: Initializing until it is updated in the frame,
-    /// Updating from its update on, Changing while a change (the old state's exit and the new
-    /// state's enter) runs.
+    /// Where a StateMachine is in the current frame.
     /// </summary>
     public enum TransitionState
     {

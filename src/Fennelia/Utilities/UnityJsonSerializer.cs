@@ -10,11 +10,7 @@ using UnityEngine;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// JSON serialization through Newtonsoft.Json with the engine's serialization rules: public
-    /// fields and [SerializeField] fields are written, properties, delegates and [NonSerialized] or readonly
-    /// fields are not, and ISerializationCallbackReceiver is called around each object. Members
-    /// typed as an interface or base class carry their concrete type name, so polymorphic state
-    /// round-trips.
+    /// JSON serialization through Newtonsoft.Json with the engine's serialization rules.
     /// </summary>
     public class UnityJsonSerializer : IJsonSerializer
     {

@@ -4,10 +4,8 @@ using System.Collections;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// A consideration computed by a function over data from CreateData. The function is either
-    /// immediate (CalculationFunc) or stepped over several frames (AsyncCalculationFunc, which
-    /// reports its result through the callback). Without a function, or when the function gives no
-    /// result, the consideration is indifferent.
+    /// A consideration computed by a function over data from CreateData; without a result it is
+    /// indifferent.
     /// </summary>
     public abstract class AbstractBasicConsideration<T> : IAiConsideration
     {

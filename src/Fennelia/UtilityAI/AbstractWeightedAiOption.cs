@@ -9,10 +9,7 @@ using Fennelia.Utilities;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// Base option. InitConsiderations adds the considerations through Consider; evaluating
-    /// rebuilds and calculates them, a few per frame. The score is the product of the
-    /// non-indifferent scores, each compensated for the number of such considerations, times the
-    /// product of their multipliers; the rank is the highest rank they suggest.
+    /// Base option: its considerations, added through Consider, are calculated a few per frame.
     /// </summary>
     public abstract class AbstractWeightedAiOption<T> : IAiOption<T>, IKnowledgeSource
     {
@@ -57,8 +54,6 @@ namespace Fennelia.UtilityAI
 
         /// <summary>
         /// Whether calculating can stop after this consideration because the result is settled.
-        /// In Product mode a used consideration with a zero score or multiplier makes the product
-        /// zero.
         /// </summary>
         protected virtual bool BreakEarly(IAiConsideration consideration)
         {

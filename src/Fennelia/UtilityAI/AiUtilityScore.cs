@@ -3,9 +3,7 @@ using System;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// A utility score on the normalised 0..1 scale, where 0 means the choice is not wanted at all
-    /// and 1 means it is always wanted. The named values give common steps on that scale. The
-    /// transforming members return a new score and leave this one unchanged, so they can be chained.
+    /// A utility score on the normalised 0..1 scale; the transforming members return a new score.
     /// </summary>
     [Serializable]
     public struct AiUtilityScore
@@ -106,9 +104,8 @@ namespace Fennelia.UtilityAI
         }
 
         /// <summary>
-        /// Makes up for the shrinking of a product of many scores below 1: the more considerations
-        /// are multiplied together, the more of the distance to 1 is given back. A single
-        /// consideration keeps its score; for example 0.5 among 4 considerations becomes 0.6875.
+        /// Makes up for the shrinking of a product of many scores below 1; for example 0.5 among 4
+        /// considerations becomes 0.6875.
         /// </summary>
         public AiUtilityScore Compensate(int considerationCount)
         {

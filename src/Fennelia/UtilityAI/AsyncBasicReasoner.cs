@@ -10,11 +10,8 @@ using Fennelia.Utilities;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// A reasoner that thinks over several frames on the task processor. A think gathers the
-    /// options of every provider in order, scores each executable option from its considerations,
-    /// a few options per frame, and completes with the best: a prioritised option beats any other,
-    /// then the higher rank wins, then the higher score. An option must score above the think's
-    /// initial score to be chosen; on a tie the option gathered first is kept.
+    /// A reasoner that thinks over several frames on the task processor and completes with the best
+    /// option.
     /// </summary>
     public abstract class AsyncBasicReasoner<T> : IAiReasoner<T>, IAiReasonerEvents, IAiDebugger
     {

@@ -4,9 +4,7 @@ using Fennelia.Utilities;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// Something the AI can carry out. Every action is a knowledge source, so the factory that
-    /// creates it hands it the blackboard; an action without its own IsEnabled and Configure is
-    /// always enabled and has no use for the blackboard.
+    /// Something the AI can carry out; as a knowledge source it is handed the blackboard.
     /// </summary>
     public interface IAiAction : IKnowledgeSource
     {

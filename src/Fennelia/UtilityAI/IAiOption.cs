@@ -5,10 +5,7 @@ using System.Collections.Generic;
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// A choice the reasoner can make: an action with the considerations that rate it. After
-    /// EvaluateConsiderations, Score and Rank hold its utility. T is the decision input its
-    /// considerations read; options of a more specific input can be used as options of a more
-    /// general one.
+    /// A choice the reasoner can make: an action with the considerations that rate it.
     /// </summary>
     public interface IAiOption<out T> : IAiAction
     {

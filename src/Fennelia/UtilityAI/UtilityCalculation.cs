@@ -1,9 +1,7 @@
 namespace Fennelia.UtilityAI
 {
     /// <summary>
-    /// The result of one consideration: a score, a multiplier applied to the option's total, a
-    /// suggested rank, and whether the consideration has no opinion (indifferent) or puts the option
-    /// ahead of all unprioritised ones (prioritised).
+    /// The result of one consideration.
     /// </summary>
     public class UtilityCalculation
     {

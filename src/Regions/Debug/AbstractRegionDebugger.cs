@@ -10,10 +10,7 @@ using Zenject;
 namespace SongsOfConquest.Regions.Debug
 {
     /// <summary>
-    /// On-screen readout of the region under the pointer. Each frame the pointer is cast onto the
-    /// map, the region there is drawn (with its neighbours and edges when enabled) and its text is
-    /// refreshed. A press of the primary pointer marks the hovered region as the start of a path;
-    /// the path from it to the hovered region is drawn until another start is picked.
+    /// On-screen readout of the region under the pointer, and of the path to it from a picked region.
     /// </summary>
     public abstract class AbstractRegionDebugger<T> : MonoBehaviour where T : new()
     {

@@ -4,9 +4,7 @@ using UnityEngine;
 namespace SongsOfConquest.Client.InputManagement.Screen
 {
     /// <summary>
-    /// One pointer button on the screen (primary, secondary or tertiary): where the pointer is,
-    /// whether the button is down, held or dragging, and events for its press, click, hold and
-    /// release.
+    /// One pointer button on the screen and the events of its press, click, hold and release.
     /// </summary>
     public interface IScreenPointer
     {

@@ -4,9 +4,7 @@ using UnityEngine;
 namespace SongsOfConquest.Client.InputManagement.Screen
 {
     /// <summary>
-    /// A pointer button fed once a frame from the input source. A press that ends before the hold
-    /// time without the pointer moving past the pan distance is a click; a press that lasts past
-    /// the hold time is a hold; a press that moves past the pan distance is a pan.
+    /// A pointer button fed once a frame from the input source.
     /// </summary>
     public class ScreenPointer : IScreenPointer
     {

@@ -4,9 +4,7 @@ using System.Globalization;
 namespace SongsOfConquest.Client.Menu.Tooltip
 {
     /// <summary>
-    /// A simple tooltip: a header and a text, each either ready text or a localization key. The
-    /// faction index themes the tooltip (-1: no faction). The static helpers format the usual
-    /// tooltip lines.
+    /// A simple tooltip: a header and a text, each ready text or a localization key.
     /// </summary>
     public class TooltipDescription
     {
@@ -37,9 +35,7 @@ namespace SongsOfConquest.Client.Menu.Tooltip
         }
 
         /// <summary>
-        /// The current value; when it differs from the original value it is coloured (positive
-        /// above, negative below) and followed by the original in brackets, e.g. 5 → 7 shows a
-        /// positive "7" and "(5)".
+        /// The current value, coloured and followed by the original in brackets when they differ.
         /// </summary>
         public static string FormatStatisticCompareValues(int original, int current)
         {

@@ -4,10 +4,8 @@ using UnityEngine;
 namespace SongsOfConquest.Client.View.Animation
 {
     /// <summary>
-    /// Plays clips of a sprite animation over the frames of the engine: after Play, each trigger
-    /// frame and named event is sent once its time has passed, and a clip that does not loop
-    /// completes at its end (a clip of no frames, or an unknown one, on the next frame). Nothing is
-    /// drawn; the look is kept as values.
+    /// Plays clips of a sprite animation over the engine's frames, sending their trigger frames and
+    /// events; nothing is drawn.
     /// </summary>
     public abstract class AbstractSpriteAnimator : MonoBehaviour, ISpriteAnimator
     {

@@ -7,10 +7,7 @@ using Zenject;
 namespace SongsOfConquest.Client.View.Effects
 {
     /// <summary>
-    /// Keeps the special effects asked for and plays them out over the frames: an effect's damage
-    /// lands after its damage delay and it completes after its duration (the next frame for an
-    /// effect of no length). A looping effect lands its damage, completes its Async and stays
-    /// active until removed. Nothing is drawn.
+    /// Keeps the special effects asked for and plays them out over the frames; nothing is drawn.
     /// </summary>
     public class SpecialEffectsManager : ISpecialEffectsManager, ITickable
     {

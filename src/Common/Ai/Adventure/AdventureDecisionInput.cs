@@ -68,9 +68,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         [Inject] public CommanderThreatDecisionInput CommanderThreat { get; private set; }
 
         /// <summary>
-        /// The defence the commander would meet at the map entity: inside, its own troops, guards
-        /// and walls together with its defending commander; outside, the strongest enemy standing
-        /// on its interaction points.
+        /// The defence the commander would meet at the map entity, inside or outside it.
         /// </summary>
         public DefenseData CheckDefense(IMapEntity mapEntity, ICommanderState commander)
         {

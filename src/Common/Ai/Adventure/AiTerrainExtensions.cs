@@ -7,9 +7,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
     public static class AiTerrainExtensions
     {
         /// <summary>
-        /// Breadth-first search from the start region with a yes/no selector: accepted regions are
-        /// selected, and the search expands past every region either way, until maxNumRegions
-        /// regions are selected.
+        /// Breadth-first search from the start region until maxNumRegions regions are selected.
         /// </summary>
         public static IEnumerable<IRegion<AdventureRegionData>> SelectNearbyRegions(this IAiTerrain terrain,
             IRegion<AdventureRegionData> startingRegion, int lookingTeamId,

@@ -4,9 +4,7 @@ using SongsOfConquest.Common.Adventure;
 namespace SongsOfConquest.Common.Entities.Adventure
 {
     /// <summary>
-    /// The building a town starts with on one of its build sites, as set in the level editor. An
-    /// empty reference leaves the site free. An agnostic reference names the building of a
-    /// stand-in faction and is converted to the town's real faction when the map starts.
+    /// The building a town starts with on one of its build sites, as set in the level editor.
     /// </summary>
     [Serializable]
     public class BuildSiteReference
@@ -18,9 +16,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public AdventureMapEntities Building;
 
         /// <summary>
-        /// Turns an agnostic reference into one for the given faction: the building is swapped for
-        /// that faction's building of the same kind and size. References that are not agnostic
-        /// are left as they are.
+        /// Turns an agnostic reference into one for the given faction; others are left as they are.
         /// </summary>
         public void ConvertAgnostic(int factionIndex, IConvertTownTable convertTownTable)
         {

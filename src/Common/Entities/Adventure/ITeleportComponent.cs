@@ -27,9 +27,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         public Action<Vector2Int> OnTeleporterUsed { get; set; }
 
         /// <summary>
-        /// The first tile this teleporter leads to, whoever asks: the first named target found on
-        /// the map, or the first set location. Ownership rules and spawn point corrections are not
-        /// applied. False when it leads nowhere.
+        /// The first tile this teleporter leads to, whoever asks; false when it leads nowhere.
         /// </summary>
         bool TryGetTargetPosition(out Vector2Int position);
     }

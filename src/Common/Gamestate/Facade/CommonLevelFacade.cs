@@ -851,9 +851,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
         public IEnumerable<ICommanderState> GetEnemyCommandersInExploredTiles(int teamId)
         {
-            // Enemies are the living commanders of every team outside the asking team's
-            // partnership, neutral hostiles included; commanders stored in buildings are not on a
-            // tile.
+            // Commanders stored in buildings are not on a tile.
             var partners = _teamFacade.GetPartnershipByTeamId(teamId)?.TeamsInPartnership ?? new[] { teamId };
             return _adventureState.Commanders.Where(commander =>
                 commander.IsAlive

@@ -8,9 +8,7 @@ using UnityEngine;
 namespace Fennelia.Cartography.Converter
 {
     /// <summary>
-    /// Grid and world math over the map a cartography provider holds. Square maps place tile (x, y)
-    /// at world (x, height, y); hex maps use offset rows, shifting odd rows half a tile towards +x
-    /// and spacing rows sqrt(3)/2 apart. Heights are the tile elevation times ElevationStep.
+    /// Grid and world math over the map a cartography provider holds.
     /// </summary>
     public class CartographyConverter : ICartographyConverter
     {

@@ -5,9 +5,7 @@ using Unity.Mathematics;
 namespace Fennelia.Cartography.Grid
 {
     /// <summary>
-    /// Keeps the grid overlay in step with its provider: changed points are collected as they are
-    /// reported and read back from the provider on the next Render, a reload rereads every point.
-    /// It holds the current overlay entries; nothing is drawn.
+    /// Keeps the grid overlay's entries in step with its provider; nothing is drawn.
     /// </summary>
     public class GridRenderer : ICartographyGridRenderer
     {

@@ -6,9 +6,7 @@ using UnityEngine;
 namespace Fennelia.Cartography.Rendering
 {
     /// <summary>
-    /// Tracks which chunks of the visual map need rebuilding, rebuilds them on Render by reading the
-    /// tiles and their brushes, and keeps tile statistics over the playable area. It holds the
-    /// brushes of each tile; nothing is drawn.
+    /// Rebuilds the chunks of the visual map that changed and keeps tile statistics; nothing is drawn.
     /// </summary>
     public class CartographyRenderer : ICartographyRenderer
     {

@@ -6,10 +6,7 @@ using Zenject;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// A client's processor. Requests are checked against the client's own state and sent to the
-    /// server through the channel; responses from the server wait in a queue and are executed in
-    /// arrival order on the next tick, or at once in Immediate mode. In Queued mode an optional
-    /// IResponseExecutionGate can hold the queue back (the view waiting for an animation).
+    /// A client's processor: requests go to the server; responses wait in a queue for the next tick.
     /// </summary>
     public class ClientCommandProcessor : IClientCommandProcessor, ITickable, IDisposable
     {

@@ -5,9 +5,7 @@ using Zenject;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Creates and keeps the validators, builders and executors one processor uses. Every handler
-    /// is created once through the processor's DI container, so its [Inject] members come from
-    /// that side (server or client).
+    /// Creates and keeps the validators, builders and executors one processor uses.
     /// </summary>
     public class CommandHandlerCache
     {
@@ -80,9 +78,8 @@ namespace Fennelia.Networking.Commands
         }
 
         /// <summary>
-        /// Creates a handler through the container. A handler that needs services this side does
-        /// not have is reported once and treated as missing; it is tried again on the next use,
-        /// since the services may be bound later.
+        /// Creates a handler through the container; one that lacks services is reported once and tried
+        /// again on the next use.
         /// </summary>
         private object TryCreate(Type type)
         {

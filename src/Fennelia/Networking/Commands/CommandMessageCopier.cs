@@ -10,13 +10,7 @@ using Newtonsoft.Json.Serialization;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Gives the receiving peer its own copy of a request or response, as a network transfer
-    /// would, so server and client states never share objects through a message. Messages are
-    /// written field by field to JSON and read back as the receiver builds them: each object from
-    /// its parameterless constructor where it has one, with the fields the message carries. Engine
-    /// assets and types are passed by reference; delegates are not transferred, so the copy keeps
-    /// its constructor's. A message that cannot be copied is passed as it is, and its type is
-    /// reported once.
+    /// Gives the receiving peer its own copy of a request or response, as a network transfer would.
     /// </summary>
     public static class CommandMessageCopier
     {
@@ -137,10 +131,8 @@ namespace Fennelia.Networking.Commands
         }
 
         /// <summary>
-        /// Serializes the instance fields (public or not, including auto-property backing fields)
-        /// and no properties. Objects are made by their parameterless constructor where they have
-        /// one, and an object the constructor already made is filled in place, so the wrappers it
-        /// binds to its own fields stay bound; collections are replaced.
+        /// Serializes the instance fields and no properties; an object its constructor already made is
+        /// filled in place.
         /// </summary>
         private class FieldsOnlyContractResolver : DefaultContractResolver
         {

@@ -6,10 +6,7 @@ using System.Reflection;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Finds the handler types of a request or response. A command keeps its handlers as nested
-    /// types of the container that declares the request or response; when that gives nothing, the
-    /// whole assembly of the request/response is searched for a handler of exactly that type.
-    /// Results are cached per type.
+    /// Finds the handler types of a request or response, nested in its declaring container.
     /// </summary>
     public static class CommandTypeMap
     {

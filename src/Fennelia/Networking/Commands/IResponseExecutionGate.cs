@@ -1,9 +1,7 @@
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Lets a client hold back queued responses, for example while the view still shows the
-    /// effect of the previous one. The client's processor asks before executing each queued
-    /// response and keeps it (and every later one) queued while the answer is false.
+    /// Lets a client hold back queued responses while the view still shows the previous one.
     /// </summary>
     public interface IResponseExecutionGate
     {

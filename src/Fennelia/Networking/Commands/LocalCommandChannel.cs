@@ -5,10 +5,7 @@ using System.Linq;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Connects the server's command processor with the client processors that run in the same
-    /// process. Requests go to the server, responses go to the addressed clients; each side gets
-    /// its own copy of a message when CopyMessages is on. The first client that connects is the
-    /// master client (the host's own client); when it leaves, the next oldest client takes over.
+    /// Connects the server's command processor with the client processors in the same process.
     /// </summary>
     public class LocalCommandChannel
     {
@@ -139,9 +136,7 @@ namespace Fennelia.Networking.Commands
         }
 
         /// <summary>
-        /// The clients a response goes to: all connected clients, only the listed ones, or all
-        /// but the listed ones (ExcludeListedClients). A null list, or one that holds the
-        /// server's id -1, addresses every client. The master client comes first.
+        /// The clients a response goes to; the master client comes first.
         /// </summary>
         public List<int> ResolveRecipients(ResponseProcessType processType, int[] clients)
         {

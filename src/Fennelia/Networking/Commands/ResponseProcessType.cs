@@ -3,17 +3,8 @@ using System;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Says on which peers a built response is executed. The server is authoritative: a response
-    /// runs on the server first (ExecuteOnServer) and is then sent to the clients (SendToClients)
-    /// in the order the builder added it. When a list of clients is given with the response, only
-    /// those clients receive it; with FOR_OTHERS_ONLY the listed clients are left out instead.
-    /// A null list, or one holding the server's id -1, means every
-    /// connected client. The master (hosting) client always receives its
-    /// copy before the other clients.
-    ///
-    /// The command files name the same behaviour in many ways (Broadcast, ToAll, Everyone, ...);
-    /// all of those stand for "server, then every addressed client". Executors that must only act
-    /// on one side check <see cref="ExecutorInfo"/>.
+    /// Says on which peers a built response is executed: the server first, then the addressed
+    /// clients. The command files' many names all stand for that.
     /// </summary>
     [Flags]
     public enum ResponseProcessType

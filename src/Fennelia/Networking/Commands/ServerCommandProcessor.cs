@@ -5,12 +5,8 @@ using Zenject;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// The server's processor. A request is validated, its builder turns it into responses and
-    /// follow-up requests, and these are handled in the order they were added: a response is
-    /// executed on the server and then sent to the clients its ResponseProcessType addresses; a
-    /// follow-up request is processed as a server-created request at that point.
-    /// Server-created requests are processed at once, also from inside another request; requests
-    /// from clients wait until the client request being processed has finished.
+    /// The server's processor: a request is validated and built into responses and follow-up
+    /// requests, handled in the order they were added.
     /// </summary>
     public class ServerCommandProcessor : IServerCommandProcessor, IDisposable
     {

@@ -5,10 +5,7 @@ using Fennelia.Utilities;
 namespace Fennelia.Networking.Photon
 {
     /// <summary>
-    /// The game's network manager. The online service is not available, so every game is a local
-    /// one: the current game is the process's LocalGame, in which the local player is the master
-    /// client. Service() is the connection heartbeat and may run on a worker thread; a local game
-    /// has nothing to pump.
+    /// The game's network manager; the online service is not available, so every game is a local one.
     /// </summary>
     public class PhotonNetworkManager : ILavaNetManager, INetworkManager
     {

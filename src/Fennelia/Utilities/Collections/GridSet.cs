@@ -4,9 +4,7 @@ using UnityEngine;
 namespace Fennelia.Utilities.Collections
 {
     /// <summary>
-    /// A set of tile positions on a grid of fixed size: adding is constant time, a position is
-    /// kept once, and the positions are listed in the order they were first added. Positions
-    /// outside the grid are ignored. A grid of size zero is uninitialized.
+    /// A set of tile positions on a grid of fixed size, listed in the order they were first added.
     /// </summary>
     public class GridSet
     {

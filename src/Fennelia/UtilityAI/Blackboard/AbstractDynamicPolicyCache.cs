@@ -5,9 +5,7 @@ namespace Fennelia.UtilityAI.Blackboard
 {
     /// <summary>
     /// A cache that builds each value on first request and keeps it until an invalidation policy
-    /// says it is out of date. Keyed policies drop single entries or all of them; the other
-    /// policies drop all entries. A policy may serve several caches, so each cache adds itself to
-    /// the policy's callbacks rather than replacing them.
+    /// drops it.
     /// </summary>
     public abstract class AbstractDynamicPolicyCache<TKey, TValue>
     {

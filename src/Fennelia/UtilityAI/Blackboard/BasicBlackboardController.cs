@@ -3,9 +3,7 @@ using System.Collections.Generic;
 namespace Fennelia.UtilityAI.Blackboard
 {
     /// <summary>
-    /// Keeps the knowledge sources of one blackboard. The sources given at construction are only
-    /// listed; a derived controller decides when they are configured. Sources added later are
-    /// configured at once.
+    /// Keeps the knowledge sources of one blackboard.
     /// </summary>
     public class BasicBlackboardController : IBlackboardController
     {

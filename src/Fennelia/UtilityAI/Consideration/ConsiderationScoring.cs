@@ -9,10 +9,8 @@ namespace Fennelia.UtilityAI.Consideration
     public static class ConsiderationScoring
     {
         /// <summary>
-        /// The product of the scores, each compensated for the number of non-indifferent
-        /// considerations, times the product of their multipliers. With no such consideration the
-        /// result is 0. For example scores 0.5 and 0.8 with multipliers 1 and 2 give
-        /// 0.625 * 0.88 * 2 = 1.1.
+        /// The product of the compensated scores times the product of their multipliers; 0 with no
+        /// such consideration.
         /// </summary>
         public static float CompensatedProduct(IReadOnlyList<IAiConsideration> considerations)
         {

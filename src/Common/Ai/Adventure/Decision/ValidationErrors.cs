@@ -1,9 +1,7 @@
 namespace SongsOfConquest.Common.Ai.Adventure.Decision
 {
     /// <summary>
-    /// The refusal codes of the build and level-up commands that the AI treats specially. The
-    /// codes match those commands: 14 is "can't afford" for building, levelling up and walls, 15 a
-    /// missing building for levelling up and walls, 16 unmet building requirements on a build site.
+    /// The refusal codes of the build and level-up commands that the AI treats specially.
     /// </summary>
     public static class ValidationErrors
     {

@@ -5,9 +5,7 @@ using UnityEngine;
 namespace SongsOfConquest.Common.Ai.Battle.Options
 {
     /// <summary>
-    /// Option that only moves a troop to a hex, without attacking. Moving to the hex the troop
-    /// already stands on holds its position. The movement considerations come from the provider
-    /// given at setup. Instances come from a pool and are set up through Reinitialize.
+    /// Option that only moves a troop to a hex, without attacking; its own hex holds its position.
     /// </summary>
     public class BattleMovementOption : PoolableBattleOption, IReinitializable<IBattleTroopState, Vector2Int, EditableConsiderationProvider>
     {

@@ -11,9 +11,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
     public static class BattleMovementOptionExtensions
     {
         /// <summary>
-        /// Whether the troop could shoot if it stood at the position: it must be able to make a
-        /// ranged attack now, and no living enemy may stand on a hex next to the position, since
-        /// an enemy in contact keeps a troop from shooting.
+        /// Whether the troop could shoot from the position: no living enemy may stand next to it.
         /// </summary>
         public static bool CouldPerformRangedAttackIfAtPosition(this IBattleTroopState troop, ICartographyConverter converter,
             ICommonBattleFacade battleFacade, Vector2Int position)
