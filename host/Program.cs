@@ -176,14 +176,9 @@ namespace Host
         public static void Frame(Dictionary<string, SceneContext> contexts)
         {
             EngineLoop.Tick(FrameSeconds);
-            foreach (var context in contexts.Values)
-            {
-                context.Tick();
-            }
-            foreach (var context in contexts.Values)
-            {
-                context.LateTick();
-            }
+            // The project's kernel ticks the kernels of the scenes under it.
+            contexts["Project"].Tick();
+            contexts["Project"].LateTick();
         }
 
         public static void Stop(Dictionary<string, SceneContext> contexts)

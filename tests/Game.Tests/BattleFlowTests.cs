@@ -212,13 +212,13 @@ namespace Game.Tests
             client.SendRequest(new SyncBattleCommand.Request(false));
             var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
-            // The client plays the responses out once the adventure's view has walked the commander.
+            // The client plays the responses out once the adventure's view has walked the commander, then syncs the battle.
             var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
             do
             {
                 Host.Program.Frame(contexts);
             }
-            while (waiter.IsWaiting);
+            while (waiter.IsWaiting || clientBattle.Troops.Current == null);
             // The battle's view scene loads on top of the adventure and shows both troops.
             contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(SongsOfConquest.Client.Menu.Loading.SceneType.Battle.SceneName, UnityEngine.SceneManagement.LoadSceneMode.Additive);
             var views = contexts["ClientBattleView"].Container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>();
