@@ -15,17 +15,6 @@ namespace Game.Tests
     public class CampaignTests
     {
         /// <summary>Runs frames until done; files are read and written on worker threads.</summary>
-        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
-        {
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Host.Program.Frame(contexts);
-                System.Threading.Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void ACampaignsProgressIsWrittenAndReadBack()
         {
@@ -41,10 +30,10 @@ namespace Game.Tests
             state.Levels[0].IsCompleted = true;
             state.Difficulty = CampaignDifficulty.Hard;
             var save = handler.Save(state);
-            FramesUntil(contexts, () => save.IsCompleted);
+            Frames.Until(contexts, () => save.IsCompleted);
 
             var load = handler.Get(identifier);
-            FramesUntil(contexts, () => load.IsCompleted);
+            Frames.Until(contexts, () => load.IsCompleted);
             Assert.NotSame(state, load.Result);
             Assert.Equal(identifier, load.Result.Identifier);
             Assert.Equal(CampaignDifficulty.Hard, load.Result.Difficulty);
@@ -63,7 +52,7 @@ namespace Game.Tests
             // A campaign the manifest does not know gets no state, even when asked to create one.
             Assert.Null(handler.Create("NoSuchCampaign"));
             var load = handler.Get("NoSuchCampaign", createIfNotExist: true);
-            FramesUntil(contexts, () => load.IsCompleted);
+            Frames.Until(contexts, () => load.IsCompleted);
             Assert.Null(load.Result);
 
             // Online games have no quick saves; the saver refuses before looking for a name.
@@ -86,7 +75,7 @@ namespace Game.Tests
             // Only the server adds objectives; the team's client receives them.
             Assert.False(server.ValidateRequest(add, clientId).success);
             server.ProcessServerRequest(add);
-            FramesUntil(contexts, () => clientObjectives.Has(objective));
+            Frames.Until(contexts, () => clientObjectives.Has(objective));
 
             // Once added it cannot be added again, and an unknown one cannot be updated.
             Assert.Equal(StoryObjectiveCommand.RequestValidator.ObjectiveAlreadyExists, server.ValidateRequest(add, -1).errorCode);

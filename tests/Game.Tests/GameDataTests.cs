@@ -29,17 +29,6 @@ namespace Game.Tests
     public class GameDataTests
     {
         /// <summary>Runs frames until done; some work finishes on worker threads.</summary>
-        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Host.Program.Frame(contexts);
-                Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void TheLobbyAcceptsAShippedFactionAndRefusesOneTheDataLacks()
         {
@@ -50,11 +39,11 @@ namespace Game.Tests
             contexts["Server"].Container.Resolve<ILobbyState>().Teams.Add(new LobbyTeamState { Id = 0 });
             serverLobby.JoinTeam(0, client.ClientID, "One");
             client.SendRequest(new RequestLobbyStateSyncCommand.Request());
-            FramesUntil(contexts, () => clientLobby.GetTeamState(0) != null);
+            Frames.Until(contexts, () => clientLobby.GetTeamState(0) != null);
 
             // Loth (2) is shipped; faction 3 is not.
             client.SendRequest(new SetFactionLobbyCommand.Request(0, 2));
-            FramesUntil(contexts, () => clientLobby.GetTeamState(0).FactionIndex == 2);
+            Frames.Until(contexts, () => clientLobby.GetTeamState(0).FactionIndex == 2);
             Assert.Equal(2, serverLobby.GetTeamState(0).FactionIndex);
             client.SendRequest(new SetFactionLobbyCommand.Request(0, 3));
             Host.Program.Frame(contexts);
@@ -71,10 +60,10 @@ namespace Game.Tests
             var town = peers[0].MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital && peers[0].MapEntities.GetOwningTeamId(e.Id) == 0);
 
             // The client takes the setup's changes, the towns' commander cap, in the first frames.
-            FramesUntil(contexts, () => peers[1].Teams.Get(0).Stats.CommanderPopulationCap.GetValue() == 2);
+            Frames.Until(contexts, () => peers[1].Teams.Get(0).Stats.CommanderPopulationCap.GetValue() == 2);
             // Ambertina costs 500 gold; the human team has 1000.
             contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new BuyCommanderCommand.Request(new CommanderReference("Ambertina"), 0, town.Id));
-            FramesUntil(contexts, () => peers[1].Commanders.GetForTeam(0).Length == 2);
+            Frames.Until(contexts, () => peers[1].Commanders.GetForTeam(0).Length == 2);
 
             foreach (var peer in peers)
             {
@@ -112,7 +101,7 @@ namespace Game.Tests
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
             var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
             var reset = handler.Save(handler.Create("Arleon"));
-            FramesUntil(contexts, () => reset.IsCompleted);
+            Frames.Until(contexts, () => reset.IsCompleted);
             // Team 1, the client's, plays the campaign's first level.
             foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
             {
@@ -134,10 +123,10 @@ namespace Game.Tests
             contexts["Server"].Container.Resolve<IServerCommandProcessor>()
                 .ProcessServerRequest(new WinConditionCompletedCommand.Request(1, AdventureWinCondition.LastTeamStanding));
             CampaignState saved = null;
-            FramesUntil(contexts, () =>
+            Frames.Until(contexts, () =>
             {
                 var load = handler.Get("Arleon");
-                FramesUntil(contexts, () => load.IsCompleted);
+                Frames.Until(contexts, () => load.IsCompleted);
                 saved = load.Result;
                 // The save is written on a worker thread; a read while it is written finds none.
                 return saved != null && saved.Levels[0].IsCompleted;

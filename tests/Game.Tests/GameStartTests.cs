@@ -20,16 +20,6 @@ namespace Game.Tests
 {
     public class GameStartTests
     {
-        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
-        {
-            for (var frame = 0; frame < 600 && !done(); frame++)
-            {
-                Host.Program.Frame(contexts);
-                System.Threading.Thread.Sleep(1);
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void TheStartLoadsTheAdventureSceneWhoseAchievementTrackersAreCreated()
         {
@@ -78,7 +68,7 @@ namespace Game.Tests
             var saved = server.Serialize();
             var name = "GameStart" + Guid.NewGuid().ToString("N");
             var save = contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name).GetAwaiter();
-            FramesUntil(contexts, () => save.IsCompleted);
+            Frames.Until(contexts, () => save.IsCompleted);
             save.GetResult();
             Host.Program.Stop(contexts);
 
@@ -99,12 +89,12 @@ namespace Game.Tests
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
-            FramesUntil(contexts, () => client.Teams.All.Count() == 3);
+            Frames.Until(contexts, () => client.Teams.All.Count() == 3);
             var turns = new List<int>();
             server.Commands.OnNewTurn += payload => turns.Add(payload.NewTurn.Teams[0].TeamId);
 
             contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
-            FramesUntil(contexts, () => client.Teams.CurrentRound == 1);
+            Frames.Until(contexts, () => client.Teams.CurrentRound == 1);
 
             Assert.Equal(new[] { 1, 8, 0 }, turns);
             Assert.True(server.Teams.IsInCurrentTurn(0));

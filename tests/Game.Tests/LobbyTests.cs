@@ -20,16 +20,6 @@ namespace Game.Tests
         /// Runs frames until done; the server compresses the lobby state on a worker thread, so
         /// this waits in real time too.
         /// </summary>
-        private static void FramesUntil(Dictionary<string, SceneContext> contexts, Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Host.Program.Frame(contexts);
-                Thread.Sleep(1);
-            }
-        }
-
         private static List<FinalConsentLobbyCommand.Response> CollectFinalConsents(IClientCommandProcessor client)
         {
             var finals = new List<FinalConsentLobbyCommand.Response>();
@@ -58,7 +48,7 @@ namespace Game.Tests
                 Type = LobbyConsentType.AskToUseUGC,
                 AskingClientId = client.ClientID,
             }));
-            FramesUntil(contexts, () => finals.Count > 0);
+            Frames.Until(contexts, () => finals.Count > 0);
 
             var final = Assert.Single(finals);
             Assert.Equal(LobbyConsentType.AskToUseUGC, final.Payload.Type);
@@ -104,7 +94,7 @@ namespace Game.Tests
             serverLobby.HandshakingClient = 5;
 
             client.SendRequest(new RequestLobbyStateSyncCommand.Request());
-            FramesUntil(contexts, () => clientLobby.HandshakingClient == 5);
+            Frames.Until(contexts, () => clientLobby.HandshakingClient == 5);
 
             Assert.Equal(LobbyHandshakeState.Handshaking, clientLobby.HandshakeState);
             Assert.Equal(5, clientLobby.HandshakingClient);
