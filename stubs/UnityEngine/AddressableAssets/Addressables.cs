@@ -7,21 +7,11 @@ namespace UnityEngine.AddressableAssets {
     public static class Addressables {
         private static readonly Dictionary<string, object> _registry = new Dictionary<string, object>();
 
-        public static void Register(object key, object asset) {
-            _registry[key.ToString()] = asset;
-        }
-
         public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) {
             if (key != null && _registry.TryGetValue(key.ToString(), out object asset) && asset is T typed) {
                 return new AsyncOperationHandle<T>(typed, AsyncOperationStatus.Succeeded, null);
             }
             return new AsyncOperationHandle<T>(default, AsyncOperationStatus.Failed, new InvalidOperationException("No asset registered for key '" + key + "'."));
-        }
-
-        public static void Release<T>(AsyncOperationHandle<T> handle) {
-        }
-
-        public static void Release<T>(T obj) {
         }
     }
 }

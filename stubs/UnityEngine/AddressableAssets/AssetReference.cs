@@ -11,15 +11,7 @@ namespace UnityEngine.AddressableAssets {
         public AssetReference() {
         }
 
-        public AssetReference(string guid) {
-            m_AssetGUID = guid ?? string.Empty;
-        }
-
-        public string AssetGUID => m_AssetGUID;
-
         public virtual object RuntimeKey => m_AssetGUID;
-
-        public Object Asset => _asset as Object;
 
         public virtual bool RuntimeKeyIsValid() => Guid.TryParse(m_AssetGUID, out _);
 
@@ -38,15 +30,9 @@ namespace UnityEngine.AddressableAssets {
 
     [Serializable]
     public class AssetReferenceT<TObject> : AssetReference where TObject : Object {
-        public AssetReferenceT(string guid) : base(guid) {
-        }
-
-        public AsyncOperationHandle<TObject> LoadAssetAsync() => LoadAssetAsync<TObject>();
     }
 
     [Serializable]
     public class AssetReferenceTexture2D : AssetReferenceT<Texture2D> {
-        public AssetReferenceTexture2D(string guid) : base(guid) {
-        }
     }
 }

@@ -35,8 +35,6 @@ namespace UnityEngine {
 
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 
-        public static T[] LoadAll<T>(string path) where T : Object => Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o);
-
         public static Object[] LoadAll(string path, Type systemTypeInstance) {
             string prefix = Normalize(path);
             var result = new List<Object>();

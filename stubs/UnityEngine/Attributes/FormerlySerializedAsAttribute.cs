@@ -9,7 +9,5 @@ namespace UnityEngine.Serialization {
         public FormerlySerializedAsAttribute(string oldName) {
             _oldName = oldName;
         }
-
-        public string oldName => _oldName;
     }
 }

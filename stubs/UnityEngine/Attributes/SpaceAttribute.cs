@@ -9,9 +9,5 @@ namespace UnityEngine {
         public SpaceAttribute() {
             height = 8f;
         }
-
-        public SpaceAttribute(float height) {
-            this.height = height;
-        }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine {
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public int priority { get; set; }
-
         public event Action<AsyncOperation> completed {
             add {
                 if (isDone) {

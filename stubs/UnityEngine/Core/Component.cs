@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: a part attached to a GameObject.
-using System;
 using System.Collections.Generic;
 using UnityEngine.Internal;
 
@@ -28,49 +27,21 @@ namespace UnityEngine {
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
-
-        public bool TryGetComponent(Type type, out Component component) => _gameObject.TryGetComponent(type, out component);
-
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 
         public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
 
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
 
-        public Component GetComponentInChildren(Type type) => _gameObject.GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) => _gameObject.GetComponentInChildren(type, includeInactive);
-
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
-        public void GetComponentsInChildren<T>(List<T> results) => _gameObject.GetComponentsInChildren(false, results);
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => _gameObject.GetComponentsInChildren(includeInactive, result);
-
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>(false);
 
-        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-
         public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive) => _gameObject.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
-
-        public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
 
         internal virtual void OnAttached() {
         }

@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine {
     public static class Debug {
-        public static bool isDebugBuild => true;
-
         public static void Log(object message) => Write("Log", message, null);
         public static void Log(object message, Object context) => Write("Log", message, context);
         public static void LogWarning(object message) => Write("Warning", message, null);
@@ -12,29 +10,7 @@ namespace UnityEngine {
         public static void LogError(object message) => Write("Error", message, null);
         public static void LogError(object message, Object context) => Write("Error", message, context);
         public static void LogException(Exception exception) => Write("Exception", exception, null);
-        public static void LogException(Exception exception, Object context) => Write("Exception", exception, context);
         public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args), null);
-
-        public static void Assert(bool condition) {
-            if (!condition) {
-                Write("Assert", "Assertion failed", null);
-            }
-        }
-
-        public static void Assert(bool condition, object message) {
-            if (!condition) {
-                Write("Assert", message, null);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) {
-        }
 
         private static void Write(string level, object message, Object context) {
             string text = message == null ? "Null" : message.ToString();

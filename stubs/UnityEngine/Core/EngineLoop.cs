@@ -54,9 +54,6 @@ namespace UnityEngine {
             _invokes.RemoveAll(i => ReferenceEquals(i.Target, target) && (method == null || i.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            _invokes.Exists(i => ReferenceEquals(i.Target, target) && (method == null || i.Method == method));
-
         // Runs one frame of deltaTime seconds (unscaled).
         public static void Tick(float deltaTime) {
             _hasTicked = true;

@@ -55,8 +55,6 @@ namespace UnityEngine {
 
         public Transform transform => _transform;
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy {
@@ -169,16 +167,6 @@ namespace UnityEngine {
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component) {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component) {
-            component = GetComponent(type);
-            return (object)component != null;
-        }
-
         public T[] GetComponents<T>() {
             var result = new List<T>();
             GetComponents(result);
@@ -192,16 +180,6 @@ namespace UnityEngine {
                     results.Add(t);
                 }
             }
-        }
-
-        public Component[] GetComponents(Type type) {
-            var result = new List<Component>();
-            foreach (Component c in _components) {
-                if (type.IsInstanceOfType(c) && !c._destroyed) {
-                    result.Add(c);
-                }
-            }
-            return result.ToArray();
         }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -222,8 +200,6 @@ namespace UnityEngine {
             }
             return default;
         }
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
         public Component GetComponentInChildren(Type type, bool includeInactive) {
             if (!includeInactive && !activeInHierarchy) {
@@ -249,8 +225,6 @@ namespace UnityEngine {
             GetComponentsInChildren(includeInactive, result);
             return result.ToArray();
         }
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) {
             results.Clear();
@@ -287,8 +261,6 @@ namespace UnityEngine {
             return default;
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
         public T[] GetComponentsInParent<T>(bool includeInactive) {
             var result = new List<T>();
             for (Transform t = _transform; (object)t != null; t = t.parent) {
@@ -303,33 +275,6 @@ namespace UnityEngine {
                 }
             }
             return result.ToArray();
-        }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) {
-            bool received = false;
-            foreach (Component c in _components.ToArray()) {
-                if (c is MonoBehaviour && !c._destroyed) {
-                    received |= MessageDispatcher.TrySend(c, methodName, value);
-                }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver) {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public static GameObject Find(string name) {
-            foreach (GameObject go in ObjectRegistry.GameObjects) {
-                if (go.activeInHierarchy && go.name == name) {
-                    return go;
-                }
-            }
-            return null;
         }
 
         internal override void DestroyNow() {

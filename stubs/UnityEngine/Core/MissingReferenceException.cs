@@ -8,8 +8,5 @@ namespace UnityEngine {
 
         public MissingReferenceException(string message) : base(message) {
         }
-
-        public MissingReferenceException(string message, Exception innerException) : base(message, innerException) {
-        }
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using UnityEngine.Internal;
 
 namespace UnityEngine {
     public class MonoBehaviour : Behaviour {
@@ -28,28 +27,12 @@ namespace UnityEngine {
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value) {
-            object result = MessageDispatcher.Call(this, methodName, value, true);
-            return result is IEnumerator routine ? StartCoroutine(routine) : null;
-        }
-
         public void StopCoroutine(Coroutine routine) {
             if (routine == null) {
                 return;
             }
             routine.Stop();
             _coroutines.Remove(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine) {
-            for (int i = _coroutines.Count - 1; i >= 0; i--) {
-                if (_coroutines[i].Routine == routine) {
-                    _coroutines[i].Stop();
-                    _coroutines.RemoveAt(i);
-                }
-            }
         }
 
         public void StopAllCoroutines() {
@@ -65,10 +48,6 @@ namespace UnityEngine {
 
         public void CancelInvoke() {
             EngineLoop.CancelInvokes(this, null);
-        }
-
-        public void CancelInvoke(string methodName) {
-            EngineLoop.CancelInvokes(this, methodName);
         }
 
         internal override void OnBehaviourDisabled() {

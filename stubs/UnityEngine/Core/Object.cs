@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: base of every engine object (name, lifetime, cloning).
-using System;
 using System.Collections.Generic;
 using UnityEngine.Internal;
 
@@ -29,12 +28,6 @@ namespace UnityEngine {
         }
 
         public int GetInstanceID() => _instanceId;
-
-        internal void AssignNewInstanceId() {
-            _instanceId = ++_nextInstanceId;
-        }
-
-        internal bool IsAlive => !_destroyed;
 
         public static bool operator ==(Object x, Object y) {
             bool xNull = (object)x == null || x._destroyed;
@@ -67,27 +60,8 @@ namespace UnityEngine {
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)ObjectCloner.Clone(original, parent, false, null, null);
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)ObjectCloner.Clone(original, parent, worldPositionStays, null, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)ObjectCloner.Clone(original, null, true, position, rotation);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)ObjectCloner.Clone(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => ObjectCloner.Clone(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => ObjectCloner.Clone(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            ObjectCloner.Clone(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            ObjectCloner.Clone(original, parent, true, position, rotation);
 
         public static void Destroy(Object obj) {
             Destroy(obj, 0f);
@@ -121,14 +95,6 @@ namespace UnityEngine {
             var result = new List<T>();
             foreach (Object o in ObjectRegistry.EnumerateSceneObjects(typeof(T), includeInactive)) {
                 result.Add((T)o);
-            }
-            return result.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type) {
-            var result = new List<Object>();
-            foreach (Object o in ObjectRegistry.EnumerateSceneObjects(type, false)) {
-                result.Add(o);
             }
             return result.ToArray();
         }

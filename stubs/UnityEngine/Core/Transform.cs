@@ -69,17 +69,7 @@ namespace UnityEngine {
             set => localRotation = (object)_parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => (object)_parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-
-        public Vector3 right {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
 
         public Vector3 up {
             get => rotation * Vector3.up;
@@ -251,8 +241,6 @@ namespace UnityEngine {
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
         public Vector3 InverseTransformPoint(Vector3 p) {
             Vector3 local = Quaternion.Inverse(rotation) * (p - position);
             Vector3 s = lossyScale;
@@ -260,33 +248,6 @@ namespace UnityEngine {
                 s.x != 0f ? local.x / s.x : 0f,
                 s.y != 0f ? local.y / s.y : 0f,
                 s.z != 0f ? local.z / s.z : 0f);
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
-
-        public void Rotate(Vector3 eulers) {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo) {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) {
-                localRotation = _localRotation * q;
-            } else {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
         }
 
         public void Rotate(Vector3 axis, float angle) {

@@ -8,8 +8,5 @@ namespace UnityEngine {
 
         public UnityException(string message) : base(message) {
         }
-
-        public UnityException(string message, Exception innerException) : base(message, innerException) {
-        }
     }
 }

@@ -4,23 +4,18 @@ namespace UnityEngine.EventSystems {
     }
 
     public interface IPointerEnterHandler : IEventSystemHandler {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler {
-        void OnPointerExit(PointerEventData eventData);
     }
 
     public interface IPointerDownHandler : IEventSystemHandler {
-        void OnPointerDown(PointerEventData eventData);
     }
 
     public interface IPointerUpHandler : IEventSystemHandler {
-        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler {
-        void OnPointerClick(PointerEventData eventData);
     }
 
     public interface ISelectHandler : IEventSystemHandler {
@@ -32,7 +27,6 @@ namespace UnityEngine.EventSystems {
     }
 
     public interface ISubmitHandler : IEventSystemHandler {
-        void OnSubmit(BaseEventData eventData);
     }
 
     public interface ICancelHandler : IEventSystemHandler {
@@ -40,26 +34,5 @@ namespace UnityEngine.EventSystems {
     }
 
     public interface IMoveHandler : IEventSystemHandler {
-        void OnMove(AxisEventData eventData);
-    }
-
-    public interface IScrollHandler : IEventSystemHandler {
-        void OnScroll(PointerEventData eventData);
-    }
-
-    public interface IBeginDragHandler : IEventSystemHandler {
-        void OnBeginDrag(PointerEventData eventData);
-    }
-
-    public interface IDragHandler : IEventSystemHandler {
-        void OnDrag(PointerEventData eventData);
-    }
-
-    public interface IEndDragHandler : IEventSystemHandler {
-        void OnEndDrag(PointerEventData eventData);
-    }
-
-    public interface IUpdateSelectedHandler : IEventSystemHandler {
-        void OnUpdateSelected(BaseEventData eventData);
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: tracks the selected UI object and the pointer's UI hits.
-// The host feeds pointer hits through SetPointerHits.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems {
@@ -64,18 +63,7 @@ namespace UnityEngine.EventSystems {
             }
         }
 
-        // The host reports which UI objects are under the pointer, front-most first.
-        public void SetPointerHits(IEnumerable<GameObject> hits) {
-            _pointerHits.Clear();
-            int i = 0;
-            foreach (GameObject go in hits) {
-                _pointerHits.Add(new RaycastResult { gameObject = go, index = i++ });
-            }
-        }
-
         public bool IsPointerOverGameObject() => _pointerHits.Count > 0;
-
-        public bool IsPointerOverGameObject(int pointerId) => _pointerHits.Count > 0;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) {
             raycastResults.Clear();

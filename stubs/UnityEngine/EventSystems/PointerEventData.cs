@@ -15,7 +15,5 @@ namespace UnityEngine.EventSystems {
         public InputButton button { get; set; }
 
         public Vector2 position { get; set; }
-
-        public Vector2 delta { get; set; }
     }
 }

@@ -8,10 +8,6 @@ namespace UnityEngine.Events {
             AddDelegate(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call) {
-            RemoveDelegate(call);
-        }
-
         public void Invoke(T0 arg0) {
             foreach (Delegate d in Snapshot()) {
                 try {

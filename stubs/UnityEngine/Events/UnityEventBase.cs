@@ -7,22 +7,9 @@ namespace UnityEngine.Events {
     public abstract class UnityEventBase {
         internal readonly List<Delegate> _listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() => 0;
-
-        public void RemoveAllListeners() {
-            _listeners.Clear();
-        }
-
         internal void AddDelegate(Delegate call) {
             if (call != null) {
                 _listeners.Add(call);
-            }
-        }
-
-        internal void RemoveDelegate(Delegate call) {
-            int index = _listeners.FindLastIndex(d => d.Equals(call));
-            if (index >= 0) {
-                _listeners.RemoveAt(index);
             }
         }
 

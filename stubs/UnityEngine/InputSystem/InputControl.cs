@@ -5,8 +5,6 @@ namespace UnityEngine.InputSystem {
 
         public TValue ReadValue() => _value;
 
-        public TValue value => _value;
-
         // Host side: set the current value of this control.
         public void SetValue(TValue newValue) {
             _value = newValue;

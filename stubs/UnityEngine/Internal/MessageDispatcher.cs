@@ -25,8 +25,6 @@ namespace UnityEngine.Internal {
             });
         }
 
-        public static bool HasMessage(object target, string name) => Find(target.GetType(), name, false) != null;
-
         // Calls a parameterless message; exceptions are logged like the engine does.
         public static void Send(object target, string name) {
             MethodInfo m = Find(target.GetType(), name, false);
@@ -34,15 +32,6 @@ namespace UnityEngine.Internal {
                 return;
             }
             Invoke(target, m, null);
-        }
-
-        public static bool TrySend(object target, string name, object argument) {
-            MethodInfo m = Find(target.GetType(), name, true);
-            if (m == null) {
-                return false;
-            }
-            Invoke(target, m, argument);
-            return true;
         }
 
         public static object Call(object target, string name, object argument, bool withArgument) {

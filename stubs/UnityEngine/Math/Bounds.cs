@@ -55,18 +55,6 @@ namespace UnityEngine {
             m_Extents += new Vector3(amount, amount, amount) * 0.5f;
         }
 
-        public void Expand(Vector3 amount) {
-            m_Extents += amount * 0.5f;
-        }
-
-        public bool Contains(Vector3 point) {
-            Vector3 mn = min;
-            Vector3 mx = max;
-            return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
-        }
-
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
         public bool IntersectRay(Ray ray, out float distance) {
             float tMin = float.NegativeInfinity;
             float tMax = float.PositiveInfinity;
@@ -103,9 +91,6 @@ namespace UnityEngine {
             distance = tMin < 0f ? 0f : tMin;
             return true;
         }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
 
         public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
         public override bool Equals(object other) => other is Bounds b && Equals(b);

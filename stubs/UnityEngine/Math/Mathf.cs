@@ -5,7 +5,6 @@ namespace UnityEngine {
     public static class Mathf {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
@@ -14,23 +13,10 @@ namespace UnityEngine {
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
         public static float Atan(float f) => (float)Math.Atan(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
-        public static float Min(params float[] values) {
-            if (values.Length == 0) {
-                return 0f;
-            }
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) {
-                if (values[i] < m) {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
         public static int Min(int a, int b) => a < b ? a : b;
         public static int Min(params int[] values) {
             if (values.Length == 0) {
@@ -45,51 +31,21 @@ namespace UnityEngine {
             return m;
         }
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] values) {
-            if (values.Length == 0) {
-                return 0f;
-            }
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) {
-                if (values[i] > m) {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
         public static int Max(int a, int b) => a > b ? a : b;
-        public static int Max(params int[] values) {
-            if (values.Length == 0) {
-                return 0;
-            }
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++) {
-                if (values[i] > m) {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Log(float f, float p) => (float)Math.Log(f, p);
-        public static float Log(float f) => (float)Math.Log(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
         public static int Clamp(int value, int min, int max) => value < min ? min : (value > max ? max : value);
         public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static bool Approximately(float a, float b) =>
             Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
-            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
             if (deltaTime <= 0f) {
                 return current;

@@ -59,17 +59,6 @@ namespace UnityEngine {
             }
         }
 
-        public static Matrix4x4 identity {
-            get {
-                var m = new Matrix4x4();
-                m.m00 = 1f;
-                m.m11 = 1f;
-                m.m22 = 1f;
-                m.m33 = 1f;
-                return m;
-            }
-        }
-
         public static Matrix4x4 zero => new Matrix4x4();
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
@@ -186,9 +175,6 @@ namespace UnityEngine {
                 lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
                 lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
                 lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Matrix4x4 other) {
             for (int i = 0; i < 16; i++) {

@@ -3,14 +3,6 @@ using System;
 
 namespace UnityEngine {
     public static class Random {
-        [Serializable]
-        public struct State {
-            [SerializeField] internal int s0;
-            [SerializeField] internal int s1;
-            [SerializeField] internal int s2;
-            [SerializeField] internal int s3;
-        }
-
         private static uint _s0;
         private static uint _s1;
         private static uint _s2;
@@ -26,16 +18,6 @@ namespace UnityEngine {
             _s1 = _s0 * 1812433253u + 1u;
             _s2 = _s1 * 1812433253u + 1u;
             _s3 = _s2 * 1812433253u + 1u;
-        }
-
-        public static State state {
-            get => new State { s0 = (int)_s0, s1 = (int)_s1, s2 = (int)_s2, s3 = (int)_s3 };
-            set {
-                _s0 = (uint)value.s0;
-                _s1 = (uint)value.s1;
-                _s2 = (uint)value.s2;
-                _s3 = (uint)value.s3;
-            }
         }
 
         private static uint NextUInt() {

@@ -17,11 +17,6 @@ namespace UnityEngine {
             m_Height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) {
-        }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
         public float x {
@@ -44,14 +39,6 @@ namespace UnityEngine {
             set => m_Height = value;
         }
 
-        public Vector2 position {
-            get => new Vector2(m_XMin, m_YMin);
-            set {
-                m_XMin = value.x;
-                m_YMin = value.y;
-            }
-        }
-
         public Vector2 size {
             get => new Vector2(m_Width, m_Height);
             set {
@@ -59,17 +46,6 @@ namespace UnityEngine {
                 m_Height = value.y;
             }
         }
-
-        public Vector2 center {
-            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-            set {
-                m_XMin = value.x - m_Width / 2f;
-                m_YMin = value.y - m_Height / 2f;
-            }
-        }
-
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public float xMin {
             get => m_XMin;
@@ -98,14 +74,6 @@ namespace UnityEngine {
             get => m_Height + m_YMin;
             set => m_Height = value - m_YMin;
         }
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
-
-        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-        public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Rect other) => m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
         public override bool Equals(object other) => other is Rect r && Equals(r);

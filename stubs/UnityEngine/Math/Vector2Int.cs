@@ -22,38 +22,13 @@ namespace UnityEngine {
             set => m_Y = value;
         }
 
-        public int this[int index] {
-            get => index == 0 ? m_X : (index == 1 ? m_Y : throw new IndexOutOfRangeException());
-            set {
-                if (index == 0) {
-                    m_X = value;
-                } else if (index == 1) {
-                    m_Y = value;
-                } else {
-                    throw new IndexOutOfRangeException();
-                }
-            }
-        }
-
         public static Vector2Int zero => new Vector2Int(0, 0);
-        public static Vector2Int one => new Vector2Int(1, 1);
         public static Vector2Int up => new Vector2Int(0, 1);
         public static Vector2Int down => new Vector2Int(0, -1);
         public static Vector2Int left => new Vector2Int(-1, 0);
         public static Vector2Int right => new Vector2Int(1, 0);
 
         public float magnitude => (float)Math.Sqrt(m_X * m_X + m_Y * m_Y);
-        public int sqrMagnitude => m_X * m_X + m_Y * m_Y;
-
-        public void Set(int newX, int newY) {
-            m_X = newX;
-            m_Y = newY;
-        }
-
-        public void Clamp(Vector2Int min, Vector2Int max) {
-            m_X = Math.Max(min.x, Math.Min(max.x, m_X));
-            m_Y = Math.Max(min.y, Math.Min(max.y, m_Y));
-        }
 
         public static float Distance(Vector2Int a, Vector2Int b) {
             float dx = a.x - b.x;
@@ -61,20 +36,10 @@ namespace UnityEngine {
             return (float)Math.Sqrt(dx * dx + dy * dy);
         }
 
-        public static Vector2Int Min(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-        public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-        public static Vector2Int Scale(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
-        public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
-        public static Vector2Int CeilToInt(Vector2 v) => new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y));
-        public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
-
         public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
         public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-        public static Vector2Int operator -(Vector2Int v) => new Vector2Int(-v.x, -v.y);
         public static Vector2Int operator *(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
         public static Vector2Int operator *(Vector2Int a, int b) => new Vector2Int(a.x * b, a.y * b);
-        public static Vector2Int operator *(int a, Vector2Int b) => new Vector2Int(a * b.x, a * b.y);
-        public static Vector2Int operator /(Vector2Int a, int b) => new Vector2Int(a.x / b, a.y / b);
         public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
         public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);

@@ -6,8 +6,6 @@ namespace UnityEngine.Networking {
     public abstract class UploadHandler : IDisposable {
         public byte[] data { get; protected set; }
 
-        public string contentType { get; set; }
-
         public void Dispose() {
         }
     }

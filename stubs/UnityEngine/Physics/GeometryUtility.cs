@@ -3,13 +3,6 @@ using System;
 
 namespace UnityEngine {
     public static class GeometryUtility {
-        // Planes in the order left, right, bottom, top, near, far; normals point inwards.
-        public static Plane[] CalculateFrustumPlanes(Camera camera) {
-            var planes = new Plane[6];
-            CalculateFrustumPlanes(camera, planes);
-            return planes;
-        }
-
         public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) {
             CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
         }

@@ -6,7 +6,6 @@ using UnityEngine.Internal;
 namespace UnityEngine {
     public static class Physics {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         private static List<RaycastHit> CastAll(Ray ray, float radius, float maxDistance, int layerMask) {
             var hits = new List<RaycastHit>();
@@ -41,32 +40,13 @@ namespace UnityEngine {
             return count;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) {
-            List<RaycastHit> hits = CastAll(ray, 0f, maxDistance, layerMask);
-            hitInfo = hits.Count > 0 ? hits[0] : default;
-            return hits.Count > 0;
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray) => CastAll(ray, 0f, float.PositiveInfinity, DefaultRaycastLayers).ToArray();
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => CastAll(ray, 0f, maxDistance, layerMask).ToArray();
-
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => RaycastNonAlloc(ray, results, float.PositiveInfinity, DefaultRaycastLayers);
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) => RaycastNonAlloc(ray, results, maxDistance, DefaultRaycastLayers);
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) =>
             Fill(CastAll(ray, 0f, maxDistance, layerMask), results);
 
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results) =>
             SphereCastNonAlloc(ray, radius, results, float.PositiveInfinity, DefaultRaycastLayers);
-
-        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance) =>
-            SphereCastNonAlloc(ray, radius, results, maxDistance, DefaultRaycastLayers);
 
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance, int layerMask) =>
             Fill(CastAll(ray, radius, maxDistance, layerMask), results);

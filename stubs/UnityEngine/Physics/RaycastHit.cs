@@ -12,8 +12,6 @@ namespace UnityEngine {
 
         public Collider collider => _collider;
 
-        public Transform transform => (object)_collider != null ? _collider.transform : null;
-
         public Vector3 point { get; set; }
 
         public Vector3 normal { get; set; }

@@ -3,10 +3,6 @@ namespace UnityEngine.Pool {
     public static class GenericPool<T> where T : class, new() {
         internal static readonly ObjectPool<T> s_Pool = new ObjectPool<T>(() => new T());
 
-        public static T Get() => s_Pool.Get();
-
         public static PooledObject<T> Get(out T value) => s_Pool.Get(out value);
-
-        public static void Release(T toRelease) => s_Pool.Release(toRelease);
     }
 }

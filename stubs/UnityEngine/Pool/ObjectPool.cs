@@ -27,8 +27,6 @@ namespace UnityEngine.Pool {
 
         public int CountAll { get; private set; }
 
-        public int CountActive => CountAll - CountInactive;
-
         public int CountInactive => _stack.Count;
 
         public T Get() {

@@ -1,15 +1,5 @@
-// Stand-in for the game engine's UnityEngine API: profiler sample markers (no-op, nothing is recorded).
+// Stand-in for the game engine's UnityEngine API: the profiler, whose namespace the project's usings name (nothing is recorded).
 namespace UnityEngine.Profiling {
     public static class Profiler {
-        public static bool enabled { get; set; }
-
-        public static void BeginSample(string name) {
-        }
-
-        public static void BeginSample(string name, Object targetObject) {
-        }
-
-        public static void EndSample() {
-        }
     }
 }

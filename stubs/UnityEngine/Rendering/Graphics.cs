@@ -1,9 +1,6 @@
 // Stand-in for the game engine's UnityEngine API: drawing calls. Nothing draws; texture copies between in-memory textures are done.
 namespace UnityEngine {
     public static class Graphics {
-        public static void Blit(Texture source, RenderTexture dest) {
-        }
-
         public static void Blit(Texture source, RenderTexture dest, Material mat) {
         }
 
@@ -13,16 +10,7 @@ namespace UnityEngine {
             }
         }
 
-        public static void CopyTexture(Texture src, Texture dst) {
-            if (src is Texture2D a && dst is Texture2D b && a.width == b.width && a.height == b.height) {
-                b.SetPixels32(a.GetPixels32());
-            }
-        }
-
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, bool castShadows, bool receiveShadows) {
-        }
-
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) {
         }
     }
 }

@@ -44,25 +44,7 @@ namespace UnityEngine {
             set => _uvs[0] = value != null ? (Vector2[])value.Clone() : Array.Empty<Vector2>();
         }
 
-        public int[] triangles {
-            get {
-                var all = new List<int>();
-                foreach (int[] sub in _subMeshes) {
-                    all.AddRange(sub);
-                }
-                return all.ToArray();
-            }
-            set {
-                _subMeshes.Clear();
-                _subMeshes.Add(value != null ? (int[])value.Clone() : Array.Empty<int>());
-            }
-        }
-
         private Vector2[] GetUvChannel(int channel) => _uvs.TryGetValue(channel, out Vector2[] uvs) ? (Vector2[])uvs.Clone() : Array.Empty<Vector2>();
-
-        public void Clear() {
-            Clear(true);
-        }
 
         public void Clear(bool keepVertexLayout) {
             _vertices = Array.Empty<Vector3>();
@@ -74,15 +56,9 @@ namespace UnityEngine {
             }
         }
 
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
 
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-
         public void SetColors(Color[] inColors) => colors = inColors;
-
-        public void SetColors(Color32[] inColors) => colors = Array.ConvertAll(inColors, c => (Color)c);
 
         public void SetUVs(int channel, List<Vector2> uvs) => _uvs[channel] = uvs.ToArray();
 
@@ -92,8 +68,6 @@ namespace UnityEngine {
             subMeshCount = Math.Max(subMeshCount, submesh + 1);
             _subMeshes[submesh] = (int[])triangles.Clone();
         }
-
-        public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
 
         public void RecalculateBounds() {
             if (_vertices.Length == 0) {

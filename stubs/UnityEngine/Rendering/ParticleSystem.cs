@@ -5,9 +5,7 @@ namespace UnityEngine {
         internal sealed class ShapeState {
             public ParticleSystemShapeType ShapeType = ParticleSystemShapeType.Cone;
             public Vector3 Position;
-            public Vector3 Rotation;
             public Vector3 Scale = Vector3.one;
-            public bool Enabled = true;
         }
 
         private readonly ShapeState _shape = new ShapeState();
@@ -50,11 +48,6 @@ namespace UnityEngine {
                 _state = state;
             }
 
-            public bool enabled {
-                get => _state.Enabled;
-                set => _state.Enabled = value;
-            }
-
             public ParticleSystemShapeType shapeType {
                 get => _state.ShapeType;
                 set => _state.ShapeType = value;
@@ -63,11 +56,6 @@ namespace UnityEngine {
             public Vector3 position {
                 get => _state.Position;
                 set => _state.Position = value;
-            }
-
-            public Vector3 rotation {
-                get => _state.Rotation;
-                set => _state.Rotation = value;
             }
 
             public Vector3 scale {

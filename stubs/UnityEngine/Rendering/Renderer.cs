@@ -7,14 +7,11 @@ namespace UnityEngine {
         private bool _enabled = true;
         private Material[] _sharedMaterials = Array.Empty<Material>();
         private bool _ownsMaterials;
-        private MaterialPropertyBlock _propertyBlock;
 
         public bool enabled {
             get => _enabled;
             set => _enabled = value;
         }
-
-        public bool isVisible => _enabled && (object)gameObject != null && gameObject.activeInHierarchy;
 
         public int sortingOrder { get; set; }
 
@@ -54,15 +51,6 @@ namespace UnityEngine {
                 }
             }
             _ownsMaterials = true;
-        }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) {
-            if (properties == null) {
-                _propertyBlock = null;
-                return;
-            }
-            _propertyBlock ??= new MaterialPropertyBlock();
-            _propertyBlock.CopyFrom(properties);
         }
     }
 }

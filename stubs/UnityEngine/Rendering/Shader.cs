@@ -5,7 +5,6 @@ namespace UnityEngine {
     public sealed class Shader : Object {
         private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
         private static readonly Dictionary<int, float> _globalFloats = new Dictionary<int, float>();
-        private static readonly Dictionary<int, Vector4> _globalVectors = new Dictionary<int, Vector4>();
 
         public static int PropertyToID(string name) {
             lock (_ids) {
@@ -22,7 +21,5 @@ namespace UnityEngine {
         public static void SetGlobalFloat(int nameID, float value) {
             _globalFloats[nameID] = value;
         }
-
-        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
     }
 }

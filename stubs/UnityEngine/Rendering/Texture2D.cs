@@ -34,8 +34,6 @@ namespace UnityEngine {
 
         public TextureFormat format { get; private set; }
 
-        public bool isReadable => true;
-
         public Color GetPixel(int x, int y) {
             x = Math.Clamp(x, 0, _width - 1);
             y = Math.Clamp(y, 0, _height - 1);
@@ -51,25 +49,13 @@ namespace UnityEngine {
 
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
 
-        public void SetPixels32(Color32[] colors) {
-            Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
-        }
-
         public void Apply() {
-        }
-
-        public void Apply(bool updateMipmaps) {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
         }
 
         public byte[] EncodeToPNG() => PngCodec.Encode(_pixels, _width, _height);
 
         // There is no JPEG codec here: the bytes are a lossless PNG image, which LoadImage reads back.
         public byte[] EncodeToJPG() => PngCodec.Encode(_pixels, _width, _height);
-
-        public byte[] EncodeToJPG(int quality) => EncodeToJPG();
 
         public bool LoadImage(byte[] data) => LoadImage(data, false);
 

@@ -7,9 +7,6 @@ namespace UnityEngine {
         private readonly int _width;
         private readonly int _height;
 
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain) : this(width, height, depth, textureFormat, mipChain, false) {
-        }
-
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain, bool linear) {
             _width = Math.Max(1, width);
             _height = Math.Max(1, height);
@@ -47,12 +44,6 @@ namespace UnityEngine {
         }
 
         public void Apply() {
-        }
-
-        public void Apply(bool updateMipmaps) {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
         }
     }
 }

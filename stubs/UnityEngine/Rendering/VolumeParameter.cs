@@ -16,16 +16,6 @@ namespace UnityEngine.Rendering {
             get => m_Value;
             set => m_Value = value;
         }
-
-        public bool overrideState {
-            get => m_OverrideState;
-            set => m_OverrideState = value;
-        }
-
-        public void Override(T x) {
-            m_OverrideState = true;
-            value = x;
-        }
     }
 
     [Serializable]

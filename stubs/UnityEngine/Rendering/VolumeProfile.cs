@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: a set of post-processing VolumeComponents.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering {
@@ -16,16 +15,5 @@ namespace UnityEngine.Rendering {
             component = null;
             return false;
         }
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent {
-            if (TryGet(out T existing)) {
-                throw new InvalidOperationException("Component already exists in the volume");
-            }
-            var component = CreateInstance<T>();
-            components.Add(component);
-            return component;
-        }
-
-        public bool Has<T>() where T : VolumeComponent => TryGet(out T _);
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the game engine's addressable-asset API: handle of an asset load. Loads finish at once.
 using System;
-using System.Threading.Tasks;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations {
     public enum AsyncOperationStatus {
@@ -22,15 +21,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations {
 
         public TObject Result => _result;
 
-        public AsyncOperationStatus Status => _status;
-
-        public bool IsDone => _status != AsyncOperationStatus.None;
-
         public Exception OperationException => _exception;
-
-        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(_result);
-
-        public bool IsValid() => _status != AsyncOperationStatus.None;
 
         public event Action<AsyncOperationHandle<TObject>> Completed {
             add => value?.Invoke(this);

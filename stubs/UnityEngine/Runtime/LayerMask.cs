@@ -11,15 +11,6 @@ namespace UnityEngine {
 
         [SerializeField] private int m_Mask;
 
-        public int value {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
         public static int NameToLayer(string layerName) {
             for (int i = 0; i < _names.Length; i++) {
                 if (!string.IsNullOrEmpty(_names[i]) && _names[i] == layerName) {

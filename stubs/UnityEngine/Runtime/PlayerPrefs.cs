@@ -34,21 +34,15 @@ namespace UnityEngine {
 
         public static void SetString(string key, string value) => Set(key, "s:" + value);
 
-        public static int GetInt(string key) => GetInt(key, 0);
-
         public static int GetInt(string key, int defaultValue) {
             string raw = Get(key);
             return raw != null && raw.StartsWith("i:", StringComparison.Ordinal) && int.TryParse(raw.Substring(2), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
         }
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-
         public static float GetFloat(string key, float defaultValue) {
             string raw = Get(key);
             return raw != null && raw.StartsWith("f:", StringComparison.Ordinal) && float.TryParse(raw.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
         }
-
-        public static string GetString(string key) => GetString(key, string.Empty);
 
         public static string GetString(string key, string defaultValue) {
             string raw = Get(key);

@@ -19,9 +19,5 @@ namespace UnityEngine {
             fullScreenMode = fullscreenMode;
             fullScreen = fullscreenMode != FullScreenMode.Windowed;
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen) {
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
     }
 }

@@ -114,8 +114,6 @@ namespace UnityEngine.SceneManagement {
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
         private static void LoadInternal(string name, int buildIndex, LoadSceneMode mode) {
             if (mode == LoadSceneMode.Single) {
                 foreach (SceneInfo old in _scenes.ToArray()) {

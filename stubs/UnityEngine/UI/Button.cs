@@ -1,37 +1,7 @@
-// Stand-in for the game engine's UnityEngine API: a clickable UI button; onClick listeners run on click or submit.
-using System;
-using UnityEngine.Events;
+// Stand-in for the game engine's UnityEngine API: a clickable UI button.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI {
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent {
-        }
-
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
-
-        private void Press() {
-            if (!IsActive() || !IsInteractable()) {
-                return;
-            }
-            m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (eventData.button != PointerEventData.InputButton.Left) {
-                return;
-            }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) {
-            Press();
-        }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine {
 
         public static event WillRenderCanvases willRenderCanvases;
 
-        public int sortingOrder { get; set; }
-
         internal static void RaiseWillRenderCanvases() {
             willRenderCanvases?.Invoke();
         }

@@ -7,7 +7,6 @@ namespace UnityEngine.UI {
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private Material m_Material;
         [SerializeField] private bool m_RaycastTarget = true;
-        private float _alphaMultiplier = 1f;
 
         public virtual Color color {
             get => m_Color;
@@ -25,17 +24,6 @@ namespace UnityEngine.UI {
         }
 
         public RectTransform rectTransform => transform as RectTransform;
-
-        public Canvas canvas => GetComponentInParent<Canvas>();
-
-        public virtual Texture mainTexture => null;
-
-        // Fades complete at once: the resulting alpha is kept as a multiplier on the colour.
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) {
-            _alphaMultiplier = alpha;
-        }
-
-        internal float CrossFadeAlphaValue => _alphaMultiplier;
 
         public virtual void SetNativeSize() {
         }

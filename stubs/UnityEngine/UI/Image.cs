@@ -16,8 +16,6 @@ namespace UnityEngine.UI {
 
         public bool preserveAspect { get; set; }
 
-        public override Texture mainTexture => m_Sprite != null ? m_Sprite.texture : null;
-
         public override void SetNativeSize() {
             if (m_Sprite != null && rectTransform != null) {
                 rectTransform.sizeDelta = m_Sprite.rect.size;

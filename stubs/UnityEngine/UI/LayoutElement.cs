@@ -8,8 +8,6 @@ namespace UnityEngine.UI {
         [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
         [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
-        [SerializeField] private float m_FlexibleHeight = -1f;
         [SerializeField] private int m_LayoutPriority = 1;
 
         public virtual bool ignoreLayout {
@@ -37,25 +35,9 @@ namespace UnityEngine.UI {
             set => m_PreferredHeight = value;
         }
 
-        public virtual float flexibleWidth {
-            get => m_FlexibleWidth;
-            set => m_FlexibleWidth = value;
-        }
-
-        public virtual float flexibleHeight {
-            get => m_FlexibleHeight;
-            set => m_FlexibleHeight = value;
-        }
-
         public virtual int layoutPriority {
             get => m_LayoutPriority;
             set => m_LayoutPriority = value;
-        }
-
-        public virtual void CalculateLayoutInputHorizontal() {
-        }
-
-        public virtual void CalculateLayoutInputVertical() {
         }
     }
 }

@@ -3,21 +3,12 @@ namespace UnityEngine.UI {
     public interface ILayoutElement {
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
-
-        void CalculateLayoutInputHorizontal();
-
-        void CalculateLayoutInputVertical();
     }
 
     public interface ILayoutController {
-        void SetLayoutHorizontal();
-
-        void SetLayoutVertical();
     }
 
     public interface ILayoutGroup : ILayoutController {
@@ -27,6 +18,5 @@ namespace UnityEngine.UI {
     }
 
     public interface ILayoutIgnorer {
-        bool ignoreLayout { get; }
     }
 }

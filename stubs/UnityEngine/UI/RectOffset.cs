@@ -39,14 +39,6 @@ namespace UnityEngine {
             set => m_Bottom = value;
         }
 
-        public int horizontal => m_Left + m_Right;
-
-        public int vertical => m_Top + m_Bottom;
-
-        public Rect Add(Rect rect) => new Rect(rect.x - m_Left, rect.y - m_Top, rect.width + horizontal, rect.height + vertical);
-
-        public Rect Remove(Rect rect) => new Rect(rect.x + m_Left, rect.y + m_Top, rect.width - horizontal, rect.height - vertical);
-
         public override string ToString() => "RectOffset (l:" + m_Left + " r:" + m_Right + " t:" + m_Top + " b:" + m_Bottom + ")";
     }
 }

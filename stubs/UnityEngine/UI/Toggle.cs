@@ -14,24 +14,6 @@ namespace UnityEngine.UI {
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public Graphic graphic;
-
-        public ToggleGroup group {
-            get => m_Group;
-            set {
-                if (m_Group != null) {
-                    m_Group.UnregisterToggle(this);
-                }
-                m_Group = value;
-                if (m_Group != null && IsActive()) {
-                    m_Group.RegisterToggle(this);
-                    if (m_IsOn) {
-                        m_Group.NotifyToggleOn(this);
-                    }
-                }
-            }
-        }
-
         public bool isOn {
             get => m_IsOn;
             set => Set(value, true);
@@ -69,23 +51,6 @@ namespace UnityEngine.UI {
                 m_Group.UnregisterToggle(this);
             }
             base.OnBehaviourDisabled();
-        }
-
-        private void InternalToggle() {
-            if (!IsActive() || !IsInteractable()) {
-                return;
-            }
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (eventData.button == PointerEventData.InputButton.Left) {
-                InternalToggle();
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) {
-            InternalToggle();
         }
     }
 }

@@ -18,10 +18,6 @@ namespace UnityEngine.UI {
             _toggles.Remove(toggle);
         }
 
-        public void NotifyToggleOn(Toggle toggle) {
-            NotifyToggleOn(toggle, true);
-        }
-
         public void NotifyToggleOn(Toggle toggle, bool sendCallback) {
             foreach (Toggle other in _toggles.ToArray()) {
                 if (other == toggle) {
