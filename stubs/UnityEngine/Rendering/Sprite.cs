@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: a rectangle of a texture with its quad geometry.
-
 namespace UnityEngine {
     public sealed class Sprite : Object {
         private Vector2[] _vertices;
