@@ -13,12 +13,6 @@ namespace DSOnline.CSharpIntegration
         private bool _released;
         private bool _started;
 
-        /// <summary>Every event handed to SubmitSerialized, in order (key, JSON).</summary>
-        public IReadOnlyList<KeyValuePair<string, string>> SubmittedEvents => _events;
-
-        /// <summary>The last JSON set for each state key.</summary>
-        public IReadOnlyDictionary<string, string> States => _states;
-
         public string ProductName { get; private set; }
 
         public string BuildId { get; private set; }

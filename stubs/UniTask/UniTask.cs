@@ -21,8 +21,6 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask CompletedTask => default;
 
-        internal Task AsTaskInternal() => _task ?? Task.CompletedTask;
-
         public Awaiter GetAwaiter() => new Awaiter(_task);
 
         /// <summary>Lets the task run without awaiting it; a failure is logged instead of thrown.</summary>

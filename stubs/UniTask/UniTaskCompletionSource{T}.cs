@@ -13,8 +13,6 @@ namespace Cysharp.Threading.Tasks
 
         public bool TrySetResult(T result) => _source.TrySetResult(result);
 
-        public bool TrySetException(Exception exception) => _source.TrySetException(exception);
-
         public bool TrySetCanceled() => _source.TrySetCanceled();
     }
 }

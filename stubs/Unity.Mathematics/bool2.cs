@@ -15,12 +15,6 @@ namespace Unity.Mathematics
             this.y = y;
         }
 
-        public static bool2 operator &(bool2 a, bool2 b) => new bool2(a.x & b.x, a.y & b.y);
-        public static bool2 operator |(bool2 a, bool2 b) => new bool2(a.x | b.x, a.y | b.y);
-        public static bool2 operator ==(bool2 a, bool2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator !=(bool2 a, bool2 b) => new bool2(a.x != b.x, a.y != b.y);
-        public static bool2 operator !(bool2 a) => new bool2(!a.x, !a.y);
-
         public bool Equals(bool2 other) => x == other.x && y == other.y;
 
         public override bool Equals(object obj) => obj is bool2 other && Equals(other);

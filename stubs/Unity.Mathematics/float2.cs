@@ -28,38 +28,15 @@ namespace Unity.Mathematics
         public float2 yx => new float2(y, x);
 
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
-        public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
-        public static float2 operator +(float a, float2 b) => new float2(a + b.x, a + b.y);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator -(float2 a, float b) => new float2(a.x - b, a.y - b);
-        public static float2 operator -(float a, float2 b) => new float2(a - b.x, a - b.y);
-        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
         public static float2 operator *(float2 a, float b) => new float2(a.x * b, a.y * b);
         public static float2 operator *(float a, float2 b) => new float2(a * b.x, a * b.y);
-        public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
         public static float2 operator /(float2 a, float b) => new float2(a.x / b, a.y / b);
-        public static float2 operator /(float a, float2 b) => new float2(a / b.x, a / b.y);
-        public static float2 operator %(float2 a, float2 b) => new float2(a.x % b.x, a.y % b.y);
-        public static float2 operator %(float2 a, float b) => new float2(a.x % b, a.y % b);
-        public static float2 operator %(float a, float2 b) => new float2(a % b.x, a % b.y);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
-
-        public static bool2 operator ==(float2 a, float2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator ==(float2 a, float b) => new bool2(a.x == b, a.y == b);
-        public static bool2 operator !=(float2 a, float2 b) => new bool2(a.x != b.x, a.y != b.y);
-        public static bool2 operator !=(float2 a, float b) => new bool2(a.x != b, a.y != b);
-        public static bool2 operator <(float2 a, float2 b) => new bool2(a.x < b.x, a.y < b.y);
-        public static bool2 operator <(float2 a, float b) => new bool2(a.x < b, a.y < b);
-        public static bool2 operator <=(float2 a, float2 b) => new bool2(a.x <= b.x, a.y <= b.y);
         public static bool2 operator <=(float2 a, float b) => new bool2(a.x <= b, a.y <= b);
-        public static bool2 operator >(float2 a, float2 b) => new bool2(a.x > b.x, a.y > b.y);
-        public static bool2 operator >(float2 a, float b) => new bool2(a.x > b, a.y > b);
-        public static bool2 operator >=(float2 a, float2 b) => new bool2(a.x >= b.x, a.y >= b.y);
         public static bool2 operator >=(float2 a, float b) => new bool2(a.x >= b, a.y >= b);
 
         public static implicit operator float2(int2 v) => new float2(v.x, v.y);
         public static implicit operator float2(float v) => new float2(v, v);
-        public static implicit operator float2(Vector2 v) => new float2(v.x, v.y);
         public static implicit operator Vector2(float2 v) => new Vector2(v.x, v.y);
 
         public bool Equals(float2 other) => x.Equals(other.x) && y.Equals(other.y);

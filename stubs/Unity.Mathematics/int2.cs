@@ -24,37 +24,11 @@ namespace Unity.Mathematics
         }
 
         public static int2 operator +(int2 a, int2 b) => new int2(a.x + b.x, a.y + b.y);
-        public static int2 operator +(int2 a, int b) => new int2(a.x + b, a.y + b);
-        public static int2 operator +(int a, int2 b) => new int2(a + b.x, a + b.y);
         public static int2 operator -(int2 a, int2 b) => new int2(a.x - b.x, a.y - b.y);
-        public static int2 operator -(int2 a, int b) => new int2(a.x - b, a.y - b);
-        public static int2 operator -(int a, int2 b) => new int2(a - b.x, a - b.y);
-        public static int2 operator *(int2 a, int2 b) => new int2(a.x * b.x, a.y * b.y);
-        public static int2 operator *(int2 a, int b) => new int2(a.x * b, a.y * b);
-        public static int2 operator *(int a, int2 b) => new int2(a * b.x, a * b.y);
-        public static int2 operator /(int2 a, int2 b) => new int2(a.x / b.x, a.y / b.y);
         public static int2 operator /(int2 a, int b) => new int2(a.x / b, a.y / b);
-        public static int2 operator /(int a, int2 b) => new int2(a / b.x, a / b.y);
-        public static int2 operator %(int2 a, int2 b) => new int2(a.x % b.x, a.y % b.y);
-        public static int2 operator %(int2 a, int b) => new int2(a.x % b, a.y % b);
-        public static int2 operator %(int a, int2 b) => new int2(a % b.x, a % b.y);
-        public static int2 operator -(int2 a) => new int2(-a.x, -a.y);
 
         public static bool2 operator ==(int2 a, int2 b) => new bool2(a.x == b.x, a.y == b.y);
-        public static bool2 operator ==(int2 a, int b) => new bool2(a.x == b, a.y == b);
         public static bool2 operator !=(int2 a, int2 b) => new bool2(a.x != b.x, a.y != b.y);
-        public static bool2 operator !=(int2 a, int b) => new bool2(a.x != b, a.y != b);
-        public static bool2 operator <(int2 a, int2 b) => new bool2(a.x < b.x, a.y < b.y);
-        public static bool2 operator <(int2 a, int b) => new bool2(a.x < b, a.y < b);
-        public static bool2 operator <=(int2 a, int2 b) => new bool2(a.x <= b.x, a.y <= b.y);
-        public static bool2 operator <=(int2 a, int b) => new bool2(a.x <= b, a.y <= b);
-        public static bool2 operator >(int2 a, int2 b) => new bool2(a.x > b.x, a.y > b.y);
-        public static bool2 operator >(int2 a, int b) => new bool2(a.x > b, a.y > b);
-        public static bool2 operator >=(int2 a, int2 b) => new bool2(a.x >= b.x, a.y >= b.y);
-        public static bool2 operator >=(int2 a, int b) => new bool2(a.x >= b, a.y >= b);
-
-        public static explicit operator int2(float2 v) => new int2((int)v.x, (int)v.y);
-        public static implicit operator int2(int v) => new int2(v, v);
 
         public bool Equals(int2 other) => x == other.x && y == other.y;
 

@@ -10,46 +10,32 @@ namespace Unity.Mathematics
         public static float2 float2(float x, float y) => new float2(x, y);
 
         public static int min(int a, int b) => a < b ? a : b;
-        public static uint min(uint a, uint b) => a < b ? a : b;
-        public static long min(long a, long b) => a < b ? a : b;
         public static float min(float a, float b) => float.IsNaN(b) || a < b ? a : b;
-        public static double min(double a, double b) => double.IsNaN(b) || a < b ? a : b;
-        public static int2 min(int2 a, int2 b) => new int2(min(a.x, b.x), min(a.y, b.y));
         public static float2 min(float2 a, float2 b) => new float2(min(a.x, b.x), min(a.y, b.y));
 
         public static int max(int a, int b) => a > b ? a : b;
-        public static uint max(uint a, uint b) => a > b ? a : b;
-        public static long max(long a, long b) => a > b ? a : b;
         public static float max(float a, float b) => float.IsNaN(b) || a > b ? a : b;
-        public static double max(double a, double b) => double.IsNaN(b) || a > b ? a : b;
-        public static int2 max(int2 a, int2 b) => new int2(max(a.x, b.x), max(a.y, b.y));
         public static float2 max(float2 a, float2 b) => new float2(max(a.x, b.x), max(a.y, b.y));
 
         public static int clamp(int x, int a, int b) => max(a, min(b, x));
         public static float clamp(float x, float a, float b) => max(a, min(b, x));
-        public static double clamp(double x, double a, double b) => max(a, min(b, x));
 
         public static float lerp(float x, float y, float s) => x + s * (y - x);
-        public static double lerp(double x, double y, double s) => x + s * (y - x);
         public static float2 lerp(float2 x, float2 y, float s) => x + s * (y - x);
         public static float3 lerp(float3 x, float3 y, float s) => x + s * (y - x);
 
         public static int abs(int x) => x < 0 ? -x : x;
         public static float abs(float x) => Math.Abs(x);
-        public static double abs(double x) => Math.Abs(x);
         public static float2 abs(float2 x) => new float2(abs(x.x), abs(x.y));
 
         public static float sign(float x) => x > 0f ? 1f : x < 0f ? -1f : 0f;
 
         public static float floor(float x) => MathF.Floor(x);
-        public static double floor(double x) => Math.Floor(x);
 
         public static float ceil(float x) => MathF.Ceiling(x);
-        public static double ceil(double x) => Math.Ceiling(x);
 
         // Halves round to the nearest even number (System.Math.Round).
         public static float round(float x) => MathF.Round(x);
-        public static double round(double x) => Math.Round(x);
 
         public static float sin(float x) => MathF.Sin(x);
         public static float cos(float x) => MathF.Cos(x);
@@ -61,8 +47,6 @@ namespace Unity.Mathematics
         public static float lengthsq(float2 x) => dot(x, x);
         public static float length(float2 x) => sqrt(dot(x, x));
         public static float length(float3 x) => sqrt(dot(x, x));
-
-        public static float distance(float2 x, float2 y) => length(y - x);
         public static float distance(float3 x, float3 y) => length(y - x);
 
         public static float2 normalize(float2 x) => x * (1f / length(x));
@@ -71,11 +55,7 @@ namespace Unity.Mathematics
         public static float2 select(float2 a, float2 b, bool c) => c ? b : a;
 
         public static bool all(bool2 x) => x.x && x.y;
-        public static bool all(bool3 x) => x.x && x.y && x.z;
-        public static bool all(bool4 x) => x.x && x.y && x.z && x.w;
 
         public static bool any(bool2 x) => x.x || x.y;
-        public static bool any(bool3 x) => x.x || x.y || x.z;
-        public static bool any(bool4 x) => x.x || x.y || x.z || x.w;
     }
 }

@@ -17,7 +17,7 @@ namespace Game.Tests
         {
             var analytics = contexts["Project"].Container.Resolve<TelemetryAnalytics>();
             var telemetry = (Telemetry)typeof(TelemetryAnalytics).GetField("_telemetryInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(analytics);
-            return telemetry.SubmittedEvents;
+            return (List<KeyValuePair<string, string>>)typeof(Telemetry).GetField("_events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(telemetry);
         }
 
         /// <summary>

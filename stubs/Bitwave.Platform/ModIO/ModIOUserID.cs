@@ -3,11 +3,6 @@ namespace Bitwave.Platform.ModIO
 {
     public readonly struct ModIOUserID : System.IEquatable<ModIOUserID>
     {
-        public ModIOUserID(long value)
-        {
-            Value = value;
-        }
-
         public long Value { get; }
 
         public bool Equals(ModIOUserID other)

@@ -3,14 +3,6 @@ namespace Bitwave.Platform.ModIO
 {
     public class ModReference
     {
-        public ModReference(string identifier, ModIOUserID creatorId)
-        {
-            Identifier = identifier;
-            CreatorId = creatorId;
-        }
-
-        public string Identifier { get; }
-
         public ModIOUserID CreatorId { get; }
     }
 }

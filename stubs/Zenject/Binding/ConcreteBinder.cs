@@ -34,12 +34,6 @@ namespace Zenject
             return this;
         }
 
-        public ConcreteBinder FromNew()
-        {
-            Info.From = FromKinds.New;
-            return this;
-        }
-
         public ConcreteBinder FromInstance(object instance)
         {
             Info.From = FromKinds.Instance;
@@ -79,13 +73,6 @@ namespace Zenject
         {
             Info.From = FromKinds.ComponentInNewPrefab;
             Info.Prefab = prefab;
-            return this;
-        }
-
-        public ConcreteBinder FromNewComponentOn(UnityEngine.GameObject gameObject)
-        {
-            Info.From = FromKinds.NewComponentOn;
-            Info.TargetGameObject = gameObject;
             return this;
         }
 
@@ -165,18 +152,6 @@ namespace Zenject
         public ConcreteBinder NonLazy()
         {
             Info.NonLazy = true;
-            return this;
-        }
-
-        public ConcreteBinder Lazy()
-        {
-            Info.NonLazy = false;
-            return this;
-        }
-
-        public ConcreteBinder CopyIntoAllSubContainers()
-        {
-            Info.CopyIntoSubContainers = true;
             return this;
         }
     }

@@ -18,10 +18,5 @@ namespace Zenject
             _parent.Info.SubContainerInstall = installMethod;
             return _parent;
         }
-
-        public ConcreteBinder ByInstaller<TInstaller>() where TInstaller : InstallerBase
-        {
-            return ByMethod(container => container.Instantiate<TInstaller>().InstallBindings());
-        }
     }
 }

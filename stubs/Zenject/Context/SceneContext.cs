@@ -84,11 +84,6 @@ namespace Zenject
             _kernel?.LateTick();
         }
 
-        public void FixedTick()
-        {
-            _kernel?.FixedTick();
-        }
-
         public void Dispose()
         {
             _kernel?.Dispose();

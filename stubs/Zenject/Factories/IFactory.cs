@@ -7,7 +7,6 @@ namespace Zenject
 
     public interface IFactory<TValue> : IFactory
     {
-        TValue Create();
     }
 
     public interface IFactory<TParam1, TParam2, TParam3, TValue> : IFactory

@@ -3,6 +3,5 @@ namespace Zenject
 {
     public interface IFixedTickable
     {
-        void FixedTick();
     }
 }

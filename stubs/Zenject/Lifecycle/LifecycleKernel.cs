@@ -99,22 +99,6 @@ namespace Zenject
             }
         }
 
-        public void FixedTick()
-        {
-            if (IsDisposed)
-            {
-                return;
-            }
-            foreach (var tickable in _fixedTickables.ToArray())
-            {
-                tickable.FixedTick();
-            }
-            foreach (var child in _children.ToArray())
-            {
-                child.FixedTick();
-            }
-        }
-
         /// <summary>Disposes child contexts first, then this container's disposables in binding order.</summary>
         public void Dispose()
         {

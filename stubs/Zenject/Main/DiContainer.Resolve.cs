@@ -13,44 +13,14 @@ namespace Zenject
             return (TContract)Resolve(new InjectContext(this, typeof(TContract)));
         }
 
-        public object Resolve(Type contractType)
-        {
-            return Resolve(new InjectContext(this, contractType));
-        }
-
         public TContract ResolveId<TContract>(object identifier)
         {
             return (TContract)Resolve(new InjectContext(this, typeof(TContract), identifier));
         }
 
-        public object ResolveId(Type contractType, object identifier)
-        {
-            return Resolve(new InjectContext(this, contractType, identifier));
-        }
-
-        public TContract TryResolve<TContract>() where TContract : class
-        {
-            return (TContract)TryResolve(typeof(TContract));
-        }
-
-        public object TryResolve(Type contractType)
-        {
-            return Resolve(new InjectContext(this, contractType, null, true));
-        }
-
         public List<TContract> ResolveAll<TContract>()
         {
             return ResolveAll(new InjectContext(this, typeof(TContract), null, true)).Cast<TContract>().ToList();
-        }
-
-        public IList ResolveAll(Type contractType)
-        {
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(contractType));
-            foreach (var instance in ResolveAll(new InjectContext(this, contractType, null, true)))
-            {
-                list.Add(instance);
-            }
-            return list;
         }
 
         public bool HasBinding<TContract>()

@@ -38,23 +38,6 @@ namespace Zenject
             return component;
         }
 
-        public T InstantiateComponent<T>(GameObject gameObject) where T : Component
-        {
-            return (T)InstantiateComponent(typeof(T), gameObject, null);
-        }
-
-        public T InstantiateComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs) where T : Component
-        {
-            return (T)InstantiateComponent(typeof(T), gameObject, extraArgs);
-        }
-
-        public Component InstantiateComponent(System.Type componentType, GameObject gameObject, IEnumerable<object> extraArgs = null)
-        {
-            var component = gameObject.AddComponent(componentType);
-            Inject(component, extraArgs);
-            return component;
-        }
-
         /// <summary>Injects every MonoBehaviour on the GameObject and its children.</summary>
         public void InjectGameObject(GameObject gameObject)
         {

@@ -64,16 +64,6 @@ namespace Zenject
             return Bind(typeof(TContract));
         }
 
-        public ConcreteBinder Bind<TContract1, TContract2>()
-        {
-            return Bind(typeof(TContract1), typeof(TContract2));
-        }
-
-        public ConcreteBinder Bind<TContract1, TContract2, TContract3>()
-        {
-            return Bind(typeof(TContract1), typeof(TContract2), typeof(TContract3));
-        }
-
         public ConcreteBinder Bind<TContract1, TContract2, TContract3, TContract4>()
         {
             return Bind(typeof(TContract1), typeof(TContract2), typeof(TContract3), typeof(TContract4));

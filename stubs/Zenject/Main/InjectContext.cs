@@ -36,15 +36,5 @@ namespace Zenject
         public string MemberName { get; set; }
 
         public InjectContext ParentContext { get; set; }
-
-        internal InjectContext CreateSubContext(Type memberType, object identifier)
-        {
-            return new InjectContext(Container, memberType, identifier)
-            {
-                ParentContext = this,
-                ObjectType = ObjectType,
-                ObjectInstance = ObjectInstance,
-            };
-        }
     }
 }

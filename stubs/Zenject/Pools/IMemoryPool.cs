@@ -5,28 +5,10 @@ namespace Zenject
 {
     public interface IMemoryPool
     {
-        int NumTotal { get; }
-
-        int NumActive { get; }
-
-        int NumInactive { get; }
-
-        Type ItemType { get; }
-
-        void Resize(int desiredPoolSize);
-
-        void Clear();
-
-        void ExpandBy(int numToAdd);
-
-        void ShrinkBy(int numToRemove);
-
-        void Despawn(object item);
     }
 
     public interface IDespawnableMemoryPool<TValue> : IMemoryPool
     {
-        void Despawn(TValue item);
     }
 
     public interface IMemoryPool<TValue> : IDespawnableMemoryPool<TValue>

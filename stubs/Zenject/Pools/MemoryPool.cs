@@ -32,13 +32,6 @@ namespace Zenject
 
     public class MemoryPool<TParam1, TParam2, TParam3, TValue> : MemoryPoolBase<TValue>
     {
-        public TValue Spawn(TParam1 param1, TParam2 param2, TParam3 param3)
-        {
-            var item = GetInternal();
-            Reinitialize(param1, param2, param3, item);
-            return item;
-        }
-
         protected virtual void Reinitialize(TParam1 param1, TParam2 param2, TParam3 param3, TValue item)
         {
         }

@@ -12,14 +12,6 @@ namespace Zenject
         private Type _itemType = typeof(TContract);
         private int _activeCount;
 
-        public int NumTotal => NumInactive + NumActive;
-
-        public int NumActive => _activeCount;
-
-        public int NumInactive => _inactiveItems.Count;
-
-        public Type ItemType => _itemType;
-
         void IMemoryPoolSetup.Setup(DiContainer container, Type itemType, IProvider itemProvider, int initialSize)
         {
             _container = container;
@@ -29,11 +21,6 @@ namespace Zenject
             {
                 ExpandBy(initialSize);
             }
-        }
-
-        public void Despawn(object item)
-        {
-            Despawn((TContract)item);
         }
 
         public void Despawn(TContract item)
@@ -71,11 +58,6 @@ namespace Zenject
         public void ExpandBy(int numToAdd)
         {
             Resize(_inactiveItems.Count + numToAdd);
-        }
-
-        public void ShrinkBy(int numToRemove)
-        {
-            Resize(Math.Max(0, _inactiveItems.Count - numToRemove));
         }
 
         /// <summary>Takes an inactive item (making one if none is left) and marks it spawned.</summary>

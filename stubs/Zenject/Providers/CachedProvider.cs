@@ -15,8 +15,6 @@ namespace Zenject
             _creator = creator;
         }
 
-        internal bool HasInstances => _instances != null;
-
         public Type GetInstanceType(InjectContext context)
         {
             return _creator.GetInstanceType(context);
