@@ -1,5 +1,4 @@
 // Stand-in for the UniTask library's UniTaskCompletionSource<T> (Cysharp.Threading.Tasks): a UniTask<T> completed by hand.
-using System;
 using System.Threading.Tasks;
 
 namespace Cysharp.Threading.Tasks

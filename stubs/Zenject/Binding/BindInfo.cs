@@ -27,7 +27,6 @@ namespace Zenject
         Resolve,
         SubContainerMethod,
         ComponentInNewPrefab,
-        NewComponentOn,
         NewComponentOnNewGameObject,
         Factory,
     }
@@ -46,12 +45,10 @@ namespace Zenject
         public object SubIdentifier;
         public Type SubFactoryType;
         public object Prefab;
-        public object TargetGameObject;
         public object ParentTransform;
         public readonly List<TypeValuePair> Arguments = new List<TypeValuePair>();
         public Func<InjectContext, bool> Condition;
         public bool NonLazy;
-        public bool CopyIntoSubContainers;
         public Action<InjectContext, object> OnInstantiated;
 
         public BindKinds Kind;

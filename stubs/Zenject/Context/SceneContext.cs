@@ -1,6 +1,6 @@
 // Stand-in for the DI container's scene context: the root context of a scene, and what the host drives.
 // Host use: var ctx = SceneContext.Create(); ctx.Run(c => SomeInstaller.Install(c), ...) installs, injects the scene, resolves NonLazy roots and calls IInitializable.Initialize.
-// Then ctx.Tick() / ctx.LateTick() / ctx.FixedTick() run one frame of ITickable / ILateTickable / IFixedTickable (child GameObjectContexts included), and ctx.Dispose() calls IDisposable.Dispose.
+// Then ctx.Tick() / ctx.LateTick() run one frame of ITickable / ILateTickable (child GameObjectContexts included), and ctx.Dispose() calls IDisposable.Dispose.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

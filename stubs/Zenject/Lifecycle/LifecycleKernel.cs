@@ -1,4 +1,4 @@
-// Stand-in for the DI container's kernel: calls Initialize/Tick/LateTick/FixedTick/Dispose on what a context's container binds to those interfaces.
+// Stand-in for the DI container's kernel: calls Initialize/Tick/LateTick/Dispose on what a context's container binds to those interfaces.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,6 @@ namespace Zenject
         private List<IInitializable> _initializables;
         private List<ITickable> _tickables = new List<ITickable>();
         private List<ILateTickable> _lateTickables = new List<ILateTickable>();
-        private List<IFixedTickable> _fixedTickables = new List<IFixedTickable>();
         private List<IDisposable> _disposables = new List<IDisposable>();
 
         public LifecycleKernel(DiContainer container)
@@ -48,7 +47,6 @@ namespace Zenject
             _initializables = Collect<IInitializable>();
             _tickables = Collect<ITickable>();
             _lateTickables = Collect<ILateTickable>();
-            _fixedTickables = Collect<IFixedTickable>();
             _disposables = Collect<IDisposable>();
         }
 

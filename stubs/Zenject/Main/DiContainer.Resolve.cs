@@ -1,4 +1,4 @@
-// Stand-in for the DI container itself (resolution half): Resolve/TryResolve/ResolveAll/HasBinding with ids, conditions, parents and lists.
+// Stand-in for the DI container itself (resolution half): Resolve/ResolveId/ResolveAll/HasBinding with ids, conditions, parents and lists.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 // Stand-in for the DI container itself (engine half): prefab instantiation and GameObject injection.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Zenject

@@ -18,7 +18,6 @@ namespace Zenject
         private readonly Dictionary<BindingId, List<ProviderInfo>> _providers = new Dictionary<BindingId, List<ProviderInfo>>();
         private readonly List<ProviderInfo> _providersInOrder = new List<ProviderInfo>();
         private readonly List<BindInfo> _pending = new List<BindInfo>();
-        private readonly List<BindInfo> _copiedIntoSubContainers = new List<BindInfo>();
         private readonly Dictionary<Type, IProvider> _singletons = new Dictionary<Type, IProvider>();
         private readonly List<object> _injectQueue = new List<object>();
         private readonly HashSet<ProviderInfo> _resolvedRoots = new HashSet<ProviderInfo>();
@@ -193,10 +192,6 @@ namespace Zenject
                 var info = _pending[0];
                 _pending.RemoveAt(0);
                 FinalizeBinding(info);
-                if (info.CopyIntoSubContainers)
-                {
-                    _copiedIntoSubContainers.Add(info);
-                }
             }
         }
 
@@ -298,8 +293,6 @@ namespace Zenject
                     return new SubFactoryProvider(this, concrete, info.SubFactoryType);
                 case FromKinds.ComponentInNewPrefab:
                     return new PrefabComponentProvider(this, concrete, info.Prefab, info.ParentTransform, info.Arguments, info.OnInstantiated);
-                case FromKinds.NewComponentOn:
-                    return new NewComponentProvider(this, concrete, info.TargetGameObject, info.Arguments, info.OnInstantiated);
                 case FromKinds.NewComponentOnNewGameObject:
                     return new NewComponentProvider(this, concrete, null, info.Arguments, info.OnInstantiated);
                 default:
@@ -335,16 +328,7 @@ namespace Zenject
         public DiContainer CreateSubContainer()
         {
             FlushBindings();
-            var sub = new DiContainer(this);
-            // Bindings marked CopyIntoAllSubContainers are repeated in every child, from the root down.
-            foreach (var container in AncestorContainers.Reverse().Concat(new[] { this }))
-            {
-                foreach (var info in container._copiedIntoSubContainers)
-                {
-                    sub.FinalizeBinding(info);
-                }
-            }
-            return sub;
+            return new DiContainer(this);
         }
 
         /// <summary>Adds an object to be injected when the roots are resolved (or when it is first handed out).</summary>

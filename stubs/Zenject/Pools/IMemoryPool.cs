@@ -1,4 +1,4 @@
-// Stand-in for the DI container's memory pool contracts: counts, resizing, Spawn and Despawn.
+// Stand-in for the DI container's memory pool contracts.
 using System;
 
 namespace Zenject
@@ -13,7 +13,6 @@ namespace Zenject
 
     public interface IMemoryPool<TValue> : IDespawnableMemoryPool<TValue>
     {
-        TValue Spawn();
     }
 
     internal interface IMemoryPoolSetup

@@ -1,4 +1,4 @@
-// Stand-in for the DI container's provider that adds a new component to a GameObject (FromNewComponentOn / ...OnNewGameObject).
+// Stand-in for the DI container's provider that adds a new component to a GameObject (FromNewComponentOnNewGameObject).
 using System;
 using System.Collections.Generic;
 using System.Linq;
