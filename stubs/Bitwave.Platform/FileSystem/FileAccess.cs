@@ -4,7 +4,6 @@ namespace Bitwave.Platform
     public enum FileAccess
     {
         Read,
-        Write,
         ReadWrite,
     }
 }
