@@ -1,5 +1,4 @@
 // Stand-in for the DI container itself (engine half): prefab instantiation and GameObject injection.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Zenject
@@ -35,23 +34,6 @@ namespace Zenject
             {
                 throw new ZenjectException($"Prefab '{prefab}' has no component of type '{TypeNames.Pretty(typeof(T))}'");
             }
-            return component;
-        }
-
-        public T InstantiateComponent<T>(GameObject gameObject) where T : Component
-        {
-            return (T)InstantiateComponent(typeof(T), gameObject, null);
-        }
-
-        public T InstantiateComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs) where T : Component
-        {
-            return (T)InstantiateComponent(typeof(T), gameObject, extraArgs);
-        }
-
-        public Component InstantiateComponent(System.Type componentType, GameObject gameObject, IEnumerable<object> extraArgs = null)
-        {
-            var component = gameObject.AddComponent(componentType);
-            Inject(component, extraArgs);
             return component;
         }
 
