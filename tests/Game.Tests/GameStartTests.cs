@@ -48,6 +48,8 @@ namespace Game.Tests
 
             Host.Program.Frame(contexts);
             Assert.True(contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>().IsGameStarted);
+            // Once the client's sync is complete the AI gives its commander a role.
+            Assert.NotEqual(SongsOfConquest.Common.Ai.AiRole.None, server.Commanders.GetForTeam(1).Single().Ai.Role.SelectedRole);
             Host.Program.Stop(contexts);
         }
 
