@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
@@ -40,9 +39,6 @@ namespace SongsOfConquest.Client
                 return now < _waitUntil || _asyncWaits.Count > 0;
             }
         }
-
-        /// <summary>Reasons of the async waits still running, for debugging.</summary>
-        public string[] WaitReasons => _asyncWaits.Select(w => w.Reason).ToArray();
 
         public void Wait(float seconds)
         {

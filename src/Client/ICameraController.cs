@@ -10,14 +10,10 @@ namespace SongsOfConquest.Client
     public interface ICameraController
     {
         ICamera Camera { get; }
-        Vector3 Position { get; }
         bool IsMoving { get; }
 
         void MoveToPosition(Vector3 position);
         void MoveToPosition(Vector3 position, bool disableSmallMovements, Vector3 offset, bool forced = false);
-        void SnapToPosition(Vector3 position);
         void MoveToIncludePosition(Vector3 position, bool forced = false);
-        void MoveToIncludePosition(Vector3 position, float leftPadding, float rightPadding, float topPadding, float bottomPadding, bool forced = false);
-        bool IsInsideView(Vector3 worldPoint);
     }
 }

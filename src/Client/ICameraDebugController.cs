@@ -7,8 +7,5 @@ namespace SongsOfConquest.Client
     {
         Action<float> OnZoomSet { get; set; }
         Action<float> OnAutoZoomSet { get; set; }
-
-        void SetZoom(float time);
-        void SetAutoZoom(float delta);
     }
 }

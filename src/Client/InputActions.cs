@@ -52,7 +52,6 @@ public static class InputActions
         public static readonly ActionReference AdventureWestButton = new ActionReference(nameof(Gamepad), nameof(AdventureWestButton));
         public static readonly ActionReference AdventureNorthButton = new ActionReference(nameof(Gamepad), nameof(AdventureNorthButton));
         public static readonly ActionReference AdventureEastButton = new ActionReference(nameof(Gamepad), nameof(AdventureEastButton));
-        public static readonly ActionReference UIExtraButton = new ActionReference(nameof(Gamepad), nameof(UIExtraButton));
         public static readonly ActionReference UIExtraButton1 = new ActionReference(nameof(Gamepad), nameof(UIExtraButton1));
         public static readonly ActionReference UIExtraButton2 = new ActionReference(nameof(Gamepad), nameof(UIExtraButton2));
         public static readonly ActionReference CursorConfirm = new ActionReference(nameof(Gamepad), nameof(CursorConfirm));

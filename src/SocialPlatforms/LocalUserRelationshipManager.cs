@@ -15,8 +15,6 @@ namespace SongsOfConquest.SocialPlatforms
         private readonly Dictionary<NativeUserID, string> _registered = new Dictionary<NativeUserID, string>();
         private readonly List<NativeUserID> _recentlyPlayed = new List<NativeUserID>();
 
-        public IReadOnlyList<NativeUserID> RecentlyPlayed => _recentlyPlayed;
-
         public bool IsRegistered(NativeUserID userId)
         {
             return userId != null && _registered.ContainsKey(userId);

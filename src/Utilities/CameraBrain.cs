@@ -8,12 +8,6 @@ namespace SongsOfConquest.Utilities
     {
         public bool IsBlending { get; private set; }
 
-        /// <summary>Starts a blend between shots; it lasts until stopped.</summary>
-        public void StartBlending()
-        {
-            IsBlending = true;
-        }
-
         public void StopBlending()
         {
             IsBlending = false;

@@ -138,7 +138,7 @@ namespace Game.Tests
         public void TheCameraPansOnTheMoveInputAndZoomsOnTheZoomInput()
         {
             var contexts = StartGame();
-            var camera = contexts["ClientAdventureView"].Container.Resolve<ICameraController>();
+            var camera = (AbstractCameraController)contexts["ClientAdventureView"].Container.Resolve<ICameraController>();
             float Distance() => Vector3.Distance(Camera.main.transform.position, camera.Position);
             var rest = camera.Position;
             var restDistance = Distance();

@@ -26,10 +26,6 @@ namespace SongsOfConquest.Client.InputManagement
 
         public override int GetHashCode() => (Identifier ?? string.Empty).GetHashCode();
 
-        public static bool operator ==(ActionReference a, ActionReference b) => a.Equals(b);
-
-        public static bool operator !=(ActionReference a, ActionReference b) => !a.Equals(b);
-
         public override string ToString() => Identifier ?? string.Empty;
     }
 }

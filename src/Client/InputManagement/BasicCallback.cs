@@ -23,8 +23,6 @@ namespace SongsOfConquest.Client.InputManagement
 
         public object Owner => _callback?.Target;
 
-        public InputPhase Phase => _phase;
-
         public void Process(bool wasHeld, bool isHeld, Vector2 value, Vector2 previousValue)
         {
             bool pressed = isHeld && !wasHeld;

@@ -6,7 +6,5 @@ namespace SongsOfConquest.Client.InputManagement
     public class GamepadGlobalHotkeys
     {
         public bool ExpandedTooltipsActive { get; set; }
-
-        public void ToggleExpandedTooltips() => ExpandedTooltipsActive = !ExpandedTooltipsActive;
     }
 }

@@ -60,9 +60,6 @@ namespace SongsOfConquest.Client.InputManagement
 
         public bool IsPointerDown(MouseButton button) => _pointerDown.Contains(button);
 
-        /// <summary>Sets the name of the key or button an action is bound to.</summary>
-        public void SetButtonName(ActionReference action, string name) => _buttonNames[action] = name;
-
         public string GetButtonName(ActionReference action)
         {
             if (_buttonNames.TryGetValue(action, out var name))

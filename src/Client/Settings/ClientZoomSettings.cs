@@ -23,34 +23,6 @@ namespace SongsOfConquest.Client.Settings
             set => Set(nameof(Sensitivity), value);
         }
 
-        public float ActiveEase
-        {
-            get => _store.GetFloat(nameof(ActiveEase), 10f);
-            set => Set(nameof(ActiveEase), value);
-        }
-
-        public float PassiveEase
-        {
-            get => _store.GetFloat(nameof(PassiveEase), 5f);
-            set => Set(nameof(PassiveEase), value);
-        }
-
-        public float SecondaryEase
-        {
-            get => _store.GetFloat(nameof(SecondaryEase), 5f);
-            set => Set(nameof(SecondaryEase), value);
-        }
-
-        public bool NormalizeDistanceCurve
-        {
-            get => _store.GetBool(nameof(NormalizeDistanceCurve), false);
-            set
-            {
-                _store.SetBool(nameof(NormalizeDistanceCurve), value);
-                OnSettingsChanged?.Invoke();
-            }
-        }
-
         public bool Invert
         {
             get => _store.GetBool(nameof(Invert), false);

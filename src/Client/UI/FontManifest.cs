@@ -91,18 +91,6 @@ namespace SongsOfConquest.Client.UI
             return _handlers.Remove(handler);
         }
 
-        /// <summary>
-        /// Makes the manifest of the given size the current one and tells every handler.
-        /// </summary>
-        public static void Apply(FontManifestSize size)
-        {
-            _current = new FontManifest(size);
-            foreach (IFontManifestChangeHandler handler in _handlers.ToArray())
-            {
-                handler.OnFontManifestChanged(_current);
-            }
-        }
-
         public FontManifestSize GetSize() => _size;
 
         /// <summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace SongsOfConquest.Client.UI
 {
     /// <summary>
@@ -8,6 +6,5 @@ namespace SongsOfConquest.Client.UI
     public interface IFontManifest
     {
         FontManifestSize GetSize();
-        Color GetColor(FontColor fontColor);
     }
 }

@@ -5,7 +5,6 @@ namespace SongsOfConquest.Client.UI
     /// <summary>A UI element that shows a text.</summary>
     public interface IUIText
     {
-        string Text { get; set; }
         Color TextColor { get; set; }
     }
 }

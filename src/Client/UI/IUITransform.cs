@@ -5,7 +5,5 @@ namespace SongsOfConquest.Client.UI
     /// <summary>A UI element placed in the scene, that can be disposed of when no longer used.</summary>
     public interface IUITransform : ITransform, IDisposable
     {
-        /// <summary>Makes this element the one selected (for gamepad and keyboard navigation).</summary>
-        void FocusOn();
     }
 }

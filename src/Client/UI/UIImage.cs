@@ -43,24 +43,6 @@ namespace SongsOfConquest.Client.UI
             }
         }
 
-        public Material Material
-        {
-            get => GetImage().material;
-            set => GetImage().material = value;
-        }
-
-        public bool PreserveAspect
-        {
-            get => GetImage().preserveAspect;
-            set => GetImage().preserveAspect = value;
-        }
-
-        public float FillAmount
-        {
-            get => GetImage().fillAmount;
-            set => GetImage().fillAmount = value;
-        }
-
         public Vector2 AnchoredPosition
         {
             get => transform is RectTransform rect ? rect.anchoredPosition : (Vector2)transform.localPosition;
@@ -76,7 +58,5 @@ namespace SongsOfConquest.Client.UI
                 }
             }
         }
-
-        public void SetNativeSize() => GetImage().SetNativeSize();
     }
 }

@@ -23,8 +23,6 @@ namespace SongsOfConquest.Common.Details
         private readonly List<DetailsSidePanelDescription> _sidePanelDescriptions = new List<DetailsSidePanelDescription>();
         private int _horizontalDepth;
 
-        public IReadOnlyList<DetailsEntry> Entries => _entries;
-        public IReadOnlyList<DetailsSidePanelDescription> SidePanelDescriptions => _sidePanelDescriptions;
         public DetailsFrame Frame { get; private set; } = DetailsFrame.None;
         public Dictionary<string, Sprite> Icons { get; } = new Dictionary<string, Sprite>();
 

@@ -40,8 +40,6 @@ namespace SongsOfConquest.Common.Details
         public DetailsSpaceSize Size;
 
         public DetailsFrame Frame => DetailsFrame.None;
-        private bool _isSecondary;
-        public bool IsSecondary { get => _isSecondary; set => _isSecondary = value; }
 
         public void Draw(IDetailsDrawer drawer, ILocalizationHandler loc)
         {

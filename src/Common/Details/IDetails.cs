@@ -9,7 +9,6 @@ namespace SongsOfConquest.Common.Details
     public interface IDetails
     {
         DetailsFrame Frame { get; }
-        bool IsSecondary { get; set; }
         void Draw(IDetailsDrawer drawer, ILocalizationHandler loc);
     }
 }

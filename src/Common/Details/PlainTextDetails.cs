@@ -15,8 +15,6 @@ namespace SongsOfConquest.Common.Details
         public string TextKey;
 
         public DetailsFrame Frame => DetailsFrame.DefaultFrame;
-        private bool _isSecondary;
-        public bool IsSecondary { get => _isSecondary; set => _isSecondary = value; }
 
         public void Draw(IDetailsDrawer drawer, ILocalizationHandler loc)
         {

@@ -1,5 +1,3 @@
-using Unity.Mathematics;
-
 namespace Fennelia.AtmosphereNS
 {
     /// <summary>
@@ -8,9 +6,5 @@ namespace Fennelia.AtmosphereNS
     /// </summary>
     public interface IAtmosphereComponent : SongsOfConquest.Common.Entities.IMapEntityComponent
     {
-        float3 Position { get; }
-        float Radius { get; }
-        float BlendDistance { get; }
-        AtmosphereCondition Condition { get; set; }
     }
 }

@@ -36,7 +36,6 @@ namespace Fennelia.Cartography
         [Serializable]
         public class LayerSettings
         {
-            public Material Material;
             [NonSerialized] public Texture2DArray TextureArray;
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace Fennelia.Cartography
 {
@@ -11,7 +10,5 @@ namespace Fennelia.Cartography
     public class ChunkBrush
     {
         public string name;
-        public Material material;
-        [Range(0f, 1f)] public float density = 1f;
     }
 }

@@ -10,7 +10,6 @@ namespace Fennelia.Cartography
     public interface IMinimapGeneratorProvider
     {
         int themeCount { get; }
-        int maxThemeCount { get; }
         Texture2D GetThemeTexture(int theme);
         MinimapTile GetTile(int2 point);
         int customTypeCount { get; }

@@ -50,11 +50,5 @@ namespace Fennelia.Debugging
                 ClearValue(label);
             }
         }
-
-        /// <summary>The values as "label: value" lines.</summary>
-        public IEnumerable<string> GetLines()
-        {
-            return _order.Select(l => $"{l}: {_entries[l].Text}");
-        }
     }
 }

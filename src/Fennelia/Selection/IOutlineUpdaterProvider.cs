@@ -5,6 +5,5 @@ namespace Fennelia.Selection
     /// </summary>
     public interface IOutlineUpdaterProvider
     {
-        float OutlineThickness { get; }
     }
 }

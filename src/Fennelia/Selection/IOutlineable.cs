@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Fennelia.Selection
@@ -8,8 +7,6 @@ namespace Fennelia.Selection
     /// </summary>
     public interface IOutlineable
     {
-        Action<Color> OnSetOutline { get; set; }
-        Action OnClearedOutline { get; set; }
         void SetOutline(Color color);
         void ClearOutline();
     }

@@ -29,16 +29,5 @@ namespace Fennelia.Selection
 
             _outlines.Remove(root);
         }
-
-        public static bool TryGetOutline(Transform root, out Color color)
-        {
-            if (root == null)
-            {
-                color = default;
-                return false;
-            }
-
-            return _outlines.TryGetValue(root, out color);
-        }
     }
 }

@@ -45,8 +45,6 @@ namespace Fennelia.Sound
         private readonly Dictionary<(string group, GameObject target), string> _switches = new Dictionary<(string, GameObject), string>();
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
 
-        public IReadOnlyList<PlayedSound> Played => _played;
-
         public IEventController PostEvent(string key)
         {
             return Record(key, null, null, false);

@@ -10,29 +10,11 @@ namespace Fennelia.Utilities
     {
         private readonly Action _unload;
         private T _asset;
-        private int _users = 1;
 
         public RefCountedAsset(T asset, Action unload)
         {
             _asset = asset;
             _unload = unload;
-        }
-
-        public T Asset => _asset;
-
-        public void Release()
-        {
-            if (_users <= 0)
-            {
-                return;
-            }
-
-            _users--;
-            if (_users == 0)
-            {
-                _asset = default;
-                _unload?.Invoke();
-            }
         }
     }
 }

@@ -27,8 +27,6 @@ namespace Fennelia.UtilityAI
 
         public virtual bool CanExecute => true;
 
-        public bool IsEnabled => true;
-
         protected IBlackboard Blackboard { get; private set; }
 
         /// <summary>

@@ -17,8 +17,6 @@ namespace Fennelia.UtilityAI
         /// </summary>
         Async Execute();
 
-        bool IKnowledgeSource.IsEnabled => true;
-
         void IKnowledgeSource.Configure(IBlackboard blackboard)
         {
             // Nothing to keep: this action does not read or write the blackboard.

@@ -1,5 +1,3 @@
-using Fennelia.UtilityAI.DevTools;
-
 namespace Fennelia.UtilityAI
 {
     /// <summary>
@@ -7,9 +5,5 @@ namespace Fennelia.UtilityAI
     /// </summary>
     public interface IAiDebugger
     {
-        /// <summary>
-        /// Null until a think has completed without being aborted.
-        /// </summary>
-        AiReasonerDebugRecord LastThink { get; }
     }
 }

@@ -5,8 +5,5 @@ namespace Fennelia.UtilityAI
     /// </summary>
     public interface IAiNeedCalculator
     {
-        AiUtilityScore NeedScore { get; }
-
-        void Calculate();
     }
 }

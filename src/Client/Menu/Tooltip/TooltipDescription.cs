@@ -46,11 +46,6 @@ namespace SongsOfConquest.Client.Menu.Tooltip
             return Compare(current.ToString(CultureInfo.InvariantCulture), original.ToString(CultureInfo.InvariantCulture), current.CompareTo(original));
         }
 
-        public static string FormatStatisticCompareValues(float original, float current)
-        {
-            return Compare(current.ToString("0.##", CultureInfo.InvariantCulture), original.ToString("0.##", CultureInfo.InvariantCulture), current.CompareTo(original));
-        }
-
         /// <summary>
         /// For values that cannot be ordered (e.g. ranges) a changed value is highlighted instead.
         /// </summary>

@@ -11,11 +11,6 @@ namespace SongsOfConquest.Client.View.Animation
 
         public IReadOnlyList<SpriteAnimationClip> Clips => _clips;
 
-        public void AddClip(SpriteAnimationClip clip)
-        {
-            _clips.Add(clip);
-        }
-
         /// <summary>The clip of the name; null when there is none.</summary>
         public SpriteAnimationClip Get(string clipName)
         {

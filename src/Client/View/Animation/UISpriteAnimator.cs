@@ -13,26 +13,11 @@ namespace SongsOfConquest.Client.View.Animation
         [Serializable]
         public class ReplacementMaterial
         {
-            public Material Original;
-            public Material Replacement;
         }
 
         private ReplacementMaterial[] _replacementMaterials = Array.Empty<ReplacementMaterial>();
 
         public Vector2Int PixelOffset { get; private set; }
-
-        /// <summary>The material shown for the given one: its replacement, or itself.</summary>
-        public Material GetMaterial(Material original)
-        {
-            foreach (var replacement in _replacementMaterials)
-            {
-                if (replacement != null && replacement.Original == original)
-                {
-                    return replacement.Replacement;
-                }
-            }
-            return original;
-        }
 
         /// <summary>Creates a UI animator of the animation under the parent.</summary>
         public static UISpriteAnimator Instantiate(SpriteAnimation animation, ReplacementMaterial[] replacementMaterials, Transform parent, Vector2Int pixelOffset)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
-using UnityEngine;
 
 namespace SongsOfConquest.Client.View.Effects
 {
@@ -27,22 +26,5 @@ namespace SongsOfConquest.Client.View.Effects
         public Async Completion { get; }
         public bool DamageDone { get; set; }
         public bool Removed { get; set; }
-
-        /// <summary>Where the effect plays: the chest of its first target.</summary>
-        public Vector3 Position
-        {
-            get
-            {
-                foreach (var target in Targets)
-                {
-                    var node = target?.CharacterNodes?.IdleChestNode;
-                    if (node != null)
-                    {
-                        return node.position;
-                    }
-                }
-                return Vector3.zero;
-            }
-        }
     }
 }

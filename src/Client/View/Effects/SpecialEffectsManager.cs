@@ -26,12 +26,6 @@ namespace SongsOfConquest.Client.View.Effects
         public event Action<int> OnSpecialEffectDamage;
         public event Action<ushort> OnSpecialEffectComplete;
 
-        /// <summary>The effects still playing.</summary>
-        public IReadOnlyList<AppliedSpecialEffect> Playing => _playing;
-
-        /// <summary>The looping effects active now.</summary>
-        public IReadOnlyList<AppliedSpecialEffect> Looping => _looping;
-
         public Async Apply(ushort effectId, ISpecialEffectTarget target, bool flip = false)
         {
             return Apply(effectId, new List<ISpecialEffectTarget> { target }, flip);

@@ -30,8 +30,6 @@ namespace SongsOfConquest.Client.View.Effects
             _position = position;
         }
 
-        public Vector3 Position => _position;
-
         public ICharacterNodes CharacterNodes
         {
             get

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using UnityEngine;
 
 namespace SongsOfConquest.Client.View.VisualDefinitions
 {
@@ -8,8 +6,5 @@ namespace SongsOfConquest.Client.View.VisualDefinitions
     [Serializable]
     public class FramesSprites
     {
-        [SerializeField] private List<Sprite> _frames = new List<Sprite>();
-
-        public IReadOnlyList<Sprite> Frames => _frames;
     }
 }

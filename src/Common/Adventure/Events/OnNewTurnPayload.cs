@@ -10,7 +10,6 @@ namespace SongsOfConquest.Common.Gamestate.Facade
         public AdventureTurn OldTurn;
         public AdventureTurn NewTurn;
         public int NewTurnNumber;
-        public bool IsNewChapter;
         public int OldRoundNumber;
         public int NewRoundNumber;
     }

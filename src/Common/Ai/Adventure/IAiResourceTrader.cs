@@ -1,6 +1,3 @@
-using SongsOfConquest.Common.Economy;
-using SongsOfConquest.Common.Gamestate;
-
 namespace SongsOfConquest.Common.Ai.Adventure
 {
     /// <summary>
@@ -8,10 +5,5 @@ namespace SongsOfConquest.Common.Ai.Adventure
     /// </summary>
     public interface IAiResourceTrader
     {
-        /// <summary>
-        /// True when the missing part of the cost could be bought with resources not reserved for
-        /// a higher priority; with dryRun nothing is traded.
-        /// </summary>
-        bool TryPurchaseMissingResources(ITeamState team, Cost cost, uint priority, bool dryRun);
     }
 }

@@ -33,8 +33,6 @@ namespace Fennelia.Cartography.Converter
             _chunkSize = chunkSize;
         }
 
-        public int ChunkSize => _chunkSize;
-
         public Translator Translator => new Translator
         {
             type = _type,

@@ -35,12 +35,6 @@ namespace Fennelia.Cartography.Grid
             _provider.OnPositionChanged += HandlePositionChanged;
         }
 
-        public IReadOnlyDictionary<int2, GridEntry> Entries => _entries;
-
-        public IEffectCamera DecalsCamera => _decalsCamera;
-
-        public IEffectCamera LightmapCamera => _lightmapCamera;
-
         public bool Enabled => _settings == null || _settings.Enabled;
 
         public void Render()

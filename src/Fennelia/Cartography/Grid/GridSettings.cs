@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace Fennelia.Cartography.Grid
 {
@@ -10,10 +9,5 @@ namespace Fennelia.Cartography.Grid
     public class GridSettings
     {
         public bool Enabled = true;
-        public Material Material;
-        /// <summary>
-        /// Height above the ground at which overlay tiles sit.
-        /// </summary>
-        public float GroundOffset = 0.01f;
     }
 }

@@ -39,23 +39,9 @@ namespace Fennelia.Cartography.Rendering
 
         public ChunkStatistics Statistics { get; private set; }
 
-        public CartographySettings Settings => _settings;
-
-        /// <summary>
-        /// Whether this renderer draws the padded background around the playable map.
-        /// </summary>
-        public bool IsBackground => _isBackground;
-
-        public int DirtyChunkCount => _dirtyChunks.Count;
-
         public int GeneratorReloadCount { get; private set; }
 
         public int TextureArrayReloadCount { get; private set; }
-
-        /// <summary>
-        /// Number of brushes that apply to a visual map tile after the last rebuild.
-        /// </summary>
-        public int GetBrushCount(int2 point) => _brushCounts.TryGetValue(point, out var count) ? count : 0;
 
         public void Render()
         {

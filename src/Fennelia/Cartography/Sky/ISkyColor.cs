@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Fennelia.Cartography.Sky
 {
     /// <summary>
@@ -7,7 +5,5 @@ namespace Fennelia.Cartography.Sky
     /// </summary>
     public interface ISkyColor
     {
-        Color Top { get; }
-        Color Horizon { get; }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Fennelia.Cartography.Sky
@@ -19,14 +18,5 @@ namespace Fennelia.Cartography.Sky
 
         public Color Top { get; private set; }
         public Color Horizon { get; private set; }
-
-        public void Blend(ISkyColor target, float deltaTime)
-        {
-            var targetTop = target?.Top ?? _settings.DefaultTop;
-            var targetHorizon = target?.Horizon ?? _settings.DefaultHorizon;
-            var t = Math.Max(0f, Math.Min(1f, _settings.BlendSpeed * deltaTime));
-            Top = Color.Lerp(Top, targetTop, t);
-            Horizon = Color.Lerp(Horizon, targetHorizon, t);
-        }
     }
 }

@@ -12,9 +12,5 @@ namespace Fennelia.Cartography.Sky
     {
         public Color DefaultTop = Color.white;
         public Color DefaultHorizon = Color.white;
-        /// <summary>
-        /// Share of the way to the target colour covered per second.
-        /// </summary>
-        public float BlendSpeed = 1f;
     }
 }

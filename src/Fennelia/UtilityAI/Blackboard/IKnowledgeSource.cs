@@ -5,8 +5,6 @@ namespace Fennelia.UtilityAI.Blackboard
     /// </summary>
     public interface IKnowledgeSource
     {
-        bool IsEnabled { get; }
-
         void Configure(IBlackboard blackboard);
     }
 }

@@ -9,8 +9,5 @@ namespace Fennelia.Cartography.Internal.Utilities
     [AttributeUsage(AttributeTargets.Field)]
     public class SingleLayerAttribute : Attribute
     {
-        public const int LayerCount = 32;
-
-        public static bool IsValid(int layer) => layer >= 0 && layer < LayerCount;
     }
 }
