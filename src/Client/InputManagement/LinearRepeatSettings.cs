@@ -12,12 +12,5 @@ namespace SongsOfConquest.Client.InputManagement
         public float Deadzone;
         public float RepeatStartDelay;
         public float RepeatTiming;
-
-        public LinearRepeatSettings(float deadzone, float repeatStartDelay, float repeatTiming)
-        {
-            Deadzone = deadzone;
-            RepeatStartDelay = repeatStartDelay;
-            RepeatTiming = repeatTiming;
-        }
     }
 }

@@ -8,11 +8,6 @@ namespace SongsOfConquest.Client.InputManagement.Icons
     {
         public string Identifier;
 
-        public InputActionField(string identifier)
-        {
-            Identifier = identifier;
-        }
-
         public static implicit operator ActionReference(InputActionField field) => new ActionReference(field.Identifier);
     }
 }

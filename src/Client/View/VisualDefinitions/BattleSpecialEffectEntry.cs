@@ -18,11 +18,6 @@ namespace SongsOfConquest.Client.View.VisualDefinitions
         {
         }
 
-        public BattleSpecialEffectEntry(ushort id)
-        {
-            _id = id;
-        }
-
         public ushort Id => _id;
     }
 }
