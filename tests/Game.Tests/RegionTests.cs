@@ -73,13 +73,6 @@ namespace Game.Tests
         {
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var adventure = contexts["ServerAdventure"].Container;
-            // The tree ships no terrain theme yet; one is imported as the engine imports a data asset.
-            var cartography = Resources.Load<CartographyManifest>(AdventureLookupsInstaller.CartographyManifestPath);
-            var noTheme = ((ICartographyManifest)cartography).AllThemes.Length == 0;
-            if (noTheme)
-            {
-                JsonUtility.FromJsonOverwrite("{\"_themes\":[{\"_temperate\":{}}]}", cartography);
-            }
             var state = adventure.Resolve<IAdventureState>();
             state.Teams.Add(adventure.Resolve<IAdventureStateFactory>().CreateTeam(1, 0, 1, "One"));
             var facade = adventure.Resolve<IServerAdventureFacade>();
@@ -95,10 +88,6 @@ namespace Game.Tests
             var regions = adventure.Resolve<IRegionManager<AdventureRegionData>>().Data;
             Assert.NotNull(regions.GetRegion(new Vector2Int(1, 1)));
             Assert.NotNull(regions.GetRegion(new Vector2Int(6, 6)));
-            if (noTheme)
-            {
-                JsonUtility.FromJsonOverwrite("{\"_themes\":[]}", cartography);
-            }
             Host.Program.Stop(contexts);
         }
     }

@@ -17,7 +17,6 @@ namespace SongsOfConquest.Common.Adventure
     {
         public const string AdventureMapEntityManifestPath = "MapEntities/AdventureMapEntityManifest";
         public const string ConvertTownTablePath = "Adventure/ConvertTownTable";
-        public const string CartographyManifestPath = "CartographyAdventureManifest";
 
         public override void InstallBindings()
         {
