@@ -13,7 +13,6 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using SongsOfConquest.Server.Gamestate;
-using Zenject;
 
 namespace Host
 {

@@ -1,6 +1,5 @@
 // Stand-in for the tween library's Tween (DG.Tweening): a tween jumps to its end value at once, runs its callbacks and completes.
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace DG.Tweening
 {

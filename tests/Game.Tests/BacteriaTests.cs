@@ -1,8 +1,6 @@
-using System.Linq;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
 using SongsOfConquest.Common.Bacterias;
-using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Bacterias;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Client.Battle;

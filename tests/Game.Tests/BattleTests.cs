@@ -3,7 +3,6 @@ using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
 using SongsOfConquest.Client.Battle;
-using SongsOfConquest.Common;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.States;
 using SongsOfConquest.Common.Details;

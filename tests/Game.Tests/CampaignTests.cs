@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Campaign;
 using SongsOfConquest.Common.Gamestate;
@@ -8,7 +7,6 @@ using SongsOfConquest.Common.Objectives.Story;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Xunit;
-using Zenject;
 
 namespace Game.Tests
 {

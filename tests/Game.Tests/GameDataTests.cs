@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
@@ -19,7 +17,6 @@ using SongsOfConquest.Common.Lobby.Commands;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using Xunit;
-using Zenject;
 
 namespace Game.Tests
 {

@@ -14,7 +14,6 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using Xunit;
-using Zenject;
 
 namespace Game.Tests
 {

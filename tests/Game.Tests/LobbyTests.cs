@@ -1,12 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Lobby;
 using Xunit;
-using Zenject;
 
 // Every test starts the host, whose engine loop keeps its behaviours in static lists; tests that
 // start it side by side interfere, so the tests of this assembly run one at a time.

@@ -1,10 +1,8 @@
 using System.Linq;
 using Fennelia.Grid;
 using Fennelia.Pathfinding;
-using Fennelia.Cartography;
 using Fennelia.Cartography.Sky;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Map;

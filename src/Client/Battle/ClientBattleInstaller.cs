@@ -2,13 +2,11 @@ using Fennelia.Cartography;
 using SongsOfConquest.Client.Battle.Facade;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Common;
-using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.Facade;
 using SongsOfConquest.Common.Spells;
 using Fennelia.Networking;
 using SongsOfConquest.Server.Battle;
-using UnityEngine;
 using Zenject;
 
 namespace SongsOfConquest.Client.Battle

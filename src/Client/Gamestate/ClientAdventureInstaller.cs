@@ -1,5 +1,4 @@
 using Fennelia.Networking;
-using Fennelia.Grid;
 using Fennelia.Pathfinding;
 using Fennelia.Utilities.Criteria;
 using SongsOfConquest.Client.Adventure;
@@ -10,7 +9,6 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Gamestate.Global;
-using SongsOfConquest.Common.Map.Cache;
 using SongsOfConquest.Server.Adventure;
 using SongsOfConquest.Server.Gamestate;
 using Zenject;

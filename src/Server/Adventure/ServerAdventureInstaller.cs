@@ -1,5 +1,4 @@
 using Fennelia.Cartography;
-using Fennelia.Grid;
 using Fennelia.Networking;
 using Fennelia.Pathfinding;
 using Fennelia.Utilities;

@@ -4,7 +4,6 @@ using SongsOfConquest.Common;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Spells;
 using Zenject;

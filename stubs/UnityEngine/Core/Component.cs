@@ -1,6 +1,5 @@
 // Stand-in for the game engine's UnityEngine API: a part attached to a GameObject.
 using System.Collections.Generic;
-using UnityEngine.Internal;
 
 namespace UnityEngine {
     public class Component : Object {

@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: UI layout transform with anchors, pivot and size.
-using System;
 
 namespace UnityEngine {
     public sealed class RectTransform : Transform {

@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: pointer event data.
-using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems {
     public class PointerEventData : BaseEventData {

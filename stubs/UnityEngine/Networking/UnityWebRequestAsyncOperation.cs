@@ -1,5 +1,4 @@
 // Stand-in for the game engine's UnityEngine API: the operation returned by UnityWebRequest.SendWebRequest.
-using System;
 using System.Text;
 
 namespace UnityEngine.Networking {

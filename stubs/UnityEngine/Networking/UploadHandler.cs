@@ -1,6 +1,5 @@
 // Stand-in for the game engine's UnityEngine API: request body holders.
 using System;
-using System.Text;
 
 namespace UnityEngine.Networking {
     public abstract class UploadHandler : IDisposable {

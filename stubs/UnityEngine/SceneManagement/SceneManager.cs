@@ -1,9 +1,7 @@
 // Stand-in for the game engine's UnityEngine API: scenes kept in memory. Loading a scene by name creates an empty scene
 // and raises sceneLoaded, where the host puts the scene's contents (its scene contexts).
-using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using UnityEngine.Internal;
 
 namespace UnityEngine.SceneManagement {
     public static class SceneManager {

@@ -1,7 +1,6 @@
 // Stand-in for the DI container's GameObject context: when its parent container injects it, it builds a child container,
 // installs, resolves, injects its own hierarchy, and joins the parent's kernel for Initialize/Tick/Dispose.
 using System;
-using UnityEngine;
 
 namespace Zenject
 {

@@ -1,9 +1,7 @@
 // Stand-in for the DI container itself: bindings, resolution (with parents, ids, conditions, lists), instantiation and injection by reflection.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.ExceptionServices;
 
 namespace Zenject
