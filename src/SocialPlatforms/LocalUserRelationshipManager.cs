@@ -11,7 +11,6 @@ namespace SongsOfConquest.SocialPlatforms
     public class LocalUserRelationshipManager : IUserRelationshipManager
     {
         private readonly Dictionary<NativeUserID, string> _registered = new Dictionary<NativeUserID, string>();
-        private readonly List<NativeUserID> _recentlyPlayed = new List<NativeUserID>();
 
         public bool IsRegistered(NativeUserID userId)
         {
@@ -39,16 +38,6 @@ namespace SongsOfConquest.SocialPlatforms
 
         public void ReportAsRecentlyPlayed(IReadOnlyList<NativeUserID> userIds)
         {
-            foreach (var userId in userIds)
-            {
-                if (userId == null)
-                {
-                    continue;
-                }
-
-                _recentlyPlayed.Remove(userId);
-                _recentlyPlayed.Insert(0, userId);
-            }
         }
 
         public bool IsMutedLocally(NativeUserID userId) => false;

@@ -8,13 +8,8 @@ namespace Fennelia.Utilities
     /// </summary>
     public class RefCountedAsset<T> : IRefCountedAsset<T>
     {
-        private readonly Action _unload;
-        private T _asset;
-
         public RefCountedAsset(T asset, Action unload)
         {
-            _asset = asset;
-            _unload = unload;
         }
     }
 }
