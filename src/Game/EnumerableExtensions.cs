@@ -18,6 +18,8 @@ namespace SongsOfConquest
             }
         }
 
+        public static void Sort<T>(this T[] array, Comparison<T> comparison) => Array.Sort(array, comparison);
+
         /// <summary>An element chosen with the engine's random generator; throws when there is none.</summary>
         public static T Random<T>(this IEnumerable<T> source)
         {

@@ -71,7 +71,7 @@ namespace SongsOfConquest.Utilities {
 
             // Presets are sorted in place by distance, so each spline runs from nearest to
             // farthest.
-            System.Array.Sort(_angles, (a, b) => a.CalculatedDistance.CompareTo(b.CalculatedDistance));
+            _angles.Sort((a, b) => a.CalculatedDistance.CompareTo(b.CalculatedDistance));
 
             _splineDistanceAngle = new CatmullRomSpline2D(_angles.Select(x => new float2(x.CalculatedDistance, x.Angle)), RESOLUTION);
             _splineOffset = new CatmullRomSpline3D(_angles.Select(x => new float3(x.Offset.x, x.Offset.y, x.Offset.z)).ToList(), RESOLUTION);

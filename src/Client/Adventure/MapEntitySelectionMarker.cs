@@ -31,7 +31,7 @@ namespace SongsOfConquest.Client.Adventure
             _containerTransform.gameObject.SetActive(true);
             // Sorts the array passed in, in place, so the caller's array changes. An empty array
             // makes Last throw.
-            System.Array.Sort(localBlockingPoints, (a, b) => a.y.CompareTo(b.y));
+            localBlockingPoints.Sort((a, b) => a.y.CompareTo(b.y));
 
             // Uses the bounds center for x and z, and the grid height of the entity tile for y.
             _containerTransform.position = new Vector3(bounds.center.x, _converter.PointToWorld(position.ToInt2(), -1).y, bounds.center.z);
