@@ -115,6 +115,11 @@ namespace SongsOfConquest.Common.Ai
                     throw new System.ArgumentOutOfRangeException();
             }
         }
+
+        public static IEnumerable<IMapEntity> GetAllOfType(this Gamestate.Facade.ICommonMapEntityFacade facade, AdventureMapEntities blueprintId)
+        {
+            return facade.GetAllOfType((ushort)blueprintId);
+        }
     }
 
     public static class AiCommanderDefinitionExtensions

@@ -49,7 +49,7 @@ namespace SongsOfConquest.Common.Ai
             // region's tile count.
             if (start.Id != end.Id)
             {
-                var path = _nearestSafeRegionPath.Get(commander, start, end, end.Tiles.First()).Path;
+                var path = _nearestSafeRegionPath.Get(commander, start, end).Path;
                 // With no path the route is reported dangerous and the cost is int.MaxValue, so
                 // adding to that cost would overflow.
                 if (!path.Any())

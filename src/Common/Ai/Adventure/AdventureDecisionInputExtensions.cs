@@ -167,5 +167,14 @@ namespace SongsOfConquest.Common.Ai.Adventure {
     public static MapEntityDefenseDecisionInput.Data Get(this MapEntityDefenseDecisionInput input, ICommanderState commander, IMapEntity mapEntity) {
       return input.Get((commander.Id, mapEntity.Id));
     }
+
+    public static GamePhaseDecisionInput.Data Get(this GamePhaseDecisionInput input, ITeamState team) {
+      return input.Get(team.Id);
+    }
+
+    public static NearestSafeRegionPathDecisionInput.Data Get<T>(this NearestSafeRegionPathDecisionInput input, ICommanderState commander, IRegion<T> from, IRegion<T> to)
+      where T : new() {
+      return input.Get(commander, from, to, to.Tiles.First());
+    }
   }
 }

@@ -512,7 +512,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
             // Army's share grows and Building's shrinks as the phase advances. Each phase's shares
             // add up to 1.
-            switch (_gamePhase.Get(team.Id).GamePhase)
+            switch (_gamePhase.Get(team).GamePhase)
             {
                 case AiGamePhase.Early:
                     return area switch

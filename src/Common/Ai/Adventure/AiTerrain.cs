@@ -32,6 +32,10 @@ namespace SongsOfConquest.Common.Ai.Adventure {
             return _decisionInput.MapEntityRegion.Get(entity).Region;
         }
 
+        public IRegion<AdventureRegionData> GetRegion(IMapEntity entity, int desiredRoomId) {
+            return _regionManager.GetRegion(entity, desiredRoomId);
+        }
+
         public IRegion<AdventureRegionData> GetRegion(ICommanderState commander, int desiredRoomId = -1) {
             return _regionManager.GetRegion(commander, desiredRoomId, _adventureFacade);
         }

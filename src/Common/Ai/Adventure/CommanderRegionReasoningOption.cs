@@ -573,7 +573,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
         private int NumBeaconsLeftToWin(AdventureDecisionInput input, ITeamState team)
         {
-            var allClaimableObjectives = input.AdventureFacade.MapEntities.GetAllOfType((ushort)AdventureMapEntities.Beacon);
+            var allClaimableObjectives = input.AdventureFacade.MapEntities.GetAllOfType(AdventureMapEntities.Beacon);
             var numClaimableObjectives = allClaimableObjectives.Count();
             // Example: 5 beacons with a claim percentage of 0.5 gives CeilToInt(2.5) = 3 needed.
             // With 2 already owned, 1 is left. The result can be zero or negative once the

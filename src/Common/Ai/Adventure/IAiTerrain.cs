@@ -9,6 +9,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 	public interface IAiTerrain
 	{
 		IRegion<AdventureRegionData> GetRegion(IMapEntity entity);
+		IRegion<AdventureRegionData> GetRegion(IMapEntity entity, int desiredRoomId);
 		/// <summary>
 		/// desiredRoomId of -1 means no particular room is requested.
 		/// </summary>

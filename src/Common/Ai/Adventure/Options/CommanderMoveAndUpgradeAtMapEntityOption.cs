@@ -177,7 +177,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         protected override Regions.IRegion<Regions.AdventureRegionData> GetOptionRegion()
         {
-            return _aiTerrain.GetRegion(_mapEntity);
+            return _aiTerrain.GetRegion(_mapEntity, -1);
         }
 
         public override byte Icon => (byte)UiTexture.MapEntityIconTowerWatchtower;
