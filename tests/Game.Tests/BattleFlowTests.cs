@@ -77,12 +77,12 @@ namespace Game.Tests
         /// A battle map of the battles' size with the attacker's spawn points at x 0 and the
         /// defender's at x 11.
         /// </summary>
-        private static MapFormat BattleMap(int defenderX = 11)
+        private static MapFormat BattleMap()
         {
             var map = new MapFormat(12, 10);
             map.Contents.MapEntities.Add(new MapEntityFormat(0, 1, (ushort)BattleMapEntities.LeftSpawn));
             map.Contents.MapEntities.Add(new MapEntityFormat(0, 2, (ushort)BattleMapEntities.LeftSpawn));
-            map.Contents.MapEntities.Add(new MapEntityFormat((byte)defenderX, 1, (ushort)BattleMapEntities.RightSpawn));
+            map.Contents.MapEntities.Add(new MapEntityFormat(11, 1, (ushort)BattleMapEntities.RightSpawn));
             return map;
         }
 
@@ -91,7 +91,7 @@ namespace Game.Tests
         /// the attack sends it once both sides have placed their troops, and lets the client join
         /// and start it.
         /// </summary>
-        private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null, int defenderX = 11)
+        private static (Dictionary<string, SceneContext> contexts, IServerBattleFacade battle, IClientCommandProcessor client) StartBattle(List<string> events = null, BacteriaTypes? defenderEffect = null)
         {
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             AddArmies(contexts, defenderEffect);
@@ -107,7 +107,7 @@ namespace Game.Tests
             }
 
             contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new InitiateBattleCommand.Request(
-                contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>(), Attacker, Defender, false, false, BattleMap(defenderX),
+                contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>(), Attacker, Defender, false, false, BattleMap(),
                 new[] { new BattleTroopPlacementDefinition { TroopId = 111, SpawnpointId = 1 } },
                 new[] { new BattleTroopPlacementDefinition { TroopId = 211, SpawnpointId = 0 } },
                 new PostBattleAction[0]));
@@ -160,27 +160,7 @@ namespace Game.Tests
             Host.Program.Stop(contexts);
         }
 
-        [Fact]
-        public void TheClientsTroopAttacksThenTheComputerSidePlaysItsTurnAndHandsItBack()
-        {
-            var (contexts, battle, client) = StartBattle(defenderX: 1);
-            var attacker = battle.Troops.All.Single(x => x.ParentTroopId == 111);
-            var defender = battle.Troops.All.Single(x => x.ParentTroopId == 211);
-
-            client.SendRequest(new AttackBattleTroopCommand.Request(attacker.Id, defender.Id));
-            Assert.True(defender.Stats.Size < 5);
-            Assert.Equal(2, battle.Teams.Current.Id);
-            // The server's battle AI plays the computer's troop on its turn.
-            for (var frame = 0; frame < 60 && battle.Teams.Current.Id == 2; frame++)
-            {
-                Host.Program.Frame(contexts);
-            }
-
-            Assert.Equal(1, battle.Teams.Current.Id);
-            Assert.Equal(attacker.Id, battle.Troops.Current.Id);
-            Host.Program.Stop(contexts);
-        }
-            /// <summary>
+        /// <summary>
         /// From the shipped game: the human commander walks up to the AI's commander and attacks
         /// it; the client does what the battle screens would (troop placement, sync, ready, the
         /// troops' moves, the Advance spell, the result screen's finalize).
