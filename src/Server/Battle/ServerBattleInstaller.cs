@@ -88,7 +88,7 @@ namespace SongsOfConquest.Server.Battle
             container.Bind<ITroopAbilityUtility>().To<TroopAbilityUtility>().AsSingle();
         }
 
-        public static void InstallMap(DiContainer container)
+        private static void InstallMap(DiContainer container)
         {
             container.Bind<IMapProvider>().To<BattleMapProvider>().AsSingle();
             container.Bind<IMapManager>().To<MapManager>().AsSingle();
