@@ -8,6 +8,7 @@ using ICommandResponse = Fennelia.Networking.ICommandResponse;
 using SongsOfConquest.Common.Ai;
 using static SongsOfConquest.Common.Economy.Cost;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.UI;
 
 namespace SongsOfConquest.Common.Adventure
 {

@@ -9,7 +9,7 @@ namespace Fennelia.UtilityAI
     /// </summary>
     public interface IGenericFactory<T>
     {
-        T Create<TConcrete>(IEnumerable<object> extraArgs = null);
+        TConcrete Create<TConcrete>(IEnumerable<object> extraArgs = null) where TConcrete : T;
 
         T Create(Type concreteType, IEnumerable<object> extraArgs = null);
     }

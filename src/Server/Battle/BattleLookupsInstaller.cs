@@ -22,13 +22,6 @@ namespace SongsOfConquest.Server.Battle
 
         public override void InstallBindings()
         {
-            // Installed once per battle container, though each battle installer asks for it.
-            if (Container.HasBinding<BattleLookupsInstaller>())
-            {
-                return;
-            }
-            Container.Bind<BattleLookupsInstaller>().FromInstance(this).AsSingle();
-
             var dataLoader = Container.Resolve<IDataLoader>();
 
             BindManifests(dataLoader);

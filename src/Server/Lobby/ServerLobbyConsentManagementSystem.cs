@@ -19,8 +19,6 @@ namespace SongsOfConquest.Server.Lobby
         private ILog _log;
         private IGame _game;
         private bool _didInitializeListeners;
-        // The player manager the handler was attached to; the game's server may be gone on dispose.
-        private IServerPlayerManager _serverPlayers;
 
         private List<LobbyConsentRegistryEntry> _activeRequests = new();
 
@@ -43,8 +41,7 @@ namespace SongsOfConquest.Server.Lobby
             // listener is attached on the first tick where it exists, and only once.
             if(!_didInitializeListeners && _game.server != null)
             {
-                _serverPlayers = _game.server.Players;
-                _serverPlayers.OnPlayerDisconnected += HandlePlayerDisconnected;
+                _game.server.Players.OnPlayerDisconnected += HandlePlayerDisconnected;
                 _didInitializeListeners = true;
             }
         }
@@ -56,7 +53,7 @@ namespace SongsOfConquest.Server.Lobby
             // remove.
             if (_didInitializeListeners)
             {
-                _serverPlayers.OnPlayerDisconnected -= HandlePlayerDisconnected;
+                _game.server.Players.OnPlayerDisconnected -= HandlePlayerDisconnected;
             }
         }
 

@@ -97,7 +97,7 @@ namespace Zenject
             }
         }
 
-        /// <summary>Disposes child contexts first, then this container's disposables in binding order.</summary>
+        /// <summary>Disposes child contexts first, then this container's disposables in reverse binding order, as the container's disposable manager does.</summary>
         public void Dispose()
         {
             if (IsDisposed)
@@ -111,7 +111,7 @@ namespace Zenject
             }
             _children.Clear();
             Parent?.RemoveChild(this);
-            foreach (var disposable in _disposables)
+            foreach (var disposable in Enumerable.Reverse(_disposables))
             {
                 disposable.Dispose();
             }

@@ -1,5 +1,6 @@
 using Fennelia.Collections;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Unit;
 using UnityEngine;
 
 namespace SongsOfConquest.Client.View.VisualDefinitions

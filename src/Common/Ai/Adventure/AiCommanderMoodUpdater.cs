@@ -36,7 +36,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
         /// Created lazily on first use so the factory collection is only touched once a mood is
         /// actually modulated.
         /// </summary>
-        private GamePhaseCalculator GamePhaseCalculator  => _gamePhaseCalculator ?? (_gamePhaseCalculator = (GamePhaseCalculator)_aiFactory.Calculator.Create<GamePhaseCalculator>());
+        private GamePhaseCalculator GamePhaseCalculator  => _gamePhaseCalculator ?? (_gamePhaseCalculator = _aiFactory.Calculator.Create<GamePhaseCalculator>());
         
         private bool _isGameOver;
 

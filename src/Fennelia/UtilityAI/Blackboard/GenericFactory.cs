@@ -17,6 +17,8 @@ namespace Fennelia.UtilityAI.Blackboard
             return Instantiate(typeof(T), extraArgs);
         }
 
+        TConcrete IGenericFactory<TObject>.Create<TConcrete>(IEnumerable<object> extraArgs) => (TConcrete)(object)Create<TConcrete>(extraArgs);
+
         public virtual TObject Create(Type concreteType, IEnumerable<object> extraArgs = null)
         {
             return Instantiate(concreteType, extraArgs);

@@ -53,7 +53,7 @@ namespace SongsOfConquest.Server.Adventure.Bacterias
             
             // The manifest installs its adventure bindings before the shared system installer
             // runs, so those bindings are already present when the shared installer runs.
-            (Container.HasBinding<IBacteriaManifest>() ? Container.Resolve<IBacteriaManifest>() : _dataLoader.Load<IBacteriaManifest>("Bacterias/BacteriaManifest")).InstallAdventure(Container);
+            _dataLoader.Load<IBacteriaManifest>("Bacterias/BacteriaManifest").InstallAdventure(Container);
 
             BacteriaSystemInstaller.Install(Container);
         }

@@ -43,9 +43,7 @@ namespace SongsOfConquest.Server.Battle.Bacterias
 
             // The manifest installs its battle bindings before the shared bacteria system is
             // installed.
-            // The battle lookups bind the manifest (an empty one when the game data has none).
-            BattleLookupsInstaller.Install(Container);
-            Container.Resolve<IBacteriaManifest>().InstallBattle(Container);
+            _dataLoader.Load<IBacteriaManifest>("Bacterias/BacteriaManifest").InstallBattle(Container);
             BacteriaSystemInstaller.Install(Container);
         }
     }
