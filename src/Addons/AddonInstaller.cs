@@ -9,10 +9,7 @@ namespace SongsOfConquest.Addons
     {
         public override void InstallBindings()
         {
-            if (!Container.HasBinding<IAddonManager>())
-            {
-                Container.Bind<IAddonManager>().To<AddonManager>().AsSingle();
-            }
+            Container.Bind<IAddonManager>().To<AddonManager>().AsSingle();
         }
     }
 }

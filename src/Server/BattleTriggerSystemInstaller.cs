@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Battle;
 using Zenject;
 
 namespace SongsOfConquest.Server
@@ -10,12 +9,6 @@ namespace SongsOfConquest.Server
     {
         public override void InstallBindings()
         {
-            if (!Container.HasBinding<ICommonBattleFacade>())
-            {
-                UnityEngine.Debug.Log("BattleTriggerSystemInstaller: no battle facade bound; no trigger system.");
-                return;
-            }
-
             Container.BindInterfacesAndSelfTo<BattleTriggerSystem>().AsSingle();
         }
     }

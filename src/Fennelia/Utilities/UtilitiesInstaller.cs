@@ -13,67 +13,44 @@ using Zenject;
 namespace Fennelia.Utilities
 {
     /// <summary>
-    /// Binds the program-wide services in the project container; a service already bound is left as is.
+    /// Binds the program-wide services in the project container.
     /// </summary>
     public class UtilitiesInstaller : Installer<UtilitiesInstaller>
     {
         public override void InstallBindings()
         {
-            if (!Container.HasBinding<IAsyncTaskProcessor>())
-            {
-                Container.BindInterfacesAndSelfTo<AsyncTaskProcessor>().AsSingle();
-            }
+            Container.BindInterfacesAndSelfTo<AsyncTaskProcessor>().AsSingle();
 
-            BindSingle<ITime, UnityTime>();
-            BindSingle<IJsonSerializer, UnityJsonSerializer>();
-            BindSingle<IObjectSerializer, ObjectSerializer>();
-            BindSingle<ICompressionUtility, CompressionUtility>();
-            BindSingle<IDataLoader, ResourcesDataLoader>();
-            BindSingle<IPlayerPrefs, UnityPlayerPrefs>();
-            if (!Container.HasBinding<IFileSystemManager>())
-            {
-                Container.Bind<IFileSystemManager>().FromInstance(new LocalFileSystemManager()).AsSingle();
-            }
+            Container.Bind<ITime>().To<UnityTime>().AsSingle();
+            Container.Bind<IJsonSerializer>().To<UnityJsonSerializer>().AsSingle();
+            Container.Bind<IObjectSerializer>().To<ObjectSerializer>().AsSingle();
+            Container.Bind<ICompressionUtility>().To<CompressionUtility>().AsSingle();
+            Container.Bind<IDataLoader>().To<ResourcesDataLoader>().AsSingle();
+            Container.Bind<IPlayerPrefs>().To<UnityPlayerPrefs>().AsSingle();
+            Container.Bind<IFileSystemManager>().FromInstance(new LocalFileSystemManager()).AsSingle();
 
-            BindSingle<ILocalFileSerializer, LocalFileSerializer>();
-            BindSingle<ILog, UnityLog>();
-            BindSingle<IDebugValueMonitor, DebugValueMonitor>();
+            Container.Bind<ILocalFileSerializer>().To<LocalFileSerializer>().AsSingle();
+            Container.Bind<ILog>().To<UnityLog>().AsSingle();
+            Container.Bind<IDebugValueMonitor>().To<DebugValueMonitor>().AsSingle();
 
-            if (!Container.HasBinding<IGameConfig>())
-            {
-                // NonLazy so GameConfigSingleton is set before anything reads it.
-                Container.BindInterfacesTo<GameConfig.GameConfig>().AsSingle().NonLazy();
-            }
+            // NonLazy so GameConfigSingleton is set before anything reads it.
+            Container.BindInterfacesTo<GameConfig.GameConfig>().AsSingle().NonLazy();
 
-            BindSingle<IRemoteConfigProvider, LocalRemoteConfigProvider>();
-            BindSingle<IClientSettings, ClientSettings>();
+            Container.Bind<IRemoteConfigProvider>().To<LocalRemoteConfigProvider>().AsSingle();
+            Container.Bind<IClientSettings>().To<ClientSettings>().AsSingle();
 
-            BindSingle<ISoundManager, SoundManager>();
-            BindSingle<IMusicManager, MusicManager>();
-            BindSingle<IWwiseSoundBankLoader, SoundBankLoader>();
+            Container.Bind<ISoundManager>().To<SoundManager>().AsSingle();
+            Container.Bind<IMusicManager>().To<MusicManager>().AsSingle();
+            Container.Bind<IWwiseSoundBankLoader>().To<SoundBankLoader>().AsSingle();
 
-            BindSingle<ISocialManager, LocalSocialManager>();
-            BindSingle<IAchievementManager, LocalAchievementManager>();
-            BindSingle<IPlatformUtility, LocalPlatformUtility>();
-            BindSingle<IUserRelationshipManager, LocalUserRelationshipManager>();
-            BindSingle<IUserPrivilegeManager, LocalUserPrivilegeManager>();
-            if (!Container.HasBinding<PlatformInformation>())
-            {
-                Container.Bind<PlatformInformation>().FromInstance(PlatformInformation.Local()).AsSingle();
-            }
+            Container.Bind<ISocialManager>().To<LocalSocialManager>().AsSingle();
+            Container.Bind<IAchievementManager>().To<LocalAchievementManager>().AsSingle();
+            Container.Bind<IPlatformUtility>().To<LocalPlatformUtility>().AsSingle();
+            Container.Bind<IUserRelationshipManager>().To<LocalUserRelationshipManager>().AsSingle();
+            Container.Bind<IUserPrivilegeManager>().To<LocalUserPrivilegeManager>().AsSingle();
+            Container.Bind<PlatformInformation>().FromInstance(PlatformInformation.Local()).AsSingle();
 
-            if (!Container.HasBinding<IAnalytics>())
-            {
-                Container.BindInterfacesAndSelfTo<TelemetryAnalytics>().AsSingle();
-            }
-        }
-
-        private void BindSingle<TContract, TConcrete>() where TConcrete : TContract
-        {
-            if (!Container.HasBinding<TContract>())
-            {
-                Container.Bind<TContract>().To<TConcrete>().AsSingle();
-            }
+            Container.BindInterfacesAndSelfTo<TelemetryAnalytics>().AsSingle();
         }
     }
 }

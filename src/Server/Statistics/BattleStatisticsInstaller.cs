@@ -1,4 +1,3 @@
-using SongsOfConquest.Common.Battle;
 using Zenject;
 
 namespace SongsOfConquest.Server.Statistics
@@ -10,12 +9,6 @@ namespace SongsOfConquest.Server.Statistics
     {
         public override void InstallBindings()
         {
-            if (!Container.HasBinding<ICommonBattleFacade>())
-            {
-                UnityEngine.Debug.Log("BattleStatisticsInstaller: no battle facade bound; no battle statistics.");
-                return;
-            }
-
             Container.BindInterfacesAndSelfTo<BattleStatisticsManager>().AsSingle().NonLazy();
         }
     }

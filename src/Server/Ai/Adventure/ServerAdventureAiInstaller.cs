@@ -1,4 +1,3 @@
-using Fennelia.Utilities;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Battle;
@@ -13,15 +12,7 @@ namespace SongsOfConquest.Server.Ai.Adventure
     {
         public override void InstallBindings()
         {
-            if (!Container.HasBinding<IAiSettings>())
-            {
-                Container.BindInterfacesAndSelfTo<AiSettings>().AsSingle();
-            }
-
-            if (!Container.HasBinding<ITime>())
-            {
-                Container.Bind<ITime>().To<UnityTime>().AsSingle();
-            }
+            Container.BindInterfacesAndSelfTo<AiSettings>().AsSingle();
 
             Container.BindInterfacesAndSelfTo<PredicamentValidator>().AsSingle();
             Container.BindInterfacesAndSelfTo<PreferenceSelector>().AsSingle();
