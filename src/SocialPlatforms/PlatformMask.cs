@@ -6,7 +6,6 @@ namespace SongsOfConquest.SocialPlatforms
     [Flags]
     public enum PlatformMask
     {
-        None = 0,
         Common = 1 << Platform.Common,
         Steam = 1 << Platform.Steam,
         Epic = 1 << Platform.Epic,

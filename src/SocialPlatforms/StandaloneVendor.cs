@@ -4,7 +4,5 @@ namespace SongsOfConquest.SocialPlatforms
     public enum StandaloneVendor
     {
         None = 0,
-        Steam = 1,
-        Epic = 2,
     }
 }

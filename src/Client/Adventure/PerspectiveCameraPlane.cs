@@ -9,7 +9,5 @@ namespace SongsOfConquest.Client.Adventure
         Right = 1,
         Bottom = 2,
         Top = 3,
-        Near = 4,
-        Far = 5,
     }
 }

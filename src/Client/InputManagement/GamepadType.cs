@@ -4,9 +4,6 @@ namespace SongsOfConquest.Client.InputManagement
     public enum GamepadType
     {
         None,
-        Generic,
-        Xbox,
-        PlayStation,
         JoyCon,
     }
 }

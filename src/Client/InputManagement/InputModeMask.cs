@@ -12,7 +12,6 @@ namespace SongsOfConquest.Client.InputManagement
         Keyboard = 1 << (int)InputMode.KeyboardAndMouse,
         Gamepad = 1 << (int)InputMode.Gamepad,
         Destination = 1 << (int)InputMode.Destination,
-        All = Keyboard | Gamepad | Destination,
     }
 
     public static class InputModeMaskExtensions

@@ -8,6 +8,5 @@ namespace SongsOfConquest.Client.UI
         DecimalNumber,
         Alphanumeric,
         Name,
-        Password,
     }
 }

@@ -21,7 +21,6 @@ namespace SongsOfConquest.Common.Battle
         BattleTroopPlacementDefinition[] DefenderTroopPlacements { get; }
         MapFormat Map { get; }
         ClaimMapEntityAction[] ClaimActions { get; }
-        PostBattleAction[] AttackerPostBattleActions { get; }
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SongsOfConquest.Client.Menu.Tooltip;
 using SongsOfConquest.Client.UI;
-using SongsOfConquest.Common.Localization;
 using UnityEngine;
 
 namespace SongsOfConquest.Common.Details
@@ -21,35 +20,12 @@ namespace SongsOfConquest.Common.Details
         private readonly List<DetailsSidePanelDescription> _sidePanelDescriptions = new List<DetailsSidePanelDescription>();
         private int _horizontalDepth;
 
-        public DetailsFrame Frame { get; private set; } = DetailsFrame.None;
         public Dictionary<string, Sprite> Icons { get; } = new Dictionary<string, Sprite>();
 
         /// <summary>
         /// The icon key of a resource type, e.g. "Resource/0" or "Resource/0/Large".
         /// </summary>
         public static string GetResourceIconKey(int resourceType, bool large) => large ? $"Resource/{resourceType}/Large" : $"Resource/{resourceType}";
-
-        /// <summary>
-        /// Starts over and lets the details draw themselves; null builds an empty panel.
-        /// </summary>
-        public IReadOnlyList<DetailsEntry> Build(IDetails details, ILocalizationHandler loc)
-        {
-            Clear();
-            if (details != null)
-            {
-                Frame = details.Frame;
-                details.Draw(this, loc);
-            }
-            return _entries;
-        }
-
-        public void Clear()
-        {
-            _entries.Clear();
-            _sidePanelDescriptions.Clear();
-            _horizontalDepth = 0;
-            Frame = DetailsFrame.None;
-        }
 
         public UITextMesh AddText(string text, FontType font = FontType.Normal, HorizontalAlignment horizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment verticalAlignment = VerticalAlignment.Middle, FontColor color = FontColor.Default)

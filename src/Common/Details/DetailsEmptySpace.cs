@@ -39,8 +39,6 @@ namespace SongsOfConquest.Common.Details
 
         public DetailsSpaceSize Size;
 
-        public DetailsFrame Frame => DetailsFrame.None;
-
         public void Draw(IDetailsDrawer drawer, ILocalizationHandler loc)
         {
             drawer.AddSpace(Size);

@@ -14,8 +14,6 @@ namespace SongsOfConquest.Common.Details
         public string Text;
         public string TextKey;
 
-        public DetailsFrame Frame => DetailsFrame.DefaultFrame;
-
         public void Draw(IDetailsDrawer drawer, ILocalizationHandler loc)
         {
             string title = !string.IsNullOrEmpty(TitleKey) ? loc.GetText(TitleKey) : Title;

@@ -5,7 +5,5 @@ namespace Fennelia.Cartography
     /// </summary>
     public enum GridBlend
     {
-        Alpha = 0,
-        Additive = 1
     }
 }

@@ -6,7 +6,6 @@ namespace Fennelia.MapGenerator
     public enum RoadType : byte
     {
         None = 0,
-        Dirt = 1,
         Cobblestone = 2
     }
 }

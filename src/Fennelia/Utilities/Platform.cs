@@ -6,7 +6,6 @@ namespace Fennelia.Utilities
         public enum Type
         {
             Standalone,
-            Console,
         }
 
         /// <summary>Always Standalone: the program runs as a desktop process.</summary>

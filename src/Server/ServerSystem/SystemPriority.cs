@@ -6,8 +6,6 @@ namespace SongsOfConquest.Server.ServerSystem
     /// </summary>
     public enum SystemPriority
     {
-        High = -100,
-        Normal = 0,
         Low = 100,
     }
 }

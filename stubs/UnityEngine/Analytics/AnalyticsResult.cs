@@ -1,8 +1,5 @@
 // Stand-in for the game engine's UnityEngine API: result codes of the engine's analytics service (nothing is sent).
 namespace UnityEngine.Analytics {
     public enum AnalyticsResult {
-        Ok = 0,
-        NotInitialized = 1,
-        AnalyticsDisabled = 2
     }
 }

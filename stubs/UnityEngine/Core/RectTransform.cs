@@ -3,7 +3,6 @@
 namespace UnityEngine {
     public sealed class RectTransform : Transform {
         public enum Axis {
-            Horizontal = 0,
             Vertical = 1
         }
 

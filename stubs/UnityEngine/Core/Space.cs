@@ -1,7 +1,6 @@
 // Stand-in for the game engine's UnityEngine API: coordinate space for transform operations.
 namespace UnityEngine {
     public enum Space {
-        World = 0,
         Self = 1
     }
 }

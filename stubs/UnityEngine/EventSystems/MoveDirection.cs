@@ -5,6 +5,5 @@ namespace UnityEngine.EventSystems {
         Up = 1,
         Right = 2,
         Down = 3,
-        None = 4
     }
 }

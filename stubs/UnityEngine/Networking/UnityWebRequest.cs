@@ -10,8 +10,6 @@ namespace UnityEngine.Networking {
             InProgress = 0,
             Success = 1,
             ConnectionError = 2,
-            ProtocolError = 3,
-            DataProcessingError = 4
         }
 
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();

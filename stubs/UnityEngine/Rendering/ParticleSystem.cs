@@ -66,13 +66,7 @@ namespace UnityEngine {
     }
 
     public enum ParticleSystemShapeType {
-        Sphere = 0,
-        Hemisphere = 2,
         Cone = 4,
-        Box = 5,
-        Mesh = 6,
-        Circle = 10,
-        SingleSidedEdge = 12,
         Rectangle = 18
     }
 }

@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations {
     public enum AsyncOperationStatus {
-        None = 0,
         Succeeded = 1,
         Failed = 2
     }

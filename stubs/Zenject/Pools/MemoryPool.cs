@@ -6,13 +6,7 @@ namespace Zenject
     {
         public TValue Spawn()
         {
-            var item = GetInternal();
-            Reinitialize(item);
-            return item;
-        }
-
-        protected virtual void Reinitialize(TValue item)
-        {
+            return GetInternal();
         }
     }
 

@@ -5,7 +5,6 @@ namespace Fennelia.Cartography.Sky
     /// </summary>
     public enum TileDecorationType
     {
-        None = 0,
         AridTrees = 1,
         TemperateTrees = 2,
         Mountains = 3,

@@ -10,9 +10,6 @@ namespace UnityEngine.InputSystem.UI {
     }
 
     public enum UIPointerType {
-        None = 0,
         MouseOrPen = 1,
-        Touch = 2,
-        Tracked = 3
     }
 }

@@ -9,6 +9,5 @@ namespace Fennelia.Networking.Games.Teams
         Success = Ok,
         NoSuchTeam = 1,
         TeamTaken = 2,
-        NotConnected = 3
     }
 }
