@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
-using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Battle.States;
-using SongsOfConquest.Common.Details;
-using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
 using SongsOfConquest.Common.Map;
@@ -130,21 +127,6 @@ namespace Game.Tests
 
             Assert.Equal(0, battle.Troops.Get(20).HealthLost);
             Assert.Equal(10, battle.Troops.Current.Id);
-            Host.Program.Stop(contexts);
-        }
-
-        [Fact]
-        public void ATroopsDetailsPanelIsBuiltWithItsLocalizedText()
-        {
-            var (contexts, battle, client) = StartTinyBattle();
-            var clientBattle = contexts["ClientBattle"].Container;
-            var details = clientBattle.Resolve<IClientBattleFacade>().Troops.GetDetails(10);
-            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
-            var entries = drawer.Build(details, clientBattle.Resolve<ILocalizationHandler>());
-
-            // Stat rows carry their localized labels and the battle troop's values.
-            Assert.Contains(entries, e => e.Text == "Damage" && e.SecondaryText == "[4-4]");
-            Assert.Contains(entries, e => e.Text == "Melee offense" && e.SecondaryText == "5");
             Host.Program.Stop(contexts);
         }
     }

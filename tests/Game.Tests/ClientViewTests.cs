@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using SongsOfConquest;
@@ -46,7 +47,7 @@ namespace Game.Tests
         public void CostTooltipMarksWhatTheTeamCannotAffordAndHidesZeroCosts()
         {
             var contexts = Host.Program.Start(Host.Program.FindAssets());
-            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            var drawer = contexts["Client"].Container.Resolve<IDetailsDrawer>();
             var loc = contexts["Project"].Container.Resolve<ILocalizationHandler>();
             var cost = new Cost();
             cost.Append(ResourceType.Gold, 100);
@@ -56,7 +57,8 @@ namespace Game.Tests
             team.AddResource(ResourceType.Gold, 50);
             team.AddResource(ResourceType.Wood, 10);
 
-            var entries = drawer.Build(new CostDetails { Cost = cost, AvailableResources = team, HideZeroCosts = true }, loc);
+            new CostDetails { Cost = cost, AvailableResources = team, HideZeroCosts = true }.Draw(drawer, loc);
+            var entries = Entries(drawer);
 
             var rows = entries.Where(e => e.Kind == DetailsEntryKind.Entry).ToList();
             var magenta = string.Empty.Color(FontColor.TextMagenta).Replace("</color>", string.Empty);
@@ -65,8 +67,18 @@ namespace Game.Tests
             Assert.Single(rows, row => row.Text.StartsWith(magenta));
 
             // A cost with no entries draws nothing, not even its header.
-            Assert.Empty(drawer.Build(new CostDetails { Cost = new Cost(), AvailableResources = team }, loc));
+            var empty = contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            new CostDetails { Cost = new Cost(), AvailableResources = team }.Draw(empty, loc);
+            Assert.Empty(Entries(empty));
             Host.Program.Stop(contexts);
+        }
+
+        /// <summary>
+        /// The rows a details panel shows, as the drawer holds them.
+        /// </summary>
+        public static List<DetailsEntry> Entries(IDetailsDrawer drawer)
+        {
+            return (List<DetailsEntry>)typeof(DetailsDrawer).GetField("_entries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(drawer);
         }
 
         [Fact]

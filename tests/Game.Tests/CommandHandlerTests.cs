@@ -20,7 +20,7 @@ namespace Game.Tests
 {
     public class CommandHandlerTests
     {
-        // IBattleStateFactory has no implementation yet; it belongs to the battles issue.
+        // Each handler's injections resolve in the container of the processor that makes it.
         [Fact]
         public void EveryCommandHandlerCanBeCreatedInItsProcessorsContainer()
         {

@@ -82,8 +82,9 @@ namespace Game.Tests
             var adventure = contexts["ClientAdventure"].Container;
             // The neutral faction's unit, as a recruitment preview shows it.
             var details = adventure.Resolve<IClientTroopFacade>().GetDetails(0, 0, 5, TroopUpgradeType.Vanilla, 0);
-            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
-            var entries = drawer.Build(details, adventure.Resolve<ILocalizationHandler>());
+            var drawer = contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            details.Draw(drawer, adventure.Resolve<ILocalizationHandler>());
+            var entries = ClientViewTests.Entries(drawer);
 
             Assert.Contains(entries, e => e.Text == "Damage" && e.SecondaryText == "[2-3]");
             Assert.Contains(entries, e => e.Text == "Melee offense" && e.SecondaryText == "3");
