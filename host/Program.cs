@@ -256,9 +256,9 @@ namespace Host
                     }
                     var prefab = new GameObject();
                     prefab.transform.SetParent(prefabs.transform, false);
-                    foreach (var component in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
+                    foreach (var line in File.ReadAllLines(file).Where(line => line.Trim().Length > 0))
                     {
-                        prefab.AddComponent(System.Reflection.Assembly.Load("Game").GetType(component.Trim(), true));
+                        AddPrefabComponent(prefab, line);
                     }
                     asset = prefab;
                 }
@@ -273,6 +273,55 @@ namespace Host
             foreach (var (asset, data) in dataAssets)
             {
                 JsonUtility.FromJsonOverwrite(data, asset);
+            }
+        }
+
+        /// <summary>
+        /// A line "Type" adds the component to the prefab; "field: Type" adds it to a child named
+        /// field, to which that field of the parent's components refers (or which a list field
+        /// holds); "a/b: Type" does so for child a's field b.
+        /// </summary>
+        private static void AddPrefabComponent(GameObject prefab, string line)
+        {
+            var parts = line.Split(':');
+            var type = Type.GetType(parts[^1].Trim()) ?? System.Reflection.Assembly.Load("Game").GetType(parts[^1].Trim(), true);
+            if (parts.Length == 1)
+            {
+                prefab.AddComponent(type);
+                return;
+            }
+            var parent = prefab;
+            var child = prefab;
+            var field = "";
+            foreach (var name in parts[0].Trim().Split('/'))
+            {
+                parent = child;
+                field = name;
+                child = parent.transform.Find(name)?.gameObject;
+                if (child == null)
+                {
+                    child = new GameObject(name);
+                    child.transform.SetParent(parent.transform, false);
+                }
+            }
+            var added = child.AddComponent(type);
+            foreach (var component in parent.GetComponents<Component>())
+            {
+                for (var declaring = component.GetType(); declaring != null; declaring = declaring.BaseType)
+                {
+                    var info = declaring.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                    if (info != null)
+                    {
+                        if (info.GetValue(component) is System.Collections.IList list)
+                        {
+                            list.Add(added);
+                        }
+                        else
+                        {
+                            info.SetValue(component, added);
+                        }
+                    }
+                }
             }
         }
 

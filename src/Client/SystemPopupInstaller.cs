@@ -19,9 +19,9 @@ namespace SongsOfConquest.Client
     {
       // Only the canvas goes through the container for injection; the blocker and popup are plain
       // Instantiate calls parented under it so they render on that canvas.
-      var canvas = Container.InstantiatePrefab(UI.PlaceholderAssets.OrPlaceholder(_canvasPrefab, "SystemPopupCanvas")).GetComponent<SystemPopupCanvas>();
-      var blocker = Object.Instantiate(UI.PlaceholderAssets.OrPlaceholder(_blockerPrefab, "SystemPopupBlocker").gameObject, canvas.transform).GetComponent<ISystemPopupBlocker>();
-      var popup = Object.Instantiate(UI.PlaceholderAssets.OrPlaceholder(_popupPrefab, "SystemPopup").gameObject, canvas.transform).GetComponent<ISystemPopup>();
+      var canvas = Container.InstantiatePrefab(_canvasPrefab).GetComponent<SystemPopupCanvas>();
+      var blocker = Object.Instantiate(_blockerPrefab.gameObject, canvas.transform).GetComponent<ISystemPopupBlocker>();
+      var popup = Object.Instantiate(_popupPrefab.gameObject, canvas.transform).GetComponent<ISystemPopup>();
       
       // These bindings are limited to SystemPopupManager so no other class receives the shared
       // popup instances.

@@ -15,7 +15,7 @@ namespace SongsOfConquest.Client.Adventure
 
         public override void InstallBindings()
         {
-            Container.Bind<UITextMesh>().FromInstance(PlaceholderAssets.OrPlaceholder(_cursorText, "CursorText")).AsSingle().WhenInjectedInto<CursorText>();
+            Container.Bind<UITextMesh>().FromInstance(_cursorText).AsSingle().WhenInjectedInto<CursorText>();
             // NonLazy builds CursorText at install time, so its constructor hides the text before
             // the first frame.
             Container.BindInterfacesAndSelfTo<CursorText>().AsSingle().NonLazy();

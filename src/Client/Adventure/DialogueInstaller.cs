@@ -17,7 +17,7 @@ namespace SongsOfConquest.Client.Adventure
             // The pool is handed only to Dialogue, and entries are created under the given parent
             // transform.
             Container.BindMemoryPoolCustomInterface<IDialogueEntry, UIPool<IDialogueEntry>, IUIPool<IDialogueEntry>>(false)
-                     .FromComponentInNewPrefab(PlaceholderAssets.OrPlaceholderPrefab<DialogueEntry>(_entryPrefab, "DialogueEntry"))
+                     .FromComponentInNewPrefab(_entryPrefab)
                      .UnderTransform(_parentTransform)
                      .WhenInjectedInto<Dialogue>()
                      .NonLazy();

@@ -26,8 +26,8 @@ namespace SongsOfConquest.Client.Battle
 
             var settings = new BattleTroopView.Settings()
             {
-                WorldTransform = PlaceholderAssets.OrPlaceholder(WorldTransform, "WorldTransform"),
-                ContainerTransform = PlaceholderAssets.OrPlaceholder(ContainerTransform, "ContainerTransform")
+                WorldTransform = WorldTransform,
+                ContainerTransform = ContainerTransform
             };
 
             // The settings are handed only to BattleTroopView, so another class asking for

@@ -8,6 +8,8 @@ namespace SongsOfConquest.Client.UI
     /// <summary>
     /// Blank stand-ins for the prefabs and scene objects an installer is given in the editor, where
     /// none was assigned, with the serialized values that ship for them (Resources/Placeholders/name).
+    /// The adventure view's menus, cursor, grid, path renderer and gamepad tooltips are screens and
+    /// renderers the first commit lacks: Blank makes them, and they stay blank.
     /// </summary>
     public static class PlaceholderAssets
     {

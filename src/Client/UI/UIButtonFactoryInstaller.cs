@@ -13,7 +13,7 @@ namespace SongsOfConquest.Client.UI
             // component.
             Container.BindFactory<IUIButton, UIButtonFactory>()
                 .To<UIButton>()
-                .FromComponentInNewPrefab(PlaceholderAssets.OrPlaceholderPrefab<UIButton>(_buttonPrefab, "ButtonPrefab"));
+                .FromComponentInNewPrefab(_buttonPrefab);
         }
     }
 }

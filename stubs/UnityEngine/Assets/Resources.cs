@@ -23,6 +23,10 @@ namespace UnityEngine {
             if (_registry.TryGetValue(key, out Object asset) && asset && systemTypeInstance.IsInstanceOfType(asset)) {
                 return asset;
             }
+            // A component type loads that component of a prefab.
+            if (asset is GameObject prefab && typeof(Component).IsAssignableFrom(systemTypeInstance)) {
+                return prefab.GetComponent(systemTypeInstance);
+            }
             if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) {
                 string file = FindFile(key);
                 if (file != null) {

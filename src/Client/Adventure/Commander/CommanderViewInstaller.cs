@@ -25,7 +25,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
             // These settings, holding the serialized world transform, are injected only into
             // CommanderView and into no other type.
             Container.Bind<CommanderView.Settings>()
-                     .FromInstance( new CommanderView.Settings { WorldTransform = PlaceholderAssets.OrPlaceholder(_worldTransform, "WorldTransform") } )
+                     .FromInstance( new CommanderView.Settings { WorldTransform = _worldTransform } )
                      .AsSingle()
                      .WhenInjectedInto<CommanderView>();
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Fennelia.Cartography;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Adventure.Map;
@@ -56,7 +55,7 @@ namespace SongsOfConquest.Client.Adventure.Installers
 
             Container.BindInterfacesAndSelfTo<CommanderViewPrefabLoader>().AsSingle();
             Container.BindMemoryPool<CommanderViewMonoContainer, CommanderViewMonoContainer.Pool>()
-                     .FromComponentInNewPrefab(_commanderViewPrefab != null ? _commanderViewPrefab.gameObject : CreateCommanderViewPlaceholder());
+                     .FromComponentInNewPrefab(_commanderViewPrefab.gameObject);
             Container.BindInterfacesAndSelfTo<CommanderViewManager>().AsSingle();
 
             // A rig or camera settings not assigned in the scene get a blank rig and the defaults.
@@ -129,19 +128,6 @@ namespace SongsOfConquest.Client.Adventure.Installers
         private static T OrBlank<T>(T assigned) where T : ScriptableObject
         {
             return assigned != null ? assigned : ScriptableObject.CreateInstance<T>();
-        }
-
-        /// <summary>
-        /// A blank commander view prefab with its own context running the commander view installer.
-        /// </summary>
-        private static GameObject CreateCommanderViewPlaceholder()
-        {
-            var prefab = new GameObject("CommanderView");
-            prefab.SetActive(false);
-            var context = prefab.AddComponent<GameObjectContext>();
-            context.Installers = new List<MonoInstaller> { prefab.AddComponent<CommanderViewInstaller>() };
-            prefab.AddComponent<CommanderViewMonoContainer>();
-            return PlaceholderAssets.AsPrefab(prefab);
         }
     }
 }
