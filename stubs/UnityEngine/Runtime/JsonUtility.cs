@@ -157,7 +157,8 @@ namespace UnityEngine {
 
         private static void ReadFields(JsonElement element, object target, int depth) {
             foreach (FieldInfo f in SerializationRules.GetSerializedFields(target.GetType())) {
-                if (!element.TryGetProperty(f.Name, out JsonElement prop)) {
+                // The engine writes a field m_X (Vector2Int's and the like) as "x".
+                if (!element.TryGetProperty(f.Name, out JsonElement prop) && !(f.Name.StartsWith("m_") && element.TryGetProperty(f.Name.Substring(2).ToLowerInvariant(), out prop))) {
                     continue;
                 }
                 object existing = f.GetValue(target);
