@@ -48,6 +48,8 @@ namespace Host
             Place(adventure, AdventureMapEntities.Camp, 3, 2, 0, "Aleah");
             Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, 0);
             Place(adventure, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
+            Place(adventure, AdventureMapEntities.Marketplace, 1, 1, 0);
+            Place(adventure, AdventureMapEntities.AREA_TRIGGER, 1, 6, -1);
             Place(adventure, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
             Place(adventure, AdventureMapEntities.Camp, 8, 1, 1, "Ambertina");
             var difficulty = container.Resolve<IAiAdventureDifficultySettings>();
@@ -102,6 +104,15 @@ namespace Host
                 if (state.TryGetComponentData(out ArtifactPickupComponentOverridableData pickup))
                 {
                     pickup.Reference = new ArtifactReference { type = ArtifactTypes.AmuletOfMagicShield };
+                }
+                // The area trigger gives the commander who enters it an objective and a message.
+                if (state.TryGetComponentData(out AreaTriggerComponentOverridableData trigger))
+                {
+                    trigger.TriggerData = new List<TriggerData>
+                    {
+                        new TriggerData { Type = TriggerType.StoryObjective, StoryObjective = new StoryObjectiveTriggerData { Identifier = "DefeatAmbertina", DisplayName = "Defeat Ambertina" } },
+                        new TriggerData { Type = TriggerType.Message, MessageData = new MessageTriggerData { Header = "Scouts", Message = "Ambertina's army camps to the east." } }
+                    };
                 }
                 adventure.MapEntities.AddState(state);
             }

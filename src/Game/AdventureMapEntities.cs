@@ -152,5 +152,6 @@ namespace SongsOfConquest
         YellowGateKey = 144,
         ArtifactPickup = 145,
         ArtifactCollection = 146,
+        Marketplace = 147,
     }
 }

@@ -96,7 +96,7 @@ namespace Game.Tests
             Assert.Equal(255, fog.GetFog(client.Commanders.GetForTeam(0).Single().Position.x, client.Commanders.GetForTeam(0).Single().Position.y));
             // The AI's town, across the map.
             Assert.Equal(0, fog.GetFog(11, 11));
-            foreach (var entity in client.MapEntities.All)
+            foreach (var entity in client.MapEntities.All.Where(entity => entity.IsVisibleInGame))
             {
                 var isRevealed = fog.GetFog(entity.Position.x, entity.Position.y) == 255;
                 Assert.Equal(isRevealed, views.HasView(entity.Id));

@@ -12,6 +12,8 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Objectives;
+using SongsOfConquest.Common.Objectives.Story;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -117,12 +119,15 @@ namespace Game.Tests
             Assert.False(clientProcessor.ValidateRequest(Buy(3)).success);
             Assert.False(contexts["Server"].Container.Resolve<IServerCommandProcessor>().ValidateRequest(Buy(3), clientProcessor.ClientID).success);
             Send(contexts, Buy(2));
+            // The human team's own marketplace buys one back at its rate, 50 gold.
+            Peers(contexts)[1].Commands.MarketplaceConvert(MarketplaceType.PlayerOwned, 0, ResourceType.Wood, ResourceType.Gold, 1);
+            Host.Program.Frame(contexts);
 
             foreach (var peer in Peers(contexts))
             {
                 var resources = peer.Teams.Get(0).Resources;
-                Assert.Equal(300, resources.Gold.Amount);
-                Assert.Equal(2, resources.Wood.Amount);
+                Assert.Equal(350, resources.Gold.Amount);
+                Assert.Equal(1, resources.Wood.Amount);
             }
             Host.Program.Stop(contexts);
         }
@@ -146,6 +151,56 @@ namespace Game.Tests
                 Assert.Equal(aleah.Id, artifact.OwnerId);
                 Assert.DoesNotContain(peer.MapEntities.AllStates, e => e.BlueprintId == MapEntityPrefab.ArtifactPickupPrefab);
             }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ABarracksBuiltInTheHumanTeamsTownRecruitsIntoAleahsArmyAndWhatTheTreasuryLacksIsRefused()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<ICommonAdventureFacade>();
+            var town = client.MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital && client.MapEntities.GetOwningTeamId(e.Id) == 0);
+            var site = client.MapEntities.GetChildEntities(town.Id).Single(e => e.HasComponent<IIsBuildSiteComponent>());
+
+            // The marketplace costs 1500 gold, the barracks 300; the human team has 1000.
+            Assert.Equal(BuildOnBuildSiteCommand.CantAfford, client.Commands.CanBuildOnBuildSite(site.Id, (ushort)AdventureMapEntities.HumanRuneSmithy).errorCode);
+            client.Commands.BuildOnBuildSite(site.Id, (ushort)AdventureMapEntities.HumanBarracks);
+            // The barracks stands when the human team's next turn begins.
+            Send(contexts, new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
+            Frames.Until(contexts, () => client.MapEntities.All.Any(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanBarracks));
+
+            // It gives the town a hundred swordsmen at 20 gold; the team has 1200 gold after the town's income.
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            TroopReference[] Swordsmen(int size) => new[] { new TroopReference(1, 0, size, TroopUpgradeType.Vanilla) };
+            var all = new BuyTroopsCommand.Request(aleah.Id, TroopParentType.Commander, Swordsmen(100), town.Id);
+            var clientId = contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID;
+            Assert.Equal(BuyTroopsCommand.CantAfford, contexts["Server"].Container.Resolve<IServerCommandProcessor>().ValidateRequest(all, clientId).errorCode);
+            client.Commands.BuyTroops(aleah.Id, TroopParentType.Commander, Swordsmen(5), town.GetComponent<IRecruitmentPoolComponent>());
+            Host.Program.Frame(contexts);
+
+            foreach (var peer in Peers(contexts))
+            {
+                Assert.Equal(15, peer.Troops.GetForCommander(aleah.Id).Single().Stats.Size);
+                Assert.Equal(1100, peer.Teams.Get(0).Resources.Gold.Amount);
+            }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AleahEnteringTheAreaTriggerGetsItsObjectiveAndMessage()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<ICommonAdventureFacade>();
+            var triggered = new List<TriggerData>();
+            client.Commands.OnTrigger += payload => triggered.Add(payload.TriggerData);
+            var aleah = client.Commanders.GetForTeam(0).Single();
+
+            // The trigger at (1, 6) fires for a commander a tile from it.
+            Send(contexts, new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(1, 5)));
+
+            Assert.Contains(triggered, trigger => trigger.Type == TriggerType.Message && trigger.MessageData.Header == "Scouts");
+            var objectives = (IObjectiveProvider)contexts["ClientAdventure"].Container.Resolve<IStoryObjectiveManager>();
+            Assert.Contains(objectives.GetAllForTeam(0), objective => objective.identifier == "DefeatAmbertina");
             Host.Program.Stop(contexts);
         }
     }
