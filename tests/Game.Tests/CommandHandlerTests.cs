@@ -11,9 +11,11 @@ using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Levels;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Objectives;
 using SongsOfConquest.Common.Objectives.Story;
+using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -201,6 +203,30 @@ namespace Game.Tests
             Assert.Contains(triggered, trigger => trigger.Type == TriggerType.Message && trigger.MessageData.Header == "Scouts");
             var objectives = (IObjectiveProvider)contexts["ClientAdventure"].Container.Resolve<IStoryObjectiveManager>();
             Assert.Contains(objectives.GetAllForTeam(0), objective => objective.identifier == "DefeatAmbertina");
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void EachSkillOfferedAtAleahsLevelUpsCanBeChosen()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<ICommonAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new AddCommanderXPCommand.Request(aleah.Id, CommanderLevelUtility.GetExperienceForLevel(3)));
+            Host.Program.Frame(contexts);
+
+            // The level-up offers Melee and OneMore, then what is left of them.
+            var skills = contexts["ClientAdventure"].Container.Resolve<ISkillLookup>();
+            foreach (var offered in new[] { 1, 0 })
+            {
+                client.Commands.ChooseCommanderSkill(aleah.Id, skills.GetChoosableSkills(client.Teams, aleah, client.InstanceRandomSeed)[offered]);
+                Host.Program.Frame(contexts);
+            }
+
+            foreach (var peer in Peers(contexts))
+            {
+                Assert.Equal(new[] { SkillTypes.OneMore, SkillTypes.Melee }, peer.Commanders.Get(aleah.Id).Skills.Select(skill => skill.Skill));
+            }
             Host.Program.Stop(contexts);
         }
     }
