@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -63,7 +64,6 @@ namespace Game.Tests
             };
             var aleah = client.Commanders.GetForTeam(0).Single();
             var target = new Vector2Int(5, 2);
-
             Click(contexts, MouseButton.Left, aleah.Position);
             Assert.Equal(aleah, view.Resolve<ISelectionHandler>().SelectedCommander);
             // The first click on the tile sets the destination, the second sends the move.
@@ -80,6 +80,18 @@ namespace Game.Tests
             Assert.Equal(target, server.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, client.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, commanderView.TilePosition);
+
+            // Once the move has played out, a click on open ground plays the ground's effect.
+            for (var frame = 0; frame < 60; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+            Click(contexts, MouseButton.Left, new Vector2Int(5, 5));
+            Console.SetError(error);
+            Assert.Empty(log.ToString());
             Host.Program.Stop(contexts);
         }
 
