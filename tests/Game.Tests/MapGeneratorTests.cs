@@ -3,6 +3,7 @@ using System.Linq;
 using SongsOfConquest;
 using SongsOfConquest.Adventure.Map;
 using SongsOfConquest.Common.Map;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -43,8 +44,17 @@ namespace Game.Tests
             Assert.True(first.Metadata.Size.x >= 32);
             Assert.Equal(first.Metadata.Size.x * first.Metadata.Size.y, first.Contents.ThemesArray.Length);
             Assert.Equal(first.Contents.ThemesArray, second.Contents.ThemesArray);
-            // Each player gets the town the shipped layout names.
-            Assert.Equal(2, first.Contents.MapEntities.Count(e => e.Id == (ushort)AdventureMapEntities.HumanTownCapital));
+            // Each player gets the town the shipped layout names, and a road runs from beside one to beside the other.
+            var towns = first.Contents.MapEntities.Where(e => e.Id == (ushort)AdventureMapEntities.HumanTownCapital).Select(e => new Vector2Int(e.X, e.Y)).ToArray();
+            Assert.Equal(2, towns.Length);
+            var roads = Enumerable.Range(0, first.Contents.RoadsArray.Length).Where(i => first.Contents.RoadsArray[i] > 0)
+                .Select(i => new Vector2Int(i % first.Metadata.Size.x, i / first.Metadata.Size.x)).ToList();
+            var joined = roads.Where(road => Vector2Int.Distance(road, towns[0]) < 2).ToList();
+            for (var i = 0; i < joined.Count; i++)
+            {
+                joined.AddRange(roads.Where(road => !joined.Contains(road) && Mathf.Abs(road.x - joined[i].x) <= 1 && Mathf.Abs(road.y - joined[i].y) <= 1).ToList());
+            }
+            Assert.Contains(joined, road => Vector2Int.Distance(road, towns[1]) < 2);
             Host.Program.Stop(contexts);
         }
 
