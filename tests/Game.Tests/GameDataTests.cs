@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
@@ -88,6 +90,35 @@ namespace Game.Tests
             Assert.Contains(entries, e => e.Text == "Damage" && e.SecondaryText == "[2-3]");
             Assert.Contains(entries, e => e.Text == "Melee offense" && e.SecondaryText == "3");
             Assert.NotNull(details.AbilityDefinition);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheDetailsOfTheShippedGamesTroopsCommandersAndBuildingsShowNamesNotKeys()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var adventure = contexts["ClientAdventure"].Container;
+            var client = adventure.Resolve<IClientAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            var town = client.MapEntities.All.First(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital);
+            var details = new IDetails[]
+            {
+                adventure.Resolve<IClientCommanderFacade>().GetDetails(aleah.Id),
+                adventure.Resolve<IClientTroopFacade>().GetDetails(client.Troops.GetForCommander(aleah.Id).Single().Id),
+                adventure.Resolve<IClientMapEntityFacade>().GetTownDetails(town, 0),
+                client.MapEntities.GetDetailsFromBlueprint(client.MapEntities.GetChildEntities(town.Id).Single().Id, (ushort)AdventureMapEntities.HumanBarracks, 0)
+            };
+            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            var texts = details.SelectMany(d => drawer.Build(d, adventure.Resolve<ILocalizationHandler>()))
+                .SelectMany(e => new[] { e.Text, e.SecondaryText }).Select(text => Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty)).ToList();
+
+            Assert.Contains("Aleah", texts);
+            Assert.Contains("Swordsmen", texts);
+            Assert.Contains("Capital", texts);
+            Assert.Contains("Barracks", texts);
+            // A key is a path of names, as Commanders/Tooltip/Level.
+            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"\w/\w"));
             Host.Program.Stop(contexts);
         }
 
