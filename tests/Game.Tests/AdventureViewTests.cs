@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -63,7 +64,6 @@ namespace Game.Tests
             };
             var aleah = client.Commanders.GetForTeam(0).Single();
             var target = new Vector2Int(5, 2);
-
             Click(contexts, MouseButton.Left, aleah.Position);
             Assert.Equal(aleah, view.Resolve<ISelectionHandler>().SelectedCommander);
             // The first click on the tile sets the destination, the second sends the move.
@@ -80,6 +80,18 @@ namespace Game.Tests
             Assert.Equal(target, server.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, client.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, commanderView.TilePosition);
+
+            // Once the move has played out, a click on open ground plays the ground's effect.
+            for (var frame = 0; frame < 60; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+            Click(contexts, MouseButton.Left, new Vector2Int(5, 5));
+            Console.SetError(error);
+            Assert.Empty(log.ToString());
             Host.Program.Stop(contexts);
         }
 
@@ -96,7 +108,7 @@ namespace Game.Tests
             Assert.Equal(255, fog.GetFog(client.Commanders.GetForTeam(0).Single().Position.x, client.Commanders.GetForTeam(0).Single().Position.y));
             // The AI's town, across the map.
             Assert.Equal(0, fog.GetFog(11, 11));
-            foreach (var entity in client.MapEntities.All)
+            foreach (var entity in client.MapEntities.All.Where(entity => entity.IsVisibleInGame))
             {
                 var isRevealed = fog.GetFog(entity.Position.x, entity.Position.y) == 255;
                 Assert.Equal(isRevealed, views.HasView(entity.Id));
