@@ -110,8 +110,12 @@ namespace Game.Tests
                 adventure.Resolve<IClientMapEntityFacade>().GetTownDetails(town, 0),
                 client.MapEntities.GetDetailsFromBlueprint(client.MapEntities.GetChildEntities(town.Id).Single().Id, (ushort)AdventureMapEntities.HumanBarracks, 0)
             };
-            var drawer = (DetailsDrawer)contexts["Client"].Container.Resolve<IDetailsDrawer>();
-            var texts = details.SelectMany(d => drawer.Build(d, adventure.Resolve<ILocalizationHandler>()))
+            var drawer = contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            foreach (var detail in details)
+            {
+                detail.Draw(drawer, adventure.Resolve<ILocalizationHandler>());
+            }
+            var texts = ClientViewTests.Entries(drawer)
                 .SelectMany(e => new[] { e.Text, e.SecondaryText }).Select(text => Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty)).ToList();
 
             Assert.Contains("Aleah", texts);
