@@ -1,110 +1,91 @@
-// Writes the save the start ships: dotnet run --project host -- new assets/saves/Skirmish.sav
-using System.Collections.Generic;
+// Writes the map and the save the start ships: dotnet run --project host -- new assets/saves/Skirmish.sav
 using System.IO;
+using Fennelia.Utilities;
 using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
-using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
-using SongsOfConquest.Server;
-using SongsOfConquest.Server.Adventure.Map.Provider;
-using SongsOfConquest.Server.Gamestate;
+using UnityEngine;
+using static SongsOfConquest.Common.Map.MapFormat.AdventureMapMetadata;
 
 namespace Host
 {
     public static class NewGame
     {
+        private static IObjectSerializer _serializer;
+
         /// <summary>
-        /// A 16 by 16 map: a human and an AI team, each with a town and a camp, and the neutral team.
+        /// The shipped map, a level the lobby offers: a 16 by 16 map for a human and an AI team,
+        /// each with a town and a camp; then a new game on it, saved by the game's saver.
         /// </summary>
         public static void Write(string assets, string save)
         {
             var contexts = Program.Start(assets);
-            var container = contexts["ServerAdventure"].Container;
-            var adventure = container.Resolve<IServerAdventureFacade>();
-            adventure.Level.ReplaceMap(new MapFormat(16, 16), true, false);
-            adventure.Level.StartInfo.Mode = AdventureGameMode.Skirmish;
-            adventure.Level.StartInfo.MapProviderData = new MapProviderData { name = "Skirmish", type = MapProviderType.Internal, path = Program.ShippedSave };
-            adventure.SetGameMode(GameMode.Adventure);
-            adventure.Teams.Create(0, (int)TeamColor.Blue, 1, "Player", Gold(1000), 9);
-            var computer = adventure.Teams.Create(1, (int)TeamColor.Red, 2, "Computer", Gold(1000), 9);
-            computer.AiMode = AiMode.On;
-            computer.AiDifficulty = AiDifficulty.Simple;
-            // The last of the 16 colour rows is the neutral colour.
-            adventure.Teams.Create(8, 15, 0, "Neutral", null, 9);
-            adventure.Teams.AddPartnershipStates(new Dictionary<int, List<int>> { { 0, new List<int> { 0 } }, { 1, new List<int> { 1 } } });
-            container.Resolve<IAdventureState>().RoundData = adventure.CreateRoundData(TurnStyle.Strict);
-            foreach (var team in adventure.Teams.All)
-            {
-                adventure.Level.CreateExplorationForTeam(team.Id);
-            }
+            var project = contexts["Project"].Container;
+            var map = new MapFormat(16, 16);
+            map.Metadata.Name = Program.ShippedMap;
+            map.Metadata.HumanPlayers = 1;
+            map.Metadata.AIPlayers = 1;
+            map.Metadata.ForcedAis = new[] { new ForcedAi(1, true) { Difficulty = AiDifficulty.Simple } };
+            map.Metadata.ForcedFactions = new[] { new ForcedFaction(1, new FactionReference(FactionTypes.Loth)) };
+            map.Metadata.ForcedNames = new[] { new ForcedName(1, "Computer") };
+            map.Contents.StartingResources.AddResource(ResourceType.Gold, 1000);
+            _serializer = project.Resolve<IObjectSerializer>();
 
             // Each camp below its town, as the random map generator places a team's camp.
-            Place(adventure, AdventureMapEntities.HumanTownCapital, 2, 3, 0);
-            Place(adventure, AdventureMapEntities.Camp, 3, 2, 0, "Aleah");
-            Place(adventure, AdventureMapEntities.HumanLibrary, 6, 3, 0);
-            Place(adventure, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
-            Place(adventure, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
-            Place(adventure, AdventureMapEntities.Camp, 8, 1, 1, "Ambertina");
-            var difficulty = container.Resolve<IAiAdventureDifficultySettings>();
-            foreach (var spawnPoint in adventure.Level.GetSpawnPoints(CommanderSpawnPointType.Automatic))
-            {
-                var payload = adventure.Commanders.CreateStartingCommanderInFull(spawnPoint.CommanderReference, spawnPoint, difficulty);
-                adventure.Commanders.Add(payload.commander);
-                payload.artifacts.ForEach(adventure.Artifacts.Add);
-                payload.troops.ForEach(adventure.Troops.Add);
-            }
-            adventure.Level.InitialTeamExploration();
-            // The save holds the game at its start, so its load builds the map's regions.
-            adventure.Commands.StartGame();
+            Place(map, AdventureMapEntities.HumanTownCapital, 2, 3, 0);
+            Place(map, AdventureMapEntities.Camp, 3, 2, 0, "Aleah");
+            Place(map, AdventureMapEntities.HumanLibrary, 6, 3, 0);
+            Place(map, AdventureMapEntities.ArtifactPickup, 6, 1, -1);
+            Place(map, AdventureMapEntities.HumanTownCapital, 11, 11, 1);
+            Place(map, AdventureMapEntities.Camp, 8, 1, 1, "Ambertina");
 
-            var write = container.Resolve<ILocalFileSerializer>()
-                .SaveUncompressed(adventure.Serialize(), Path.GetDirectoryName(save), Path.GetFileNameWithoutExtension(save), "sav").GetAwaiter();
+            // Written as the internal level serializer reads it, and imported as the engine imports it.
+            var bytes = project.Resolve<ICompressionUtility>().Compress(project.Resolve<IJsonSerializer>().ToJson(map));
+            var level = $"Levels/Adventure/Vanilla/{Program.ShippedMap}";
+            File.WriteAllBytes(Path.Combine(assets, "Resources", level + ".bytes"), bytes);
+            Resources.Register(level, new TextAsset(bytes) { name = Program.ShippedMap });
+            Program.Stop(contexts);
+
+            contexts = Program.Start(assets, "new", Program.ShippedMap);
+            var name = Path.GetFileNameWithoutExtension(save);
+            var write = contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name).GetAwaiter();
             while (!write.IsCompleted)
             {
                 Program.Frame(contexts);
             }
             write.GetResult();
             Program.Stop(contexts);
-        }
-
-        private static TeamResourcesState Gold(int amount)
-        {
-            var resources = new TeamResourcesState();
-            resources.AddResource(ResourceType.Gold, amount);
-            return resources;
+            File.Copy(Path.Combine(Application.persistentDataPath, "Savegames", name + ".sav"), save, true);
         }
 
         /// <summary>
-        /// A map entity with its build sites, claimed by the team (-1: unclaimed); a camp spawns the
+        /// A map entity owned from the start by the team (-1: unclaimed); a camp spawns the
         /// commander named.
         /// </summary>
-        private static void Place(IServerAdventureFacade adventure, AdventureMapEntities blueprint, int x, int y, int teamId, string commander = null)
+        private static void Place(MapFormat map, AdventureMapEntities blueprint, int x, int y, int teamId, string commander = null)
         {
-            var startingTeam = new StartingTeamInfo();
-            startingTeam.SetTeamId(teamId);
-            foreach (var state in adventure.MapEntities.CreateAllStates(new MapEntityFormat((byte)x, (byte)y, (ushort)blueprint), startingTeam))
+            var format = new MapEntityFormat((byte)x, (byte)y, (ushort)blueprint);
+            if (teamId != -1)
             {
-                if (state.TryGetComponentData(out ClaimableComponentOverridableData claimable))
-                {
-                    claimable.ClaimedTeamId = teamId;
-                    claimable.OriginalOwnerTeamId = teamId == -1 ? 8 : teamId;
-                }
-                if (state.TryGetComponentData(out CommanderSpawnpointComponentOverridableData spawnPoint))
-                {
-                    spawnPoint.Commander = new CommanderReference(commander);
-                }
-                // The pickup holds the artifact the data ships.
-                if (state.TryGetComponentData(out ArtifactPickupComponentOverridableData pickup))
-                {
-                    pickup.Reference = new ArtifactReference { type = ArtifactTypes.AmuletOfMagicShield };
-                }
-                adventure.MapEntities.AddState(state);
+                var startingTeam = new StartingTeamInfo();
+                startingTeam.SetTeamId(teamId);
+                format.SetField(typeof(ClaimableComponentOverridableData).AssemblyQualifiedName, nameof(ClaimableComponentOverridableData.StartingTeam), startingTeam, _serializer);
             }
+            if (commander != null)
+            {
+                format.SetField(typeof(CommanderSpawnpointComponentOverridableData).AssemblyQualifiedName, nameof(CommanderSpawnpointComponentOverridableData.Commander), new CommanderReference(commander), _serializer);
+            }
+            // The pickup holds the artifact the data ships.
+            if (blueprint == AdventureMapEntities.ArtifactPickup)
+            {
+                format.SetField(typeof(ArtifactPickupComponentOverridableData).AssemblyQualifiedName, nameof(ArtifactPickupComponentOverridableData.Reference), new ArtifactReference { type = ArtifactTypes.AmuletOfMagicShield }, _serializer);
+            }
+            map.Contents.MapEntities.Add(format);
         }
     }
 }

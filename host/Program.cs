@@ -3,15 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Bitwave.Platform;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
+using Fennelia.Utilities;
 using Newtonsoft.Json;
+using SongsOfConquest.Client;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
-using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,6 +24,8 @@ namespace Host
         public const float FrameSeconds = 1f / 60f;
 
         public const string ShippedSave = "saves/Skirmish.sav";
+
+        public const string ShippedMap = "Skirmish";
 
         public const string AdventureViewScene = "AdventureViewScene";
 
@@ -38,7 +40,12 @@ namespace Host
             }
             var frames = args.Length > 0 ? int.Parse(args[0]) : 1;
             var assets = FindAssets();
-            var contexts = Start(assets, args.Length > 1 ? Path.GetFullPath(args[1]) : Path.Combine(assets, ShippedSave));
+            var game = args.Skip(1).ToArray();
+            if (game.Length == 0 || game[0] is not ("new" or "random" or "campaign"))
+            {
+                game = new[] { game.Length > 0 ? Path.GetFullPath(game[0]) : Path.Combine(assets, ShippedSave) };
+            }
+            var contexts = Start(assets, game);
             for (var frame = 0; frame < frames; frame++)
             {
                 Frame(contexts);
@@ -49,9 +56,10 @@ namespace Host
         }
 
         /// <summary>
-        /// Runs the scenes of assets/host/scenes.json, loads the adventure's scene and the saved game.
+        /// Runs the scenes of assets/host/scenes.json, loads the adventure's scene and begins the
+        /// game named (SAVE | new MAP | random LAYOUT SEED | campaign NAME [LEVEL]) from the lobby.
         /// </summary>
-        public static Dictionary<string, SceneContext> Start(string assets, string save = null)
+        public static Dictionary<string, SceneContext> Start(string assets, params string[] game)
         {
             ImportResources(Path.Combine(assets, "Resources"));
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
@@ -67,14 +75,20 @@ namespace Host
             {
                 UnityEngine.Object.DontDestroyOnLoad(root);
             }
-            var load = contexts["Project"].Container.Resolve<ISceneLoader>().Load(SceneType.Adventure, SceneLoaderOptions.NoLoadingScreen);
+            // The adventure's load completes once the game's view is built, as the game's loader
+            // waits for its scene's loading.
+            var waiter = contexts["Client"].Container.Resolve<ISceneLoadingWaiter>();
+            var gameLoaded = new Async();
+            waiter.WaitFor(gameLoaded, "Loading the game");
+            var load = contexts["Project"].Container.Resolve<ISceneLoader>().Load(SceneType.Adventure, SceneLoaderOptions.NoLoadingScreen, container => container.BindInstance(waiter));
+            if (game.Length > 0)
+            {
+                Lobby.Begin(contexts, game);
+            }
+            gameLoaded.Complete();
             while (!load.IsCompleted)
             {
                 Frame(contexts);
-            }
-            if (save != null)
-            {
-                LoadGame(contexts, save);
             }
             return contexts;
         }
@@ -119,27 +133,17 @@ namespace Host
         }
 
         /// <summary>
-        /// Sets the server's adventure up from a saved game and starts it on every peer.
+        /// Sets the server's adventure up from a saved game (or the new game made) and starts it on
+        /// every peer.
         /// </summary>
-        private static void LoadGame(Dictionary<string, SceneContext> contexts, string save)
+        internal static void LoadGame(Dictionary<string, SceneContext> contexts, string save, SetupReason reason, string from)
         {
-            var read = contexts["Project"].Container.Resolve<ILocalFileSerializer>().LoadRaw(FileSystemPath.ForPrimaryUser(save)).GetAwaiter();
-            while (!read.IsCompleted)
-            {
-                Frame(contexts);
-            }
             var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
-            adventure.Deserialize(read.GetResult().File);
-            var teams = contexts["Server"].Container.Resolve<IServerTeamManager>();
-            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
-            foreach (var team in adventure.Teams.All)
+            if (save != null)
             {
-                teams.SetComputerControlled(team.Id, team.AiMode != AiMode.Off);
-                if (team.IsHumanPlayer())
-                {
-                    teams.ForceJoin(client.ClientID, team.Id);
-                }
+                adventure.Deserialize(save);
             }
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
             if (adventure.Level.GetTeamExplorationStates().Count == 0)
             {
                 foreach (var team in adventure.Teams.All)
@@ -164,8 +168,8 @@ namespace Host
             {
                 Frame(contexts);
             }
-            adventure.OnSetup?.Invoke(SetupReason.LoadGame);
-            Debug.Log($"Host: set up the game from {save} ({SetupReason.LoadGame}).");
+            adventure.OnSetup?.Invoke(reason);
+            Debug.Log($"Host: set up the game from {from} ({reason}).");
             adventure.Commands.StartGame();
             Debug.Log($"Host: game started: {adventure.IsGameStarted}.");
             // The adventure's view is loaded once the state has reached the client, as the menu's sync loads it.

@@ -75,7 +75,9 @@ namespace Fennelia.Utilities
                 var fields = GetSerializableMembers(objectType).OfType<FieldInfo>().Where(f => !f.IsDefined(typeof(SerializeReference), true)).ToArray();
                 contract.OnDeserializedCallbacks.Add((value, context) => FillNulls(value, fields));
                 contract.OnSerializingCallbacks.Add((value, context) => FillNulls(value, fields));
-                if (contract.DefaultCreator == null && contract.OverrideCreator == null && contract.CreatorParameters.Count == 0 && !objectType.IsAbstract)
+                // A constructor taking an engine object, which JSON cannot carry, is not called.
+                if (contract.DefaultCreator == null && contract.OverrideCreator == null && !objectType.IsAbstract &&
+                    (contract.CreatorParameters.Count == 0 || contract.CreatorParameters.Any(p => typeof(UnityEngine.Object).IsAssignableFrom(p.PropertyType))))
                 {
                     contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
                 }
