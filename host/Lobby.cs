@@ -138,8 +138,10 @@ namespace Host
             {
                 seat = lobby.AllTeams.First(team => team.IsAlive && team.AiMode == AiMode.Off && !lobby.HasClient(team.Id));
                 lobby.Commands.JoinTeam(seat.Id, lobby.LocalClientId);
-                Until(contexts, () => lobby.IsClientInTeam(seat.Id, lobby.LocalClientId));
             }
+            // The client has the join's changes once its seat's faction is the server's.
+            var server = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            Until(contexts, () => lobby.IsClientInTeam(seat.Id, lobby.LocalClientId) && seat.FactionIndex == server.GetTeamState(seat.Id).FactionIndex);
             if (lobby.StateType == LobbyStateType.Loading)
             {
                 return;
@@ -237,6 +239,9 @@ namespace Host
                 payload.troops.ForEach(adventure.Troops.Add);
             }
             adventure.Level.InitialTeamExploration();
+            // Started, with its map's caches and regions built, as a loaded save's game is.
+            adventure.IsGameStarted = true;
+            adventure.Level.ReplaceMap(map, false);
         }
 
         private static void Until(Dictionary<string, SceneContext> contexts, System.Func<bool> done)

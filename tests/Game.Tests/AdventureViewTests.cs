@@ -142,6 +142,9 @@ namespace Game.Tests
             float Distance() => Vector3.Distance(Camera.main.transform.position, camera.Position);
             var rest = camera.Position;
             var restDistance = Distance();
+            // The camera starts on the selected commander, the adventure's load being complete once its view is built.
+            var aleah = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0).Single().Position;
+            Assert.Equal((Vector3)contexts["ClientAdventureView"].Container.Resolve<ICartographyConverter>().PointToWorld(new int2(aleah.x, aleah.y)), rest);
 
             InputSource.Current.SetValue(InputActions.Camera.MoveCamera, new Vector2(1f, 0f));
             for (var frame = 0; frame < 10; frame++)

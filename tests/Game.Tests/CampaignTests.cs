@@ -1,9 +1,13 @@
 using System;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Campaign;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Objectives;
 using SongsOfConquest.Common.Objectives.Story;
+using SongsOfConquest.Server.Adventure.Map.Provider;
+using SongsOfConquest.Server.Gamestate;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Xunit;
@@ -80,6 +84,41 @@ namespace Game.Tests
             var other = new TeamObjective(0, new Objective { identifier = "Unknown" });
             var update = new StoryObjectiveCommand.Request { Type = StoryObjectiveCommand.StoryObjectiveCommandType.Update, Objective = other };
             Assert.Equal(StoryObjectiveCommand.RequestValidator.NoSuchObjectiveFound, server.ValidateRequest(update, -1).errorCode);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheShippedCampaignsFirstLevelBeginsFromTheStartAndOnceWonTheSecondBegins()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets);
+            var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
+            var reset = handler.Save(handler.Create("Arleon"));
+            Frames.Until(contexts, () => reset.IsCompleted);
+            Host.Program.Stop(contexts);
+
+            contexts = Host.Program.Start(assets, "campaign", "Arleon");
+            var startInfo = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().Level.StartInfo;
+            Assert.Equal(AdventureGameMode.Campaign, startInfo.Mode);
+            Assert.Equal("Arleon1", startInfo.Campaign.CampaignLevelIdentifier);
+            Assert.Equal(LevelType.Campaign, startInfo.MapProviderData.levelType);
+            // The local client's team wins the level.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>()
+                .ProcessServerRequest(new WinConditionCompletedCommand.Request(0, AdventureWinCondition.LastTeamStanding));
+            handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
+            Frames.Until(contexts, () =>
+            {
+                var load = handler.Get("Arleon");
+                Frames.Until(contexts, () => load.IsCompleted);
+                // The save is written on a worker thread; a read while it is written finds none.
+                return load.Result != null && load.Result.Levels[0].IsCompleted && !load.Result.Levels[1].IsLocked;
+            });
+            Host.Program.Stop(contexts);
+
+            contexts = Host.Program.Start(assets, "campaign", "Arleon");
+            startInfo = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().Level.StartInfo;
+            Assert.Equal("Arleon2", startInfo.Campaign.CampaignLevelIdentifier);
+            Assert.True(contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().IsGameStarted);
             Host.Program.Stop(contexts);
         }
     }

@@ -1,8 +1,5 @@
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate.Facade;
@@ -11,11 +8,6 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
-using SongsOfConquest.Common.Gamestate.Global;
-using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Lobby.Commands;
-using SongsOfConquest.Common.Map;
-using SongsOfConquest.Server.Adventure.Map.Provider;
 using Xunit;
 
 namespace Game.Tests
@@ -25,29 +17,6 @@ namespace Game.Tests
     /// </summary>
     public class GameDataTests
     {
-        /// <summary>Runs frames until done; some work finishes on worker threads.</summary>
-        [Fact]
-        public void TheLobbyAcceptsAShippedFactionAndRefusesOneTheDataLacks()
-        {
-            var contexts = Host.Program.Start(Host.Program.FindAssets());
-            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
-            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
-            var clientLobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
-            contexts["Server"].Container.Resolve<ILobbyState>().Teams.Add(new LobbyTeamState { Id = 0 });
-            serverLobby.JoinTeam(0, client.ClientID, "One");
-            client.SendRequest(new RequestLobbyStateSyncCommand.Request());
-            Frames.Until(contexts, () => clientLobby.GetTeamState(0) != null);
-
-            // Loth (2) is shipped; faction 3 is not.
-            client.SendRequest(new SetFactionLobbyCommand.Request(0, 2));
-            Frames.Until(contexts, () => clientLobby.GetTeamState(0).FactionIndex == 2);
-            Assert.Equal(2, serverLobby.GetTeamState(0).FactionIndex);
-            client.SendRequest(new SetFactionLobbyCommand.Request(0, 3));
-            Host.Program.Frame(contexts);
-            Assert.Equal(2, serverLobby.GetTeamState(0).FactionIndex);
-            Host.Program.Stop(contexts);
-        }
-
         [Fact]
         public void AShippedCommanderIsRecruitedAtTheHumanTeamsTownWithItsStatsAndStartingArmy()
         {
@@ -88,49 +57,6 @@ namespace Game.Tests
             Assert.Contains(entries, e => e.Text == "Damage" && e.SecondaryText == "[2-3]");
             Assert.Contains(entries, e => e.Text == "Melee offense" && e.SecondaryText == "3");
             Assert.NotNull(details.AbilityDefinition);
-            Host.Program.Stop(contexts);
-        }
-
-        [Fact]
-        public void WinningTheShippedCampaignsFirstLevelUnlocksTheSecond()
-        {
-            var contexts = Host.Program.Start(Host.Program.FindAssets());
-            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
-            var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
-            var reset = handler.Save(handler.Create("Arleon"));
-            Frames.Until(contexts, () => reset.IsCompleted);
-            // Team 1, the client's, plays the campaign's first level.
-            foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
-            {
-                var container = contexts[scene].Container;
-                var state = container.Resolve<IAdventureState>();
-                state.Teams.Add(container.Resolve<IAdventureStateFactory>().CreateTeam(1, 1, 0, "One"));
-                state.AddPartnership(new PartnershipState(1, new[] { 1 }));
-                state.LevelState.StartInfo = new LevelStartInfo
-                {
-                    Mode = AdventureGameMode.Campaign,
-                    Campaign = new CampaignStartInfo { CampaignIdentifier = "Arleon", CampaignLevelIdentifier = "Arleon1" },
-                    MapProviderData = new MapProviderData { name = "Arleon1", path = "Small", type = MapProviderType.Internal, levelType = LevelType.Campaign }
-                };
-                container.Resolve<IMapProvider>().ReplaceMap(new MapFormat(8, 8), true);
-            }
-            client.SetProcessingMode(CommandProcessingMode.Immediate);
-            contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(client.ClientID, 1);
-
-            contexts["Server"].Container.Resolve<IServerCommandProcessor>()
-                .ProcessServerRequest(new WinConditionCompletedCommand.Request(1, AdventureWinCondition.LastTeamStanding));
-            CampaignState saved = null;
-            Frames.Until(contexts, () =>
-            {
-                var load = handler.Get("Arleon");
-                Frames.Until(contexts, () => load.IsCompleted);
-                saved = load.Result;
-                // The save is written on a worker thread; a read while it is written finds none.
-                return saved != null && saved.Levels[0].IsCompleted;
-            });
-
-            Assert.False(saved.Levels[1].IsLocked);
-            Assert.False(saved.Levels[1].IsCompleted);
             Host.Program.Stop(contexts);
         }
     }

@@ -6,11 +6,16 @@ using System.Linq;
 using System.Reflection;
 using Fennelia.Networking.Commands;
 using Newtonsoft.Json.Linq;
+using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.Commands;
+using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.Server.Adventure.Map.Provider;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
 using Xunit;
@@ -76,6 +81,11 @@ namespace Game.Tests
             var path = Path.Combine(Application.persistentDataPath, "Savegames", name + ".sav");
             contexts = Host.Program.Start(assets, path);
             server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            // Through the lobby rebuilt from the save: the local client on the human team's seat.
+            var lobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            Assert.Equal(LobbyStateType.Loading, lobby.StateType);
+            Assert.True(lobby.IsClientInTeam(0, contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID));
+            Assert.Equal(AiMode.On, lobby.GetTeamState(1).AiMode);
             // The setup of a load gives the towns' effects new ids, so the id counter moves on.
             Assert.Equal(WithoutIdCounter(saved), WithoutIdCounter(server.Serialize()));
             Assert.True(server.Level.GetIsPointExplored(0, new Vector2Int(14, 14)));
@@ -84,16 +94,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WhenTheHumanTeamEndsItsTurnTheAiTeamTakesItsTurnAndHandsItBack()
+        public void ANewGameOnTheShippedMapBeginsFromTheLobbyAndTheHumansEndOfTurnPassesToTheAiAndBack()
         {
-            var assets = Host.Program.FindAssets();
-            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var behaviours = new List<int>();
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().OnRequestProcessedStarted += request =>
+            {
+                if (request is AiSetCommanderBehaviorCommand.Request behaviour)
+                {
+                    behaviours.Add(behaviour.CommanderId);
+                }
+            };
+            Host.Lobby.Begin(contexts, new[] { "new", Host.Program.ShippedMap });
             var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
             var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var lobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+
+            // The local client on its seat, faction and name; the map's AI seat to the computer.
+            Assert.True(lobby.IsClientInTeam(0, contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID));
+            Assert.Equal(new[] { (0, FactionTypes.Arleon, AiMode.Off, "Player"), (1, FactionTypes.Loth, AiMode.On, "Computer"), (8, FactionTypes.Neutral, AiMode.Off, "Neutral") },
+                server.Teams.All.Select(team => (team.Id, (FactionTypes)team.FactionIndex, team.AiMode, team.StoredName)));
+            // AiSetup's new-game branch gives each starting commander its spawn point's behaviours.
+            Assert.Equal(server.Commanders.All.Select(commander => commander.Id).OrderBy(id => id), behaviours.OrderBy(id => id));
+            Assert.Equal(new Vector2Int(3, 2), server.Commanders.GetForTeam(0).Single().Position);
+
             Frames.Until(contexts, () => client.Teams.All.Count() == 3);
             var turns = new List<int>();
             server.Commands.OnNewTurn += payload => turns.Add(payload.NewTurn.Teams[0].TeamId);
-
             contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
             Frames.Until(contexts, () => client.Teams.CurrentRound == 1);
 
@@ -103,6 +130,26 @@ namespace Game.Tests
             // The human team's town pays its 500 gold at the new round.
             Assert.Equal(1500, server.Teams.Get(0).Resources.Gold.Amount);
             Assert.Equal(1500, client.Teams.Get(0).Resources.Gold.Amount);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AGameOnARandomMapFromTheShippedLayoutBeginsFromTheLobby()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets(), "random", "Small", "7");
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+
+            Assert.True(server.Level.GetMap().Metadata.IsRandomlyGenerated);
+            Assert.Equal(MapProviderType.Random, server.Level.StartInfo.MapProviderData.type);
+            Assert.Equal(new[] { (0, AiMode.Off), (1, AiMode.On), (8, AiMode.Off) }, server.Teams.All.Select(team => (team.Id, team.AiMode)));
+            // Each seat's town, and its starting commander at the town's camp.
+            foreach (var team in new[] { 0, 1 })
+            {
+                var town = server.MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital && server.MapEntities.GetOwningTeamId(e.Id) == team);
+                var commander = server.Commanders.GetForTeam(team).Single();
+                Assert.True(Vector2Int.Distance(town.Position, commander.Position) < 3);
+            }
+            Assert.True(server.IsGameStarted);
             Host.Program.Stop(contexts);
         }
     }

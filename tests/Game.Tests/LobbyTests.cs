@@ -3,6 +3,7 @@ using System.Threading;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Common.Lobby;
+using SongsOfConquest.Common.Lobby.Commands;
 using Xunit;
 
 // Every test starts the host, whose engine loop keeps its behaviours in static lists; tests that
@@ -112,6 +113,30 @@ namespace Game.Tests
             Assert.Equal("Ann", teams.Get(0).Name);
             Assert.Equal(otherName, teams.Get(client.ClientID).Name);
             Assert.True(teams.IsPlayerInTeam(client.ClientID, 0));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheShippedMapsLobbyRefusesItsAiSeatATakenSeatAndAFactionTheDataLacks()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            Host.Lobby.Open(contexts, new[] { "new", Host.Program.ShippedMap }, out _);
+            var lobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
+            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            var id = lobby.LocalClientId;
+
+            Assert.Equal(JoinTeamLobbyCommand.RequestValidator.CantJoinTeamWithAI, lobby.Commands.CanJoinTeam(1, id).errorCode);
+            lobby.Commands.JoinTeam(0, id);
+            Frames.Until(contexts, () => lobby.IsClientInTeam(0, id));
+            Assert.Equal(JoinTeamLobbyCommand.RequestValidator.TeamIsNotEmpty, lobby.Commands.CanJoinTeam(0, id).errorCode);
+
+            // Arleon (1) and Loth (2) are shipped; faction 3 is not.
+            Assert.False(lobby.Commands.CanSetFaction(0, 3).success);
+            lobby.Commands.SetFaction(0, 3);
+            var other = serverLobby.GetTeamState(0).FactionIndex == 1 ? 2 : 1;
+            lobby.Commands.SetFaction(0, other);
+            Frames.Until(contexts, () => lobby.GetTeamState(0).FactionIndex == other);
+            Assert.Equal(other, serverLobby.GetTeamState(0).FactionIndex);
             Host.Program.Stop(contexts);
         }
     }
