@@ -39,7 +39,7 @@ namespace Host
             var campaign = startInfo?.Campaign == null ? null : contexts["Project"].Container.Resolve<ICampaignManifest>().GetCampaign(startInfo.Campaign.CampaignIdentifier);
             TakeSeat(contexts, campaign?.Faction ?? FactionTypes.Arleon, "Player");
             // Seats the map leaves open go to the computer.
-            foreach (var seat in lobby.AllTeams.Where(team => team.Id < lobby.CurrentMap.GetTotalPlayerCount() && team.AiMode == AiMode.Off && !lobby.HasClient(team.Id)))
+            foreach (var seat in Seats(lobby).Where(seat => seat.AiMode == AiMode.Off && !lobby.HasClient(seat.Id)))
             {
                 lobby.Commands.SetAiMode(seat.Id, AiMode.On, seat.AiDifficulty);
             }
