@@ -1,6 +1,5 @@
 // The lobby as the missing host-game screen runs it, and the game begun from it when it is ready.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Bitwave.Platform;
 using Cysharp.Threading.Tasks;
@@ -11,14 +10,12 @@ using SongsOfConquest;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Campaign;
-using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Game;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Lobby;
-using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server;
 using SongsOfConquest.Server.Adventure.Map.Provider;
 using SongsOfConquest.Server.Gamestate;
