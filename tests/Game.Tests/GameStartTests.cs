@@ -84,7 +84,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WhenTheHumanTeamEndsItsTurnTheAiTeamTakesItsTurnAndHandsItBack()
+        public void WhenTheHumanTeamEndsItsTurnTheAiTeamGathersTheArtifactNearItsCommanderAndHandsTheTurnBack()
         {
             var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
@@ -103,6 +103,10 @@ namespace Game.Tests
             // The human team's town pays its 500 gold at the new round.
             Assert.Equal(1500, server.Teams.Get(0).Resources.Gold.Amount);
             Assert.Equal(1500, client.Teams.Get(0).Resources.Gold.Amount);
+            // Ambertina walked to the artifact pickup two tiles from her and took its artifact.
+            var ambertina = server.Commanders.GetForTeam(1).Single();
+            Assert.Equal(ambertina.Id, server.Artifacts.All.Single().OwnerId);
+            Assert.Equal(ambertina.Id, client.Artifacts.All.Single().OwnerId);
             Host.Program.Stop(contexts);
         }
     }

@@ -56,11 +56,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWallTileIsNoDestinationAndReachStopsAtTheWall()
+        public void APathToAWallTileEndsOnItAtACostNoMoveCanPayAndReachStopsAtTheWall()
         {
             IPathfinder pathfinder = new Pathfinder(new WalledMap(), TranslatorType.Square);
 
-            Assert.Empty(pathfinder.PointsInPath(0, new int2(0, 0), new int2(2, 1), PathfinderCacheType.Default));
+            var toWall = pathfinder.PointsInPath(0, new int2(0, 0), new int2(2, 1), PathfinderCacheType.Default).Last();
+            Assert.Equal(new int2(2, 1), toWall.point);
+            Assert.True(float.IsPositiveInfinity(toWall.travelCost));
             Assert.Empty(pathfinder.PointsInPath(0, new int2(0, 0), new int2(7, 7), PathfinderCacheType.Default));
             var reach = pathfinder.PointsInReach(0, new int2(0, 0), 2f, PathfinderCacheType.Default).ToArray();
             Assert.DoesNotContain(reach, node => node.point.x >= 2);

@@ -92,7 +92,7 @@ namespace Fennelia.Pathfinding
             };
         }
 
-        private static PathNode[] FindPath(Search search, int2 from, int2 to, bool allowBlockedDestination)
+        private static PathNode[] FindPath(Search search, int2 from, int2 to, bool isCalculateOnly)
         {
             if (!search.Contains(from) || !search.Contains(to))
             {
@@ -101,12 +101,7 @@ namespace Fennelia.Pathfinding
 
             var target = search.IndexOf(to);
             var targetBlocked = !search.IsPassable(target);
-            if (targetBlocked && !allowBlockedDestination && search.IndexOf(from) != target)
-            {
-                return Array.Empty<PathNode>();
-            }
-
-            search.Run(from, target, float.PositiveInfinity, allowBlockedDestination);
+            search.Run(from, target, float.PositiveInfinity, true);
             if (float.IsPositiveInfinity(search.Cost[target]))
             {
                 return Array.Empty<PathNode>();
@@ -120,9 +115,9 @@ namespace Fennelia.Pathfinding
 
             path.Reverse();
 
-            // A blocked destination is only a goal for calculation; its node reports that it can't
-            // actually be entered.
-            if (targetBlocked && path.Count > 1)
+            // A blocked destination ends the path; its node reports that it can't be entered, but
+            // for a calculation it keeps the cost of the way there.
+            if (targetBlocked && !isCalculateOnly && path.Count > 1)
             {
                 var last = path[path.Count - 1];
                 last.travelCost = float.PositiveInfinity;
