@@ -16,6 +16,7 @@ using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Lobby.Commands;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Adventure.Map.Provider;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -71,6 +72,9 @@ namespace Game.Tests
                 Assert.Equal(new TroopReference(2, 0, TroopUpgradeType.Vanilla), new TroopReference(troop.Reference.FactionIndex, troop.Reference.UnitIndex, troop.Reference.UpgradeType));
                 Assert.Equal(10, troop.Stats.Size);
                 Assert.Equal(500, peer.Teams.Get(0).Resources.Gold.Amount);
+                // Spawned beside the town's gate (3, 3), clear of Aleah; the town's tiles are no destination.
+                Assert.Equal(new Vector2Int(2, 2), commander.Position);
+                Assert.False(peer.Commands.CanMove(commander.Id, new Vector2Int(4, 3)));
             }
             Host.Program.Stop(contexts);
         }

@@ -60,6 +60,11 @@ namespace UnityEngine {
 
         private const string TypeProperty = "$type";
 
+        // The engine writes its integer vectors and rects by their public names: {"x", "y"}, {"x", "y", "width", "height"}.
+        private static string NameOf(FieldInfo f) =>
+            f.DeclaringType == typeof(Vector2Int) || f.DeclaringType == typeof(RectInt) || f.DeclaringType == typeof(Rect)
+                ? f.Name.Replace("Min", "").Substring(2).ToLowerInvariant() : f.Name;
+
         private static void WriteObject(Utf8JsonWriter writer, object obj, int depth) {
             WriteObject(writer, obj, depth, false);
         }
@@ -75,7 +80,7 @@ namespace UnityEngine {
                 writer.WriteString(TypeProperty, t.FullName + ", " + t.Assembly.GetName().Name);
             }
             foreach (FieldInfo f in SerializationRules.GetSerializedFields(obj.GetType())) {
-                writer.WritePropertyName(f.Name);
+                writer.WritePropertyName(NameOf(f));
                 WriteValue(writer, f.GetValue(obj), f.FieldType, depth + 1);
             }
             writer.WriteEndObject();
@@ -157,7 +162,7 @@ namespace UnityEngine {
 
         private static void ReadFields(JsonElement element, object target, int depth) {
             foreach (FieldInfo f in SerializationRules.GetSerializedFields(target.GetType())) {
-                if (!element.TryGetProperty(f.Name, out JsonElement prop)) {
+                if (!element.TryGetProperty(NameOf(f), out JsonElement prop)) {
                     continue;
                 }
                 object existing = f.GetValue(target);
