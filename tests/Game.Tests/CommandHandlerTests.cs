@@ -5,6 +5,7 @@ using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
@@ -12,6 +13,7 @@ using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
+using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -123,6 +125,35 @@ namespace Game.Tests
                 var resources = peer.Teams.Get(0).Resources;
                 Assert.Equal(300, resources.Gold.Amount);
                 Assert.Equal(2, resources.Wood.Amount);
+            }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ALevelledUpHumanCommanderGetsTheSkillItsPlayerChoosesFromTheOffer()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            // The experience of a won battle brings her to level 2.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new AddCommanderXPCommand.Request(aleah.Id, 1000));
+            List<SkillReference> offer = null;
+            client.Commands.OnCommanderSkillSelection += (_, skills) => offer = skills;
+
+            // The level-up screen shows the offer; while the player looks at it, nobody else chooses.
+            client.Commands.InitiateSkillSelectionForCommander(aleah.Id);
+            for (var frame = 0; frame < 30; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.Empty(Peers(contexts)[0].Commanders.Get(aleah.Id).Skills);
+            client.Commands.ChooseCommanderSkill(aleah.Id, offer[0]);
+            Host.Program.Frame(contexts);
+
+            foreach (var peer in Peers(contexts))
+            {
+                Assert.Equal(new[] { offer[0] }, peer.Commanders.Get(aleah.Id).Skills);
+                Assert.Equal(0, peer.Commanders.Get(aleah.Id).UnspentSkillPoints);
             }
             Host.Program.Stop(contexts);
         }

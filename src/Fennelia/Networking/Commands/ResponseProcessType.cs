@@ -3,8 +3,8 @@ using System;
 namespace Fennelia.Networking.Commands
 {
     /// <summary>
-    /// Says on which peers a built response is executed: the server first, then the addressed
-    /// clients. The command files' many names all stand for that.
+    /// Says on which peers a built response is executed: the server and the addressed clients.
+    /// The command files' many names stand for both, unless set otherwise below.
     /// </summary>
     [Flags]
     public enum ResponseProcessType
@@ -65,7 +65,7 @@ namespace Fennelia.Networking.Commands
         ProcessOnlyByDedicatedServerAndClients = ExecuteOnServer | SendToClients,
         RunNow = ExecuteOnServer | SendToClients,
         Self = ExecuteOnServer | SendToClients,
-        SendAfterNetworkSynchronized = ExecuteOnServer | SendToClients,
+        SendAfterNetworkSynchronized = SendToClients,
         SEQUENTIALLY = ExecuteOnServer | SendToClients,
         SERVER_AND_CLIENT = ExecuteOnServer | SendToClients,
         ServerAndClient = ExecuteOnServer | SendToClients,
