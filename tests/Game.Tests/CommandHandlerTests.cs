@@ -159,6 +159,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASurrenderReachesTheClientInTheOrderTheServerMadeIt()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var lost = new List<int>();
+            var aliveAtGameOver = new List<bool>();
+            client.Commands.OnTeamLost += payload => lost.Add(payload.TeamId);
+            client.Commands.OnGameOver += () => aliveAtGameOver.Add(client.Teams.Get(0).IsAlive);
+
+            Send(contexts, new SurrenderAdventureGameCommand.Request(0));
+
+            // The team is killed before its loss, the last human team's, ends the game.
+            Assert.Equal(new[] { 0 }, lost);
+            Assert.Equal(new[] { false }, aliveAtGameOver);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AnArtifactPickedUpByTheHumanCommanderChangesBothPeers()
         {
             var contexts = StartGame();

@@ -165,14 +165,16 @@ namespace Fennelia.Networking.Commands
                 return;
             }
 
-            if ((processType & ResponseProcessType.ExecuteOnServer) != 0)
-            {
-                Execute(response);
-            }
-
+            // Sent before the server executes it, so what its execution sets off reaches the
+            // clients after it, in the order the server made them.
             if ((processType & ResponseProcessType.SendToClients) != 0)
             {
                 _channel.SendToClients(response, _channel.ResolveRecipients(processType, clients));
+            }
+
+            if ((processType & ResponseProcessType.ExecuteOnServer) != 0)
+            {
+                Execute(response);
             }
         }
 
