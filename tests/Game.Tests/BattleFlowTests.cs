@@ -176,6 +176,9 @@ namespace Game.Tests
             Host.Program.Frame(contexts);
             var aleah = adventure.Commanders.All.Single(x => x.TeamId == 0);
             var ambertina = adventure.Commanders.All.Single(x => x.TeamId == 1);
+            // Drills, the research of team 0's library, adds 2 to its troops' movement.
+            var library = adventure.MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanLibrary);
+            clientAdventure.Commands.BuyResearch(library.Id, (ResearchTypes)1, 0);
             var results = new List<IBattleResult>();
             client.OnResponseExecuted += response => { if (response is BattleResultCommand.Response result) results.Add(result.Result); };
 
@@ -205,6 +208,9 @@ namespace Game.Tests
             var human = battle.Troops.All.Single(x => x.TeamId == 0);
             var ai = battle.Troops.All.Single(x => x.TeamId == 1);
             var aiStart = ai.Position;
+            // The battle troop moves as far as its adventure troop, the research's effect included.
+            Assert.Equal(6, adventure.Troops.Get(human.ParentTroopId).Stats.Movement.GetValue());
+            Assert.Equal(6, human.Stats.Movement.GetValue());
 
             // The player acts once the client has played out every turn the server began.
             var turns = new int[2];

@@ -50,11 +50,11 @@ namespace SongsOfConquest.Common.Battle
 				ThreatLevel = _threatLevelUtility.GetThreatLevel(attackingCommander, attackingTroops, defendingCommander, defendingTroops),
 				DefenderThreatLevel = _threatLevelUtility.GetThreatLevel(defendingCommander, defendingTroops, attackingCommander, attackingTroops),
 			};
-			// Teams, commanders, artifacts and research keep their adventure ids; the ids the
-			// battle hands out start above them.
-			state.HighestID = new[] { attackingTeam.Id, defendingTeam.Id, attackingCommander.Id, defendingCommander.Id }
-				.Concat(attackingArtifacts.Concat(defendingArtifacts).Select(x => x.Id))
-				.Concat(attackingResearch.Concat(defendingResearch).Select(x => x.Id)).Max() + 1;
+			// Teams, commanders, artifacts and research keep their adventure ids, and artifacts and
+			// research their effects' ids; the ids the battle hands out start above them all.
+			state.HighestID = new IBacteriaOwner[] { attackingTeam, defendingTeam, attackingCommander, defendingCommander }
+				.Concat(attackingArtifacts).Concat(defendingArtifacts).Concat(attackingResearch).Concat(defendingResearch)
+				.SelectMany(x => x.Bacterias.Select(bacteria => bacteria.Id).Append(x.Id)).Max() + 1;
 
 			AddSide(state, attackingTeam, attackingCommander, attackingTroops, attackingArtifacts, attackingResearch, attackingPlacements, attackingMapEntities, BattleMapEntities.LeftSpawn);
 			AddSide(state, defendingTeam, defendingCommander, defendingTroops, defendingArtifacts, defendingResearch, defendingPlacements, defendingMapEntities, BattleMapEntities.RightSpawn);
