@@ -5,6 +5,7 @@ using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
@@ -131,6 +132,53 @@ namespace Game.Tests
                 Assert.Equal(350, resources.Gold.Amount);
                 Assert.Equal(1, resources.Wood.Amount);
             }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ALevelledUpHumanCommanderGetsTheSkillItsPlayerChoosesFromTheOffer()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            // The experience of a won battle brings her to level 2.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new AddCommanderXPCommand.Request(aleah.Id, 1000));
+            List<SkillReference> offer = null;
+            client.Commands.OnCommanderSkillSelection += (_, skills) => offer = skills;
+
+            // The level-up screen shows the offer; while the player looks at it, nobody else chooses.
+            client.Commands.InitiateSkillSelectionForCommander(aleah.Id);
+            for (var frame = 0; frame < 30; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.Empty(Peers(contexts)[0].Commanders.Get(aleah.Id).Skills);
+            client.Commands.ChooseCommanderSkill(aleah.Id, offer[0]);
+            Host.Program.Frame(contexts);
+
+            foreach (var peer in Peers(contexts))
+            {
+                Assert.Equal(new[] { offer[0] }, peer.Commanders.Get(aleah.Id).Skills);
+                Assert.Equal(0, peer.Commanders.Get(aleah.Id).UnspentSkillPoints);
+            }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ASurrenderReachesTheClientInTheOrderTheServerMadeIt()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var lost = new List<int>();
+            var aliveAtGameOver = new List<bool>();
+            client.Commands.OnTeamLost += payload => lost.Add(payload.TeamId);
+            client.Commands.OnGameOver += () => aliveAtGameOver.Add(client.Teams.Get(0).IsAlive);
+
+            Send(contexts, new SurrenderAdventureGameCommand.Request(0));
+
+            // The team is killed before its loss, the last human team's, ends the game.
+            Assert.Equal(new[] { 0 }, lost);
+            Assert.Equal(new[] { false }, aliveAtGameOver);
             Host.Program.Stop(contexts);
         }
 
