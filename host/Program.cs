@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Bitwave.Platform;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
@@ -175,10 +176,20 @@ namespace Host
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
         {
-            EngineLoop.Tick(FrameSeconds);
-            // The project's kernel ticks the kernels of the scenes under it.
-            contexts["Project"].Tick();
-            contexts["Project"].LateTick();
+            // A frame runs on the engine's main thread: what it awaits resumes in a later frame.
+            var outside = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.MainThreadContext);
+            try
+            {
+                EngineLoop.Tick(FrameSeconds);
+                // The project's kernel ticks the kernels of the scenes under it.
+                contexts["Project"].Tick();
+                contexts["Project"].LateTick();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outside);
+            }
         }
 
         public static void Stop(Dictionary<string, SceneContext> contexts)

@@ -10,6 +10,8 @@ using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Client.Menu.Loading;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
@@ -93,8 +95,11 @@ namespace Game.Tests
             Frames.Until(contexts, () => client.Teams.All.Count() == 3);
             var turns = new List<int>();
             server.Commands.OnNewTurn += payload => turns.Add(payload.NewTurn.Teams[0].TeamId);
+            var savedOnThread = 0;
+            contexts["Project"].Container.Resolve<IGameSaver>().OnGameSaved += () => savedOnThread = Environment.CurrentManagedThreadId;
+            var endTurn = new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady);
 
-            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(endTurn);
             Frames.Until(contexts, () => client.Teams.CurrentRound == 1);
 
             Assert.Equal(new[] { 1, 8, 0 }, turns);
@@ -103,6 +108,15 @@ namespace Game.Tests
             // The human team's town pays its 500 gold at the new round.
             Assert.Equal(1500, server.Teams.Get(0).Resources.Gold.Amount);
             Assert.Equal(1500, client.Teams.Get(0).Resources.Gold.Amount);
+            // The new round's auto save resumes on the frame's thread, not beside the frame.
+            Frames.Until(contexts, () => savedOnThread != 0);
+            Assert.Equal(Environment.CurrentManagedThreadId, savedOnThread);
+
+            // The AI's budget takes in its town's income of the new round.
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(endTurn);
+            Frames.Until(contexts, () => client.Teams.CurrentRound == 2);
+            var ai = server.Teams.Get(1);
+            Assert.Equal(ai.Resources.Gold.Amount, Enum.GetValues<AiBudget.BudgetArea>().Sum(area => ai.Ai.Budget.Get(area).GetResource(ResourceType.Gold).Amount));
             Host.Program.Stop(contexts);
         }
     }

@@ -2,6 +2,7 @@
 // coroutines, delayed Invokes, deferred Destroys and the per-frame callbacks other stand-ins register with RunNextFrame.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine.Internal;
 
 namespace UnityEngine {
@@ -19,6 +20,16 @@ namespace UnityEngine {
         private static readonly object _frameActionsLock = new object();
         private static List<Action> _frameActions = new List<Action>();
         private static volatile bool _hasTicked;
+
+        // The engine's main-thread context, current while a frame runs: a continuation posted to it from any thread
+        // runs in the next Tick's Update phase.
+        public static readonly SynchronizationContext MainThreadContext = new FrameContext();
+
+        private sealed class FrameContext : SynchronizationContext {
+            public override void Post(SendOrPostCallback callback, object state) => RunNextFrame(() => callback(state));
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
 
         // True once anything in this process has called Tick.
         public static bool HasTicked => _hasTicked;

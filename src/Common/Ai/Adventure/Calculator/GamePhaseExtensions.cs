@@ -10,14 +10,15 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
     public static class GamePhaseExtensions
     {
         /// <summary>
-        /// The score is the phase's place on the way from None (0) to VeryLate (1); Start and
-        /// Early count as the early AI phase, Late and VeryLate as the late one.
+        /// The score is the phase's place on the way from None (0) to VeryLate (1); None, Start
+        /// and Early count as the early AI phase, Late and VeryLate as the late one.
         /// </summary>
         public static void Deconstruct(this GamePhase phase, out AiUtilityScore score, out AiGamePhase aiPhase)
         {
             score = AiUtilityScore.Clamped((float)phase / (float)GamePhase.VeryLate);
             switch (phase)
             {
+                case GamePhase.None:
                 case GamePhase.Start:
                 case GamePhase.Early:
                     aiPhase = AiGamePhase.Early;
