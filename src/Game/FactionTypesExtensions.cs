@@ -39,13 +39,16 @@ namespace SongsOfConquest
         }
 
         /// <summary>
-        /// One of the specific factions, each equally likely.
+        /// One of the specific factions the faction manifest holds (as the faction lookup reads it),
+        /// each equally likely.
         /// </summary>
         public static FactionTypes GetRandomSpecificFaction()
         {
+            var count = UnityEngine.Resources.Load<Common.Gamestate.Faction.FactionManifest>("Factions/Faction Manifest").FactionCount;
+            var held = Array.FindAll(_specificFactions, faction => (int)faction < count);
             lock (_random)
             {
-                return _specificFactions[_random.Next(_specificFactions.Length)];
+                return held[_random.Next(held.Length)];
             }
         }
 

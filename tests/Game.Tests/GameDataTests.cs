@@ -49,6 +49,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EachLobbySeatTheClientJoinsIsGivenAFactionTheDataHolds()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            var clientLobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
+            var lobby = contexts["Server"].Container.Resolve<ILobbyState>();
+            lobby.CurrentMap = new MapFormat.AdventureMapMetadata();
+            var seats = Enumerable.Range(0, 8).ToArray();
+            lobby.Teams.AddRange(seats.Select(seat => new LobbyTeamState { Id = seat, FactionIndex = 0 }));
+            client.SendRequest(new RequestLobbyStateSyncCommand.Request());
+            Frames.Until(contexts, () => clientLobby.GetTeamState(7) != null);
+
+            // The server draws the faction of each seat joined; the data holds Arleon (1) and Loth (2).
+            foreach (var seat in seats)
+            {
+                clientLobby.Commands.JoinTeam(seat, client.ClientID);
+            }
+            Frames.Until(contexts, () => seats.All(seat => serverLobby.GetTeamState(seat).FactionIndex != 0));
+            Assert.All(seats, seat => Assert.InRange(serverLobby.GetTeamState(seat).FactionIndex, 1, 2));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AShippedCommanderIsRecruitedAtTheHumanTeamsTownWithItsStatsAndStartingArmy()
         {
             var assets = Host.Program.FindAssets();
