@@ -18,7 +18,7 @@ namespace SongsOfConquest.Common
         /// <summary>Writes the body and metadata as plain JSON text.</summary>
         UniTask SaveUncompressed(string file, string folder, string name, string extension, string metadata = null, CancellationToken cancellationToken = default);
 
-        /// <summary>Reads the body of the file as JSON of the given type.</summary>
+        /// <summary>Reads the body of the file as JSON of the given type; null when the file is missing.</summary>
         UniTask<T> Load<T>(string folder, string name, string extension, CancellationToken cancellationToken = default);
 
         /// <summary>Reads body and metadata of a file, compressed or not.</summary>

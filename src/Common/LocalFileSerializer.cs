@@ -44,7 +44,13 @@ namespace SongsOfConquest.Common
 
         public async UniTask<T> Load<T>(string folder, string name, string extension, CancellationToken cancellationToken = default)
         {
-            var container = await LoadRaw(GetPath(folder, name, extension), cancellationToken);
+            var path = GetPath(folder, name, extension);
+            if (!await _fileSystemManager.Exists(path, cancellationToken))
+            {
+                return default;
+            }
+
+            var container = await LoadRaw(path, cancellationToken);
             return container.File == null ? default : _jsonSerializer.FromJson<T>(container.File);
         }
 

@@ -121,8 +121,12 @@ namespace Game.Tests
             var contexts = Host.Program.Start(Host.Program.FindAssets());
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
             var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
-            var reset = handler.Save(handler.Create("Arleon"));
-            Frames.Until(contexts, () => reset.IsCompleted);
+            // A new profile: no campaign has been saved yet.
+            var campaigns = Path.Combine(UnityEngine.Application.persistentDataPath, "Campaign");
+            if (Directory.Exists(campaigns))
+            {
+                Directory.Delete(campaigns, true);
+            }
             // Team 1, the client's, plays the campaign's first level.
             foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
             {
