@@ -5,11 +5,11 @@ using System.Linq;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest;
+using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
-using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
@@ -134,9 +134,9 @@ namespace Game.Tests
             var aleah = Peers(contexts)[0].Commanders.GetForTeam(0).Single();
             Send(contexts, new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(5, 2)));
 
-            // The pickup beside the commander, as its client component reports the interaction.
-            contexts["ClientAdventure"].Container.Resolve<ICommonAdventureFacade>().Commands
-                .SendInteractionResult(aleah.Id, new Vector2Int(6, 1), typeof(IArtifactPickupComponent), new EmptyMapEntityResult());
+            // The pickup beside the commander, as the player's controller interacts with it.
+            contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>().MapEntities
+                .GetAt<IClientMapEntity>(0, new Vector2Int(6, 1)).Interact(aleah.Id, new Vector2Int(6, 1), out _);
             Host.Program.Frame(contexts);
 
             foreach (var peer in Peers(contexts))

@@ -88,6 +88,9 @@ namespace SongsOfConquest.Client.Adventure.Installers
             PlaceholderAssets.OrPlaceholder<EventSystem>(null, "EventSystem");
             Container.Bind<IMenuSystem>().FromInstance(PlaceholderAssets.Blank<IMenuSystem>()).AsSingle();
             Container.Bind<IAdventureMenuSystem>().FromInstance(PlaceholderAssets.Blank<IAdventureMenuSystem>()).AsSingle();
+            // The menus register themselves with the manager, through which the map's components reach them.
+            Container.Resolve<IMenuSystemManager>().Set(Container.Resolve<IMenuSystem>());
+            Container.Resolve<IMenuSystemManager>().Set(Container.Resolve<IAdventureMenuSystem>());
             Container.Bind<ICursorManager>().FromInstance(PlaceholderAssets.Blank<ICursorManager>()).AsSingle();
             Container.Bind<IGrid>().FromInstance(PlaceholderAssets.Blank<IGrid>()).AsSingle();
             Container.Bind<IPathRenderer>().FromInstance(PlaceholderAssets.Blank<IPathRenderer>()).AsSingle();
