@@ -5,6 +5,7 @@ using Fennelia.Cartography;
 using Fennelia.Networking.Commands;
 using Fog;
 using SongsOfConquest.Client;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Gamestate;
@@ -80,6 +81,19 @@ namespace Game.Tests
             Assert.Equal(target, server.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, client.Commanders.Get(aleah.Id).Position);
             Assert.Equal(target, commanderView.TilePosition);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ADialogueBubbleOverACommanderIsTypedShownAndReturnsToItsPool()
+        {
+            var contexts = StartGame();
+            var view = contexts["ClientAdventureView"].Container;
+            var aleah = view.Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0).Single();
+
+            view.Resolve<IDialogue>().ShowDialogue(aleah, "Onwards!");
+            var bubble = Assert.Single(Object.FindObjectsOfType<DialogueEntry>());
+            Frames.Until(contexts, () => !bubble.Active);
             Host.Program.Stop(contexts);
         }
 

@@ -45,6 +45,10 @@ namespace UnityEngine {
                     Finish();
                     return;
                 }
+                // The step may have stopped its own coroutine (its object despawned or destroyed).
+                if (IsDone) {
+                    return;
+                }
                 if (!moved) {
                     _stack.Pop();
                     continue;
