@@ -149,6 +149,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FocusingTheSelectedCommanderGlidesTheCameraBackToIt()
+        {
+            var contexts = StartGame();
+            var view = contexts["ClientAdventureView"].Container;
+            var camera = (AbstractCameraController)view.Resolve<ICameraController>();
+            var aleah = view.Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0).Single();
+            var home = (Vector3)view.Resolve<ICartographyConverter>().PointToWorld(new int2(aleah.Position.x, aleah.Position.y));
+            Click(contexts, MouseButton.Left, aleah.Position);
+            // The camera is panned away from the commander.
+            InputSource.Current.SetValue(InputActions.Camera.MoveCamera, new Vector2(1f, 1f));
+            for (var frame = 0; frame < 120; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            InputSource.Current.SetValue(InputActions.Camera.MoveCamera, Vector2.zero);
+
+            InputSource.Current.SetHeld(InputActions.Adventure.FocusSelected, true);
+            Host.Program.Frame(contexts);
+            InputSource.Current.SetHeld(InputActions.Adventure.FocusSelected, false);
+            Frames.Until(contexts, () => camera.Position.x == home.x && camera.Position.z == home.z);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void TheCameraPansOnTheMoveInputAndZoomsOnTheZoomInput()
         {
             var contexts = StartGame();

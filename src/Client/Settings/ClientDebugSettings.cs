@@ -89,7 +89,7 @@ namespace SongsOfConquest.Client.Settings
 
         public bool EnableMoveToPosition
         {
-            get => _store.GetBool(nameof(EnableMoveToPosition), false);
+            get => _store.GetBool(nameof(EnableMoveToPosition), true);
             set => _store.SetBool(nameof(EnableMoveToPosition), value);
         }
     }
