@@ -55,6 +55,8 @@ namespace Host
         public static Dictionary<string, SceneContext> Start(string assets, string save = null)
         {
             ImportResources(Path.Combine(assets, "Resources"));
+            // The game's data folder is the assets folder the start was given.
+            Application.dataPath = assets;
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             SceneManager.sceneLoaded -= _sceneLoaded;

@@ -25,7 +25,13 @@ namespace UnityEngine {
 
         public static string version { get; set; } = "0.0.0";
 
-        public static string dataPath => EnsureDir(Path.Combine(DataRoot, "Data"));
+        private static string _dataPath;
+
+        // The game's own data folder, which holds its Resources; a host that starts from an assets folder sets it.
+        public static string dataPath {
+            get => _dataPath ?? EnsureDir(Path.Combine(DataRoot, "Data"));
+            set => _dataPath = value;
+        }
 
         public static string persistentDataPath => EnsureDir(Path.Combine(DataRoot, "Persistent"));
 
