@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using Fennelia.Utilities;
@@ -62,6 +63,8 @@ namespace Host
         public static Dictionary<string, SceneContext> Start(string assets, params string[] game)
         {
             ImportResources(Path.Combine(assets, "Resources"));
+            // The game's data folder is the assets folder the start was given.
+            Application.dataPath = assets;
             var scenes = JsonConvert.DeserializeObject<List<HostScene>>(File.ReadAllText(Path.Combine(assets, "host", "scenes.json")));
             var contexts = new Dictionary<string, SceneContext>();
             SceneManager.sceneLoaded -= _sceneLoaded;
@@ -179,10 +182,20 @@ namespace Host
 
         public static void Frame(Dictionary<string, SceneContext> contexts)
         {
-            EngineLoop.Tick(FrameSeconds);
-            // The project's kernel ticks the kernels of the scenes under it.
-            contexts["Project"].Tick();
-            contexts["Project"].LateTick();
+            // A frame runs on the engine's main thread: what it awaits resumes in a later frame.
+            var outside = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.MainThreadContext);
+            try
+            {
+                EngineLoop.Tick(FrameSeconds);
+                // The project's kernel ticks the kernels of the scenes under it.
+                contexts["Project"].Tick();
+                contexts["Project"].LateTick();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outside);
+            }
         }
 
         public static void Stop(Dictionary<string, SceneContext> contexts)

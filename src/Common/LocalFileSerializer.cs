@@ -49,6 +49,7 @@ namespace SongsOfConquest.Common
             {
                 return default;
             }
+
             var container = await LoadRaw(path, cancellationToken);
             return container.File == null ? default : _jsonSerializer.FromJson<T>(container.File);
         }

@@ -39,7 +39,8 @@ namespace SongsOfConquest
         }
 
         /// <summary>
-        /// One of the specific factions the faction manifest holds, each equally likely.
+        /// One of the specific factions the faction manifest holds (as the faction lookup reads it),
+        /// each equally likely.
         /// </summary>
         public static FactionTypes GetRandomSpecificFaction()
         {

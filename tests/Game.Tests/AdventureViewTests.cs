@@ -6,6 +6,7 @@ using Fennelia.Cartography;
 using Fennelia.Networking.Commands;
 using Fog;
 using SongsOfConquest.Client;
+using SongsOfConquest.Client.Adventure;
 using SongsOfConquest.Client.Entities;
 using SongsOfConquest.Client.Adventure.Commander;
 using SongsOfConquest.Client.Gamestate;
@@ -96,6 +97,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADialogueBubbleOverACommanderIsTypedShownAndReturnsToItsPool()
+        {
+            var contexts = StartGame();
+            var view = contexts["ClientAdventureView"].Container;
+            var aleah = view.Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0).Single();
+
+            view.Resolve<IDialogue>().ShowDialogue(aleah, "Onwards!");
+            var bubble = Assert.Single(UnityEngine.Object.FindObjectsOfType<DialogueEntry>());
+            Frames.Until(contexts, () => !bubble.Active);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void TheViewShowsTheHumanTeamsSurroundingsAndLeavesTheRestInFog()
         {
             var contexts = StartGame();
@@ -143,6 +157,30 @@ namespace Game.Tests
                     Assert.Equal(minimap.GetPixel(0, 0), minimap.GetPixel(x, y));
                 }
             }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void FocusingTheSelectedCommanderGlidesTheCameraBackToIt()
+        {
+            var contexts = StartGame();
+            var view = contexts["ClientAdventureView"].Container;
+            var camera = (AbstractCameraController)view.Resolve<ICameraController>();
+            var aleah = view.Resolve<IClientAdventureFacade>().Commanders.GetForTeam(0).Single();
+            var home = (Vector3)view.Resolve<ICartographyConverter>().PointToWorld(new int2(aleah.Position.x, aleah.Position.y));
+            Click(contexts, MouseButton.Left, aleah.Position);
+            // The camera is panned away from the commander.
+            InputSource.Current.SetValue(InputActions.Camera.MoveCamera, new Vector2(1f, 1f));
+            for (var frame = 0; frame < 120; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            InputSource.Current.SetValue(InputActions.Camera.MoveCamera, Vector2.zero);
+
+            InputSource.Current.SetHeld(InputActions.Adventure.FocusSelected, true);
+            Host.Program.Frame(contexts);
+            InputSource.Current.SetHeld(InputActions.Adventure.FocusSelected, false);
+            Frames.Until(contexts, () => camera.Position.x == home.x && camera.Position.z == home.z);
             Host.Program.Stop(contexts);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Campaign;
@@ -91,13 +92,14 @@ namespace Game.Tests
         public void TheShippedCampaignsFirstLevelBeginsFromTheStartAndOnceWonTheSecondBegins()
         {
             var assets = Host.Program.FindAssets();
-            var contexts = Host.Program.Start(assets);
-            var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
-            var reset = handler.Save(handler.Create("Arleon"));
-            Frames.Until(contexts, () => reset.IsCompleted);
-            Host.Program.Stop(contexts);
+            // A new profile: no campaign has been saved yet.
+            var campaigns = Path.Combine(UnityEngine.Application.persistentDataPath, "Campaign");
+            if (Directory.Exists(campaigns))
+            {
+                Directory.Delete(campaigns, true);
+            }
 
-            contexts = Host.Program.Start(assets, "campaign", "Arleon");
+            var contexts = Host.Program.Start(assets, "campaign", "Arleon");
             var startInfo = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().Level.StartInfo;
             Assert.Equal(AdventureGameMode.Campaign, startInfo.Mode);
             Assert.Equal("Arleon1", startInfo.Campaign.CampaignLevelIdentifier);
@@ -105,7 +107,7 @@ namespace Game.Tests
             // The local client's team wins the level.
             contexts["Server"].Container.Resolve<IServerCommandProcessor>()
                 .ProcessServerRequest(new WinConditionCompletedCommand.Request(0, AdventureWinCondition.LastTeamStanding));
-            handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
+            var handler = contexts["Project"].Container.Resolve<ICampaignStateHandler>();
             Frames.Until(contexts, () =>
             {
                 var load = handler.Get("Arleon");
