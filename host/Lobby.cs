@@ -241,7 +241,10 @@ namespace Host
             adventure.Level.ReplaceMap(map, false);
         }
 
-        private static void Until(Dictionary<string, SceneContext> contexts, System.Func<bool> done)
+        /// <summary>
+        /// Runs the start's frames until done.
+        /// </summary>
+        internal static void Until(Dictionary<string, SceneContext> contexts, System.Func<bool> done)
         {
             while (!done())
             {
@@ -262,7 +265,7 @@ namespace Host
             return awaiter.GetResult();
         }
 
-        private static void Until(Dictionary<string, SceneContext> contexts, UniTask task)
+        internal static void Until(Dictionary<string, SceneContext> contexts, UniTask task)
         {
             var awaiter = task.GetAwaiter();
             Until(contexts, () => awaiter.IsCompleted);

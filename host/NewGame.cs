@@ -56,12 +56,7 @@ namespace Host
 
             contexts = Program.Start(assets, "new", Program.ShippedMap);
             var name = Path.GetFileNameWithoutExtension(save);
-            var write = contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name).GetAwaiter();
-            while (!write.IsCompleted)
-            {
-                Program.Frame(contexts);
-            }
-            write.GetResult();
+            Lobby.Until(contexts, contexts["Project"].Container.Resolve<IGameSaver>().SaveAs(AdventureGameMode.Skirmish, name));
             Program.Stop(contexts);
             File.Copy(Path.Combine(Application.persistentDataPath, "Savegames", name + ".sav"), save, true);
         }

@@ -89,10 +89,7 @@ namespace Host
                 Lobby.Begin(contexts, game);
             }
             gameLoaded.Complete();
-            while (!load.IsCompleted)
-            {
-                Frame(contexts);
-            }
+            Lobby.Until(contexts, () => load.IsCompleted);
             return contexts;
         }
 
@@ -167,10 +164,7 @@ namespace Host
                 }
             };
             client.SendRequest(new RequestAdventureStateSyncCommand.Request(false));
-            while (!isSynced)
-            {
-                Frame(contexts);
-            }
+            Lobby.Until(contexts, () => isSynced);
             adventure.OnSetup?.Invoke(reason);
             Debug.Log($"Host: set up the game from {from} ({reason}).");
             adventure.Commands.StartGame();
