@@ -1,11 +1,17 @@
+using System.IO;
+using System.Linq;
+using Fennelia.Networking.Commands;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Core;
 using SongsOfConquest.Common;
+using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Server.Gamestate;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -68,6 +74,35 @@ namespace Game.Tests
             // An obstacle is not.
             treasure.SetCategory(MapEntityCategory.Obstacle);
             Assert.False(input.IsGatherableCandidate(treasure, team));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheComputersCommanderMovesToThePointItsPathReachesAndTheServerAcceptsIt()
+        {
+            // With Aleah at (5,2), Ambertina's way from (8,1) ends at (3,1), on a step begun with
+            // at least half a move left, as the last reachable point of a path is picked.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var processor = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var refused = 0;
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().OnRequestProcessFailedValidation += request =>
+            {
+                if (request is MoveCommanderCommand.Request)
+                {
+                    refused++;
+                }
+            };
+            var aleah = server.Commanders.GetForTeam(0).Single();
+            var ambertina = server.Commanders.GetForTeam(1).Single();
+            processor.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(5, 2)));
+            Frames.Until(contexts, () => aleah.Position == new Vector2Int(5, 2));
+
+            processor.SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
+            Frames.Until(contexts, () => ambertina.Position == new Vector2Int(3, 1));
+
+            Assert.Equal(0, refused);
             Host.Program.Stop(contexts);
         }
     }

@@ -163,8 +163,9 @@ namespace Fennelia.Pathfinding
             public bool IsPassable(int index) => _cache.Array[index].IsPassable;
 
             /// <summary>
-            /// Settles tiles in order of cost from the start until the target is settled, the
-            /// next tile would cost more than maxCost, or nothing is left.
+            /// Settles tiles in order of cost from the start until the target is settled or nothing
+            /// is left. A step is taken only from a tile that leaves at least half a move of maxCost,
+            /// as CommonLevelFacade.TryGetLastReachablePointInPath allows it.
             /// </summary>
             public void Run(int2 start, int? target, float maxCost, bool allowBlockedTarget)
             {
@@ -182,11 +183,6 @@ namespace Fennelia.Pathfinding
                         continue;
                     }
 
-                    if (Cost[current] > maxCost)
-                    {
-                        break;
-                    }
-
                     settled[current] = true;
                     SettledOrder.Add(current);
 
@@ -195,8 +191,8 @@ namespace Fennelia.Pathfinding
                         break;
                     }
 
-                    // A blocked target is a dead end: nothing is expanded from it.
-                    if (current != startIndex && !IsPassable(current))
+                    // A blocked target is a dead end, and so is a tile that leaves under half a move.
+                    if (current != startIndex && !IsPassable(current) || Cost[current] > maxCost - 0.5f)
                     {
                         continue;
                     }
