@@ -237,12 +237,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AleahEnteringTheAreaTriggerGetsItsObjectiveAndMessage()
+        public void AleahEnteringTheAreaTriggerGetsItsObjectiveAndMessageAndTheSeriesCompletes()
         {
             var contexts = StartGame();
             var client = contexts["ClientAdventure"].Container.Resolve<ICommonAdventureFacade>();
             var triggered = new List<TriggerData>();
             client.Commands.OnTrigger += payload => triggered.Add(payload.TriggerData);
+            var completed = new List<ICommandResponse>();
+            client.Commands.OnCommand += response => completed.Add(response);
             var aleah = client.Commanders.GetForTeam(0).Single();
 
             // The trigger at (1, 6) fires for a commander a tile from it.
@@ -251,6 +253,8 @@ namespace Game.Tests
             Assert.Contains(triggered, trigger => trigger.Type == TriggerType.Message && trigger.MessageData.Header == "Scouts");
             var objectives = (IObjectiveProvider)contexts["ClientAdventure"].Container.Resolve<IStoryObjectiveManager>();
             Assert.Contains(objectives.GetAllForTeam(0), objective => objective.identifier == "DefeatAmbertina");
+            // The series' end reaches the camera, which shows the HUD without a throw, and then the facade's later listeners.
+            Assert.Contains(completed, response => response is TriggerSeriesCompletedCommand.Response);
             Host.Program.Stop(contexts);
         }
 

@@ -90,6 +90,9 @@ namespace SongsOfConquest.Client.Adventure.Installers
             // The menus register themselves with the manager, through which the map's components reach them.
             Container.Resolve<IMenuSystemManager>().Set(Container.Resolve<IMenuSystem>());
             Container.Resolve<IMenuSystemManager>().Set(Container.Resolve<IAdventureMenuSystem>());
+            // The HUD sets how it hides and shows itself; the blank HUD has nothing to hide or show.
+            Container.Resolve<IHUDActionSignals>().OnHideHud = () => { };
+            Container.Resolve<IHUDActionSignals>().OnShowHud = () => { };
             Container.Bind<ICursorManager>().FromInstance(PlaceholderAssets.Blank<ICursorManager>()).AsSingle();
             Container.Bind<IGrid>().FromInstance(PlaceholderAssets.Blank<IGrid>()).AsSingle();
             Container.Bind<IPathRenderer>().FromInstance(PlaceholderAssets.Blank<IPathRenderer>()).AsSingle();
