@@ -205,6 +205,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheAmuletAleahWearsRaisesHerTroopsMovementOnBothPeersUntilSheTakesItOff()
+        {
+            var contexts = StartGame();
+            var client = contexts["ClientAdventure"].Container.Resolve<IClientAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            var troop = client.Troops.GetForCommander(aleah.Id).Single();
+            var movement = troop.Stats.Movement.GetValue();
+            Send(contexts, new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(5, 2)));
+            client.MapEntities.GetAt<IClientMapEntity>(0, new Vector2Int(6, 1)).Interact(aleah.Id, new Vector2Int(6, 1), out _);
+
+            // The pickup wears it; its effect goes through Aleah to her troop.
+            Frames.Until(contexts, () => Peers(contexts).All(peer => peer.Troops.Get(troop.Id).Stats.Movement.GetValue() == movement + 2));
+            client.Commands.RearrangeArtifact(client.Artifacts.All.Single().Id, InventorySlot.Stash, 0);
+            Frames.Until(contexts, () => Peers(contexts).All(peer => peer.Troops.Get(troop.Id).Stats.Movement.GetValue() == movement));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void ABarracksBuiltInTheHumanTeamsTownRecruitsIntoAleahsArmyAndWhatTheTreasuryLacksIsRefused()
         {
             var contexts = StartGame();
