@@ -32,6 +32,11 @@ namespace Host
         public static void Begin(Dictionary<string, SceneContext> contexts, string[] game)
         {
             var startInfo = Open(contexts, game, out var save);
+            // A name the game does not offer was refused: no game begins.
+            if (startInfo == null && save == null)
+            {
+                return;
+            }
             var lobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
             var campaign = startInfo?.Campaign == null ? null : contexts["Project"].Container.Resolve<ICampaignManifest>().GetCampaign(startInfo.Campaign.CampaignIdentifier);
             TakeSeat(contexts, campaign?.Faction ?? FactionTypes.Arleon, "Player");
@@ -53,7 +58,8 @@ namespace Host
 
         /// <summary>
         /// Makes the lobby for the map or the save chosen, hands it to the server's lobby and
-        /// syncs the client's; gives the start info of a new game, or the save read.
+        /// syncs the client's; gives the start info of a new game, or the save read (neither for a
+        /// locked or unknown campaign level, campaign or layout, which it refuses).
         /// </summary>
         public static LevelStartInfo Open(Dictionary<string, SceneContext> contexts, string[] game, out string save)
         {
@@ -77,8 +83,19 @@ namespace Host
                 case "campaign":
                     var handler = project.Resolve<ICampaignStateHandler>();
                     var campaignState = Until(contexts, handler.Get(game[1], createIfNotExist: true));
-                    var definition = project.Resolve<ICampaignManifest>().GetCampaign(game[1]);
-                    var level = campaignState.Levels.First(l => game.Length > 2 ? l.Identifier == game[2] : !l.IsLocked && !l.IsCompleted);
+                    var manifest = project.Resolve<ICampaignManifest>();
+                    if (campaignState == null)
+                    {
+                        return Refuse($"Host: there is no campaign {game[1]}; the campaigns are {string.Join(", ", manifest.GetAllCampaignIdentifiers())}.");
+                    }
+                    var definition = manifest.GetCampaign(game[1]);
+                    // Only an open level begins, as the campaign screen offers only those.
+                    var open = campaignState.Levels.Where(l => !l.IsLocked).ToList();
+                    var level = open.FirstOrDefault(l => game.Length > 2 ? l.Identifier == game[2] : !l.IsCompleted);
+                    if (level == null)
+                    {
+                        return Refuse($"Host: campaign {game[1]} has no open level {(game.Length > 2 ? game[2] : "left to play")}; its open levels are {string.Join(", ", open.Select(l => l.Identifier))}.");
+                    }
                     var map = definition.Maps.Single(m => m.Identifier == level.Identifier);
                     startInfo.Mode = AdventureGameMode.Campaign;
                     startInfo.MapProviderData = definition.GetProviderData(map, campaignState.Difficulty);
@@ -114,13 +131,23 @@ namespace Host
                 var maps = new List<MapProviderData>();
                 var provider = server.Resolve<IAdventureMapProvider>();
                 Until(contexts, provider.GetRandomLevelsData(maps));
-                var random = maps.First(m => m.randomGeneratorLayout == game[1]);
+                var random = maps.FirstOrDefault(m => m.randomGeneratorLayout == game[1]);
+                if (random.randomGeneratorLayout != game[1])
+                {
+                    return Refuse($"Host: there is no random layout {game[1]}; the layouts are {string.Join(", ", maps.Select(m => m.randomGeneratorLayout))}.");
+                }
                 random.seed = uint.Parse(game[2]);
                 var lobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
                 lobby.Commands.SetNewMap(random, Until(contexts, provider.GetLevelMetadata(random)), new List<MiniMapPreviewStartingLocation>(), false);
                 Until(contexts, () => lobby.CurrentMapProviderData.type == MapProviderType.Random);
             }
             return startInfo;
+        }
+
+        private static LevelStartInfo Refuse(string message)
+        {
+            UnityEngine.Debug.LogError(message);
+            return null;
         }
 
         /// <summary>

@@ -47,6 +47,12 @@ namespace Host
                 game = new[] { game.Length > 0 ? Path.GetFullPath(game[0]) : Path.Combine(assets, ShippedSave) };
             }
             var contexts = Start(assets, game);
+            // The game named was refused.
+            if (!contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().IsGameStarted)
+            {
+                Stop(contexts);
+                return 1;
+            }
             for (var frame = 0; frame < frames; frame++)
             {
                 Frame(contexts);

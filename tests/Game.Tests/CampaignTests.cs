@@ -92,12 +92,7 @@ namespace Game.Tests
         public void TheShippedCampaignsFirstLevelBeginsFromTheStartAndOnceWonTheSecondBegins()
         {
             var assets = Host.Program.FindAssets();
-            // A new profile: no campaign has been saved yet.
-            var campaigns = Path.Combine(UnityEngine.Application.persistentDataPath, "Campaign");
-            if (Directory.Exists(campaigns))
-            {
-                Directory.Delete(campaigns, true);
-            }
+            NewProfile();
 
             var contexts = Host.Program.Start(assets, "campaign", "Arleon");
             var startInfo = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().Level.StartInfo;
@@ -122,6 +117,31 @@ namespace Game.Tests
             Assert.Equal("Arleon2", startInfo.Campaign.CampaignLevelIdentifier);
             Assert.True(contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().IsGameStarted);
             Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheStartRefusesALockedCampaignLevel()
+        {
+            NewProfile();
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+            var contexts = Host.Program.Start(Host.Program.FindAssets(), "campaign", "Arleon", "Arleon2");
+            Console.SetError(error);
+            // The second level is locked on a new profile; the refusal names the open one.
+            Assert.False(contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().IsGameStarted);
+            Assert.Contains("its open levels are Arleon1.", log.ToString());
+            Host.Program.Stop(contexts);
+        }
+
+        /// <summary>A new profile: no campaign has been saved yet.</summary>
+        private static void NewProfile()
+        {
+            var campaigns = Path.Combine(UnityEngine.Application.persistentDataPath, "Campaign");
+            if (Directory.Exists(campaigns))
+            {
+                Directory.Delete(campaigns, true);
+            }
         }
     }
 }
