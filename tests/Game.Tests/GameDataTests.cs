@@ -10,6 +10,7 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Details;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
+using SongsOfConquest.Common.Gamestate.Facade;
 using SongsOfConquest.Common.Lobby;
 using SongsOfConquest.Common.Map;
 using UnityEngine;
@@ -122,6 +123,29 @@ namespace Game.Tests
             Assert.Contains("Capital", texts);
             Assert.Contains("Barracks", texts);
             // A key is a path of names, as Commanders/Tooltip/Level.
+            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"\w/\w"));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AnEnemyCommandersTooltipAsTheHumanPlayerSeesItShowsNoKey()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var adventure = contexts["ClientAdventure"].Container;
+            var client = adventure.Resolve<IClientAdventureFacade>();
+            var aleah = client.Commanders.GetForTeam(0).Single();
+            var ambertina = client.Commanders.GetForTeam(1).Single();
+
+            // Ambertina measured against Aleah, with what team 0 scouts of her.
+            var (level, provider) = client.CalculateScoutingDetailLevel(ambertina.Position, client.Teams.Get(0));
+            var drawer = contexts["Client"].Container.Resolve<IDetailsDrawer>();
+            adventure.Resolve<IClientCommanderFacade>().GetHostileDetails(ambertina.Id, level, provider, aleah.Id).Draw(drawer, adventure.Resolve<ILocalizationHandler>());
+            var texts = ClientViewTests.Entries(drawer)
+                .SelectMany(e => new[] { e.Text, e.SecondaryText }).Select(text => Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty)).ToList();
+
+            Assert.Contains("Ambertina", texts);
+            Assert.Contains("Attack", texts);
             Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"\w/\w"));
             Host.Program.Stop(contexts);
         }
