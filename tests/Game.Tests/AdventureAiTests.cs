@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -9,6 +10,7 @@ using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
 using SongsOfConquest.Common.Entities;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Server.Gamestate;
 using UnityEngine;
@@ -103,6 +105,30 @@ namespace Game.Tests
             Frames.Until(contexts, () => ambertina.Position == new Vector2Int(3, 1));
 
             Assert.Equal(0, refused);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheComputerWeighsTheBuildingsForItsTownsBuildSiteAndSavesForOne()
+        {
+            // Loth's town has a medium build site; with 1000 gold and 500 a round, the computer
+            // keeps the site for a building it can pay for next round.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var town = server.MapEntities.GetAllOwnedEntitiesWithinCategory(1, MapEntityCategory.Town).Single();
+            var site = server.MapEntities.GetChildEntities(town.Id).Single(e => e.HasComponent<IIsBuildSiteComponent>());
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
+            Frames.Until(contexts, () => server.Teams.CurrentRound == 1);
+            Console.SetError(error);
+
+            Assert.DoesNotContain("failed to give options", log.ToString());
+            var blackboard = contexts["ServerAdventure"].Container.Resolve<IAdventureState>().Ai.BlackboardObjects;
+            Assert.True(blackboard.OfType<BuildingBlackboardObject>().Single(o => o.TeamId == 1).HasReservedBuildSite(town, site));
             Host.Program.Stop(contexts);
         }
     }

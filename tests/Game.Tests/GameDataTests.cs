@@ -121,8 +121,8 @@ namespace Game.Tests
             Assert.Contains("Swordsmen", texts);
             Assert.Contains("Capital", texts);
             Assert.Contains("Barracks", texts);
-            // A key is a path of names, as Commanders/Tooltip/Level.
-            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"\w/\w"));
+            // A key is a path of names, as Commanders/Tooltip/Level; the town's level reads 1/1.
+            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"[A-Za-z]/[A-Za-z]"));
             Host.Program.Stop(contexts);
         }
     }

@@ -40,8 +40,8 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
         private AdventureDecisionInput _decisionInput;
 
         /// <summary>
-        /// Every value of the enum, including Invalid and the town and settlement types, which
-        /// AddBuildingOptionsForBuildSite filters out.
+        /// Every value of the enum, including the town, settlement, wall, portal and build site
+        /// types, which AddBuildingOptionsForBuildSite filters out.
         /// </summary>
         private readonly ConvertTownBuildingType[] _buildingTypes =
             (ConvertTownBuildingType[]) Enum.GetValues(typeof(ConvertTownBuildingType));
@@ -279,7 +279,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
             foreach (var buildingType in _buildingTypes)
             {
                 if ((int)buildingType < 0 ||
-                    (buildingType >= ConvertTownBuildingType.Town && buildingType <= ConvertTownBuildingType.LargeSettlement))
+                    (buildingType == ConvertTownBuildingType.Town || buildingType >= ConvertTownBuildingType.SmallSettlement))
                 {
                     continue;
                 }
