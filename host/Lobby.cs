@@ -48,7 +48,7 @@ namespace Host
             lobby.Commands.SetReady(lobby.LocalClientId, true);
             var server = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
             Until(contexts, () => server.HandshakeState == LobbyHandshakeState.None && Seats(server).All(seat => seat.IsReadyToStart));
-            UnityEngine.Debug.Log($"Host: lobby ready on {server.CurrentMap.Name}: {string.Join(", ", Seats(server).Select(seat => $"team {seat.Id} {seat.StoredName} ({(FactionTypes)seat.FactionIndex}, {(server.HasClient(seat.Id) ? "client" : "AI")})"))}.");
+            UnityEngine.Debug.Log($"Host: lobby ready on {server.CurrentMap.Name}: {string.Join(", ", Seats(server).Select(seat => $"team {seat.Id} {seat.StoredName} ({(seat.FactionIndex == LobbyPlayerSettings.FactionIndexRandom ? "Random" : ((FactionTypes)seat.FactionIndex).ToString())}, {(server.HasClient(seat.Id) ? "client" : "AI")})"))}.");
             if (save == null)
             {
                 NewGame(contexts, startInfo);
