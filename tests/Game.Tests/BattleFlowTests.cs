@@ -270,5 +270,58 @@ namespace Game.Tests
             Assert.True(clientBattle.IsBattleFinalized);
             Host.Program.Stop(contexts);
         }
+
+        /// <summary>
+        /// From the shipped game: Aleah attacks Ambertina and surrenders the battle, the result
+        /// screen finalizes it, and team 0, now without a commander, surrenders the game.
+        /// </summary>
+        [Fact]
+        public void SurrenderingAfterAleahHasLostHerBattleCountsOneLoss()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, System.IO.Path.Combine(assets, Host.Program.ShippedSave));
+            var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
+            Host.Program.Frame(contexts);
+            var aleah = clientAdventure.Commanders.All.Single(x => x.TeamId == 0);
+            client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
+            client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, clientAdventure.Commanders.All.Single(x => x.TeamId == 1).Id));
+            Host.Program.Frame(contexts);
+            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
+            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            do
+            {
+                Host.Program.Frame(contexts);
+            }
+            while (waiter.IsWaiting || clientBattle.Troops.Current == null);
+            clientBattle.Commands.Ready();
+            client.SendRequest(new SurrenderBattleCommand.Request(0));
+            for (var frame = 0; frame < 600 && (clientBattle.IsBattleActive || waiter.IsWaiting); frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            clientAdventure.Commands.FinalizeBattle();
+            for (var frame = 0; frame < 600 && !clientBattle.IsBattleFinalized; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.False(clientAdventure.Commanders.Get(aleah.Id).IsAlive);
+            var lost = new List<int>();
+            clientAdventure.Commands.OnTeamLost += payload => lost.Add(payload.TeamId);
+            Assert.True(contexts["Project"].Container.Resolve<IPlayerStatsWriter>().Stats.TryGetDomain(clientAdventure.Level.StartInfo.Mode, out var stats));
+            var gamesLost = stats.GamesLost;
+
+            client.SendRequest(new SurrenderAdventureGameCommand.Request(0));
+            for (var frame = 0; frame < 30; frame++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.Equal(new[] { 0 }, lost);
+            Assert.Equal(gamesLost + 1, stats.GamesLost);
+            Host.Program.Stop(contexts);
+        }
     }
 }

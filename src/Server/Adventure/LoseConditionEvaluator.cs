@@ -53,9 +53,9 @@ namespace SongsOfConquest.Server.Adventure
                         || claimedEntity.Category == MapEntityCategory.Town
                         || claimedEntity.Category == MapEntityCategory.Settlement)
                     {
-                        // Taking a town by a neutral team queues nothing, so neutral captures
-                        // never start the lost-ability-to-purchase round or a lose check.
-                        if (!_adventureFacade.Teams.Get(claimResponse.NewTeamId).GetIsNeutral())
+                        // Taking a town by a neutral team, or an unclaim (no taker, team -1), queues
+                        // nothing, so neither starts the lost-ability-to-purchase round or a lose check.
+                        if (claimResponse.NewTeamId != -1 && !_adventureFacade.Teams.Get(claimResponse.NewTeamId).GetIsNeutral())
                         {
                             requestQueue.Enqueue(new SetRoundWhenLostAbilityToPurchaseCommandersCommand.Request(claimResponse.PreviousOwnerTeamId));
                             CheckTeamForDefaultLoseCondition(requestQueue, claimResponse.PreviousOwnerTeamId);
