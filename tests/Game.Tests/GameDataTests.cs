@@ -8,6 +8,7 @@ using SongsOfConquest.Client.Gamestate.Facade;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Details;
+using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Localization;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Facade;
@@ -128,7 +129,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnEnemyCommandersTooltipAsTheHumanPlayerSeesItShowsNoKey()
+        public void AnEnemyCommandersAndAClaimedTownsTooltipsAsTheHumanPlayerSeesThemShowNoKey()
         {
             var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
@@ -141,12 +142,20 @@ namespace Game.Tests
             var (level, provider) = client.CalculateScoutingDetailLevel(ambertina.Position, client.Teams.Get(0));
             var drawer = contexts["Client"].Container.Resolve<IDetailsDrawer>();
             adventure.Resolve<IClientCommanderFacade>().GetHostileDetails(ambertina.Id, level, provider, aleah.Id).Draw(drawer, adventure.Resolve<ILocalizationHandler>());
+            // Team 0's town once Ambertina has claimed it for team 1: the tooltip bids team 0 reclaim it.
+            var town = client.MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanTownCapital && client.MapEntities.GetOwningTeamId(e.Id) == 0);
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerResponse(new ClaimMapEntityCommand.Response(1, ambertina.Id, 0, town.Id, ClaimMapEntityAction.Claim, MapEntityClaimState.Claimed));
+            Frames.Until(contexts, () => client.MapEntities.GetOwningTeamId(town.Id) == 1);
+            (level, provider) = client.CalculateScoutingDetailLevel(town.Position, client.Teams.Get(0));
+            adventure.Resolve<IClientMapEntityFacade>().GetHostileTownDetails(town, level, provider, aleah.Id).Draw(drawer, adventure.Resolve<ILocalizationHandler>());
             var texts = ClientViewTests.Entries(drawer)
                 .SelectMany(e => new[] { e.Text, e.SecondaryText }).Select(text => Regex.Replace(text ?? string.Empty, "<[^>]+>", string.Empty)).ToList();
 
             Assert.Contains("Ambertina", texts);
             Assert.Contains("Attack", texts);
-            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"\w/\w"));
+            Assert.Contains("Claim", texts);
+            // The town's upgrades read 1/1.
+            Assert.DoesNotContain(texts, text => Regex.IsMatch(text, @"[A-Za-z]/[A-Za-z]"));
             Host.Program.Stop(contexts);
         }
     }
