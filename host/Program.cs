@@ -76,9 +76,9 @@ namespace Host
             SceneManager.sceneLoaded -= _sceneLoaded;
             // Each start begins in a new scene, as the engine starts.
             SceneManager.LoadSceneAsync("Main");
-            _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets);
+            _sceneLoaded = (loaded, mode) => Run(scenes.Where(scene => scene.Scene == loaded.name), contexts, assets, loaded);
             SceneManager.sceneLoaded += _sceneLoaded;
-            Run(scenes.Where(scene => scene.Scene == null), contexts, assets);
+            Run(scenes.Where(scene => scene.Scene == null), contexts, assets, SceneManager.GetActiveScene());
             // The start's scenes live on as the engine's project context does.
             foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
             {
@@ -99,13 +99,15 @@ namespace Host
             return contexts;
         }
 
-        private static void Run(IEnumerable<HostScene> scenes, Dictionary<string, SceneContext> contexts, string assets)
+        private static void Run(IEnumerable<HostScene> scenes, Dictionary<string, SceneContext> contexts, string assets, Scene owner)
         {
             foreach (var scene in scenes)
             {
                 var parent = scene.Parent == null ? null : contexts[scene.Parent].Container;
                 var context = SceneContext.Create(parent);
                 context.name = scene.Name;
+                // The scene holds its contexts and their installers, as in the engine: unloading it destroys them.
+                SceneManager.MoveGameObjectToScene(context.gameObject, owner);
                 var installMethods = new List<Action<DiContainer>>();
                 var monoInstallers = new List<MonoInstaller>();
                 var assetInstallers = new List<ScriptableObjectInstaller>();
@@ -119,7 +121,9 @@ namespace Host
                     }
                     if (typeof(MonoInstaller).IsAssignableFrom(type))
                     {
-                        monoInstallers.Add((MonoInstaller)Apply(new GameObject(name).AddComponent(type), assets));
+                        var installer = new GameObject(name);
+                        SceneManager.MoveGameObjectToScene(installer, owner);
+                        monoInstallers.Add((MonoInstaller)Apply(installer.AddComponent(type), assets));
                     }
                     else if (typeof(ScriptableObjectInstaller).IsAssignableFrom(type))
                     {

@@ -161,6 +161,62 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// From the shipped game, twice: Aleah attacks team 1's commander, the player ends the
+        /// first turn, the computer surrenders, the result screen finalizes the battle and the
+        /// battle's view scene is unloaded, as the battle screens would, which disposes the view;
+        /// the second battle, against a commander spawned for team 1, logs no error.
+        /// </summary>
+        [Fact]
+        public void AnUnloadedBattleSceneDisposesItsViewAndTheNextBattleLogsNoError()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, System.IO.Path.Combine(assets, Host.Program.ShippedSave));
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var aleah = adventure.Commanders.All.Single(x => x.TeamId == 0);
+            var ambertina = adventure.Commanders.All.Single(x => x.TeamId == 1);
+            var scene = SongsOfConquest.Client.Menu.Loading.SceneType.Battle.SceneName;
+            var log = new System.IO.StringWriter();
+            var error = System.Console.Error;
+            System.Console.SetError(log);
+            client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
+            for (var fight = 0; fight < 2; fight++)
+            {
+                if (fight == 1)
+                {
+                    server.ProcessServerRequest(new SpawnCommanderCommand.Request(ambertina.Reference, 1, new Vector2Int(8, 1), SpawnCommanderCommand.SpawnCommanderReason.FreeSpawn));
+                }
+                var enemy = adventure.Commanders.All.Single(x => x.TeamId == 1 && x.IsAlive);
+                client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, enemy.Id));
+                Host.Program.Frame(contexts);
+                var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
+                client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
+                client.SendRequest(new SyncBattleCommand.Request(false));
+                Frames.Until(contexts, () => !waiter.IsWaiting && clientBattle.Troops.All.Any(troop => troop.CommanderId == enemy.Id));
+                contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(scene, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                var view = contexts["ClientBattleView"];
+                clientBattle.Commands.Ready();
+                Host.Program.Frame(contexts);
+                clientBattle.Commands.EndTurn();
+                server.ProcessServerRequest(new SurrenderBattleCommand.Request(1));
+                Frames.Until(contexts, () => !clientBattle.IsBattleActive);
+                clientAdventure.Commands.FinalizeBattle();
+                Frames.Until(contexts, () => clientBattle.IsBattleFinalized);
+                UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene));
+                // The view's context goes with its scene, disposed: its effects no longer follow the battle.
+                Assert.False(view);
+                Assert.Null(clientBattle.Commands.OnTroopGenerateEssence);
+            }
+            System.Console.SetError(error);
+            Assert.DoesNotContain("[Error]", log.ToString());
+            Host.Program.Stop(contexts);
+        }
+
+        /// <summary>
         /// From the shipped game: the human commander walks up to the AI's commander and attacks
         /// it; the client does what the battle screens would (troop placement, sync, ready, the
         /// troops' moves, the Advance spell, the result screen's finalize).
