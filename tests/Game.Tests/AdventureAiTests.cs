@@ -82,7 +82,7 @@ namespace Game.Tests
         [Fact]
         public void TheComputersCommanderMovesToThePointItsPathReachesAndTheServerAcceptsIt()
         {
-            // With Aleah at (5,2), Ambertina's way from (8,1) ends at (3,1), on a step begun with
+            // With Aleah at (5,2), Ambertina's way from (8,1) ends at (6,5), on a step begun with
             // at least half a move left, as the last reachable point of a path is picked.
             var assets = Host.Program.FindAssets();
             var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
@@ -102,9 +102,26 @@ namespace Game.Tests
             Frames.Until(contexts, () => aleah.Position == new Vector2Int(5, 2));
 
             processor.SendRequest(new UpdateRoundDataCommand.Request(0, UpdateRoundDataAction.SetTeamAsReady));
-            Frames.Until(contexts, () => ambertina.Position == new Vector2Int(3, 1));
+            Frames.Until(contexts, () => ambertina.Position == new Vector2Int(6, 5));
 
             Assert.Equal(0, refused);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AleahsReachAndHerWayToTheMapsEdgeStayInsideTheTravelBounds()
+        {
+            // The server refuses moves onto the outermost row and column. The way to (7,0) ran
+            // along them to (6,0); its neighbours inside are blocked, so no point is picked.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var aleah = server.Commanders.GetForTeam(0).Single();
+
+            var reach = server.Level.PointsWithinReach(0, aleah.Position, aleah.MovesLeft);
+
+            Assert.All(reach, node => Assert.True(server.Level.IsPointWithinMapForTravel(node.point.ToVector2Int())));
+            Assert.False(server.Level.GetReachablePointInPath(aleah, new Vector2Int(7, 0)).Item1);
             Host.Program.Stop(contexts);
         }
 

@@ -18,22 +18,27 @@ namespace Fennelia.Pathfinding
     {
         private readonly IPathfinderCacheProvider _cacheProvider;
         private readonly TranslatorType _gridType;
+        private readonly bool _hasTravelBounds;
 
         [Inject]
-        public Pathfinder(IPathfinderCacheProvider cacheProvider, ICartographyConverter converter)
-            : this(cacheProvider, converter != null ? converter.Translator.type : TranslatorType.Square)
+        public Pathfinder(IPathfinderCacheProvider cacheProvider, ICartographyConverter converter, bool hasTravelBounds = false)
+            : this(cacheProvider, converter != null ? converter.Translator.type : TranslatorType.Square, hasTravelBounds)
         {
         }
 
-        public Pathfinder(IPathfinderCacheProvider cacheProvider, TranslatorType gridType)
+        /// <summary>
+        /// With travel bounds, as the adventure has them, the outermost row and column are impassable.
+        /// </summary>
+        public Pathfinder(IPathfinderCacheProvider cacheProvider, TranslatorType gridType, bool hasTravelBounds = false)
         {
             _cacheProvider = cacheProvider;
             _gridType = gridType;
+            _hasTravelBounds = hasTravelBounds;
         }
 
         public IEnumerable<PathNode> PointsInReach(int teamId, int2 point, float reach, PathfinderCacheType cacheType)
         {
-            var search = new Search(_cacheProvider.GetCache(teamId, cacheType), _gridType);
+            var search = new Search(_cacheProvider.GetCache(teamId, cacheType), _gridType, _hasTravelBounds);
             var result = new List<PathNode>();
             if (!search.Contains(point))
             {
@@ -51,7 +56,7 @@ namespace Fennelia.Pathfinding
 
         public IEnumerable<PathNode> PointsInPath(int teamId, int2 from, int2 to, PathfinderCacheType cacheType)
         {
-            var search = new Search(_cacheProvider.GetCache(teamId, cacheType), _gridType);
+            var search = new Search(_cacheProvider.GetCache(teamId, cacheType), _gridType, _hasTravelBounds);
             return FindPath(search, from, to, cacheType == PathfinderCacheType.CalculateOnly);
         }
 
@@ -73,7 +78,7 @@ namespace Fennelia.Pathfinding
 
         public DebugResult PointsInPathDebug(int teamId, int2 from, int2 to)
         {
-            var search = new Search(_cacheProvider.GetCache(teamId, PathfinderCacheType.Default), _gridType);
+            var search = new Search(_cacheProvider.GetCache(teamId, PathfinderCacheType.Default), _gridType, _hasTravelBounds);
             var path = FindPath(search, from, to, false);
 
             var visited = new List<PathNode>();
@@ -134,14 +139,16 @@ namespace Fennelia.Pathfinding
         {
             private readonly PathfinderCache _cache;
             private readonly Translator _translator;
+            private readonly bool _hasTravelBounds;
 
             public readonly float[] Cost;
             public readonly int[] Previous;
             public readonly List<int> SettledOrder = new List<int>();
 
-            public Search(PathfinderCache cache, TranslatorType gridType)
+            public Search(PathfinderCache cache, TranslatorType gridType, bool hasTravelBounds)
             {
                 _cache = cache;
+                _hasTravelBounds = hasTravelBounds;
                 _translator = new Translator { type = gridType, size = cache.Dimensions };
 
                 var length = cache.Array?.Length ?? 0;
@@ -160,7 +167,10 @@ namespace Fennelia.Pathfinding
 
             public int2 PointOf(int index) => new int2(index % _cache.Dimensions.x, index / _cache.Dimensions.x);
 
-            public bool IsPassable(int index) => _cache.Array[index].IsPassable;
+            public bool IsPassable(int index) => _cache.Array[index].IsPassable && (!_hasTravelBounds || IsWithinTravelBounds(PointOf(index)));
+
+            // As CommonLevelFacade.IsPointWithinMapForTravel, the outermost row and column excluded.
+            private bool IsWithinTravelBounds(int2 p) => p.x > 0 && p.y > 0 && p.x < _cache.Dimensions.x - 1 && p.y < _cache.Dimensions.y - 1;
 
             /// <summary>
             /// Settles tiles in order of cost from the start until the target is settled or nothing
@@ -239,7 +249,7 @@ namespace Fennelia.Pathfinding
                     return float.PositiveInfinity;
                 }
 
-                if (!destination.IsPassable)
+                if (!IsPassable(toIndex))
                 {
                     // Reaching a blocked goal is ranked by the way there alone.
                     return isBlockedGoalAllowed ? 0f : float.PositiveInfinity;

@@ -61,7 +61,7 @@ namespace SongsOfConquest.Server.Adventure
             CartographyContextInstaller.Install(container, location, ContextIdentifier.Adventure, ChunkSize);
             container.Bind<IStaticMapCache>().To<AdventureStaticMapCache>().AsSingle();
             container.Bind(typeof(ICacheManager), typeof(IPathfinderCacheProvider)).To<AdventureCacheManager>().AsSingle();
-            container.Bind<IPathfinder>().To<Pathfinder>().AsSingle();
+            container.Bind<IPathfinder>().To<Pathfinder>().AsSingle().WithArguments(true);
             container.BindInterfacesAndSelfTo<AdventureStampApplier>().AsSingle();
         }
 
