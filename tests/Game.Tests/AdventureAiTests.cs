@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Fennelia.Networking.Commands;
+using Fennelia.Pathfinding;
 using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Core;
 using SongsOfConquest.Common;
@@ -122,6 +123,22 @@ namespace Game.Tests
 
             Assert.All(reach, node => Assert.True(server.Level.IsPointWithinMapForTravel(node.point.ToVector2Int())));
             Assert.False(server.Level.GetReachablePointInPath(aleah, new Vector2Int(7, 0)).Item1);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ThePathOutOfTheDoorOfTeam0sTownIsFound()
+        {
+            // With Aleah at (2,1), the blocked door (3,3) has one open neighbour for team 1, (4,2),
+            // a diagonal step between (3,2), in her zone of control, and a town tile (4,3).
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var server = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+            var aleah = server.Commanders.GetForTeam(0).Single();
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(2, 1)));
+            Frames.Until(contexts, () => aleah.Position == new Vector2Int(2, 1));
+
+            Assert.NotEmpty(server.Level.PointsInPath(1, new Vector2Int(3, 3), new Vector2Int(8, 1), PathfinderCacheType.Hostile));
             Host.Program.Stop(contexts);
         }
 

@@ -256,9 +256,10 @@ namespace Fennelia.Pathfinding
                 }
 
                 var isDiagonal = GridMoves.IsDiagonal(_translator, from, to);
-                if (isDiagonal)
+                if (isDiagonal && IsPassable(fromIndex))
                 {
-                    // A diagonal step may not squeeze between two blocked tiles.
+                    // A diagonal step may not squeeze between two blocked tiles, unless it leaves a
+                    // blocked start, as a step into a blocked goal may.
                     var (sideA, sideB) = GridMoves.GetCornerTiles(from, to);
                     if (!IsOpen(sideA) && !IsOpen(sideB))
                     {
