@@ -161,6 +161,25 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The client begins Aleah's attack as the battle screens would: the attack, her troops'
+        /// placement and the sync, until the enemy's troops have reached the client's battle.
+        /// </summary>
+        private static void AttackFromTheShippedGame(Dictionary<string, SceneContext> contexts, int aleahId, int enemyId)
+        {
+            var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            client.SendRequest(new AttackCommanderCommand.Request(aleahId, enemyId));
+            Host.Program.Frame(contexts);
+            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleahId).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
+            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleahId, placement.ToArray(), false));
+            client.SendRequest(new SyncBattleCommand.Request(false));
+            // The client plays the responses out once the adventure's view has walked the commander, then syncs the battle.
+            Frames.Until(contexts, () => !waiter.IsWaiting && clientBattle.Troops.All.Any(troop => troop.CommanderId == enemyId));
+        }
+
+        /// <summary>
         /// From the shipped game, twice: Aleah attacks team 1's commander, the player ends the
         /// first turn, the computer surrenders, the result screen finalizes the battle and the
         /// battle's view scene is unloaded, as the battle screens would, which disposes the view;
@@ -175,7 +194,6 @@ namespace Game.Tests
             var clientAdventure = contexts["ClientAdventure"].Container.Resolve<SongsOfConquest.Client.Gamestate.IClientAdventureFacade>();
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
             var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
-            var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
             var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
             var aleah = adventure.Commanders.All.Single(x => x.TeamId == 0);
             var ambertina = adventure.Commanders.All.Single(x => x.TeamId == 1);
@@ -190,13 +208,7 @@ namespace Game.Tests
                 {
                     server.ProcessServerRequest(new SpawnCommanderCommand.Request(ambertina.Reference, 1, new Vector2Int(8, 1), SpawnCommanderCommand.SpawnCommanderReason.FreeSpawn));
                 }
-                var enemy = adventure.Commanders.All.Single(x => x.TeamId == 1 && x.IsAlive);
-                client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, enemy.Id));
-                Host.Program.Frame(contexts);
-                var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
-                client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
-                client.SendRequest(new SyncBattleCommand.Request(false));
-                Frames.Until(contexts, () => !waiter.IsWaiting && clientBattle.Troops.All.Any(troop => troop.CommanderId == enemy.Id));
+                AttackFromTheShippedGame(contexts, aleah.Id, adventure.Commanders.All.Single(x => x.TeamId == 1 && x.IsAlive).Id);
                 contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(scene, UnityEngine.SceneManagement.LoadSceneMode.Additive);
                 var view = contexts["ClientBattleView"];
                 clientBattle.Commands.Ready();
@@ -239,20 +251,10 @@ namespace Game.Tests
             client.OnResponseExecuted += response => { if (response is BattleResultCommand.Response result) results.Add(result.Result); };
 
             client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
-            client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, ambertina.Id));
-            Host.Program.Frame(contexts);
-            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
-            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
-            client.SendRequest(new SyncBattleCommand.Request(false));
+            AttackFromTheShippedGame(contexts, aleah.Id, ambertina.Id);
             var battle = contexts["ServerBattle"].Container.Resolve<IServerBattleFacade>();
             var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
-            // The client plays the responses out once the adventure's view has walked the commander, then syncs the battle.
             var waiter = contexts["Client"].Container.Resolve<SongsOfConquest.Client.ICommandWaiter>();
-            do
-            {
-                Host.Program.Frame(contexts);
-            }
-            while (waiter.IsWaiting || clientBattle.Troops.Current == null);
             // The battle's view scene loads on top of the adventure and shows both troops.
             contexts["ClientBattle"].Container.Resolve<ZenjectSceneLoader>().LoadSceneAsync(SongsOfConquest.Client.Menu.Loading.SceneType.Battle.SceneName, UnityEngine.SceneManagement.LoadSceneMode.Additive);
             var views = contexts["ClientBattleView"].Container.Resolve<SongsOfConquest.Client.Battle.View.IBattleViewManager>();
@@ -343,16 +345,7 @@ namespace Game.Tests
             Host.Program.Frame(contexts);
             var aleah = clientAdventure.Commanders.All.Single(x => x.TeamId == 0);
             client.SendRequest(new MoveCommanderCommand.Request(aleah.Id, new Vector2Int(6, 2)));
-            client.SendRequest(new AttackCommanderCommand.Request(aleah.Id, clientAdventure.Commanders.All.Single(x => x.TeamId == 1).Id));
-            Host.Program.Frame(contexts);
-            var placement = clientAdventure.GetAllBattlingTroopsForCommander(aleah.Id).Select((troop, i) => new BattleTroopPlacementDefinition { TroopId = troop.Id, SpawnpointId = i });
-            client.SendRequest(new DeclareTroopPlacementCommand.Request(aleah.Id, placement.ToArray(), false));
-            client.SendRequest(new SyncBattleCommand.Request(false));
-            do
-            {
-                Host.Program.Frame(contexts);
-            }
-            while (waiter.IsWaiting || clientBattle.Troops.Current == null);
+            AttackFromTheShippedGame(contexts, aleah.Id, clientAdventure.Commanders.All.Single(x => x.TeamId == 1).Id);
             clientBattle.Commands.Ready();
             client.SendRequest(new SurrenderBattleCommand.Request(0));
             for (var frame = 0; frame < 600 && (clientBattle.IsBattleActive || waiter.IsWaiting); frame++)
