@@ -19,6 +19,8 @@ namespace Unity.Collections
 
         public int Length => _buffer?.Length ?? 0;
 
+        public bool IsCreated => _buffer != null;
+
         public T this[int index]
         {
             get => Buffer[index];

@@ -462,7 +462,9 @@ namespace SongsOfConquest.Adventure.Map
                         _generator = null;
                         _operationsArray.Dispose();
                         _freedomChecker.Dispose();
+                        _freedomChecker = null;
                         _spawnPointManager.Dispose();
+                        _spawnPointManager = null;
 
                         _map.Metadata.ApplicationVersion = Application.version;
                         async.Complete(new AsyncResponse<MapFormat>(true, _map, string.Empty));
@@ -595,7 +597,8 @@ namespace SongsOfConquest.Adventure.Map
         public void Dispose()
         {
             _generator?.Dispose();
-            _operationsArray.Dispose();
+            if (_operationsArray.IsCreated)
+                _operationsArray.Dispose();
             _spawnPointManager?.Dispose();
             _freedomChecker?.Dispose();
             _remoteConfigProvider.OnChanged -= HandleRemoteConfigChanged;
