@@ -210,9 +210,8 @@ namespace SongsOfConquest.Adventure.Map
 
             if (token.HasValues)
             {
-                // In the array branch this message is never read. An unknown name becomes
-                // AdventureMapEntities.None and the call still succeeds, so a typo in an array
-                // passes silently.
+                // In the array branch an unknown name is recorded here, and the call fails with the
+                // offending text once all names have been read.
                 var didFindInvalidObject = string.Empty;
 
                 objects = token.Values<string>()
@@ -228,13 +227,20 @@ namespace SongsOfConquest.Adventure.Map
                     })
                     .ToArray();
 
+                if (!string.IsNullOrEmpty(didFindInvalidObject))
+                {
+                    objects = null;
+                    errorMessage = didFindInvalidObject;
+                    return false;
+                }
+
                 errorMessage = string.Empty;
                 return true;
             }
             else
             {
-                // In the single-string branch an unknown name fails with the offending text. Only
-                // this form reports bad objects.
+                // In the single-string branch an unknown name fails with the offending text, as in
+                // the array branch.
                 var str = token.Value<string>();
 
                 if (Enum.TryParse<AdventureMapEntities>(str, ignoreCase: true, out var result))
@@ -315,7 +321,7 @@ namespace SongsOfConquest.Adventure.Map
         }
         
         /// <summary>
-        /// Only a bad "objects" value or a one-element distance array fails an entry. Every other
+        /// Only a bad "objects" value, a bad child or a one-element distance array fails an entry. Every other
         /// field falls back to a default.
         /// </summary>
         private static bool TryConvertEntry(JToken parentToken, out RandomMapGeneratorBlueprintEntry entry, out string errorMessage)
@@ -398,6 +404,11 @@ namespace SongsOfConquest.Adventure.Map
             {
                 entry.children = children;
             }
+            else if (parentToken["children"] != null)
+            {
+                errorMessage = "Could not convert child";
+                return false;
+            }
 
             errorMessage = string.Empty;
             return true;
@@ -418,16 +429,23 @@ namespace SongsOfConquest.Adventure.Map
                 children = new RandomMapGeneratorBlueprintEntryChild[childrenToken.Count()];
                 for (var i = 0; i < childrenToken.Count(); i++)
                 {
-                    // The result is ignored, so a child with bad objects is stored as default.
-                    // Such a child has null objects and direction.
-                    TryConvertChild(childrenToken[i], out var child);
+                    // A child with bad objects fails the whole list.
+                    if (!TryConvertChild(childrenToken[i], out var child))
+                    {
+                        children = null;
+                        return false;
+                    }
                     children[i] = child;
                 }
 
                 return true;
             }
             
-            TryConvertChild(childrenToken, out var singleChild);
+            if (!TryConvertChild(childrenToken, out var singleChild))
+            {
+                children = null;
+                return false;
+            }
             children = new[] { singleChild };
             
             return true;
