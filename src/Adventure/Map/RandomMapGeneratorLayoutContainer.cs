@@ -283,8 +283,13 @@ namespace SongsOfConquest.Adventure.Map
                 }
 
                 var groupedNodes = allNodes
-                    .Where(x => x.group == group)
+                    .Where(x => x.group == group && x.index >= 0)
                     .ToArray();
+
+                if (groupedNodes.Length == 0)
+                {
+                    continue;
+                }
 
                 var main = _nodeMetadata[groupedNodes.First().index];
 
