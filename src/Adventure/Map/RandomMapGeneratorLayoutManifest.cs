@@ -204,12 +204,16 @@ namespace SongsOfConquest.Adventure.Map
         {
             if (RandomMapGeneratorLayoutResolver.Resolve(identifier, json, false, modServiceIdentifier, latestVersion, out IRandomMapGeneratorLayout result, out errorMessage))
             {
-                // Dictionary.Add throws on an identifier already added from a mod, and then the
+                // An identifier already added from a mod is rejected, and then the
                 // set is not marked dirty. The same identifier may still appear in a local or
                 // remote layout, where the version rule decides.
-                _modLayouts.Add(result.identifier, result);
-                _isDirty = true;
-                return true;
+                if (_modLayouts.TryAdd(result.identifier, result))
+                {
+                    _isDirty = true;
+                    return true;
+                }
+
+                errorMessage = $"A layout with identifier {result.identifier} was already added from a mod";
             }
 
             // Failure is logged and reported through the return value rather than thrown, unlike a
