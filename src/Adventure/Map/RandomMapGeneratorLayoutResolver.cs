@@ -176,10 +176,10 @@ namespace SongsOfConquest.Adventure.Map
 				return false;
 			}
 
-			// "layouts" may be a single layout object or an array of them. Only a token with
+			// "layouts" may be a single layout object or an array of them. Only an array with
 			// children takes the array path, so an empty array falls to the single-layout branch
 			// and fails there with "Missing layout name".
-			if (layoutToken.HasValues)
+			if (layoutToken is JArray && layoutToken.HasValues)
 			{
 				List<RandomMapGeneratorLayoutContainer> layoutsList = new List<RandomMapGeneratorLayoutContainer>();
 				foreach (JToken child in layoutToken.Children())
@@ -398,7 +398,7 @@ namespace SongsOfConquest.Adventure.Map
 			if (primaryBuildingsToken != null)
 			{
 				string didFindInvalidObject = string.Empty;
-				if (primaryBuildingsToken.HasValues)
+				if (primaryBuildingsToken is JArray)
 				{
 					// The lambda records the invalid name as it runs, which works because ToArray
 					// runs the query right away. The Invalid placeholder is never returned,
