@@ -230,9 +230,12 @@ namespace SongsOfConquest.Adventure.Map.Utils
                         if (includeSoftBlock && freedomChecker.IsSoftBlocked(searchSpawnPoint.point))
                             continue;
 
-                        // The first point passing the filters decides the result; if its tile is
-                        // taken, this direction fails without trying later points.
-                        return freedomChecker.IsFree(searchSpawnPoint.point);
+                        // The first point passing the filters with a free tile decides the result;
+                        // taken tiles are skipped in favor of later points.
+                        if (freedomChecker.IsFree(searchSpawnPoint.point) == false)
+                            continue;
+
+                        return true;
                     }
 
                     searchSpawnPoint = default;
@@ -260,7 +263,10 @@ namespace SongsOfConquest.Adventure.Map.Utils
                         if (includeSoftBlock && freedomChecker.IsSoftBlocked(searchSpawnPoint.point))
                             continue;
 
-                        return freedomChecker.IsFree(searchSpawnPoint.point);
+                        if (freedomChecker.IsFree(searchSpawnPoint.point) == false)
+                            continue;
+
+                        return true;
                     }
 
                     searchSpawnPoint = default;
