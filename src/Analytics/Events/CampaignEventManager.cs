@@ -63,8 +63,8 @@ namespace Analytics.Events
 
             var campaignInfo = adventureFacade.Level.StartInfo.Campaign;
 
-            // Unlike the end event, the campaign type here is read without a null check, so the
-            // identifier is expected to exist in the manifest.
+            // As in the end event, the campaign may be null here, and campaign_type then becomes
+            // an empty string.
             var campaign = _manifest.GetCampaign(campaignInfo.CampaignIdentifier);
 
             //Track how many campaign we have started
@@ -104,7 +104,7 @@ namespace Analytics.Events
                 campaign_identifier = campaignInfo.CampaignIdentifier,
                 campaign_progress = GetMapNumber(map),
                 campaign_difficulty = campaignInfo.CampaignDifficulty.ToString(),
-                campaign_type = campaign.Type.ToString(),
+                campaign_type = campaign?.Type.ToString() ?? "",
                 campaign_start_order = campaignStartedOrder,
 
                 client_experience = _utilities.CurrentClientExperience.ToString(),
