@@ -63,7 +63,7 @@ namespace SongsOfConquest.Client.Addons
             }
             
             var instance = 
-                Object.Instantiate(petPrefab, Vector3.zero, Quaternion.identity, parent);
+                Object.Instantiate(petPrefab, parent.position, Quaternion.identity, parent);
 
             return Async.MakePrecompleted();
         }
