@@ -918,10 +918,9 @@ namespace SongsOfConquest.Client.Adventure
             }
             
             _newState = State.CommanderMoveToPoint;
-            // Adjacency and the commander lookup use _interactDestination from an earlier action,
-            // while the entity branch uses the stored destination.
-            bool neighbours = _facade.Level.AreNeighboursWithValidElevationDifference(_selectionHandler.SelectedCommander.Position, _interactDestination);
-            ICommanderState commanderAtPoint = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControl.Id, _interactDestination);
+            // Adjacency, the commander lookup and the entity branch all use the stored destination.
+            bool neighbours = _facade.Level.AreNeighboursWithValidElevationDifference(_selectionHandler.SelectedCommander.Position, commander.Destination.Destination);
+            ICommanderState commanderAtPoint = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControl.Id, commander.Destination.Destination);
 
             if (commanderAtPoint != null)
             {
