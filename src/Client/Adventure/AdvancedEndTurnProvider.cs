@@ -296,9 +296,10 @@ namespace SongsOfConquest.Client.Adventure
                     return;
                 }
 
-                // The map entity lookup below still runs after this recursion, so a single call
-                // can reach the select and end-turn paths more than once.
+                // A skipped commander moves on to the next queued id without running the map
+                // entity lookup below.
                 TryEndTurn(out message, isReady);
+                return;
             }
 
             IMapEntity mapEntity = _adventureFacade.MapEntities.Get(id);
