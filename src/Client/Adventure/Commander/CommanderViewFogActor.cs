@@ -94,7 +94,10 @@ namespace SongsOfConquest.Client.Adventure.Commander
 
             // Takes the first position and radius reading. The result can be dirty here because
             // CurrentTilePos starts at zero.
+            bool wasDirty = _isDirty;
+            _isDirty = false;
             UpdateAndCheckDirty();
+            _isDirty |= wasDirty;
         }
 
         //==================================================
