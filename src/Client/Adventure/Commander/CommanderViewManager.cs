@@ -213,9 +213,9 @@ namespace SongsOfConquest.Client.Adventure.Commander
                 }
             }
             
-            // A duplicate add for a live view does not build a second actor; it only cancels a
-            // pending destruction, for example when a hidden commander shows again.
-            if (!forced && HasView(commanderState.Id))
+            // A duplicate add for an existing view or fog actor does not build a second actor; it
+            // only cancels a pending destruction, for example when a hidden commander shows again.
+            if (!forced && (HasView(commanderState.Id) || _fogActors.ContainsKey(commanderState.Id)))
             {
                 if (_fogActors.TryGetValue(commanderState.Id, out IFogActor commanderViewFogActor))
                 {
@@ -234,7 +234,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
             // CreateOrGetView callback.
             var newActor = new CommanderViewFogActor(commanderState, _converter, CreateOrGetView, DestroyCommanderView);
             
-            // Throws if an actor for this id already exists without a view; Dictionary.Add rejects
+            // A forced add throws if an actor for this id already exists; Dictionary.Add rejects
             // duplicate keys.
             _fogActors.Add(commanderState.Id, newActor);
             OnFogActorAdded.SafeInvoke(commanderState.Id);
