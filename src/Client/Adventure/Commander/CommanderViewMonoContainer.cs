@@ -80,6 +80,10 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 					if (teamColorController != null) {
 						teamColorController.Color = teamState.Color;
 					}
+
+					if (commanderViewContainer._isHidden) {
+						commanderViewContainer.Hide();
+					}
 				});
 			}
 
@@ -91,6 +95,8 @@ namespace SongsOfConquest.Client.Adventure.Commander {
 				viewContainer._container.Unbind<ICommanderState>();
 				Destroy(viewContainer._instantiatedCommander);
 				viewContainer._instantiatedCommander = null;
+				viewContainer._isHiddenPermanently = false;
+				viewContainer._isHidden = false;
 				viewContainer.CommanderView.ClearCommander();
 			}
 
