@@ -87,6 +87,7 @@ namespace SongsOfConquest.Client.Adventure.Commander
 		public override void HandleEnter()
 		{
 			_movementAsync = new Async();
+			_lastPoint = _lookup.TilePosition;
 			// The command waiter is blocked only for simultaneous turns, a single team, or the
 			// local team's own commander. Otherwise other commands are not held back by this walk.
 			if (_adventureFacade.Teams.CurrentTurnStyle == SongsOfConquest.Common.TurnStyle.AdaptiveSimultaneous ||
