@@ -177,6 +177,10 @@ namespace SongsOfConquest.Client.Adventure
         private void StartFollowingWielder(ICommanderState commander)
         {
             _commanderToFollow = _viewManager.GetViewLookup(commander.Id);
+            if (_commanderToFollow == null)
+            {
+                return;
+            }
             // Vertical offset is zeroed so only the horizontal gap is eased out and camera height
             // is kept.
             _offset = _cameraController.Position - _commanderToFollow.WorldPosition;
