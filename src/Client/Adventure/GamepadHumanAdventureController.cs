@@ -98,9 +98,8 @@ namespace SongsOfConquest.Client.Adventure
 			_currentHoverTile = newHoverTile;
 			
 			var connectedTiles = GetConnectedTiles(_currentHoverTile);
-			// Defaults to the first connected tile; indexing happens before the Length check
-			// below, so an empty array would throw here.
-			_currentDestinationTile = connectedTiles[0];
+			// Defaults to the first connected tile, or the hover tile when none are returned.
+			_currentDestinationTile = connectedTiles.Length > 0 ? connectedTiles[0] : _currentHoverTile;
 			
 			var shouldForceSelectTile = false;
 			// With a commander selected, the destination becomes whichever connected tile has the

@@ -115,9 +115,10 @@ namespace SongsOfConquest.Client.Adventure
                 out var commander
             );
 
-            // Starts as the first connected tile. It is replaced by the tile the shortest path
-            // reaches when a commander is selected and any point is reachable.
-            Controller.CurrentDestinationTile = interactionPoints[0];
+            // Starts as the first connected tile (the hovered tile when there is none). It is
+            // replaced by the tile the shortest path reaches when a commander is selected and any
+            // point is reachable.
+            Controller.CurrentDestinationTile = interactionPoints.Count > 0 ? interactionPoints[0] : tilePos;
 
             bool destinationReachable = false;
 
