@@ -46,7 +46,8 @@ namespace SongsOfConquest.Client.Adventure
         public GamepadHumanAdventureControllerModule() { }
 
         private float _cameraPanTimer,
-            _cameraPanGraceTimeTimer;
+            _cameraPanGraceTimeTimer,
+            _cameraPanDuration;
 
         private GamepadHoverState _hoverState;
         private IMapEntity _lastSnappedToEntity;
@@ -533,6 +534,7 @@ namespace SongsOfConquest.Client.Adventure
             }
             else if (_cameraPanTimer > 0f)
             {
+                _cameraPanDuration = _cameraPanTimer;
                 _cameraPanTimer = 0f;
                 // Only the first idle tick after a pan starts the grace period, because the pan
                 // timer is zeroed here.
@@ -551,8 +553,8 @@ namespace SongsOfConquest.Client.Adventure
                     // The pan duration is checked against both limits. A very short nudge or a
                     // long sweep does not snap, and neither does an unexplored centre tile.
                     cameraSnapping =
-                        _cameraPanTimer >= _settings.AutoAim.CameraPanTimerMinThreshold
-                        && _cameraPanTimer <= _settings.AutoAim.CameraPanTimerMaxThreshold
+                        _cameraPanDuration >= _settings.AutoAim.CameraPanTimerMinThreshold
+                        && _cameraPanDuration <= _settings.AutoAim.CameraPanTimerMaxThreshold
                         && !isFog;
 
                     // The grace period fires once per pan. A later snap needs a new pan.
