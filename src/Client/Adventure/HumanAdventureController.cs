@@ -1051,9 +1051,8 @@ namespace SongsOfConquest.Client.Adventure
         }
 
         /// <summary>
-        /// Resumes the stored destination. _interactDestination here is the value left from the
-        /// previous interaction, not the stored destination, when the target commander is looked
-        /// up.
+        /// Resumes the stored destination. The neighbour check and the target commander lookup both
+        /// use the stored destination.
         /// </summary>
         private void HandleMoveToDestination()
         {
@@ -1068,8 +1067,8 @@ namespace SongsOfConquest.Client.Adventure
             }
             _newState = State.CommanderMoveToPoint;
 
-            var areNeighbours = _facade.Level.AreNeighboursWithValidElevationDifference(_selectionHandler.SelectedCommander.Position, _interactDestination);
-            var targetCommander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControlId, _interactDestination);
+            var areNeighbours = _facade.Level.AreNeighboursWithValidElevationDifference(_selectionHandler.SelectedCommander.Position, commander.Destination.Destination);
+            var targetCommander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControlId, commander.Destination.Destination);
 
             if (targetCommander != null)
             {
