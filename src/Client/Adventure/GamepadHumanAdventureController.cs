@@ -75,9 +75,9 @@ namespace SongsOfConquest.Client.Adventure
 		private void UpdateCurrentTile()
 		{
 			// Re-resolves the aim only when the centre tile changes, or when the selected
-			// commander still stands on the same tile (the hover commander equals the selection,
-			// including both null), so route targets follow a moving commander; otherwise the tick
-			// ends early and cursor, grid and tooltip stay as they were.
+			// commander still stands on the same tile (the hover commander equals the selection),
+			// so route targets follow a moving commander; otherwise the tick ends early and
+			// cursor, grid and tooltip stay as they were.
 			var newHoverTile = GetTileAtScreenCenter(out var trueTile);
 			var hasCommandersSelected = false;
 			if (newHoverTile == _currentHoverTile)
@@ -85,7 +85,7 @@ namespace SongsOfConquest.Client.Adventure
 				var oldHoverCommander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControl?.Id ?? -1, _currentHoverTile);
 				var selectedCommander = _selectionHandler.SelectedCommander;
 
-				if (selectedCommander == oldHoverCommander)
+				if (selectedCommander != null && selectedCommander == oldHoverCommander)
 				{
 					hasCommandersSelected = true;
 				}

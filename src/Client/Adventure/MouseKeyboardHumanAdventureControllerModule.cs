@@ -57,7 +57,7 @@ namespace SongsOfConquest.Client.Adventure
                 // targeted.
                 var commander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControl?.Id ?? -1,
                     _currentHoverTile);
-                if (_selectionHandler.SelectedCommander == commander)
+                if (commander != null && _selectionHandler.SelectedCommander == commander)
                 {
                     Vector2Int truePos = GetTrueTile();
                     if (pos != truePos)

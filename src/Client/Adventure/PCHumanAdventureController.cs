@@ -45,7 +45,7 @@ namespace SongsOfConquest.Client.Adventure
             if (posUnderCursor == _currentHoverTile)
             {
                 var standingCommander = _facade.Commanders.GetAtPoint(_facade.Teams.LocalTeamInControl?.Id ?? -1, _currentHoverTile);
-                if (_selectionHandler.SelectedCommander == standingCommander)
+                if (standingCommander != null && _selectionHandler.SelectedCommander == standingCommander)
                 {
                     Vector2Int truePosUnderCursor = GetTrueTile();
                     if (posUnderCursor != truePosUnderCursor)
