@@ -84,9 +84,8 @@ namespace SongsOfConquest.Client.Adventure
             using (CollectionPool<List<Vector2Int>, Vector2Int>.Get(out var list))
             {
                 Controller.GetConnectedTiles(_currentHoverTile, list);
-                // Assumes GetConnectedTiles always yields at least one tile; an empty list would
-                // throw here.
-                Controller.CurrentDestinationTile = list[0];
+                // The first connected tile, or the hovered tile when there is none.
+                Controller.CurrentDestinationTile = list.Count > 0 ? list[0] : _currentHoverTile;
 
                 bool isPathable = false;
                 bool isOverUI = _inputManager.Screen.Primary.IsOverUI;

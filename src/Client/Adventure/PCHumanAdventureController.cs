@@ -65,9 +65,9 @@ namespace SongsOfConquest.Client.Adventure
             _currentHoverTile = posUnderCursor;
 
             Vector2Int[] tileNeighbours = GetConnectedTiles(_currentHoverTile);
-            // Default destination is the first connected tile; it stays so when there is no
-            // selected commander or no path is found.
-            _currentDestinationTile = tileNeighbours[0];
+            // Default destination is the first connected tile (the hovered tile when there is none);
+            // it stays so when there is no selected commander or no path is found.
+            _currentDestinationTile = tileNeighbours.Length > 0 ? tileNeighbours[0] : _currentHoverTile;
             var destinationIsPath = false;
             var isOverUi = _inputManager.Screen.Primary.IsOverUI;
 
