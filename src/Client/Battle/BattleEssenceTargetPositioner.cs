@@ -54,9 +54,6 @@ namespace SongsOfConquest.Client.Battle
             if (damagePayload.BattleOutcome != BattleOutcome.Unknown)
             {
                 _battleOngoing = false;
-
-                // Shifts the target 50 world units up once, since Update no longer repositions it.
-                transform.position += Vector3.up * 50f;
             }
         }
     }
