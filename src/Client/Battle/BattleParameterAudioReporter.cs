@@ -53,7 +53,7 @@ namespace SongsOfConquest.Client.Battle
         {
             // The current side's strength is one minus the opponent's threat against it. A threat
             // of 0.3 gives 0.7.
-            return 1 - GetThreatLevel(otherWielder, currentWielder);
+            return 1 - GetThreatLevel(currentWielder, otherWielder);
         }
 
         private float GetThreatLevel(ICommanderState defendingWielder, ICommanderState attackingWielder)
