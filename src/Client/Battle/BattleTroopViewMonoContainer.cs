@@ -88,7 +88,7 @@ namespace SongsOfConquest.Client.Battle
                 // so the next Reinitialize can bind a new troop.
                 viewContainer.TroopView.RemoveListeners();
                 // Destroys the prefab made by Reinitialize so each spawn makes a new one.
-                viewContainer.TroopView.WorldTransform.DestroyAllChildren(false);
+                viewContainer.TroopView.ContainerTransform.DestroyAllChildren(false);
                 viewContainer.TroopView.ClearTroop();
                 viewContainer.TroopView.Container.Unbind<IBattleTroopState>();
             }
