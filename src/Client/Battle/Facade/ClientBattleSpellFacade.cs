@@ -55,9 +55,9 @@ namespace SongsOfConquest.Client.Battle.Facade
 		// --------------------------------------------------------------------------------------------------------------
 		public int SpellTargetCount(ISpellDefinition spell, ICommanderState castingCommander)
 		{
-			// Instant spells report 0 targets; otherwise the highest tier is dereferenced without
-			// a null check.
-			return IsCastedInstantly(spell, castingCommander) ? 0 : spell.GetHighestAvailableTier(castingCommander).AmountOfTargets;
+			// Instant spells, and spells with no available tier, report 0 targets.
+			SpellTier highestAvailableTier = spell.GetHighestAvailableTier(castingCommander);
+			return highestAvailableTier == null || IsCastedInstantly(spell, castingCommander) ? 0 : highestAvailableTier.AmountOfTargets;
 		}
 
 		public SpellPreview GetSpellPreview(ISpellDefinition spell, ICommanderState castingCommander, IBattleTroopState troop)
