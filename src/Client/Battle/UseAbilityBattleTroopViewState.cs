@@ -74,6 +74,7 @@ namespace SongsOfConquest.Client.Battle
         public override void HandleEnter()
         {
             _doMove = false;
+            _hasStartedExit = false;
             _moveSpline = default(CatmullRomSpline3D);
             _splineProgression = 0f;
 
