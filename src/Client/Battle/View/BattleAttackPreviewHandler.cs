@@ -140,7 +140,7 @@ namespace SongsOfConquest.Client.Battle.View
                         // Sweep splash only hits enemies whose elevation permits a melee strike
                         // from the attack position. Flame and barrage instead check whether the
                         // troop can be attacked.
-                        if (splashTarget != null && splashTarget.TeamId != currentTroop.TeamId && BattleCalculator.ElevationAllowsMeleeAttacks(splashTarget.Position, splashPosition, _battleFacade.Level))
+                        if (splashTarget != null && splashTarget.TeamId != currentTroop.TeamId && BattleCalculator.ElevationAllowsMeleeAttacks(ptosition, splashPosition, _battleFacade.Level))
                         {
                             targetTroops.Add(splashTarget);
                         }
