@@ -8,14 +8,15 @@ namespace DG.Tweening
         // Only endless (infinitely looping) tweens stay alive, so only they can be found again by target.
         private static readonly List<Tween> ActiveTweens = new List<Tween>();
 
-        private readonly object _target;
         private TweenCallback _onComplete;
         private TweenCallback _onKill;
 
         protected Tween(object target)
         {
-            _target = target;
+            Target = target;
         }
+
+        internal object Target { get; set; }
 
         internal bool IsComplete { get; private set; }
 
@@ -112,7 +113,7 @@ namespace DG.Tweening
 
         internal static int KillByTarget(object target, bool complete)
         {
-            List<Tween> matches = ActiveTweens.FindAll(t => ReferenceEquals(t._target, target));
+            List<Tween> matches = ActiveTweens.FindAll(t => ReferenceEquals(t.Target, target));
             foreach (Tween tween in matches)
             {
                 tween.Kill(complete);

@@ -15,6 +15,13 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Sets the object by which the tween is found and killed.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            t.Target = target;
+            return t;
+        }
+
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
             t.ApplyLoops(loops, LoopType.Restart);

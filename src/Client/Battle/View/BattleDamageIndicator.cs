@@ -144,6 +144,7 @@ namespace SongsOfConquest.Client.Battle.View
             DOTween.To(() => 1f,
                     (x) => { group.alpha = x; },
                     0, 0.75f / tweenDivider)
+                .SetTarget(group)
                 .SetDelay(0.7f / tweenDivider);
         }
 
@@ -188,10 +189,17 @@ namespace SongsOfConquest.Client.Battle.View
 
         public void Hide()
         {
-            // Only tweens targeting the transforms are killed here. Fades that target the canvas
-            // groups and skull image, and the alpha tween, can keep running into the next use.
+            // Tweens targeting the transforms, canvas groups and skull are killed here, so none
+            // keep running into the next use.
             _killsContainer.transform.DOKill();
             _damageContainer.transform.DOKill();
+            _killsContainer.DOKill();
+            _damageContainer.DOKill();
+            _skull.DOKill();
+            if (_skullImage != null)
+            {
+                _skullImage.DOKill();
+            }
 
             _damageContainer.transform.localPosition = Vector3.zero;
             _damageContainer.alpha = 0f;
