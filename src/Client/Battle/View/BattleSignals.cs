@@ -80,8 +80,8 @@ namespace SongsOfConquest.Client.Battle.View
             }
             else if (troopView != null)
             {
-                // The payload's DamageType is always Spell here, whatever the result's own type.
-                OnTroopDamage.SafeInvoke(new DamagePayload { BattleOutcome = battleOutcome, DamagedTroopId = payload.Result.StateId, DamageType = DamageType.Spell, HurtType = payload.Result.HurtType});
+                // The payload's DamageType is the result's own type.
+                OnTroopDamage.SafeInvoke(new DamagePayload { BattleOutcome = battleOutcome, DamagedTroopId = payload.Result.StateId, DamageType = payload.Result.Type, HurtType = payload.Result.HurtType});
             }
 
             if (battleOutcome != BattleOutcome.Inconclusive)
