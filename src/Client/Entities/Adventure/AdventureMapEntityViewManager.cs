@@ -72,7 +72,7 @@ namespace SongsOfConquest.Client.Entities.Adventure
             CreateMapEntityViews();
 
             // Registering atmospheres
-            foreach (IMapEntity entity in _adventureFacade.MapEntities.All)
+            foreach (IMapEntity entity in _adventureFacade.MapEntities.All.Where(e => e.IsEnabled))
             {
                 AddRegisteredAtmosphere(entity);
             }
