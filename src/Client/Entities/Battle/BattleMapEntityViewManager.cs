@@ -122,7 +122,7 @@ namespace SongsOfConquest.Client.Entities.Battle {
         /// pending.
         /// </summary>
         private void HandleSpecialEffectHit(int id) {
-            _barrelsToBeDestroyed.Remove(id);
+            var wasPendingBarrel = _barrelsToBeDestroyed.Remove(id);
             
             if (_entitiesToBeDestroyed.Contains(id)) {
                 _entitiesToBeDestroyed.Remove(id);
@@ -130,6 +130,9 @@ namespace SongsOfConquest.Client.Entities.Battle {
             }
             
             var barrelsToDestroy = new HashSet<int>(_barrelsToBeDestroyed);
+            if (wasPendingBarrel) {
+                barrelsToDestroy.Add(id);
+            }
             _barrelsToBeDestroyed.Clear();
             foreach (var barrelId in barrelsToDestroy) {
                 HandleMapEntityDestroyed(barrelId);
