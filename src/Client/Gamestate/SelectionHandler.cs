@@ -186,7 +186,7 @@ namespace SongsOfConquest.Client.Gamestate
 
 			// Select current wielder if it isn't dead
 			if (selection.commanderId != -1
-				&& this._facade.Commanders.Get(selection.commanderId).IsAlive
+				&& this._facade.Commanders.Get(selection.commanderId)?.IsAlive == true
 				&& this.Select(this._facade.Commanders.Get(selection.commanderId), selectionSource))
 			{
 				return true;
