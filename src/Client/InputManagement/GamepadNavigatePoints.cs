@@ -123,6 +123,11 @@ namespace SongsOfConquest.Client.InputManagement
             if (StartPosition != null)
             {
                 newSelected = FindGoodPoint(Rects, Selected, AngleSpan * 0.5f, FallbackAngleSpan * 0.5f, input, StartPosition);
+                if (newSelected < 0)
+                {
+                    // Nothing found from the start position keeps the current state.
+                    newSelected = Selected;
+                }
             }
             else if (Selected < 0)
             {
