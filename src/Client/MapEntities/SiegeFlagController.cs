@@ -71,6 +71,7 @@ namespace SongsOfConquest.Client.MapEntities
         {
             if (fogStatus == FogAffectableStatus.Visible)
             {
+                Clear();
                 Refresh();
             }
             
@@ -134,7 +135,11 @@ namespace SongsOfConquest.Client.MapEntities
                 }
             }
             
-            Color = (_adventureFacade.Teams.Get(claimingTeam).Color);
+            var claimingTeamState = _adventureFacade.Teams.Get(claimingTeam);
+            if (claimingTeamState != null)
+            {
+                Color = (claimingTeamState.Color);
+            }
         }
     }
 }
