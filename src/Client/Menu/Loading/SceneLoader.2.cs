@@ -394,7 +394,7 @@ namespace SongsOfConquest.Client.Menu.Loading
 
             if (_currentOperationObject != null)
             {
-                UnityEngine.Object.Destroy(_currentOperationObject);
+                UnityEngine.Object.Destroy(_currentOperationObject.gameObject);
                 _currentOperationObject = null;
             }
         }
