@@ -45,7 +45,17 @@ namespace SongsOfConquest.Client
             // Assigning null drops every click handler added by earlier Show calls, so a later
             // Show starts with only its own handler.
             _blockerButton.OnClicked = null;
-            _hideAsync = new Async();
+            if (!this.gameObject.activeSelf)
+            {
+                var hidden = new Async();
+                hidden.Complete();
+                return hidden;
+            }
+            // A fade-out cut short by Show keeps its handle, which the next fade-out completes.
+            if (_hideAsync == null)
+            {
+                _hideAsync = new Async();
+            }
             return _hideAsync;
         }
 
@@ -69,7 +79,8 @@ namespace SongsOfConquest.Client
                 if (_blockerImage.Alpha <= 0)
                 {
                     _blockerImage.Alpha = 0;
-                    _hideAsync.Complete();
+                    _hideAsync?.Complete();
+                    _hideAsync = null;
                     this.gameObject.SetActive(false);
                 }
             }
