@@ -70,8 +70,8 @@ namespace SongsOfConquest.Client.UI
                 return true;
             }
 
-            // Unassigned and unknown directions return true without setting found.
-            return true;
+            // Unassigned and unknown directions return false so normal navigation takes over.
+            return false;
         }
     }
 }
