@@ -160,6 +160,10 @@ namespace SongsOfConquest.Client.UI
                             {
                                 result /= 100;
                             }
+                            else
+                            {
+                                result /= _valueMultiplier;
+                            }
                             if (_slider != null)
                             {
                                 // Setting the value fires the slider listener, and the two calls
