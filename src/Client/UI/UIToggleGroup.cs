@@ -22,7 +22,7 @@ namespace SongsOfConquest.Client.UI
         
         void Awake()
         {
-            GetToggles();
+            if (_toggles.Count == 0) GetToggles();
         }
 
         void GetToggles()
