@@ -34,8 +34,8 @@ namespace SongsOfConquest.Client.View
             ArtifactPickupComponentOverridableData pickupData = _mapEntity.GetComponentOverridableData<ArtifactPickupComponentOverridableData>();
             if (pickupData != null)
             {
-                // Only pickup data leads to an instance; blueprints carrying only IsArtifact data
-                // log a warning and spawn nothing.
+                // Pickup data resolves the artifact through the facade; blueprints carrying only
+                // IsArtifact data use their artifact type directly.
                 reference = pickupData.GetReferenceForArtifact(_facade);
             }
             else
@@ -48,8 +48,7 @@ namespace SongsOfConquest.Client.View
                     return;
                 }
                 
-                LogWarning(isArtifactData.Artifact);
-                return;
+                reference.type = isArtifactData.Artifact;
             }
 
             GameObject artifact = _lookup.GetPrefab(reference.type);
