@@ -76,7 +76,7 @@ namespace SongsOfConquest.Client.View.Menu
         /// A value is assigned and returned on each call, so the same instance is reused between
         /// tooltips.
         /// </summary>
-        private PlainTextDetails _details;
+        private PlainTextDetails _details = new PlainTextDetails();
 
         public Rect? ScreenBounds
         {
