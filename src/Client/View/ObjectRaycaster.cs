@@ -201,7 +201,11 @@ namespace SongsOfConquest.Client.View
                 // targets must never hand out a shared asset.
                 var mesh = target.GenerateMesh();
                 if (!mesh || !mesh.isReadable)
+                {
+                    if (mesh)
+                        UnityEngine.Object.Destroy(mesh);
                     continue;
+                }
                 
                 _meshesToCombine.Add(new CombineInstance
                 {
