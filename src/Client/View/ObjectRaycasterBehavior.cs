@@ -19,7 +19,7 @@ namespace SongsOfConquest.Client.View
         /// <summary>
         /// Null until Refresh has created or found the collider.
         /// </summary>
-        public Bounds? ColliderBounds => _collider ? _collider.bounds : default;
+        public Bounds? ColliderBounds => _collider ? _collider.bounds : (Bounds?)null;
 
         public Vector3 WorldPosition => transform.position;
         /// <summary>
