@@ -123,10 +123,10 @@ namespace SongsOfConquest.Common.Adventure
 						if (!_adventureFacade.Level.HasValidElevationDifference(attacker.Position, location)) return false;
 
 						if (commanderInTheWay == null || commanderInTheWay.Id != defender.Id || !_adventureFacade.Level.IsValidMoveDestinationStatic(attacker.TeamId, location)) return false;
-						if (location.x != defender.Position.x && location.y != defender.Position.y)
+						if (location.x != attacker.Position.x && location.y != attacker.Position.y)
 						{
-							Vector2Int xOffset = new Vector2Int(location.x, defender.Position.y);
-							Vector2Int yOffset = new Vector2Int(defender.Position.x, location.y);
+							Vector2Int xOffset = new Vector2Int(location.x, attacker.Position.y);
+							Vector2Int yOffset = new Vector2Int(attacker.Position.x, location.y);
 							return _adventureFacade.Level.IsValidMoveDestinationStatic(attacker.TeamId, xOffset) || _adventureFacade.Level.IsValidMoveDestinationStatic(attacker.TeamId, yOffset);
 						}
 
