@@ -62,6 +62,8 @@ namespace SongsOfConquest.Common.Adventure
                 // Sorted by formation index, so troops in earlier slots absorb those in later
                 // slots.
                 var troopsSortedByFormationIndex = GetTroops(request).ToArray();
+                // Running sizes, updated as each split is queued.
+                var sizes = troopsSortedByFormationIndex.Select(troop => troop.Stats.Size).ToArray();
 
                 // Each troop (the victim) is compared only with troops in earlier slots (the
                 // thieves), so two stacks never move troops into each other.
@@ -78,18 +80,19 @@ namespace SongsOfConquest.Common.Adventure
 
                         if (victim.Reference == thief.Reference)
                         {
-                            // Stack sizes are the ones read before any split runs, because the
-                            // split requests are only queued. Example: with a max of 10, thief 7
-                            // and victim 6, numToSteal is min(6, 3) = 3.
-                            var spaceInBucket = maxTroopSize - thief.Stats.Size;
+                            // Stack sizes are tracked locally, because the split requests are
+                            // only queued. Example: with a max of 10, thief 7 and victim 6,
+                            // numToSteal is min(6, 3) = 3.
+                            var spaceInBucket = maxTroopSize - sizes[j];
 
-                            if (spaceInBucket > 0)
+                            if (spaceInBucket > 0 && sizes[i] > 0)
                             {
                                 // One victim can be matched against several earlier thieves. Each
-                                // gets its own split request, all computed from the same unchanged
-                                // sizes.
-                                var numToSteal = math.min(victim.Stats.Size, spaceInBucket);
+                                // gets its own split request, computed from the running sizes.
+                                var numToSteal = math.min(sizes[i], spaceInBucket);
                                 Add(new SplitTroopCommand.Request(victim.Id, numToSteal, thief.FormationIndex, request.ParentId, request.ParentType));
+                                sizes[i] -= numToSteal;
+                                sizes[j] += numToSteal;
                             }
                         }
                     }
