@@ -98,6 +98,7 @@ namespace SongsOfConquest.Common.Adventure
                         }
                     )
                 );
+                destinations.RemoveAll(p => p == Vector2Int.zero);
                 return destinations;
             }
 
