@@ -85,7 +85,7 @@ namespace SongsOfConquest.Common.Adventure
                                 {
                                     Position = child.Position,
                                     LocalBlockingPoints = locationComponent?.LocalBlockingPoints,
-                                    LocalInteractionPoints = locationComponent?.LocalBlockingPoints,
+                                    LocalInteractionPoints = child.GetComponent<IInteractableComponent>()?.LocalInteractionPoints,
                                     CurrentLevel = levelComponent?.Level ?? -1,
                                     BuildingToBuild = mapEntity,
                                 });
