@@ -200,7 +200,7 @@ namespace SongsOfConquest.Common.Adventure
                         var troopState = _facade.Troops.Get(fromTroop.Id);
                         int maxTroopSize = _facade.GetMaxTroopSize(troopState.Reference, request.DestinationParentType, request.DestinationId);
                         
-                        int size = math.min(fromTroop.Size, maxTroopSize);
+                        int size = math.min(amountToMove, maxTroopSize);
                         //If this will reduce the commander to 0, we do not want that
                         if (!isNeutral && request.SourceParentType == TroopParentType.Commander && total - size <= 0)
                         {
