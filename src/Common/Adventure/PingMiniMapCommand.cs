@@ -70,7 +70,7 @@ namespace SongsOfConquest.Common.Adventure
                 }
 
                 // A partnership of one team has nobody to relay to, so it is rejected.
-                if (_adventureFacade.Teams.GetPartnershipByTeamId(request.TeamId).TeamsInPartnership?.Length <= 1)
+                if ((_adventureFacade.Teams.GetPartnershipByTeamId(request.TeamId).TeamsInPartnership?.Length ?? 0) <= 1)
                 {
                     return Fail(NotInPartnerShip);
                 }
