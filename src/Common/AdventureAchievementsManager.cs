@@ -113,9 +113,10 @@ namespace SongsOfConquest.Common
                 // nothing in that case.
                 if (_trackers.Count > 0)
                 {
-                    // Each handler is removed once per unsubscribe. Two loads with no
-                    // non-adventure load between them add the handler twice; each command would
-                    // then reach every tracker twice.
+                    // Each handler is removed once per unsubscribe. Removing first keeps two loads
+                    // with no non-adventure load between them from adding the handler twice.
+                    _adventureFacade.Commands.OnNewTurn -= HandleNewTurn;
+                    _commandProcessor.OnResponseExecuted -= HandleResponseExecuted;
                     _adventureFacade.Commands.OnNewTurn += HandleNewTurn;
                     _commandProcessor.OnResponseExecuted += HandleResponseExecuted;
                 }
