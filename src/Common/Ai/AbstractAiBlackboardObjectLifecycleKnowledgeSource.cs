@@ -56,7 +56,7 @@ namespace SongsOfConquest.Common.Ai
             // shrunk while it is being enumerated.
             List<IBlackboardObject> toRemove = new();
             
-            MaintainedObjects.ForEach(kvp =>
+            new List<KeyValuePair<IBlackboardObject, int>>(MaintainedObjects).ForEach(kvp =>
             {
                 var rounds = kvp.Value - 1;
                 
