@@ -126,7 +126,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
 
                 _position = pos;
                 _path = path;
-                if (_path != null)
+                if (_path != null && _path.Length > 0)
                 {
                     // Diagonal steps cost 1.4 and straight steps cost 1. For example, a path of
                     // two straight steps and one diagonal step, with the first node counted as 1,
