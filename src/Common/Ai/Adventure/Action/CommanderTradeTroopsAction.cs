@@ -13,7 +13,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
         private ICommanderState _commanderToTakeFrom;
         private ICommanderState _commanderToGiveTo;
         
-        public bool CanExecute => _adventureFacade.Commands.CanMassMoveTroops(TroopParentType.Commander, _commanderToGiveTo.Id, TroopParentType.Commander, _commanderToTakeFrom.Id);
+        public bool CanExecute => _adventureFacade.Commands.CanMassMoveTroops(TroopParentType.Commander, _commanderToTakeFrom.Id, TroopParentType.Commander, _commanderToGiveTo.Id);
         
         public bool IsDone { get; private set; }
 
