@@ -166,11 +166,15 @@ namespace SongsOfConquest.Common.Ai.Adventure
                             if (commander.IsAlive)
                             {
                                 var commanderIsInSameRegionAsEvaluateCommander = false;
-                                var commanderRegion = _decisionInput.Terrain.GetRegion(commander, -1);
-                                // Assumes the other commander always resolves to a region; a null
-                                // region here throws before the fallback used for the evaluated
-                                // commander.
-                                if (evaluateCommanderRegion.Id == commanderRegion.Id)
+                                var commanderRegion = _decisionInput.Terrain.GetRegion(commander, -1) ?? _decisionInput.Terrain.GetRegion(commander.Position, -1);
+                                // Uses the same fallback as the evaluated commander; if the region
+                                // still cannot be resolved, this commander does not count as
+                                // sharing the region.
+                                if (commanderRegion == null)
+                                {
+                                    commanderIsInSameRegionAsEvaluateCommander = false;
+                                }
+                                else if (evaluateCommanderRegion.Id == commanderRegion.Id)
                                 {
                                     commanderIsInSameRegionAsEvaluateCommander = true;
                                 }
