@@ -686,7 +686,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
             var option = _aiPool.Option.Take<CommanderTeleportAndAvoidThreatOption>();
             option.Reinitialize(commander, targetTeleportEntity, targetTeleportAction);
             _options.Add(option);
-            return false;
+            return true;
         }
 
         private bool CreateAvoidThreatOption(ICommanderState commander, float commanderThreatValue, PathNode[] pointsWithinReach)
