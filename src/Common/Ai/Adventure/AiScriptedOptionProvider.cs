@@ -191,8 +191,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
                     // it stays the same on later turns.
                     if (commanderWithBehavior.Ai.SeekAndDestroyRandomCommanderId == -1)
                     {
-                        targetCommander = _adventureFacade.Commanders.All.Where((c) => _decisionInput.AreEnemyPlayers(c, commanderWithBehavior)).Random();
-                        commanderWithBehavior.Ai.SeekAndDestroyRandomCommanderId = targetCommander.Id;
+                        if (_adventureFacade.Commanders.All.Where((c) => _decisionInput.AreEnemyPlayers(c, commanderWithBehavior)).GetRandom(out targetCommander))
+                            commanderWithBehavior.Ai.SeekAndDestroyRandomCommanderId = targetCommander.Id;
                     }
                     else
                     {
