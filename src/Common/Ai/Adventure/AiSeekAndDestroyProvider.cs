@@ -55,6 +55,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 {
                     return (true, trigger.InteractorId);
                 }
+
+                return (false, -1);
             }
 
             return (true, -1);
