@@ -115,7 +115,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
                     /* Portals always on team -> Assigned to the main teams commander. Still, oppositions neighbours can encounter enemy portals. */
                     foreach (var neighbourRegionFromPortal in _aiTerrain.GetNeighbourRegionFromPortals(region, commander.TeamId))
                     {
-                        if(visited.Contains(neighbourRegionFromPortal.Id))
+                        if(neighbourRegionFromPortal == null || visited.Contains(neighbourRegionFromPortal.Id))
                             continue;
                         
                         bfsQueueNextLayer.Enqueue(neighbourRegionFromPortal);

@@ -167,6 +167,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                 }
 
                 IRegion<AdventureRegionData> enemyCommanderRegion = GetRegion(enemyCommander);
+                if (enemyCommanderRegion == null) { continue; }
                 bool        includeRegion = true;
                 foreach (KeyValuePair<int, MapEntityRegionData> mapEntityPerRegion in enemyCommanderRegion.Data.Entities) {
                     IMapEntity mapEntity = mapEntityPerRegion.Value.Entity;
@@ -339,7 +340,7 @@ namespace SongsOfConquest.Common.Ai.Adventure {
                 }
 
                 foreach (IRegion<AdventureRegionData> neighbour in GetNeighbourRegionFromPortals(current, lookingTeamId)) {
-                    if (visited.Contains(neighbour.Id)) { continue; }
+                    if (neighbour == null || visited.Contains(neighbour.Id)) { continue; }
                     queue.Enqueue(neighbour);
                 }
             }
