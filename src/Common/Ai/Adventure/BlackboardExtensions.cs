@@ -235,9 +235,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
         public static bool TryRemoveSelectedRegion(this IBlackboard blackboard, ICommanderState commander)
         {
-            // Lazy query: Any() runs it again after the removals, so it shows whether matches
-            // remain rather than whether any were removed.
-            var c = blackboard.GetObjects<SelectedRegionBlackboardObject>().Where(o => o.CommanderId == commander.Id);
+            // The matches are copied to a list before removal, so Any() shows whether any were removed.
+            var c = blackboard.GetObjects<SelectedRegionBlackboardObject>().Where(o => o.CommanderId == commander.Id).ToList();
             c.ForEach(blackboard.RemoveObject);
             return c.Any();
         }
