@@ -228,8 +228,12 @@ namespace SongsOfConquest.Common.Ai.Adventure.Builder
                     }
 
                     // Can return null for types with no option class for the team's faction.
-                    // Unlike AddBuildingOptionsForBuildSite, this path has no null check.
+                    // As in AddBuildingOptionsForBuildSite, such buildings are skipped.
                     var buildingOption = CreateBuildingOption(team, convertTownBuildingType);
+                    if (buildingOption == null)
+                    {
+                        continue;
+                    }
                     buildingOption.Reinitialize(team, teamBuildingContext, townBuildingContext, buildPlan, building,
                         false);
                     optionsToAddTo.Add(buildingOption);
