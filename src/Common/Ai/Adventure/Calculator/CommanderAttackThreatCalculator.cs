@@ -25,6 +25,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
         public void Reinitialize(ICommanderState commander, IMapEntity mapEntityToAttack)
         {
             _attackingCommander = commander;
+            _defendingCommander = null;
             var threatPayload = _entityDefenseDecisionInput.Get(commander, mapEntityToAttack);
             _threatLevel = threatPayload.HighestThreat;
         }
