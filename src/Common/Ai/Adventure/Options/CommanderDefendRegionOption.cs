@@ -148,14 +148,15 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                             continue;
                         
                         var threat = input.CommanderThreatLevel.Get(Commander, enemy).Threat;
-                        // score keeps the last value computed, not the highest, and that value
-                        // feeds the final score.
+                        // score keeps the last value computed; the highest is tracked separately
+                        // and feeds the final score.
                         score = ThreatScore(threat);
                         if (score > enemyScoreHighest)
                         {
                             HighValuePosition = enemy.Position;
                             hasFoundCandidate = true;
                             enemyScoreHighest = score;
+                            highestScore = score;
                         }
                     }
                 }
@@ -164,7 +165,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     return UtilityCalculation.ThrowAway;
 
                 var calc = TakeCalculation();
-                calc.Score = score.ClampBetween(AiUtilityScore.Never, AiUtilityScore.Always);
+                calc.Score = highestScore.ClampBetween(AiUtilityScore.Never, AiUtilityScore.Always);
                 calc.Multiplier = 1.5f;
                 
                 return calc;
