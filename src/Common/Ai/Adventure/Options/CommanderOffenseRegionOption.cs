@@ -292,8 +292,10 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             
             var path = input.NearestSafeRegionPath.Get(Commander, cr, Region, HighValuePosition);
             
-            // Assumes the path is non-null here, unlike the null check in "Avoid if path is
+            // A missing path counts as not close, matching the null check in "Avoid if path is
             // dangerous".
+            if (path.Path == null)
+                return false;
             var distanceCheck = path.Path.Count(p => !p.Region.IsDoorRegion) - 1;
             return distanceCheck <= 1;
         }
