@@ -101,9 +101,11 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     var armyGainData = input.ArmyRecruitment.Get(_targetCommander, _givingCommander);
                     if (!armyGainData.FoundNewArmy || !input.CanGiveTroopsAway(_givingCommander))
                         Blackboard.RemoveObject(muleTarget);
+
+                    return UtilityCalculation.ThrowAway;
                 }
 
-                return UtilityCalculation.ThrowAway;
+                return UtilityCalculation.Indifferent;
             });
 
             // Scores by how much the giver's own troops, taken as potential members, are needed.
