@@ -124,10 +124,10 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 var currentTurn = input.AdventureFacade.Teams.CurrentTurn;
                 var turnSelected = currentBuildPlansForTeam.TryGetValue(_townOrSettlement.Id, out var buildPlan) ? buildPlan.TurnSelected : currentTurn;
                 
-                // This overwrites every multiplier set above. At turn 10 with a plan chosen on
-                // turn 4 the result is 0.5 + 7/10 = 1.2; with no plan it is 0.5 + 1/10 = 0.6. Turn
+                // This scales every multiplier set above. At turn 10 with a plan chosen on
+                // turn 4 the factor is 0.5 + 7/10 = 1.2; with no plan it is 0.5 + 1/10 = 0.6. Turn
                 // 0 divides by zero.
-                calculation.Multiplier = 0.5f + ((currentTurn + 1 - turnSelected) / (float)currentTurn);
+                calculation.Multiplier *= 0.5f + ((currentTurn + 1 - turnSelected) / (float)currentTurn);
                 
                 return calculation;
             });
