@@ -126,7 +126,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 // Example: currentTurn 20 and plan selected at turn 10 gives 0.5 + 11/20 = 1.05.
                 // With no plan for this place, the selected turn is the current turn: 0.5 + 1/20 =
                 // 0.55.
-                rtn.Multiplier = 0.5f + (((currentTurn + 1) - turnWeCameUpWithBuildPlan) / (float)currentTurn);
+                rtn.Multiplier *= 0.5f + (((currentTurn + 1) - turnWeCameUpWithBuildPlan) / (float)currentTurn);
 
                 return rtn;
             });
