@@ -83,7 +83,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
                     // Income per turn once the building stands, counting an upgrade only by its
                     // gain over the current level.
-                    var smoothedPositiveSurplus = currentProduction + incomeOfThisBuilding;
+                    var smoothedPositiveSurplus = Mathf.Max(1, currentProduction + incomeOfThisBuilding);
 
                     // Integer division; with a need of 20, production 2 and a building adding 3,
                     // this is 20/5 = 4 plus the size term.
