@@ -80,7 +80,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                         }
                     }
 
-                    var smoothedPositiveSurplus = currentProduction + incomeOfThisBuilding;
+                    var smoothedPositiveSurplus = Mathf.Max(1, currentProduction + incomeOfThisBuilding);
 
                     // Integer division; with a need of 20, production 2 and a building adding 3,
                     // this is 20/5 = 4 plus the size term.
