@@ -77,13 +77,12 @@ namespace SongsOfConquest.Common.Ai.Adventure
         public void ClearRecruitment(CommanderRecruitArmyBlackboardObject recruitment)
         {
             var commander = _adventureFacade.Commanders.Get(recruitment.CommanderId);
-            // A missing commander leaves the blackboard object in place, since the team needed to
-            // remove the budget entry cannot be found.
-            if (commander == null) return;
+            // For a commander removed from the game, the team is the one holding the budget entry.
+            var team = commander != null
+                ? _adventureFacade.Teams.Get(commander.TeamId)
+                : _adventureFacade.Teams.All.FirstOrDefault(t => _budget.TryGet(t, recruitment.BudgetEntryId, out _));
 
-            var team = _adventureFacade.Teams.Get(commander.TeamId);
-
-            if (recruitment.HasBudgetEntry)
+            if (recruitment.HasBudgetEntry && team != null)
             {
                 _budget.Remove(team, recruitment.BudgetEntryId);
             }
