@@ -43,7 +43,7 @@ namespace SongsOfConquest.Common.Ai
 
         /// <summary>
         /// A Blocker or TownWallGate is passable unless its location reports being blocked for the
-        /// looking team. A Gate passes only when its gate component has isBarrier set. Any other
+        /// looking team. A Gate passes unless it is a barrier whose status is Locked. Any other
         /// door type, or an entity lacking the expected components, counts as passable.
         /// </summary>
         public static bool IsPassable( this ICommonAdventureFacade facade, Door door, int lookingTeamId )
@@ -63,7 +63,7 @@ namespace SongsOfConquest.Common.Ai
 
                 if( entity.TryGetComponent<IMagicGateCommonComponent>( out var clientSideMagicGateComponent ) )
                 {
-                    return clientSideMagicGateComponent.isBarrier;
+                    return !( clientSideMagicGateComponent.isBarrier && clientSideMagicGateComponent.GetStatus() == MagicGateStatus.Locked );
                 }
             }
             else if( door.DoorType is DoorType.TownWallGate )
