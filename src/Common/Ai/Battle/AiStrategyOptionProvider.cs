@@ -85,6 +85,7 @@ namespace SongsOfConquest.Common.Ai.Battle {
                     return; // Already added it
                 }
                 Blackboard.AddObject(new IsSiegeDefenderBlackboardObject(commander.TeamId, false, _battleFacade.Queue.CurrentRound));
+                return;
             }
 
             // The defending team in a siege reaches this line on every call, so its option is
