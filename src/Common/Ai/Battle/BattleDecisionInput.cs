@@ -59,10 +59,10 @@ namespace SongsOfConquest.Common.Ai.Battle
         private IFactionLookup _factionLookup;
 
         /// <summary>
-        /// Multiplying a tile offset by this flips it left to right and zeroes the vertical part,
-        /// so (2, 1) becomes (-2, 0).
+        /// Multiplying a tile offset by this flips it left to right and keeps the vertical part,
+        /// so (2, 1) becomes (-2, 1).
         /// </summary>
-        private readonly Vector2Int _xInverter = new Vector2Int(-1, 0);
+        private readonly Vector2Int _xInverter = new Vector2Int(-1, 1);
 
         public void Dispose()
         {
@@ -396,7 +396,7 @@ namespace SongsOfConquest.Common.Ai.Battle
             List<Vector2Int> relativeTargetTiles = spellDefinition.GetHighestAvailableTier(castingCommander)
                 .RelativeTargetTiles;
             // Tile offsets are kept in the attacker's facing, so for the defender they are
-            // mirrored on x. The mirror also drops any y component.
+            // mirrored on x. The mirror keeps the y component.
             if (castingCommander != BattleFacade.Commanders.Defender)
                 return relativeTargetTiles;
             return relativeTargetTiles.Select(v2i => v2i * _xInverter).ToList();
