@@ -79,9 +79,11 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 return false;
             }
 
-            // Only the first candidate's value is checked against the threshold, in the order
-            // returned by GetAllRangedEnemiesOf. The same ordered list is then passed on as the
+            // Candidates are ordered by troop value, highest first. The highest value is checked
+            // against the threshold, and the same ordered list is then passed on as the
             // target priority.
+            potentialTargets.Sort((a, b) =>
+                FactionLookup.GetTroopValue(b.Reference).CompareTo(FactionLookup.GetTroopValue(a.Reference)));
             _highestTroopValue = FactionLookup.GetTroopValue(potentialTargets[0].Reference);
             if (_highestTroopValue < MinTroopValueForNormalCast)
             {
