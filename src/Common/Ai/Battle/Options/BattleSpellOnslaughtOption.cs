@@ -128,8 +128,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 foreach (IBattleTroopState enemy in attackableEnemies)
                 {
-                    // Each enemy of an adjacent pair adds the troop again, so one troop can appear
-                    // in the list several times.
+                    // One adjacent pair is enough; the troop is added once and the search stops.
                     bool hitTwoTargets = attackableEnemies
                         .Exists(t =>
                             t != enemy && BattleFacade.Level.AreTraversableNeighbors(t.Position, enemy.Position));
@@ -137,6 +136,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                     if (hitTwoTargets)
                     {
                         potentialTargets.Add(alliedTroop);
+                        break;
                     }
                 }
             }
