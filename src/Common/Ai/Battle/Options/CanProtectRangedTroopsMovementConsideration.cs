@@ -175,7 +175,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 var perc = 1f;
                 // Each of aggressor, non-Protector, and Charger or Striker takes a quarter off. A
                 // Charger aggressor ends at 0.25.
-                if (targets.AggressorData.IsAggressor)
+                if (targets.AggressorData != null && targets.AggressorData.IsAggressor)
                     perc -= 0.25f;
                 if (targets.TroopRole != TroopRole.Protector)
                     perc -= 0.25f;
