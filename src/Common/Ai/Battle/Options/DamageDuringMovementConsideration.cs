@@ -39,7 +39,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 
                 // Aggressors discount map-entity damage, but only after the lethal check, so the
                 // discount can never save a path that would be fatal.
-                if (mapEntityDamage > 0 && targets.AggressorData.IsAggressor)
+                if (mapEntityDamage > 0 && targets.AggressorData != null && targets.AggressorData.IsAggressor)
                 {
                     mapEntityDamage = Mathf.RoundToInt((float)mapEntityDamage * CalcModifier(targets));
                     totalDamage = damage + mapEntityDamage;
