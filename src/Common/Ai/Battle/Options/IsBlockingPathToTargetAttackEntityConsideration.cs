@@ -105,7 +105,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                             }
                             // If the destination is not on the blocker-ignoring path, this
                             // teammate is judged not blocked.
-                            if (teammateStepSkippedfromNormalPath == -1) { return false; }
+                            if (teammateStepSkippedfromNormalPath == -1) { continue; }
                             teammateStepsToTarget -= teammateStepSkippedfromNormalPath;
                             
                             int RemainingMovement = movement - actingTroopStepSkippedFromNormalPath;
