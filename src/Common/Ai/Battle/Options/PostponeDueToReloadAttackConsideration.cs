@@ -39,7 +39,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 }
                 
                 var isWithinDeadlyRange = input.BattleFacade.Troops.GetIsWithinDeadlyRange(context.ActingTroop,
-                    context.MoveToPosition.Value,
+                    context.MoveToPosition ?? context.ActingTroop.Position,
                     context.TargetTroop.Position,
                     DamageType.Ranged);
 
