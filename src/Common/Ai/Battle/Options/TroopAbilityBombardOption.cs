@@ -116,10 +116,10 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                                 var colleteralDamage = preview.Damage;
                                 if (preview.SizeAfter == 0)
                                 {
-                                    // Subtracting the penalty from the damage and then clamping at
-                                    // zero means a killed friendly stack can end up adding
-                                    // nothing. Example: 30 damage minus 50 gives 0.
-                                    colleteralDamage -= ExtraPenaltyPerKilledFriendlyStack;
+                                    // Adding the penalty to the damage makes a killed friendly
+                                    // stack cost more than the damage alone. Example: 30 damage
+                                    // plus 50 gives 80.
+                                    colleteralDamage += ExtraPenaltyPerKilledFriendlyStack;
                                 }
 
                                 damageToFriendlies += Math.Max(0, colleteralDamage);
