@@ -91,9 +91,9 @@ namespace SongsOfConquest.Common.Ai.Battle
             
             float totalScore = attackerScore + defenderScore;
             // Each modifier is the opponent's share of the total; e.g. scores 30 and 70 give the
-            // attacker 0.7 and the defender 0.3. If both scores are 0 the division yields NaN.
-            float attackerModifier = 1f - attackerScore / totalScore;
-            float defenderModifier = 1f - defenderScore / totalScore;
+            // attacker 0.7 and the defender 0.3. If both scores are 0 each side gets an even 0.5.
+            float attackerModifier = totalScore > 0f ? 1f - attackerScore / totalScore : 0.5f;
+            float defenderModifier = totalScore > 0f ? 1f - defenderScore / totalScore : 0.5f;
 
             // An attacker facing a much stronger force (opponent share above 0.65) is still made
             // aggressor in a siege.
