@@ -60,14 +60,11 @@ namespace SongsOfConquest.Common.Ai
                     continue;
                 }
 
-                // A teleport already seen is still followed only when it stands in the room now
-                // being searched.
-                if (!alreadyCheckedTeleports.Add(teleport.Id))
+                // A teleport is followed only when it stands in the room now being searched.
+                alreadyCheckedTeleports.Add(teleport.Id);
+                if (_aiTerrain.GetRegion(teleport.Position)?.Room.Id != roomId)
                 {
-                    if (_aiTerrain.GetRegion(teleport.Position)?.Room.Id != roomId)
-                    {
-                        continue;
-                    }
+                    continue;
                 }
 
                 if (teleport.GetComponent<ITeleportComponent>().TryGetTargetPosition(out var targetPosition))
