@@ -168,7 +168,7 @@ namespace SongsOfConquest.Common.Ai
                 }
             }
             
-            return new Data(highestScore,highestScoredEntity);
+            return new Data(highestScoredEntity != null ? highestScore : 0f, highestScoredEntity);
         }
 
         /// <summary>
