@@ -108,6 +108,12 @@ namespace SongsOfConquest.Common.Battle
                     path.RemoveRange(0, chunk.Count - 1);
                 }
 
+                // A charge that stops on a trigger leaves no further chunk to fire it, so it fires here.
+                if (chunk.Count > 1 && _triggerSystem.CanTrigger(actor.Id, path[0]))
+                {
+                    Add(_triggerSystem.CreateTriggerRequest(actor.Id, path[0], chunk[0]));
+                }
+
                 // Runs once after all chunks, so position-based effects are refreshed for the
                 // final hex only.
                 Add(new UpdateBattlePositionBacteriasCommand.Request(request.TroopId));
