@@ -353,7 +353,7 @@ namespace SongsOfConquest.Common.Battle.Facade
         }
 
         public IEnumerable<IBattleTroopState> AllAttackableEnemiesFromCurrentPosition(IBattleTroopState attacker, bool fakeFreshTurn = false) =>
-            AllAttackableEnemiesFromPosition(attacker, attacker.Position);
+            AllAttackableEnemiesFromPosition(attacker, attacker.Position, fakeFreshTurn);
         
         /// <summary>
         /// Melee targets take priority. Ranged targets are returned only when no troop can be
