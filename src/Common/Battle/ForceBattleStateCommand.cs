@@ -54,7 +54,7 @@ namespace SongsOfConquest.Common.Battle
             /// <summary>
             /// Load and save both use this one path, so each save overwrites the previous one.
             /// </summary>
-            private static readonly FileSystemPath Path = FileSystemPath.ForPrimaryUser("BattleState/battlexma-xxx.battlestate", FileAccess.Read);
+            private static readonly FileSystemPath Path = FileSystemPath.ForPrimaryUser("BattleState/battlexma-xxx.battlestate", FileAccess.ReadWrite);
 
             protected override void BuildResponse(Request request, int clientID)
             {
