@@ -87,6 +87,11 @@ namespace SongsOfConquest.Common.Battle
                     path.RemoveRange(0, brokenPath.Count - 1);
                 }
 
+                if (!isFirstPart && _triggerSystem.CanTrigger(troopState.Id, path[0]))
+                {
+                    Add(_triggerSystem.CreateTriggerRequest(troopState.Id, path[0], brokenPath[0]));
+                }
+
                 Add(new UpdateBattlePositionBacteriasCommand.Request(request.TargetTroopId));
             }
 
