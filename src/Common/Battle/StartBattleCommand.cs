@@ -72,7 +72,7 @@ namespace SongsOfConquest.Common.Battle
                 }
 
                 // Clients that control no local team, such as observers, see no prompt.
-                if (_adventureFacade.Teams.LocalTeamInControl == null)
+                if (_adventureFacade == null || _adventureFacade.Teams.LocalTeamInControl == null)
                 {
                     return;
                 }
