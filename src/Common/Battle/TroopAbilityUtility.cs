@@ -48,7 +48,7 @@ namespace SongsOfConquest.Common.Battle
             {
                 return false;
             }
-            if (!IsValidTargetForAbility(troop, ability, targetPosition))
+            if (!IsValidTargetForAbility(troop, position, ability, targetPosition))
             {
                 return false;
             }
