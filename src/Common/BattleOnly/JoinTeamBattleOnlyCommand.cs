@@ -73,6 +73,11 @@ namespace SongsOfConquest.Common.BattleOnly
             
             protected override void Build(Request request, int clientID)
             {
+                if (_facade.GetTeamState(request.TeamId) == null)
+                {
+                    return;
+                }
+
                 //sets the team name based on the nickname
                 _facade.NetworkTeamManager.SetName(request.TeamId, request.Nickname);
                 
