@@ -33,6 +33,10 @@ namespace SongsOfConquest.Common.BattleOnly
                 foreach (var placementDefinition in request.Placements)
                 {
                     var troopState = _facade.GetTroop(placementDefinition.TroopId);
+                    if (troopState == null)
+                    {
+                        continue;
+                    }
                     var team = _facade.GetTeamState(troopState.TeamId);
 
                     if (!_facade.IsClientInTeam(troopState.TeamId, clientID) &&
