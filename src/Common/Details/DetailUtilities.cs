@@ -147,8 +147,8 @@ namespace SongsOfConquest.Common.Details
             }
         }
         /// <summary>
-        /// Concatenates the descriptions without a separator. Each one has its trailing newlines
-        /// trimmed, so consecutive entries run together unless their own text separates them.
+        /// Joins the non-empty descriptions with a line break. Each one has its trailing newlines
+        /// trimmed, so the added break keeps consecutive entries on separate lines.
         /// </summary>
         public static string GetBacteriaDescriptions(this List<IDetails> bacterias, ILocalizationHandler loc, bool hasDifferentDurations)
         {
@@ -156,7 +156,12 @@ namespace SongsOfConquest.Common.Details
             for (int i = 0; i < bacterias.Count; i++)
             {
                 IDetails current = bacterias[i];
-                description += current.GetBacteriaDescription(loc, hasDifferentDurations);
+                string part = current.GetBacteriaDescription(loc, hasDifferentDurations);
+                if (!string.IsNullOrEmpty(description) && !string.IsNullOrEmpty(part))
+                {
+                    description += "\n";
+                }
+                description += part;
             }
             return description;
         }
