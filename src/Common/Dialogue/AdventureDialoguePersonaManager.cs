@@ -141,13 +141,15 @@ namespace SongsOfConquest.Common.Dialogue
 
         /// <summary>
         /// Candidates are filtered on GetIsEmpty() being true, unlike GetNearestCommander, which
-        /// requires it to be false. Distance is straight-line in tile units; ties keep the first
-        /// commander in All order. Returns null when no candidate exists.
+        /// requires it to be false, and must be outside the commander's partnership. Distance is
+        /// straight-line in tile units; ties keep the first commander in All order. Returns null
+        /// when no candidate exists.
         /// </summary>
         private ICommanderState GetNearestHostile(int commanderId)
         {
-            var commanderPosition = _facade.Commanders.Get(commanderId).Position;
-            return _facade.Commanders.All.Where(x => x.IsAlive && x.GetIsEmpty() && x.Id != commanderId).OrderBy(x => Vector2Int.Distance(commanderPosition, x.Position)).FirstOrDefault();
+            var commander = _facade.Commanders.Get(commanderId);
+            var commanderPosition = commander.Position;
+            return _facade.Commanders.All.Where(x => x.IsAlive && x.GetIsEmpty() && x.Id != commanderId && !_facade.Teams.IsInPartnership(commander.TeamId, x.TeamId)).OrderBy(x => Vector2Int.Distance(commanderPosition, x.Position)).FirstOrDefault();
         }
 
         private Async<PersonaInformationPayload> GetFromStoryActor(IMapEntity mapEntity)
