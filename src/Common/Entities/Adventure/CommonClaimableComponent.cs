@@ -176,7 +176,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         /// <summary>
         /// Partners pass through without interacting; every other team interacts so it can claim.
         /// </summary>
-        public virtual MapEntityValidationResult CanInteract(int interactorId)
+        public override MapEntityValidationResult CanInteract(int interactorId)
         {
             var commander = AdventureFacade.Commanders.Get(interactorId);
             var validationResult = new MapEntityValidationResult()

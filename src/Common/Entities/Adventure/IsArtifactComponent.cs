@@ -92,7 +92,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
     {
         public ArtifactTypes Artifact => OverridableData.Artifact;
 
-        public MapEntityValidationResult CanInteract(int interactorId)
+        public override MapEntityValidationResult CanInteract(int interactorId)
         {
             return OverridableData.InteractionRestriction.CanInteract(
                 interactorId,
