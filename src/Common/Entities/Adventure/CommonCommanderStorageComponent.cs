@@ -47,12 +47,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
             var commander = AdventureFacade.Commanders.Get(interactorId);
             // Interaction is offered only when the slot is empty and the interactor's team holds
-            // the claim while the status is anything but Claimed. Otherwise the structure is
+            // the claim while the status is Claimed. Otherwise the structure is
             // passed through.
             if (!HasStoredCommander && 
                 commander != null && 
                 Entity.TryGetComponent<IClaimableComponent>(out var claimable) && 
-                claimable.Status != MapEntityClaimState.Claimed &&
+                claimable.Status == MapEntityClaimState.Claimed &&
                 commander.TeamId == claimable.ClaimedTeamId)
             {
                 validationResult.Result = MapEntityValidationResult.ResultType.InteractAndProceed;
