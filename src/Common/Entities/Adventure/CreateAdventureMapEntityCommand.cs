@@ -70,9 +70,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
             protected override ValidationResult Validate(CreateAdventureMapEntityCommand.Request request, int clientID, ValidationInfo info)
             {
                 // Occupancy is checked per team, so the same tile can pass for one team id and
-                // fail for another. Blocking points are tested as given, without adding Position
-                // to them.
-                bool hasBlockingPointOnOccupiedSpace = request.LocalBlockingPoints != null && request.LocalBlockingPoints.Any(blockingPoint => this._adventureFacade.MapEntities.ExistsAt(request.OwningTeamId, blockingPoint));
+                // fail for another. Blocking points are offsets and are tested at Position plus
+                // each offset.
+                bool hasBlockingPointOnOccupiedSpace = request.LocalBlockingPoints != null && request.LocalBlockingPoints.Any(blockingPoint => this._adventureFacade.MapEntities.ExistsAt(request.OwningTeamId, request.Position + blockingPoint));
                 bool hasMainPositionOnOccupiedSpace = this._adventureFacade.MapEntities.ExistsAt(request.OwningTeamId, request.Position);
 
                 if (hasBlockingPointOnOccupiedSpace || hasMainPositionOnOccupiedSpace)
