@@ -80,6 +80,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 // sound.
                 _currentStatus = _overridableData.status;
                 _editorEntity.OnEntityChanged += HandleEditorChange;
+                HandleStatusChanged(_overridableData.status);
             }
         }
 
