@@ -83,6 +83,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
               if (ballistasLost != ballistasProvided)
                 garrisonLost = false;
             }
+            else
+            {
+              garrisonLost = false;
+            }
           }
           
           // We now take the reference values from the garrison, expecting the commander had the same garrison
@@ -90,7 +94,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
           {
             // We now find the matching troop in the casualties
             var (casualty, casualtyIndex) = FindTroopInCasualties(casualtiesLeft, troopRef);
-            // A troop type missing from the casualties leaves garrisonLost unchanged.
+            // A troop type missing from the casualties was not lost, so neither was the garrison.
             if (casualtyIndex != -1)
             {
               // No standing troops should die beyond the garrison ordained amount
@@ -105,6 +109,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
               // We add the loss from the garrison and casualties
               if (troopsLost > 0)
                 casualtiesToSendInResponse.Add(new TroopReference(troopRef, troopsLost));
+            }
+            else
+            {
+              garrisonLost = false;
             }
           }
           
