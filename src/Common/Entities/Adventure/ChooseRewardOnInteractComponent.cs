@@ -31,7 +31,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 Reward = _reward.Copy(),
                 Penalty = _penalty.Copy(),
                 DestroyOnInteract = _destroyOnInteract,
-                InteractionRestriction = _interactionRestriction,
+                InteractionRestriction = JsonUtility.FromJson<InteractionRestriction>(JsonUtility.ToJson(_interactionRestriction)),
             };
         }
 

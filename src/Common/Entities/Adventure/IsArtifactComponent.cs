@@ -65,9 +65,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
             }
             
             overridableData.Artifact = artifact;
-            // The restriction instance is assigned, not copied, so every overridable data made by
-            // this blueprint shares one InteractionRestriction object.
-            overridableData.InteractionRestriction = _interactionRestriction;
+            // The restriction is copied, so each overridable data made by this blueprint has its
+            // own InteractionRestriction object.
+            overridableData.InteractionRestriction = JsonUtility.FromJson<InteractionRestriction>(JsonUtility.ToJson(_interactionRestriction));
             return overridableData;
         }
 

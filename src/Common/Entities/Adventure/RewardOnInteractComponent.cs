@@ -14,7 +14,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
         // SERIALIZED FIELDS
         [SerializeField] private RandomSeedType _randomSeedType;
         /// <summary>
-        /// This instance is passed into the overridable data without a copy, unlike the reward,
+        /// This instance is passed into the overridable data as a copy, like the reward,
         /// penalty and cost.
         /// </summary>
         [SerializeField] private InteractionRestriction _interactionRestriction = new ();
@@ -38,7 +38,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 Penalty = _penalty.Copy(),
                 RewardCost = _rewardCost.Copy(),
                 InteractionEffect = _interactionEffect,
-                InteractionRestriction = _interactionRestriction,
+                InteractionRestriction = JsonUtility.FromJson<InteractionRestriction>(JsonUtility.ToJson(_interactionRestriction)),
                 LocalizationKey = _localizationKey
             };
 
