@@ -20,6 +20,11 @@ namespace SongsOfConquest.Common.Entities
             // Cast throws if any component is not a client component.
             if (!CanInteract(interactorId, out validations)) return false;
 
+            // The cost is taken before any component runs, so a visit recorded during the
+            // interaction does not change it.
+            var spendsMovement = TryGetInteractingCommander(interactorId, out var interactor) && !interactor.FreeInteraction;
+            var interactionCost = spendsMovement ? GetInteractionCost(interactor.Id) : 0;
+
             foreach (var component in GetSortedComponents().Cast<IClientMapEntityComponent>().ToArray())
             {
                 // Each component is asked again so that only the ones allowed up to the first stop
@@ -33,11 +38,10 @@ namespace SongsOfConquest.Common.Entities
                 if (shouldStop) break;
             }
 
-            // Movement is spent after the components have run. GetInteractionCost is worked out at
-            // that point, so a component that has already marked the object visited makes the cost
-            // 0.
-            if (TryGetInteractingCommander(interactorId, out var interactor) && !interactor.FreeInteraction)
-                _adventureFacade.Commands.DecreaseMovement(interactor.Id, GetInteractionCost(interactor.Id));
+            // Movement is spent after the components have run, using the cost worked out before
+            // they ran.
+            if (spendsMovement)
+                _adventureFacade.Commands.DecreaseMovement(interactor.Id, interactionCost);
             
             return true;
         }

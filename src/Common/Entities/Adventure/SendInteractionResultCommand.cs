@@ -84,11 +84,14 @@ namespace SongsOfConquest.Common.Entities.Adventure
                                 
                 IServerMapEntityComponent component = mapEntity.GetComponent(Type.GetType(request.ComponentTypeName)) as IServerMapEntityComponent;
                 IMapEntityResult result = _serializer.Deserialize<IMapEntityResult> (request.ResultJson);
+                // The cost is taken before the result is handled, so a visit or claim it records
+                // does not change it.
+                float interactionCost = component.GetInteractionCost(commanderState.Id);
                 component.HandleInteractResult (request.InteractorId, result);
                 
                 if (teamState.IsAiPlayer ())
                 {
-                    Add (new DecreaseCommanderMovementCommand.Request(commanderState.Id, component.GetInteractionCost(commanderState.Id)));
+                    Add (new DecreaseCommanderMovementCommand.Request(commanderState.Id, interactionCost));
                 }
             }
         }
