@@ -92,6 +92,7 @@ namespace SongsOfConquest.Common.Entities
             if (OverridableData == null)
                 return;
             OverridableData.LocalInteractionPoints = ComponentShape.GetShape(type);
+            _cachedCalculatedPositions = null;
         }
 
         public bool IsEnabled => OverridableData.Status.IsEnabled;
