@@ -137,8 +137,7 @@ namespace SongsOfConquest.Common.Entities
                 return _noBlockingPoints;
             }
 
-            // The cache is keyed only on the entity position, so a shape change made through
-            // SetShape is not seen until the entity moves.
+            // The cache is keyed only on the entity position; SetShape clears it.
             if (_cachedCalculatedPositions != null && _cachedCalculatedPositionOrigin == Entity.Position)
             {
                 return _cachedCalculatedPositions;
@@ -203,8 +202,10 @@ namespace SongsOfConquest.Common.Entities
 
         public void SetShape(ComponentShape.Type type)
         {
-            // The cached size and cached points are not reset here.
+            // The cached size and cached points are reset here.
             OverridableData.LocalBlockingPoints = ComponentShape.GetShape(type);
+            _size = new Vector2Int(-1, -1);
+            _cachedCalculatedPositions = null;
         }
 
         public Vector2Int CalculateWorldEntrance()
