@@ -186,7 +186,8 @@ namespace SongsOfConquest.Common
                 return Array.Empty<byte>();
             }
 
-            ICommonAdventureFacade facade = game.isHosting
+            bool useServer = game.server != null && (game.isHosting || game.client == null);
+            ICommonAdventureFacade facade = useServer
                 ? game.server.Context.GetInstance<ICommonAdventureFacade>()
                 : game.client.Context.GetInstance<ICommonAdventureFacade>();
 
@@ -196,7 +197,7 @@ namespace SongsOfConquest.Common
             }
 
             string json = facade.Serialize();
-            if (game.isHosting)
+            if (useServer)
             {
                 // The result is discarded, so this line stores nothing in the save.
                 game.server.Context.GetInstance<IBlackboard>();
