@@ -166,8 +166,8 @@ namespace SongsOfConquest.Common.Gamestate.Commander
             _movement = other.Movement.OriginalValue;
             _viewRadius = other.ViewRadius.OriginalValue;
             _command = other.Command.OriginalValue;
-            // Woodcutter radius and town portal level are not copied; they keep the values they
-            // already have.
+            _woodcutterRadius = other.WoodcutterRadius.OriginalValue;
+            _townPortalLevel = other.TownPortalLevel.OriginalValue;
             _spellDamagePowerPercent = other.SpellDamagePowerPercent.OriginalValue;
             _pillageBonusPercent = other.PillageBonusPercent.OriginalValue;
             _xpMultiplier = other.XpMultiplier.OriginalValue;

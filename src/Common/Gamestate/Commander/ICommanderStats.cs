@@ -14,6 +14,8 @@ namespace SongsOfConquest.Common.Gamestate.Commander {
         IModifiableStats<float> Movement { get; }
         IModifiableStats<float> ViewRadius { get; }
         IModifiableStats<int> Command { get; }
+        IModifiableStats<int> WoodcutterRadius { get; }
+        IModifiableStats<int> TownPortalLevel { get; }
         IModifiableStats<int> SpellDamagePowerPercent { get; }
         IModifiableStats<int> PillageBonusPercent { get; }
         IModifiableStats<int> XpMultiplier { get; }
