@@ -151,8 +151,8 @@ namespace SongsOfConquest.Common.Gamestate.Faction
 					unitDefinition = entry.Vanilla;
 					break;
 				}
-			    // A null Upgraded entry throws here, so every entry is expected to have one.
-			    if (entry.Upgraded.Id == id)
+			    // Entries without an Upgraded tier are skipped here.
+			    if (entry.Upgraded != null && entry.Upgraded.Id == id)
 			    {
 				    unitDefinition = entry.Upgraded;
 				    break;
