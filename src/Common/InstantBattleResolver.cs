@@ -156,7 +156,7 @@ namespace SongsOfConquest.Common
                 out var defenderWillWin);
             
             _threatLevelUtility.ProbabilityToWin(defenderPerceivedThreatLevel.threatLevel,
-                defenderDifficulty, attackerPerceivedThreatLevel.threatLevel, attackerDifficulty,
+                attackerDifficulty, attackerPerceivedThreatLevel.threatLevel, defenderDifficulty,
                 out var attackerWillWin);
 
          // A predicted win forces total loss on the other side and caps the winner below total
@@ -258,7 +258,7 @@ namespace SongsOfConquest.Common
             while (healthToRemove > 0)
             {
                 var didWork = false;
-                for (var i = 0; i < lossList.Length; i++)
+                for (var i = 0; i < lossList.Length && healthToRemove > 0; i++)
                 {
                     var lossObject = lossList[i];
                     if (lossObject.size > 0)
