@@ -21,6 +21,7 @@ namespace SongsOfConquest.Common.Lobby.Commands {
 				}
 				var teamClientId = _facade.GetClientForTeam(request.TeamId);
 				if (_facade.IsHosting
+					&& (clientID == _facade.LocalClientId || info.isServerCreatedRequest)
 					&& !_facade.LocalIsReady
 					&& teamClientId >= 0
 					&& teamClientId != _facade.LocalClientId) {
