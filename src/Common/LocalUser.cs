@@ -35,6 +35,7 @@ namespace SongsOfConquest.Common
             _allowFetchingVipData = clientSettings.AllowVIP;
             _gameConfig.OnChanged += Reload;
             _platformManager.OnUserEvent += OnPlatformUserEvent;
+            Reload();
         }
 
         public void Dispose()
