@@ -163,13 +163,13 @@ namespace SongsOfConquest.Common.Map.Cache
                 var elevation = GetElevation(point);
 
                 var travelCost = CalculateTravelCost(point, PathfinderCacheType.Default);
-                // Static and entity passes set canEndMoveAt to true; the dynamic pass comes last
+                // Static and entity passes read occupancy from the dynamic cache; the dynamic pass comes last
                 // so a tile that is both static-dirty and occupied ends up false.
                 _defaultPathfinderCache.Array[i] = new CachePoint()
                 {
                     travelCost = travelCost,
                     elevation = elevation,
-                    canEndMoveAt = true
+                    canEndMoveAt = !_dynamicCache.HasAt(point)
                 };
 
                 var ignoreTravelCost = CalculateTravelCost(point, PathfinderCacheType.IgnoreDestroyItems);
@@ -177,7 +177,7 @@ namespace SongsOfConquest.Common.Map.Cache
                 {
                     travelCost = ignoreTravelCost,
                     elevation = elevation,
-                    canEndMoveAt = true
+                    canEndMoveAt = !_dynamicCache.HasAt(point)
                 };
 
                 _shouldRebuildCache = true;
@@ -194,7 +194,7 @@ namespace SongsOfConquest.Common.Map.Cache
                 {
                     travelCost = travelCost,
                     elevation = elevation,
-                    canEndMoveAt = true
+                    canEndMoveAt = !_dynamicCache.HasAt(point)
                 };
 
                 var ignoreTravelCost = CalculateTravelCost(point, PathfinderCacheType.IgnoreDestroyItems);
@@ -202,7 +202,7 @@ namespace SongsOfConquest.Common.Map.Cache
                 {
                     travelCost = ignoreTravelCost,
                     elevation = elevation,
-                    canEndMoveAt = true
+                    canEndMoveAt = !_dynamicCache.HasAt(point)
                 };
 
                 _shouldRebuildCache = true;
