@@ -136,7 +136,7 @@ namespace SongsOfConquest.Common.Map
 
 			// The seed offset shifts the opposite way to Crop, so existing tiles keep their world
 			// seed.
-			map.Metadata.SeedOffset -= new Vector2Int(padding, padding);
+			map.Metadata.SeedOffset -= new Vector2Int((newWidth - sourceWidth) / 2, (newHeight - sourceHeight) / 2);
 			map.Metadata.Size = new Vector2Int(newWidth, newHeight);
 
 			map.Contents.ThemesArray = PadArray(map.Contents.ThemesArray, sourceWidth, sourceHeight, newWidth, newHeight);
@@ -154,11 +154,10 @@ namespace SongsOfConquest.Common.Map
 			for (var i = 0; i < map.Contents.MapEntities.Count; i++)
 			{
 				var entity = map.Contents.MapEntities[i];
-				// Entities move by the full padding, while PadArray centres by half the size
-				// difference; the two agree only when neither dimension hits the 255 cap. The byte
-				// cast wraps values above 255.
-				var newX = entity.X + padding;
-				var newY = entity.Y + padding;
+				// Entities move by half the size difference, the same offset PadArray uses to
+				// centre the tiles, so they stay on their tiles when a dimension hits the 255 cap.
+				var newX = entity.X + (newWidth - sourceWidth) / 2;
+				var newY = entity.Y + (newHeight - sourceHeight) / 2;
 				entity.X = (byte)newX;
 				entity.Y = (byte)newY;
 			}
