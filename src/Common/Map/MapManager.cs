@@ -260,7 +260,7 @@ namespace SongsOfConquest.Common.Map
             var newVariation = variation + valueToAdd;
             // Clamps the sum to a byte: 250 + 10 gives 255, 3 - 5 gives 0.
             variation = (byte)(newVariation <= 255 ?
-                                   newVariation >= 0 ? variation + valueToAdd : 255 : 0);
+                                   newVariation >= 0 ? variation + valueToAdd : 0 : 255);
             SetVariation(position, variation);
         }
 
@@ -390,7 +390,7 @@ namespace SongsOfConquest.Common.Map
             _decorationChanges.Clear();
 
             // With an empty effects array the queued effects are discarded, not kept for later.
-            if (_effectChanges.Count > 0 && Map.Contents.EffectsArray.Length > 0)
+            if (_effectChanges.Count > 0 && Map.Contents.EffectsArray != null && Map.Contents.EffectsArray.Length > 0)
             {
                 for (int i = 0; i < _effectChanges.Count; i++)
                 {
@@ -404,7 +404,7 @@ namespace SongsOfConquest.Common.Map
             }
             _effectChanges.Clear();
 
-            if (_waterChanges.Count > 0 && Map.Contents.WaterArray.Length > 0)
+            if (_waterChanges.Count > 0 && Map.Contents.WaterArray != null && Map.Contents.WaterArray.Length > 0)
             {
                 for (int i = 0; i < _waterChanges.Count; i++)
                 {
@@ -418,7 +418,8 @@ namespace SongsOfConquest.Common.Map
             }
             _waterChanges.Clear();
 
-            if (_standaloneDecorationChanges.Count > 0 && Map.Contents.StandaloneDecorationsArray.Length > 0)
+            if (_standaloneDecorationChanges.Count > 0 && Map.Contents.StandaloneDecorationsArray != null &&
+                Map.Contents.StandaloneDecorationsArray.Length > 0)
             {
                 for (int i = 0; i < _standaloneDecorationChanges.Count; i++)
                 {
@@ -432,7 +433,7 @@ namespace SongsOfConquest.Common.Map
             }
             _standaloneDecorationChanges.Clear();
 
-            if (_variationChanges.Count > 0 && Map.Contents.VariationsArray.Length > 0)
+            if (_variationChanges.Count > 0 && Map.Contents.VariationsArray != null && Map.Contents.VariationsArray.Length > 0)
             {
                 for (int i = 0; i < _variationChanges.Count; i++)
                 {
