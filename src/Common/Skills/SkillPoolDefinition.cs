@@ -120,7 +120,7 @@ namespace SongsOfConquest.Common.Skills
                 HasRequiredSkills(x.RequiresSkill, x.RequirementType, x.RequiredSkills, obtainedSkills) &&
                 obtainedSkills.Count(y => y.Skill == x.Skill) == 0
                 && !isSkillBanned(x.Skill)
-            ).Select(x => new SkillReference(x.Skill)));
+            ).Select(x => new SkillReference(x.Skill, 1)));
 
             return result;
         }
