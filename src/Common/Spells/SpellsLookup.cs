@@ -40,11 +40,11 @@ namespace SongsOfConquest.Common.Spells
             toReturn.Description.Amount = 1;
             toReturn.Description.Icon = spellDefinition.Icon;
 
-            // Falls back to tier 1 when there is no commander or no tier is available to it. The
-            // lines below read commander members with no null check, so a null commander still
-            // fails further down.
+            // Falls back to tier 1 when there is no commander or no tier is available to it. With
+            // no commander, available skills are left unset and a level 1 caster is used.
             var currentTier = (commander != null && spellDefinition.GetHighestAvailableTier(commander) is var highestAvailableTier && highestAvailableTier != null) ? highestAvailableTier.Tier : 1;
-            toReturn.AvailableSkills = commander.Skills.ToList();
+            if (commander != null)
+                toReturn.AvailableSkills = commander.Skills.ToList();
             toReturn.CurrentTier = currentTier;
 
             // One details entry is added per defined tier, in manifest order, not only tiers up to
@@ -65,11 +65,7 @@ namespace SongsOfConquest.Common.Spells
                 spellTierDetails.MaxTeleportRange = tier.MaxTeleportRange;
 
                 spellTierDetails.BacteriaLookup = _bacteriasLookup;
-                spellTierDetails.CasterInfo = new BacteriaCasterInformation
-                {
-                    ScalingLevel = commander.Level,
-                    SpellDamagePowerPercent = commander.Stats.SpellDamagePowerPercent.GetValue()
-                };
+                spellTierDetails.CasterInfo = CreateCasterInfo(commander);
 
                 if (tier.EffectType == SpellEffectType.AddBacteria)
                 {
@@ -98,19 +94,11 @@ namespace SongsOfConquest.Common.Spells
                             }
 
                             previousDuration = bacteriaDuration;
-                            spellTierDetails.Bacterias.Add(_bacteriasLookup.GetDetails(bacteria.BacteriaType, bacteriaDuration.Type, bacteriaDuration.Duration, new BacteriaCasterInformation
-                            {
-                                ScalingLevel = commander.Level,
-                                SpellDamagePowerPercent = commander.Stats.SpellDamagePowerPercent.GetValue()
-                            }));
+                            spellTierDetails.Bacterias.Add(_bacteriasLookup.GetDetails(bacteria.BacteriaType, bacteriaDuration.Type, bacteriaDuration.Duration, CreateCasterInfo(commander)));
                         }
                         break;
                     case SpellEffectType.Summon:
-                        spellTierDetails.SummoningDetails = _mapEntityDetailsRetriever.GetBattleDetailsFromBlueprint(tier.MapEntityToSummon, new BacteriaCasterInformation
-                        {
-                            ScalingLevel = commander.Level,
-                            SpellDamagePowerPercent = commander.Stats.SpellDamagePowerPercent.GetValue()
-                        });
+                        spellTierDetails.SummoningDetails = _mapEntityDetailsRetriever.GetBattleDetailsFromBlueprint(tier.MapEntityToSummon, CreateCasterInfo(commander));
                         break;
                 }
 
@@ -136,6 +124,17 @@ namespace SongsOfConquest.Common.Spells
         public ISpellDefinition GetSpellDefinition(SpellTypes spellType)
         {
             return _manifest.GetDefinition((ushort)spellType);
+        }
+
+        private static BacteriaCasterInformation CreateCasterInfo(ICommanderState commander)
+        {
+            if (commander == null)
+                return new BacteriaCasterInformation { ScalingLevel = 1 };
+            return new BacteriaCasterInformation
+            {
+                ScalingLevel = commander.Level,
+                SpellDamagePowerPercent = commander.Stats.SpellDamagePowerPercent.GetValue()
+            };
         }
     }
 }
