@@ -55,7 +55,7 @@ namespace SongsOfConquest.Common
 			protected override void Execute(Response response, ExecutorInfo info)
 			{
 				_gameConfig.SetValue(response.Path, response.Value);
-				_adventureFacade.SetGameConfig(_gameConfig.ToJsonString());
+				_adventureFacade?.SetGameConfig(_gameConfig.ToJsonString());
 			}
 		}
 	}
