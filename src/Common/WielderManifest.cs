@@ -145,9 +145,9 @@ namespace SongsOfConquest.Common
 
         public void AddModWielder(ICommanderDefinition commander)
         {
-            // Adds to the lookup directly, without TryAddLocalWielders. If the lookup was never
-            // built, the next call builds it from _modWielders, which already holds this entry. A
+            // Builds the lookup first if it was never built, then adds to it directly. A
             // duplicate name throws before OnChanged fires.
+            TryAddLocalWielders(false);
             _modWielders.Add(commander.UniqueName.ToLower(), commander);
             _allReferences.Add(commander.UniqueName.ToLower(), new CommanderReference(commander.UniqueName.ToLower()));
             _allWielders.Add(commander.UniqueName.ToLower(), commander);
