@@ -76,7 +76,7 @@ namespace Fennelia.Cartography
             
             for (int themes = 0; themes < _themes.Length; themes++)
             {
-                for (int types = 0; types <= statistics.TypeCounts.GetLength(0); types++)
+                for (int types = 0; types < statistics.TypeCounts.GetLength(0); types++)
                 {
                     var typePercent = statistics.GetTypePercent(themes, types);
                     
