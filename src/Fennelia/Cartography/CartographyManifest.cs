@@ -56,9 +56,9 @@ namespace Fennelia.Cartography
         /// Index is 1-based with 0 meaning none, clamped into range. Example: with 3 effects, index
         /// 5 is clamped to element 2 and index 0 gives the none set.
         /// </summary>
-        public BrushSet GetEffectBrush(int index) => GetSafeIndex(index, _effectBrushes) == 0 ? _noBrushSet : _effectBrushes[GetSafeIndex(index-1, _effectBrushes)];
-        public BrushSet GetStandaloneDecorationBrush(int index) => GetSafeIndex(index, _standaloneDecorationBrushes) == 0 ? _noBrushSet : _standaloneDecorationBrushes[GetSafeIndex(index-1, _standaloneDecorationBrushes)];
-        public BrushSet GetBridgeBrush(int index) => GetSafeIndex(index, _bridgeBrushes) == 0 ? _noBrushSet : _bridgeBrushes[GetSafeIndex(index - 1, _bridgeBrushes)];
+        public BrushSet GetEffectBrush(int index) => index <= 0 || _effectBrushes == null || _effectBrushes.Length == 0 ? _noBrushSet : _effectBrushes[GetSafeIndex(index-1, _effectBrushes)];
+        public BrushSet GetStandaloneDecorationBrush(int index) => index <= 0 || _standaloneDecorationBrushes == null || _standaloneDecorationBrushes.Length == 0 ? _noBrushSet : _standaloneDecorationBrushes[GetSafeIndex(index-1, _standaloneDecorationBrushes)];
+        public BrushSet GetBridgeBrush(int index) => index <= 0 || _bridgeBrushes == null || _bridgeBrushes.Length == 0 ? _noBrushSet : _bridgeBrushes[GetSafeIndex(index - 1, _bridgeBrushes)];
         /// <summary>
         /// Unclamped 1-based lookup; index 0 or past the end throws.
         /// </summary>
