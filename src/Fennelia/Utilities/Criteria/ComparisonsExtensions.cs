@@ -57,10 +57,10 @@ namespace Fennelia.Utilities.Criteria
             // is numeric, they are never equal.
             bool CheckEquals()
             {
-                // This parse uses the current culture while Parse below uses the invariant
-                // culture, so "1,5" may pass here and become 0 in ordering comparisons.
-                var aIsNumber = float.TryParse(valueA.ToString(), out var a);
-                var bIsNumber = float.TryParse(valueB.ToString(), out var b);
+                // This parse uses the invariant culture, like Parse below, so equality and
+                // ordering comparisons read the same text the same way.
+                var aIsNumber = float.TryParse(Convert.ToString(valueA, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out var a);
+                var bIsNumber = float.TryParse(Convert.ToString(valueB, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out var b);
                 if (aIsNumber != bIsNumber)
                 {
                     return false;
@@ -92,9 +92,9 @@ namespace Fennelia.Utilities.Criteria
             // true.
             float Parse(string value) => float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed) ? parsed : 0f;
 
-            float A() => Parse(valueA.ToString());
+            float A() => Parse(Convert.ToString(valueA, CultureInfo.InvariantCulture));
 
-            float B() => Parse(valueB.ToString());
+            float B() => Parse(Convert.ToString(valueB, CultureInfo.InvariantCulture));
 
             // A null on either side always fails, even for NotEqual, and inversion can still flip
             // that result.
