@@ -347,14 +347,15 @@ namespace SongsOfConquest.Mods
                                 filteredData.CustomLoseText = filteredString.ResultString;
                             else
                             {
-                                // Forced names are stored by their position in ForcedNames, while
-                                // applying reads the array by team number; the two line up only
-                                // when each entry's index equals its team.
+                                // Forced names are stored by team number, the same way applying
+                                // reads the array.
                                 for (int f = 0; f < map.Metadata.ForcedNames.Length; f++)
                                 {
                                     if (filteredString.OriginalString == map.Metadata.ForcedNames[f].Name)
                                     {
-                                        filteredData.ForcedTeamNames[f] = filteredString.ResultString;
+                                        var team = (int)map.Metadata.ForcedNames[f].Team;
+                                        if (team >= 0 && team < filteredData.ForcedTeamNames.Length)
+                                            filteredData.ForcedTeamNames[team] = filteredString.ResultString;
                                         break;
                                     }
                                 }
