@@ -322,7 +322,7 @@ namespace SongsOfConquest.Regions
 
 		private bool IsDoorDangerous(ICommanderState commander, Door door)
 		{
-			return _aiTerrain.IsDoorDangerous(commander, door);
+			return _aiTerrain != null && _aiTerrain.IsDoorDangerous(commander, door);
 		}
 
 		/// <summary>
