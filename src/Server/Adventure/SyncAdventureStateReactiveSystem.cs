@@ -29,8 +29,8 @@ namespace SongsOfConquest.Server.Adventure
         private ITriggerSystem _triggerSystem;
         
         /// <summary>
-        /// This list is never cleared, so a second full sync in the same session would reach the
-        /// completion count early.
+        /// This list is never cleared; only the completion that brings it to the client count
+        /// fires, so a later one, such as a forced resync's, fires nothing.
         /// </summary>
         private List<int> _clientsCompleted = new List<int>();
         
@@ -172,7 +172,7 @@ namespace SongsOfConquest.Server.Adventure
             _clientsCompleted.Add(clientId);
 
             // The initial commander triggers run once every client has confirmed its sync.
-            if (_clientsCompleted.Count >= _adventureFacade.ClientCount)
+            if (_clientsCompleted.Count == _adventureFacade.ClientCount)
             {
                 _commandProcessor.ProcessServerResponse(new SyncAdventureStateAllClientsCompleteCommand.Response());
                 CheckInitialCommanderTriggers();
