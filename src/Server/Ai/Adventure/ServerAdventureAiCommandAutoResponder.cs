@@ -164,9 +164,9 @@ namespace SongsOfConquest.Server.Ai.Adventure
 
             var team = _adventureFacade.Teams.Get(commander.TeamId);
             // The selected region is only cleared from the blackboard for commanders whose team is
-            // not an AI player; the blackboard is null until Configure runs.
-            if (!team.IsAiPlayer()) 
-                _blackboard.TryRemoveSelectedRegion(commander);
+            // an AI player; the blackboard is null until Configure runs.
+            if (team.IsAiPlayer()) 
+                _blackboard?.TryRemoveSelectedRegion(commander);
         }
 
         void AutoMergeTroops(ITeamState team)
