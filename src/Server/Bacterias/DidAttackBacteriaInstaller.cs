@@ -142,9 +142,8 @@ namespace SongsOfConquest.Server.Bacterias
             
             if (!_settings.IsStackable)
             {
-                // SingleOrDefault throws if more than one matching effect is present, so a
-                // non-stackable type must never be added twice by other paths.
-                if (battleTroopState.Bacterias.SingleOrDefault(x=> x.BacteriaType == _settings.BacteriaToAddWhenAttacking) != null)
+                // A non-stackable type is not added again while one or more copies are present.
+                if (battleTroopState.Bacterias.Any(x=> x.BacteriaType == _settings.BacteriaToAddWhenAttacking))
                 {
                     return;
                 }

@@ -114,9 +114,9 @@ namespace SongsOfConquest.Server.Bacterias
 			// Only a troop with units left (SizeAfter above zero) gets the effect.
 			if (damageResponse.SizeAfter > 0)
 			{
-				// Stops a second copy from being added. SingleOrDefault throws if the troop
-				// already holds more than one of that type.
-				if (BattleTroop.Bacterias.SingleOrDefault(x => x.BacteriaType == _settings.BacteriaToAddWhenDamaged) == null)
+				// Stops a second copy from being added. Skips the add if the troop
+				// already holds one or more of that type.
+				if (!BattleTroop.Bacterias.Any(x => x.BacteriaType == _settings.BacteriaToAddWhenDamaged))
 				{
 					// The effect scales with the level and spell damage power of the commander
 					// owning this troop.
