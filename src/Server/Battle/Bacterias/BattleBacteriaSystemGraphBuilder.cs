@@ -106,6 +106,12 @@ namespace SongsOfConquest.Server.Battle.Bacterias
                         continue;
                     }
 
+                    // Entities of a neutral team are already added under the battle node above.
+                    if (_battleFacade.Teams.Get(team.Id).GetIsNeutral())
+                    {
+                        continue;
+                    }
+
                     // Single throws unless exactly one state in AllStates has this id.
                     var rootNode = AddNode(_battleFacade.MapEntities.AllStates.Single(x => x.Id == mapEntity.Id));
                     AddInheritedRelation(teamNode, rootNode);
