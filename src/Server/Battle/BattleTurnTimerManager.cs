@@ -124,7 +124,7 @@ namespace SongsOfConquest.Server.Battle {
         private bool SystemIsActive() {
             return (_battleFacade.IsBattleActive && !_battleFacade.IsQuickBattle &&
                     _battleFacade.GameMode == GameMode.Battle && _battleFacade.BattleMode == BattleMode.Battle_vs_Online) ||
-                   (_battleFacade.GameMode == GameMode.Adventure && _adventureFacade.MapSettings.TurnTimesEnabled);
+                   (_battleFacade.IsBattleActive && _battleFacade.GameMode == GameMode.Adventure && _adventureFacade.MapSettings.TurnTimesEnabled);
         }
         
         public float TimeLeftInSeconds() {
