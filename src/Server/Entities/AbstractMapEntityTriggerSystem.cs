@@ -95,9 +95,9 @@ namespace SongsOfConquest.Server.Entities
                         entityComponent.HandleTriggerResult(interactorId, responseBuilder);
                     }
 
-                    // Only SuccessAndStop continues to further results; a plain Success ends
+                    // A plain Success continues to further results; SuccessAndStop ends
                     // processing after it is handled, and failures are skipped.
-                    if (validationResult.result.Result != MapEntityValidationResult.ResultType.SuccessAndStop)
+                    if (validationResult.result.Result == MapEntityValidationResult.ResultType.SuccessAndStop)
                     {
                         break;
                     }
