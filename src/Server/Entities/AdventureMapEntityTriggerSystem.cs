@@ -148,9 +148,9 @@ namespace SongsOfConquest.Server.Entities
                 {
                     (result.mapEntity.GetComponent(result.result.ComponentType) as IServerMapEntityComponent)?.HandleTriggerResult(interactorId, responseBuilder);
 
-                    // A plain Interact stops processing after it fires, while InteractAndStop lets
+                    // InteractAndStop stops processing after it fires, while a plain Interact lets
                     // later triggers still run.
-                    if (result.result.Result != MapEntityValidationResult.ResultType.InteractAndStop)
+                    if (result.result.Result == MapEntityValidationResult.ResultType.InteractAndStop)
                     {
                         break;
                     }
