@@ -102,7 +102,7 @@ namespace SongsOfConquest.Utilities {
         /// <summary>
         /// Narrows the bracket around wantedDistance in three passes. Each pass samples (max-min)/4
         /// points, so a 64-unit span gives 16 samples. A span under 4 gives zero samples and a
-        /// result of 0.
+        /// result of 0.5.
         /// </summary>
         private float FindTime(float minDistance, float maxDistance, float wantedDistance) {
             var searchResolution = (int)(maxDistance - minDistance) / 4;
@@ -113,7 +113,7 @@ namespace SongsOfConquest.Utilities {
 
             (float min, float max, float average) FindRange(float start, float end, int resolution) {
                 var rangeMin = 0.0f;
-                var rangeMax = 0.0f;
+                var rangeMax = end;
                 for (int i = 0; i < resolution; ++i) {
                     float time = math.lerp(start, end, (float)i / (float)resolution);
                     float distance = _splineDistanceAngle.Evaluate(ModulateTime(time)).x;
@@ -140,7 +140,7 @@ namespace SongsOfConquest.Utilities {
 
             float targetResolution = WorldSize / approximateResolution;
 
-            float horizontalFov = 2 * Mathf.Atan(Mathf.Tan(fov * 0.5f) * 16.0f / 9.0f);
+            float horizontalFov = 2 * Mathf.Atan(Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f) * 16.0f / 9.0f);
             horizontalFov = Mathf.Abs(horizontalFov);
 
             float distance = (targetResolution / 2.0f) / Mathf.Tan(horizontalFov / 2.0f);
