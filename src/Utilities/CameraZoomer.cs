@@ -186,16 +186,16 @@ namespace SongsOfConquest.Utilities
 				_defaultAperture = _depthOfField.aperture.value;
 			}
 
-			_inputManager.AddInputCallback(
+			_inputManager?.AddInputCallback(
 				InputLevel.Global,
 				new AxisCallback(InputActions.Camera.Zoom, HandleZoom));
-			_inputManager.AddInputCallback(
+			_inputManager?.AddInputCallback(
 				InputLevel.Global,
 				InputActions.Camera.ResetZoom,
 				RefreshAdventureDefaultZoom);
-			// The input manager is dereferenced here before the null check below, so these calls
-			// need it to be injected.
-			_inputManager.RegisterAsButtonPoller(this);
+			// These calls are skipped when no input manager was injected, and standard input is
+			// used instead.
+			_inputManager?.RegisterAsButtonPoller(this);
 
 			_useStandardInput = _inputManager == null;
 			_mainCamera = Camera.main;
@@ -272,17 +272,20 @@ namespace SongsOfConquest.Utilities
 
 			_inputManager?.Unregister(this);
 
-			if (_clientSettings != null)
-				_clientSettings.OnSettingsChanged -= HandleClientSettingsChanged;
-
-			if (_sceneLoader != null)
-				_sceneLoader.OnSceneLoadCompleted -= RefreshAdventureDefaultZoom;
-
 			if (_cameraDebugController != null)
 			{
 				_cameraDebugController.OnZoomSet -= HandleZoomSet;
 				_cameraDebugController.OnAutoZoomSet -= HandleAutoZoomSet;
 			}
+		}
+
+		void OnDestroy()
+		{
+			if (_clientSettings != null)
+				_clientSettings.OnSettingsChanged -= HandleClientSettingsChanged;
+
+			if (_sceneLoader != null)
+				_sceneLoader.OnSceneLoadCompleted -= RefreshAdventureDefaultZoom;
 		}
 
 		void HandleZoomSet(float time)
@@ -320,12 +323,12 @@ namespace SongsOfConquest.Utilities
 
 			// Only gamepad mode gets a default adventure zoom; mouse users keep their current zoom
 			// on scene load or reset.
-			if(_inputManager.CurrentInputMode != InputMode.Gamepad)
+			if(_inputManager?.CurrentInputMode != InputMode.Gamepad)
 			{
 				return;
 			}
 
-			var gamepadDefaultZoom = _clientSettings.ZoomSettings.GamepadAdventureDefaultZoom;
+			var gamepadDefaultZoom = settings.GamepadAdventureDefaultZoom;
 			if (gamepadDefaultZoom == null)
 			{
 				return;
@@ -361,7 +364,7 @@ namespace SongsOfConquest.Utilities
 			// Returns no zoom in battle unless the interactive battle camera is enabled, and
 			// whenever the window lacks focus.
 			if ((_clientSettings != null && !_clientSettings.Debug.EnableBattleInteractiveCamera &&
-				_sceneLoader.Current == SceneType.Battle) || !_hasFocus)
+				_sceneLoader?.Current == SceneType.Battle) || !_hasFocus)
 				return 0f;
 
 			var sensitivity = settings.Sensitivity;
@@ -437,7 +440,7 @@ namespace SongsOfConquest.Utilities
 				_currentDelta = 0;
 
 			if (Mathf.Abs(_currentDelta) > 0.001f)
-				_frameRateManager.RequestHigherFrameRate(0);
+				_frameRateManager?.RequestHigherFrameRate(0);
 
 			_wantedTime += _currentDelta + _autoDelta;
 			_wantedTime = Mathf.Clamp(_wantedTime, 0, 1);
