@@ -79,5 +79,33 @@ namespace Game.Tests
             Assert.Contains(map.Contents.DecorationsArray, decoration => decoration > 0);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void EveryLibraryTheBlueprintAsksOfARoomyRegionIsPlaced()
+        {
+            // Three regions on a 96-tile map, each asked for twelve libraries; a point taken by an
+            // earlier library is passed over for the next free one.
+            const string roomyLayoutJson = "{\"name\":\"roomy\",\"playerCount\":2,\"size\":96,\"layouts\":[{\"name\":\"a\",\"randomizeStartingPositions\":false,"
+                + "\"nodes\":[{\"id\":1,\"point\":{\"x\":0.25,\"y\":0.5},\"player\":1,\"group\":0,\"primary_building\":\"HumanTownCapital\"},"
+                + "{\"id\":2,\"point\":{\"x\":0.75,\"y\":0.5},\"player\":2,\"group\":0,\"primary_building\":\"HumanTownCapital\"},{\"id\":3,\"point\":{\"x\":0.5,\"y\":0.2},\"group\":0}],"
+                + "\"connections\":[{\"group\":0,\"nodeFrom\":1,\"nodeTo\":2,\"road\":1},{\"group\":0,\"nodeFrom\":1,\"nodeTo\":3,\"road\":1}]}]}";
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var generator = contexts["Project"].Container.Resolve<IRandomMapGenerator>();
+            var layouts = contexts["Project"].Container.Resolve<IRandomMapGeneratorLayoutManifest>();
+            Assert.True(layouts.AddFromMod("test", "roomy", roomyLayoutJson, "test", "1.0", out var error), error);
+            var libraries = new RandomMapGeneratorBlueprintEntry { objects = new[] { AdventureMapEntities.HumanLibrary }, location = new[] { RandomMapGeneratorBlueprintLocationType.Random }, difficulty = new int[0] };
+            libraries.SetCount(new[] { 12 });
+            libraries.SetIterations(new[] { 1 });
+            var blueprint = new RandomMapGeneratorBlueprint("default", "default", true, "1.0", null,
+                new[] { new RandomMapGeneratorBlueprintRegion { id = "default", iterations = 1, entries = new[] { libraries } } });
+            var async = generator.Generate(2, layouts.GetByName("roomy"), 0, new AdventureWinCondition[0], blueprint, new[] { FactionTypes.Arleon, FactionTypes.Loth });
+            for (int i = 0; i < 2000 && !async.IsCompleted; i++)
+            {
+                Host.Program.Frame(contexts);
+            }
+            Assert.True(async.Result.Success, async.Result.Message);
+            Assert.Equal(36, async.Result.Value.Contents.MapEntities.Count(e => e.Id == (ushort)AdventureMapEntities.HumanLibrary));
+            Host.Program.Stop(contexts);
+        }
     }
 }
