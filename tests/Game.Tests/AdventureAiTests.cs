@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Fennelia.Networking.Commands;
@@ -10,6 +11,7 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
+using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -163,6 +165,32 @@ namespace Game.Tests
             Assert.DoesNotContain("failed to give options", log.ToString());
             var blackboard = contexts["ServerAdventure"].Container.Resolve<IAdventureState>().Ai.BlackboardObjects;
             Assert.True(blackboard.OfType<BuildingBlackboardObject>().Single(o => o.TeamId == 1).HasReservedBuildSite(town, site));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheGoldKeptForARecruitmentIsFreedWhenItsCommanderIsRemoved()
+        {
+            // Ambertina keeps 300 gold to recruit at Loth's town; once she is removed, the
+            // computer's next think frees it.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var container = contexts["ServerAdventure"].Container;
+            var server = container.Resolve<IServerAdventureFacade>();
+            var team = server.Teams.Get(1);
+            var ambertina = server.Commanders.GetForTeam(1).Single();
+            var town = server.MapEntities.GetAllOwnedEntitiesWithinCategory(1, MapEntityCategory.Town).Single();
+            var cost = new Cost { CostEntries = new List<Cost.CostEntry> { new Cost.CostEntry(ResourceType.Gold, 300) } };
+            container.Resolve<AdventureDecisionInput>().BudgetLifecycle.AddRecruitment(ambertina, town, cost, 1);
+            Frames.Until(contexts, () => team.Ai.Budget.Entries.Any());
+            var entry = team.Ai.Budget.Entries.Single().Id;
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new RemoveCommanderCommand.Request(ambertina.Id));
+            Frames.Until(contexts, () => server.Commanders.Get(ambertina.Id) == null);
+
+            var think = container.ResolveId<IAiReasoner<ITeamState>>("ai_team_reasoner").Think(team);
+            Frames.Until(contexts, () => think.IsCompleted);
+
+            Frames.Until(contexts, () => team.Ai.Budget.Entries.All(e => e.Id != entry));
             Host.Program.Stop(contexts);
         }
     }
