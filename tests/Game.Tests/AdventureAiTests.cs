@@ -8,6 +8,7 @@ using Fennelia.UtilityAI;
 using Fennelia.UtilityAI.Core;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.Commands;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Options;
@@ -191,6 +192,34 @@ namespace Game.Tests
             Frames.Until(contexts, () => think.IsCompleted);
 
             Frames.Until(contexts, () => team.Ai.Budget.Entries.All(e => e.Id != entry));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void TheComputerSeekingARandomEnemyGivesItsOptionsWhenNoEnemyCommanderIsLeft()
+        {
+            // Ambertina is told to seek and destroy a random enemy commander; Aleah, the only one,
+            // is removed before the computer thinks.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var container = contexts["ServerAdventure"].Container;
+            var server = container.Resolve<IServerAdventureFacade>();
+            var processor = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var aleah = server.Commanders.GetForTeam(0).Single();
+            var ambertina = server.Commanders.GetForTeam(1).Single();
+            var seek = new AiBehaviorReference(AiBehaviorType.SeekAndDestroy) { TargetCommanderToKill = CommanderReference.Random };
+            processor.ProcessServerRequest(new AiSetCommanderBehaviorCommand.Request { CommanderId = ambertina.Id, Behaviors = new[] { seek } });
+            processor.ProcessServerRequest(new RemoveCommanderCommand.Request(aleah.Id));
+            Frames.Until(contexts, () => server.Commanders.Get(aleah.Id) == null);
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+
+            var think = container.ResolveId<IAiReasoner<ITeamState>>("ai_scripted_team_reasoner").Think(server.Teams.Get(1));
+            Frames.Until(contexts, () => think.IsCompleted);
+            Console.SetError(error);
+
+            Assert.DoesNotContain("failed to give options", log.ToString());
             Host.Program.Stop(contexts);
         }
     }
