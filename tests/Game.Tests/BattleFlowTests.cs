@@ -228,6 +228,41 @@ namespace Game.Tests
             Host.Program.Stop(contexts);
         }
 
+        [Fact]
+        public void AnInstantBattleInWhichAnArmyLosesAlmostAllItsHealthIsNoDraw()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            AddArmies(contexts, null);
+            // The attacker's army is three troops of one unit of 10 health each; losing 0.99 of
+            // its 30 health takes 29 and leaves one point.
+            foreach (var scene in new[] { "ServerAdventure", "ClientAdventure" })
+            {
+                var state = contexts[scene].Container.Resolve<IAdventureState>();
+                state.Troops.Add(Troop(112, 1, Attacker));
+                state.Troops.Add(Troop(113, 1, Attacker));
+                foreach (var troop in state.Troops.Where(x => x.TeamId == 1))
+                {
+                    troop.Stats.Size = 1;
+                }
+                foreach (var team in state.Teams)
+                {
+                    team.AiDifficulty = SongsOfConquest.Common.Ai.AiDifficulty.Fair;
+                }
+            }
+            var adventure = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
+
+            // The attacker sees a futile fight, the defender a simple one.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new InstantBattleCommand.Request(
+                Attacker, Defender, new PostBattleAction[0],
+                new ThreatLevelPayload { threatLevel = ThreatLevel.Simple, threatValue = 0.125f }, ThreatLevelPayload.suicide));
+            Host.Program.Frame(contexts);
+
+            // The battle is no draw: the loser's commander is killed and the winner keeps a troop.
+            var winner = Assert.Single(new[] { Attacker, Defender }, id => adventure.Commanders.Get(id).IsAlive);
+            Assert.Contains(adventure.Troops.GetForCommander(winner), troop => troop.Stats.Size > 0);
+            Host.Program.Stop(contexts);
+        }
+
         /// <summary>
         /// From the shipped game: the human commander walks up to the AI's commander and attacks
         /// it; the client does what the battle screens would (troop placement, sync, ready, the
