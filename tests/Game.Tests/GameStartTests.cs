@@ -58,6 +58,34 @@ namespace Game.Tests
             Host.Program.Stop(contexts);
         }
 
+        [Fact]
+        public void AForcedResyncOfTheClientAfterTheStartDoesNotCompleteTheStartsSyncAgain()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            Host.Program.Frame(contexts);
+            var allComplete = 0;
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().OnResponseExecuted += response =>
+            {
+                if (response is SyncAdventureStateAllClientsCompleteCommand.Response)
+                {
+                    allComplete++;
+                }
+            };
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var resynced = false;
+            client.OnResponseExecuted += response => resynced |= response is SyncAdventureStateCommand.Response;
+
+            // A client that reconnects asks for the state again and confirms it, as the start's sync does.
+            client.SendRequest(new RequestAdventureStateSyncCommand.Request(true));
+            Frames.Until(contexts, () => resynced);
+            client.SendRequest(new SyncAdventureStateCompleteCommand.Request());
+            Host.Program.Frame(contexts);
+
+            Assert.Equal(0, allComplete);
+            Host.Program.Stop(contexts);
+        }
+
         private static string WithoutIdCounter(string state)
         {
             var json = JObject.Parse(state);
