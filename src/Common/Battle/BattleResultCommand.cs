@@ -103,14 +103,14 @@ namespace SongsOfConquest.Common.Battle
 				// its own commander.
 				((BattleTeamStatistics)statistics.Defender).Outcome = BattleCalculator.GetBattleOutcome(_battleFacade.Commanders.Defender, _battleFacade.Commanders.Attacker, _battleFacade.Troops.All);
 
-				// When the attacker's outcome is Victory this picks the defender, which is the
-				// reverse of the rule in BattleGameOverCommand and FinalizeBattleCommand; the
-				// defeated commander, entity, actions and loot below all follow this choice.
-				var victoriousCommander = statistics.Attacker.Outcome == BattleOutcome.Victory
+				// The losing commander: the defender when the attacker's outcome is Victory. The
+				// entity it defends and its loot go to the result, and the post-battle actions are
+				// the winning commander's.
+				var losingCommander = statistics.Attacker.Outcome == BattleOutcome.Victory
 					? _battleFacade.Commanders.Defender
 					: _battleFacade.Commanders.Attacker;
 
-				var defeatedCommander = victoriousCommander == _battleFacade.Commanders.Attacker
+				var winningCommander = losingCommander == _battleFacade.Commanders.Attacker
 					? _battleFacade.Commanders.Defender
 					: _battleFacade.Commanders.Attacker;
 
@@ -122,13 +122,13 @@ namespace SongsOfConquest.Common.Battle
 				statistics.Defender.Commander.XpGained = FinalizeBattleUtility.CalculateGainedXp(_battleFacade.Commanders.Defender, _statisticsManager,
 					_battleFacade, _config, _aiAdventureDifficultySettings, _adventureFacade.Teams, _factionLookup);
 
-				// -1 means the victor defends no adventure entity.
-				var defendingEntityId = _adventureFacade.GetDefendedEntity(victoriousCommander.Id)?.Id ?? -1;
+				// -1 means the loser defends no adventure entity.
+				var defendingEntityId = _adventureFacade.GetDefendedEntity(losingCommander.Id)?.Id ?? -1;
 				
-				var postBattleActions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, defendingEntityId, defeatedCommander,
+				var postBattleActions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, defendingEntityId, winningCommander,
 					out var lootHasBeenConvertedToArtifact, false);
 
-				var loot = FinalizeBattleUtility.CalculateBattleLoot(_adventureFacade, victoriousCommander);
+				var loot = FinalizeBattleUtility.CalculateBattleLoot(_adventureFacade, losingCommander);
 
 				// Here true only when every team has AI Off; BattleGameOverCommand computes a
 				// value of the same name with the opposite test (AI on or neutral).
