@@ -126,7 +126,7 @@ namespace SongsOfConquest.Common.Battle
 				var defendingEntityId = _adventureFacade.GetDefendedEntity(losingCommander.Id)?.Id ?? -1;
 				
 				var postBattleActions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, defendingEntityId, winningCommander,
-					out var lootHasBeenConvertedToArtifact, false);
+					out var mapEntityWasReclaimed, false);
 
 				var loot = FinalizeBattleUtility.CalculateBattleLoot(_adventureFacade, losingCommander);
 
@@ -138,7 +138,7 @@ namespace SongsOfConquest.Common.Battle
 				// where some team has AI on or no adventure state.
 				var battleResult = new BattleResult(_battleFacade.Location, statistics, loot, _battleFacade.IsQuickBattle && !request.WillBeAutoFinalized && !mayAutoFinalizeBattle,
 					_battleFacade.AttackerTroopPlacements, _battleFacade.DefenderTroopPlacements, _battleFacade.Level.GetMap(), _battleFacade.Teams.AttackerPostBattleActions, defendingEntityId,
-					lootHasBeenConvertedToArtifact, postBattleActions.ToArray());
+					mapEntityWasReclaimed, postBattleActions.ToArray());
 
 				// LocalAndRemote so every client receives the result, though only the master
 				// client raises the event.
