@@ -45,7 +45,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             {
                 var calculation = TakeCalculation();
                 calculation.Score = 0.08f;
-                calculation.Rank = (int)CalculationRank.VeryLow;
+                calculation.Rank = CalculationRank.VeryLow;
                 return calculation;
             });
 
