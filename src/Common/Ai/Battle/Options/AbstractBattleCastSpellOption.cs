@@ -150,17 +150,17 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
     private float GetEssenceScore()
     {
       int cost = SpellDefinition.ConvertedCost;
-      if (cost <= 5)
+      if (cost <= AiSpellsProvider.LowTierMaxCost)
       {
         return AiSpellsProvider.LowTierScore;
       }
 
-      if (cost <= 8)
+      if (cost <= AiSpellsProvider.MediumTierMaxCost)
       {
         return AiSpellsProvider.MediumTierScore;
       }
 
-      if (cost <= 10)
+      if (cost <= AiSpellsProvider.HighTierMaxCost)
       {
         return AiSpellsProvider.HighTierScore;
       }
