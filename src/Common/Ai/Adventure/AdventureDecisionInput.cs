@@ -1222,9 +1222,9 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 {
                     case AiRole.MainCommander:
                     case AiRole.Mule:
-                        return 100;
+                        return BudgetPriority.MainWielderArmyRecruitment;
                     default:
-                        return 70;
+                        return BudgetPriority.ArmyRecruitment;
                 }
             }
             else
@@ -1233,9 +1233,9 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 {
                     case AiRole.MainCommander:
                     case AiRole.Mule:
-                        return 97;
+                        return BudgetPriority.MainWielderSpontaneousArmyRecruitment;
                     default:
-                        return 60;
+                        return BudgetPriority.SpontaneousArmyRecruitment;
                 }
             }
         }

@@ -190,7 +190,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options {
                 var storedTroopCount = input.AdventureFacade.MapEntities.GetStoredTroops(_mapEntity).Length;
                 // Example: budget priority 70 passed to the budget, which decides how much of the
                 // team's resources this option may plan against.
-                var budget = _budget.ResourcesAvailable(_team, 70u);
+                var budget = _budget.ResourcesAvailable(_team, BudgetPriority.ArmyRecruitment);
                 if(input.AdventureFacade.MapEntities.Get(_mapEntity.Id).TryGetComponent<IRecruitmentPoolComponent>(out var recruitmentPool))
                 {
                     // Each affordable entry is paid out of the running budget, so later entries

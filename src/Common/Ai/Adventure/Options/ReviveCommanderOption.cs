@@ -155,7 +155,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options {
         {
             var dataValue = input.CommanderRevive.Get(_commander); 
             // With nobody alive the revive is funded at priority 110 instead of 27.
-            return dataValue.NumberOfAliveCommanders == 0 ? 110u : 27u;
+            return dataValue.NumberOfAliveCommanders == 0 ? BudgetPriority.AllCommandersDeadCommanderRecruitment : BudgetPriority.CommanderRecruitment;
         }
 
         public override Fennelia.Utilities.Async Execute()
