@@ -145,11 +145,11 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 
                 // The aggression of the team flips the base score: aggressors get the minimum when
                 // out of range and 0.5 when in range, and defenders get the reverse.
-                var score = aggressorBlackboardObject.IsAggressor ? AbilityMinScore : 0.5f;
+                var score = aggressorBlackboardObject.IsAggressor ? AbilityMinScore : AbilityAverageScore;
 
                 if (_isWithinRangedAttackRange)
                 {
-                    score = aggressorBlackboardObject.IsAggressor ? 0.5f : AbilityMinScore;
+                    score = aggressorBlackboardObject.IsAggressor ? AbilityAverageScore : AbilityMinScore;
                 }
 
                 // Full score only when the troop stays put, has not moved yet this turn, and Aim
@@ -159,7 +159,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                     && !_isWithinRangedAttackRange 
                     && _isWithinRangedAttackRangeWithAim)
                 {
-                    score = 1f;
+                    score = AbilityMaxScore;
                 }
 
                 var calc = TakeCalculation(40);

@@ -174,7 +174,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 // movement 3 and a path of 12 reach the ×4 tier.
                 if (distance >= movement * 5)
                 {
-                    score = 1f;
+                    score = AbilityMaxScore;
                 } 
                 else if (distance >= movement * 4)
                 {
@@ -182,7 +182,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 } 
                 else if (distance >= movement * 3)
                 {
-                    score = 0.5f;
+                    score = AbilityAverageScore;
                 }
                 else if (distance >= movement * 2)
                 {

@@ -214,7 +214,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 if (aggressorBlackboardObject.VeryHighAggression)
                 {
-                    scoreToUse *= 1f;
+                    scoreToUse *= AbilityMaxScore;
                 }
                 else if (aggressorBlackboardObject.HighAggression)
                 {

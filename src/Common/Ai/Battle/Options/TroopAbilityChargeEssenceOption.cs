@@ -104,7 +104,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
         /// </summary>
         private float CalcModifier(BattleTargetDecisionInput.Data targetData)
         {
-            var score = 0.5f;
+            var score = AbilityAverageScore;
             if (targetData.AggressorData.IsAggressor)
             {
                 score = AbilityLowScore;
@@ -124,7 +124,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 // with a full score.
                 if (targetData.AggressorData.VeryLowAggression)
                 {
-                    score = 1f;
+                    score = AbilityMaxScore;
                 }
             }
 

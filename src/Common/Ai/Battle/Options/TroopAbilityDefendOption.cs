@@ -24,7 +24,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 				{
 					// Aggressors get the base minimum ability score, defenders a flat half, so
 					// Defend always rates higher for the defending side.
-					var aggressionScore = input.Targets.Get(Troop).AggressorData.IsAggressor ? AbilityMinScore : 0.5f;
+					var aggressionScore = input.Targets.Get(Troop).AggressorData.IsAggressor ? AbilityMinScore : AbilityAverageScore;
 
 					var calc = TakeCalculation(40);
 

@@ -102,11 +102,11 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
 				// Very high aggression keeps the full score; the checks run strongest first, so
 				// only the first matching tier applies.
-				if (data.AggressorData.VeryHighAggression) numEssenceScore *= 1f;
+				if (data.AggressorData.VeryHighAggression) numEssenceScore *= AbilityMaxScore;
 				else if (data.AggressorData.HighAggression) numEssenceScore *= AbilityHighScore;
 				else if (data.AggressorData.VeryLowAggression) numEssenceScore *= AbilityMinScore;
 				else if (data.AggressorData.LowAggression) numEssenceScore *= AbilityLowScore;
-				else numEssenceScore *= 0.5f;
+				else numEssenceScore *= AbilityAverageScore;
 
 				UtilityCalculation calc = TakeCalculation(40);
 				calc.Score = numEssenceScore * input.Defines.Considerations.Ability.DrainEssenceScore;

@@ -47,7 +47,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
 					var calc = TakeCalculation(40);
 
-					var moraleScore = 0.5f;
+					var moraleScore = AbilityAverageScore;
 
 					// The score doesn't depend on the board, only on the defined Hype weight.
 					calc.Score = moraleScore * input.Defines.Considerations.Ability.HypeScore; //Always Good

@@ -43,7 +43,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 						}
 					}
 
-					var moraleScore = 0.5f;
+					var moraleScore = AbilityAverageScore;
 					var calc = TakeCalculation(40);
 
 					// The score doesn't depend on the board, only on the defined Magic Immunity

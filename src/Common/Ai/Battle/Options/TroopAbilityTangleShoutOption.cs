@@ -81,10 +81,10 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 // A total of 6 or more scores 1, a total of 4 or 5 scores AbilityHighScore, and
                 // below that the score is 0.5.
-                var result = 0.5f;
+                var result = AbilityAverageScore;
                 if (total >= 6)
                 {
-                    result = 1;
+                    result = AbilityMaxScore;
                 }
                 else if (total >= 4)
                 {
