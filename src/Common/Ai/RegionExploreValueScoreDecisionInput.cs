@@ -113,7 +113,7 @@ namespace SongsOfConquest.Common.Ai
                             // Value scores of 0.91 or more count as "always". Once an "always"
                             // entity is chosen, lower-valued ones are skipped no matter how close
                             // they are.
-                            var isScoreAlways = valueScore >= 0.91f;
+                            var isScoreAlways = valueScore >= AdventureAiDefines.Scores.MinImportant;
                             
                             if (highScoredIsAlways && !isScoreAlways)
                             {

@@ -12,8 +12,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
         public static float ClampScore(float score, bool isImportant)
         {
             return isImportant
-                ? Math.Clamp(score, 0.91f, 1f)
-                : Math.Clamp(score, 0f, 0.9f);
+                ? Math.Clamp(score, AdventureAiDefines.Scores.MinImportant, AdventureAiDefines.Scores.MaxScore)
+                : Math.Clamp(score, AdventureAiDefines.Scores.MinScore, AdventureAiDefines.Scores.MaxUnimportant);
         }
     }
 }

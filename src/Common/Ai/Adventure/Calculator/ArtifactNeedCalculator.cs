@@ -50,15 +50,15 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
             switch (_tier)
             {
                 case ArtifactTier.Low:
-                    NeedScore = 0.5f;
+                    NeedScore = AdventureAiDefines.Scores.PredefinedScores.ArtifactValueLow;
                     break;
                 case ArtifactTier.Medium:
                 // Random tier is scored like Medium.
                 case ArtifactTier.Random:
-                    NeedScore = (0.7f);
+                    NeedScore = (AdventureAiDefines.Scores.PredefinedScores.ArtifactValueMedium);
                     break;
                 case ArtifactTier.High:
-                    NeedScore = (0.9f);
+                    NeedScore = (AdventureAiDefines.Scores.PredefinedScores.ArtifactValueHigh);
                     break;
                 default:
                     // Any tier not listed above throws.
