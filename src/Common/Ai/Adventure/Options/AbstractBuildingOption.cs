@@ -130,10 +130,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override int InitialPoolCount => 32;
 
-        /// <summary>
-        /// These four limits are not read below; the size checks use literal values that match
-        /// them.
-        /// </summary>
         private const int TownMaxLargeBuildSites = 2;
         private const int TownMaxMediumBuildSites = 3;
 
@@ -540,7 +536,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     }
                 }
 
-                int maxMediumSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? 3 : 2;
+                int maxMediumSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? TownMaxMediumBuildSites : LargeSettlementMaxMediumBuildSites;
                 // When every medium site is already used, no new medium building is coming, so
                 // small sites are not kept free for it.
                 if (_townBuildingContext.MediumBuildings.Count >= maxMediumSiteCount)
@@ -620,7 +616,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
                 int existingBuildings = _townBuildingContext.MediumBuildings.Count;
                 int availableSiteCount = _townBuildingContext.MediumBuildSites.Count + existingBuildings;
-                int maxMediumSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? 3 : 2;
+                int maxMediumSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? TownMaxMediumBuildSites : LargeSettlementMaxMediumBuildSites;
 
                 // For example, in a town with 2 medium buildings and 1 free site, 3 == 3 and 2 + 1
                 // == 3; a settlement uses 2 instead.
@@ -639,7 +635,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                     }
                 }
 
-                int maxLargeSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? 2 : 1;
+                int maxLargeSiteCount = (_townOrSettlement.Category == MapEntityCategory.Town) ? TownMaxLargeBuildSites : LargeSettlementMaxLargeBuildSites;
                 if (_townBuildingContext.LargeBuildings.Count >= maxLargeSiteCount)
                     return UtilityCalculation.Indifferent;
 
