@@ -120,7 +120,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
         public override Async Execute()
         {
             // Mines are placed before Repel so they are already on the path when the push happens.
-            if (_target != null && _targetPoints.Count == 3)
+            if (_target != null && _targetPoints.Count == AmountOfMines)
             {
                 _battleFacade.Commands.CastSpell(_commander.TeamId, SpellTypes.ExplosiveFungi, _targetPoints);
                 _battleFacade.Commands.CastSpell(_commander.TeamId, SpellTypes.Repel, new List<Vector2Int>{_target.Position});
