@@ -151,6 +151,6 @@ namespace SongsOfConquest.Common.Ai.Battle
 
         public override string Name => $"Re-evaluate if {_platformNameManager.GetName(_team)} has lost the battle";
 
-        public override byte Icon => 9;
+        public override byte Icon => AiDebuggerIcon.strategic;
     }
 }

@@ -386,6 +386,6 @@ namespace SongsOfConquest.Common.Ai.Battle
 
         public override string Name => $"Re-evaluate who is aggressor/defender of {_platformNameManager.GetName(_attackerTeam)} and {_platformNameManager.GetName(_defenderTeam)}";
 
-        public override byte Icon => 9;
+        public override byte Icon => AiDebuggerIcon.strategic;
     }
 }

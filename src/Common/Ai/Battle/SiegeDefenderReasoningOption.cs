@@ -114,6 +114,6 @@ namespace SongsOfConquest.Common.Ai.Battle
 
         public override string Name => $"Re-evaluate if {_platformNameManager.GetName(_team)} should defend the siege";
 
-        public override byte Icon => 9;
+        public override byte Icon => AiDebuggerIcon.strategic;
     }
 }

@@ -111,7 +111,7 @@ namespace SongsOfConquest.Common.Ai.Options
         }
 
         public override string Name => "Long term reasoning for team: " + PrettyDebug(_team);
-        public override byte Icon => 9;
+        public override byte Icon => AiDebuggerIcon.strategic;
         public override int TeamId => _team.Id;
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
     }

@@ -185,7 +185,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override Vector2Int? Position => MaybePosition;
 
-        public override byte Icon => 16;
+        public override byte Icon => AiDebuggerIcon.wielderExplore;
 
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
     }

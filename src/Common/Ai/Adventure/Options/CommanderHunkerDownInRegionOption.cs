@@ -141,7 +141,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => $"Hunker down in region ({PrettyDebug(Region)}) ({MaybePosition?.ToString() ?? "No specific position"}) with {PrettyDebug(Commander)})";
 
-        public override byte Icon => 19;
+        public override byte Icon => AiDebuggerIcon.wielderDefend;
 
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
     }

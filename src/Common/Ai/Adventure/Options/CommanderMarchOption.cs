@@ -45,7 +45,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         }
 
         public override string Name => $"March with {PrettyDebug(Commander)} towards {Position}";
-        public override byte Icon => 1;
+        public override byte Icon => AiDebuggerIcon.movement;
         public override Vector2Int? Position => MoveAction.Position;
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
     }

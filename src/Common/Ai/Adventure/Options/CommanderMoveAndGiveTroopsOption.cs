@@ -140,7 +140,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         public override Vector2Int? Position => _commanderToGiveTo.Position;
 
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
-        public override byte Icon => 20;
+        public override byte Icon => AiDebuggerIcon.wielderArmyRecruit;
         public override string Name => $"Move {PrettyDebug(Commander)} towards ({PrettyDebug(_commanderToGiveTo)}) and give troops away";
     }
 }

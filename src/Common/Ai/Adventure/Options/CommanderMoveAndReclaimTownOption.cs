@@ -49,7 +49,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             return _aiTerrain.GetRegion(_mapEntity);
         }
 
-        public override byte Icon => 6;
+        public override byte Icon => AiDebuggerIcon.interact;
 
         public IDetails DebugDetails => new Details(this);
 

@@ -108,7 +108,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 		}
 
 		public override string Name => "Move " + PrettyDebug(Commander) + " towards (" + PrettyDebug(_mapEntity) + ") and teleport";
-		public override byte Icon => 6;
+		public override byte Icon => AiDebuggerIcon.interact;
 		public override Vector2Int? Position => _mapEntity.Position;
 
 		public IDetails DebugDetails => new Details(this);

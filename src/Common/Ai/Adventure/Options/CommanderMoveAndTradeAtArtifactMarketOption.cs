@@ -135,7 +135,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 			return _aiTerrain.GetRegion(_mapEntity);
 		}
 
-		public override byte Icon => 6;
+		public override byte Icon => AiDebuggerIcon.interact;
 
 		public override string Name =>
 			"Move " + PrettyDebug(Commander) + " towards " + PrettyDebug(_mapEntity) + " and trade artifacts";

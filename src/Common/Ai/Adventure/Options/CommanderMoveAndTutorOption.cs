@@ -75,7 +75,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 		public override Vector2Int? Position => _otherCommander.Position;
 
 		public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
-		public override byte Icon => 21;
+		public override byte Icon => AiDebuggerIcon.wielderPowerup;
 
 		public override string Name =>
 			"Move " + PrettyDebug(Commander) + " towards (" + PrettyDebug(_otherCommander) + ") for tutoring";

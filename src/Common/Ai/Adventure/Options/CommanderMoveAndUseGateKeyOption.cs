@@ -115,7 +115,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 		public override string Name =>
 			"Move " + PrettyDebug(Commander) + " towards (" + PrettyDebug(_mapEntity) + ") and open a gate";
 
-		public override byte Icon => 6;
+		public override byte Icon => AiDebuggerIcon.interact;
 
 		public override Vector2Int? Position => _mapEntity.Position;
 

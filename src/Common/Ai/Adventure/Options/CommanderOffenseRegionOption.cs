@@ -438,7 +438,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             return Mathf.Max(scoreOutside, scoreInside);
         }
 
-        public override byte Icon => 18;
+        public override byte Icon => AiDebuggerIcon.wielderOffend;
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
 
         public override string Name => "Going to war in region (" + PrettyDebug(Region) + ") (" + (MaybePosition?.ToString() ?? "No specific position") + ") with " +

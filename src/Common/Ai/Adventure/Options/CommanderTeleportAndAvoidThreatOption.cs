@@ -65,7 +65,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 		public override string Name =>
 			$"Teleport and avoid threat with {PrettyDebug(Commander)} towards {Position}";
 
-		public override byte Icon => 1;
+		public override byte Icon => AiDebuggerIcon.movement;
 		/// <summary>
 		/// Position follows the move action and is null whenever the move has no target.
 		/// </summary>

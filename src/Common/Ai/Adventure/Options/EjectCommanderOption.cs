@@ -95,7 +95,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         public override int Sorting => 0;
         public override string Name => "Eject wielder from " + _buildingName;
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
-        public override byte Icon => 13;
+        public override byte Icon => AiDebuggerIcon.wielderEjectFromBuilding;
         public override int TeamId => _commander.TeamId;
     }
 }

@@ -70,7 +70,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             return Async.MakePrecompleted();
         }
 
-        public override byte Icon => 5;
+        public override byte Icon => AiDebuggerIcon.endTurn;
 
         /// <summary>
         /// With Extreme sorting, this option is ordered at the end of the sorting.

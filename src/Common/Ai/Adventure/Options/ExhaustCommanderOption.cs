@@ -64,7 +64,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         }
 
         public override string Name => $"Exhaust {PrettyDebug(_commander)} at {Position}";
-        public override byte Icon => 4;
+        public override byte Icon => AiDebuggerIcon.wait;
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
         public override int TeamId => _commander.TeamId;
     }

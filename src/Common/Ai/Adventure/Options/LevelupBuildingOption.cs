@@ -289,7 +289,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         public override string Name => $"Levelup {_buildingName} ({_nextLevel})";
         public IDetails DebugDetails => new NormalisedScoreAiDebugDetails(Name, this);
 
-        public override byte Icon => 14;
+        public override byte Icon => AiDebuggerIcon.levelupBuilding;
         /// <summary>
         /// The team comes from the entity's current owner, not from _team.
         /// </summary>

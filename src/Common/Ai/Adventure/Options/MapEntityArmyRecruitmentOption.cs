@@ -243,7 +243,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         
         public IDetails DebugDetails => new Debug.NormalisedScoreAiDebugDetails(Name, this);
 
-        public override byte Icon => 20;
+        public override byte Icon => AiDebuggerIcon.wielderArmyRecruit;
 
         public override int TeamId => _adventureFacade.MapEntities.GetOwningTeamId(_mapEntity.Id);
 

@@ -50,7 +50,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => "(Scripted) Move Wielder " + PrettyDebug(Commander) + " towards and attack wielder " + PrettyDebug(_commanderToAttack);
 
-        public override byte Icon => 2;
+        public override byte Icon => AiDebuggerIcon.meleeAttack;
 
         public override int TeamId => Commander.TeamId;
 

@@ -29,7 +29,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => "(Scripted) Move Wielder " + PrettyDebug(Commander) + " towards and attack building " + PrettyDebug(_mapEntity);
         
-        public override byte Icon => 2;
+        public override byte Icon => AiDebuggerIcon.meleeAttack;
 
         public override int TeamId => Commander.TeamId;
 

@@ -54,7 +54,7 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => $"(Scripted) Move Wielder {PrettyDebug(Commander)} towards {MoveAction.PotentialPositions.First()}";
 
-        public override byte Icon => 1;
+        public override byte Icon => AiDebuggerIcon.movement;
 
         public override int TeamId => Commander.TeamId;
 

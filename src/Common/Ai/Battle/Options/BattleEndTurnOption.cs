@@ -45,7 +45,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
         public override int Sorting => 1000;
 
-        public override byte Icon => 5;
+        public override byte Icon => AiDebuggerIcon.endTurn;
 
         public override int TeamId => _battleFacade.Troops.Current.TeamId;
     }

@@ -153,7 +153,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             ? $"Stay put with {PrettyDebug(_actingTroop)} at {_moveAction.TargetPosition} and melee attack {PrettyDebug(_targetEntity)}"
             : $"Move {PrettyDebug(_actingTroop)} to {_moveAction.TargetPosition} and melee attack {PrettyDebug(_targetEntity)}";
 
-        public override byte Icon => 2;
+        public override byte Icon => AiDebuggerIcon.meleeAttack;
         public override Vector2Int? Position => _moveAction.TargetPosition;
         public override int TeamId => _actingTroop.TeamId;
     }

@@ -149,7 +149,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 return $"Move {PrettyDebug(_actingTroop)} to {_moveAction.TargetPosition} and melee attack {PrettyDebug(_targetTroop)}";
             }
         }
-        public override byte Icon => 2;
+        public override byte Icon => AiDebuggerIcon.meleeAttack;
         public override Vector2Int? Position => _moveAction.TargetPosition;
         public override int TeamId { get { return _actingTroop.TeamId; } }
     }

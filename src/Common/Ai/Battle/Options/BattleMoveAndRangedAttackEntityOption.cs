@@ -154,7 +154,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 return $"Move {PrettyDebug(_actingTroop)} to {_moveAction.TargetPosition} and range attack {PrettyDebug(_targetEntity)}";
             }
         }
-        public override byte Icon => 3;
+        public override byte Icon => AiDebuggerIcon.rangedAttack;
         public override Vector2Int? Position => _moveAction.TargetPosition;
         public override int TeamId { get { return _actingTroop.TeamId; } }
     }

@@ -226,7 +226,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             }
         }
 
-        public override byte Icon => 3;
+        public override byte Icon => AiDebuggerIcon.rangedAttack;
 
         public override Vector2Int? Position => _moveAction.TargetPosition;
 
