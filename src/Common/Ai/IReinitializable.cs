@@ -22,10 +22,7 @@ namespace SongsOfConquest.Common.Ai
 
 	public interface IReinitializable<T1, T2, T3, T4>
 	{
-		/// <summary>
-		/// The second argument is the move-to position.
-		/// </summary>
-		void Reinitialize(T1 t1, T2 moveToPosition, T3 t3, T4 t4);
+		void Reinitialize(T1 t1, T2 t2, T3 t3, T4 t4);
 	}
 
 	public interface IReinitializable<T1, T2, T3, T4, T5>

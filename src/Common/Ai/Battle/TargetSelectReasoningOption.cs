@@ -47,13 +47,10 @@ namespace SongsOfConquest.Common.Ai.Battle
             Blackboard.GetObjects<SelectedTargetBlackboardObject>().Where(o => o.AttackingTroopId == _actingTroop.Id).ForEach(o => Blackboard.RemoveObject(o));
         }
 
-        /// <summary>
-        /// The second parameter is stored as the target troop despite its name.
-        /// </summary>
-        public void Reinitialize(IBattleTroopState attackingTroop, IBattleTroopState moveToPosition, EditableConsiderationProvider editableConsiderationProvider)
+        public void Reinitialize(IBattleTroopState attackingTroop, IBattleTroopState targetTroop, EditableConsiderationProvider editableConsiderationProvider)
         {
             _actingTroop = attackingTroop;
-            _targetTroop = moveToPosition;
+            _targetTroop = targetTroop;
             _editableConsiderationProvider = editableConsiderationProvider;
         }
 

@@ -32,10 +32,10 @@ namespace SongsOfConquest.Common.Ai.Adventure.Action
             _value = 0;
         }
 
-        public void Reinitialize(ICommanderState commander, AiCommanderMood moveToPosition, AiAlterCommanderMoodCommand.AlterType type, float value)
+        public void Reinitialize(ICommanderState commander, AiCommanderMood mood, AiAlterCommanderMoodCommand.AlterType type, float value)
         {
             _commander = commander;
-            _mood = moveToPosition;
+            _mood = mood;
             _type = type;
             _value = value;
         }

@@ -55,10 +55,10 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
         /// The entity may be the town or settlement itself or a child building; _townOrSettlement
         /// always resolves to the containing town or settlement.
         /// </summary>
-        public void Reinitialize(ITeamState teamState, IMapEntity moveToPosition, bool partOfBuildPlan, bool important = false)
+        public void Reinitialize(ITeamState teamState, IMapEntity mapEntity, bool partOfBuildPlan, bool important = false)
         {
             _team = teamState;
-            _mapEntity = moveToPosition;
+            _mapEntity = mapEntity;
             _partOfBuildPlan = partOfBuildPlan;
             _important = important;
             

@@ -37,18 +37,14 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override int InitialPoolCount => 16;
 
-        /// <summary>
-        /// The ushort passed as moveToPosition is stored as the blueprint id of the building to
-        /// buy.
-        /// </summary>
-        public void Reinitialize(ITeamState team, IMapEntity buildingToSell, ushort moveToPosition,
+        public void Reinitialize(ITeamState team, IMapEntity buildingToSell, ushort buildingToPurchaseBlueprintId,
             bool partOfBuildPlan, bool important = false)
         {
             _team = team;
             _buildingToSell = buildingToSell;
             _buildingToSellName = _adventureFacade.MapEntities.GetDetailsFromId(buildingToSell.Id).Description.NameKey.Split('/').Last();
-            _buildingToPurchaseBlueprintId = moveToPosition;
-            _buildingToPurchaseName = _adventureFacade.MapEntities.GetDetailsFromBlueprint(buildingToSell.Id, moveToPosition).Description.NameKey.Split('/').Last();
+            _buildingToPurchaseBlueprintId = buildingToPurchaseBlueprintId;
+            _buildingToPurchaseName = _adventureFacade.MapEntities.GetDetailsFromBlueprint(buildingToSell.Id, buildingToPurchaseBlueprintId).Description.NameKey.Split('/').Last();
             // The build site is the single BuildSite entity at the sold building's position.
             // Single throws if there is none or more than one.
             _buildSite = _adventureFacade.MapEntities.GetAllWithinCategory(MapEntityCategory.BuildSite)

@@ -39,11 +39,11 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             _adventureFacade = adventureFacade;
         }
         
-        public void Reinitialize(ICommanderState commander, IMapEntity moveToPosition, ITroopState troop,
+        public void Reinitialize(ICommanderState commander, IMapEntity mapEntity, ITroopState troop,
             int troopIndex)
         {
             _commander = commander;
-            _mapEntity = moveToPosition;
+            _mapEntity = mapEntity;
             _troop = troop;
             _troopIndex = troopIndex;
 

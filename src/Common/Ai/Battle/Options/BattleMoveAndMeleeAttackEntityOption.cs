@@ -55,13 +55,13 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             IMapEntity targetEntity,
             Vector2Int targetPosition,
             EditableConsiderationProvider movementConsiderationProvider,
-            EditableConsiderationProvider moveToPosition)
+            EditableConsiderationProvider attackConsiderationProvider)
         {
             _actingTroop = actingTroop;
             _targetEntity = targetEntity;
 
             _moveConsiderationProvider = movementConsiderationProvider;
-            _attackConsiderationProvider = moveToPosition;
+            _attackConsiderationProvider = attackConsiderationProvider;
 
             // Both actions are taken from the AI pool on each Reinitialize, so they are bound to
             // this troop and target.
