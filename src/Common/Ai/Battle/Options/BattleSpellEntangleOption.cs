@@ -50,30 +50,28 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 return false;
             }
 
-            // Despite the names, "enemies" holds the commander's own side and "allies" holds the
-            // opposing troops. The loop below targets the "allies" collection.
-            var enemies = BattleFacade.Troops.GetAllAlliesOf(Commander.TeamId);
-            var allies = BattleFacade.Troops.GetAllEnemiesOf(Commander.TeamId);
+            var allies = BattleFacade.Troops.GetAllAlliesOf(Commander.TeamId);
+            var enemies = BattleFacade.Troops.GetAllEnemiesOf(Commander.TeamId);
 
             // With only one opposing troop left, the value floor and the path checks are skipped.
             // Any mobile troop that is not in melee reach then qualifies.
-            var single = allies.Count() == 1;
+            var single = enemies.Count() == 1;
 
             var highestTroopValue = 0;
             var lowestMovementAmount = int.MaxValue;
-            var lowestDistanceToEnemy = int.MaxValue;
+            var lowestDistanceToAlly = int.MaxValue;
             IBattleTroopState foundTarget = null;
 
-            foreach (var ally in allies)
+            foreach (var enemy in enemies)
             {
                 // Troops with zero movement gain nothing from being entangled.
-                var baseMovement = ally.Stats.Movement.GetValue();
+                var baseMovement = enemy.Stats.Movement.GetValue();
                 if (baseMovement == 0)
                 {
                     continue;
                 }
 
-                var troopValue = decisionInput.GetTroopValue(ally);
+                var troopValue = decisionInput.GetTroopValue(enemy);
                 if (!single && troopValue < MinTroopValueForMustCast)
                 {
                     continue;
@@ -87,7 +85,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 }
 
                 // A troop already under melee threat is skipped, since entangling it adds little.
-                var canBeMeleeAttacked = BattleFacade.Level.AllEnemiesWithinMeleeAttackRange(ally, true)
+                var canBeMeleeAttacked = BattleFacade.Level.AllEnemiesWithinMeleeAttackRange(enemy, true)
                     .Any();
                 if (canBeMeleeAttacked)
                 {
@@ -96,11 +94,11 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                 if (!single)
                 {
-                    var canBeRangedAttacked = BattleFacade.Level.AllEnemiesWithinRangedAttackRange(ally, true)
+                    var canBeRangedAttacked = BattleFacade.Level.AllEnemiesWithinRangedAttackRange(enemy, true)
                         .Any();
                     // A ranged troop that is reloading is skipped as well.
-                    var isReloading = ally.GetIsRanged() &&
-                                      ally.Restrictions.Contains(BattleTroopRestriction.Reloading);
+                    var isReloading = enemy.GetIsRanged() &&
+                                      enemy.Restrictions.Contains(BattleTroopRestriction.Reloading);
                     if (canBeRangedAttacked || isReloading)
                     {
                         continue;
@@ -109,12 +107,12 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                     var lowestPathLengthWithBuff = int.MaxValue;
                     var lowestPathLengthWithoutBuff = int.MaxValue;
 
-                    foreach (var enemy in enemies)
+                    foreach (var ally in allies)
                     {
                         // The distance is reduced by one because the troop only needs to reach an
                         // adjacent hex. For example, with movement 3 and the 4 extra tiles that
                         // spell buffs may grant, distance 8 passes the check and 9 is skipped.
-                        var distance = BattleFacade.Level.Distance(ally.Position, enemy.Position) - 1;
+                        var distance = BattleFacade.Level.Distance(enemy.Position, ally.Position) - 1;
                         if (distance > baseMovement + ExtraMovementFromSpells)
                         {
                             continue;
@@ -122,9 +120,9 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
                         // The static path type is treated as the path a buffed troop could use.
                         var pathWithBuff = BattleFacade.Level.PointsInPath(
-                            ally,
-                            ally.Position,
+                            enemy,
                             enemy.Position,
+                            ally.Position,
                             BattlePathType.Static);
                         if (!pathWithBuff.GetIsValid())
                         {
@@ -141,9 +139,9 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                         }
 
                         var pathWithoutBuff = BattleFacade.Level.PointsInPath(
-                            ally,
-                            ally.Position,
+                            enemy,
                             enemy.Position,
+                            ally.Position,
                             BattlePathType.Default);
                         // If there is no default path, the unbuffed length counts as int.MaxValue,
                         // so that candidate always loses tie-breaks.
@@ -159,22 +157,22 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                         }
                     }
 
-                    // A candidate must reach an enemy in no more buffed steps than the current
+                    // A candidate must reach an ally in no more buffed steps than the current
                     // pick. On equal buffed steps, it must have a strictly shorter unbuffed path
                     // to win.
                     if (lowestPathLengthWithBuff > lowestMovementAmount ||
                         lowestPathLengthWithBuff == lowestMovementAmount &&
-                        lowestPathLengthWithoutBuff >= lowestDistanceToEnemy)
+                        lowestPathLengthWithoutBuff >= lowestDistanceToAlly)
                     {
                         continue;
                     }
 
-                    lowestDistanceToEnemy = lowestPathLengthWithoutBuff;
+                    lowestDistanceToAlly = lowestPathLengthWithoutBuff;
                     lowestMovementAmount = lowestPathLengthWithBuff;
                 }
 
                 highestTroopValue = troopValue;
-                foundTarget = ally;
+                foundTarget = enemy;
             }
 
             if (foundTarget != null)
