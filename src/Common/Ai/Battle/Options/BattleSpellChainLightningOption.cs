@@ -58,10 +58,9 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                 return true;
             }
 
-            // GetAllEnemiesOf counts the opposing troops. A must-cast also happens when only one
-            // opposing troop remains and the chain hits it.
-            var alliesCount = BattleFacade.Troops.GetAllEnemiesOf(Commander.TeamId).Count();
-            if (alliesCount == 1 && numOfEnemiesHit == 1)
+            // A must-cast also happens when only one opposing troop remains and the chain hits it.
+            var enemiesCount = BattleFacade.Troops.GetAllEnemiesOf(Commander.TeamId).Count();
+            if (enemiesCount == 1 && numOfEnemiesHit == 1)
             {
                 targets = new[] { target.Position };
                 return true;
@@ -82,10 +81,10 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
             var target = FindBestTarget(
                 decisionInput,
-                out var numOfAlliesDamaged,
-                out var numOfAlliesKilled);
+                out var numOfEnemiesHit,
+                out var numOfEnemiesKilled);
 
-            var score = numOfAlliesDamaged * HitScore + numOfAlliesKilled * KillScore;
+            var score = numOfEnemiesHit * HitScore + numOfEnemiesKilled * KillScore;
             if (score >= NormalCastScoreThreshold)
             {
                 if (score >= NormalCastExtraGoodScoreThreshold)

@@ -77,16 +77,15 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             var enemies = BattleFacade.Troops.GetAllEnemiesOf(Commander.TeamId);
             var max = int.MinValue;
             IBattleTroopState mostValuable = null;
-            // The loop variable holds enemies despite its name; this picks the most valuable enemy
-            // with no kill requirement.
-            foreach (var ally in enemies)
+            // This picks the most valuable enemy with no kill requirement.
+            foreach (var enemy in enemies)
             {
-                var value = decisionInput.GetTroopValue(ally);
+                var value = decisionInput.GetTroopValue(enemy);
                 if (value <= max)
                     continue;
 
                 max = value;
-                mostValuable = ally;
+                mostValuable = enemy;
             }
 
             if (mostValuable == null) 
