@@ -28,8 +28,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 					return UtilityCalculation.Indifferent;
 				}
 
-				var numFriendlies = 0;
-				var totalDamageFromFriendlies = 0;
+				var numEnemies = 0;
+				var totalDamageFromEnemies = 0;
 
 				var enemyMeleeUnits = targets.AllEnemiesOf.Where(x => !x.GetIsRanged());
 				foreach (var enemyMelee in enemyMeleeUnits)
@@ -49,25 +49,25 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 							var attackReach = input.BattleFacade.Troops.GetAttackPreview(
 								enemyMelee, context.ActingTroop, DamageType.Melee, true);
 
-							totalDamageFromFriendlies += attackReach.DamageRange.average;
-							numFriendlies++;
+							totalDamageFromEnemies += attackReach.DamageRange.average;
+							numEnemies++;
 						}
 					}
 				}
 
 				// With no melee enemy able to reach the destination there is nothing to protect
 				// against.
-				if (numFriendlies <= 0 || totalDamageFromFriendlies <= 0)
+				if (numEnemies <= 0 || totalDamageFromEnemies <= 0)
 				{
 					return UtilityCalculation.Indifferent;
 				}
 
-				var numRangedUnits = targets.AllAlliesOf.Where(x => x.GetIsRanged());
+				var rangedAllies = targets.AllAlliesOf.Where(x => x.GetIsRanged());
 
 				var numRangedToConsider = 0;
 				var totalDamageFromRangedUnits = 0;
 
-				foreach (var rangedAlly in numRangedUnits)
+				foreach (var rangedAlly in rangedAllies)
 				{
 					if (!rangedAlly.GetCanAttackRanged(false))
 					{
@@ -101,13 +101,13 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 				}
 
 				// lower number of damage from a melee unit if there are fewer ranged units protecting
-				var damageFromMeleeUnits = (int)(totalDamageFromFriendlies * Math.Min(1, (float)numRangedToConsider / numFriendlies));
+				var damageFromMeleeUnits = (int)(totalDamageFromEnemies * Math.Min(1, (float)numRangedToConsider / numEnemies));
 
 
 				// Melee damage not covered by ranged allies stays in full; the covered part is
 				// reduced by ranged damage, never below zero. Example: 100 melee damage from 2
 				// enemies, 1 ranged ally dealing 30: covered 50, result 50 + 20 = 70.
-				var enemyDamage = totalDamageFromFriendlies - damageFromMeleeUnits +
+				var enemyDamage = totalDamageFromEnemies - damageFromMeleeUnits +
 				                  Math.Max(0, damageFromMeleeUnits - totalDamageFromRangedUnits);
 
 				// Appeal falls as the expected damage takes a larger share of the stack's health;
