@@ -102,7 +102,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
         public float GetThreatValueFor(int askingTeamId, Vector2Int position)
         {
-            var threatValueFromNeutral = 0f;
+            var highestThreatValue = 0f;
             // Takes the maximum, not the sum, over all living non-neutral teams outside the asking
             // team's partnership. A tile threatened by armies of value 3 and 5 scores 5.
             var allies = _adventureFacade.Teams.GetPartnershipByTeamId(askingTeamId).TeamsInPartnership;
@@ -115,10 +115,10 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 if (team.IsAlive && !team.GetIsNeutral() && !allies.Contains(team.Id))
                 {
                     var teamValue = GetThreatValueOfTeam(team.Id, position);
-                    threatValueFromNeutral = Math.Max(threatValueFromNeutral, teamValue);
+                    highestThreatValue = Math.Max(highestThreatValue, teamValue);
                 }
             }
-            return threatValueFromNeutral;
+            return highestThreatValue;
         }
 
         private float GetThreatValueOfTeam(int teamId, Vector2Int position)
