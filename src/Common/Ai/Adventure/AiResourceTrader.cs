@@ -180,14 +180,14 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 
                 // Will not handle buying exotic resources since it is not suitable, as they are quite scarce
                 int have = team.Resources.GetResource(resourceType).Amount;
-                int isIncoming = _adventureFacade.Teams.GetIncome(team.Id, resourceType).Amount;
+                int income = _adventureFacade.Teams.GetIncome(team.Id, resourceType).Amount;
                 int stockpileAmount = resourceType.StockpileAmount();
                 // Buying targets one unit for every 1000 spendable gold, capped at the stockpile
                 // amount; 7500 spendable gold with a stockpile of 10 gives a target of 7.
                 int availableGoldProtectingMora = math.min(stockpileAmount, goldSpendingConstraint / goldSpendingStep);
                 // Four turns of income count as already held; target 7, holding 2 and earning 1
                 // per turn gives a need of 1.
-                int needGiven = availableGoldProtectingMora - have - isIncoming * 4;
+                int needGiven = availableGoldProtectingMora - have - income * 4;
 
                 if (needGiven <= 0) continue;
 
