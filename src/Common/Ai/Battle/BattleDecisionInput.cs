@@ -586,9 +586,9 @@ namespace SongsOfConquest.Common.Ai.Battle
         {
             int ret_val = 0;
 
-            foreach (IBattleTroopState ally in BattleFacade.Troops.GetAllEnemiesOf(commander.TeamId))
+            foreach (IBattleTroopState enemy in BattleFacade.Troops.GetAllEnemiesOf(commander.TeamId))
             {
-                ret_val += Mathf.RoundToInt(spellDamage * (1 - (ally.Stats.SpellDamageResistancePercent.GetValue() * 0.01f)));
+                ret_val += Mathf.RoundToInt(spellDamage * (1 - (enemy.Stats.SpellDamageResistancePercent.GetValue() * 0.01f)));
             }
 
             return ret_val;
