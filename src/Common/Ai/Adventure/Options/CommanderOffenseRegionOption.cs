@@ -57,13 +57,13 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             // choices.
             Consider("Avoid losing if no settlement or town is owned", input =>
             {
-                bool province = input.AdventureFacade.MapEntities.GetAllOwnedEntitiesWithinCategory(Commander.TeamId,
+                bool ownsTown = input.AdventureFacade.MapEntities.GetAllOwnedEntitiesWithinCategory(Commander.TeamId,
                     MapEntityCategory.Town).Any();
-                if (province) return UtilityCalculation.Indifferent;
+                if (ownsTown) return UtilityCalculation.Indifferent;
 
-                bool neutral = input.AdventureFacade.MapEntities.GetAllOwnedEntitiesWithinCategory(Commander.TeamId,
+                bool ownsSettlement = input.AdventureFacade.MapEntities.GetAllOwnedEntitiesWithinCategory(Commander.TeamId,
                     MapEntityCategory.Settlement).Any();
-                if (neutral) return UtilityCalculation.Indifferent;
+                if (ownsSettlement) return UtilityCalculation.Indifferent;
 
                 var calc = TakeCalculation(IMPORTANCE_NED);
                 calc.Score = AiUtilityScore.Always;
