@@ -248,7 +248,7 @@ namespace SongsOfConquest.Common.Ai
             }
             if (entityToScore.TryGetComponent<IRewardOnInteractComponent>(out var rewardOnInteract))
             {
-                var isCompounded = true;
+                var canAfford = true;
             // A reward with a cost is scored only if the team can pay it now. A missing or empty
             // cost counts as affordable.
             if (rewardOnInteract.RewardCost?.CostEntries.Count > 0)
@@ -259,10 +259,10 @@ namespace SongsOfConquest.Common.Ai
                         cost.Append(costEntry.Type, costEntry.Amount);
                     }
 
-                    isCompounded = teamState.Resources.CanAffordCost(cost);
+                    canAfford = teamState.Resources.CanAffordCost(cost);
                 }
 
-                if (isCompounded)
+                if (canAfford)
                 {
                     var rewardList = rewardOnInteract.GetRuntimeRewardData(commander);
 
