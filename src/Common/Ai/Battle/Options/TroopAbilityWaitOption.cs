@@ -43,8 +43,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             Consider("(Wait) Additional targets gained by waiting", input =>
             {
                 // Under high aggression for this team, waiting is never chosen.
-                bool some = Blackboard.GetObjects<IsAggressorBlackboardObject>().FirstOrDefault(o => o.TeamId == Troop.TeamId)!.HighAggression;
-                if (some) return UtilityCalculation.ThrowAway;
+                bool highAggression = Blackboard.GetObjects<IsAggressorBlackboardObject>().FirstOrDefault(o => o.TeamId == Troop.TeamId)!.HighAggression;
+                if (highAggression) return UtilityCalculation.ThrowAway;
 
                 List<IBattleTroopState> currentlyAttackableEnemies = BattleFacade.Level.AllAttackableEnemies(Troop).ToList();
 
