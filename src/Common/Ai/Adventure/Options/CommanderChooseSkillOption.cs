@@ -86,12 +86,12 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
             Consider("Score", (_) =>
             {
                 // The skill need is recalculated on each evaluation, not cached.
-                var successors = TakeCalculation();
+                var calc = TakeCalculation();
             
                 _skillNeed.Calculate();
-                successors.Score = _skillNeed.NeedScore;
+                calc.Score = _skillNeed.NeedScore;
             
-                return successors;
+                return calc;
             });
         }
         

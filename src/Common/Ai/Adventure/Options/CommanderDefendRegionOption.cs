@@ -40,9 +40,9 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 if (!input.IsSafe(Commander, Region))
                     return UtilityCalculation.ThrowAway;
                 
-                var successors = TakeCalculation();
-                successors.Score = AiUtilityScore.Always;
-                return successors;
+                var calc = TakeCalculation();
+                calc.Score = AiUtilityScore.Always;
+                return calc;
             });
             
             Consider("Already selected this region for defense", (input) =>
