@@ -48,7 +48,7 @@ namespace SongsOfConquest.Common.Ai
                 return int.MaxValue;
             }
 
-            var people = 0;
+            var highestHumanExperience = 0;
             var humanCache = _teamFacade
                 .All
                 .Where(t => t.IsHumanPlayer())
@@ -64,14 +64,14 @@ namespace SongsOfConquest.Common.Ai
             {
                 // Empty commanders are skipped. Example: a top human at level 5 with a relative
                 // limit of 2 gives a cap of 7.
-                if (commander.Stats.Experience > people && humanCache.Contains(commander.TeamId) &&
+                if (commander.Stats.Experience > highestHumanExperience && humanCache.Contains(commander.TeamId) &&
                     !commander.GetIsEmpty())
                 {
-                    people = commander.Stats.Experience;
+                    highestHumanExperience = commander.Stats.Experience;
                 }
             }
 
-            return CommanderLevelUtility.GetLevelFromExperience(people) + relativeLimit;
+            return CommanderLevelUtility.GetLevelFromExperience(highestHumanExperience) + relativeLimit;
         }
 
         public bool CanBuildWalls(int teamId)
