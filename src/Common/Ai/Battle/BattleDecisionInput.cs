@@ -227,7 +227,7 @@ namespace SongsOfConquest.Common.Ai.Battle
 
             // The circle radius of the highest tier the commander has unlocked is used both to
             // list the candidate spots and to measure the blast.
-            int key = spellDefinition.GetHighestAvailableTier(commander).CircleRadius;
+            int circleRadius = spellDefinition.GetHighestAvailableTier(commander).CircleRadius;
 
             // get a list of all enemies that can be targeted
             List<IBattleTroopState> potentialTargets = BattleFacade.Troops.GetAllEnemiesOf(commander.TeamId).Where(t => !t.IsImmuneToMagic()).ToList();
@@ -247,7 +247,7 @@ namespace SongsOfConquest.Common.Ai.Battle
             // go through each enemy and targetable location
             foreach (var enemy in potentialTargets)
             {
-                foreach (var p in BattleFacade.Level.PointsInCircle(enemy.Position, key))
+                foreach (var p in BattleFacade.Level.PointsInCircle(enemy.Position, circleRadius))
                 {
                     // The circles around nearby enemies overlap, so each hex is scored only once.
                     if (positionsChecked.Contains(p))
@@ -264,7 +264,7 @@ namespace SongsOfConquest.Common.Ai.Battle
                             continue;
                     }
 
-                    int numberOfTargets = NumOfHitEnemiesAtPosition(commander, p, key, out List<IBattleTroopState> hitEnemies, targetCriteria);
+                    int numberOfTargets = NumOfHitEnemiesAtPosition(commander, p, circleRadius, out List<IBattleTroopState> hitEnemies, targetCriteria);
                     // The >= test lets a spot with the same hit count through so the tie-breaker
                     // below can compare it.
                     if (numberOfTargets >= minNumberOfTargets && numberOfTargets >= topNumOfTargets)
