@@ -181,11 +181,11 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
                 if (recruitment.HasBudgetEntry)
                 {
-                    var evaluations = _decisionInput.CommanderRegion.Get(commander);
+                    var commanderRegion = _decisionInput.CommanderRegion.Get(commander);
                     // A budgeted recruitment holds funds only while the commander is still
                     // choosing to recruit at that same position.
-                    if (evaluations.SelectedReason != SelectReason.Recruit ||
-                        evaluations.HighValuePosition != entity.Position)
+                    if (commanderRegion.SelectedReason != SelectReason.Recruit ||
+                        commanderRegion.HighValuePosition != entity.Position)
                     {
                         recruitmentsToClear.Add(recruitment);
                     }
