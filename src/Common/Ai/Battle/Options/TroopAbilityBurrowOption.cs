@@ -60,11 +60,11 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
                         
                         var preview = BattleFacade.Troops.GetAttackPreview(Troop, enemy, Battle.DamageType.Melee);
 
-                        var count = preview.DamageRange.average * 1.5f;
+                        var damageThreshold = preview.DamageRange.average * 1.5f;
 
                         var previewNext = BattleFacade.Troops.GetAttackPreview(enemy, Troop, Battle.DamageType.Melee);
 
-                        if (previewNext.DamageRange.average > count)
+                        if (previewNext.DamageRange.average > damageThreshold)
                         {
                             goingToRunAtMeLater = true;
                         }
