@@ -77,8 +77,7 @@ namespace SongsOfConquest.Common.Ai
         {
             var entity = AdventureFacade.MapEntities.Get(key.Item2);
             var actingCommander = AdventureFacade.Commanders.Get(key.Item1);
-            var data = CalculateDefense(actingCommander, entity, key.Item3);
-            return data;
+            return CalculateDefense(actingCommander, entity, key.Item3);
         }
 
         /// <summary>

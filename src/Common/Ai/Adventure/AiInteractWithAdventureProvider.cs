@@ -383,8 +383,7 @@ namespace SongsOfConquest.Common.Ai.Adventure
 
         private bool IsConquerableCandidate(ICommanderState commander, IMapEntity entity)
         {
-            var candidate = _decisionInput.IsConquerableCandidate(commander, entity);
-            return candidate;
+            return _decisionInput.IsConquerableCandidate(commander, entity);
         }
 
         private bool IsGatherable(ICommanderState commander, IMapEntity entity)
