@@ -83,7 +83,7 @@ namespace SongsOfConquest.Common.Entities {
       // The entity's faction chooses which gate and garrison buildings are used.
       int factionType = AdventureFacade.MapEntities.GetOwningFactionId(Entity.Id);
 
-      // Temporary fix for SOC-4949 pertaining to AI walls construction without a faction.
+      // Temporary fix pertaining to AI walls construction without a faction.
       // This was an issue with the refactorization of tavern ids being changed with multiple taverns.
       // A tavern was considered to belong to two factions due to using tavern * playerCount.
       if (factionType == (int)FactionTypes.Multi || !((FactionTypes)factionType).IsSpecificFaction()) {
