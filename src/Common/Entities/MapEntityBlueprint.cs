@@ -141,7 +141,7 @@ namespace SongsOfConquest.Common.Entities {
 		public IMapEntityComponentOverridableData[] CreateData() {
 			return Components
 				.Where(x => x != null)
-				.Select(selector: x => (IMapEntityComponentOverridableData)x.CreateOverridableData())
+				.Select(selector: x => x.CreateOverridableData())
 				.ToArray();
 		}
 

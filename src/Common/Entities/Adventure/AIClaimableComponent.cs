@@ -21,7 +21,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             var actions = new List<IAiAction>();
             // The entity is looked up again through the facade so the action refers to the
             // registered map entity.
-            var entity = AdventureFacade.MapEntities.Get((int)Entity.Id);
+            var entity = AdventureFacade.MapEntities.Get(Entity.Id);
             if (!entity.HasComponent<IInteractableComponent>())
             {
                 UnityEngine.Debug.LogError($"Entity: {entity.NameKey} does not have an interactable component!");

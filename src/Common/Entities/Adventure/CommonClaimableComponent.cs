@@ -131,7 +131,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             // exotic resources are added only when the entry includes them.
             if (income != null && percentageBasedRewardResources > 0)
             {
-                var totalIncome = AdventureFacade.MapEntities.GetTotalIncome((int)Entity.Id, percentageBasedRewardResources);
+                var totalIncome = AdventureFacade.MapEntities.GetTotalIncome(Entity.Id, percentageBasedRewardResources);
                 
                 income.AddResource(ResourceType.Gold, totalIncome.GetAmount(ResourceType.Gold));
                 income.AddResource(ResourceType.Wood, totalIncome.GetAmount(ResourceType.Wood));

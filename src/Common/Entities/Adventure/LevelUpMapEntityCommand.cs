@@ -99,7 +99,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                     }
                 }
 
-                var nextLevel = (int)(levelComponent.Level + 1);
+                var nextLevel = levelComponent.Level + 1;
                 if(nextLevel > levelComponent.MaxLevel)
                 {
                     return Fail(AlreadyAtMaxLevel);

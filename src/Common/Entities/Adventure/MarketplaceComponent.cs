@@ -79,7 +79,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 int teamId = _commonFacade.MapEntities.GetOwningTeamId(Entity.Id);
                 return _commonFacade.MapEntities.GetAllOwnedEntitiesWithComponent<IMarketplaceComponent>(teamId)
-                    .Count(x => !(x as IMapEntity).GetIsPillaged());
+                    .Count(x => !x.GetIsPillaged());
             }
             
             /// <summary>

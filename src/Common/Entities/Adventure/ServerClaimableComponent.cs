@@ -21,7 +21,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
             {
                 // Claiming goes through the command processor, so ownership changes follow the
                 // normal server request path.
-                _commandProcessor.ProcessServerRequest(new ClaimMapEntityCommand.Request(interactorId, (int)Entity.Id, ClaimMapEntityAction.Claim));
+                _commandProcessor.ProcessServerRequest(new ClaimMapEntityCommand.Request(interactorId, Entity.Id, ClaimMapEntityAction.Claim));
             }
             else
             {
@@ -35,7 +35,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
                     case NoChangeClaimMode.Break:
                         _commandProcessor.ProcessServerRequest(new MapEntityIsBrokenCommand.Request()
                         {
-                            MapEntityId = (int)Entity.Id,
+                            MapEntityId = Entity.Id,
                             IsBroken = true
                         });
                         break;

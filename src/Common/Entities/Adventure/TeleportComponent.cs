@@ -201,8 +201,8 @@ namespace SongsOfConquest.Common.Entities.Adventure
                 }
             }
 
-            // The cast and Unknown fallback cover a missing StaticData.
-            var source = (TeleportSource) (StaticData?.Source ?? TeleportSource.Everyone);
+            // The Unknown fallback covers a missing StaticData.
+            var source = StaticData?.Source ?? TeleportSource.Everyone;
 
             // Provider targets, such as other town portal buildings, come first and are added
             // alongside the teleporter's own targets.

@@ -630,7 +630,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
 			// Reads the player that controls the team's client. Teams without a matching player
 			// own no add-ons.
-			var player = _playerManager.Get((int)team.Client);
+			var player = _playerManager.Get(team.Client);
 			if (player == null)
 			{
 				return false;
