@@ -87,9 +87,9 @@ namespace SongsOfConquest.Common.Adventure
 
 				if (!unEquipResult.CanUnequip)
 				{
-					// Code 10 matches CantGiveBecauseOfCommand, so the client can tell this
-					// refusal apart from a plain failure.
-					return Fail(10);
+					// Returns CantGiveBecauseOfCommand, so the client can tell this refusal apart
+					// from a plain failure.
+					return Fail(CantGiveBecauseOfCommand);
 				}
 
 				var oldOwnerTeam = _adventureFacade.Teams.Get(oldOwner.TeamId);
