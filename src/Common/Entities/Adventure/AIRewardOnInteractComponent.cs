@@ -24,9 +24,9 @@ namespace SongsOfConquest.Common.Entities.Adventure
 		public IEnumerable<IAiAction> GetInteractionActions(int interactorId)
 		{
 			var commander = _facade.Commanders.Get(interactorId);
-			var randomSeed = GetRuntimeRewardData(commander);
+			var rewardData = GetRuntimeRewardData(commander);
 
-			if (!randomSeed.Any())
+			if (!rewardData.Any())
 			{
 				return Enumerable.Empty<IAiAction>();
 			}

@@ -54,11 +54,11 @@ namespace SongsOfConquest.Common.Entities.Adventure
 			var commander = AdventureFacade.Commanders.Get(interactorId);
 			// Reward and penalty lists are both built from the same RandomSeed for this interactor
 			// and team, so the text shown here matches what the server grants for the same inputs.
-			var randomSeed = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(interactorId, commander.TeamId, OverridableData.RandomSeedType), commander.TeamId, _aiAdventureDifficultySettings);
+			var rewardData = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(interactorId, commander.TeamId, OverridableData.RandomSeedType), commander.TeamId, _aiAdventureDifficultySettings);
 			var penaltyData = RuntimePenaltyUtilities.GetPenaltyData(OverridableData.Penalty, RandomSeed(interactorId, commander.TeamId, OverridableData.RandomSeedType));
 			
 			var faction = _clientAdventureFacade.Commanders.Get(interactorId).TeamFactionIndex;
-			var isBacteriaReward = randomSeed.Any(reward => reward.RewardType == RuntimeRewardType.Bacteria);
+			var isBacteriaReward = rewardData.Any(reward => reward.RewardType == RuntimeRewardType.Bacteria);
 			
 			var commanderState = _clientAdventureFacade.Commanders.Get(interactorId);
 			var wielderDefinition = _wielderLookup.Get(commanderState.Reference);
@@ -67,7 +67,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 			string localizedBody = wielderDefinition.TryGetCommanderText(OverridableData.LocalizationKey, _localizationHandler);
 
 			string effectBody = string.Empty;
-			foreach (var entry in randomSeed)
+			foreach (var entry in rewardData)
 			{
 				effectBody += entry.GetLocalized(_clientAdventureFacade.Commanders.Get(interactorId), _jsonSerializer, _localizationHandler, FactionLookup, _armyFactory, _bacteriaLookup, _artifactLookup, _skillLookup, _clientAdventureFacade) + "\n";
 			}
@@ -104,12 +104,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
 						}
 						else
 						{
-							if (randomSeed.Count > 0)
+							if (rewardData.Count > 0)
 							{
 								_menuSystemManager.AdventureMenusystem.ShowRewardWorldNotification(
 									interactorId,
 									Entity.Id,
-									randomSeed, StaticData.SoundKey, isBacteriaReward);
+									rewardData, StaticData.SoundKey, isBacteriaReward);
 							}
 
 							if (penaltyData.Count > 0)
@@ -118,7 +118,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 									interactorId,
 									Entity.Id,
 									penaltyData,
-									randomSeed.Count == 0 ? null : StaticData.SoundKey);
+									rewardData.Count == 0 ? null : StaticData.SoundKey);
 							}
 							
 						}
@@ -127,10 +127,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
 					}
 				});
 			}
-			else if (penaltyData.Count == 0 && randomSeed.Count == 1 &&
-			         randomSeed.First().RewardType is RuntimeRewardType.Skill or RuntimeRewardType.RandomSkill)
+			else if (penaltyData.Count == 0 && rewardData.Count == 1 &&
+			         rewardData.First().RewardType is RuntimeRewardType.Skill or RuntimeRewardType.RandomSkill)
 			{
-				_menuSystemManager.AdventureMenusystem.ShowWorldMenu(Entity.Id, commanderState.Id, localizedHeader, localizedBody, randomSeed, penaltyData, StaticData.SoundKey)
+				_menuSystemManager.AdventureMenusystem.ShowWorldMenu(Entity.Id, commanderState.Id, localizedHeader, localizedBody, rewardData, penaltyData, StaticData.SoundKey)
 					.Wait(result =>
 				{
 					// -1 means the menu was closed without a choice; no result is sent then.
@@ -158,12 +158,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
 				}
 				else
 				{
-					if (randomSeed.Count > 0)
+					if (rewardData.Count > 0)
 					{
 						_menuSystemManager.AdventureMenusystem.ShowRewardWorldNotification(
 							interactorId,
 							Entity.Id,
-							randomSeed, StaticData.SoundKey, isBacteriaReward);
+							rewardData, StaticData.SoundKey, isBacteriaReward);
 					}
 
 					if (penaltyData.Count > 0)
@@ -172,7 +172,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 							interactorId,
 							Entity.Id,
 							penaltyData,
-							randomSeed.Count == 0 ? null : StaticData.SoundKey);
+							rewardData.Count == 0 ? null : StaticData.SoundKey);
 					}
 							
 				}
@@ -206,10 +206,10 @@ namespace SongsOfConquest.Common.Entities.Adventure
 				teamId = AdventureFacade.Teams.CurrentTeams.FirstOrDefault()?.Id ?? 0;
 			}
 			
-			var randomSeed = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(interactorId, teamId, OverridableData.RandomSeedType), teamId, _aiAdventureDifficultySettings);
+			var rewardData = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(interactorId, teamId, OverridableData.RandomSeedType), teamId, _aiAdventureDifficultySettings);
 			var penaltyData = RuntimePenaltyUtilities.GetPenaltyData(OverridableData.Penalty, RandomSeed(interactorId, teamId, OverridableData.RandomSeedType));
 		
-			if (randomSeed.Count == 0 && penaltyData.Count == 0)
+			if (rewardData.Count == 0 && penaltyData.Count == 0)
 			{
 				return null;
 			}
@@ -225,7 +225,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 			}
 
 			var informationLines = new List<string>();
-			foreach (var entry in randomSeed)
+			foreach (var entry in rewardData)
 			{
 				informationLines.Add(entry.GetLocalized(_clientAdventureFacade.Commanders.Get(interactorId), _jsonSerializer, _localizationHandler, FactionLookup, _armyFactory, _bacteriaLookup, _artifactLookup, _skillLookup, _clientAdventureFacade));
 			}
@@ -263,18 +263,18 @@ namespace SongsOfConquest.Common.Entities.Adventure
 				teamId = AdventureFacade.Teams.CurrentTeams.FirstOrDefault()?.Id ?? 0;
 			}
 			
-			var randomSeed = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(payload.InteractorId, teamId, OverridableData.RandomSeedType), teamId, _aiAdventureDifficultySettings);
+			var rewardData = RuntimeRewardUtilities.GetRewardData(Reward, RandomSeed(payload.InteractorId, teamId, OverridableData.RandomSeedType), teamId, _aiAdventureDifficultySettings);
 			var penaltyData = RuntimePenaltyUtilities.GetPenaltyData(OverridableData.Penalty, RandomSeed(payload.InteractorId, teamId, OverridableData.RandomSeedType));
 		
-			if (randomSeed.Count == 0 && penaltyData.Count == 0)
+			if (rewardData.Count == 0 && penaltyData.Count == 0)
 			{
 				return null;
 			}
 
 			var interactionType = AdventureInteractionType.None;
-			if (randomSeed.Count > 0)
+			if (rewardData.Count > 0)
 			{
-				switch (randomSeed.First().RewardType)
+				switch (rewardData.First().RewardType)
 				{
 					case RuntimeRewardType.Resource:
 					case RuntimeRewardType.RandomExoticResource:
