@@ -167,13 +167,13 @@ namespace SongsOfConquest.Common.Adventure
             {
                 var owner = _adventureFacade.Teams.Get(_adventureFacade.GetTroopParentTeamId(request.ParentId, request.ParentType)); 
                 // The parent's current troops decide which formation slots are still free.
-                var chaperone = _adventureFacade.GetChildTroops(request.ParentId, request.ParentType).ToArray();
+                var childTroops = _adventureFacade.GetChildTroops(request.ParentId, request.ParentType).ToArray();
                 var shallowTroopInventory = _adventureFacade.GetShallowTroopInventory(request.ParentId, request.ParentType, request.TroopsToPurchase);
 
                 // New stacks take free formation slots in queue order, one slot for each empty
                 // slot the inventory fills. The room check in the validator is relied on so the
                 // queue does not run out.
-                var availableFormations = new Queue<int>(BattleMapUtility.GetAvailableFormations(BattleMapUtility.GetFormationStatus(chaperone)));
+                var availableFormations = new Queue<int>(BattleMapUtility.GetAvailableFormations(BattleMapUtility.GetFormationStatus(childTroops)));
                 // Totals the units placed for each troop type, counting both new stacks and
                 // top-ups of existing stacks, so the pool is reduced by what was actually placed.
                 var fillValues = new Dictionary<TroopReference, int>();
