@@ -70,9 +70,9 @@ namespace SongsOfConquest.Common.Adventure
                     {
                         continue;
                     }
-                    IArtifactState junk = _adventureFacade.Artifacts.Get(change.artifactId);
+                    IArtifactState unequippedArtifact = _adventureFacade.Artifacts.Get(change.artifactId);
                     IEnumerable<ITroopState> troopsForCommander = _adventureFacade.Troops.GetForCommander(commander.Id);
-                    CanUnequipResult status = junk.CanUnequip(_bacteriaLookup, commander, troopsForCommander);
+                    CanUnequipResult status = unequippedArtifact.CanUnequip(_bacteriaLookup, commander, troopsForCommander);
                     if (!status.CanUnequip)
                     {
                         // Returns the failure reason code declared above, so the client can tell a
