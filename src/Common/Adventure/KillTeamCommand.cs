@@ -52,9 +52,9 @@ namespace SongsOfConquest.Common.Adventure
             {
                 if (_battleFacade is { IsBattleActive: true })
                 {
-                    foreach (IBattleTroopState team in _battleFacade.Troops.GetAllAlliesOf(request.TeamId))
+                    foreach (IBattleTroopState troop in _battleFacade.Troops.GetAllAlliesOf(request.TeamId))
                     {
-                        Add(new DamageBattleTroopCommand.Request(team.Id, int.MaxValue, DamageType.Unknown));
+                        Add(new DamageBattleTroopCommand.Request(troop.Id, int.MaxValue, DamageType.Unknown));
                     }
                 }
 
