@@ -882,14 +882,14 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 
             // The entity itself is included along with its children, so a town and its buildings
             // give one combined income.
-            var events = new List<IMapEntity>()
+            var entities = new List<IMapEntity>()
             {
                 Get(mapEntityId), 
             };
-            events.AddRange(GetChildEntities(mapEntityId));
+            entities.AddRange(GetChildEntities(mapEntityId));
             
             // Resources
-            foreach (IMapEntity e in events)
+            foreach (IMapEntity e in entities)
             {
                 IIncomeGeneratorComponent incomeComponent = e.GetComponent<IIncomeGeneratorComponent>();
                 if (incomeComponent == null)
