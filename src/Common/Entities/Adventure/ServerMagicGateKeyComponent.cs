@@ -29,12 +29,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
             // Targets a colour, not this entity, so every gate and key sharing the colour takes
             // the new status.
-            var map = new SetMagicGateStatusCommand.Request()
+            var request = new SetMagicGateStatusCommand.Request()
             {
                 color = StaticData.color,
                 status = newStatus
             };
-            _commandProcessor.ProcessServerRequest(map);
+            _commandProcessor.ProcessServerRequest(request);
 
             // Registered after the status request, so the interaction is recorded against the
             // already toggled state.
