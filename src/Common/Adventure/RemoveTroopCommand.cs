@@ -24,9 +24,9 @@ namespace SongsOfConquest.Common.Adventure {
                     return Fail();
                 }
 
-                var teamIdForClientId = _adventureFacade.Teams.GetContainsClient(troopState.TeamId, clientID);
+                var teamContainsClient = _adventureFacade.Teams.GetContainsClient(troopState.TeamId, clientID);
 
-                return new ValidationResult(info.isServerCreatedRequest || teamIdForClientId);
+                return new ValidationResult(info.isServerCreatedRequest || teamContainsClient);
             }
         }
 
