@@ -348,23 +348,23 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 detailerName = facade.Commanders.GetDefinition(commander).ShortNameKey;
             }
 
-            foreach (var more in facade.MapEntities.GetAllOwnedEntitiesInPartnership(scoutingTeam.Id))
+            foreach (var entity in facade.MapEntities.GetAllOwnedEntitiesInPartnership(scoutingTeam.Id))
             {
                 if (dist >= MaxDist) break;
-                if (!more.IsVisibleInGame) continue;
+                if (!entity.IsVisibleInGame) continue;
                 int detailerViewRadius;
                 // The view radius of a child component takes precedence over the claimable one.
                 // Entities that have neither are ignored.
-                if (more.TryGetComponent(out IIsChildComponent child))
+                if (entity.TryGetComponent(out IIsChildComponent child))
                     detailerViewRadius = child.ViewRadius;
-                else if (more.TryGetComponent(out IClaimableComponent claimable))
+                else if (entity.TryGetComponent(out IClaimableComponent claimable))
                     detailerViewRadius = claimable.ViewRadius;
                 else
                     continue;
-                var siteDist = detailerViewRadius - facade.Level.Distance(more.Position, scoutingPosition);
+                var siteDist = detailerViewRadius - facade.Level.Distance(entity.Position, scoutingPosition);
                 if (siteDist <= dist) continue;
                 dist = siteDist;
-                detailerName = more.NameKey;
+                detailerName = entity.NameKey;
             }
 
             return dist switch
