@@ -77,8 +77,7 @@ namespace SongsOfConquest.Common.Adventure
 
                 // This passes only for server-created requests, so a client can never add troops
                 // directly.
-                var validationResult = new ValidationResult(info.isServerCreatedRequest);
-                return validationResult;
+                return new ValidationResult(info.isServerCreatedRequest);
             }
         }
 

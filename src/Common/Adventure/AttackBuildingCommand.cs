@@ -33,8 +33,7 @@ namespace SongsOfConquest.Common.Adventure
         {
             int value = 289374 + (x * 374761393) + (y * 668265263);
             int value2 = (value ^ (value >> 13)) * 1274126177;
-            uint valuePositive = (uint)(value2 ^ (value2 >> 16));
-            return valuePositive;
+            return (uint)(value2 ^ (value2 >> 16));
         }
         
         public class Request : ICommandRequest

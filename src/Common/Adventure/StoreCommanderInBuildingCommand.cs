@@ -50,8 +50,7 @@ namespace SongsOfConquest.Common.Adventure
 				}
 
 				var owningTeamId = _facade.MapEntities.GetOwningTeamId(request.MapEntityId);
-				var validationResult = new ValidationResult(owningTeamId != -1 && _facade.Teams.IsInCurrentTurn(owningTeamId));
-				return validationResult;
+				return new ValidationResult(owningTeamId != -1 && _facade.Teams.IsInCurrentTurn(owningTeamId));
 			}
 		}
 

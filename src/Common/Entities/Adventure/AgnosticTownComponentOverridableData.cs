@@ -238,8 +238,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
          
          // Coordinates are cast to byte and the template to ushort, so values above 255 and 65535
          // wrap.
-         var format = new MapEntityFormat((byte)position.x, (byte)position.y, (ushort)buildingTemplate, null, name);
-         return format;
+         return new MapEntityFormat((byte)position.x, (byte)position.y, (ushort)buildingTemplate, null, name);
       }
    }
 }

@@ -50,8 +50,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
         public override IMapEntityComponentOverridableData CreateOverridableData()
         {
-            var overridableData = new IncomeGeneratorComponentOverridableData();
-            return overridableData;
+            return new IncomeGeneratorComponentOverridableData();
         }
 
         public override IMapEntityComponentStaticData CreateStaticData()

@@ -67,8 +67,7 @@ namespace SongsOfConquest.Common.Entities.Battle
             {
                 // Only requests created by the server pass. Clients can never spawn battle
                 // entities directly.
-                var result = new ValidationResult(info.isServerCreatedRequest);
-                return result;
+                return new ValidationResult(info.isServerCreatedRequest);
             }
         }
 

@@ -47,8 +47,7 @@ namespace SongsOfConquest.Common.Entities.Battle
             {
                 // Destruction is server-only and requires the entity to still exist, so a
                 // duplicate destroy request fails.
-                var result = new ValidationResult(info.isServerCreatedRequest && _battleFacade.MapEntities.Exists(request.MapEntityId));
-                return result;
+                return new ValidationResult(info.isServerCreatedRequest && _battleFacade.MapEntities.Exists(request.MapEntityId));
             }
         }
 

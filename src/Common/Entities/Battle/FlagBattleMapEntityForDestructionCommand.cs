@@ -47,8 +47,7 @@ namespace SongsOfConquest.Common.Entities.Battle
             {
                 // Flagging follows the same rule as destroy: it must be server-created and the
                 // target must exist.
-                var result = new ValidationResult(info.isServerCreatedRequest && _battleFacade.MapEntities.Exists(request.MapEntityId));
-                return result;
+                return new ValidationResult(info.isServerCreatedRequest && _battleFacade.MapEntities.Exists(request.MapEntityId));
             }
         }
 

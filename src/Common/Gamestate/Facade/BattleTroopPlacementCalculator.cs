@@ -229,8 +229,7 @@ namespace SongsOfConquest.Common.Gamestate.Facade
                 {
                     // Attackers get the largest x first and defenders the smallest, which is the
                     // front line on each side.
-                    var dif = farAwayInverter * d1.point.x.CompareTo(d2.point.x);
-                    return dif;
+                    return farAwayInverter * d1.point.x.CompareTo(d2.point.x);
                 });
 
                 void SortMeleeAttackersByHealthDesc()

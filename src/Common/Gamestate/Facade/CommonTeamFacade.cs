@@ -374,15 +374,13 @@ namespace SongsOfConquest.Common.Gamestate.Facade
 		public TroopReference[] GetTroopIncome(int teamId)
 		{
 			var teamIncome = _adventureState.IncomeRegistry.GetTeamIncome(teamId);
-			var troopIncomes = teamIncome.GetTroopIncome();
-			return troopIncomes;
+			return teamIncome.GetTroopIncome();
 		}
 
 		public TroopReference GetTroopIncome(int teamId, int factionIndex, int troopIndex, TroopUpgradeType upgradeType)
 		{
 			var teamIncome = _adventureState.IncomeRegistry.GetTeamIncome(teamId);
-			var troopIncome = teamIncome.GetTroopIncome(factionIndex, troopIndex, upgradeType);
-			return troopIncome;
+			return teamIncome.GetTroopIncome(factionIndex, troopIndex, upgradeType);
 		}
 
 		public void RegisterIncome(int teamId, int uniqueId, IncomeDefinition income, IncomeSourceType incomeType)

@@ -250,9 +250,7 @@ namespace SongsOfConquest.Common.Gamestate.Faction
                 return null;
             }
             
-            var unit = _manifest.GetFactionByIndex(factionIndex)?.GetUnitByIndex(unitIndex, upgradeType, out isFallback);
-            
-            return unit;
+            return _manifest.GetFactionByIndex(factionIndex)?.GetUnitByIndex(unitIndex, upgradeType, out isFallback);
         }
 
         public IVisualUnitDefinition GetUnitVisualDefinition(int factionIndex, int unitIndex, TroopUpgradeType upgradeType)
