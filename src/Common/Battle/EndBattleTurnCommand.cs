@@ -59,8 +59,8 @@ namespace SongsOfConquest.Common.Battle
 
             protected override void BuildResponse(Request request, int clientID)
             {
-                var requestedTroopId = (int)request.TroopId;
-                var currentId = (int)_battleFacade.Queue[0].Id;
+                var requestedTroopId = request.TroopId;
+                var currentId = _battleFacade.Queue[0].Id;
                 // On a mismatch this unchanged copy is kept, and its head becomes the next troop.
                 // No queue update is sent in that case.
                 var fullQueue = _battleFacade.Queue.Copy() as System.Collections.Generic.List<QueuedTroop>;
