@@ -44,12 +44,12 @@ namespace SongsOfConquest.Common.Lobby.Commands
 
                 if (!info.isValidatingOnServer && _facade.LocalIsReady)
                 {
-                    return Fail((byte)1);
+                    return Fail(1);
                 }
                 
                 if (_facade.CurrentMap?.ForcedFactions.FirstOrDefault(x => x.Team == request.TeamId) != null)
                 {
-                    return Fail((byte)2);
+                    return Fail(2);
                 }
 
                 if (request.FactionIndex != LobbyPlayerSettings.FactionIndexRandom)
