@@ -27,11 +27,11 @@ namespace SongsOfConquest.Common
 			{
 				if (!_teamManager.Get(request.TeamId).HasClient)
 				{
-					return AbstractCommandRequestValidator<Request>.Fail(10);
+					return AbstractCommandRequestValidator<Request>.Fail(NoClientsInTeam);
 				}
 				if (request.Type == MusicType.NoChange)
 				{
-					return AbstractCommandRequestValidator<Request>.Fail(11);
+					return AbstractCommandRequestValidator<Request>.Fail(NoMusicChange);
 				}
 				return AbstractCommandRequestValidator<Request>.Succeed();
 			}

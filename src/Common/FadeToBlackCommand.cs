@@ -29,16 +29,16 @@ namespace SongsOfConquest.Common
 			{
 				if (request.TeamId < 0)
 				{
-					return AbstractCommandRequestValidator<Request>.Fail(5);
+					return AbstractCommandRequestValidator<Request>.Fail(NoSuchTeam);
 				}
 				ITeam team = _teamManager.Get(request.TeamId);
 				if (team == null)
 				{
-					return AbstractCommandRequestValidator<Request>.Fail(5);
+					return AbstractCommandRequestValidator<Request>.Fail(NoSuchTeam);
 				}
 				if (!team.HasClient)
 				{
-					return AbstractCommandRequestValidator<Request>.Fail(10);
+					return AbstractCommandRequestValidator<Request>.Fail(NoClientsInTeam);
 				}
 				return AbstractCommandRequestValidator<Request>.Succeed();
 			}
