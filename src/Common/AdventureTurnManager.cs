@@ -236,8 +236,7 @@ namespace SongsOfConquest.Common
         {
             // Returns the first match across the whole queue, or null if the team has no turn
             // data.
-            var participantData = TurnQueue.SelectMany(turn => turn.Teams.Where(team => team.TeamId == teamId)).FirstOrDefault();
-            return participantData;
+            return TurnQueue.SelectMany(turn => turn.Teams.Where(team => team.TeamId == teamId)).FirstOrDefault();
         }
 
         public void EndTurn(out bool isNewRound)

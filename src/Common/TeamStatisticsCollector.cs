@@ -250,8 +250,7 @@ namespace SongsOfConquest.Common
                 roundData.TownOrSettlementCount = count;
                 int armyValue = commanders.Sum(commander =>
                 {
-                    int commanderArmyValue = _commonFacade.Commanders.GetArmyValue(commander.Id);
-                    return commanderArmyValue;
+                    return _commonFacade.Commanders.GetArmyValue(commander.Id);
                 });
                 int entityValue = 0;
                 foreach (IMapEntity entity in _commonFacade.MapEntities.GetAllOwnedEntities(team.Id))

@@ -97,9 +97,7 @@ namespace SongsOfConquest.Common.Battle
 				{
 					var adventureTeamState = _adventureFacade.Teams.Get(x.Id);
 					
-					var hasAiEnabled = adventureTeamState?.GetIsNeutral() == true || adventureTeamState?.AiMode != AiMode.Off;
-
-					return hasAiEnabled;
+					return adventureTeamState?.GetIsNeutral() == true || adventureTeamState?.AiMode != AiMode.Off;
 				});
 				
 				Add(new BattleResultCommand.Request(mayAutoFinalizeBattle));

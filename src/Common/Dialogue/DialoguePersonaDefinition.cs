@@ -105,8 +105,7 @@ namespace SongsOfConquest.Common.Dialogue
         {
             get
             {
-                IDialoguePersonaDefinition[] returnValues = _objects.ToArray();
-                return returnValues;
+                return _objects.ToArray();
             }
         }
 

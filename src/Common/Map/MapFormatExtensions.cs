@@ -35,8 +35,7 @@ namespace SongsOfConquest.Common.Map
 		{
 			var x = Mathf.Max(0, Mathf.Min(mapWidth - 1, point.x));
 			var y = Mathf.Max(0, Mathf.Min(mapHeight - 1, point.y));
-			var index = x + y * mapWidth;
-			return index;
+			return x + y * mapWidth;
 		}
 
 		public static Vector2Int IndexToPoint(this MapFormat map, int index)

@@ -131,9 +131,7 @@ namespace SongsOfConquest.Common.Penalties
         public static RuntimePenalty Copy(this RuntimePenalty penalty)
         {
             string serialized = JsonUtility.ToJson(penalty);
-            RuntimePenalty clone = JsonUtility.FromJson<RuntimePenalty>(serialized);
-
-            return clone;
+            return JsonUtility.FromJson<RuntimePenalty>(serialized);
         }
     }
 }

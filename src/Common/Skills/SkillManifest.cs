@@ -16,8 +16,7 @@ namespace SongsOfConquest.Common.Skills
         {
             get 
             {
-                var all = _objects.ToArray();
-                return all;
+                return _objects.ToArray();
             }
         }
 

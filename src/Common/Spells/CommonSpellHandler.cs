@@ -263,8 +263,7 @@ namespace SongsOfConquest.Common.Spells
                     }
 
 
-                    var check = CheckTroops(troops, currentTroop, alignmentRequirement, requireRanged);
-                    return check;
+                    return CheckTroops(troops, currentTroop, alignmentRequirement, requireRanged);
 
 
 
