@@ -93,7 +93,7 @@ namespace SongsOfConquest.Common.Battle
 
                 // The losing commander's stored building is the map entity the winner may claim;
                 // the same id is sent back as mapEntityId.
-                var actions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, losingCommander.StoredBuildingId, winningCommander, out bool papsUpdated, false);
+                var actions = FinalizeBattleUtility.GetPostBattleActions(_adventureFacade, losingCommander.StoredBuildingId, winningCommander, out bool mapEntityWasReclaimed, false);
 
                 Add(new Response
                 {
