@@ -227,10 +227,10 @@ namespace SongsOfConquest.Client
 
         public Vector3 CalculateCenterPosition()
         {
-            var topleft = CalculateBottomLeftPosition();
-            var right = CalculateTopRightPosition();
+            var bottomLeft = CalculateBottomLeftPosition();
+            var topRight = CalculateTopRightPosition();
 
-            var center = Vector3.Lerp(topleft, right, 0.5f);
+            var center = Vector3.Lerp(bottomLeft, topRight, 0.5f);
 
             // Keeps the current rig height and takes only the horizontal centre.
             return new Vector3(center.x, Position.y, center.z);
