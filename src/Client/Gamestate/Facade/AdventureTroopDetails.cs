@@ -148,10 +148,10 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 				}
 			}
 
-			// Despite its name, this flag is true in gamepad mode, so the disband hint appears
-			// only when the mode is not gamepad or the input manager is null.
-			bool isMouseKeyboard = InputManagerStaticAccessUnsafe.Current != null && InputManagerStaticAccessUnsafe.Current.CurrentInputMode == InputMode.Gamepad;
-			if (ShowDisbandInstruction && !isMouseKeyboard)
+			// The disband hint appears only when the mode is not gamepad or the input manager is
+			// null.
+			bool isGamepad = InputManagerStaticAccessUnsafe.Current != null && InputManagerStaticAccessUnsafe.Current.CurrentInputMode == InputMode.Gamepad;
+			if (ShowDisbandInstruction && !isGamepad)
 			{
 				drawer.AddSpace(DetailsEmptySpace.DetailsSpaceSize.SmallSpace);
 
