@@ -53,9 +53,9 @@ namespace SongsOfConquest.Client.Gamestate.Facade
         {
             var expandTooltipsOverride = GamepadGlobalHotkeysStaticAccessUnsafe.Current.ExpandedTooltipsActive;
             var inputManager = InputManagerStaticAccessUnsafe.Current;
-            // Despite its name, this flag is true for mouse and keyboard, or when expanded
-            // tooltips are forced on; it gates the detailed sections below.
-            var areControllerOn = (inputManager != null && inputManager.CurrentInputMode == InputMode.MouseAndKeyboard) || expandTooltipsOverride;
+            // True for mouse and keyboard, or when expanded tooltips are forced on; it gates the
+            // detailed sections below.
+            var showDetails = (inputManager != null && inputManager.CurrentInputMode == InputMode.MouseAndKeyboard) || expandTooltipsOverride;
 
             // The team name is shown only for non-hostile armies.
             drawer.AddHeaderDivider(GetLocalizedName(loc), IsHostile ? "" : TeamName, TeamColor);
@@ -67,7 +67,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
             {
                 if (HasThreatLevel)
                 {
-                    if (HasScoutingInfo && areControllerOn)
+                    if (HasScoutingInfo && showDetails)
                     {
                         drawer.AddImageDivider();
                         drawer.AddSpace(DetailsEmptySpace.DetailsSpaceSize.Medium);
@@ -77,7 +77,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
 
                     AdventureHostileTownDetails.DrawThreatLevel(drawer, loc, armyName, ThreatLevel, false);
 
-                    if (Troops.Count > 0 && areControllerOn)
+                    if (Troops.Count > 0 && showDetails)
                     {
                         drawer.AddTextLeftRight(loc.GetText("Commanders/Tooltip/Troops"), string.Empty);
                         drawer.AddSpace(DetailsEmptySpace.DetailsSpaceSize.Medium);
@@ -91,7 +91,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                 AdventureHostileTownDetails.DrawThreatLevel(drawer, loc, armyName, ThreatLevel.Insignificant, true);
             }
 
-            if (areControllerOn)
+            if (showDetails)
             {
                 DetailUtilities.DrawModifierTraces(drawer, loc, ModifierTraces, Id);
                 DetailUtilities.DrawBacterias(drawer, loc, Bacterias, Id);
