@@ -82,17 +82,17 @@ namespace SongsOfConquest.Client.Battle.View
             
             bool showDeadlyShotPreview = currentTroop.GetIsRanged() && _battleFacade.Troops.GetIsWithinDeadlyRange(currentTroop, targetTroop.Position, DamageType.Ranged);
 
-            // Despite the name, this is the hovered target's position. Offsets are measured from
-            // it, so the target's own direction comes out as a zero vector.
-            Vector3 currentTroopPosition = _viewManager.GetTroopView(targetTroop.Id).WorldTransform.Position;
-            Vector3 currentPosition = _cameraLookup.GetBrainCamera().WorldToScreenPoint(currentTroopPosition);
+            // Offsets are measured from the hovered target, so the target's own direction comes
+            // out as a zero vector.
+            Vector3 targetTroopPosition = _viewManager.GetTroopView(targetTroop.Id).WorldTransform.Position;
+            Vector3 targetScreenPosition = _cameraLookup.GetBrainCamera().WorldToScreenPoint(targetTroopPosition);
 
             foreach (IBattleTroopState troop in targetTroops)
             {
                 Vector3 troopPosition = _viewManager.GetTroopView(troop.Id).WorldTransform.Position;
                 // The screen-space offset from the hovered target is normalized into a direction
                 // for each splash preview.
-                Vector3 targetPosition = _cameraLookup.GetBrainCamera().WorldToScreenPoint(troopPosition) - currentPosition;
+                Vector3 targetPosition = _cameraLookup.GetBrainCamera().WorldToScreenPoint(troopPosition) - targetScreenPosition;
                 
                 BattleAttackPreview preview = _attackPreviewPool.Take();
 
