@@ -13,9 +13,9 @@ namespace SongsOfConquest.Client.Battle
         public Action OnMapReplaced { get; set; }
         private IBattleState _battleState;
 
-        public BattleMapProvider(IBattleState adventureState)
+        public BattleMapProvider(IBattleState battleState)
         {
-            _battleState = adventureState;
+            _battleState = battleState;
         }
 
         public MapFormat GetMap()
