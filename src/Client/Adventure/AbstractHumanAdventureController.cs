@@ -72,8 +72,8 @@ namespace SongsOfConquest.Client.Adventure
             {
                 // Turn end is blocked while a commander is moving, interacting or animating, so it
                 // cannot happen mid-action.
-                State plannedPath = _stateMachine.CurrentStateType;
-                return plannedPath != State.WaitForCommanderToFinish && plannedPath != State.CommanderMoveToPoint && plannedPath != State.CommanderInteractMapEntity;
+                State currentState = _stateMachine.CurrentStateType;
+                return currentState != State.WaitForCommanderToFinish && currentState != State.CommanderMoveToPoint && currentState != State.CommanderInteractMapEntity;
             }
         }
 
