@@ -125,8 +125,8 @@ namespace SongsOfConquest.Client.Entities.Adventure
 
             // True only when the memory cache is empty, which lets explored map points stand in
             // for remembered visibility; with a filled cache only entities it marks are shown.
-            bool hasSeenCache = !_fogOfWarMemoryCache.DestroyedMapEntities.Any()
-                                && _fogOfWarMemoryCache.MarkedVisibleEntitiesCount == 0;
+            bool isMemoryCacheEmpty = !_fogOfWarMemoryCache.DestroyedMapEntities.Any()
+                                      && _fogOfWarMemoryCache.MarkedVisibleEntitiesCount == 0;
             ITeamState localTeam = _adventureFacade.Teams.LocalTeamInControl;
             foreach (IMapEntity entity in allMapEntities)
             {
@@ -144,7 +144,7 @@ namespace SongsOfConquest.Client.Entities.Adventure
 
                 bool isVisible = _fogOfWarMemoryCache.ShouldBeVisibleEntity(entity.Id);
 
-                if (!isVisible && hasSeenCache)
+                if (!isVisible && isMemoryCacheEmpty)
                 {
                     // With no local team in control nothing is treated as explored, so only
                     // cache-marked entities become visible.
