@@ -203,8 +203,8 @@ namespace SongsOfConquest.Client.Battle
             string groundKey = _battleFacade.Level.GetGroundSoundKey(point);
 
             _view.SetSoundSwitch(@"GroundType", groundKey);
-            var faction = _factionLookup.GetUnit(_view.TroopState.Reference);
-            var nameKey = faction.NameKeyNoPath;
+            var unit = _factionLookup.GetUnit(_view.TroopState.Reference);
+            var nameKey = unit.NameKeyNoPath;
             // The sound event name is the unit's name key, an underscore, then the animator event
             // name, e.g. a unit key plus "_footstep".
             var fullEventNameKey = nameKey + @"_" + eventName;
