@@ -84,8 +84,8 @@ namespace SongsOfConquest.Client.Adventure
             float offset = 0.1f;
             var bl = _converter.PointToWorld(minModelFront.ToInt2(), -1);
             bl.y += offset;
-            var lo = _converter.PointToWorld(minModelRear.ToInt2(), -1);
-            lo.y += offset;
+            var tl = _converter.PointToWorld(minModelRear.ToInt2(), -1);
+            tl.y += offset;
             var br = _converter.PointToWorld(maxModelFront.ToInt2(), -1);
             br.y += offset;
             var tr = _converter.PointToWorld(maxModelRear.ToInt2(), -1);
@@ -94,7 +94,7 @@ namespace SongsOfConquest.Client.Adventure
             // Half-tile offsets push each marker out from its tile center to the outer edge of
             // that tile.
             _bottomLeftMarker.position = bl + new Unity.Mathematics.float3(-0.5f, 0, -0.5f);
-            _topLeftMarker.position = lo + new Unity.Mathematics.float3(-0.5f, 0, 0.5f);
+            _topLeftMarker.position = tl + new Unity.Mathematics.float3(-0.5f, 0, 0.5f);
             _bottomRightMarker.position = br + new Unity.Mathematics.float3(0.5f, 0, -0.5f);
             _topRightMarker.position = tr + new Unity.Mathematics.float3(0.5f, 0, 0.5f);
         }
