@@ -217,8 +217,8 @@ namespace SongsOfConquest.Client.Adventure
                 return;
             }
 
-            // Despite the name, this is true only for the listed static site categories.
-            var isOnMoveableMapEntity = mapEntity.Category == MapEntityCategory.Settlement
+            // True only for the listed static site categories.
+            var isStaticSite = mapEntity.Category == MapEntityCategory.Settlement
                                           || mapEntity.Category == MapEntityCategory.Town
                                           || mapEntity.Category == MapEntityCategory.Building
                                           || mapEntity.Category == MapEntityCategory.BuildSite
@@ -229,7 +229,7 @@ namespace SongsOfConquest.Client.Adventure
                 || selectionSource == SelectionSource.CommanderHUD
                 || selectionSource == SelectionSource.StoreCommander
                 || selectionSource == SelectionSource.GameLogic) 
-                && isOnMoveableMapEntity)
+                && isStaticSite)
             {
                 // HUD, stored-commander and game-logic selections of these sites always move with
                 // the flag set to true.
