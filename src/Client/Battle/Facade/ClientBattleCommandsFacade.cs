@@ -68,8 +68,8 @@ namespace SongsOfConquest.Client.Battle.Facade
         {
             // Checks the auto-end-turn request locally as the server would, without sending it, to
             // predict whether the server will end the current troop's turn.
-            var isT = _clientCommandProcessor.ValidateRequestAsServer(new AutoEndBattleTurnCommand.Request(BattleState.CurrentTroopId));
-            return isT.success;
+            var validationResult = _clientCommandProcessor.ValidateRequestAsServer(new AutoEndBattleTurnCommand.Request(BattleState.CurrentTroopId));
+            return validationResult.success;
         }
 
         //--------------------------------------------------------------------------------------------------------------
