@@ -464,7 +464,7 @@ namespace SongsOfConquest.Client.Battle.View
                 _battleFacade.Troops.Current.GetsRangedDamagePenaltyForMoving())
             {
                 // Fixed 50% penalty text; it is not read from the preview.
-                var percentageBonus = (int) Mathf.Abs(-50);
+                var percentageBonus = Mathf.Abs(-50);
                 return "\n" + _localizationHandler.GetText("Battle/InspectTroop/AttackPreview/RangedHasMoved",
                            GetNegativePercentageString(percentageBonus));
             }
@@ -478,7 +478,7 @@ namespace SongsOfConquest.Client.Battle.View
                 _battleFacade.Troops.IsShotBlocked(attackPreview.AttackerStateId, attackPreview.DefenderStateId,
                     out var firstEnemy))
             {
-                var percentageBonus = (int) Mathf.Abs(-50);
+                var percentageBonus = Mathf.Abs(-50);
                 return "\n" + _localizationHandler.GetText("Battle/InspectTroop/AttackPreview/RangedShotBlocked",
                            GetNegativePercentageString(percentageBonus));
             }
