@@ -232,7 +232,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
             // the map's wins.
             _gameConfig.ApplyTemporary(_adventureState.GameConfig);
             _gameConfig.ApplyTemporary(_adventureState.LevelState.Map.Metadata.GameConfig);
-            ((IClientMapEntityFacade)MapEntities).RebuildEntities();
+            MapEntities.RebuildEntities();
             Level.ReplaceMap(_adventureState.LevelState.Map, false);
         }
 
