@@ -245,7 +245,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                     : new List<string>(),
                 Id = id,
                 HasThreatLevel = hasThreatLevel,
-                ThreatLevel = (ThreatLevel)(hasThreatLevel ? threatLevel : ThreatLevel.Fair),
+                ThreatLevel = hasThreatLevel ? threatLevel : ThreatLevel.Fair,
                 IsHostile = isHostile,
                 FactionNameKey = factionNameKey,
                 BaseFactionNameKey = FactionLookup.GetBaseFactionNameKey(factionIndex),
