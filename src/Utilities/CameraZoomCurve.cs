@@ -143,8 +143,7 @@ namespace SongsOfConquest.Utilities {
             float horizontalFov = 2 * Mathf.Atan(Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f) * 16.0f / 9.0f);
             horizontalFov = Mathf.Abs(horizontalFov);
 
-            float distance = (targetResolution / 2.0f) / Mathf.Tan(horizontalFov / 2.0f);
-            return distance;
+            return (targetResolution / 2.0f) / Mathf.Tan(horizontalFov / 2.0f);
         }
 
         /// <summary>

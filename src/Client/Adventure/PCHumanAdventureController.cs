@@ -289,8 +289,7 @@ namespace SongsOfConquest.Client.Adventure
                 point = new(INVALID_TILE_POS.x, INVALID_TILE_POS.y);
             }
 
-            Vector2Int result = point.ToVector2Int();
-            return result;
+            return point.ToVector2Int();
         }
 
         private Common.Gamestate.ICommanderState GetCommanderAtMousePos()

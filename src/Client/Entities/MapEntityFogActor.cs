@@ -182,8 +182,7 @@ namespace SongsOfConquest.Client.Entities
         {
             get
             {
-                var result = _converter.PointToWorld(Entity.Position.ToInt2());
-                return result;
+                return _converter.PointToWorld(Entity.Position.ToInt2());
             }
         }
 

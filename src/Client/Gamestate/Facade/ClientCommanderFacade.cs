@@ -93,8 +93,7 @@ namespace SongsOfConquest.Client.Gamestate.Facade
                 return base.Get(id);
             }
 
-            var destroyedState = destroyedCommander.CommanderState;
-            return destroyedState;
+            return destroyedCommander.CommanderState;
         }
 
         /// <summary>

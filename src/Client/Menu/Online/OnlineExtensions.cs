@@ -89,8 +89,7 @@ namespace SongsOfConquest.Client.Menu.Online
             {
                 gameIdentifierBuilder.Append(CharsForJoinCode[Random.Next(CharsForJoinCode.Length)]);
             }
-            var result = $"{gameModeShortName}{regionNumber}{gameIdentifierBuilder}";
-            return result;
+            return $"{gameModeShortName}{regionNumber}{gameIdentifierBuilder}";
         }
 
         public static bool IsValidJoinCode(string joinCode)
