@@ -23,9 +23,9 @@ namespace _2_GameDataLayer.Map.Cache
 		}
 
 		[Inject]
-		public BattleDynamicIdCache(IBattleState adventureState, int owningTeamId)
+		public BattleDynamicIdCache(IBattleState battleState, int owningTeamId)
 		{
-			_battleState = adventureState;
+			_battleState = battleState;
 			_owningTeamId = owningTeamId;
 			_friendlyArea = new DynamicIdCacheEntry[]
 			{
