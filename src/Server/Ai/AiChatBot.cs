@@ -14,8 +14,8 @@ using Zenject;
 namespace SongsOfConquest.Server.Ai
 {
     /// <summary>
-    /// Sends short chat lines as a computer team to a human opponent: one greeting per human team
-    /// per setup, and sometimes a reaction after a battle between a human and a computer team.
+    /// Sends short chat lines as a computer team to a human opponent: one greeting per computer
+    /// team per setup, and sometimes a reaction after a battle between a human and a computer team.
     /// Nothing is sent in campaign mode.
     /// </summary>
     public class AiChatBot : IDisposable, IInitializable
@@ -59,7 +59,7 @@ namespace SongsOfConquest.Server.Ai
 
         
         /// <summary>
-        /// Any setup clears the greeted set, so every human team can be greeted again after it.
+        /// Any setup clears the greeted set, so every computer team can greet again after it.
         /// </summary>
         void HandleOnSetup(SetupReason _) => _alreadyGreeted.Clear();
 
@@ -73,9 +73,9 @@ namespace SongsOfConquest.Server.Ai
             var validated = ValidateTeams(senderTeam, recipientTeam);
             if (!validated.Valid) return;
 
-            // HashSet.Add returns false for a team already present, so each human team is greeted
+            // HashSet.Add returns false for a team already present, so each computer team greets
             // at most once per setup.
-            if (!_alreadyGreeted.Add(validated.HumanPlayer.TeamID)) return;
+            if (!_alreadyGreeted.Add(validated.AiPlayer.TeamID)) return;
 
             // Next(0, 1000) yields 0..999, so the rare greeting comes about 1 time in 1000.
             var rareGreet = _rnd.Next(0, 1000) == 1;
@@ -95,10 +95,10 @@ namespace SongsOfConquest.Server.Ai
             // Next(0, 5) yields 0..4, so about one qualifying battle in five gets a reaction.
             if (validated.Valid && _rnd.Next(0, 5) == 1)
             {
-                // The message is sent as the human team's id, the first item ValidateTeams
+                // The message is sent as the computer team's id, the first team ValidateTeams
                 // returns; the else branch also covers a draw, where no side won (-1).
-                if (winningTeamId == validated.HumanPlayer.TeamID) SendMessage(":)", validated.HumanPlayer.TeamID);
-                else if (winningTeamId != validated.HumanPlayer.TeamID) SendMessage("GG", validated.HumanPlayer.TeamID);
+                if (winningTeamId == validated.AiPlayer.TeamID) SendMessage(":)", validated.AiPlayer.TeamID);
+                else if (winningTeamId != validated.AiPlayer.TeamID) SendMessage("GG", validated.AiPlayer.TeamID);
             }
         }
 
@@ -120,9 +120,9 @@ namespace SongsOfConquest.Server.Ai
             return winningTeamId;
         }
 
-        (bool Valid, ITeam HumanPlayer, ITeam AiPlayer) ValidateTeams(ITeam team1, ITeam team2)
+        (bool Valid, ITeam AiPlayer, ITeam HumanPlayer) ValidateTeams(ITeam team1, ITeam team2)
         {
-            var returnValue = (Valid: false, HumanPlayer: (ITeam)null, AiPlayer: (ITeam)null);
+            var returnValue = (Valid: false, AiPlayer: (ITeam)null, HumanPlayer: (ITeam)null);
 
             if (team1 == null || team2 == null)
                 return returnValue;
