@@ -19,7 +19,7 @@ public class ContentSizeFitterMaxHeight : MonoBehaviour
     {
         _rtfm = (RectTransform)transform;
         _fitter = GetComponent<ContentSizeFitter>();
-        _layout = GetComponent<VerticalLayoutGroup>() ?? (ILayoutElement)GetComponent<ILayoutElement>();
+        _layout = GetComponent<VerticalLayoutGroup>() ?? GetComponent<ILayoutElement>();
     }
 
     private void LateUpdate()

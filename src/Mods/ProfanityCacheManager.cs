@@ -353,7 +353,7 @@ namespace SongsOfConquest.Mods
                                 {
                                     if (filteredString.OriginalString == map.Metadata.ForcedNames[f].Name)
                                     {
-                                        var team = (int)map.Metadata.ForcedNames[f].Team;
+                                        var team = map.Metadata.ForcedNames[f].Team;
                                         if (team >= 0 && team < filteredData.ForcedTeamNames.Length)
                                             filteredData.ForcedTeamNames[team] = filteredString.ResultString;
                                         break;

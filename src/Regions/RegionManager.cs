@@ -509,7 +509,7 @@ namespace SongsOfConquest.Regions {
                     else {
                         foreach (Vector2Int position in regionToRemove.Tiles) {
                             int index = PositionToIndex(position);
-                            assignedPositions[index] = (int) regionToRemove.Id;
+                            assignedPositions[index] = regionToRemove.Id;
                         }
                     }
                 }

@@ -1942,7 +1942,7 @@ namespace SongsOfConquest.Adventure.Map
 
                     isRandomHostileComponent.RandomTroopReference = new RandomTroopReference
                     {
-                        faction = new FactionReference((int)rndFaction),
+                        faction = new FactionReference(rndFaction),
                         tier = rndTroopTier,
                         upgrade = rndTier,
                         goldValue = difficulty,

@@ -25,7 +25,7 @@ namespace SongsOfConquest.Server.Map
                 return new EntitySpawnPointsEntry()
                 {
                     Point = new Vector2Int((int) entityFormat.X, (int) entityFormat.Y),
-                    type = testData != null ? (TroopSpawnPointType) testData.Type : TroopSpawnPointType.Reserve
+                    type = testData != null ? testData.Type : TroopSpawnPointType.Reserve
                 };
             }).Where(entityFormat =>
             {
