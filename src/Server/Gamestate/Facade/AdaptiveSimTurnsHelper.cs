@@ -1,3 +1,4 @@
+using Fennelia.Pathfinding.Cost;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -458,7 +459,7 @@ namespace SongsOfConquest.Server.Gamestate.Facade
 
             // Diagonal steps cost 1.4 times the terrain cost. Example: with reach 3 and cost 1, a
             // diagonal step leaves 1.6 and a cardinal step leaves 2.
-            postReach -= _adventureFacade.Level.GetStaticTravelCost(teamId, to) * (isDiagonal ? 1.4f : 1f);
+            postReach -= _adventureFacade.Level.GetStaticTravelCost(teamId, to) * (isDiagonal ? StepCost.DiagonalMultiplier : 1f);
             // A step that leaves exactly 0 reach still counts as reachable.
             return postReach >= 0;
         }
