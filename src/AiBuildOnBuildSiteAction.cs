@@ -1,6 +1,7 @@
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Action;
+using SongsOfConquest.Common.Ai.Adventure.Decision;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
@@ -35,8 +36,8 @@ public class AiBuildOnBuildSiteAction : AbstractPoolableAdventureAction, IReinit
                 (IsBuildingComponentStaticData)_adventureFacade.MapEntities.GetBlueprint(_buildingBlueprintId).GetComponentBlueprint<IsBuildingComponent>().CreateStaticData();
             
             // The budget check runs first and the command-side check second, and both must pass.
-            // The same 75u argument is used by every budgeted action here.
-            return _budget.CanSpend(_team, buildingComponentStaticData.Requirements.Cost, 75u) &&
+            // The same Level_75 priority is used by every budgeted action here.
+            return _budget.CanSpend(_team, buildingComponentStaticData.Requirements.Cost, AiBudgetPriority.Level_75) &&
                    _adventureFacade.Commands.CanBuildOnBuildSite(_buildSite.Id, _buildingBlueprintId).success;
         }
     }

@@ -2,6 +2,7 @@ using SongsOfConquest;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Action;
+using SongsOfConquest.Common.Ai.Adventure.Decision;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using Fennelia.Utilities;
@@ -34,9 +35,9 @@ public class AiBuyResearchAction : AbstractPoolableAdventureAction, IReinitializ
         {
             IResearchDefinition researchDefinition = _researchLookup.GetDefinition(_researchType);
             
-            // Needs both the budget for the research cost, checked with the shared 75u argument,
+            // Needs both the budget for the research cost, checked with the shared Level_75 priority,
             // and a successful CanBuyResearch.
-            return _budget.CanSpend(_team, researchDefinition.Requirements.Cost, 75u) &&
+            return _budget.CanSpend(_team, researchDefinition.Requirements.Cost, AiBudgetPriority.Level_75) &&
                    _adventureFacade.Commands.CanBuyResearch(_mapEntity.Id, _researchType, _team.Id).success;
         }
     }

@@ -1,6 +1,7 @@
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
 using SongsOfConquest.Common.Ai.Adventure.Action;
+using SongsOfConquest.Common.Ai.Adventure.Decision;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using Fennelia.Utilities;
@@ -38,7 +39,7 @@ public class AiLevelUpBuildingAction : AbstractPoolableAdventureAction, IReiniti
             
             MapEntityLevelDefinition levelDefinition = levelComponent.GetDefinition(requiredLevel);
 
-            return _budget.CanSpend(_team, levelDefinition.Requirements.Cost, 75u) &&
+            return _budget.CanSpend(_team, levelDefinition.Requirements.Cost, AiBudgetPriority.Level_75) &&
                    _adventureFacade.Commands.CanLevelUpMapEntity(_mapEntity.Id).success;
         }
     }
