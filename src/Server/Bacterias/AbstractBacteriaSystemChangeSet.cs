@@ -204,8 +204,7 @@ namespace SongsOfConquest.Server.Bacterias
                 changeSets.Add(cs);
             }
 
-            var request = CreateModifierChangeCommand(changeSets);
-            return request;
+            return CreateModifierChangeCommand(changeSets);
         }
 
         private List<BacteriaModifierChange> TrimRedundantChanges(List<BacteriaModifierChange> listToTrim)

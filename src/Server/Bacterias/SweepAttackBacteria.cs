@@ -38,8 +38,7 @@ namespace SongsOfConquest.Server.Bacterias
 			var tooltipDesc = "Bacterias/SweepAttack/Description".Localize(lh);
 			// Trailing line breaks from the localized text are trimmed so the tooltip ends without
 			// blank lines.
-			var tooltip = new TooltipDescription(BacteriaReferenceUtility.GetLocalizationNameKey(type).Localize(lh), tooltipDesc.TrimEnd('\r', '\n'), -1);
-			return tooltip;
+			return new TooltipDescription(BacteriaReferenceUtility.GetLocalizationNameKey(type).Localize(lh), tooltipDesc.TrimEnd('\r', '\n'), -1);
 		}
 
 		/// <summary>

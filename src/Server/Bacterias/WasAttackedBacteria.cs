@@ -63,8 +63,7 @@ namespace SongsOfConquest.Server.Bacterias
 			// The localized description comes first, then a new line with the added effect's
 			// details for the given caster.
 			var amountDetails = "Bacterias/WasAttackedBacteria/Description".Localize(lh) + "\n" + bacteriaLookup.GetDetails(_settings.BacteriaToAddWhenAttacked, _settings.DurationOfBacteriaToAdd.Type, _settings.DurationOfBacteriaToAdd.Duration, casterInformation).GetBacteriaDescription(lh);
-			var tooltip = new TooltipDescription(BacteriaReferenceUtility.GetLocalizationNameKey(type).Localize(lh), amountDetails.TrimEnd('\r', '\n'), -1);
-			return tooltip;
+			return new TooltipDescription(BacteriaReferenceUtility.GetLocalizationNameKey(type).Localize(lh), amountDetails.TrimEnd('\r', '\n'), -1);
 		}
 
 		public IDetails GetDetails(ILocalizationHandler lh, IBacteriaLookup bacteriaLookup, BacteriaTypes type, BacteriaDurationType durationType, int durationLength, BacteriaCasterInformation casterInformation)
