@@ -96,7 +96,7 @@ namespace SongsOfConquest.Server.Adventure
             int walletValue = marketComponent.PowerLevelsWallet + marketComponent.PowerLevelsPerRestock;
 
             // Choose the artifacts to restock with the available wallet
-            var (artifactCountToRestock, leftOverCoin) = ArtifactMarketsReactiveSystem.GetArtifactsForRestocking(
+            var (artifactsToRestock, leftOverCoin) = ArtifactMarketsReactiveSystem.GetArtifactsForRestocking(
                 marketComponent.ArtifactsForSale,
                 walletValue,
                 marketComponent.PowerLevelLimitOnItems,
@@ -108,12 +108,12 @@ namespace SongsOfConquest.Server.Adventure
             );
 
             // Issue the restock command
-            if(artifactCountToRestock.Any())
+            if(artifactsToRestock.Any())
             {
                 // Request is sent only when something was picked. The wallet update below is
                 // always sent, even when nothing was bought.
                 _commandProcessor.ProcessServerRequest(new CreateArtifactCommand.Request(
-                    artifactCountToRestock.ToArray(),
+                    artifactsToRestock.ToArray(),
                     artifactMarket.Id
                 ));
             }
