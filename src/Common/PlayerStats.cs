@@ -1,186 +1,128 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SongsOfConquest.Common.Campaign;
-using SongsOfConquest.Server.Adventure.Map.Provider;
+using SongsOfConquest.Common.Gamestate;
+using UnityEngine;
 
 namespace SongsOfConquest.Common
 {
-    /// <summary>
-    /// Public lower-case fields are what JSON serialization writes. The read-only properties expose
-    /// them through the interface.
-    /// </summary>
-    [Serializable]
-    public class PlayerStatsFaction : IPlayerStatsFaction
+    [System.Serializable]
+    public class PlayerStats : IPlayerStats
     {
-        public FactionTypes faction;
-        public int gamesWon;
-        public int gamesLost;
-        public int turnsPlayed;
-        public FactionTypes Faction => faction;
-        public int GamesWon => gamesWon;
-        public int GamesLost => gamesLost;
-        public int TurnsPlayed => turnsPlayed;
-
-        public PlayerStatsFaction(FactionTypes faction) { this.faction = faction; }
-
-        public static IEnumerable<IPlayerStatsFaction> Combine(IEnumerable<IPlayerStatsFaction> many)
-        {
-            List<PlayerStatsFaction> result = new();
-            // Iterates the fixed faction list rather than the input, so every faction appears,
-            // even with zero games, and unknown factions are dropped.
-            var factions = FactionTypesExtensions.GetSpecificFactions();
-            foreach (var faction in factions)
-            {
-                var stats = many.Where(s => s.Faction == faction).ToArray();
-                result.Add(new PlayerStatsFaction(faction)
-                {
-                    gamesWon = stats.Sum(s => s.GamesWon), 
-                    gamesLost = stats.Sum(s => s.GamesLost),
-                    turnsPlayed = stats.Sum(s => s.TurnsPlayed)
-                });
-            }
-            
-            return result;
-        }
-    }
-
-    [Serializable]
-    internal class PlayerStatsCommander : IPlayerStatsCommander
-    {
-        public CommanderReference commander;
-        public int victories;
-        public int losses;
-        public int recruitments;
-        public int maxLevel;
-        public CommanderReference Commander => commander;
-        public int Victories => victories;
-        public int Losses => losses;
-        public int Recruitments => recruitments;
-        public int MaxLevel => maxLevel;
-
-        public PlayerStatsCommander(CommanderReference commander) { this.commander = commander; }
-
-        public static IEnumerable<IPlayerStatsCommander> Combine(IEnumerable<IPlayerStatsCommander> many)
-        {
-            List<IPlayerStatsCommander> result = new();
-            foreach (var commander in many.Select(s => s.Commander).Distinct())
-            {
-                var stats = many.Where(s => s.Commander == commander).ToArray();
-                result.Add(new PlayerStatsCommander(commander)
-                {
-                    victories = stats.Sum(s => s.Victories),
-                    losses = stats.Sum(s => s.Losses),
-                    recruitments = stats.Sum(s => s.Recruitments),
-                    maxLevel = stats.Max(s => s.MaxLevel)
-                });
-            }
-            return result;
-        }
-    }
-
-    [Serializable]
-    public class PlayerStatsNemesisTroop : IPlayerStatsNemesisTroop
-    {
-        public TroopReference troop;
-        public int kills;
-        public TroopReference Troop => troop;
-        public int Kills => kills;
-        public PlayerStatsNemesisTroop(TroopReference troop) { this.troop = troop; }
-
-        public static IEnumerable<IPlayerStatsNemesisTroop> Combine(IEnumerable<IPlayerStatsNemesisTroop> many)
-        {
-            List<IPlayerStatsNemesisTroop> result = new();
-            foreach (var troop in many.Select(s => s.Troop).Distinct())
-            {
-                var stats = many.Where(s => s.Troop == troop).ToArray();
-                result.Add(new PlayerStatsNemesisTroop(troop) {kills = stats.Sum(s => s.Kills)});
-            }
-            return result;
-        }
-    }
-
-    [Serializable]
-    internal class PlayerStatsSpell : IPlayerStatsSpell
-    {
-        public SpellTypes type;
-        public int timesCast;
-        public SpellTypes Type => type;
-        public int TimesCast => timesCast;
-        public PlayerStatsSpell(SpellTypes type) { this.type = type; }
-
-        public static IEnumerable<IPlayerStatsSpell> Combine(IEnumerable<IPlayerStatsSpell> many)
-        {
-            List<PlayerStatsSpell> result = new();
-            foreach (var type in many.Select(s => s.Type).Distinct())
-            {
-                result.Add(new PlayerStatsSpell(type) {timesCast = many.Where(s => s.Type == type).Sum(s => s.TimesCast)});
-            }
-            return result;
-        }
-    }
-
-    [Serializable]
-    public class PlayerStatsMap : IPlayerStatsMap
-    {
-        public MapProviderData data;
-        public int gamesStarted;
-        public int gamesWon;
         /// <summary>
-        /// Random maps are grouped by generator layout and others by path, so Combine merges on
-        /// this key.
+        /// Each play mode keeps its own domain; combined views are built on demand and never
+        /// stored.
         /// </summary>
-        public string Id => data.type == MapProviderType.Random ? data.randomGeneratorLayout : data.path;
-        public MapProviderData MapProviderData => data;
-        public int GamesStarted => gamesStarted;
-        public int GamesWon => gamesWon;
+        [SerializeField] private PlayerStatsDomain _online = new PlayerStatsDomain();
+        [SerializeField] private PlayerStatsDomain _offline = new PlayerStatsDomain();
+        [SerializeField] private PlayerStatsCampaigns _campaigns = new PlayerStatsCampaigns();
+        
+        public IPlayerStatsDomain OnlineReadonly => _online;
+        public PlayerStatsDomain Online => _online;
+        public IPlayerStatsDomain OfflineReadonly => _offline;
+        public PlayerStatsDomain Offline => _offline;
+        public IPlayerStatsCampaigns CampaignsReadonly => _campaigns;
+        public PlayerStatsCampaigns Campaigns => _campaigns;
 
-        public PlayerStatsMap(MapProviderData mapProviderData)
-        {
-            // Zeroing the seed makes random maps from the same layout share one Id and one record.
-            // This mutates the passed struct copy or object as given.
-            mapProviderData.seed = 0; // seed doesn't matter for stats purposes, and only makes the records spammy.
-            mapProviderData.name = null; // name doesn't matter, and we know the id already, so it doesn't need to be saved
-            data = mapProviderData;
-        }
-
-        public static IEnumerable<IPlayerStatsMap> Combine(IEnumerable<IPlayerStatsMap> many)
-        {
-            List<PlayerStatsMap> result = new();
-            foreach (var path in many.Select(s => s.Id).Distinct())
-            {
-                var stats = many.Where(s => s.Id == path).ToArray();
-                // The first record's provider data represents the group. The constructor clears
-                // its seed and name again.
-                result.Add(new PlayerStatsMap(stats[0].MapProviderData) {gamesStarted = stats.Sum(s => s.GamesStarted), gamesWon = stats.Sum(s => s.GamesWon)});
-            }
-            return result;
-        }
-    }
-
-    [Serializable]
-    public class PlayerStatsCampaignMap : IPlayerStatsCampaignMap
-    {
-        public string campaignId;
-        public string mapId;
-        public CampaignDifficulty difficulty;
-        public int rounds;
-        public bool allObjectivesCompleted;
-        public long timestamp;
-        public string CampaignId => campaignId;
-        public string MapId => mapId;
-        public CampaignDifficulty Difficulty => difficulty;
-        public int Rounds => rounds;
-        public bool AllObjectivesCompleted => allObjectivesCompleted;
         /// <summary>
-        /// Stored as raw ticks, so 0 yields the minimum DateTime.
+        /// Merges faction stats from the selected modes into one entry per faction. With all flags
+        /// false the result is empty.
         /// </summary>
-        public DateTime Timestamp => new DateTime(timestamp);
-
-        public PlayerStatsCampaignMap(string campaignId, string mapId)
+        public IEnumerable<IPlayerStatsFaction> GetCombinedFactionStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
         {
-            this.campaignId = campaignId;
-            this.mapId = mapId;
+            List<IPlayerStatsFaction> stats = new List<IPlayerStatsFaction>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllFactionStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllFactionStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllFactionStats); }
+            return PlayerStatsFaction.Combine(stats);
+        }
+
+        public IEnumerable<IPlayerStatsMap> GetCombinedMapStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            List<IPlayerStatsMap> stats = new List<IPlayerStatsMap>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllMapStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllMapStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllMapStats); }
+            return PlayerStatsMap.Combine(stats);
+        }
+
+        public IEnumerable<IPlayerStatsCommander> GetCombinedCommanderStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            List<IPlayerStatsCommander> stats = new List<IPlayerStatsCommander>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllCommanderStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllCommanderStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllCommanderStats); }
+            return PlayerStatsCommander.Combine(stats);
+        }
+
+        public IEnumerable<IPlayerStatsSpell> GetCombinedSpellStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            List<IPlayerStatsSpell> stats = new List<IPlayerStatsSpell>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllSpellStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllSpellStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllSpellStats); }
+            return PlayerStatsSpell.Combine(stats);
+        }
+
+        public IEnumerable<IPlayerStatsTroop> GetCombinedTroopStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            List<IPlayerStatsTroop> stats = new List<IPlayerStatsTroop>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllTroopStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllTroopStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllTroopStats); }
+            return PlayerStatsTroop.Combine(stats);
+        }
+
+        public IEnumerable<IPlayerStatsNemesisTroop> GetCombinedNemesisTroopStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            List<IPlayerStatsNemesisTroop> stats = new List<IPlayerStatsNemesisTroop>();
+            if (includeOnline) { stats.AddRange(OnlineReadonly.AllNemesisTroopStats); }
+            if (includeOffline) { stats.AddRange(OfflineReadonly.AllNemesisTroopStats); }
+            if (includeCampaigns) { stats.AddRange(CampaignsReadonly.AllNemesisTroopStats); }
+            return PlayerStatsNemesisTroop.Combine(stats);
+        }
+
+        /// <summary>
+        /// Found artifacts are a set, so an artifact found in several modes appears once.
+        /// </summary>
+        public IEnumerable<SongsOfConquest.ArtifactTypes> GetCombinedFoundArtifactStats(bool includeOnline, bool includeOffline, bool includeCampaigns)
+        {
+            HashSet<int> includedArtifacts = new HashSet<int>();
+            if (includeOnline) { includedArtifacts.UnionWith(OnlineReadonly.FoundArtifacts); }
+            if (includeOffline) { includedArtifacts.UnionWith(OfflineReadonly.FoundArtifacts); }
+            if (includeCampaigns) { includedArtifacts.UnionWith(CampaignsReadonly.FoundArtifacts); }
+            // Stored ids that no longer match a defined ArtifactTypes value are dropped rather
+            // than cast into an unnamed enum value.
+            return includedArtifacts.Where(a => Enum.IsDefined(typeof(SongsOfConquest.ArtifactTypes), a)).Cast<SongsOfConquest.ArtifactTypes>();
+        }
+
+        /// <summary>
+        /// Skirmish and hotseat share the offline domain. Any other mode yields null and false, so
+        /// callers must check the result before reporting.
+        /// </summary>
+        public bool TryGetDomain(AdventureGameMode mode, out PlayerStatsDomain domain)
+        {
+            switch (mode)
+            {
+                case AdventureGameMode.Skirmish:
+                case AdventureGameMode.SkirmishHotseat:
+                    domain = _offline;
+                    return true;
+
+                case AdventureGameMode.Online:
+                    domain = _online;
+                    return true;
+
+                case AdventureGameMode.Campaign:
+                    // The campaign domain is a PlayerStatsDomain subclass, so campaign games
+                    // update the same counters as other modes plus the map records.
+                    domain = _campaigns;
+                    return true;
+
+                default:
+                    domain = null;
+                    return false;
+            }
         }
     }
 }

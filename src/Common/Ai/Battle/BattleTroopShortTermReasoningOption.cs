@@ -1,56 +1,25 @@
-using SongsOfConquest.Common.Ai.Battle.Options;
-using SongsOfConquest.Common.Battle;
+using Fennelia.UtilityAI;
 using Fennelia.Utilities;
 
 namespace SongsOfConquest.Common.Ai.Battle
 {
-    /// <summary>
-    /// Base for per-troop short-term reasoning; subclasses supply a pre-step that runs before the
-    /// shared reasoning action.
-    /// </summary>
-    public abstract class
-        AbstractBattleTroopShortTermReasoningOption : PoolableBattleOption, IReinitializable<
-            IBattleTroopState>
+    public class BattleTroopShortTermReasoningOption : AbstractBattleTroopShortTermReasoningOption
     {
-        private BattleTroopReasoningAction _action;
-
-        protected IBattleTroopState Troop { get; private set; }
-        
-        /// <summary>
-        /// The returned Async completes only after BeforeShortTerm and then the reasoning action
-        /// have both finished, in that order.
-        /// </summary>
-        public sealed override Async Execute()
+        protected override void InitConsiderations()
         {
-            var retAsync = new Async();
-            BeforeShortTerm().Wait(() =>
+            // Fixed score with rank 10 so this option is always available.
+            Consider("Always choose late", _ =>
             {
-                _action.Execute().Wait(() =>
-                {
-                    retAsync.Complete();
-                });
+                var calc = TakeCalculation(40);
+                calc.Score = 100f;
+                calc.Rank = 10;
+                return calc;
             });
-
-            return retAsync;
         }
 
-        protected abstract Async BeforeShortTerm();
-        
         /// <summary>
-        /// The reasoning action is created once and reused across pool reinitializations, then
-        /// rebound to the new troop each time.
+        /// No preparation is needed, so the shared reasoning action runs immediately.
         /// </summary>
-        public void Reinitialize(IBattleTroopState troop)
-        {
-            Troop = troop;
-            if (_action == null)
-            {
-                _action = AiFactory.Action.Create<BattleTroopReasoningAction>() as BattleTroopReasoningAction;
-            }
-
-            _action.Reinitialize(Troop);
-        }
-
-        public override int TeamId => Troop.TeamId;
+        protected override Async BeforeShortTerm() => Async.MakePrecompleted();
     }
 }
