@@ -133,9 +133,12 @@ namespace SongsOfConquest.Common.Map
 			var newWidth = (byte)Mathf.Min(255, newWidthInt, Mathf.Max(16, newWidthInt));
 			var newHeight = (byte)Mathf.Min(255, newHeightInt, Mathf.Max(16, newHeightInt));
 
+			// Half the size difference, the offset PadArray uses to centre the tiles.
+			var offset = new Vector2Int((newWidth - sourceWidth) / 2, (newHeight - sourceHeight) / 2);
+
 			// The seed offset shifts the opposite way to Crop, so existing tiles keep their world
 			// seed.
-			map.Metadata.SeedOffset -= new Vector2Int((newWidth - sourceWidth) / 2, (newHeight - sourceHeight) / 2);
+			map.Metadata.SeedOffset -= offset;
 			map.Metadata.Size = new Vector2Int(newWidth, newHeight);
 
 			map.Contents.ThemesArray = PadArray(map.Contents.ThemesArray, sourceWidth, sourceHeight, newWidth, newHeight);
@@ -153,10 +156,10 @@ namespace SongsOfConquest.Common.Map
 			for (var i = 0; i < map.Contents.MapEntities.Count; i++)
 			{
 				var entity = map.Contents.MapEntities[i];
-				// Entities move by half the size difference, the same offset PadArray uses to
-				// centre the tiles, so they stay on their tiles when a dimension hits the 255 cap.
-				var newX = entity.X + (newWidth - sourceWidth) / 2;
-				var newY = entity.Y + (newHeight - sourceHeight) / 2;
+				// Entities move by the tiles' offset, so they stay on their tiles when a dimension
+				// hits the 255 cap.
+				var newX = entity.X + offset.x;
+				var newY = entity.Y + offset.y;
 				entity.X = (byte)newX;
 				entity.Y = (byte)newY;
 			}
