@@ -773,9 +773,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                 if (requiredBuildings.Length == 0)
                     return UtilityCalculation.Indifferent;
 
-                if (!CanSaveFor)
-                    return UtilityCalculation.ThrowAway;
-
                 foreach (RequiredBuilding requiredBuilding in requiredBuildings)
                 {
                     bool found = false;
@@ -810,6 +807,9 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
                         _needsBuilding = true;
                     }
                 }
+
+                if (_needsBuilding && !CanSaveFor)
+                    return UtilityCalculation.ThrowAway;
 
                 return UtilityCalculation.Indifferent;
             });
