@@ -529,11 +529,11 @@ namespace SongsOfConquest.Common.Ai.Adventure.Calculator
 
 		private bool CanTeamGenerateTroopsGivingTheEssence(ICommanderState commander, EssenceType type)
 		{
-			// This iterates the units returned by GetHostileUnits for the team's faction index and
-			// reports whether any of them carries the essence.
-			foreach (var unit in _factionLookup.GetHostileUnits(_adventureFacade.Teams.Get(commander.TeamId).FactionIndex))
+			// This iterates the units the team's faction can recruit and reports whether any of them
+			// carries the essence.
+			foreach (var tr in _factionLookup.GetPurchasableUnitsAsReferences(_adventureFacade.Teams.Get(commander.TeamId).FactionIndex))
 			{
-				if (unit.Stats.Essences.GetValue(type) > 0)
+				if (_factionLookup.GetUnit(tr).Stats.Essences.GetValue(type) > 0)
 				{
 					return true;
 				}
