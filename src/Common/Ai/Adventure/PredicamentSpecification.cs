@@ -63,8 +63,8 @@ namespace SongsOfConquest.Common.Ai.Adventure
         }
 
         /// <summary>
-        /// Shows the map entity field only for the listed resource-based types; map-entity
-        /// conditions and unknown types hide it.
+        /// Shows the map entity field only for map-entity conditions; the resource-based types and
+        /// unknown types hide it.
         /// </summary>
         private bool ShowMapEntityTypeIf()
         {
@@ -74,8 +74,9 @@ namespace SongsOfConquest.Common.Ai.Adventure
                 case Predicament.PredicamentType.ResourceIncome:
                 case Predicament.PredicamentType.TroopIncomeInResourceCost:
                 case Predicament.PredicamentType.ResourceIncomeLeftIfTroopsAreBoughtEachTurn:
-                    return true;
+                    return false;
                 case Predicament.PredicamentType.MapEntityOnMap:
+                    return true;
                 default:
                     return false;
             }
