@@ -139,5 +139,24 @@ namespace Game.Tests
             Assert.Equal(other, serverLobby.GetTeamState(0).FactionIndex);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void AReadyHostDoesNotBlockAnotherClientsPartnershipChangeForItsOwnTeam()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            Host.Lobby.Open(contexts, new[] { "new", Host.Program.ShippedMap }, out _);
+            var lobby = contexts["Client"].Container.Resolve<IClientLobbyFacade>();
+            var serverLobby = contexts["Server"].Container.Resolve<IServerLobbyFacade>();
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            lobby.Commands.JoinTeam(0, lobby.LocalClientId);
+            Frames.Until(contexts, () => lobby.IsClientInTeam(0, lobby.LocalClientId));
+            serverLobby.GetTeamState(0).IsReadyToStart = true;
+            // Another client takes team 1 as a human.
+            serverLobby.JoinTeam(1, 5, "Bo");
+            serverLobby.GetTeamState(1).AiMode = SongsOfConquest.Common.Ai.AiMode.Off;
+
+            Assert.True(server.ValidateRequest(new SetPartnershipIndexLobbyCommand.Request(1, 0), 5).success);
+            Host.Program.Stop(contexts);
+        }
     }
 }

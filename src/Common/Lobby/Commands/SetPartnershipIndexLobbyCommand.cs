@@ -28,8 +28,8 @@ namespace SongsOfConquest.Common.Lobby.Commands
             [Inject] private ICommonLobbyFacade _facade;
 
             /// <summary>
-            /// Fails while loading or once the local player is ready. AI teams may only be changed
-            /// by the host; human teams only by the client that owns them.
+            /// Fails while loading or, on the client, once the local player is ready. AI teams may
+            /// only be changed by the host; human teams only by the client that owns them.
             /// </summary>
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
@@ -38,7 +38,7 @@ namespace SongsOfConquest.Common.Lobby.Commands
                     return Fail();
                 }
                 
-                if (_facade.LocalIsReady)
+                if (!info.isValidatingOnServer && _facade.LocalIsReady)
                 {
                     return Fail();
                 }
