@@ -29,9 +29,11 @@ namespace SongsOfConquest.Common.Lobby
         
         public void StoreSecondsPassed()
         {
-            // Storing folds the current run into the state; creating a new timer afterwards
-            // restarts the live count from zero.
+            // Storing folds the current run into the state and restarts the live count from zero,
+            // so a later store adds only the seconds since this one.
+            int playtimeBefore = _adventureState.PlaytimeInSeconds;
             _adventureState.PlaytimeInSeconds = GetSecondsPassed();
+            _secondsAtLoad += _adventureState.PlaytimeInSeconds - playtimeBefore;
         }
     }
 }
