@@ -8,6 +8,7 @@ using SongsOfConquest;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Adventure.FightOrFlight;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -179,6 +180,18 @@ namespace Game.Tests
             // The team is killed before its loss, the last human team's, ends the game.
             Assert.Equal(new[] { 0 }, lost);
             Assert.Equal(new[] { false }, aliveAtGameOver);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AnOfferToJoinCannotBeAcceptedFromACommanderThatWouldFight()
+        {
+            var contexts = StartGame();
+            var server = Peers(contexts)[0];
+            // The computer's commander is of a faction: it always fights, it never offers to join.
+            var accept = new AcceptOfferToJoinCommand.Request(server.Commanders.GetForTeam(0).Single().Id, server.Commanders.GetForTeam(1).Single().Id);
+
+            Assert.False(contexts["Server"].Container.Resolve<IServerCommandProcessor>().ValidateRequest(accept, contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID).success);
             Host.Program.Stop(contexts);
         }
 

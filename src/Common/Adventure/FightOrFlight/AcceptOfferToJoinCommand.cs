@@ -48,7 +48,7 @@ namespace SongsOfConquest.Common.Adventure.FightOrFlight
 
 				(var result, var _) = _adventureFacade.FightOrFlight(attackingCommander, joiningCommander);
 
-				if (result == FightOrFlightResult.Flee)
+				if (result != FightOrFlightResult.JoinForFree && result != FightOrFlightResult.JoinForGold)
 					return Fail();
 
 				return Succeed();
