@@ -46,9 +46,12 @@ namespace SongsOfConquest.Common.Adventure.FightOrFlight
 				if (!_adventureFacade.Teams.IsInCurrentTurn(attackingCommander.TeamId))
 					return Fail();
 
-				(var result, var _) = _adventureFacade.FightOrFlight(attackingCommander, joiningCommander);
+				(var result, var cost) = _adventureFacade.FightOrFlight(attackingCommander, joiningCommander);
 
 				if (result != FightOrFlightResult.JoinForFree && result != FightOrFlightResult.JoinForGold)
+					return Fail();
+
+				if (!_adventureFacade.Teams.Get(attackingCommander.TeamId).Resources.CanAffordCost(cost))
 					return Fail();
 
 				return Succeed();
