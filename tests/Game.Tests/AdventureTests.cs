@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
@@ -17,7 +18,8 @@ namespace Game.Tests
     {
         /// <summary>
         /// The same small adventure in the server's and the client's state: teams 1 and 2 in one
-        /// partnership, team 1 with 100 gold. The client executes responses as they arrive.
+        /// partnership, team 1 with 100 gold, played by the client. The client executes responses
+        /// as they arrive.
         /// </summary>
         private static IServerAdventureFacade StartAdventure(Dictionary<string, SceneContext> contexts)
         {
@@ -32,6 +34,7 @@ namespace Game.Tests
                 state.Teams[0].Resources.AddResource(ResourceType.Gold, 100);
             }
 
+            contexts["Server"].Container.Resolve<IServerTeamManager>().ForceJoin(contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID, 1);
             contexts["Client"].Container.Resolve<IClientCommandProcessor>().SetProcessingMode(CommandProcessingMode.Immediate);
             return contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>();
         }
@@ -87,6 +90,24 @@ namespace Game.Tests
             Assert.Equal(100, Gold(server, 1));
             Assert.Equal(0, Gold(server, 2));
             Assert.Equal(100, Gold(client, 1));
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void APartnerCannotSendItselfTheGoldOfATeamItDoesNotPlay()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var server = StartAdventure(contexts);
+            var clientProcessor = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            var teams = contexts["Server"].Container.Resolve<IServerTeamManager>();
+            teams.ForceLeave(clientProcessor.ClientID, 1);
+            teams.ForceJoin(clientProcessor.ClientID, 2);
+
+            clientProcessor.SendRequest(new SendResourcesToAllyCommand.Request(1, 2, ResourceType.Gold, 40));
+            Host.Program.Frame(contexts);
+
+            Assert.Equal(100, Gold(server, 1));
+            Assert.Equal(0, Gold(server, 2));
             Host.Program.Stop(contexts);
         }
 

@@ -44,6 +44,11 @@ namespace SongsOfConquest.Common.Adventure
                     return Fail();
                 }
 
+                if (!info.isServerCreatedRequest && !_adventureFacade.Teams.GetContainsClient(request.FromTeamId, clientID))
+                {
+                    return Fail();
+                }
+
                 if (!_adventureFacade.Teams.IsInPartnership(request.FromTeamId, request.ToTeamId))
                 {
                     return Fail(NotInPartnerShip);
