@@ -24,8 +24,13 @@ namespace SongsOfConquest.Common.Adventure
 
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
+                if (!info.isServerCreatedRequest)
+                {
+                    return Fail();
+                }
+
                 // Stop signs are matched by identifier, so one request can change every sign that
-                // shares it; the command fails only when no sign at all carries that identifier.
+                // shares it; a server request fails only when no sign at all carries that identifier.
                 var foundStopSigns = FindAllStopSigns(_adventureFacade, request.identifier);
 
                 if (foundStopSigns == null || foundStopSigns.Length == 0)
