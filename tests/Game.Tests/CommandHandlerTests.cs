@@ -196,6 +196,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnlyTheServerCanFoldOneCommanderIntoAnother()
+        {
+            var contexts = StartGame();
+            var server = Peers(contexts)[0];
+            var join = new CompleteHostileJoinCommand.Request(server.Commanders.GetForTeam(0).Single().Id, server.Commanders.GetForTeam(1).Single().Id);
+            var processor = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+
+            Assert.False(processor.ValidateRequest(join, contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID).success);
+            Assert.True(processor.ValidateRequest(join).success);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AnArtifactPickedUpByTheHumanCommanderChangesBothPeers()
         {
             var contexts = StartGame();

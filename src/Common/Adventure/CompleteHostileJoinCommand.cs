@@ -47,8 +47,9 @@ namespace SongsOfConquest.Common.Adventure
     
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
-                // Only server-side validation can pass; on a client this always fails.
-                if (!info.isValidatingOnServer)
+                // Only a request the server made, validated on the server, can pass; on a client
+                // this always fails.
+                if (!info.isValidatingOnServer || !info.isServerCreatedRequest)
                 {
                     return Fail();
                 }
