@@ -38,6 +38,10 @@ namespace SongsOfConquest.Common.Adventure {
             private IFactionLookup _factionLookup;
 
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info) {
+                if (!info.isServerCreatedRequest && !_adventureFacade.Teams.GetContainsClient(request.TeamId, clientID)) {
+                    return Fail(NotAllowed);
+                }
+
                 var mapEntity = _adventureFacade.MapEntities.Get(request.MapEntityId);
                 if (mapEntity == null) {
                     return Fail(MapEntityNotFound);
