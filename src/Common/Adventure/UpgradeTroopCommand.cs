@@ -62,6 +62,10 @@ namespace SongsOfConquest.Common.Adventure {
                 var parentTeamId = _adventureFacade.GetTroopParentTeamId(troop.ParentId, troop.ParentType);
                 var parentTeam = _adventureFacade.Teams.Get(parentTeamId);
 
+                if (!info.isServerCreatedRequest && !_adventureFacade.Teams.GetContainsClient(parentTeamId, clientID)) {
+                    return Fail(NotAllowed);
+                }
+
                 IMapEntity mapEntity = _adventureFacade.MapEntities.Get(request.MapEntityId);
                 if (mapEntity == null) {
                     return Fail(MapEntityNotFound);
