@@ -7,6 +7,9 @@ using SongsOfConquest;
 using SongsOfConquest.Client.Battle;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
+using SongsOfConquest.Common.Ai;
+using SongsOfConquest.Common.Ai.Battle;
+using SongsOfConquest.Common.Ai.Battle.Options;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
 using SongsOfConquest.Common.Entities.Adventure;
@@ -142,6 +145,39 @@ namespace Game.Tests
             Assert.Contains("setup", events);
             Assert.Contains("command", events);
             Assert.Contains("begin", events);
+            Host.Program.Stop(contexts);
+        }
+
+        /// <summary>
+        /// The client's troop ends its turn and stands at (5, 4); the computer's troop (movement
+        /// 6) stands at (2, 4). Every way past the client's troop leads through a hex next to it,
+        /// where a move stops.
+        /// </summary>
+        private static (IBattleTroopState troop, IBattleTroopState enemy, IAiPool pool) StartApproach(IServerBattleFacade battle, IClientCommandProcessor client, Dictionary<string, SceneContext> contexts)
+        {
+            var enemy = battle.Troops.Current;
+            client.SendRequest(new EndBattleTurnCommand.Request(enemy.Id));
+            var troop = battle.Troops.Current;
+            troop.Stats.Movement.Overwrite(6);
+            battle.Troops.UpdatePosition(troop.Id, new Vector2Int(2, 4));
+            battle.Troops.UpdatePosition(enemy.Id, new Vector2Int(5, 4));
+            return (troop, enemy, contexts["ServerBattle"].Container.Resolve<IAiPool>());
+        }
+
+        [Fact]
+        public void TheBattleAiMovesOnFromAStopNextToTheEnemyToTheHexItMeleeAttacksFrom()
+        {
+            var (contexts, battle, client) = StartBattle();
+            var (troop, enemy, pool) = StartApproach(battle, client, contexts);
+            var option = pool.Option.Take<BattleMoveAndMeleeAttackOption>();
+            var provider = ScriptableObject.CreateInstance<EditableConsiderationProvider>();
+            option.Reinitialize(troop, enemy, new Vector2Int(6, 4), provider, provider);
+
+            // The first move stops at (4, 5), next to the enemy, with moves left for (6, 4).
+            option.Execute();
+
+            Assert.Equal(new Vector2Int(6, 4), troop.Position);
+            Assert.True(enemy.HealthLost > 0 || enemy.Stats.Size < 5);
             Host.Program.Stop(contexts);
         }
 

@@ -77,8 +77,9 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             // The move is repeated until it can no longer run or the position stops changing,
             // which guards against looping forever. Starting at (-1,-1) ensures the first step
             // always runs.
-            for (var oldPosition = new Vector2Int(-1, -1); _moveAction.CanExecute && _actingTroop.Position != oldPosition; oldPosition = _actingTroop.Position)
+            for (var oldPosition = new Vector2Int(-1, -1); _moveAction.CanExecute && _actingTroop.Position != oldPosition;)
             {
+                oldPosition = _actingTroop.Position;
                 _moveAction.Execute();
             }
 

@@ -48,8 +48,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             // Moves repeatedly until the move action refuses or a step makes no progress. The
             // last-position check prevents an endless loop.
             while ( _moveAction.CanExecute && _actingTroop.Position != lastPosition ) {
-                _moveAction.Execute();
                 lastPosition = _actingTroop.Position;
+                _moveAction.Execute();
             }
             // The attack is skipped when the move stopped short of the planned hex.
             if (_actingTroop.Position == _moveAction.TargetPosition && _attackAction.CanExecute ) {
