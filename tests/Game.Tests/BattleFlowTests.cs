@@ -182,6 +182,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBattleAiMovesOnFromAStopNextToTheEnemyToTheHexItShootsFrom()
+        {
+            var (contexts, battle, client) = StartBattle();
+            var (troop, enemy, pool) = StartApproach(battle, client, contexts);
+            troop.Stats.RangedAttack.Offense.Overwrite(5);
+            troop.Stats.RangedAttack.Range.Overwrite(new MinMax(1, 10));
+            var option = pool.Option.Take<BattleMoveAndRangedAttackOption>();
+            var provider = ScriptableObject.CreateInstance<EditableConsiderationProvider>();
+            option.Reinitialize(troop, enemy, new Vector2Int(7, 4), provider, provider);
+
+            // The first move stops at (4, 5), next to the enemy, with moves left for (7, 4).
+            option.Execute();
+
+            Assert.Equal(new Vector2Int(7, 4), troop.Position);
+            Assert.True(enemy.HealthLost > 0 || enemy.Stats.Size < 5);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AnEffectATroopBringsIntoTheBattleChangesItsStatOnceTheBattleIsInitiated()
         {
             // The shipped effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.

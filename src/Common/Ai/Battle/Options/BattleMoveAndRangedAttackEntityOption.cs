@@ -75,8 +75,8 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             // The starting value (-1,-1) is not a real hex, so the first move always runs.
             var lastPosition = new Vector2Int(-1,-1);
             while ( _moveAction.CanExecute && _actingTroop.Position != lastPosition ) {
-                _moveAction.Execute();
                 lastPosition = _actingTroop.Position;
+                _moveAction.Execute();
             }
             // The attack runs only if the troop reached the planned hex. A move that stops short
             // skips the shot.

@@ -104,9 +104,9 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
             // so a move that makes no progress cannot loop forever.
             while (_moveAction.CanExecute && _actingTroop.Position != lastPosition)
             {
-                _moveAction.Execute();
-
                 lastPosition = _actingTroop.Position;
+
+                _moveAction.Execute();
             }
 
             // The attack runs only if the troop actually reached the chosen tile; stopping short
