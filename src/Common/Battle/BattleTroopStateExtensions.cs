@@ -233,7 +233,7 @@ namespace SongsOfConquest.Common.Battle
                                     if (isEnemyBacterias) filterOkCount += 1;
                                     break;
                                 case BacteriaPropagationFilterType.OnlyTroopOfType:
-                                    if (GetIsTroopOfType(troop, troop.Reference, facade)) filterOkCount += 1;
+                                    if (GetIsTroopOfType(troop, filter.Troop, facade)) filterOkCount += 1;
                                     break;
                                 case BacteriaPropagationFilterType.OnlyWithStatus:
                                     if (troop.Statuses.Contains(filter.Status)) filterOkCount += 1;
