@@ -201,6 +201,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShotPreviewedFromAnotherTileIsJudgedBlockedOrNotFromThatTile()
+        {
+            var (contexts, battle, _) = StartBattle();
+            // The computer's troop shoots from (5, 4) at the client's on (2, 4) over a high tile
+            // on (3, 4); the preview is for a shot from (2, 7), whose line passes no high tile.
+            var archer = battle.Troops.All.Single(x => x.TeamId == 2);
+            var target = battle.Troops.All.Single(x => x.TeamId == 1);
+            archer.Stats.RangedAttack.Offense.Overwrite(5);
+            archer.Stats.RangedAttack.Range.Overwrite(new MinMax(1, 10));
+            battle.Troops.UpdatePosition(archer.Id, new Vector2Int(5, 4));
+            battle.Troops.UpdatePosition(target.Id, new Vector2Int(2, 4));
+            var map = battle.Level.GetMap();
+            map.Contents.ElevationsArray[map.PointToIndex(new Vector2Int(3, 4))] = 2;
+
+            var preview = battle.Troops.CalculateDamage(archer, new Vector2Int(2, 7), target, DamageType.Ranged);
+
+            // The same damage as a shot known to be clear.
+            Assert.Equal(battle.Troops.CalculateDamage(archer, new Vector2Int(2, 7), target, DamageType.Ranged, forceShotBlocked: false).Damage, preview.Damage);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AnEffectATroopBringsIntoTheBattleChangesItsStatOnceTheBattleIsInitiated()
         {
             // The shipped effect type 1 adds 2 movement to its owner; the defender's troop (movement 3) has it.

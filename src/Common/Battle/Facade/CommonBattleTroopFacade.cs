@@ -600,7 +600,7 @@ namespace SongsOfConquest.Common.Battle.Facade
 
             var isWithinRange = forceIsWithinRange ?? GetIsWithinAttackRange(attackingBattleTroop, attackPosition, defendingBattleTroop.Position, damageType);
             var isWithinDeadlyRange = forceIsWithinDeadlyRange ?? GetIsWithinDeadlyRange(attackingBattleTroop, attackPosition, defendingBattleTroop.Position, damageType);
-            var shotBlocked = forceShotBlocked ?? IsShotBlocked(attackingBattleTroop, attackingBattleTroop.Position, defendingBattleTroop.Position, out _);
+            var shotBlocked = forceShotBlocked ?? IsShotBlocked(attackingBattleTroop, attackPosition, defendingBattleTroop.Position, out _);
             float rangedDamageMultiplier = GetRangedDamageMultiplier(damageType, isWithinRange, isWithinDeadlyRange, forceHasMoved ?? attackingBattleTroop.MovesTaken > 0 && attackingBattleTroop.GetsRangedDamagePenaltyForMoving(), shotBlocked);
             rangedDamageMultiplier *= extraMultiplier;
 
