@@ -23,6 +23,7 @@ public class BurrowUpAchievementTracker : AbstractAchievementTracker {
   public override void CommandExecuted(Fennelia.Networking.ICommandResponse response) {
     // Adjacency is measured after the burrow, from the troop's new position.
     if (response is BurrowUpCommand.Response burrowUp) {
+      if (!burrowUp.BurrowSuccess) return;
       var burrowTroop = _battleFacade.Troops.Get(burrowUp.TroopId);
       
       if (burrowTroop == null) return;

@@ -22,6 +22,7 @@ using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Bacterias;
 using SongsOfConquest.Server.Battle;
 using SongsOfConquest.Server.Gamestate;
+using SongsOfConquest.SocialPlatforms;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -219,6 +220,31 @@ namespace Game.Tests
 
             // The same damage as a shot known to be clear.
             Assert.Equal(battle.Troops.CalculateDamage(archer, new Vector2Int(2, 7), target, DamageType.Ranged, forceShotBlocked: false).Damage, preview.Damage);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ABurrowUpThatIsBlockedNextToARangedEnemyCountsNoBurrowUp()
+        {
+            var (contexts, battle, client) = StartBattle();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            var tracker = new BurrowUpAchievementTracker(clientBattle, contexts["ClientBattle"].Container.Resolve<IAchievementManager>(), AchievementName.BurrowUp_3, 1);
+            client.OnResponseExecuted += tracker.CommandExecuted;
+            // The client's troop on (0, 1) is burrowed and aims to surface on the tile of the
+            // computer's shooting troop next to it, on (1, 1).
+            var troop = battle.Troops.All.Single(x => x.TeamId == 1);
+            var enemy = battle.Troops.All.Single(x => x.TeamId == 2);
+            foreach (ICommonBattleFacade side in new ICommonBattleFacade[] { battle, clientBattle })
+            {
+                side.Troops.UpdatePosition(enemy.Id, new Vector2Int(1, 1));
+                side.Troops.Get(enemy.Id).Stats.RangedAttack.Offense.Overwrite(5);
+            }
+            troop.BurrowTarget = new Vector2Int(1, 1);
+
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new BurrowUpCommand.Request { TroopId = troop.Id });
+
+            Assert.Equal(new Vector2Int(0, 1), clientBattle.Troops.Get(troop.Id).Position);
+            Assert.False(tracker.IsCompleted);
             Host.Program.Stop(contexts);
         }
 
