@@ -11,6 +11,7 @@ using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Adventure.Commands;
 using SongsOfConquest.Common.Ai;
 using SongsOfConquest.Common.Ai.Adventure;
+using SongsOfConquest.Common.Ai.Adventure.Commands;
 using SongsOfConquest.Common.Ai.Adventure.Options;
 using SongsOfConquest.Common.Economy;
 using SongsOfConquest.Common.Entities;
@@ -220,6 +221,20 @@ namespace Game.Tests
             Console.SetError(error);
 
             Assert.DoesNotContain("failed to give options", log.ToString());
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void OnlyTheServerAltersTheMoodOfTheComputersCommander()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var processor = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var ambertina = contexts["ServerAdventure"].Container.Resolve<IServerAdventureFacade>().Commanders.GetForTeam(1).Single();
+            var alter = new AiAlterCommanderMoodCommand.Request { CommanderId = ambertina.Id, Mood = AiCommanderMood.Offend, AlterType = AiAlterCommanderMoodCommand.AlterType.Set, Value = 1 };
+
+            Assert.False(processor.ValidateRequest(alter, contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID).success);
+            Assert.True(processor.ValidateRequest(alter).success);
             Host.Program.Stop(contexts);
         }
     }

@@ -30,6 +30,11 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
             
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
+                if (!info.isServerCreatedRequest)
+                {
+                    return Fail();
+                }
+
                 var commander = _adventureFacade.Commanders.Get(request.CommanderId);
                 if (commander.Ai == null)
                 {
