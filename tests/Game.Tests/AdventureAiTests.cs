@@ -237,5 +237,22 @@ namespace Game.Tests
             Assert.True(processor.ValidateRequest(alter).success);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void OnlyTheServerSetsOrAltersTheComputersBudget()
+        {
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var processor = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var clientId = contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID;
+            var set = new AiSetBudgetCommand.Request(1, AiBudget.BudgetArea.Army, new TeamResourcesState());
+            var add = new AiAlterBudgetCommand.Request(1, AiBudget.BudgetArea.Army, AiAlterBudgetCommand.AlterType.Add, ResourceType.Gold, 100);
+
+            Assert.False(processor.ValidateRequest(set, clientId).success);
+            Assert.False(processor.ValidateRequest(add, clientId).success);
+            Assert.True(processor.ValidateRequest(set).success);
+            Assert.True(processor.ValidateRequest(add).success);
+            Host.Program.Stop(contexts);
+        }
     }
 }

@@ -29,6 +29,11 @@ namespace SongsOfConquest.Common.Ai.Adventure.Commands
 
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
+                if (!info.isServerCreatedRequest)
+                {
+                    return Fail();
+                }
+
                 var team = _adventureFacade.Teams.Get(request.TeamId);
                 if (!team.IsAiPlayer())
                 {
