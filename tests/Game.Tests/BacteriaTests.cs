@@ -32,5 +32,19 @@ namespace Game.Tests
             Assert.DoesNotContain(battle.Troops.Get(20).Bacterias, b => b.BacteriaType == type);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void OnlyTheServerUpdatesAnEffectOnATroop()
+        {
+            var (contexts, battle, client) = BattleTests.StartTinyBattle();
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            server.ProcessServerRequest(new AddBattleBacteriaCommand.Request(10, typeof(BattleTroopState), (BacteriaTypes)1,
+                new BacteriaDuration(BacteriaDurationType.BattleRound, 1)));
+            var update = new UpdateBattleBacteriaCommand.Request(10, battle.Troops.Get(10).Bacterias[0], typeof(BattleTroopState));
+
+            Assert.False(server.ValidateRequest(update, client.ClientID).success);
+            Assert.True(server.ValidateRequest(update).success);
+            Host.Program.Stop(contexts);
+        }
     }
 }

@@ -40,7 +40,7 @@ namespace SongsOfConquest.Common.Battle.Bacterias
                 bool ownerExists = owner != null;
                 bool contains    = owner?.Bacterias.Any(b => b.Id == request.BacteriaReference.Id) ?? false;
 
-                if ((info.isValidatingOnServer && request.BacteriaReference.Id > 0) && ownerExists && contains)
+                if ((info.isValidatingOnServer && info.isServerCreatedRequest && request.BacteriaReference.Id > 0) && ownerExists && contains)
                 {
                     valid = true;
                     
