@@ -129,5 +129,18 @@ namespace Game.Tests
             Assert.Equal(10, battle.Troops.Current.Id);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void APlayerSetsTheSpellQuickbarOfItsOwnCommanderOnly()
+        {
+            var (contexts, battle, client) = StartTinyBattle();
+
+            client.SendRequest(new UpdateBattleSpellQuickbarCommand.Request(1, new[] { 4 }));
+            client.SendRequest(new UpdateBattleSpellQuickbarCommand.Request(2, new[] { 4 }));
+
+            Assert.Equal(new[] { 4 }, battle.Commanders.Get(1).SpellbookQuickbar);
+            Assert.Empty(battle.Commanders.Get(2).SpellbookQuickbar);
+            Host.Program.Stop(contexts);
+        }
     }
 }

@@ -22,9 +22,12 @@ namespace SongsOfConquest.Common.Adventure
 
         public class RequestValidator : AbstractCommandRequestValidator<Request>
         {
+            [Inject] private ICommonAdventureFacade _adventureFacade;
+
             protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
             {
-                return Succeed();
+                var commander = _adventureFacade.Commanders.Get(request.CommanderId);
+                return new ValidationResult(info.isServerCreatedRequest || commander != null && _adventureFacade.Teams.GetContainsClient(commander.TeamId, clientID));
             }
         }
 

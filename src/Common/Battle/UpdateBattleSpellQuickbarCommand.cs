@@ -21,9 +21,12 @@ namespace SongsOfConquest.Common.Battle
 		
 		public class RequestValidator : AbstractCommandRequestValidator<Request>
 		{
+			[Inject] private ICommonBattleFacade _battleFacade;
+
 			protected override ValidationResult Validate(Request request, int clientID, ValidationInfo info)
 			{
-				return Succeed();
+				var commander = _battleFacade.Commanders.Get(request.CommanderId);
+				return new ValidationResult(info.isServerCreatedRequest || commander != null && _battleFacade.Teams.GetContainsClient(commander.TeamId, clientID));
 			}
 		}
 
