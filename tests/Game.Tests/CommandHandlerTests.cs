@@ -113,6 +113,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnlyAClientOfTheOwningTeamSellsItsBuilding()
+        {
+            var contexts = StartGame();
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+            var clientId = contexts["Client"].Container.Resolve<IClientCommandProcessor>().ClientID;
+            var library = Peers(contexts)[0].MapEntities.All.Single(e => e.BlueprintId == (ushort)AdventureMapEntities.HumanLibrary);
+            var sell = new SellBuildingCommand.Request(library.Id);
+            Assert.True(server.ValidateRequest(sell, clientId).success);
+
+            // The client plays team 1 now, while team 0 still holds the turn.
+            var teams = contexts["Server"].Container.Resolve<IServerTeamManager>();
+            teams.ForceLeave(clientId, 0);
+            teams.ForceJoin(clientId, 1);
+            Assert.False(server.ValidateRequest(sell, clientId).success);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AMarketplaceTradeChangesBothPeersAndOneBeyondTheTreasuryIsRefusedOnBoth()
         {
             var contexts = StartGame();

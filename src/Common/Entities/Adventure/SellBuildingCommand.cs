@@ -58,7 +58,7 @@ namespace SongsOfConquest.Common.Entities.Adventure
 
                 if (info.isServerCreatedRequest == false)
                 {
-                    if (_adventureFacade.Teams.IsNotInCurrentTurn (teamId))
+                    if (_adventureFacade.Teams.IsNotInCurrentTurn (teamId) || !_adventureFacade.Teams.GetContainsClient (teamId, clientID))
                         return Fail ();
 
                     if (Mathf.Abs(request.SellValuePercentage - 0.5f) > 0.001f)
