@@ -5,6 +5,7 @@ using System.Linq;
 using Fennelia.Networking.Commands;
 using Fennelia.Pathfinding;
 using Fennelia.UtilityAI;
+using Fennelia.UtilityAI.Blackboard;
 using Fennelia.UtilityAI.Core;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
@@ -221,6 +222,21 @@ namespace Game.Tests
             Console.SetError(error);
 
             Assert.DoesNotContain("failed to give options", log.ToString());
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ACleanChoiceOfARegionThatIsGoneAndCannotBeFoundAgainIsDropped()
+        {
+            // Ambertina's clean choice names a region the manager does not hold, kept for a point
+            // off the map, where no region is found.
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            var container = contexts["ServerAdventure"].Container;
+            var ambertina = container.Resolve<IServerAdventureFacade>().Commanders.GetForTeam(1).Single();
+            container.Resolve<IBlackboard>().AddObject(new SelectedRegionBlackboardObject(ambertina.Id, SelectReason.Explore, 9999, new Vector2Int(-50, -50)));
+
+            Assert.Null(container.Resolve<AdventureDecisionInput>().CommanderRegion.Get(ambertina).SelectedRegion);
             Host.Program.Stop(contexts);
         }
 

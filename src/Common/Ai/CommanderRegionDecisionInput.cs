@@ -114,7 +114,7 @@ namespace SongsOfConquest.Common.Ai
         }
         /// <summary>
         /// Tries to re-anchor the selected region to whatever region now holds the high value
-        /// position; returns true when the object ends up clean.
+        /// position; returns true only when a region is found there and the object ends up clean.
         /// </summary>
         public bool TryRestoreRegionBlackboardObject(SelectedRegionBlackboardObject selectedRegionObject,
             ICommanderState commander)
@@ -124,15 +124,15 @@ namespace SongsOfConquest.Common.Ai
             // The lookup above may leave the region null; the terrain is still asked to find a
             // region from the stored position.
             var regionAtPosition = _aiTerrain.RestoreRegionFromPosition(potentiallyDirtyRegion, selectedRegionObject.HighValuePosition);
-            // When no region is found, the id and dirty flag are left unchanged, so the result
-            // reflects the earlier dirty state.
+            // When no region is found, the id and dirty flag are left unchanged and the restore
+            // fails, even for an entry whose region id is merely missing from the manager.
             if (regionAtPosition != null)
             {
                 selectedRegionObject.RegionId = regionAtPosition.Id;
                 selectedRegionObject.IsDirty = regionAtPosition != null && regionAtPosition.IsDisposed;
             }
 
-            return !selectedRegionObject.IsDirty;
+            return regionAtPosition != null && !selectedRegionObject.IsDirty;
         }
         private string LocalizedName(ICommanderState commander)
         {
