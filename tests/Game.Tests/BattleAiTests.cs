@@ -90,11 +90,12 @@ namespace Game.Tests
             var (contexts, battle, _) = BattleTests.StartTinyBattle();
             var container = contexts["ServerBattle"].Container;
             // Troop 20 (2 units) stands away from troop 10 (1 unit of 10 health, 3 essence) and
-            // would drain it from (2, 1), next to it; one of its units deals 20.
+            // would drain it from (2, 1), next to it; one of its units deals 5, so only both
+            // together kill it.
             var drainer = battle.Troops.Get(20);
             drainer.Position = new Vector2Int(4, 1);
             drainer.Stats.Size = 2;
-            drainer.Stats.Damage.Overwrite(new Fennelia.Utilities.MinMax(20, 20));
+            drainer.Stats.Damage.Overwrite(new Fennelia.Utilities.MinMax(5, 5));
             var enemy = battle.Troops.Get(10);
             enemy.Stats.Size = 1;
             enemy.Stats.Essences.Order.Overwrite(3);

@@ -74,7 +74,7 @@ namespace SongsOfConquest.Common.Ai.Battle.Options
 
 						if (selfSize > 0)
 						{
-							AttackPreview selfKillPreview = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee, enemy.Stats.Size, selfSize, areEnemiesTeleporter: true);
+							AttackPreview selfKillPreview = input.BattleFacade.Troops.GetAttackPreview(Troop, enemy, DamageType.Melee, selfSize, enemy.Stats.Size, areEnemiesTeleporter: true);
 							// Max kills is used, so any chance of wiping the enemy stack counts as
 							// a kill.
 							enemySize -= selfKillPreview.KillRange.max;
