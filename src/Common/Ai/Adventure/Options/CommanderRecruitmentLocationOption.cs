@@ -152,6 +152,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => $"Select a potential recruitment location and decide on a budget for {PrettyDebug(_commander)}";
 
-        public override int TeamId { get; }
+        public override int TeamId => _commander.TeamId;
     }
 }

@@ -172,6 +172,6 @@ namespace SongsOfConquest.Common.Ai.Adventure.Options
 
         public override string Name => $"Decide if {PrettyDebug(_givingCommander)} should act as mule for {PrettyDebug(_targetCommander)}";
 
-        public override int TeamId { get; }
+        public override int TeamId => _givingCommander.TeamId;
     }
 }
