@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using Fennelia.Cartography;
 using Fennelia.Networking;
 using Fennelia.Networking.Commands;
 using SongsOfConquest.Client.Gamestate;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Economy;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Map;
@@ -148,6 +150,23 @@ namespace Game.Tests
 
             map.Apply(true);
             Assert.Equal(new[] { new Vector2Int(1, 2) }, reported);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AFactionStampForAnOwnedTeamLeavesTheBlueprintsStampValuesAsTheyWere()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var factory = contexts["ServerAdventure"].Container.Resolve<IAdventureStateFactory>();
+            var entry = new StampEntry
+            {
+                themeOverrideSprites = new Sprite[0],
+                themes = new[] { new StampSpecificEntry { sprites = new[] { new Sprite() }, values = new byte[] { 5 }, mode = CartographyValueUpdateMode.Faction } },
+            };
+
+            CommonStampComponent.CreateStamps(0, factory.CreateTeam(3, 0, 3, "Three"), default, entry);
+
+            Assert.Equal(new byte[] { 5 }, entry.themes[0].values);
             Host.Program.Stop(contexts);
         }
 }

@@ -252,10 +252,11 @@ namespace SongsOfConquest.Common.Entities
                     && specificEntry.mode == CartographyValueUpdateMode.Faction)
                 {
                     var factionValue = (byte)(owningTeam.FactionIndex - 1);
+                    values = new byte[values.Length];
                     for (var i = 0; i < values.Length; i++)
                     {
-                        // This writes into the entry's own values array, so the faction value
-                        // stays in the shared data for later calls.
+                        // This writes into a new array, so the entry's own values stay unchanged
+                        // for later calls.
                         values[i] = factionValue;
                     }
                 }
