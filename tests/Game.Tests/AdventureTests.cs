@@ -10,6 +10,7 @@ using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Global;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Server.Gamestate;
+using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -150,6 +151,21 @@ namespace Game.Tests
 
             map.Apply(true);
             Assert.Equal(new[] { new Vector2Int(1, 2) }, reported);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ATintSetBeforeTheMapIsFirstReplacedIsAppliedAndRead()
+        {
+            var contexts = Host.Program.Start(Host.Program.FindAssets());
+            var container = contexts["ServerAdventure"].Container;
+            container.Resolve<IMapProvider>().ReplaceMap(new MapFormat(4, 4), true);
+            var map = container.Resolve<IMapManager>();
+
+            map.SetColor(new Vector2Int(1, 2), new float3(1, 0, 0));
+            map.Apply();
+
+            Assert.Equal(new float3(1, 0, 0), map.GetColor(new Vector2Int(1, 2)));
             Host.Program.Stop(contexts);
         }
 

@@ -60,7 +60,8 @@ namespace SongsOfConquest.Common.Map
         private void HandleMapReplaced()
         {
             // Colours live only here, not in the map, so they are reset to zero whenever the map
-            // is replaced. Until the first replacement the array is null and colour calls fail.
+            // is replaced. Until the first replacement the array is null, and the first colour
+            // call sizes it to the current map.
             _colors = new float3[Map.Metadata.Size.x * Map.Metadata.Size.y];
             for (int i = 0; i < _colors.Length; i++)
             {
@@ -299,11 +300,19 @@ namespace SongsOfConquest.Common.Map
 
         public float3 GetColor(Vector2Int position)
         {
+            if (_colors == null)
+            {
+                HandleMapReplaced();
+            }
             return _colors[Map.PointToIndex(position)];
         }
 
         public float3 GetColor(int index)
         {
+            if (_colors == null)
+            {
+                HandleMapReplaced();
+            }
             return _colors[index];
         }
 
@@ -477,6 +486,10 @@ namespace SongsOfConquest.Common.Map
                 var change = _colorChanges[i];
                 if (Map.IsPointWithinMap(change.position))
                 {
+                    if (_colors == null)
+                    {
+                        HandleMapReplaced();
+                    }
                     _colors[Map.PointToIndex(change.position)] = change.value;
                     _changePositions.Add(change.position);
                 }
