@@ -46,8 +46,7 @@ namespace SongsOfConquest.Common
             _setSerializedEntry = setOriginalValue;
             _values = new System.Collections.Generic.Dictionary<string, StatsEntry>();
 
-            // Pushes the current entries, which are empty at this point, out through the setter on
-            // construction.
+            // Reads the entries already held in the serialized array on construction.
             OnAfterDeserialize();
         }
 
@@ -112,7 +111,7 @@ namespace SongsOfConquest.Common
             }
         }
 
-        public void OnBeforeSerialize()
+        public void OnAfterDeserialize()
         {
             // Rebuilds the dictionary from the serialized array, dropping any current modifiers. A
             // duplicate identifier in the array throws on Add.
@@ -131,7 +130,7 @@ namespace SongsOfConquest.Common
             }
         }
 
-        public void OnAfterDeserialize()
+        public void OnBeforeSerialize()
         {
             var value = _values.Select(kvp =>
                 new SerializableCustomStatsEntry()
