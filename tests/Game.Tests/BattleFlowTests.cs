@@ -12,6 +12,7 @@ using SongsOfConquest.Common.Ai.Battle;
 using SongsOfConquest.Common.Ai.Battle.Options;
 using SongsOfConquest.Common.Bacterias;
 using SongsOfConquest.Common.Battle;
+using SongsOfConquest.Common.Entities;
 using SongsOfConquest.Common.Entities.Adventure;
 using SongsOfConquest.Common.Gamestate;
 using SongsOfConquest.Common.Gamestate.Commander;
@@ -245,6 +246,33 @@ namespace Game.Tests
 
             Assert.Equal(new Vector2Int(0, 1), clientBattle.Troops.Get(troop.Id).Position);
             Assert.False(tracker.IsCompleted);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void AShotAtAStructurePreviewedFromAnotherTileIsJudgedFromThatTile()
+        {
+            var (contexts, battle, _) = StartBattle();
+            // The computer's troop on (5, 4) would shoot at a structure on (2, 4) over a high tile
+            // on (3, 4); the preview is for a shot from (2, 7), whose line passes no high tile.
+            var archer = battle.Troops.All.Single(x => x.TeamId == 2);
+            archer.Stats.RangedAttack.Offense.Overwrite(5);
+            archer.Stats.RangedAttack.Range.Overwrite(new MinMax(1, 10));
+            battle.Troops.UpdatePosition(archer.Id, new Vector2Int(5, 4));
+            var map = battle.Level.GetMap();
+            map.Contents.ElevationsArray[map.PointToIndex(new Vector2Int(3, 4))] = 2;
+            var container = new DiContainer();
+            container.Bind<IMapEntityState>().FromInstance(new MapEntityState("wall", 900, 0,
+                new IMapEntityComponentOverridableData[] { new HealthComponentOverridableData { MaxHealth = 100 } }, true,
+                MapEntityCategory.Obstacle, default) { Position = new Vector2Int(2, 4) });
+            var structure = container.Instantiate<ServerMapEntity>();
+            container.Bind<IMapEntity>().FromInstance(structure);
+            structure.SetComponents(new IMapEntityComponent[] { container.Instantiate<ServerHealthComponent>() });
+
+            var preview = battle.Troops.GetAttackPreview(archer, new Vector2Int(2, 7), structure);
+
+            // The multiplier of the shot itself from that tile.
+            Assert.Equal(battle.Troops.CalculateDamage(archer, new Vector2Int(2, 7), structure).RangedDamageMultiplier, preview.RangedDamageMultiplier);
             Host.Program.Stop(contexts);
         }
 

@@ -411,14 +411,14 @@ namespace SongsOfConquest.Common.Battle.Facade
         public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, Vector2Int attackPosition, IMapEntity mapEntity)
         {
             var damageType = GetDamageType(attackingBattleTroop, attackPosition, mapEntity);
-            return GetAttackPreview(attackingBattleTroop, mapEntity, damageType);
+            return GetAttackPreview(attackingBattleTroop, mapEntity, damageType, attackPosition: attackPosition);
         }
 
         /// <summary>
         /// Previews an attack on a structure. The structure must have a health component, or this
         /// throws. An invalid damageType returns before any damage is worked out.
         /// </summary>
-        public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IMapEntity mapEntity, DamageType damageType, bool? forceIsWithinRange = null, bool? forceIsWithinDeadlyRange = null, bool? forceHasMoved = null, bool? forceShotBlocked = null, float extraMultiplier = 1)
+        public AttackPreview GetAttackPreview(IBattleTroopState attackingBattleTroop, IMapEntity mapEntity, DamageType damageType, bool? forceIsWithinRange = null, bool? forceIsWithinDeadlyRange = null, bool? forceHasMoved = null, bool? forceShotBlocked = null, float extraMultiplier = 1, Vector2Int? attackPosition = null)
         {
             var healthComponent = mapEntity.GetComponent<IHealthComponent>();
             if (healthComponent == null)
@@ -438,7 +438,7 @@ namespace SongsOfConquest.Common.Battle.Facade
                 return attackPreview;
             }
 
-            var initialDamageCalculation = CalculateDamage(attackingBattleTroop, mapEntity, damageType, forceIsWithinRange, forceIsWithinDeadlyRange, forceHasMoved, forceShotBlocked, extraMultiplier);
+            var initialDamageCalculation = CalculateDamage(attackingBattleTroop, attackPosition ?? attackingBattleTroop.Position, mapEntity, damageType, forceIsWithinRange, forceIsWithinDeadlyRange, forceHasMoved, forceShotBlocked, extraMultiplier);
 
             attackPreview.RangedDamageMultiplier = initialDamageCalculation.RangedDamageMultiplier;
             attackPreview.ResistanceMultiplier = initialDamageCalculation.ResistanceMultiplier;

@@ -122,7 +122,8 @@ namespace SongsOfConquest.Common.Battle.Facade
             bool? forceIsWithinDeadlyRange = null,
             bool? forceHasMoved = null,
             bool? forceShotBlocked = null,
-            float extraMultiplier = 1f
+            float extraMultiplier = 1f,
+            Vector2Int? attackPosition = null
         );
 
 		/// <summary>
