@@ -267,6 +267,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASoundForTheHumanTeamOnlyIsPlayedOnItsClient()
+        {
+            var contexts = StartGame();
+            var played = new List<string>();
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().OnResponseExecuted += response =>
+            {
+                if (response is PlaySoundCommand.Response sound)
+                {
+                    played.Add(sound.SoundKey);
+                }
+            };
+
+            // As a trigger asks for it with the play-only-for-current-team option.
+            contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(new PlaySoundCommand.Request { SoundKey = "horn", TeamId = 0 });
+            Host.Program.Frame(contexts);
+
+            Assert.Equal(new[] { "horn" }, played);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void ABarracksBuiltInTheHumanTeamsTownRecruitsIntoAleahsArmyAndWhatTheTreasuryLacksIsRefused()
         {
             var contexts = StartGame();

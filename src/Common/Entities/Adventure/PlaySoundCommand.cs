@@ -7,7 +7,7 @@ using Zenject;
 namespace SongsOfConquest.Common.Entities.Adventure
 {
   /// <summary>
-  /// Plays a sound at a map point for everyone, or for all clients but one team's.
+  /// Plays a sound at a map point for everyone, or for one team's client only.
   /// </summary>
   public class PlaySoundCommand : ICommandContainer
   {
@@ -39,12 +39,12 @@ namespace SongsOfConquest.Common.Entities.Adventure
           Position = _facade.Level.PointToWorld(request.Point)
         };
 
-        // A team id of zero or more leaves that team's client out; a negative id sends the sound
-        // to all.
+        // A team id of zero or more sends the sound to that team's client only; a negative id
+        // sends it to all.
         if (request.TeamId >= 0)
         {
           var client = _facade.Teams.GetClientForTeam(request.TeamId);
-          Add(response, Fennelia.Networking.Commands.ResponseProcessType.FOR_OTHERS_ONLY, client);
+          Add(response, Fennelia.Networking.Commands.ResponseProcessType.ToClientTeam, client);
           return;
         }
         
