@@ -6,8 +6,8 @@ using SongsOfConquest.Common.Spells;
 namespace SongsOfConquest.Common
 {
 	/// <summary>
-	/// Completes after the given spell has been counted the required number of times; casts of
-	/// other spells are ignored, not reset.
+	/// Completes after the given spell has been cast the required number of times in succession;
+	/// a cast of any other spell starts the count again.
 	/// </summary>
 	public class SpellSuccessionAchievementTracker : AbstractAchievementTracker
 	{
@@ -39,11 +39,10 @@ namespace SongsOfConquest.Common
 
 			if (castResponse.Spell != _spell)
 			{
+				Reset();
 				return;
 			}
 
-			// The count only resets through Reset, so casts need not be consecutive unless the
-			// caller resets between them.
 			_currentCount++;
 			if (_currentCount >= _casts)
 			{

@@ -250,6 +250,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnotherSpellCastBetweenTwoCastsOfASpellBreaksTheirSuccession()
+        {
+            var (contexts, battle, _) = StartBattle();
+            var clientBattle = contexts["ClientBattle"].Container.Resolve<IClientBattleFacade>();
+            var tracker = new SpellSuccessionAchievementTracker(contexts["ClientBattle"].Container.Resolve<IAchievementManager>(), AchievementName.SilverTongue, 2, SpellTypes.Advance);
+            var casts = new List<SpellTypes>();
+            var client = contexts["Client"].Container.Resolve<IClientCommandProcessor>();
+            client.OnResponseExecuted += tracker.CommandExecuted;
+            client.OnResponseExecuted += response => { if (response is CastBattleSpellCommand.Response cast) casts.Add(cast.Spell); };
+            var own = new List<Vector2Int> { battle.Troops.All.Single(x => x.TeamId == 1).Position };
+            var enemy = new List<Vector2Int> { new Vector2Int(5, 4) };
+            foreach (ICommonBattleFacade side in new ICommonBattleFacade[] { battle, clientBattle })
+            {
+                side.Commanders.Get(Attacker).EssenceWallet.Add(EssenceType.Order, 200);
+                side.Troops.UpdatePosition(side.Troops.All.Single(x => x.TeamId == 2).Id, enemy[0]);
+            }
+            var server = contexts["Server"].Container.Resolve<IServerCommandProcessor>();
+
+            // The client's commander casts Advance, then Repel, then Advance again.
+            server.ProcessServerRequest(new CastBattleSpellCommand.Request(1, SpellTypes.Advance, own));
+            server.ProcessServerRequest(new CastBattleSpellCommand.Request(1, SpellTypes.Repel, enemy));
+            server.ProcessServerRequest(new CastBattleSpellCommand.Request(1, SpellTypes.Advance, own));
+
+            Assert.Equal(new[] { SpellTypes.Advance, SpellTypes.Repel, SpellTypes.Advance }, casts);
+            Assert.False(tracker.IsCompleted);
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
         public void AShotAtAStructurePreviewedFromAnotherTileIsJudgedFromThatTile()
         {
             var (contexts, battle, _) = StartBattle();
