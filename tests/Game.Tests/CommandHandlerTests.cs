@@ -17,6 +17,7 @@ using SongsOfConquest.Common.Levels;
 using SongsOfConquest.Common.Map;
 using SongsOfConquest.Common.Objectives;
 using SongsOfConquest.Common.Objectives.Story;
+using SongsOfConquest.Common.Rewards;
 using SongsOfConquest.Common.Skills;
 using UnityEngine;
 using Xunit;
@@ -361,6 +362,31 @@ namespace Game.Tests
             foreach (var peer in Peers(contexts))
             {
                 Assert.Equal(new[] { SkillTypes.OneMore, SkillTypes.Melee }, peer.Commanders.Get(aleah.Id).Skills.Select(skill => skill.Skill));
+            }
+            Host.Program.Stop(contexts);
+        }
+
+        [Fact]
+        public void ATroopRewardOfTwoNewStacksGivesAleahBothInTheirOwnSlots()
+        {
+            var contexts = StartGame();
+            var server = contexts["ServerAdventure"].Container.Resolve<ICommonAdventureFacade>();
+            var aleah = server.Commanders.GetForTeam(0).Single();
+            // Aleah dismisses her swordsmen, so both her two slots are free.
+            Send(contexts, new RemoveTroopCommand.Request(server.Troops.GetForCommander(aleah.Id).Single().Id));
+            var reward = new RuntimeRewardTroops();
+            reward.Troops.Add(new TroopReference(0, 0, 5, TroopUpgradeType.Vanilla));
+            reward.Troops.Add(new TroopReference(2, 0, 5, TroopUpgradeType.Vanilla));
+            var requests = RuntimeRewardUtilities.GetRequestForReward(RewardSource.Interaction, new RuntimeRewardDataContainer(RuntimeRewardType.Troops, reward, 0), aleah, null, null, server, null, null);
+            foreach (var request in requests)
+            {
+                contexts["Server"].Container.Resolve<IServerCommandProcessor>().ProcessServerRequest(request);
+            }
+            Host.Program.Frame(contexts);
+
+            foreach (var peer in Peers(contexts))
+            {
+                Assert.Equal(new[] { 0, 1 }, peer.Troops.GetForCommander(aleah.Id).Select(troop => troop.FormationIndex).OrderBy(index => index));
             }
             Host.Program.Stop(contexts);
         }

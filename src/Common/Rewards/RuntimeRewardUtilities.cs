@@ -207,12 +207,12 @@ namespace SongsOfConquest.Common.Rewards {
         // grow.
         var notEmpty = troops.Any(troop => lookup.TroopsWithRoom.Any(tuple => tuple.troopState.Reference.Equals(troop)));
         if (lookup.HasRoom || notEmpty) {
-          var commanderTroops = adventureFacade.Troops.GetForCommander(commander.Id);
+          var availableFormations = new Queue<int>(BattleMapUtility.GetAvailableFormations(BattleMapUtility.GetFormationStatus(adventureFacade.Troops.GetForCommander(commander.Id))));
           foreach (var troopReferenceAndDesiredSize in lookup.EmptySlotsToFill) {
             var troopReference = troopReferenceAndDesiredSize.troopReference;
             var sizeForNewTroop = troopReferenceAndDesiredSize.desiredSize;
-            // Each new stack takes the next free formation index from the commander's troops.
-            list.Add(new AddTroopCommand.Request(commander, troopReference.FactionIndex, troopReference.UnitIndex, sizeForNewTroop, troopReference.UpgradeType, BattleMapUtility.GetAvailableFormationIndex(commanderTroops)));
+            // Each new stack takes the next formation index still free in the commander's troops.
+            list.Add(new AddTroopCommand.Request(commander, troopReference.FactionIndex, troopReference.UnitIndex, sizeForNewTroop, troopReference.UpgradeType, availableFormations.Dequeue()));
           }
 
           foreach (var troopAndDesiredSize in lookup.TroopsWithRoom) {
