@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Bitwave.Platform;
 using Cysharp.Threading.Tasks;
+using Newtonsoft.Json;
 using SongsOfConquest.Common;
 using SongsOfConquest.Common.Adventure;
 using SongsOfConquest.Common.Dialogue;
@@ -249,8 +250,11 @@ namespace SongsOfConquest.Mods
                                 var fieldValueToFilter = cache.FilteredFieldValues[i];
                                 // The replacement runs on the raw stored field value, not on the
                                 // deserialized string, so the masked text lands inside whatever
-                                // serialized form the field holds.
-                                field.Value = field.Value.Replace(fieldValueToFilter.OV, fieldValueToFilter.FV);
+                                // serialized form the field holds. Both texts are escaped as the
+                                // serialized form escapes them, without their enclosing quotes.
+                                var originalValue = JsonConvert.ToString(fieldValueToFilter.OV);
+                                var filteredValue = JsonConvert.ToString(fieldValueToFilter.FV);
+                                field.Value = field.Value.Replace(originalValue.Substring(1, originalValue.Length - 2), filteredValue.Substring(1, filteredValue.Length - 2));
                             }
                         }
                     }
