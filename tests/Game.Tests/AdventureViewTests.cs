@@ -214,5 +214,50 @@ namespace Game.Tests
             Assert.True(Distance() > restDistance);
             Host.Program.Stop(contexts);
         }
+
+        [Fact]
+        public void AGamepadMoveThatEndsShortOfItsDestinationKeepsTheRestOfTheRoute()
+        {
+            InputSource.Current = new InputSource { InputMode = InputMode.Gamepad };
+            var assets = Host.Program.FindAssets();
+            var contexts = Host.Program.Start(assets, Path.Combine(assets, Host.Program.ShippedSave));
+            Host.Program.Frame(contexts);
+            var view = contexts["ClientAdventureView"].Container;
+            var aleah = view.Resolve<ISelectionHandler>().SelectedCommander;
+            var moves = new List<MoveCommanderCommand.Request>();
+            contexts["Client"].Container.Resolve<IClientCommandProcessor>().OnRequestSent += request =>
+            {
+                if (request is MoveCommanderCommand.Request move)
+                {
+                    moves.Add(move);
+                }
+            };
+            // (10, 2) lies in sight, farther east of Aleah than she walks in one turn.
+            var target = new Vector2Int(10, 2);
+            var camera = (AbstractCameraController)view.Resolve<ICameraController>();
+            var world = (Vector3)view.Resolve<ICartographyConverter>().PointToWorld(new int2(target.x, target.y));
+            camera.MoveToPosition(world);
+            Frames.Until(contexts, () => camera.Position.x == world.x && camera.Position.z == world.z);
+
+            // The first presses on the aimed tile place and confirm the route, the next sends the move.
+            for (var press = 0; press < 5 && moves.Count == 0; press++)
+            {
+                InputSource.Current.SetHeld(InputActions.Gamepad.AdventureSouthButton, true);
+                Host.Program.Frame(contexts);
+                InputSource.Current.SetHeld(InputActions.Gamepad.AdventureSouthButton, false);
+                Host.Program.Frame(contexts);
+            }
+            var stop = Assert.Single(moves).Destination;
+            Assert.NotEqual(target, stop);
+            var commanderView = view.Resolve<ICommanderViewManager>().GetViewLookup(aleah.Id);
+            Frames.Until(contexts, () => commanderView.TilePosition == stop && commanderView.LatestViewState == CommanderViewStateType.Idle);
+            Host.Program.Frame(contexts);
+
+            Assert.True(aleah.Destination.HasDestination);
+            Assert.Equal(target, aleah.Destination.Destination);
+            Host.Program.Stop(contexts);
+            // Later starts get the mouse and keys again.
+            InputSource.Current = new InputSource();
+        }
     }
 }

@@ -567,12 +567,16 @@ namespace SongsOfConquest.Client.Adventure
 		}
 		
 		/// <summary>
-		/// A finished or skipped move always leaves the commander without a stored route.
+		/// A finished or skipped move clears the stored route once the commander stands on its
+		/// destination; a move that stops short keeps it, as on the mouse controller.
 		/// </summary>
 		protected override void HandleWaitForCommanderToFinishExit()
 		{
 			base.HandleWaitForCommanderToFinishExit();
-			ClearDestination();
+			if (_selectionHandler.SelectedCommander.Position == _selectionHandler.SelectedCommander.Destination.Destination)
+			{
+				ClearDestination();
+			}
 		}
 
 		
